@@ -1,0 +1,10 @@
+using GraphProcessor;
+
+namespace BrDataFormat
+{
+	/// <summary>
+	/// Graph asset holding start and state nodes. It adds nothing to BaseGraph.
+	/// </summary>
+	public class DataFormatGraph : BaseGraph
+	{ }
+}

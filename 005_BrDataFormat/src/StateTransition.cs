@@ -1,0 +1,8 @@
+namespace BrDataFormat
+{
+	/// <summary>
+	/// Marker type for ports. It carries no data and only links states.
+	/// </summary>
+	public class StateTransition
+	{ }
+}

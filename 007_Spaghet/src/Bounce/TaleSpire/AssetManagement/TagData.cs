@@ -1,0 +1,26 @@
+using JalreLor;
+using Bounce.Unmanaged;
+using System.Collections.Generic;
+
+namespace Bounce.TaleSpire.AssetManagement
+{
+    /// <summary>
+    /// Struct copies share the RelatedTags list but not Text, so Text changes must be written back.
+    /// </summary>
+    public struct TagData
+    {
+        public string Text;
+        public LanguageDesignator Language;
+        public List<NGuid> RelatedTags;
+
+        public TagData(string text)
+        {
+            Text = text;
+
+            // Every tag loaded here is marked as English.
+            Language = new LanguageDesignator(Localization.Iso631.Set1.en);
+
+            RelatedTags = new List<NGuid>();
+        }
+    }
+}

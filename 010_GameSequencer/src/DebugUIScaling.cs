@@ -1,0 +1,9 @@
+using UnityEngine;
+
+/// <summary>
+/// Has no members, so adding it to an object changes nothing.
+/// </summary>
+public class DebugUIScaling : MonoBehaviour
+{
+
+}

@@ -1,0 +1,10 @@
+using DataModel;
+using TaleSpire.Locomotion;
+using UnityEngine;
+
+/// <summary>
+/// Adds no behaviour over BoardTool; it serves only as a distinct tool type.
+/// </summary>
+public class FloorBoardTool : BoardTool
+{
+}

@@ -1,0 +1,7 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public class GUIDisplayGroups : MonoBehaviour
+{
+    public List<GUIDisplayItemBase> _displayItem;
+}

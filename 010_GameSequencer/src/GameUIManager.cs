@@ -1,0 +1,6 @@
+/// <summary>
+/// Centralised UI manager
+/// </summary>
+public class GameUIManager : SingletonBehaviour<GameUIManager>
+{
+}

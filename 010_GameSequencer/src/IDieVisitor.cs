@@ -1,0 +1,7 @@
+public interface IDieVisitor
+{
+    /// <summary>
+    /// Called with one die per call.
+    /// </summary>
+    void Visit(Die die);
+}

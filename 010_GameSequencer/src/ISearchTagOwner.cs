@@ -1,0 +1,7 @@
+public interface ISearchTagOwner
+{
+    /// <summary>
+    /// Removes one tag, given by name.
+    /// </summary>
+    void RemoveTag(string tagName);
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Map menu item with no behaviour of its own beyond MapMenuItem.
+/// </summary>
+public class MapMenuListItem : MapMenuItem {
+
+    
+}

@@ -1,0 +1,6 @@
+namespace Tweening
+{
+    public delegate void TweenDelegate(Tween tween);
+
+    public delegate void VoidDelegate();
+}

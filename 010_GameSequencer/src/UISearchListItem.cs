@@ -1,0 +1,6 @@
+/// <summary>
+/// Marker type that lets the search list pool its own items.
+/// </summary>
+public class UISearchListItem : FactoryItemBehaviour
+{
+}

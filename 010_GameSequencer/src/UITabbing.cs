@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public class UITabbing : MonoBehaviour
+{  
+    void Start()
+    {
+           
+    }
+
+    
+
+    void Update()
+    {
+        
+    }
+}

@@ -1,0 +1,25 @@
+using System.Net.Http;
+using UnityEngine;
+using UnityEngine.Networking;
+using System;
+using System.Collections.Concurrent;
+
+using static Bounce.Singletons.SimpleSingletonBehaviour<AssetDownloadManager>;
+using static Bounce.Singletons.SimpleSingletonBehaviour<CampaignSessionManager>;
+using Bounce.Static.MultipartWeb;
+using System.Net.Http.Headers;
+
+using GarteTro;
+
+public class WebLink : SingletonBehaviour<WebLink>
+{
+    public static void OnException(System.Exception e)
+    {
+        SystemMessage.SendSystemMessage("Error", "Request Exception: " + e.Message, "OK", null);
+    }
+
+    public static void OnFailure(string message)
+    {
+        SystemMessage.SendSystemMessage("Error", "Request Failure: " + message, "OK", null);
+    }
+}

@@ -1,0 +1,19 @@
+using UnityEngine;
+
+namespace DataModel
+{
+    public interface ITimeProvider
+    {
+        float Time { get; }
+    }
+    
+    
+    public class DefaultTimeProvider : ITimeProvider
+    {
+        /// <summary>
+        /// Returns game time as reported by Unity's Time.time.
+        /// </summary>
+        public float Time => UnityEngine.Time.time;
+    }
+    
+}

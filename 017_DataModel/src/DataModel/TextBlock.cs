@@ -1,0 +1,7 @@
+using BrSerialize;
+using Bounce.Unmanaged;
+using Unity.Mathematics;
+
+namespace DataModel
+{
+}
