@@ -5,6 +5,7 @@ using GraphProcessor;
 using Spaghet.Compiler;
 using Spaghet.Runtime;
 using UnityEngine;
+using BrDataFormat;
 
 namespace Spaghet
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using GraphProcessor;
 using Spaghet.Runtime;
 using UnityEngine;
+using BrDataFormat;
 
 namespace Spaghet
 {

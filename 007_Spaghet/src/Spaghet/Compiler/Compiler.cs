@@ -2,12 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using Bounce;
-using Bounce.BounceStackRepresentation;
+using BSR;
 using Bounce.ManagedCollections;
 using Spaghet.Compiler.IntermediateRepresentation;
 using Spaghet.Runtime;
 using Unity.Collections;
 using UnityEngine;
+using BrDataFormat;
 
 namespace Spaghet.Compiler
 {

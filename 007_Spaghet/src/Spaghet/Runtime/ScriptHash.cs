@@ -1,7 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using Spaghet.Compiler;
-using BrSerialize;
+using static BrSerialize;
 using Unity.Burst;
 using Unity.Collections.LowLevel.Unsafe;
 using Unity.Mathematics;

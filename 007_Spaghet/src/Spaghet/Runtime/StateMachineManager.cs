@@ -5,7 +5,7 @@ using System.Runtime.CompilerServices;
 using Bounce;
 using Bounce.Collections;
 using Spaghet.Compiler;
-using BrSerialize;
+using static BrSerialize;
 
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.TaleSpire.Ids;

@@ -8,7 +8,7 @@ namespace TaleSpire.ContentManagement {
 	/// one long.
 	/// </summary>
 	[StructLayout(LayoutKind.Sequential, Size = 8)]
-	public readonly struct AtlasRegion : IEquatable<AtlasRegion> {
+	public readonly partial struct AtlasRegion : IEquatable<AtlasRegion> {
 		/// <summary>
 		/// All four fields at ushort.MaxValue mark the whole image rather than a real region.
 		/// </summary>

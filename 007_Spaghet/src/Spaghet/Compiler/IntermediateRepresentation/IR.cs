@@ -61,7 +61,7 @@ namespace Spaghet.Compiler.IntermediateRepresentation
            ConvertAddressesImpl(offsets, visited );
         }
         
-        protected virtual void ConvertAddressesImpl(( uint storageOffset, uint indirectOffset ) offsets, HashSet<IR> visited )
+        protected virtual void ConvertAddressesImpl(( uint, uint ) offsets, HashSet<IR> visited )
         {
             
         }
@@ -103,7 +103,7 @@ namespace Spaghet.Compiler.IntermediateRepresentation
             addresses.Add(stackAllocator.GetSlot(_size));
         }
 
-        protected override void ConvertAddressesImpl(( uint storageOffset, uint indirectOffset ) offsets, HashSet<IR> visited)
+        protected override void ConvertAddressesImpl(( uint, uint ) offsets, HashSet<IR> visited)
         {
             for ( int ct = Inputs.Count, i = 0; i < ct; i++ )
             {

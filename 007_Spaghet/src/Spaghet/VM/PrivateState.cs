@@ -1,0 +1,95 @@
+using System.Runtime.InteropServices;
+using Bounce.TaleSpire.AssetManagement;
+using Bounce.UnsafeViews;
+using Spaghet.Runtime;
+using Unity.Burst;
+
+namespace Spaghet.VM
+{
+    /// <summary>
+    /// The running state of one script, 64 bytes: its id, the placeable data it runs for, the
+    /// local time origin, where execution stopped, and 32 bytes of private storage (_a to _d) that
+    /// Private addresses index by byte offset and state messages carry.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    [BurstCompile]
+    public unsafe struct PrivateState
+    {
+        public UniqueScriptId ScriptId;
+        public UnsafeView<PlaceableDataV0> PlaceableData;
+        public float LocalTimeStartTime;
+        public ExecutionState ExecutionState;
+
+        public ulong _a;
+        public ulong _b;
+        public ulong _c;
+        public ulong _d;
+
+        public T GetAtByteOffset<T>(uint byteOffset) where T : unmanaged
+        {
+            fixed (ulong* storage = &_a)
+                return *(T*)((byte*)storage + byteOffset);
+        }
+
+        public void SetAtByteOffset<T>(uint byteOffset, ref T value) where T : unmanaged
+        {
+            fixed (ulong* storage = &_a)
+                *(T*)((byte*)storage + byteOffset) = value;
+        }
+
+        /// <summary>
+        /// Takes over the sender's position, state code and storage. The script resumes as
+        /// Yielded, so the next message continues from the op the sender stopped at.
+        /// </summary>
+        public void ApplyStateMessage(in StateMessageV6 msg, bool resetLocalTime, float time)
+        {
+            ExecutionState.InstructionReadHead = msg.InstructionReadHead;
+            ExecutionState.InstructionIndex = msg.InstructionIndex;
+            ExecutionState.ExecutionStateCode = msg.ExecutionStateCode;
+            ExecutionState.ExecutionResultCode = ExecutionResultCode.Yielded;
+            _a = msg.StateA;
+            _b = msg.StateB;
+            _c = msg.StateC;
+            _d = msg.StateD;
+            if (resetLocalTime)
+                LocalTimeStartTime = time;
+        }
+
+        /// <summary>
+        /// Everything but the placeable data, which is a pointer into this run's memory.
+        /// </summary>
+        public Serialized ToSerialized() => new Serialized
+        {
+            ScriptId = ScriptId,
+            LocalTimeStartTime = LocalTimeStartTime,
+            ExecutionState = ExecutionState,
+            A = _a,
+            B = _b,
+            C = _c,
+            D = _d,
+        };
+
+        public static PrivateState FromSerialized(in Serialized serialized, UnsafeView<PlaceableDataV0> placeableData) => new PrivateState
+        {
+            ScriptId = serialized.ScriptId,
+            PlaceableData = placeableData,
+            LocalTimeStartTime = serialized.LocalTimeStartTime,
+            ExecutionState = serialized.ExecutionState,
+            _a = serialized.A,
+            _b = serialized.B,
+            _c = serialized.C,
+            _d = serialized.D,
+        };
+
+        public struct Serialized
+        {
+            public UniqueScriptId ScriptId;
+            public float LocalTimeStartTime;
+            public ExecutionState ExecutionState;
+            public ulong A;
+            public ulong B;
+            public ulong C;
+            public ulong D;
+        }
+    }
+}
