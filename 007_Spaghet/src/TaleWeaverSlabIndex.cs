@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Bounce.Unity;
 using Newtonsoft.Json;
 using UnityEngine;
 

@@ -11,8 +11,6 @@ using JetBrains.Annotations;
 using Spaghet;
 using Spaghet.Compiler;
 using Spaghet.Runtime;
-using TsBinary;
-using TsBinary.Il2Cpp;
 using Unity.Collections;
 using UnityEditor;
 using UnityEditor.Animations;

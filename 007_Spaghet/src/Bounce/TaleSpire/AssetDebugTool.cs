@@ -5,9 +5,7 @@ using BSR;
 using Spaghet;
 using Spaghet.Compiler;
 using Spaghet.Runtime;
-using Spaghet.Utils;
 using Spaghet.VM;
-using Spaghet.VM.Instructions;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
 using Unity.Mathematics;
@@ -172,7 +170,7 @@ namespace Bounce.TaleSpire
                         ref boardObjectPrivateState,
                         ref assetResources,
                         globals.AsArray(),
-                        contentStart: 0,
+                        assetIndex: 0,
                         scriptInput,
                         scriptTransforms,
                         pCallInstSeq);

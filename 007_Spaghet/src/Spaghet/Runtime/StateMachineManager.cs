@@ -8,8 +8,6 @@ using Spaghet.Compiler;
 using static BrSerialize;
 
 using Bounce.TaleSpire.AssetManagement;
-using Bounce.TaleSpire.Ids;
-using BrSerialize.Util;
 using Spaghet.VM;
 
 using Bounce.Unmanaged;

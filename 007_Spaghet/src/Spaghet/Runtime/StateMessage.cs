@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using Bounce.Manager;
 using Bounce.Mathematics;
 
 namespace Spaghet.Runtime

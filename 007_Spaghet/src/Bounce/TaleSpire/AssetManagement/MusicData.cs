@@ -1,6 +1,5 @@
 using System.Linq.Expressions;
 using Bounce.BlobAssets;
-using Spaghet.Compiler.CodeGeneration;
 using Spaghet.Runtime;
 using Unity.Entities;
 using Unity.Mathematics;

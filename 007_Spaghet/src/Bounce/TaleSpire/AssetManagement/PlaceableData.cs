@@ -2,7 +2,6 @@ using System;
 using System.Linq.Expressions;
 using Bounce.BlobAssets;
 using Spaghet.Compiler;
-using Spaghet.Compiler.CodeGeneration;
 using Spaghet.Runtime;
 using Unity.Entities;
 using Unity.Mathematics;

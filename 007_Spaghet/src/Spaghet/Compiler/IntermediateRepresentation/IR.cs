@@ -61,7 +61,7 @@ namespace Spaghet.Compiler.IntermediateRepresentation
            ConvertAddressesImpl(offsets, visited );
         }
         
-        protected virtual void ConvertAddressesImpl(( uint, uint ) offsets, HashSet<IR> visited )
+        protected virtual void ConvertAddressesImpl(( uint stack, uint global ) offsets, HashSet<IR> visited )
         {
             
         }

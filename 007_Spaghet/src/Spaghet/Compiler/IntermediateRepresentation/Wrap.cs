@@ -29,7 +29,7 @@ public class Wrap : IR
     /// Only the input is converted; the visited set is passed along so shared nodes are handled
     /// once.
     /// </summary>
-    protected override void ConvertAddressesImpl((uint R0Begin, uint R0End) offsets, HashSet<IR> visited)
+    protected override void ConvertAddressesImpl((uint, uint) offsets, HashSet<IR> visited)
     {
         Input.Item1.ConvertAddresses(offsets, visited);
     }

@@ -2,7 +2,6 @@ using BSR;
 using Bounce.Mathematics;
 using System;
 using System.Runtime.CompilerServices;
-using TaleSpire.Marshalling;
 using Unity.Mathematics;
 using UnityEngine;
 

@@ -1,6 +1,5 @@
 using BSR;
 using System.Runtime.CompilerServices;
-using TaleSpire.Marshalling;
 
 namespace TaleSpire.ContentManagement.InternalPack
 {

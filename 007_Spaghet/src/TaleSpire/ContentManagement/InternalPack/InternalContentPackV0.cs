@@ -1,6 +1,5 @@
 using BSR;
 using System.Runtime.CompilerServices;
-using TaleSpire.Marshalling;
 using Bounce.TaleSpire.AssetManagement;
 
 namespace TaleSpire.ContentManagement.InternalPack
