@@ -5,7 +5,7 @@ namespace Spaghet
     using System.Collections.Generic;
     using Bounce.ManagedCollections;
 
-    using static IReadOnlyListExtensions;
+    using static Bounce.ManagedCollections.IReadOnlyListExtensions;
 
     /// <summary>
     /// Stack helpers for a list used as a stack, where the end of the list is the top.

@@ -1,0 +1,13 @@
+// Stand-in for UnityEngine.Graphics (engine rendering): plain, drawing does nothing.
+using UnityEngine.Rendering;
+
+namespace UnityEngine
+{
+    public static class Graphics
+    {
+        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera = null, int submeshIndex = 0,
+            ShadowCastingMode castShadows = ShadowCastingMode.On, bool receiveShadows = true)
+        {
+        }
+    }
+}
