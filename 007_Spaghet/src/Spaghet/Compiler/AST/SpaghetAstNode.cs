@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Bounce;
-using Bounce.Unsafe;
 
 namespace Spaghet.Compiler.AST
 {

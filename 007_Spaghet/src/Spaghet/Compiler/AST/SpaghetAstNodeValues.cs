@@ -1,5 +1,4 @@
 using System;
-using Bounce.Unsafe;
 using UnityEngine;
 
 namespace Spaghet.Compiler.AST

@@ -1,7 +1,6 @@
 using System;
 using Bounce;
 using Bounce.ManagedCollections;
-using Bounce.Unsafe;
 
 namespace Spaghet.Compiler.Ops
 {
