@@ -1,5 +1,4 @@
 using K4os.Compression.LZ4;
-using PicoHashWrapper;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
 using Unity.Mathematics;

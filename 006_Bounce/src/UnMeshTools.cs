@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using BSR;
 using Bounce;
-using Bounce.Burst;
 using Bounce.Unmanaged;
 using Bounce.UnsafeViews;
 using NetMiniZ;
@@ -171,7 +170,7 @@ public static class UnMeshTools
                     // The output list and the compressor buffer are reset after each stream so the
                     // next stream starts from empty state.
                     temp.Clear();
-                    tempBuffer.Fill(0);
+                    tempBuffer.Fill((byte)0);
                 }
 
                 // Index data is compressed as raw bytes, whichever index format is used.
@@ -446,7 +445,7 @@ public static class UnMeshTools
                             // Both the output list and the decompress buffer are reset so that
                             // each stream is decoded from a clean state.
                             uncompressed.Clear();
-                            temp.Fill(0);
+                            temp.Fill((byte)0);
                         }
                         
                         var srcIndexData = srcMeshData.IndexData.AsTempArray();

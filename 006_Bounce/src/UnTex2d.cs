@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using BSR;
 using Bounce;
-using Bounce.Burst;
 using Bounce.Unmanaged;
 using Unity.Mathematics;
 

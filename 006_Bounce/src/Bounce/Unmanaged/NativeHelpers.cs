@@ -1025,7 +1025,7 @@ namespace Bounce.Unmanaged
             public void Dispose() => UnsafeUtility.ReleaseGCObject(_gcHandle);
         }
 
-        public unsafe static LocalGcHandle ManagedArrayOfUnmanagedAsTempNativeArray<T>(T[] arr, out NativeArray<T> narr) where T : unmanaged
+        public unsafe static LocalGcHandle ManagedArrayOfUnmanagedAsTempNativeArray<T>(this T[] arr, out NativeArray<T> narr) where T : unmanaged
         {
             void* ptr = UnsafeUtility.PinGCArrayAndGetDataAddress(arr, out ulong handle);
             narr = NativeArrayUnsafeUtility.ConvertExistingDataToNativeArray<T>(ptr, arr.Length, Allocator.None);

@@ -1,0 +1,148 @@
+using System;
+using System.Collections.Generic;
+
+namespace Bounce.ManagedCollections
+{
+    /// <summary>
+    /// A growable list over a plain array that hands out its backing buffer. Only the first Length
+    /// entries of the buffer are in use; the rest is spare capacity.
+    /// </summary>
+    public class BList<T>
+    {
+        private T[] _items;
+        private int _length;
+
+        public BList(int capacity)
+        {
+            _items = capacity > 0 ? new T[capacity] : Array.Empty<T>();
+        }
+
+        public BList(T[] elems)
+        {
+            _items = (T[])elems.Clone();
+            _length = elems.Length;
+        }
+
+        public BList(BList<T> elems)
+        {
+            _items = new T[elems._length];
+            Array.Copy(elems._items, _items, elems._length);
+            _length = elems._length;
+        }
+
+        public int Length => _length;
+
+        public bool IsEmpty => _length == 0;
+
+        /// <summary>
+        /// Setting below Length cuts the list down to the new capacity.
+        /// </summary>
+        public int Capacity
+        {
+            get => _items.Length;
+            set
+            {
+                if (value == _items.Length)
+                    return;
+                var newItems = new T[value];
+                if (value < _length)
+                    _length = value;
+                Array.Copy(_items, newItems, _length);
+                _items = newItems;
+            }
+        }
+
+        /// <summary>
+        /// Checked against the buffer only, not against Length: an index past the live items reads
+        /// the spare slots.
+        /// </summary>
+        public ref T this[int index] => ref _items[index];
+
+        /// <summary>
+        /// The live items are buffer[0..length); the buffer is shared, not copied.
+        /// </summary>
+        public T[] GetBufferUnsafe(out int length)
+        {
+            length = _length;
+            return _items;
+        }
+
+        private void EnsureCapacity(int needed)
+        {
+            if (needed > _items.Length)
+                Capacity = Math.Max(needed, Math.Max(4, _items.Length * 2));
+        }
+
+        public void Add(T item)
+        {
+            EnsureCapacity(_length + 1);
+            _items[_length++] = item;
+        }
+
+        public void Add(T item, out int index)
+        {
+            index = _length;
+            Add(item);
+        }
+
+        public void AddRange(T[] items)
+        {
+            EnsureCapacity(_length + items.Length);
+            Array.Copy(items, 0, _items, _length, items.Length);
+            _length += items.Length;
+        }
+
+        public void AddRange(List<T> items)
+        {
+            EnsureCapacity(_length + items.Count);
+            items.CopyTo(_items, _length);
+            _length += items.Count;
+        }
+
+        public void AddRange(BList<T> items)
+        {
+            EnsureCapacity(_length + items._length);
+            Array.Copy(items._items, 0, _items, _length, items._length);
+            _length += items._length;
+        }
+
+        /// <summary>
+        /// Growing fills the new slots with default; shrinking clears the dropped ones so they hold
+        /// no references.
+        /// </summary>
+        public void Resize(int length)
+        {
+            EnsureCapacity(length);
+            if (length < _length)
+                Array.Clear(_items, length, _length - length);
+            _length = length;
+        }
+
+        public void Clear()
+        {
+            Array.Clear(_items, 0, _length);
+            _length = 0;
+        }
+
+        public int IndexOf(T item)
+        {
+            return Array.IndexOf(_items, item, 0, _length);
+        }
+
+        public bool Contains(T item)
+        {
+            return IndexOf(item) != -1;
+        }
+
+        /// <summary>
+        /// Moves the last item into the removed slot, so the order is not kept.
+        /// </summary>
+        public void RemoveAtSwapBack(int index)
+        {
+            var last = _length - 1;
+            _items[index] = _items[last];
+            _items[last] = default;
+            _length = last;
+        }
+    }
+}

@@ -1,0 +1,77 @@
+using Unity.Collections;
+using Unity.Collections.LowLevel.Unsafe;
+
+namespace Bounce.Unmanaged
+{
+    /// <summary>
+    /// A list in native memory, shared by every copy of this struct, whose items [0, ActiveLength)
+    /// are live and [ActiveLength, FullLength) are dropped but kept in place, so growing
+    /// ActiveLength again brings them back. Appending writes at ActiveLength and so overwrites
+    /// the dropped items.
+    /// </summary>
+    public unsafe struct NativeGreedyList<T> where T : unmanaged
+    {
+        private struct State
+        {
+            public T* Items;
+            public int FullLength;
+            public int ActiveLength;
+            public int Capacity;
+            public Allocator Allocator;
+        }
+
+        [NativeDisableUnsafePtrRestriction]
+        private State* _state;
+
+        public NativeGreedyList(int fullLength, int activeLength, Allocator allocator)
+        {
+            _state = (State*)UnsafeUtility.Malloc(sizeof(State), UnsafeUtility.AlignOf<State>(), allocator);
+            _state->Allocator = allocator;
+            _state->Capacity = fullLength;
+            _state->FullLength = fullLength;
+            _state->ActiveLength = activeLength;
+            _state->Items = (T*)UnsafeUtility.Malloc((long)sizeof(T) * fullLength, UnsafeUtility.AlignOf<T>(), allocator);
+            UnsafeUtility.MemClear(_state->Items, (long)sizeof(T) * fullLength);
+        }
+
+        public bool IsCreated => _state != null;
+
+        public int FullLength => _state->FullLength;
+
+        public int ActiveLength
+        {
+            get => _state->ActiveLength;
+            set => _state->ActiveLength = value;
+        }
+
+        public void* GetUnsafePtr() => _state->Items;
+
+        /// <summary>
+        /// All FullLength items, live and dropped, viewed in place (no copy).
+        /// </summary>
+        public NativeArray<T> FullAsArray()
+        {
+            return NativeArrayUnsafeUtility.ConvertExistingDataToNativeArray<T>(_state->Items, _state->FullLength, Allocator.None);
+        }
+
+        /// <summary>
+        /// Writes count items at ActiveLength; they become live and the list ends after them.
+        /// </summary>
+        public void AddRange(void* ptr, int count)
+        {
+            var newLength = _state->ActiveLength + count;
+            if (newLength > _state->Capacity)
+            {
+                var capacity = System.Math.Max(newLength, _state->Capacity * 2);
+                var items = (T*)UnsafeUtility.Malloc((long)sizeof(T) * capacity, UnsafeUtility.AlignOf<T>(), _state->Allocator);
+                UnsafeUtility.MemCpy(items, _state->Items, (long)sizeof(T) * _state->ActiveLength);
+                UnsafeUtility.Free(_state->Items, _state->Allocator);
+                _state->Items = items;
+                _state->Capacity = capacity;
+            }
+            UnsafeUtility.MemCpy(_state->Items + _state->ActiveLength, ptr, (long)sizeof(T) * count);
+            _state->ActiveLength = newLength;
+            _state->FullLength = newLength;
+        }
+    }
+}

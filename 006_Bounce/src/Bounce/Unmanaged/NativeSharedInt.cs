@@ -1,0 +1,30 @@
+using Unity.Collections;
+using Unity.Collections.LowLevel.Unsafe;
+
+namespace Bounce.Unmanaged
+{
+    /// <summary>
+    /// One int in native memory, shared by every copy of this struct (e.g. a counter written by a
+    /// job and read after it). The state records the allocator it came from.
+    /// </summary>
+    public unsafe struct NativeSharedInt
+    {
+        [NativeDisableUnsafePtrRestriction]
+        private NativeSharedIntState* _state;
+
+        public NativeSharedInt(int value, Allocator allocator)
+        {
+            _state = (NativeSharedIntState*)UnsafeUtility.Malloc(sizeof(NativeSharedIntState), UnsafeUtility.AlignOf<NativeSharedIntState>(), allocator);
+            _state->Value = value;
+            _state->Allocator = allocator;
+        }
+
+        public bool IsCreated => _state != null;
+
+        public void Dispose()
+        {
+            UnsafeUtility.Free(_state, _state->Allocator);
+            _state = null;
+        }
+    }
+}
