@@ -23,6 +23,7 @@ namespace NetMiniZ.Internal
         private const int TDEFL_STATUS_DONE = 1;
 
         private const uint TINFL_FLAG_PARSE_ZLIB_HEADER = 1;
+        private const int TINFL_STATUS_FAILED_CANNOT_MAKE_PROGRESS = -4;
         private const int TINFL_STATUS_FAILED = -1;
         private const int TINFL_STATUS_DONE = 0;
         private const int TINFL_STATUS_HAS_MORE_OUTPUT = 2;
@@ -95,6 +96,14 @@ namespace NetMiniZ.Internal
                 *(IntPtr*)r = GCHandle.ToIntPtr(handle);
 
                 var inSize = pIn_buf_size.ToInt32();
+                if (inSize == 0)
+                {
+                    // All input comes at once, so none at all can never finish a stream.
+                    handle.Free();
+                    *(IntPtr*)r = IntPtr.Zero;
+                    pOut_buf_size = IntPtr.Zero;
+                    return TINFL_STATUS_FAILED_CANNOT_MAKE_PROGRESS;
+                }
                 try
                 {
                     state.Output = Inflate(new ReadOnlySpan<byte>(pIn_buf_next, inSize), decomp_flags);
@@ -152,8 +161,18 @@ namespace NetMiniZ.Internal
             else
                 level = CompressionLevel.SmallestSize;
 
+            var zlibHeader = (flags & TDEFL_WRITE_ZLIB_HEADER) != 0;
+            if (length == 0)
+            {
+                // .NET writes nothing for no input; zlib still ends the stream with one empty final
+                // block (03 00), inside a header and the Adler-32 of nothing (1) for a zlib stream.
+                return zlibHeader
+                    ? new byte[] { 0x78, 0x01, 0x03, 0x00, 0x00, 0x00, 0x00, 0x01 }
+                    : new byte[] { 0x03, 0x00 };
+            }
+
             var output = new MemoryStream();
-            using (Stream compressor = (flags & TDEFL_WRITE_ZLIB_HEADER) != 0
+            using (Stream compressor = zlibHeader
                        ? new ZLibStream(output, level, true)
                        : new DeflateStream(output, level, true))
             {
