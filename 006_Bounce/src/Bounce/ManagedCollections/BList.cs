@@ -35,18 +35,18 @@ namespace Bounce.ManagedCollections
         public bool IsEmpty => _length == 0;
 
         /// <summary>
-        /// Setting below Length cuts the list down to the new capacity.
+        /// As with List, a capacity below Length throws.
         /// </summary>
         public int Capacity
         {
             get => _items.Length;
             set
             {
+                if (value < _length)
+                    throw new ArgumentOutOfRangeException(nameof(value));
                 if (value == _items.Length)
                     return;
                 var newItems = new T[value];
-                if (value < _length)
-                    _length = value;
                 Array.Copy(_items, newItems, _length);
                 _items = newItems;
             }
