@@ -62,6 +62,9 @@ namespace Unity.Mathematics {
         public float2 xy => new float2(x, y);
         public float2 xz => new float2(x, z);
         public float2 yz => new float2(y, z);
+        public float3 xyz => new float3(x, y, z);
+        public float3 yxx => new float3(y, x, x);
+        public float3 zzy => new float3(z, z, y);
         public float3 xxx => new float3(x, x, x);
         public float3 yyy => new float3(y, y, y);
         public float3 zzz => new float3(z, z, z);
