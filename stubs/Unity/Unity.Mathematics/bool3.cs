@@ -1,34 +1,15 @@
-// Stand-in for bool3 (Unity.Mathematics): a 3-component bool vector with real component-wise arithmetic.
+// Stand-in for bool3 (Unity.Mathematics): a 3-component bool vector, with real component-wise arithmetic.
 using System;
 
 namespace Unity.Mathematics {
     [Serializable]
-    public partial struct bool3 : IEquatable<bool3> {
+    public struct bool3 : IEquatable<bool3> {
         public bool x, y, z;
 
         public bool3(bool x, bool y, bool z) { this.x = x; this.y = y; this.z = z; }
-        public bool3(bool v) { x = v; y = v; z = v; }
-        public bool3(bool2 xy, bool z) { x = xy.x; y = xy.y; this.z = z; }
-        public bool3(bool x, bool2 yz) { this.x = x; y = yz.x; z = yz.y; }
-
-        public static implicit operator bool3(bool v) => new bool3(v);
 
         public static bool3 operator &(bool3 a, bool3 b) => new bool3(a.x & b.x, a.y & b.y, a.z & b.z);
-        public static bool3 operator &(bool3 a, bool b) => new bool3(a.x & b, a.y & b, a.z & b);
-        public static bool3 operator &(bool a, bool3 b) => new bool3(a & b.x, a & b.y, a & b.z);
-        public static bool3 operator |(bool3 a, bool3 b) => new bool3(a.x | b.x, a.y | b.y, a.z | b.z);
-        public static bool3 operator |(bool3 a, bool b) => new bool3(a.x | b, a.y | b, a.z | b);
-        public static bool3 operator |(bool a, bool3 b) => new bool3(a | b.x, a | b.y, a | b.z);
-        public static bool3 operator ^(bool3 a, bool3 b) => new bool3(a.x ^ b.x, a.y ^ b.y, a.z ^ b.z);
-        public static bool3 operator ^(bool3 a, bool b) => new bool3(a.x ^ b, a.y ^ b, a.z ^ b);
-        public static bool3 operator ^(bool a, bool3 b) => new bool3(a ^ b.x, a ^ b.y, a ^ b.z);
         public static bool3 operator !(bool3 a) => new bool3(!a.x, !a.y, !a.z);
-        public static bool3 operator ==(bool3 a, bool3 b) => new bool3(a.x == b.x, a.y == b.y, a.z == b.z);
-        public static bool3 operator ==(bool3 a, bool b) => new bool3(a.x == b, a.y == b, a.z == b);
-        public static bool3 operator ==(bool a, bool3 b) => new bool3(a == b.x, a == b.y, a == b.z);
-        public static bool3 operator !=(bool3 a, bool3 b) => new bool3(a.x != b.x, a.y != b.y, a.z != b.z);
-        public static bool3 operator !=(bool3 a, bool b) => new bool3(a.x != b, a.y != b, a.z != b);
-        public static bool3 operator !=(bool a, bool3 b) => new bool3(a != b.x, a != b.y, a != b.z);
 
         public bool this[int index] {
             get { switch (index) { case 0: return x; case 1: return y; case 2: return z; default: throw new ArgumentException("index must be between[0...2]"); } }

@@ -1,10 +1,10 @@
-// Stand-in for float3 (Unity.Mathematics): a 3-component float vector with real component-wise arithmetic.
+// Stand-in for float3 (Unity.Mathematics): a 3-component float vector, with real component-wise arithmetic.
 using System;
 using UnityEngine;
 
 namespace Unity.Mathematics {
     [Serializable]
-    public partial struct float3 : IEquatable<float3> {
+    public struct float3 : IEquatable<float3> {
         public float x, y, z;
 
         public static readonly float3 zero;
@@ -14,57 +14,38 @@ namespace Unity.Mathematics {
         public float3(float2 xy, float z) { x = xy.x; y = xy.y; this.z = z; }
         public float3(float x, float2 yz) { this.x = x; y = yz.x; z = yz.y; }
 
-        public static implicit operator float3(float v) => new float3(v);
-        public static implicit operator float3(int3 v) => new float3((float)v.x, (float)v.y, (float)v.z);
-        public static implicit operator float3(uint3 v) => new float3((float)v.x, (float)v.y, (float)v.z);
-        public static explicit operator float3(double3 v) => new float3((float)v.x, (float)v.y, (float)v.z);
-        public static explicit operator float3(bool3 v) => new float3(v.x ? 1f : 0f, v.y ? 1f : 0f, v.z ? 1f : 0f);
+        public static implicit operator float3(float v) => new float3(v, v, v);
         public static implicit operator float3(Vector3 v) => new float3(v.x, v.y, v.z);
         public static implicit operator Vector3(float3 v) => new Vector3(v.x, v.y, v.z);
+        public static implicit operator float3(int3 v) => new float3(v.x, v.y, v.z);
 
         public static float3 operator +(float3 a, float3 b) => new float3(a.x + b.x, a.y + b.y, a.z + b.z);
         public static float3 operator +(float3 a, float b) => new float3(a.x + b, a.y + b, a.z + b);
         public static float3 operator +(float a, float3 b) => new float3(a + b.x, a + b.y, a + b.z);
         public static float3 operator -(float3 a, float3 b) => new float3(a.x - b.x, a.y - b.y, a.z - b.z);
         public static float3 operator -(float3 a, float b) => new float3(a.x - b, a.y - b, a.z - b);
-        public static float3 operator -(float a, float3 b) => new float3(a - b.x, a - b.y, a - b.z);
         public static float3 operator *(float3 a, float3 b) => new float3(a.x * b.x, a.y * b.y, a.z * b.z);
         public static float3 operator *(float3 a, float b) => new float3(a.x * b, a.y * b, a.z * b);
         public static float3 operator *(float a, float3 b) => new float3(a * b.x, a * b.y, a * b.z);
         public static float3 operator /(float3 a, float3 b) => new float3(a.x / b.x, a.y / b.y, a.z / b.z);
         public static float3 operator /(float3 a, float b) => new float3(a.x / b, a.y / b, a.z / b);
         public static float3 operator /(float a, float3 b) => new float3(a / b.x, a / b.y, a / b.z);
-        public static float3 operator %(float3 a, float3 b) => new float3(a.x % b.x, a.y % b.y, a.z % b.z);
-        public static float3 operator %(float3 a, float b) => new float3(a.x % b, a.y % b, a.z % b);
-        public static float3 operator %(float a, float3 b) => new float3(a % b.x, a % b.y, a % b.z);
         public static float3 operator -(float3 a) => new float3(-a.x, -a.y, -a.z);
-        public static float3 operator ++(float3 a) => a + 1;
-        public static float3 operator --(float3 a) => a - 1;
         public static bool3 operator <(float3 a, float3 b) => new bool3(a.x < b.x, a.y < b.y, a.z < b.z);
-        public static bool3 operator <(float3 a, float b) => new bool3(a.x < b, a.y < b, a.z < b);
-        public static bool3 operator <(float a, float3 b) => new bool3(a < b.x, a < b.y, a < b.z);
-        public static bool3 operator <=(float3 a, float3 b) => new bool3(a.x <= b.x, a.y <= b.y, a.z <= b.z);
-        public static bool3 operator <=(float3 a, float b) => new bool3(a.x <= b, a.y <= b, a.z <= b);
-        public static bool3 operator <=(float a, float3 b) => new bool3(a <= b.x, a <= b.y, a <= b.z);
         public static bool3 operator >(float3 a, float3 b) => new bool3(a.x > b.x, a.y > b.y, a.z > b.z);
+        public static bool3 operator <(float3 a, float b) => new bool3(a.x < b, a.y < b, a.z < b);
         public static bool3 operator >(float3 a, float b) => new bool3(a.x > b, a.y > b, a.z > b);
-        public static bool3 operator >(float a, float3 b) => new bool3(a > b.x, a > b.y, a > b.z);
+        public static bool3 operator <=(float3 a, float3 b) => new bool3(a.x <= b.x, a.y <= b.y, a.z <= b.z);
         public static bool3 operator >=(float3 a, float3 b) => new bool3(a.x >= b.x, a.y >= b.y, a.z >= b.z);
+        public static bool3 operator <=(float3 a, float b) => new bool3(a.x <= b, a.y <= b, a.z <= b);
         public static bool3 operator >=(float3 a, float b) => new bool3(a.x >= b, a.y >= b, a.z >= b);
-        public static bool3 operator >=(float a, float3 b) => new bool3(a >= b.x, a >= b.y, a >= b.z);
-        public static bool3 operator ==(float3 a, float3 b) => new bool3(a.x == b.x, a.y == b.y, a.z == b.z);
-        public static bool3 operator ==(float3 a, float b) => new bool3(a.x == b, a.y == b, a.z == b);
-        public static bool3 operator ==(float a, float3 b) => new bool3(a == b.x, a == b.y, a == b.z);
-        public static bool3 operator !=(float3 a, float3 b) => new bool3(a.x != b.x, a.y != b.y, a.z != b.z);
-        public static bool3 operator !=(float3 a, float b) => new bool3(a.x != b, a.y != b, a.z != b);
-        public static bool3 operator !=(float a, float3 b) => new bool3(a != b.x, a != b.y, a != b.z);
 
         public float2 xy => new float2(x, y);
         public float2 xz => new float2(x, z);
-        public float2 yz => new float2(y, z);
         public float3 xyz => new float3(x, y, z);
         public float3 yxx => new float3(y, x, x);
         public float3 zzy => new float3(z, z, y);
+        public float3 zyx => new float3(z, y, x);
         public float3 xxx => new float3(x, x, x);
         public float3 yyy => new float3(y, y, y);
         public float3 zzz => new float3(z, z, z);

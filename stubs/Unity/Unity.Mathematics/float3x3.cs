@@ -6,19 +6,7 @@ namespace Unity.Mathematics {
     public struct float3x3 : IEquatable<float3x3> {
         public float3 c0, c1, c2;
 
-        public static readonly float3x3 identity = new float3x3(new float3(1f, 0f, 0f), new float3(0f, 1f, 0f), new float3(0f, 0f, 1f));
-        public static readonly float3x3 zero;
-
         public float3x3(float3 c0, float3 c1, float3 c2) { this.c0 = c0; this.c1 = c1; this.c2 = c2; }
-
-        /// <summary>Arguments are given row by row.</summary>
-        public float3x3(float m00, float m01, float m02,
-                        float m10, float m11, float m12,
-                        float m20, float m21, float m22) {
-            c0 = new float3(m00, m10, m20);
-            c1 = new float3(m01, m11, m21);
-            c2 = new float3(m02, m12, m22);
-        }
 
         /// <summary>The upper-left 3x3 part of a 4x4 matrix.</summary>
         public float3x3(float4x4 m) {
@@ -40,8 +28,6 @@ namespace Unity.Mathematics {
         }
 
         public static float3x3 operator *(float3x3 a, float b) => new float3x3(a.c0 * b, a.c1 * b, a.c2 * b);
-        public static float3x3 operator +(float3x3 a, float3x3 b) => new float3x3(a.c0 + b.c0, a.c1 + b.c1, a.c2 + b.c2);
-        public static float3x3 operator -(float3x3 a, float3x3 b) => new float3x3(a.c0 - b.c0, a.c1 - b.c1, a.c2 - b.c2);
 
         /// <summary>Column by index, by reference.</summary>
         public unsafe ref float3 this[int index] {

@@ -8,7 +8,6 @@ namespace Unity.Mathematics {
         public float4 c0, c1, c2, c3;
 
         public static readonly float4x4 identity = new float4x4(new float4(1f, 0f, 0f, 0f), new float4(0f, 1f, 0f, 0f), new float4(0f, 0f, 1f, 0f), new float4(0f, 0f, 0f, 1f));
-        public static readonly float4x4 zero;
 
         public float4x4(float4 c0, float4 c1, float4 c2, float4 c3) { this.c0 = c0; this.c1 = c1; this.c2 = c2; this.c3 = c3; }
 
@@ -36,8 +35,6 @@ namespace Unity.Mathematics {
 
         public static float4x4 Translate(float3 vector) =>
             new float4x4(identity.c0, identity.c1, identity.c2, new float4(vector, 1f));
-
-        public static float4x4 operator *(float4x4 a, float b) => new float4x4(a.c0 * b, a.c1 * b, a.c2 * b, a.c3 * b);
 
         public static implicit operator float4x4(Matrix4x4 m) => new float4x4(
             new float4(m.m00, m.m10, m.m20, m.m30),

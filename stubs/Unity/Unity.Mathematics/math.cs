@@ -6,8 +6,6 @@ namespace Unity.Mathematics {
         public const float PI = 3.14159265358979323846f;
         public const float PI2 = PI * 2f;
         public const float TORADIANS = 0.0174532925199432957692369f;
-        public const float TODEGREES = 57.295779513082320876798154f;
-        public const float EPSILON = 1.1920928955078125e-7f;
 
         // Constructors as functions.
         public static float2 float2(float x, float y) => new float2(x, y);
@@ -15,18 +13,14 @@ namespace Unity.Mathematics {
         public static float3 float3(float x, float y, float z) => new float3(x, y, z);
         public static float3 float3(float v) => new float3(v);
         public static float3 float3(float2 xy, float z) => new float3(xy, z);
+        public static float3 float3(float3 v) => v;
+        public static float3 float3(int3 v) => new float3(v.x, v.y, v.z);
         public static float4 float4(float x, float y, float z, float w) => new float4(x, y, z, w);
         public static float4 float4(float3 xyz, float w) => new float4(xyz, w);
-        public static float4 float4(float v) => new float4(v);
-        public static int2 int2(int x, int y) => new int2(x, y);
         public static int3 int3(int x, int y, int z) => new int3(x, y, z);
         public static int3 int3(int v) => new int3(v);
-        public static int3 int3(float3 v) => new int3((int)v.x, (int)v.y, (int)v.z);
         public static int4 int4(int x, int y, int z, int w) => new int4(x, y, z, w);
         public static int4 int4(int3 xyz, int w) => new int4(xyz, w);
-        public static bool3 bool3(bool x, bool y, bool z) => new bool3(x, y, z);
-        public static float3x3 float3x3(float3 c0, float3 c1, float3 c2) => new float3x3(c0, c1, c2);
-        public static float3x3 float3x3(quaternion q) => new float3x3(q);
         public static quaternion quaternion(float4 value) => new quaternion(value);
         public static quaternion quaternion(float3x3 m) => new quaternion(m);
 
@@ -65,7 +59,6 @@ namespace Unity.Mathematics {
         public static float3 clamp(float3 x, float3 a, float3 b) => max(a, min(b, x));
         public static int2 clamp(int2 x, int2 a, int2 b) => max(a, min(b, x));
         public static int3 clamp(int3 x, int3 a, int3 b) => max(a, min(b, x));
-        public static float saturate(float x) => clamp(x, 0f, 1f);
 
         public static float lerp(float x, float y, float s) => x + s * (y - x);
         public static float2 lerp(float2 x, float2 y, float s) => x + s * (y - x);
@@ -87,57 +80,43 @@ namespace Unity.Mathematics {
         public static float2 round(float2 x) => new float2(round(x.x), round(x.y));
         public static float3 round(float3 x) => new float3(round(x.x), round(x.y), round(x.z));
         public static float frac(float x) => x - floor(x);
-        public static float2 frac(float2 x) => x - floor(x);
-        public static float3 frac(float3 x) => x - floor(x);
         /// <summary>Remainder with the sign of <paramref name="x"/>.</summary>
         public static float fmod(float x, float y) => x % y;
         /// <summary>Fractional part, with the integral part (toward zero) in <paramref name="i"/>.</summary>
         public static float modf(float x, out float i) { i = MathF.Truncate(x); return x - i; }
 
         public static float sqrt(float x) => MathF.Sqrt(x);
-        public static float3 sqrt(float3 x) => new float3(sqrt(x.x), sqrt(x.y), sqrt(x.z));
         public static float rsqrt(float x) => 1f / sqrt(x);
-        public static float rcp(float x) => 1f / x;
         public static float3 rcp(float3 x) => 1f / x;
-        public static float pow(float x, float y) => MathF.Pow(x, y);
+        public static float4 pow(float4 x, float4 y) => new float4(MathF.Pow(x.x, y.x), MathF.Pow(x.y, y.y), MathF.Pow(x.z, y.z), MathF.Pow(x.w, y.w));
         public static float sin(float x) => MathF.Sin(x);
+        public static float3 sin(float3 x) => new float3(sin(x.x), sin(x.y), sin(x.z));
         public static float cos(float x) => MathF.Cos(x);
+        public static float3 cos(float3 x) => new float3(cos(x.x), cos(x.y), cos(x.z));
         public static float tan(float x) => MathF.Tan(x);
         public static void sincos(float x, out float s, out float c) { s = sin(x); c = cos(x); }
         public static float radians(float x) => x * TORADIANS;
-        public static float degrees(float x) => x * TODEGREES;
+
+        /// <summary>The float whose bits are <paramref name="x"/>.</summary>
+        public static float asfloat(uint x) => BitConverter.UInt32BitsToSingle(x);
 
         public static bool isfinite(float x) => float.IsFinite(x);
         public static bool3 isfinite(float3 x) => new bool3(isfinite(x.x), isfinite(x.y), isfinite(x.z));
 
         public static float select(float a, float b, bool c) => c ? b : a;
-        public static int select(int a, int b, bool c) => c ? b : a;
-        public static float3 select(float3 a, float3 b, bool c) => c ? b : a;
         public static float4 select(float4 a, float4 b, bool c) => c ? b : a;
+        public static int4 select(int4 a, int4 b, bool4 c) => new int4(c.x ? b.x : a.x, c.y ? b.y : a.y, c.z ? b.z : a.z, c.w ? b.w : a.w);
         public static float3 select(float3 a, float3 b, bool3 c) => new float3(c.x ? b.x : a.x, c.y ? b.y : a.y, c.z ? b.z : a.z);
-        public static float4 select(float4 a, float4 b, bool4 c) => new float4(c.x ? b.x : a.x, c.y ? b.y : a.y, c.z ? b.z : a.z, c.w ? b.w : a.w);
 
         public static bool any(bool2 x) => x.x || x.y;
         public static bool any(bool3 x) => x.x || x.y || x.z;
         public static bool any(bool4 x) => x.x || x.y || x.z || x.w;
         public static bool all(bool2 x) => x.x && x.y;
         public static bool all(bool3 x) => x.x && x.y && x.z;
-        public static bool all(bool4 x) => x.x && x.y && x.z && x.w;
 
         // Horizontal functions.
-        public static float cmin(float2 x) => min(x.x, x.y);
         public static float cmin(float3 x) => min(min(x.x, x.y), x.z);
-        public static float cmin(float4 x) => min(min(x.x, x.y), min(x.z, x.w));
-        public static int cmin(int3 x) => min(min(x.x, x.y), x.z);
-        public static float cmax(float2 x) => max(x.x, x.y);
         public static float cmax(float3 x) => max(max(x.x, x.y), x.z);
-        public static float cmax(float4 x) => max(max(x.x, x.y), max(x.z, x.w));
-        public static int cmax(int3 x) => max(max(x.x, x.y), x.z);
-        public static float csum(float2 x) => x.x + x.y;
-        public static float csum(float3 x) => x.x + x.y + x.z;
-        public static float csum(float4 x) => x.x + x.y + x.z + x.w;
-        public static int csum(int2 x) => x.x + x.y;
-        public static int csum(int3 x) => x.x + x.y + x.z;
         public static int csum(int4 x) => x.x + x.y + x.z + x.w;
 
         // Geometry.
@@ -149,22 +128,20 @@ namespace Unity.Mathematics {
         public static float dot(quaternion a, quaternion b) => dot(a.value, b.value);
         public static float3 cross(float3 x, float3 y) => new float3(x.y * y.z - x.z * y.y, x.z * y.x - x.x * y.z, x.x * y.y - x.y * y.x);
 
-        public static float lengthsq(float2 x) => dot(x, x);
         public static float lengthsq(float3 x) => dot(x, x);
-        public static float lengthsq(float4 x) => dot(x, x);
+        public static float length(float x) => abs(x);
         public static float length(float2 x) => sqrt(dot(x, x));
         public static float length(float3 x) => sqrt(dot(x, x));
         public static float length(float4 x) => sqrt(dot(x, x));
         public static float length(quaternion q) => sqrt(dot(q.value, q.value));
-        public static float distancesq(float2 x, float2 y) => lengthsq(y - x);
+        public static float distancesq(float2 x, float2 y) => dot(y - x, y - x);
         public static float distancesq(float3 x, float3 y) => lengthsq(y - x);
+        public static float distance(float x, float y) => abs(y - x);
         public static float distance(float2 x, float2 y) => length(y - x);
         public static float distance(float3 x, float3 y) => length(y - x);
 
-        public static float2 normalize(float2 x) => rsqrt(dot(x, x)) * x;
         public static float3 normalize(float3 x) => rsqrt(dot(x, x)) * x;
         public static float4 normalize(float4 x) => rsqrt(dot(x, x)) * x;
-        public static quaternion normalize(quaternion q) => new quaternion(normalize(q.value));
         /// <summary>The normalized vector, or <paramref name="defaultvalue"/> when it is too short to normalize.</summary>
         public static float2 normalizesafe(float2 x, float2 defaultvalue = new float2()) {
             float len = dot(x, x);
@@ -177,7 +154,6 @@ namespace Unity.Mathematics {
         const float FLT_MIN_NORMAL = 1.175494351e-38f;
 
         public static float3 up() => new float3(0f, 1f, 0f);
-        public static float3 forward() => new float3(0f, 0f, 1f);
 
         // Quaternions.
         public static quaternion mul(quaternion a, quaternion b) {
@@ -194,10 +170,10 @@ namespace Unity.Mathematics {
             return v + q.value.w * t + cross(u, t);
         }
         public static float3 rotate(quaternion q, float3 v) => mul(q, v);
-        public static float3 forward(quaternion q) => mul(q, forward());
-        public static quaternion conjugate(quaternion q) => new quaternion(-q.value.x, -q.value.y, -q.value.z, q.value.w);
+        public static float3 forward(quaternion q) => mul(q, new float3(0f, 0f, 1f));
+        /// <summary>The conjugate divided by the squared length.</summary>
         public static quaternion inverse(quaternion q) {
-            float4 c = conjugate(q).value;
+            float4 c = new float4(-q.value.x, -q.value.y, -q.value.z, q.value.w);
             return new quaternion(c / dot(c, c));
         }
 
@@ -211,13 +187,6 @@ namespace Unity.Mathematics {
             new float3(v.c0.x, v.c1.x, v.c2.x),
             new float3(v.c0.y, v.c1.y, v.c2.y),
             new float3(v.c0.z, v.c1.z, v.c2.z));
-        public static float4x4 transpose(float4x4 v) => new float4x4(
-            new float4(v.c0.x, v.c1.x, v.c2.x, v.c3.x),
-            new float4(v.c0.y, v.c1.y, v.c2.y, v.c3.y),
-            new float4(v.c0.z, v.c1.z, v.c2.z, v.c3.z),
-            new float4(v.c0.w, v.c1.w, v.c2.w, v.c3.w));
-
-        public static float determinant(float3x3 m) => dot(m.c0, cross(m.c1, m.c2));
 
         /// <summary>Inverse by the adjugate; a singular matrix gives infinities or NaNs.</summary>
         public static float3x3 inverse(float3x3 m) {

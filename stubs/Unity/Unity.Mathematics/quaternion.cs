@@ -33,16 +33,8 @@ namespace Unity.Mathematics {
             value = math.normalize(q);
         }
 
-        public static implicit operator quaternion(float4 v) => new quaternion(v);
-
         public static implicit operator quaternion(Quaternion q) => new quaternion(q.x, q.y, q.z, q.w);
         public static implicit operator Quaternion(quaternion q) => new Quaternion(q.value.x, q.value.y, q.value.z, q.value.w);
-
-        /// <summary>Rotation of <paramref name="angle"/> radians around a unit axis.</summary>
-        public static quaternion AxisAngle(float3 axis, float angle) {
-            float s = MathF.Sin(0.5f * angle), c = MathF.Cos(0.5f * angle);
-            return new quaternion(new float4(axis * s, c));
-        }
 
         public static quaternion RotateX(float angle) => new quaternion(MathF.Sin(0.5f * angle), 0f, 0f, MathF.Cos(0.5f * angle));
         public static quaternion RotateY(float angle) => new quaternion(0f, MathF.Sin(0.5f * angle), 0f, MathF.Cos(0.5f * angle));
@@ -51,12 +43,6 @@ namespace Unity.Mathematics {
         /// <summary>Euler angles in radians, applied around z, then x, then y.</summary>
         public static quaternion Euler(float3 xyz) => math.mul(RotateY(xyz.y), math.mul(RotateX(xyz.x), RotateZ(xyz.z)));
         public static quaternion Euler(float x, float y, float z) => Euler(new float3(x, y, z));
-
-        /// <summary>Rotation whose forward (z) axis points along <paramref name="forward"/> with y as close to <paramref name="up"/> as it can be.</summary>
-        public static quaternion LookRotation(float3 forward, float3 up) {
-            float3 t = math.normalize(math.cross(up, forward));
-            return new quaternion(new float3x3(t, math.cross(forward, t), forward));
-        }
 
         public bool Equals(quaternion x) => value.x == x.value.x && value.y == x.value.y && value.z == x.value.z && value.w == x.value.w;
         public override bool Equals(object x) => x is quaternion converted && Equals(converted);
