@@ -2,7 +2,7 @@
 using System;
 
 namespace Unity.Mathematics {
-    public static partial class math {
+    public static class math {
         public const float PI = 3.14159265358979323846f;
         public const float PI2 = PI * 2f;
         public const float TORADIANS = 0.0174532925199432957692369f;
@@ -63,7 +63,6 @@ namespace Unity.Mathematics {
         public static float lerp(float x, float y, float s) => x + s * (y - x);
         public static float2 lerp(float2 x, float2 y, float s) => x + s * (y - x);
         public static float3 lerp(float3 x, float3 y, float s) => x + s * (y - x);
-        public static float4 lerp(float4 x, float4 y, float s) => x + s * (y - x);
         public static float unlerp(float a, float b, float x) => (x - a) / (b - a);
         public static float3 unlerp(float3 a, float3 b, float3 x) => (x - a) / (b - a);
         public static float remap(float a, float b, float c, float d, float x) => lerp(c, d, unlerp(a, b, x));
@@ -110,7 +109,6 @@ namespace Unity.Mathematics {
 
         public static bool any(bool2 x) => x.x || x.y;
         public static bool any(bool3 x) => x.x || x.y || x.z;
-        public static bool any(bool4 x) => x.x || x.y || x.z || x.w;
         public static bool all(bool2 x) => x.x && x.y;
         public static bool all(bool3 x) => x.x && x.y && x.z;
 
@@ -123,9 +121,6 @@ namespace Unity.Mathematics {
         public static float dot(float2 x, float2 y) => x.x * y.x + x.y * y.y;
         public static float dot(float3 x, float3 y) => x.x * y.x + x.y * y.y + x.z * y.z;
         public static float dot(float4 x, float4 y) => x.x * y.x + x.y * y.y + x.z * y.z + x.w * y.w;
-        public static int dot(int2 x, int2 y) => x.x * y.x + x.y * y.y;
-        public static int dot(int3 x, int3 y) => x.x * y.x + x.y * y.y + x.z * y.z;
-        public static float dot(quaternion a, quaternion b) => dot(a.value, b.value);
         public static float3 cross(float3 x, float3 y) => new float3(x.y * y.z - x.z * y.y, x.z * y.x - x.x * y.z, x.x * y.y - x.y * y.x);
 
         public static float lengthsq(float3 x) => dot(x, x);
@@ -137,7 +132,6 @@ namespace Unity.Mathematics {
         public static float distancesq(float2 x, float2 y) => dot(y - x, y - x);
         public static float distancesq(float3 x, float3 y) => lengthsq(y - x);
         public static float distance(float x, float y) => abs(y - x);
-        public static float distance(float2 x, float2 y) => length(y - x);
         public static float distance(float3 x, float3 y) => length(y - x);
 
         public static float3 normalize(float3 x) => rsqrt(dot(x, x)) * x;
