@@ -70,8 +70,10 @@ namespace Unity.Rendering {
                 float4 distances = p.Xs * mx + p.Ys * my + p.Zs * mz + p.Distances;
                 float4 radii = ex * math.abs(p.Xs) + ey * math.abs(p.Ys) + ez * math.abs(p.Zs);
 
-                outCounts += (int4)(distances + radii < 0f);
-                inCounts += (int4)(distances >= radii);
+                // Wholly behind a plane when even the nearest corner is behind it; wholly in front
+                // when the center is farther in front than the box reaches.
+                outCounts += (int4)(distances + radii <= 0f);
+                inCounts += (int4)(distances > radii);
             }
 
             int inCount = math.csum(inCounts);
