@@ -10,6 +10,6 @@ namespace Unity.Mathematics {
         public float3 Min => Center - Extents;
         public float3 Max => Center + Extents;
 
-        public override string ToString() => $"AABB(Center:{Center}, Extents:{Extents}";
+        public override string ToString() => $"AABB(Center:{Center}, Extents:{Extents})";
     }
 }

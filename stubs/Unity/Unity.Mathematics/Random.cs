@@ -1,4 +1,4 @@
-// Stand-in for Random (Unity.Mathematics): the seeded random number generator's state; the project names the type but calls none of its members.
+// Stand-in for Random (Unity.Mathematics): the seeded random number generator; the parts only name it in using aliases and call none of its members, so it holds nothing.
 using System;
 
 namespace Unity.Mathematics {

@@ -1,4 +1,4 @@
-// Stand-in for bool3 (Unity.Mathematics): a 3-component bool vector, with real component-wise arithmetic.
+// Stand-in for bool3 (Unity.Mathematics): a 3-component bool vector, with real component-wise logic.
 using System;
 
 namespace Unity.Mathematics {
