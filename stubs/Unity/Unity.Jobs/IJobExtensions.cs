@@ -6,10 +6,14 @@ namespace Unity.Jobs
         public static JobHandle Schedule<T>(this T jobData, JobHandle dependsOn = default) where T : struct, IJob
         {
             dependsOn.Complete();
-            jobData.Execute();
+            jobData.Run();
             return default;
         }
 
-        public static void Run<T>(this T jobData) where T : struct, IJob => jobData.Execute();
+        public static void Run<T>(this T jobData) where T : struct, IJob
+        {
+            jobData.Execute();
+            JobDeallocation.AfterRun(ref jobData);
+        }
     }
 }

@@ -6,8 +6,7 @@ namespace Unity.Jobs
         public static JobHandle Schedule<T>(this T jobData, int arrayLength, int innerloopBatchCount, JobHandle dependsOn = default) where T : struct, IJobParallelFor
         {
             dependsOn.Complete();
-            for (int i = 0; i < arrayLength; i++)
-                jobData.Execute(i);
+            jobData.Run(arrayLength);
             return default;
         }
 
@@ -15,6 +14,7 @@ namespace Unity.Jobs
         {
             for (int i = 0; i < arrayLength; i++)
                 jobData.Execute(i);
+            JobDeallocation.AfterRun(ref jobData);
         }
     }
 }
