@@ -1,0 +1,226 @@
+// Stand-in for UnityEngine.LowLevel.PlayerLoop (engine core): the engine's frame loop. It keeps the scene
+// objects, scripts, coroutines, Invoke calls and pending Destroy calls, and RunFrame runs one frame:
+// time, Start, FixedUpdate, Update, Invoke, coroutines, LateUpdate, end-of-frame coroutines, destroys.
+// The Start program and tests call RunFrame; it is not an engine API.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using Debug = UnityEngine.Debug;
+using Object = UnityEngine.Object;
+
+namespace UnityEngine.LowLevel
+{
+    public static class PlayerLoop
+    {
+        sealed class InvokeEntry
+        {
+            public MonoBehaviour Owner;
+            public string MethodName;
+            public float Time;
+            public float RepeatRate;
+            public bool Cancelled;
+        }
+
+        static readonly object s_Lock = new object();
+        static readonly List<GameObject> s_GameObjects = new List<GameObject>();
+        static readonly List<MonoBehaviour> s_Behaviours = new List<MonoBehaviour>();
+        static readonly List<Coroutine> s_Coroutines = new List<Coroutine>();
+        static readonly List<InvokeEntry> s_Invokes = new List<InvokeEntry>();
+        static readonly List<(Object obj, float time)> s_PendingDestroys = new List<(Object, float)>();
+        static readonly Stopwatch s_FrameClock = new Stopwatch();
+        static float s_FixedTimeAccumulator;
+
+        /// <summary>True while end-of-frame coroutines run.</summary>
+        internal static bool InEndOfFrame { get; private set; }
+
+        /// <summary>Set by Application.Quit: the program stops running frames.</summary>
+        public static bool QuitRequested { get; internal set; }
+
+        /// <summary>
+        /// For the scene loader: each serialized field of an engine-object type that is still null gets a
+        /// blank object of its type. Call it while the GameObject is inactive, before Awake.
+        /// </summary>
+        public static void FillSerializedReferences(Object target) => BlankObjects.FillSerializedFields(target);
+
+        internal static void RegisterGameObject(GameObject go) { lock (s_Lock) s_GameObjects.Add(go); }
+        internal static void UnregisterGameObject(GameObject go) { lock (s_Lock) s_GameObjects.Remove(go); }
+        internal static void RegisterBehaviour(MonoBehaviour behaviour) { lock (s_Lock) s_Behaviours.Add(behaviour); }
+        internal static void UnregisterBehaviour(MonoBehaviour behaviour) { lock (s_Lock) s_Behaviours.Remove(behaviour); }
+        internal static void RegisterCoroutine(Coroutine coroutine) { lock (s_Lock) s_Coroutines.Add(coroutine); }
+
+        /// <summary>A snapshot of the scene's live GameObjects, in creation order.</summary>
+        internal static GameObject[] SceneObjects() { lock (s_Lock) return s_GameObjects.ToArray(); }
+
+        static readonly Dictionary<Type, int> s_ExecutionOrder = new Dictionary<Type, int>();
+
+        /// <summary>The scripts in [DefaultExecutionOrder] order, then in the order they were added.</summary>
+        static MonoBehaviour[] Behaviours()
+        {
+            lock (s_Lock)
+            {
+                var ordered = new List<MonoBehaviour>(s_Behaviours);
+                // List.Sort is not stable: the index keeps equal orders in adding order.
+                var index = new Dictionary<MonoBehaviour, int>(ReferenceEqualityComparer.Instance);
+                for (int i = 0; i < ordered.Count; i++) index[ordered[i]] = i;
+                ordered.Sort((a, b) =>
+                {
+                    int c = ExecutionOrder(a.GetType()).CompareTo(ExecutionOrder(b.GetType()));
+                    return c != 0 ? c : index[a].CompareTo(index[b]);
+                });
+                return ordered.ToArray();
+            }
+        }
+
+        static int ExecutionOrder(Type type)
+        {
+            if (!s_ExecutionOrder.TryGetValue(type, out int order))
+            {
+                var attribute = (DefaultExecutionOrder)Attribute.GetCustomAttribute(type, typeof(DefaultExecutionOrder), true);
+                order = attribute?.order ?? 0;
+                s_ExecutionOrder[type] = order;
+            }
+            return order;
+        }
+
+        internal static void QueueDestroy(Object obj, float delay)
+        {
+            lock (s_Lock) s_PendingDestroys.Add((obj, Time.time + delay));
+        }
+
+        internal static void AddInvoke(MonoBehaviour owner, string methodName, float time, float repeatRate)
+        {
+            lock (s_Lock)
+                s_Invokes.Add(new InvokeEntry { Owner = owner, MethodName = methodName, Time = Time.time + time, RepeatRate = repeatRate });
+        }
+
+        internal static void CancelInvoke(MonoBehaviour owner, string methodName)
+        {
+            lock (s_Lock)
+                foreach (InvokeEntry entry in s_Invokes)
+                    if (ReferenceEquals(entry.Owner, owner) && (methodName == null || entry.MethodName == methodName))
+                        entry.Cancelled = true;
+        }
+
+        internal static bool IsInvoking(MonoBehaviour owner, string methodName)
+        {
+            lock (s_Lock)
+                foreach (InvokeEntry entry in s_Invokes)
+                    if (!entry.Cancelled && ReferenceEquals(entry.Owner, owner) && (methodName == null || entry.MethodName == methodName))
+                        return true;
+            return false;
+        }
+
+        /// <summary>Runs one frame; game time advances by the real time since the last frame.</summary>
+        public static void RunFrame()
+        {
+            float elapsed = s_FrameClock.IsRunning ? (float)s_FrameClock.Elapsed.TotalSeconds : 0f;
+            s_FrameClock.Restart();
+            RunFrame(elapsed);
+        }
+
+        /// <summary>Runs one frame with the given unscaled frame time in seconds.</summary>
+        public static void RunFrame(float unscaledDeltaTime)
+        {
+            Time.frameCount++;
+            Time.unscaledDeltaTime = unscaledDeltaTime;
+            Time.unscaledTime += unscaledDeltaTime;
+            Time.deltaTime = Math.Min(unscaledDeltaTime, Time.maximumDeltaTime) * Time.timeScale;
+            Time.time += Time.deltaTime;
+
+            // Start, once, before the first Update of each enabled script.
+            foreach (MonoBehaviour b in Behaviours())
+            {
+                if (!b.m_Started && b.m_EnabledCalled && !b.m_Destroyed)
+                {
+                    b.m_Started = true;
+                    b.SendMessageInternal("Start");
+                }
+            }
+
+            if (Time.fixedDeltaTime > 0f)
+            {
+                s_FixedTimeAccumulator += Time.deltaTime;
+                while (s_FixedTimeAccumulator >= Time.fixedDeltaTime)
+                {
+                    s_FixedTimeAccumulator -= Time.fixedDeltaTime;
+                    CallOnRunning("FixedUpdate");
+                }
+            }
+
+            CallOnRunning("Update");
+            RunInvokes();
+            StepCoroutines(false);
+            CallOnRunning("LateUpdate");
+
+            InEndOfFrame = true;
+            try
+            {
+                StepCoroutines(true);
+            }
+            finally
+            {
+                InEndOfFrame = false;
+            }
+
+            RunPendingDestroys();
+        }
+
+        static void CallOnRunning(string message)
+        {
+            foreach (MonoBehaviour b in Behaviours())
+                if (b.m_Started && b.m_EnabledCalled && !b.m_Destroyed)
+                    b.SendMessageInternal(message);
+        }
+
+        static void RunInvokes()
+        {
+            InvokeEntry[] due;
+            lock (s_Lock)
+            {
+                s_Invokes.RemoveAll(e => e.Cancelled || e.Owner.m_Destroyed);
+                due = s_Invokes.FindAll(e => e.Time <= Time.time).ToArray();
+            }
+            foreach (InvokeEntry entry in due)
+            {
+                if (entry.Cancelled || entry.Owner.m_Destroyed) continue;
+                if (entry.RepeatRate > 0f) entry.Time += entry.RepeatRate;
+                else entry.Cancelled = true;
+                if (entry.Owner.gameObject.IsLive)
+                    entry.Owner.SendMessageInternal(entry.MethodName);
+            }
+        }
+
+        static void StepCoroutines(bool endOfFrame)
+        {
+            Coroutine[] running;
+            lock (s_Lock)
+            {
+                s_Coroutines.RemoveAll(c => c.m_Done);
+                running = s_Coroutines.ToArray();
+            }
+            foreach (Coroutine c in running)
+            {
+                c.Step(endOfFrame);
+                if (c.m_Done) c.m_Owner.m_Coroutines.Remove(c);
+            }
+        }
+
+        static void RunPendingDestroys()
+        {
+            List<Object> due = new List<Object>();
+            lock (s_Lock)
+            {
+                for (int i = 0; i < s_PendingDestroys.Count; i++)
+                {
+                    if (s_PendingDestroys[i].time <= Time.time)
+                    {
+                        due.Add(s_PendingDestroys[i].obj);
+                        s_PendingDestroys.RemoveAt(i--);
+                    }
+                }
+            }
+            foreach (Object obj in due)
+                if (!obj.m_Destroyed) obj.DestroyNow();
+        }
+    }
+}

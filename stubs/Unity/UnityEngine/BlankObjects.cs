@@ -1,0 +1,53 @@
+// Stand-in helper (engine core): builds the blank objects that stand in for assets that are not written
+// (scenes, prefabs, resources), and gives a new object's null serialized engine-object fields a blank
+// object of their type, one level deep; lists and arrays stay empty.
+using System;
+using System.Reflection;
+
+namespace UnityEngine
+{
+    internal static class BlankObjects
+    {
+        /// <summary>A blank asset of the type: a prefab-like GameObject (outside the scene) for GameObject
+        /// and component types, a new instance for other object types; null if the type can't be built.</summary>
+        internal static Object Create(Type type, string name, bool fillFields)
+        {
+            if (type == typeof(GameObject) || type == typeof(Object))
+                return new GameObject(name, true);
+            if (typeof(Component).IsAssignableFrom(type))
+            {
+                if (type.IsAbstract) return null;
+                var go = new GameObject(name, true);
+                Component component = go.AddComponentUnactivated(type, true);
+                if (fillFields) FillSerializedFields(component);
+                return component;
+            }
+            if (type.IsAbstract || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
+                return null;
+            var obj = (Object)Activator.CreateInstance(type, true);
+            obj.name = name;
+            if (fillFields) FillSerializedFields(obj);
+            if (obj is ScriptableObject so)
+            {
+                so.Send("Awake");
+                so.Send("OnEnable");
+            }
+            return obj;
+        }
+
+        /// <summary>Each serialized field of an engine-object type that is null gets a blank object of its type.</summary>
+        internal static void FillSerializedFields(Object target)
+        {
+            for (Type t = target.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+            {
+                foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (f.IsInitOnly || !typeof(Object).IsAssignableFrom(f.FieldType) || !ObjectCloner.IsSerialized(f)) continue;
+                    if (f.GetValue(target) is Object current && current != null) continue;
+                    Object blank = Create(f.FieldType, f.Name, false);
+                    if (blank != null) f.SetValue(target, blank);
+                }
+            }
+        }
+    }
+}

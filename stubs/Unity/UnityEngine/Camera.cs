@@ -1,0 +1,96 @@
+// Stand-in for UnityEngine.Camera (engine core): renders nothing; keeps its values and computes its
+// projection and view matrices and the point and ray conversions from them. The stand-in screen is
+// 1920 x 1080 pixels.
+using UnityEngine.LowLevel;
+
+namespace UnityEngine
+{
+    public sealed class Camera : Behaviour
+    {
+        public delegate void CameraCallback(Camera cam);
+
+        /// <summary>Called before any camera renders; the stand-in renders nothing, so it is never raised.</summary>
+        public static CameraCallback onPreRender;
+
+        float m_Aspect = -1f;
+        Matrix4x4? m_ProjectionMatrix;
+
+        public float fieldOfView { get; set; } = 60f;
+        public float nearClipPlane { get; set; } = 0.3f;
+        public float farClipPlane { get; set; } = 1000f;
+        public bool orthographic { get; set; }
+        public float orthographicSize { get; set; } = 5f;
+
+        public int pixelWidth => 1920;
+        public int pixelHeight => 1080;
+
+        public float aspect
+        {
+            get => m_Aspect > 0f ? m_Aspect : (float)pixelWidth / pixelHeight;
+            set => m_Aspect = value;
+        }
+
+        /// <summary>The first enabled camera in the scene tagged "MainCamera".</summary>
+        public static Camera main
+        {
+            get
+            {
+                foreach (GameObject go in PlayerLoop.SceneObjects())
+                {
+                    if (!go.CompareTag("MainCamera") || !go.activeInHierarchy) continue;
+                    Camera cam = go.GetComponent<Camera>();
+                    if (cam != null && cam.enabled) return cam;
+                }
+                return null;
+            }
+        }
+
+        /// <summary>From fieldOfView (or orthographicSize), aspect and the clip planes, unless set.</summary>
+        public Matrix4x4 projectionMatrix
+        {
+            get
+            {
+                if (m_ProjectionMatrix.HasValue) return m_ProjectionMatrix.Value;
+                if (orthographic)
+                    return Matrix4x4.Ortho(-orthographicSize * aspect, orthographicSize * aspect, -orthographicSize, orthographicSize, nearClipPlane, farClipPlane);
+                return Matrix4x4.Perspective(fieldOfView, aspect, nearClipPlane, farClipPlane);
+            }
+            set => m_ProjectionMatrix = value;
+        }
+
+        /// <summary>World to camera space; camera space looks down negative z.</summary>
+        public Matrix4x4 worldToCameraMatrix
+            => Matrix4x4.Scale(new Vector3(1f, 1f, -1f)) * Matrix4x4.TRS(transform.position, transform.rotation, Vector3.one).inverse;
+
+        /// <summary>Viewport x and y in 0..1, z the distance in front of the camera.</summary>
+        public Vector3 WorldToViewportPoint(Vector3 position)
+        {
+            Matrix4x4 view = worldToCameraMatrix;
+            Vector3 cameraSpace = view.MultiplyPoint3x4(position);
+            Vector4 clip = projectionMatrix * new Vector4(cameraSpace.x, cameraSpace.y, cameraSpace.z, 1f);
+            float w = clip.w != 0f ? clip.w : 1f;
+            return new Vector3((clip.x / w + 1f) * 0.5f, (clip.y / w + 1f) * 0.5f, -cameraSpace.z);
+        }
+
+        public Vector3 WorldToScreenPoint(Vector3 position)
+        {
+            Vector3 v = WorldToViewportPoint(position);
+            return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
+        }
+
+        public Vector3 ScreenToViewportPoint(Vector3 position)
+            => new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
+
+        /// <summary>From the near plane through the viewport point.</summary>
+        public Ray ViewportPointToRay(Vector3 position)
+        {
+            Matrix4x4 clipToWorld = (projectionMatrix * worldToCameraMatrix).inverse;
+            float x = position.x * 2f - 1f, y = position.y * 2f - 1f;
+            Vector3 near = clipToWorld.MultiplyPoint(new Vector3(x, y, -1f));
+            Vector3 far = clipToWorld.MultiplyPoint(new Vector3(x, y, 1f));
+            return new Ray(near, far - near);
+        }
+
+        public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));
+    }
+}
