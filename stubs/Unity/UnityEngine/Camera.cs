@@ -37,7 +37,7 @@ namespace UnityEngine
             {
                 foreach (GameObject go in PlayerLoop.SceneObjects())
                 {
-                    if (!go.CompareTag("MainCamera") || !go.activeInHierarchy) continue;
+                    if (go.tag != "MainCamera" || !go.activeInHierarchy) continue;
                     Camera cam = go.GetComponent<Camera>();
                     if (cam != null && cam.enabled) return cam;
                 }

@@ -47,8 +47,6 @@ namespace UnityEngine
             set => m_Tag = value;
         }
 
-        public bool CompareTag(string tag) => m_Tag == tag;
-
         public bool activeSelf => m_ActiveSelf;
 
         public bool activeInHierarchy
@@ -220,19 +218,6 @@ namespace UnityEngine
             return default;
         }
 
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var results = new List<T>();
-            for (Transform t = m_Transform; t != null; t = t.parent)
-            {
-                GameObject go = t.gameObject;
-                if (!includeInactive && !go.activeInHierarchy) continue;
-                foreach (Component c in go.m_Components)
-                    if (c is T found && !c.m_Destroyed) results.Add(found);
-            }
-            return results.ToArray();
-        }
-
         /// <summary>An active scene object by name, or by a path of names from a root ("a/b/c").</summary>
         public static GameObject Find(string name)
         {
@@ -252,21 +237,6 @@ namespace UnityEngine
             foreach (GameObject go in PlayerLoop.SceneObjects())
                 if (go.name == name && go.activeInHierarchy) return go;
             return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (GameObject go in PlayerLoop.SceneObjects())
-                if (go.m_Tag == tag && go.activeInHierarchy) return go;
-            return null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            var results = new List<GameObject>();
-            foreach (GameObject go in PlayerLoop.SceneObjects())
-                if (go.m_Tag == tag && go.activeInHierarchy) results.Add(go);
-            return results.ToArray();
         }
 
         /// <summary>OnDisable, then OnDestroy, on every component here and below; then the objects are gone.</summary>

@@ -50,17 +50,10 @@ namespace UnityEngine
             }
         }
 
-        public static Matrix4x4 zero => default;
         public static Matrix4x4 identity => new Matrix4x4(
             new Vector4(1f, 0f, 0f, 0f), new Vector4(0f, 1f, 0f, 0f), new Vector4(0f, 0f, 1f, 0f), new Vector4(0f, 0f, 0f, 1f));
 
-        public Vector4 GetColumn(int index) => new Vector4(this[0, index], this[1, index], this[2, index], this[3, index]);
         public Vector4 GetRow(int index) => new Vector4(this[index, 0], this[index, 1], this[index, 2], this[index, 3]);
-
-        public void SetColumn(int index, Vector4 column)
-        {
-            this[0, index] = column.x; this[1, index] = column.y; this[2, index] = column.z; this[3, index] = column.w;
-        }
 
         public static Matrix4x4 operator *(Matrix4x4 lhs, Matrix4x4 rhs)
         {
@@ -123,7 +116,7 @@ namespace UnityEngine
                 m.m10, m.m11, m.m12, m.m13,
                 m.m20, m.m21, m.m22, m.m23,
                 m.m30, m.m31, m.m32, m.m33);
-            if (!System.Numerics.Matrix4x4.Invert(n, out var i)) return zero;
+            if (!System.Numerics.Matrix4x4.Invert(n, out var i)) return default;
             Matrix4x4 r = default;
             r.m00 = i.M11; r.m01 = i.M12; r.m02 = i.M13; r.m03 = i.M14;
             r.m10 = i.M21; r.m11 = i.M22; r.m12 = i.M23; r.m13 = i.M24;
@@ -171,6 +164,8 @@ namespace UnityEngine
             return m;
         }
 
+        public void SetTRS(Vector3 pos, Quaternion q, Vector3 s) => this = TRS(pos, q, s);
+
         /// <summary>Right-handed perspective projection to clip space -1..1 (fov in degrees, vertical).</summary>
         public static Matrix4x4 Perspective(float fov, float aspect, float zNear, float zFar)
         {
@@ -207,7 +202,7 @@ namespace UnityEngine
             return true;
         }
         public override bool Equals(object other) => other is Matrix4x4 m && Equals(m);
-        public override int GetHashCode() => GetColumn(0).GetHashCode() ^ (GetColumn(1).GetHashCode() << 2) ^ (GetColumn(2).GetHashCode() >> 2) ^ (GetColumn(3).GetHashCode() >> 1);
+        public override int GetHashCode() => GetRow(0).GetHashCode() ^ (GetRow(1).GetHashCode() << 2) ^ (GetRow(2).GetHashCode() >> 2) ^ (GetRow(3).GetHashCode() >> 1);
         public override string ToString() => $"{GetRow(0)}\n{GetRow(1)}\n{GetRow(2)}\n{GetRow(3)}";
     }
 }

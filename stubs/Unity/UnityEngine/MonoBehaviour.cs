@@ -196,7 +196,5 @@ namespace UnityEngine
         public bool IsInvoking() => PlayerLoop.IsInvoking(this, null);
 
         public bool IsInvoking(string methodName) => PlayerLoop.IsInvoking(this, methodName);
-
-        public static void print(object message) => Debug.Log(message);
     }
 }

@@ -78,17 +78,11 @@ namespace UnityEngine
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));
 
-        public static T FindObjectOfType<T>(bool includeInactive) where T : Object => (T)FindObjectOfType(typeof(T), includeInactive);
-
-        public static Object FindObjectOfType(Type type, bool includeInactive = false)
+        static Object FindObjectOfType(Type type)
         {
-            Object[] found = FindObjectsOfType(type, includeInactive);
+            Object[] found = FindObjectsOfType(type);
             return found.Length > 0 ? found[0] : null;
         }
-
-        public static T[] FindObjectsOfType<T>() where T : Object => (T[])FindObjectsOfType(typeof(T));
-
-        public static T[] FindObjectsOfType<T>(bool includeInactive) where T : Object => (T[])FindObjectsOfType(typeof(T), includeInactive);
 
         /// <summary>Scene objects of the type (GameObjects or components), as an array of that type.</summary>
         public static Object[] FindObjectsOfType(Type type, bool includeInactive = false)

@@ -59,31 +59,14 @@ namespace UnityEngine
             }
         }
 
-        public Vector3 right
-        {
-            get => rotation * Vector3.right;
-            set => rotation = FromToRotation(Vector3.right, value);
-        }
+        public Vector3 right => rotation * Vector3.right;
 
-        public Vector3 up
-        {
-            get => rotation * Vector3.up;
-            set => rotation = FromToRotation(Vector3.up, value);
-        }
+        public Vector3 up => rotation * Vector3.up;
 
         public Vector3 forward
         {
             get => rotation * Vector3.forward;
             set => rotation = Quaternion.LookRotation(value);
-        }
-
-        static Quaternion FromToRotation(Vector3 from, Vector3 to)
-        {
-            Vector3 axis = Vector3.Cross(from, to);
-            float angle = Vector3.Angle(from, to);
-            if (axis.sqrMagnitude < 1e-12f)
-                return angle < 90f ? Quaternion.identity : Quaternion.AngleAxis(180f, Mathf.Abs(from.x) < 0.9f ? Vector3.Cross(from, Vector3.right) : Vector3.Cross(from, Vector3.up));
-            return Quaternion.AngleAxis(angle, axis);
         }
 
         public void SetPositionAndRotation(Vector3 position, Quaternion rotation)
@@ -102,7 +85,6 @@ namespace UnityEngine
         public Vector3 InverseTransformPoint(Vector3 position) => worldToLocalMatrix.MultiplyPoint3x4(position);
         public Vector3 TransformDirection(Vector3 direction) => rotation * direction;
         public Vector3 InverseTransformDirection(Vector3 direction) => Quaternion.Inverse(rotation) * direction;
-        public Vector3 TransformVector(Vector3 vector) => localToWorldMatrix.MultiplyVector(vector);
         public Vector3 InverseTransformVector(Vector3 vector) => worldToLocalMatrix.MultiplyVector(vector);
 
         public void Translate(Vector3 translation, Space relativeTo = Space.Self)
