@@ -3,13 +3,14 @@
 // object of their type, one level deep; lists and arrays stay empty.
 using System;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 
 namespace UnityEngine
 {
     internal static class BlankObjects
     {
         /// <summary>A blank asset of the type: a prefab-like GameObject (outside the scene) for GameObject
-        /// and component types, a new instance for other object types; null if the type can't be built.</summary>
+        /// and component types, a new instance for other object types; null for abstract types.</summary>
         internal static Object Create(Type type, string name, bool fillFields)
         {
             if (type == typeof(GameObject) || type == typeof(Object))
@@ -22,9 +23,16 @@ namespace UnityEngine
                 if (fillFields) FillSerializedFields(component);
                 return component;
             }
-            if (type.IsAbstract || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) == null)
-                return null;
-            var obj = (Object)Activator.CreateInstance(type, true);
+            if (type.IsAbstract || type.IsInterface) return null;
+            Object obj;
+            if (type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null)
+                obj = (Object)Activator.CreateInstance(type, true);
+            else
+            {
+                // An asset type built only from arguments (e.g. a texture's size) gets all its fields zero.
+                obj = (Object)RuntimeHelpers.GetUninitializedObject(type);
+                obj.NewIdentity();
+            }
             obj.name = name;
             if (fillFields) FillSerializedFields(obj);
             if (obj is ScriptableObject so)
