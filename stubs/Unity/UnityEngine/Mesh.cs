@@ -1,0 +1,150 @@
+// Stand-in for UnityEngine.Mesh (engine): real CPU copy; keeps its vertex streams (laid out as its vertex attributes say), index buffer, sub-meshes and bounds in native memory, read and written through Mesh.MeshData. Draws nothing.
+using System;
+using System.Collections.Generic;
+using System.Runtime.InteropServices;
+using UnityEngine.Rendering;
+
+namespace UnityEngine
+{
+    public sealed partial class Mesh : Object
+    {
+        internal Buffers m_Buffers = new Buffers();
+
+        public Bounds bounds { get; set; }
+
+        public IndexFormat indexFormat => m_Buffers.IndexFormat;
+
+        public int subMeshCount => m_Buffers.SubMeshes.Count;
+
+        /// <summary>
+        /// A view of the mesh's own data; disposing it frees nothing.
+        /// </summary>
+        public static MeshDataArray AcquireReadOnlyMeshData(Mesh mesh)
+        {
+            return new MeshDataArray(new[] { mesh.m_Buffers }, false);
+        }
+
+        public static MeshDataArray AllocateWritableMeshData(int meshCount)
+        {
+            var buffers = new Buffers[meshCount];
+            for (var i = 0; i < meshCount; i++)
+            {
+                buffers[i] = new Buffers();
+            }
+            return new MeshDataArray(buffers, true);
+        }
+
+        /// <summary>
+        /// The mesh takes the first entry's data as its own; the array is disposed.
+        /// </summary>
+        public static void ApplyAndDisposeWritableMeshData(MeshDataArray data, Mesh mesh)
+        {
+            var taken = data.m_Buffers[0];
+            data.m_Buffers[0] = null;
+            data.Dispose();
+            mesh.m_Buffers.Free();
+            mesh.m_Buffers = taken;
+        }
+
+        /// <summary>
+        /// The data of one mesh: vertex layout and streams, index buffer and sub-meshes.
+        /// </summary>
+        internal sealed unsafe class Buffers
+        {
+            public int VertexCount;
+            // Sorted by attribute: within a stream, attributes lie in VertexAttribute order.
+            public VertexAttributeDescriptor[] Layout = new VertexAttributeDescriptor[0];
+            public byte*[] Streams = new byte*[0];
+            public int[] StreamLengths = new int[0];
+
+            public int IndexCount;
+            public IndexFormat IndexFormat = IndexFormat.UInt16;
+            public byte* Index;
+
+            public readonly List<SubMeshDescriptor> SubMeshes = new List<SubMeshDescriptor> { new SubMeshDescriptor(0, 0) };
+
+            ~Buffers()
+            {
+                Free();
+            }
+
+            public int IndexOf(VertexAttribute attribute)
+            {
+                return Array.FindIndex(Layout, a => a.attribute == attribute);
+            }
+
+            public void SetVertexLayout(int vertexCount, VertexAttributeDescriptor[] layout)
+            {
+                FreeStreams();
+                Array.Sort(layout, (a, b) => a.attribute.CompareTo(b.attribute));
+                VertexCount = vertexCount;
+                Layout = layout;
+
+                var streamCount = 0;
+                foreach (var a in layout)
+                    streamCount = Math.Max(streamCount, a.stream + 1);
+
+                Streams = new byte*[streamCount];
+                StreamLengths = new int[streamCount];
+                for (var s = 0; s < streamCount; s++)
+                {
+                    var stride = 0;
+                    foreach (var a in layout)
+                    {
+                        if (a.stream == s)
+                            stride += FormatSize(a.format) * a.dimension;
+                    }
+                    StreamLengths[s] = stride * vertexCount;
+                    Streams[s] = (byte*)NativeMemory.AllocZeroed((nuint)Math.Max(1, StreamLengths[s]));
+                }
+            }
+
+            public void SetIndexLayout(int indexCount, IndexFormat format)
+            {
+                NativeMemory.Free(Index);
+                IndexCount = indexCount;
+                IndexFormat = format;
+                Index = (byte*)NativeMemory.AllocZeroed((nuint)Math.Max(1, IndexByteLength));
+            }
+
+            public int IndexByteLength => IndexCount * (IndexFormat == IndexFormat.UInt16 ? 2 : 4);
+
+            public void Free()
+            {
+                FreeStreams();
+                NativeMemory.Free(Index);
+                Index = null;
+                IndexCount = 0;
+            }
+
+            private void FreeStreams()
+            {
+                for (var s = 0; s < Streams.Length; s++)
+                {
+                    NativeMemory.Free(Streams[s]);
+                }
+                Streams = new byte*[0];
+                StreamLengths = new int[0];
+            }
+
+            private static int FormatSize(VertexAttributeFormat format)
+            {
+                switch (format)
+                {
+                    case VertexAttributeFormat.Float32:
+                    case VertexAttributeFormat.UInt32:
+                    case VertexAttributeFormat.SInt32:
+                        return 4;
+                    case VertexAttributeFormat.Float16:
+                    case VertexAttributeFormat.UNorm16:
+                    case VertexAttributeFormat.SNorm16:
+                    case VertexAttributeFormat.UInt16:
+                    case VertexAttributeFormat.SInt16:
+                        return 2;
+                    default:
+                        return 1;
+                }
+            }
+        }
+    }
+}

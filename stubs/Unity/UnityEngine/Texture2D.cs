@@ -1,0 +1,93 @@
+// Stand-in for UnityEngine.Texture2D (engine): real CPU copy; keeps its raw pixel data (all mip levels, in the size its format takes) in native memory. Apply uploads nothing; making it no longer readable frees the CPU copy.
+using System;
+using System.Runtime.InteropServices;
+using Unity.Collections;
+using Unity.Collections.LowLevel.Unsafe;
+using UnityEngine.Experimental.Rendering;
+
+namespace UnityEngine
+{
+    public unsafe class Texture2D : Texture
+    {
+        private byte* m_Data;
+        private int m_DataLength;
+        private bool m_Readable;
+
+        /// <summary>
+        /// A mipCount of -1 gives the full mip chain.
+        /// </summary>
+        public Texture2D(int width, int height, GraphicsFormat format, int mipCount, TextureCreationFlags flags)
+        {
+            this.width = width;
+            this.height = height;
+            graphicsFormat = format;
+            mipmapCount = mipCount < 0 ? FullMipCount(width, height) : Math.Max(1, mipCount);
+
+            for (var level = 0; level < mipmapCount; level++)
+            {
+                m_DataLength += LevelSize(format, Math.Max(1, width >> level), Math.Max(1, height >> level));
+            }
+            m_Data = (byte*)NativeMemory.AllocZeroed((nuint)Math.Max(1, m_DataLength));
+            m_Readable = true;
+        }
+
+        ~Texture2D()
+        {
+            FreeData();
+        }
+
+        /// <summary>
+        /// Aliases the texture's own memory; throws when the texture is not readable.
+        /// </summary>
+        public NativeArray<T> GetRawTextureData<T>() where T : struct
+        {
+            if (!m_Readable)
+                throw new InvalidOperationException($"Texture '{name}' is not readable, the texture memory can not be accessed from scripts.");
+            return NativeArrayUnsafeUtility.ConvertExistingDataToNativeArray<T>(m_Data, m_DataLength / System.Runtime.CompilerServices.Unsafe.SizeOf<T>(), Allocator.None);
+        }
+
+        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
+        {
+            if (makeNoLongerReadable)
+            {
+                FreeData();
+                m_Readable = false;
+            }
+        }
+
+        private void FreeData()
+        {
+            NativeMemory.Free(m_Data);
+            m_Data = null;
+        }
+
+        private static int FullMipCount(int width, int height)
+        {
+            var count = 1;
+            for (var size = Math.Max(width, height); size > 1; size >>= 1)
+                count++;
+            return count;
+        }
+
+        private static int LevelSize(GraphicsFormat format, int width, int height)
+        {
+            var blocks = ((width + 3) / 4) * ((height + 3) / 4);
+            switch (format)
+            {
+                case GraphicsFormat.R8G8B8A8_SRGB:
+                case GraphicsFormat.R8G8B8A8_UNorm:
+                    return width * height * 4;
+                case GraphicsFormat.RGBA_DXT1_SRGB:
+                case GraphicsFormat.RGBA_DXT1_UNorm:
+                    return blocks * 8;
+                case GraphicsFormat.RGBA_DXT5_SRGB:
+                case GraphicsFormat.RGBA_DXT5_UNorm:
+                case GraphicsFormat.RGBA_BC7_SRGB:
+                case GraphicsFormat.RGBA_BC7_UNorm:
+                    return blocks * 16;
+                default:
+                    return 0;
+            }
+        }
+    }
+}
