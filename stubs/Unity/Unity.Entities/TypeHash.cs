@@ -1,4 +1,4 @@
-// Stand-in for Unity.Entities.TypeHash (Entities package): real; a 64-bit FNV-1a hash of a type's full name and, for value types, of its instance fields' names and types, the same on every run.
+// Stand-in for Unity.Entities.TypeHash (Entities package): real; a 64-bit FNV-1a hash of a type's name (namespace and generic arguments, no assembly version) and, for value types, of its instance fields' names and types, the same on every run.
 using System;
 using System.Reflection;
 
@@ -11,7 +11,7 @@ namespace Unity.Entities
 
         public static ulong CalculateStableTypeHash(Type type)
         {
-            var hash = Combine(FnvOffset, type.FullName ?? type.Name);
+            var hash = Combine(FnvOffset, type.ToString());
             if (!type.IsValueType || type.IsPrimitive || type.IsEnum || type.IsPointer)
                 return hash;
 
