@@ -32,5 +32,7 @@ namespace BSR
             NativeArrayUnsafeUtility.ConvertExistingDataToNativeArray<T>(ItemsPtr, _length, Allocator.None);
 
         public UnsafeArrayView<T> TakeView() => new UnsafeArrayView<T>(ItemsPtr, _length);
+
+        public UnsafeView<T> TakeView(int index) => new UnsafeView<T>(ItemsPtr + index);
     }
 }

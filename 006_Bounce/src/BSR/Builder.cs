@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using Bounce.Unmanaged;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
 
@@ -71,6 +72,17 @@ namespace BSR
         }
 
         /// <summary>
+        /// Gives dst a zeroed target and returns it to be filled in place.
+        /// </summary>
+        public ref T Allocate<T>(ref Ptr<T> dst) where T : unmanaged
+        {
+            FindBlock(Unsafe.AsPointer(ref dst), out var fieldBlock, out var fieldOffset);
+            var ptr = AllocateBlock(sizeof(T));
+            _data.Patches.Add(new Patch { FieldBlock = fieldBlock, FieldOffset = fieldOffset, TargetBlock = _data.Blocks.Count - 1 });
+            return ref UnsafeUtility.AsRef<T>(ptr);
+        }
+
+        /// <summary>
         /// Gives dst count zeroed items and returns them to be filled in place.
         /// </summary>
         public NativeArray<T> Allocate<T>(ref Array<T> dst, int count) where T : unmanaged
@@ -93,6 +105,23 @@ namespace BSR
             Pack(ref dst, src.AsArray());
         }
 
+        public void Pack<T>(ref Array<T> dst, T[] src) where T : unmanaged
+        {
+            var items = Allocate(ref dst, src.Length);
+            fixed (T* p = src)
+                UnsafeUtility.MemCpy(items.GetUnsafePtr(), p, (long)sizeof(T) * src.Length);
+        }
+
+        /// <summary>
+        /// Each string is packed as Pack(ref String, string) packs it.
+        /// </summary>
+        public void Pack(ref Array<String> dst, string[] src)
+        {
+            var items = Allocate(ref dst, src.Length);
+            for (int i = 0; i < src.Length; i++)
+                Pack(ref items.ElementRef(i), src[i]);
+        }
+
         /// <summary>
         /// Null leaves dst invalid, so it reads back as null.
         /// </summary>
@@ -100,10 +129,21 @@ namespace BSR
         {
             if (src == null)
                 return;
-            var bytes = System.Text.Encoding.UTF8.GetBytes(src);
-            var items = Allocate(ref dst._bytes, bytes.Length);
-            fixed (byte* p = bytes)
-                UnsafeUtility.MemCpy(items.GetUnsafePtr(), p, bytes.Length);
+            var items = Allocate(ref dst._chars, src.Length);
+            fixed (char* p = src)
+                UnsafeUtility.MemCpy(items.GetUnsafePtr(), p, (long)sizeof(char) * src.Length);
+        }
+
+        /// <summary>
+        /// An empty span leaves dst invalid, as a null string does.
+        /// </summary>
+        public void Pack(ref String dst, ReadOnlySpan<char> src)
+        {
+            if (src.IsEmpty)
+                return;
+            var items = Allocate(ref dst._chars, src.Length);
+            fixed (char* p = src)
+                UnsafeUtility.MemCpy(items.GetUnsafePtr(), p, (long)sizeof(char) * src.Length);
         }
 
         public void Pack(ref String dst, ref String src)

@@ -1,21 +1,46 @@
 using System.Runtime.CompilerServices;
-using System.Text;
+using Bounce.UnsafeViews;
 
 namespace BSR
 {
     /// <summary>
-    /// A string inside a packed blob, kept as its UTF-8 bytes. A string packed from null stays
-    /// invalid and reads back as null.
+    /// A string inside a packed blob, kept as its UTF-16 characters, so readers can use the
+    /// characters in place. A string packed from null stays invalid and reads back as null; an
+    /// empty string is valid with length 0.
     /// </summary>
     public unsafe struct String
     {
-        internal Array<byte> _bytes;
+        internal Array<char> _chars;
+
+        public bool IsValid => _chars.IsValid;
+
+        /// <summary>
+        /// Number of characters.
+        /// </summary>
+        public int Length => _chars.Length;
+
+        public void* GetUnsafePtr() => Unsafe.AsPointer(ref _chars.ElementRef(0));
 
         public string GetString()
         {
-            if (!_bytes.IsValid)
+            if (!_chars.IsValid)
                 return null;
-            return Encoding.UTF8.GetString((byte*)Unsafe.AsPointer(ref _bytes.ElementRef(0)), _bytes.Length);
+            return new string((char*)GetUnsafePtr(), 0, _chars.Length);
+        }
+
+        public UnsafeStringView AsUnsafeView() =>
+            _chars.IsValid ? new UnsafeStringView((char*)GetUnsafePtr(), _chars.Length) : default;
+
+        /// <summary>
+        /// True when the characters lie inside the addresses [startPos, pastEndPos); a null string
+        /// has none and is in bounds.
+        /// </summary>
+        public bool IsInBounds(long startPos, long pastEndPos)
+        {
+            if (!_chars.IsValid)
+                return true;
+            var begin = (long)GetUnsafePtr();
+            return begin >= startPos && begin + (long)sizeof(char) * _chars.Length <= pastEndPos;
         }
     }
 }

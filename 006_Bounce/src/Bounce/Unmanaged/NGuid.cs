@@ -18,6 +18,41 @@ namespace Bounce.Unmanaged
             Data = data;
         }
 
+        public static readonly NGuid Empty = default;
+
+        /// <summary>
+        /// The guid's 16 bytes in its own byte order, as ToString writes them back.
+        /// </summary>
+        public NGuid(Guid guid)
+        {
+            Span<byte> bytes = stackalloc byte[16];
+            guid.TryWriteBytes(bytes);
+            Data = MemoryMarshal.Read<uint4>(bytes);
+        }
+
+        /// <summary>
+        /// Text that is not a guid throws, as Guid's own parse does.
+        /// </summary>
+        public NGuid(string str)
+            : this(Guid.Parse(str))
+        {
+        }
+
+        /// <summary>
+        /// The first 16 bytes, in memory order (as NativeHelpers.WriteUnmanagedIntoByteArray writes an NGuid).
+        /// </summary>
+        public NGuid(byte[] bytes)
+        {
+            Data = MemoryMarshal.Read<uint4>(bytes);
+        }
+
+        public static bool operator ==(NGuid a, NGuid b) => a.Data.Equals(b.Data);
+        public static bool operator !=(NGuid a, NGuid b) => !a.Data.Equals(b.Data);
+
+        public bool Equals(NGuid other) => Data.Equals(other.Data);
+        public override bool Equals(object obj) => obj is NGuid other && Equals(other);
+        public override int GetHashCode() => Data.GetHashCode();
+
         public override string ToString()
         {
             Span<byte> bytes = stackalloc byte[16];
@@ -28,6 +63,17 @@ namespace Bounce.Unmanaged
         /// <summary>
         /// Null or text that is not a guid gives false and a default NGuid.
         /// </summary>
+        public static bool TryParse(ReadOnlySpan<char> str, out NGuid result)
+        {
+            if (!Guid.TryParse(str, out var guid))
+            {
+                result = default;
+                return false;
+            }
+            result = new NGuid(guid);
+            return true;
+        }
+
         public static bool TryParse(string str, out NGuid result)
         {
             if (!Guid.TryParse(str, out var guid))

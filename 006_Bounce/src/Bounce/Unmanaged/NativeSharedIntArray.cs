@@ -21,7 +21,32 @@ namespace Bounce.Unmanaged
             UnsafeUtility.MemClear(_state->Values, sizeof(int) * (long)length);
         }
 
+        /// <summary>
+        /// Every value starts as initialValue.
+        /// </summary>
+        public NativeSharedIntArray(int length, int initialValue, Allocator allocator)
+            : this(length, allocator)
+        {
+            for (int i = 0; i < length; i++)
+                _state->Values[i] = initialValue;
+        }
+
+        /// <summary>
+        /// A separate copy of src's values.
+        /// </summary>
+        public NativeSharedIntArray(NativeSharedIntArray src, Allocator allocator)
+            : this(src._state->Length, allocator)
+        {
+            UnsafeUtility.MemCpy(_state->Values, src._state->Values, sizeof(int) * (long)src._state->Length);
+        }
+
         public bool IsCreated => _state != null;
+
+        /// <summary>
+        /// Adds amount to the value at index, safe to call from several threads, and returns the
+        /// new value.
+        /// </summary>
+        public int Add(int index, int amount) => System.Threading.Interlocked.Add(ref _state->Values[index], amount);
 
         public void Dispose()
         {
