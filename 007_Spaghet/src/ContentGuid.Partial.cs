@@ -18,11 +18,10 @@ public readonly partial struct ContentGuid
     {
         var a = Value.Data;
         var b = other.Value.Data;
-        for (int i = 0; i < 4; i++)
-        {
-            if (a[i] != b[i])
-                return a[i] < b[i] ? -1 : 1;
-        }
+        if (a.x != b.x) return a.x < b.x ? -1 : 1;
+        if (a.y != b.y) return a.y < b.y ? -1 : 1;
+        if (a.z != b.z) return a.z < b.z ? -1 : 1;
+        if (a.w != b.w) return a.w < b.w ? -1 : 1;
         return 0;
     }
 }

@@ -25,6 +25,8 @@ namespace BSR
 
         public ref T ElementRef(int index) => ref ItemsPtr[index];
 
+        public void* GetUnsafePtr() => ItemsPtr;
+
         /// <summary>
         /// A NativeArray over the items in place (no copy); it must not outlive the blob.
         /// </summary>

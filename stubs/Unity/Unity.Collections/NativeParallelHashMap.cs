@@ -39,7 +39,9 @@ namespace Unity.Collections
                     return value;
                 throw new ArgumentException($"Key: {key} is not present in the NativeParallelHashMap.");
             }
-            set
+            // readonly: the entries live in native memory, not in this struct, so the map can be set
+            // through a readonly (using) variable, as the parts do.
+            readonly set
             {
                 var index = HashMapData<TKey, TValue>.Find(m_Buffer, key);
                 if (index >= 0)

@@ -92,6 +92,16 @@ namespace Bounce.ManagedCollections
             _length += items.Length;
         }
 
+        /// <summary>
+        /// Appends the first count items.
+        /// </summary>
+        public void AddRange(T[] items, int count)
+        {
+            EnsureCapacity(_length + count);
+            Array.Copy(items, 0, _items, _length, count);
+            _length += count;
+        }
+
         public void AddRange(List<T> items)
         {
             EnsureCapacity(_length + items.Count);

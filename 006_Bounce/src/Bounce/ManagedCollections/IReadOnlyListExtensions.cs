@@ -21,6 +21,41 @@ namespace Bounce.ManagedCollections
             return result;
         }
 
+        /// <summary>
+        /// A new list with f applied to each item and its index, in order.
+        /// </summary>
+        public static List<R> MapList<T, R>(this IReadOnlyList<T> list, Func<T, int, R> f)
+        {
+            var count = list.Count;
+            var result = new List<R>(count);
+            for (var i = 0; i < count; i++)
+                result.Add(f(list[i], i));
+            return result;
+        }
+
+        /// <summary>
+        /// Calls f on each item, in order.
+        /// </summary>
+        public static void Map<T>(this IReadOnlyList<T> list, Action<T> f)
+        {
+            for (int count = list.Count, i = 0; i < count; i++)
+                f(list[i]);
+        }
+
+        /// <summary>
+        /// Position of the first item equal to value, or -1.
+        /// </summary>
+        public static int IndexOf<T>(this IReadOnlyList<T> list, T value)
+        {
+            var comparer = EqualityComparer<T>.Default;
+            for (int count = list.Count, i = 0; i < count; i++)
+            {
+                if (comparer.Equals(list[i], value))
+                    return i;
+            }
+            return -1;
+        }
+
         public static int FindCount<T>(this IReadOnlyList<T> list, Predicate<T> match)
         {
             var found = 0;

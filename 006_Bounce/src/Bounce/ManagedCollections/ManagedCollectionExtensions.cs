@@ -20,6 +20,18 @@ namespace Bounce.ManagedCollections
         }
 
         /// <summary>
+        /// The entries as (Key, Value) pairs, in the dictionary's enumeration order.
+        /// </summary>
+        public static (K Key, V Value)[] ToArray<K, V>(this Dictionary<K, V> dict)
+        {
+            var result = new (K Key, V Value)[dict.Count];
+            var i = 0;
+            foreach (var pair in dict)
+                result[i++] = (pair.Key, pair.Value);
+            return result;
+        }
+
+        /// <summary>
         /// The least number of single-character inserts, deletes and substitutions that turn a into
         /// b ("kitten" to "sitting" is 3).
         /// </summary>

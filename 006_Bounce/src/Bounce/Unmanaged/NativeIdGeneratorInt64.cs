@@ -8,7 +8,7 @@ namespace Bounce.Unmanaged
     /// Hands out increasing long ids from one counter in native memory, shared by every copy of
     /// this struct (e.g. a job and its owner). The state records the allocator it came from.
     /// </summary>
-    public unsafe struct NativeIdGeneratorInt64
+    public unsafe struct NativeIdGeneratorInt64 : System.IDisposable
     {
         [NativeDisableUnsafePtrRestriction]
         private NativeIdGeneratorInt64State* _state;

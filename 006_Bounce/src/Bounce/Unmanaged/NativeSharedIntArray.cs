@@ -70,7 +70,7 @@ namespace Bounce.Unmanaged
         /// <summary>
         /// Mirrors SerializeAndAppend; a length of -1 gives a default (not created) array.
         /// </summary>
-        public static void DeserializeAndAdvance(BrSerialize.Reader reader, out NativeSharedIntArray result)
+        public static void DeserializeAndAdvance(BrSerialize.Reader reader, out NativeSharedIntArray result, Allocator allocator = Allocator.Persistent)
         {
             reader.Read(out int length);
             if (length == -1)
@@ -78,7 +78,7 @@ namespace Bounce.Unmanaged
                 result = default;
                 return;
             }
-            result = new NativeSharedIntArray(length, Allocator.Persistent);
+            result = new NativeSharedIntArray(length, allocator);
             for (int i = 0; i < length; i++)
             {
                 reader.Read(out result._state->Values[i]);

@@ -20,6 +20,8 @@ namespace Bounce.UnsafeViews
             _length = length;
         }
 
+        public int Length => _length;
+
         public ref T this[int index] => ref _ptr[index];
 
         public static implicit operator NativeArray<T>(UnsafeArrayView<T> view) =>

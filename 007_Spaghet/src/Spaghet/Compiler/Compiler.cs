@@ -186,7 +186,7 @@ namespace Spaghet.Compiler
                 nextOpIndex += _minOpsRequiredForState + transitionsNodeKeys.Length;
             }
 
-            using var h = new Ops.HandCompiler(Allocator.Temp);      
+            using var h = new Ops.HandCompiler(Allocator.Temp, 0);      
 
             for ( ushort nodeIndex = 0; nodeIndex < nodeCount; nodeIndex++ )
             {

@@ -39,7 +39,7 @@ namespace Spaghet.Compiler
         /// Int3 is special-cased to Float3 because neither holds the other. Examples: Int, Float
         /// gives Float; Float, Int3 gives Float3.
         /// </summary>
-        public static SpaghetType CommonType<T>(IReadOnlyList<T> nodes, Func<T, SpaghetType> typeAccessor)
+        public static SpaghetType CommonType<T>(this IReadOnlyList<T> nodes, Func<T, SpaghetType> typeAccessor)
         {
             var commonType = typeAccessor( nodes[0] );
 
@@ -114,7 +114,7 @@ namespace Spaghet.Compiler
         /// Only Int and Int3 change. Float, Float3, Void and Unknown are returned unchanged, and
         /// Curve throws.
         /// </summary>
-        public static SpaghetType ToFloatType(SpaghetType type)
+        public static SpaghetType ToFloatType(this SpaghetType type)
         {
             switch (type)
             {
@@ -135,7 +135,12 @@ namespace Spaghet.Compiler
         /// Only Float and Float3 change. Other types are returned unchanged, except Curve, which
         /// throws.
         /// </summary>
-        public static SpaghetType ToIntType(SpaghetType type)
+        /// <summary>
+        /// A missing type (null) gives Unknown.
+        /// </summary>
+        public static SpaghetType ToFloatType(this SpaghetType? type) => type.HasValue ? type.Value.ToFloatType() : SpaghetType.Unknown;
+
+        public static SpaghetType ToIntType(this SpaghetType type)
         {
             switch (type)
             {
@@ -155,7 +160,7 @@ namespace Spaghet.Compiler
         /// <summary>
         /// Keeps the input order and count, one cast result per input.
         /// </summary>
-        public static List<Tuple<IR, int>> Cast(IReadOnlyList<Tuple<IR, int>> irNodes, SpaghetType typeToCastTo)
+        public static List<Tuple<IR, int>> Cast(this IReadOnlyList<Tuple<IR, int>> irNodes, SpaghetType typeToCastTo)
         {
             var result = new List<Tuple<IR, int>>(irNodes.Count);
             foreach (var irNode in irNodes)
@@ -171,7 +176,7 @@ namespace Spaghet.Compiler
         /// target type is returned as the same tuple with no extra node. Item2 selects which of
         /// Item1's Destinations is read.
         /// </summary>
-        public static Tuple<IR, int> Cast(Tuple<IR, int> node, SpaghetType typeToCastTo)
+        public static Tuple<IR, int> Cast(this Tuple<IR, int> node, SpaghetType typeToCastTo)
         {
             switch ( node.Item1.Type )
             {
@@ -281,7 +286,7 @@ namespace Spaghet.Compiler
         /// <summary>
         /// Mirrors Cast: returns true exactly for the pairs Cast converts without throwing.
         /// </summary>
-        public static bool Casts( SpaghetType typeToCastFrom, SpaghetType typeToCastTo )
+        public static bool Casts( this SpaghetType typeToCastFrom, SpaghetType typeToCastTo )
         {
             switch (typeToCastFrom)
             {

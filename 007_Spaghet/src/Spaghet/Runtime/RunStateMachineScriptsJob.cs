@@ -1,4 +1,5 @@
 using Bounce.Mathematics;
+using Bounce.Unmanaged;
 using Spaghet.VM;
 using Unity.Burst;
 using Unity.Collections;

@@ -846,14 +846,14 @@ namespace Spaghet.VM
 
                 switch (sequenceSet.Kind)
                 {
-                    case TsAnimationKind.Translation:
+                    case TsAnimationKind.Position:
                     {
                         ref var transform = ref outputTransforms.ElementRef(sequenceSet.Target);
                         transform.Position = Sample(ref sequenceSet.Samples3, posInSeq);
                         transform.PositionSet = true;
                         break;
                     }
-                    case TsAnimationKind.Rotation:
+                    case TsAnimationKind.RotationEuler:
                     {
                         ref var transform = ref outputTransforms.ElementRef(sequenceSet.Target);
                         transform.EulerRotation = Sample(ref sequenceSet.Samples3, posInSeq);
@@ -900,7 +900,7 @@ namespace Spaghet.VM
                     case TsWrapMode.Clamp:
                         posInSeq = 1.0f;
                         break;
-                    case TsWrapMode.Repeat:
+                    case TsWrapMode.Loop:
                         posInSeq = math.frac(posInSeq);
                         break;
                     case TsWrapMode.PingPong:
@@ -919,7 +919,7 @@ namespace Spaghet.VM
                     case TsWrapMode.Clamp:
                         posInSeq = 0.0f;
                         break;
-                    case TsWrapMode.Repeat:
+                    case TsWrapMode.Loop:
                         posInSeq = 1.0f - math.modf(posInSeq, out var _);
                         break;
                     case TsWrapMode.PingPong:

@@ -20,7 +20,7 @@ namespace Spaghet.Compiler.AST
         {
             // Without an input the type is Invalid. A missing visited set is replaced with a fresh
             // one so type lookup can still run.
-            var inputType = Input == null ? SpaghetType.Invalid : Input.Item1.GetOutputType(visitedNodes ?? new Visited<T>());
+            var inputType = Input == null ? SpaghetType.Unknown : Input.Item1.GetOutputType(visitedNodes ?? new Visited<T>());
             return inputType.ToIntType();
         }
 

@@ -14,7 +14,7 @@ namespace Spaghet.Compiler.AST
         protected override SpaghetType GetOutputTypeImpl(Visited<T> visitedNodes)
         {
             // The common type of the two inputs. An unwired input counts as Invalid.
-            return TypeHelpers.CommonType(x => x == null ? SpaghetType.Invalid : x.Item1.GetOutputType(visitedNodes ?? new Visited<T>()), Input0, Input1);
+            return TypeHelpers.CommonType(x => x == null ? SpaghetType.Unknown : x.Item1.GetOutputType(visitedNodes ?? new Visited<T>()), Input0, Input1);
         }
 
         protected override IR GenIRImpl(Visited<T> visitedNodes)

@@ -15,7 +15,7 @@ namespace Spaghet.Compiler.AST
         {
             // The common type is taken over all five inputs and forced to a float form. An unwired
             // input counts as Invalid.
-            return TypeHelpers.CommonFloatType(x => x == null ? SpaghetType.Invalid : x.Item1.GetOutputType(visitedNodes ?? new Visited<T>()), InputRangeMin, InputRangeMax, OutputRangeMin, OutputRangeMax, Input);
+            return TypeHelpers.CommonFloatType(x => x == null ? SpaghetType.Unknown : x.Item1.GetOutputType(visitedNodes ?? new Visited<T>()), InputRangeMin, InputRangeMax, OutputRangeMin, OutputRangeMax, Input);
         }
 
         protected override IR GenIRImpl(Visited<T> visitedNodes)

@@ -16,7 +16,7 @@ namespace Spaghet.Compiler.AST
         /// </summary>
         protected override SpaghetType GetOutputTypeImpl(Visited<T> visitedNodes)
         {
-            var inputType = Input == null ? SpaghetType.Invalid : Input.Item1.GetOutputType(visitedNodes ?? new Visited<T>());
+            var inputType = Input == null ? SpaghetType.Unknown : Input.Item1.GetOutputType(visitedNodes ?? new Visited<T>());
             return inputType.ToFloatType();
         }
 
