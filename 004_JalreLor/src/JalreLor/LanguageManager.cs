@@ -30,8 +30,8 @@ namespace JalreLor
 
 		public const string FALLBACK_LANG_SHORTCODE = "en-US";
 		public static readonly LanguageDesignator FALLBACK_LANG_DESIGNATOR = new(
-			Iso631.Set1.Eng,
-			Iso3166_1.CodesAlpha2.Us
+			Iso631.Set1.en,
+			Iso3166_1.CodesAlpha2.US
 		);
 
 		private static LanguageDesignator _currentLanguage = FALLBACK_LANG_DESIGNATOR;

@@ -1,0 +1,84 @@
+// Stand-in for JsonUtility (Unity engine): reads JSON into an object's serialized fields (public ones and those marked [SerializeField]), as the engine does.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Reflection;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+    public static class JsonUtility
+    {
+        public static T FromJson<T>(string json)
+        {
+            if (string.IsNullOrEmpty(json))
+                return default;
+
+            using var doc = JsonDocument.Parse(json);
+            return (T)ReadValue(doc.RootElement, typeof(T));
+        }
+
+        private static object ReadObject(JsonElement element, Type type)
+        {
+            object result = Activator.CreateInstance(type, true);
+            foreach (var field in SerializedFields(type))
+            {
+                if (element.TryGetProperty(field.Name, out var value))
+                    field.SetValue(result, ReadValue(value, field.FieldType));
+            }
+
+            return result;
+        }
+
+        private static IEnumerable<FieldInfo> SerializedFields(Type type)
+        {
+            for (var t = type; t != null && t != typeof(object); t = t.BaseType)
+            {
+                foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                {
+                    if (field.IsNotSerialized || field.IsInitOnly)
+                        continue;
+                    if (field.IsPublic || field.IsDefined(typeof(SerializeField), true))
+                        yield return field;
+                }
+            }
+        }
+
+        private static object ReadValue(JsonElement element, Type type)
+        {
+            if (element.ValueKind == JsonValueKind.Null)
+                return type.IsValueType ? Activator.CreateInstance(type) : null;
+            if (type == typeof(string))
+                return element.GetString();
+            if (type.IsEnum)
+                return Enum.ToObject(type, element.GetInt64());
+            if (type.IsPrimitive || type == typeof(decimal))
+            {
+                if (type == typeof(bool))
+                    return element.GetBoolean();
+                if (type == typeof(float) || type == typeof(double))
+                    return Convert.ChangeType(element.GetDouble(), type);
+                return Convert.ChangeType(element.GetDecimal(), type);
+            }
+            if (type.IsArray)
+            {
+                var elementType = type.GetElementType();
+                var array = Array.CreateInstance(elementType, element.GetArrayLength());
+                int i = 0;
+                foreach (var item in element.EnumerateArray())
+                    array.SetValue(ReadValue(item, elementType), i++);
+                return array;
+            }
+
+            if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+            {
+                var list = (IList)Activator.CreateInstance(type);
+                foreach (var item in element.EnumerateArray())
+                    list.Add(ReadValue(item, type.GetGenericArguments()[0]));
+                return list;
+            }
+
+            return ReadObject(element, type);
+        }
+    }
+}
