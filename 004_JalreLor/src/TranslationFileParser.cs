@@ -425,7 +425,7 @@ parameters:
     while (lineEnumerator.MoveNext()) {
       var line = lineEnumerator.Current;
       var isHeadingLine = line.StartsWith("## ");
-      if (isHeadingLine || lineEnumerator.Remaining.IsEmpty) {
+      if (isHeadingLine) {
         if (textStartIndex != -1) {
           CloseBlock(lineEnumerator);
         }

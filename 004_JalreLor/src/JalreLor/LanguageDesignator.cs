@@ -80,9 +80,9 @@ namespace JalreLor
         {
             get
             {
-                // Indexed before the form is known, so for a user language this reads whatever
-                // enum value the random bytes at offset 2 happen to hold.
-                string name = Iso631.DisplayNames[(int)_primaryLanguageCode];
+                // Read for the ISO form only: for a user language the bytes at offset 2 are random
+                // and may lie outside the table.
+                string name = Form == InternalForm.BounceIsoTripletV0 ? Iso631.DisplayNames[(int)_primaryLanguageCode] : null;
                 return Form switch
                        {
                            InternalForm.UserLang => ToString(),
