@@ -1,6 +1,5 @@
 using System;
 using Bounce;
-using Bounce.AssetManagement;
 using JalreLor;
 using Bounce.ManagedCollections;
 using Bounce.Unmanaged;
@@ -395,7 +394,7 @@ parameters:
     int textStartIndex = -1;
     var blockKind = default(BlockKind);
 
-    void CloseBlock(in SpanLineEnumerator lineEnumerator) {
+    void CloseBlock(in SpanLineEnumerator lineEnumerator, ReadOnlySpan<char> sectionBodySpan) {
       var data = sectionBodySpan.Slice(textStartIndex, lineEnumerator.CurrentIndex - textStartIndex).Trim();
 
       switch (blockKind) {
@@ -427,7 +426,7 @@ parameters:
       var isHeadingLine = line.StartsWith("## ");
       if (isHeadingLine) {
         if (textStartIndex != -1) {
-          CloseBlock(lineEnumerator);
+          CloseBlock(lineEnumerator, sectionBodySpan);
         }
 
         if (isHeadingLine) {
@@ -456,7 +455,7 @@ parameters:
     }
 
     if (textStartIndex != -1) {
-      CloseBlock(lineEnumerator);
+      CloseBlock(lineEnumerator, sectionBodySpan);
     }
 
     if (sourceText == null) {

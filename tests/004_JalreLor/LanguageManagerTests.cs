@@ -83,6 +83,17 @@ namespace Tests.JalreLor
         }
 
         [Fact]
+        public void TheShippedEnglishFileIsAValidBuiltInFile()
+        {
+            string path = Path.Combine(LanguageManager.BuiltInTranslationsDirPath, "en-US.txt");
+            var errors = new BList<TranslationFileParser.ParseError>(10);
+
+            Assert.True(LanguageManager.CreateFileInfo(path, File.GetLastWriteTimeUtc(path), errors, out var info));
+            Assert.Equal(LanguageManager.FALLBACK_LANG_DESIGNATOR, info.TranslationHeader.Language);
+            Assert.True(File.Exists(Path.Combine(Application.dataPath, LanguageManager.TRANSLATABLES_FILE_NAME)));
+        }
+
+        [Fact]
         public void BuiltInTextsWinOverLocalOnesUnlessBlank()
         {
             using var scope = new LanguageTestScope();
@@ -128,8 +139,7 @@ namespace Tests.JalreLor
         {
             using var scope = new LanguageTestScope();
             var id = NewId();
-            scope.StartFileWatcher();
-            scope.StartManager();
+            scope.StartManager(withFileWatcher: true);
             int changes = 0;
             scope.Manager.OnAvailableLanguagesChanged += () => ++changes;
             RunFramesUntil(() => changes > 0);

@@ -32,7 +32,6 @@ namespace Tests.JalreLor
     {
         private readonly List<string> _files = new List<string>();
         private readonly List<GameObject> _objects = new List<GameObject>();
-        private readonly List<ISimpleSingletonBehaviour> _singletons = new List<ISimpleSingletonBehaviour>();
 
         public LanguageManager Manager { get; private set; }
 
@@ -89,18 +88,29 @@ namespace Tests.JalreLor
             return go;
         }
 
-        public FileWatchManager StartFileWatcher() => StartSingleton<FileWatchManager>();
-
-        public LanguageManager StartManager() => Manager = StartSingleton<LanguageManager>();
-
-        private T StartSingleton<T>() where T : SimpleSingletonBehaviour<T>
+        /// <summary>
+        /// Starts the manager (and the file watcher before it) as children of a SingletonHub, which
+        /// registers and sets up every singleton when it wakes.
+        /// </summary>
+        public LanguageManager StartManager(bool withFileWatcher = false)
         {
-            var singleton = NewObject(typeof(T).Name).AddComponent<T>();
-            ISimpleSingletonBehaviour setup = singleton;
-            setup.SetInstance();
-            setup.Setup();
-            _singletons.Add(setup);
-            return singleton;
+            var hub = NewObject("Systems");
+            hub.SetActive(false);
+            if (withFileWatcher)
+            {
+                AddChild<FileWatchManager>(hub);
+            }
+            Manager = AddChild<LanguageManager>(hub);
+            hub.AddComponent<SingletonHub>();
+            hub.SetActive(true);
+            return Manager;
+        }
+
+        private static T AddChild<T>(GameObject hub) where T : Component
+        {
+            var child = new GameObject(typeof(T).Name);
+            child.transform.SetParent(hub.transform);
+            return child.AddComponent<T>();
         }
 
         /// <summary>
@@ -129,11 +139,6 @@ namespace Tests.JalreLor
             // Back to en-US, reloaded without the removed files, for the next test.
             LanguageManager.RequestSwitchLanguage(LanguageManager.FALLBACK_LANG_DESIGNATOR);
             Manager?.RequestOverrideLanguage(null);
-            for (int i = _singletons.Count - 1; i >= 0; --i)
-            {
-                _singletons[i].DeInit();
-                _singletons[i].ClearInstance();
-            }
             foreach (var go in _objects)
             {
                 Object.DestroyImmediate(go);

@@ -1,3 +1,4 @@
+using System;
 using Bounce.ManagedCollections;
 using Bounce.Unmanaged;
 using JalreLor;

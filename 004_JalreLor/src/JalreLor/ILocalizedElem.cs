@@ -1,5 +1,4 @@
 using Bounce;
-using Bounce.Collections;
 using Bounce.ManagedCollections;
 using UnityEngine;
 

@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Text;
 using System.Threading;
+using Bounce;
 using Bounce.IO;
 using JalreLor;
 using Bounce.ManagedCollections;

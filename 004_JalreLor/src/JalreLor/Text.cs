@@ -20,7 +20,7 @@ namespace JalreLor
         /// <summary>
         /// A default id means no entry was registered yet.
         /// </summary>
-        public bool IsCreated => _registry != null && !_id.Equals(default);
+        public bool IsCreated => _registry != null && !_id.Equals(default(NGuid));
 
         public Text(TextRegistry registry)
         {

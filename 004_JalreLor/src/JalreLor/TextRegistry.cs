@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using Bounce;
-using Bounce.Collections;
 using Bounce.ManagedCollections;
 using Bounce.Unmanaged;
 using UnityEngine;

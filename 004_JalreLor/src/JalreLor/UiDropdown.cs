@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Bounce;
-using Bounce.Collections;
 using Bounce.ManagedCollections;
 using Bounce.Unmanaged;
 using TMPro;
@@ -115,7 +114,7 @@ namespace JalreLor
         {
             // Any option counts, even with empty wording, so a dropdown gets an id as soon as it
             // has options or context.
-            if (_shouldBeLocalized && (_id.Equals(default) && (options.Count > 0 || !string.IsNullOrWhiteSpace(_context))))
+            if (_shouldBeLocalized && (_id.Equals(default(NGuid)) && (options.Count > 0 || !string.IsNullOrWhiteSpace(_context))))
             {
                 BDebug.AssertHard(NGuid.TryGenerateNewGuid(out NGuid id));
                 _id = id;

@@ -1,6 +1,5 @@
 using System;
 using Bounce;
-using Bounce.Collections;
 using Bounce.ManagedCollections;
 using Bounce.Unmanaged;
 using TMPro;
@@ -85,7 +84,7 @@ namespace JalreLor
         /// </summary>
         protected override void OnValidate()
         {
-            if (_shouldBeLocalized && (_id.Equals(default) && (!string.IsNullOrWhiteSpace(text) || !string.IsNullOrWhiteSpace(_context))))
+            if (_shouldBeLocalized && (_id.Equals(default(NGuid)) && (!string.IsNullOrWhiteSpace(text) || !string.IsNullOrWhiteSpace(_context))))
             {
                 BDebug.AssertHard(NGuid.TryGenerateNewGuid(out NGuid id));
                 _id = id;

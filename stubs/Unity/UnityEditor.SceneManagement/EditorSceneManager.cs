@@ -1,4 +1,4 @@
-// Stand-in for EditorSceneManager (editor API): opens scenes in the editor. Scene files are not written, so opening one only gives the stand-in's one scene that path; nothing is loaded or unloaded.
+// Stand-in for EditorSceneManager (editor API): opens scenes in the editor. Scene files are not written, so opening one in Single mode only gives the stand-in's scene that path, and a new scene clears it; no objects are loaded or unloaded.
 using UnityEngine.SceneManagement;
 
 namespace UnityEditor.SceneManagement
@@ -7,14 +7,18 @@ namespace UnityEditor.SceneManagement
     {
         public static Scene OpenScene(string scenePath, OpenSceneMode mode)
         {
-            s_ScenePath = scenePath;
-            return GetSceneAt(0);
+            var scene = _scenes[0];
+            scene.m_Path = scenePath;
+            _scenes[0] = scene;
+            return scene;
         }
 
         public static Scene NewScene(NewSceneSetup setup, NewSceneMode mode)
         {
-            s_ScenePath = "";
-            return GetSceneAt(0);
+            var scene = _scenes[0];
+            scene.m_Path = "";
+            _scenes[0] = scene;
+            return scene;
         }
     }
 }

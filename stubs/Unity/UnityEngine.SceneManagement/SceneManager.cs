@@ -1,20 +1,34 @@
-// Stand-in for SceneManager (Unity engine): the loaded scenes; the stand-in has the one scene that holds every live GameObject.
+// Stand-in for UnityEngine.SceneManagement.SceneManager (engine scenes): the scenes it holds, looked up by name or index. It starts with the one loaded scene that holds the live objects.
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine.SceneManagement
 {
     public class SceneManager
     {
-        /// <summary>Path of the one scene, as the editor last opened it.</summary>
-        internal static string s_ScenePath = "";
+        internal static readonly List<Scene> _scenes = new List<Scene> { new Scene("", true) };
 
-        public static int sceneCount => 1;
+        public static int sceneCount => _scenes.Count;
 
         public static Scene GetSceneAt(int index)
         {
-            if (index != 0)
+            if (index < 0 || index >= _scenes.Count)
                 throw new ArgumentException("Invalid scene index " + index);
-            return new Scene { m_IsLoaded = true, m_Path = s_ScenePath };
+            return _scenes[index];
+        }
+
+        /// <summary>
+        /// Gives an invalid Scene when no scene of that name is held.
+        /// </summary>
+        public static Scene GetSceneByName(string name)
+        {
+            for (int i = 0; i < _scenes.Count; i++)
+            {
+                if (_scenes[i].name == name)
+                    return _scenes[i];
+            }
+
+            return default;
         }
     }
 }
