@@ -1,4 +1,4 @@
-// Stand-in for TMP_Settings (TextMeshPro package): the project-wide text settings, plain; no default style sheet is set.
+// Stand-in for TMP_Settings (TextMeshPro package): the project-wide text settings, loaded from Resources as the package does, plain; a blank settings asset names no default style sheet.
 using UnityEngine;
 
 namespace TMPro
@@ -9,6 +9,8 @@ namespace TMPro
 
         private static TMP_Settings s_Instance;
 
-        public static TMP_StyleSheet defaultStyleSheet => s_Instance != null ? s_Instance.m_defaultStyleSheet : null;
+        private static TMP_Settings instance => s_Instance ??= Resources.Load<TMP_Settings>("TMP Settings");
+
+        public static TMP_StyleSheet defaultStyleSheet => instance.m_defaultStyleSheet;
     }
 }

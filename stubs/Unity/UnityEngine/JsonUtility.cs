@@ -36,7 +36,7 @@ namespace UnityEngine
             {
                 foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (field.IsNotSerialized || field.IsInitOnly)
+                    if (field.IsDefined(typeof(NonSerializedAttribute), false) || field.IsInitOnly)
                         continue;
                     if (field.IsPublic || field.IsDefined(typeof(SerializeField), true))
                         yield return field;
