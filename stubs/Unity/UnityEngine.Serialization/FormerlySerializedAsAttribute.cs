@@ -1,16 +1,13 @@
-// Stand-in for FormerlySerializedAsAttribute (Unity engine): names the field's old serialized name, plain.
+// Stand-in for UnityEngine.Serialization.FormerlySerializedAsAttribute (engine core): plain attribute keeping a field's old name.
 using System;
 
 namespace UnityEngine.Serialization
 {
-    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true)]
+    [AttributeUsage(AttributeTargets.Field, AllowMultiple = true, Inherited = false)]
     public class FormerlySerializedAsAttribute : Attribute
     {
-        public FormerlySerializedAsAttribute(string oldName)
-        {
-            this.oldName = oldName;
-        }
-
         public string oldName { get; }
+
+        public FormerlySerializedAsAttribute(string oldName) => this.oldName = oldName;
     }
 }
