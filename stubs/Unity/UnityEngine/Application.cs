@@ -21,8 +21,11 @@ namespace UnityEngine
         /// <summary>Where the game keeps what it saves between runs.</summary>
         public static string persistentDataPath => RunFolder("Persistent");
 
-        /// <summary>This program is the player, never the editor.</summary>
-        public static bool isPlaying => true;
+        /// <summary>The program plays, unless the editor stand-in leaves play mode (EditorApplication.isPlaying).</summary>
+        public static bool isPlaying => s_IsPlaying;
+
+        /// <summary>Set by EditorApplication.isPlaying.</summary>
+        internal static bool s_IsPlaying = true;
 
         public static bool isEditor => false;
 
