@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 
 namespace Bounce.IO
 {
@@ -21,6 +22,15 @@ namespace Bounce.IO
             if (path.StartsWith(@"\\"))
                 return LONG_PATH_PREFIX + @"UNC\" + path.Substring(2);
             return LONG_PATH_PREFIX + path;
+        }
+
+        /// <summary>
+        /// Creates the folder (and its parents) when missing and gives the path back.
+        /// </summary>
+        public static string EnsureDir(string path)
+        {
+            Directory.CreateDirectory(path);
+            return path;
         }
     }
 }

@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using Unity.Collections;
 
 namespace Bounce.ManagedCollections
 {
@@ -7,7 +9,7 @@ namespace Bounce.ManagedCollections
     /// A growable list over a plain array that hands out its backing buffer. Only the first Length
     /// entries of the buffer are in use; the rest is spare capacity.
     /// </summary>
-    public class BList<T>
+    public class BList<T> : IEnumerable<T>
     {
         private T[] _items;
         private int _length;
@@ -143,6 +145,53 @@ namespace Bounce.ManagedCollections
             _items[index] = _items[last];
             _items[last] = default;
             _length = last;
+        }
+
+        public int FindIndex(Predicate<T> match)
+        {
+            return Array.FindIndex(_items, 0, _length, match);
+        }
+
+        /// <summary>
+        /// A read-only view of this list; it sees later changes to the list.
+        /// </summary>
+        public BList.ReadOnlyView<T> TakeReadonlyView()
+        {
+            return new BList.ReadOnlyView<T>(this);
+        }
+
+        public IEnumerator<T> GetEnumerator()
+        {
+            for (int i = 0; i < _length; ++i)
+                yield return _items[i];
+        }
+
+        IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+    }
+
+    public static class BList
+    {
+        public static void AddRange<T>(this BList<T> list, NativeArray<T> items) where T : struct
+        {
+            for (int i = 0; i < items.Length; ++i)
+                list.Add(items[i]);
+        }
+
+        /// <summary>
+        /// Reads a BList without letting the holder change it.
+        /// </summary>
+        public readonly struct ReadOnlyView<T>
+        {
+            private readonly BList<T> _list;
+
+            public ReadOnlyView(BList<T> list)
+            {
+                _list = list;
+            }
+
+            public int Length => _list.Length;
+
+            public T this[int index] => _list[index];
         }
     }
 }

@@ -9,14 +9,34 @@ namespace Bounce.Unmanaged
     /// bytes, so ToString and TryParse round-trip.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 16)]
-    public struct NGuid
+    public struct NGuid : IEquatable<NGuid>
     {
+        public static readonly NGuid Empty = default;
+
         public uint4 Data;
 
         public NGuid(uint4 data)
         {
             Data = data;
         }
+
+        /// <summary>
+        /// A new random guid from the system's random source; false when that source fails.
+        /// </summary>
+        public static unsafe bool TryGenerateNewGuid(out NGuid result)
+        {
+            result = default;
+            fixed (uint4* data = &result.Data)
+            {
+                return RandomBytes.TryFill((byte*)data, sizeof(uint4));
+            }
+        }
+
+        public bool Equals(NGuid other) => Data.Equals(other.Data);
+        public override bool Equals(object obj) => obj is NGuid other && Equals(other);
+        public override int GetHashCode() => Data.GetHashCode();
+        public static bool operator ==(NGuid a, NGuid b) => a.Equals(b);
+        public static bool operator !=(NGuid a, NGuid b) => !a.Equals(b);
 
         public override string ToString()
         {
@@ -29,6 +49,11 @@ namespace Bounce.Unmanaged
         /// Null or text that is not a guid gives false and a default NGuid.
         /// </summary>
         public static bool TryParse(string str, out NGuid result)
+        {
+            return TryParse(str.AsSpan(), out result);
+        }
+
+        public static bool TryParse(ReadOnlySpan<char> str, out NGuid result)
         {
             if (!Guid.TryParse(str, out var guid))
             {
