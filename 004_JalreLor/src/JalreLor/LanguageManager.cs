@@ -1,9 +1,11 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Linq;
 using System.IO;
 using System.Text;
 using System.Threading;
+using Bounce;
 using Bounce.IO;
 using JalreLor;
 using Bounce.ManagedCollections;
@@ -30,8 +32,8 @@ namespace JalreLor
 
 		public const string FALLBACK_LANG_SHORTCODE = "en-US";
 		public static readonly LanguageDesignator FALLBACK_LANG_DESIGNATOR = new(
-			Iso631.Set1.Eng,
-			Iso3166_1.CodesAlpha2.Us
+			Iso631.Set1.en,
+			Iso3166_1.CodesAlpha2.US
 		);
 
 		private static LanguageDesignator _currentLanguage = FALLBACK_LANG_DESIGNATOR;
