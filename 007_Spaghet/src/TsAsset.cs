@@ -190,8 +190,8 @@ class TsAsset : ScriptRoot
 
 		var inlineCurves = animationCurves.MapArray(c =>
 		{
-			var seqSet = new TsAnimationSequenceSet(null, TsAnimationKind.Wave, WrapMode.Default);
-			seqSet.SetChannel(c, TsChannelId.LocalMove);
+			var seqSet = new TsAnimationSequenceSet(null, TsAnimationKind.Float, WrapMode.Default);
+			seqSet.SetChannel(c, TsChannelId.X);
 
 			return seqSet;
 		});
@@ -277,7 +277,7 @@ class TsAsset : ScriptRoot
 			// Inline curves are packed with 60 passed as the last argument; every curve uses the
 			// same value.
 			inlineCurves[i].Pack(ref builder, ref curvePack.ElementRef(i),
-				60);
+				60, null);
 		}
 
 		n = staticallyRenderedSubAssets.Length;

@@ -13,6 +13,11 @@ namespace UnityEditor.SceneManagement
             return scene;
         }
 
+        /// <summary>
+        /// Nothing is saved, so there is nothing to mark; true, as the editor answers for a valid scene.
+        /// </summary>
+        public static bool MarkSceneDirty(Scene scene) => true;
+
         public static Scene NewScene(NewSceneSetup setup, NewSceneMode mode)
         {
             var scene = _scenes[0];

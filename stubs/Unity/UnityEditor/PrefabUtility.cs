@@ -13,6 +13,18 @@ namespace UnityEditor
             return Object.Instantiate(prefab);
         }
 
+        /// <summary>
+        /// Objects are never prefab instances here, so there is no instance root.
+        /// </summary>
+        public static GameObject GetNearestPrefabInstanceRoot(Object componentOrGameObject) => null;
+
+        /// <summary>
+        /// Plain: there are no prefab instances whose overrides could be recorded.
+        /// </summary>
+        public static void RecordPrefabInstancePropertyModifications(Object targetObject)
+        {
+        }
+
         public static void UnloadPrefabContents(GameObject contentsRoot)
         {
             Object.DestroyImmediate(contentsRoot);

@@ -18,16 +18,29 @@ namespace UnityEngine
             return (T)ReadValue(doc.RootElement, typeof(T));
         }
 
+        /// <summary>
+        /// Reads the JSON's fields into an existing object; fields the JSON does not name keep their values.
+        /// </summary>
+        public static void FromJsonOverwrite(string json, object objectToOverwrite)
+        {
+            using var doc = JsonDocument.Parse(json);
+            ReadFields(doc.RootElement, objectToOverwrite);
+        }
+
         private static object ReadObject(JsonElement element, Type type)
         {
             object result = Activator.CreateInstance(type, true);
-            foreach (var field in SerializedFields(type))
+            ReadFields(element, result);
+            return result;
+        }
+
+        private static void ReadFields(JsonElement element, object result)
+        {
+            foreach (var field in SerializedFields(result.GetType()))
             {
                 if (element.TryGetProperty(field.Name, out var value))
                     field.SetValue(result, ReadValue(value, field.FieldType));
             }
-
-            return result;
         }
 
         private static IEnumerable<FieldInfo> SerializedFields(Type type)

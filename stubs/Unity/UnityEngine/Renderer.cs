@@ -4,5 +4,7 @@ namespace UnityEngine
     public class Renderer : Component
     {
         public Bounds bounds { get; set; }
+        public Material sharedMaterial { get; set; }
+        public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
     }
 }

@@ -25,6 +25,17 @@ namespace Bounce.IO
         }
 
         /// <summary>
+        /// Characters that no file name may hold on Windows, macOS or Linux: the Windows set
+        /// (&lt; &gt; : " / \ | ? *) and the control characters, which include the NUL that the
+        /// other two forbid.
+        /// </summary>
+        private static readonly char[] INVALID_FILE_NAME_CHARS_ON_WIN_MAC_LINUX =
+            "<>:\"/\\|?*\0\u0001\u0002\u0003\u0004\u0005\u0006\u0007\b\t\n\u000b\f\r\u000e\u000f\u0010\u0011\u0012\u0013\u0014\u0015\u0016\u0017\u0018\u0019\u001a\u001b\u001c\u001d\u001e\u001f".ToCharArray();
+
+        public static bool StringContainsInvalidCharsForFileNameOnWinMacLinux(string name) =>
+            name.IndexOfAny(INVALID_FILE_NAME_CHARS_ON_WIN_MAC_LINUX) != -1;
+
+        /// <summary>
         /// Creates the folder (and its parents) when missing and gives the path back.
         /// </summary>
         public static string EnsureDir(string path)

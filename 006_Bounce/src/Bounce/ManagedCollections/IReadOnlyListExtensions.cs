@@ -56,6 +56,22 @@ namespace Bounce.ManagedCollections
             return -1;
         }
 
+        /// <summary>
+        /// A dictionary of the (key, value) pairs f makes from each item and its index; a repeated
+        /// key throws.
+        /// </summary>
+        public static Dictionary<K, V> MapDict<T, K, V>(this IReadOnlyList<T> list, Func<T, int, (K, V)> f)
+        {
+            var count = list.Count;
+            var result = new Dictionary<K, V>(count);
+            for (var i = 0; i < count; i++)
+            {
+                var (key, value) = f(list[i], i);
+                result.Add(key, value);
+            }
+            return result;
+        }
+
         public static int FindCount<T>(this IReadOnlyList<T> list, Predicate<T> match)
         {
             var found = 0;

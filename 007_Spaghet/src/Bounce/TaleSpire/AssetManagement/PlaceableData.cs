@@ -42,7 +42,7 @@ namespace Bounce.TaleSpire.AssetManagement
             StateMachineScript.Value.Compiled.Instructions.Length != 0 || StateMachineScript.Value.Compiled.StartingStateCode == 65535;
 
         public bool IgnoreStateMachineAndAlwaysRunAllAssetScripts =>
-            StateMachineScript.Value.IgnoreandAlwaysRunAllAssetScripts;
+            StateMachineScript.Value.IgnoreAndAlwaysRunAllAssetScripts;
 
         public int IconAtlasIndex;
         public Rect IconAtlasRegion;

@@ -18,7 +18,7 @@ namespace Bounce.TaleSpire.AssetManagement
             Text = text;
 
             // Every tag loaded here is marked as English.
-            Language = new LanguageDesignator(Localization.Iso631.Set1.en);
+            Language = new LanguageDesignator(Iso631.Set1.en);
 
             RelatedTags = new List<NGuid>();
         }
