@@ -1,5 +1,5 @@
 using Bounce.UnsafeViews;
-using BouncePhysics;
+using static BouncePhysics;
 using System;
 using Unity.Mathematics;
 using Unity.Physics;

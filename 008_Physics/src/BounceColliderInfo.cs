@@ -2,7 +2,7 @@ using System;
 
 using Bounce;
 using Bounce.UnsafeViews;
-using BouncePhysics;
+using static BouncePhysics;
 
 using Unity.Physics;
 using Unity.Mathematics;

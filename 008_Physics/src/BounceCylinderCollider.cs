@@ -1,4 +1,4 @@
-using BouncePhysics;
+using static BouncePhysics;
 using System;
 using Unity.Mathematics;
 using Unity.Physics;

@@ -1,6 +1,6 @@
 using Bounce.Collections;
 using Bounce.Unsafe;
-using BouncePhysics;
+using static BouncePhysics;
 using System;
 using Unity.Mathematics;
 using Unity.Physics;

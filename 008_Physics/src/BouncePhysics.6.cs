@@ -394,7 +394,7 @@ public partial class BouncePhysics : Bounce.Singletons.SimpleSingletonBehaviour<
     }
     
     [BurstCompile]
-    private struct FixedUpdateJob : IJobParallelFor
+    private partial struct FixedUpdateJob : IJobParallelFor
     {
         private int                                                     _step;
         private float                                                   _invDeltaTime;

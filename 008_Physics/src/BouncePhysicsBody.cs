@@ -593,7 +593,7 @@ public class BouncePhysicsBody : MonoBehaviour {
                     // Mesh colliders are built, or fetched from the cache, by a job that writes
                     // into _colliders at the given index. Until that job completes, the slot is
                     // not valid.
-                    jobHandle = BouncePhysics.DispatchMakeOrAcquireMeshColliderJob(_useMeshColliderCache, mesh, (CollisionFilter)_physicsLayer, mat, _colliders, index);
+                    jobHandle = BouncePhysics.DispatchMakeOrAcquireMeshColliderJob(_useMeshColliderCache, mesh, (CollisionFilter)_physicsLayer, mat, _colliders, index, default);
                     return true;
                 }
 

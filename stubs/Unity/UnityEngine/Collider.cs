@@ -1,0 +1,9 @@
+// Stand-in for UnityEngine.Collider (engine): base of the engine's collider components; plain, keeps its material.
+namespace UnityEngine
+{
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+        public PhysicMaterial sharedMaterial { get; set; }
+    }
+}
