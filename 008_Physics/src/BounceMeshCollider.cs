@@ -1,5 +1,3 @@
-using Bounce.Collections;
-using Bounce.Unsafe;
 using static BouncePhysics;
 using System;
 using Unity.Mathematics;

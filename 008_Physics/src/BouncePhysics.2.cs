@@ -15,6 +15,10 @@ using HitInfo = BouncePhysics.HitInfo;
 using Material = Unity.Physics.Material;
 using RaycastHit = Unity.Physics.RaycastHit;
 using Ray = UnityEngine.Ray;
+using Collider = Unity.Physics.Collider;
+using BoxCollider = Unity.Physics.BoxCollider;
+using CapsuleCollider = Unity.Physics.CapsuleCollider;
+using SphereCollider = Unity.Physics.SphereCollider;
 using Sphere = BouncePhysics.Sphere;
 
 // ReSharper disable InconsistentNaming

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using Bounce.ManagedUnsafe;
 using Bounce.Singletons;
 using Unity.Burst;
 using Unity.Burst.Intrinsics;

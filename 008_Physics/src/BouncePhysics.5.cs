@@ -415,11 +415,11 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics> {
 			Entity     = entity;
 		}
 
-		public unsafe TargetKind UnsafeGetTarget(out void* dataPtr, out BouncePhysicsBody tsPhysBody) => UnsafeGetTarget(Entity, out dataPtr, out tsPhysBody);
+		public unsafe TargetKind UnsafeGetTarget(out void* dataPtr, out BouncePhysicsBody tsPhysBody) => BouncePhysics.UnsafeGetTarget(Entity, out dataPtr, out tsPhysBody);
 		
-		public TargetKind GetTarget() => GetTarget(Entity);
+		public TargetKind GetTarget() => BouncePhysics.GetTarget(Entity);
 
-		public BouncePhysicsBody GetPhysicsBody() => GetPhysicsBody(Entity);
+		public BouncePhysicsBody GetPhysicsBody() => BouncePhysics.GetPhysicsBody(Entity);
 	}
 
 	public class DebugView : MonoBehaviour
@@ -544,22 +544,22 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics> {
 			}
 		}
 
-		public HitInfo( float3 position, float dist, float3 surfaceNormal, ExtId entity,int rigidBodyIndex, ColliderKey colliderKey)
+		public HitInfo( float3 hitPoint, float distance, float3 hitNormal, ExtId extId,int bodyIndex, ColliderKey childIndex)
 		{
 			IsCreated = true;
-			point      = position;
-			distance   = dist;
-			normal     = surfaceNormal;
-			Entity     = entity;
-			RigidBodyIndex = rigidBodyIndex;
-			ColliderKey = colliderKey;
+			point      = hitPoint;
+			this.distance   = distance;
+			normal     = hitNormal;
+			Entity     = extId;
+			RigidBodyIndex = bodyIndex;
+			ColliderKey = childIndex;
 		}
 
-		public unsafe TargetKind UnsafeGetTarget(out void* dataPtr, out BouncePhysicsBody tsPhysBody) => UnsafeGetTarget(Entity, out dataPtr, out tsPhysBody);
+		public unsafe TargetKind UnsafeGetTarget(out void* dataPtr, out BouncePhysicsBody tsPhysBody) => BouncePhysics.UnsafeGetTarget(Entity, out dataPtr, out tsPhysBody);
 
-		public TargetKind GetTarget() => GetTarget(Entity);
+		public TargetKind GetTarget() => BouncePhysics.GetTarget(Entity);
 
-		public BouncePhysicsBody GetPhysicsBody() => GetPhysicsBody(Entity);
+		public BouncePhysicsBody GetPhysicsBody() => BouncePhysics.GetPhysicsBody(Entity);
 	}
 	
 	private struct CollectAllRayHits : ICollector<RaycastHit>

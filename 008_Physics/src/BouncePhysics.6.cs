@@ -1,6 +1,4 @@
 using Bounce;
-using Bounce.Collections;
-using Bounce.Unity.Physics;
 using Bounce.Unmanaged;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
@@ -15,7 +13,6 @@ using UnityEngine.Assertions;
 using UnityEngine.Jobs;
 using UnityEngine.LowLevel;
 using Collider = Unity.Physics.Collider;
-using Debug = Bounce.Unity.MonoBehaviours.InternalConsolePanel.Debug;
 
 public partial class BouncePhysics : Bounce.Singletons.SimpleSingletonBehaviour<BouncePhysics>
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
-using Bounce.Collections;
 using Bounce.Singletons;
 using Unity.Burst;
 using Unity.Collections;
@@ -9,7 +8,6 @@ using Unity.Collections.LowLevel.Unsafe;
 using Unity.Jobs;
 using Unity.Mathematics;
 using Unity.Physics;
-using Unity.Physics.Extensions;
 using UnityEngine;
 using Collider = Unity.Physics.Collider;
 using BoxCollider = Unity.Physics.BoxCollider;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Bounce.ManagedCollections;
 using Bounce.Singletons;
 using Bounce.Unmanaged;
@@ -165,14 +166,14 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
         poolCount = _registeredDynamic.Count;
         for (int i = 0; i < poolCount; i++)
         {
-           DestroyBody(_registeredDynamic[i]);
+           DestroyBodyImmediate(_registeredDynamic[i]);
         }
         _registeredDynamic.Clear();
 
         poolCount = _registeredStatic.Count;
         for (int i = 0; i < poolCount; i++)
         {
-            DestroyBody(_registeredStatic[i]);
+            DestroyBodyImmediate(_registeredStatic[i]);
         }
         _registeredStatic.Clear();
         
@@ -186,7 +187,7 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
             // Bodies destroyed elsewhere may still be listed, so missing objects are skipped.
             if (body == null) continue;
             if (body.gameObject == null) continue;
-            DestroyBody(body);
+            DestroyBodyImmediate(body);
         }
 
         NativeHelpers.MaybeDisposeAndSetDefault(ref _dynamicState);
@@ -624,7 +625,7 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
             case EntityPacking.Kind.Pointer:
                 pickable = null;
                 return TargetKind.Pointer;
-            case EntityPacking.Kind.Null:
+            case EntityPacking.Kind.None:
                 pickable = null;
                 return TargetKind.Unknown;
             default:
@@ -714,7 +715,7 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
                 return (TargetKind) bodyKind;
             case EntityPacking.Kind.Pointer:
                 return TargetKind.Pointer;
-            case EntityPacking.Kind.Null:
+            case EntityPacking.Kind.None:
             default:
                 return TargetKind.Unknown;
         }

@@ -8,7 +8,6 @@ using Unity.Collections;
 using Unity.Jobs;
 using Unity.Mathematics;
 using Unity.Physics;
-using Unity.Physics.Extensions;
 using UnityEngine;
 using UnityEngine.Assertions;
 using Collider = Unity.Physics.Collider;

@@ -1,5 +1,4 @@
 using System.Runtime.InteropServices;
-using Bounce.UnsafeViews.Jobs;
 using Unity.Collections;
 using Unity.Mathematics;
 using Unity.Physics;

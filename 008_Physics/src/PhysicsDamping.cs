@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using Bounce.Utilities;
 using Unity.Mathematics;
 using Unity.Physics;
 using UnityEngine;
