@@ -5,10 +5,20 @@ using Bounce.Singletons;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.LowLevel;
+using Xunit;
 using Object = UnityEngine.Object;
 
 namespace Tests.Physics
 {
+    /// <summary>
+    /// The physics tests share the engine's player loop and the physics statics, so they run on
+    /// their own, one at a time.
+    /// </summary>
+    [CollectionDefinition("008_Physics", DisableParallelization = true)]
+    public class PhysicsCollection
+    {
+    }
+
     /// <summary>
     /// Sets the physics singletons up as the Systems scene holds them: a SingletonHub with
     /// BouncePhysics and StandalonePhysicsDriver as children. Layers 1 and 2 collide with each other.

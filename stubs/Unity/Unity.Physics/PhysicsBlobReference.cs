@@ -14,9 +14,10 @@ namespace Unity.Physics
 
         public void* GetUnsafePtr() => m_Ptr;
 
+        /// <summary>Frees the blob; a reference that holds none frees nothing.</summary>
         public void Dispose()
         {
-            if (m_Ptr == null) throw new InvalidOperationException("PhysicsBlobReference is not created");
+            if (m_Ptr == null) return;
             NativeMemory.AlignedFree(m_Ptr);
             m_Ptr = null;
         }
