@@ -1,4 +1,5 @@
-// Stand-in for TransformAccessArray (engine): an ordered set of transforms that jobs walk; real list shared by every copy.
+// Stand-in for UnityEngine.Jobs.TransformAccessArray (engine core): a real list of transforms for jobs,
+// shared by every copy of the struct; created when built, gone after Dispose.
 using System;
 using System.Collections.Generic;
 
@@ -6,54 +7,32 @@ namespace UnityEngine.Jobs
 {
     public struct TransformAccessArray : IDisposable
     {
-        sealed class Store
-        {
-            public readonly List<Transform> Transforms = new List<Transform>();
-            public int Capacity;
-        }
+        List<Transform> m_Transforms;
 
-        Store m_Store;
+        public TransformAccessArray(int capacity, int desiredJobCount = -1) => m_Transforms = new List<Transform>(capacity);
 
         public static void Allocate(int capacity, int desiredJobCount, out TransformAccessArray array)
-        {
-            array = new TransformAccessArray { m_Store = new Store { Capacity = capacity } };
-        }
+            => array = new TransformAccessArray(capacity, desiredJobCount);
 
-        public bool isCreated => m_Store != null;
-        public int length => m_Store.Transforms.Count;
+        public bool isCreated => m_Transforms != null;
 
-        public int capacity
-        {
-            get => m_Store.Capacity;
-            set => m_Store.Capacity = value;
-        }
+        public int length => m_Transforms.Count;
 
-        public Transform this[int index]
-        {
-            get => m_Store.Transforms[index];
-            set => m_Store.Transforms[index] = value;
-        }
+        /// <summary>Room before the list grows.</summary>
+        public int capacity => m_Transforms.Capacity;
 
-        public void Add(Transform transform)
-        {
-            m_Store.Transforms.Add(transform);
-            if (m_Store.Transforms.Count > m_Store.Capacity) m_Store.Capacity = m_Store.Transforms.Count;
-        }
+        public Transform this[int index] => m_Transforms[index];
+
+        public void Add(Transform transform) => m_Transforms.Add(transform);
 
         /// <summary>The last transform takes the removed one's place.</summary>
         public void RemoveAtSwapBack(int index)
         {
-            var list = m_Store.Transforms;
-            int last = list.Count - 1;
-            list[index] = list[last];
-            list.RemoveAt(last);
+            int last = m_Transforms.Count - 1;
+            m_Transforms[index] = m_Transforms[last];
+            m_Transforms.RemoveAt(last);
         }
 
-        public void Dispose()
-        {
-            if (m_Store == null) throw new InvalidOperationException("TransformAccessArray is not created");
-            m_Store.Transforms.Clear();
-            m_Store = null;
-        }
+        public void Dispose() => m_Transforms = null;
     }
 }
