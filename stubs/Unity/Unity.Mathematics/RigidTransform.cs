@@ -7,6 +7,8 @@ namespace Unity.Mathematics {
         public quaternion rot;
         public float3 pos;
 
+        public static readonly RigidTransform identity = new RigidTransform(quaternion.identity, float3.zero);
+
         public RigidTransform(quaternion rotation, float3 translation) { rot = rotation; pos = translation; }
         public RigidTransform(float3x3 rotation, float3 translation) { rot = new quaternion(rotation); pos = translation; }
 

@@ -86,6 +86,7 @@ namespace Unity.Mathematics {
 
         public static float sqrt(float x) => MathF.Sqrt(x);
         public static float rsqrt(float x) => 1f / sqrt(x);
+        public static float rcp(float x) => 1f / x;
         public static float3 rcp(float3 x) => 1f / x;
         public static float4 pow(float4 x, float4 y) => new float4(MathF.Pow(x.x, y.x), MathF.Pow(x.y, y.y), MathF.Pow(x.z, y.z), MathF.Pow(x.w, y.w));
         public static float sin(float x) => MathF.Sin(x);
@@ -136,6 +137,7 @@ namespace Unity.Mathematics {
 
         public static float3 normalize(float3 x) => rsqrt(dot(x, x)) * x;
         public static float4 normalize(float4 x) => rsqrt(dot(x, x)) * x;
+        public static quaternion normalize(quaternion q) => new quaternion(normalize(q.value));
         /// <summary>The normalized vector, or <paramref name="defaultvalue"/> when it is too short to normalize.</summary>
         public static float2 normalizesafe(float2 x, float2 defaultvalue = new float2()) {
             float len = dot(x, x);
@@ -165,6 +167,7 @@ namespace Unity.Mathematics {
         }
         public static float3 rotate(quaternion q, float3 v) => mul(q, v);
         public static float3 forward(quaternion q) => mul(q, new float3(0f, 0f, 1f));
+        public static quaternion conjugate(quaternion q) => new quaternion(-q.value.x, -q.value.y, -q.value.z, q.value.w);
         /// <summary>The conjugate divided by the squared length.</summary>
         public static quaternion inverse(quaternion q) {
             float4 c = new float4(-q.value.x, -q.value.y, -q.value.z, q.value.w);

@@ -44,6 +44,9 @@ namespace Unity.Mathematics {
         public static quaternion Euler(float3 xyz) => math.mul(RotateY(xyz.y), math.mul(RotateX(xyz.x), RotateZ(xyz.z)));
         public static quaternion Euler(float x, float y, float z) => Euler(new float3(x, y, z));
 
+        /// <summary>A turn by angle radians around a unit axis.</summary>
+        public static quaternion AxisAngle(float3 axis, float angle) => new quaternion(new float4(axis * MathF.Sin(0.5f * angle), MathF.Cos(0.5f * angle)));
+
         public bool Equals(quaternion x) => value.x == x.value.x && value.y == x.value.y && value.z == x.value.z && value.w == x.value.w;
         public override bool Equals(object x) => x is quaternion converted && Equals(converted);
         public override int GetHashCode() => value.GetHashCode();
