@@ -16,6 +16,65 @@ namespace UnityEngine
 
         public int subMeshCount => m_Buffers.SubMeshes.Count;
 
+        public bool isReadable => true;
+
+        /// <summary>
+        /// Positions read from the Position attribute (three floats). Setting them lays the mesh out
+        /// anew with positions only.
+        /// </summary>
+        public unsafe Vector3[] vertices
+        {
+            get
+            {
+                var b = m_Buffers;
+                var result = new Vector3[b.VertexCount];
+                var p = b.IndexOf(VertexAttribute.Position);
+                if (p < 0) return result;
+                var position = b.Layout[p];
+                int stride = 0, offset = 0;
+                foreach (var a in b.Layout)
+                {
+                    if (a.stream != position.stream) continue;
+                    var size = Buffers.FormatSize(a.format) * a.dimension;
+                    if (a.attribute < position.attribute) offset += size;
+                    stride += size;
+                }
+                for (var i = 0; i < result.Length; i++)
+                    result[i] = *(Vector3*)(b.Streams[position.stream] + i * stride + offset);
+                return result;
+            }
+            set
+            {
+                m_Buffers.SetVertexLayout(value.Length, new[] { new VertexAttributeDescriptor(VertexAttribute.Position, VertexAttributeFormat.Float32, 3, 0) });
+                fixed (Vector3* src = value)
+                    Buffer.MemoryCopy(src, m_Buffers.Streams[0], m_Buffers.StreamLengths[0], value.Length * sizeof(Vector3));
+            }
+        }
+
+        /// <summary>
+        /// Indices of every sub-mesh in order. Setting them makes one sub-mesh of 32-bit indices.
+        /// </summary>
+        public unsafe int[] triangles
+        {
+            get
+            {
+                var b = m_Buffers;
+                var result = new int[b.IndexCount];
+                for (var i = 0; i < result.Length; i++)
+                    result[i] = b.IndexFormat == IndexFormat.UInt16 ? ((ushort*)b.Index)[i] : ((int*)b.Index)[i];
+                return result;
+            }
+            set
+            {
+                m_Buffers.SetIndexLayout(value.Length, IndexFormat.UInt32);
+                fixed (int* src = value)
+                    Buffer.MemoryCopy(src, m_Buffers.Index, value.Length * 4, value.Length * 4);
+                m_Buffers.SubMeshes.Clear();
+                m_Buffers.SubMeshes.Add(new SubMeshDescriptor(0, value.Length));
+            }
+        }
+
+
         /// <summary>
         /// A view of the mesh's own data; disposing it frees nothing.
         /// </summary>
@@ -127,7 +186,7 @@ namespace UnityEngine
                 StreamLengths = new int[0];
             }
 
-            private static int FormatSize(VertexAttributeFormat format)
+            internal static int FormatSize(VertexAttributeFormat format)
             {
                 switch (format)
                 {

@@ -19,6 +19,8 @@ namespace Bounce.UnsafeViews
 
         public static UnsafeView<T> UnsafeCreateFromPtr(IntPtr ptr) => new UnsafeView<T>((T*)ptr);
 
+        public static UnsafeView<T> UnsafeCreateFromPtr(void* ptr) => new UnsafeView<T>((T*)ptr);
+
         public ref T Value => ref *_ptr;
 
         public void* GetUnsafePtr() => _ptr;
