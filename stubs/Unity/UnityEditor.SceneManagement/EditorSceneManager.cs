@@ -1,0 +1,24 @@
+// Stand-in for EditorSceneManager (editor API): opens scenes in the editor. Scene files are not written, so opening one in Single mode only gives the stand-in's scene that path, and a new scene clears it; no objects are loaded or unloaded.
+using UnityEngine.SceneManagement;
+
+namespace UnityEditor.SceneManagement
+{
+    public sealed class EditorSceneManager : SceneManager
+    {
+        public static Scene OpenScene(string scenePath, OpenSceneMode mode)
+        {
+            var scene = _scenes[0];
+            scene.m_Path = scenePath;
+            _scenes[0] = scene;
+            return scene;
+        }
+
+        public static Scene NewScene(NewSceneSetup setup, NewSceneMode mode)
+        {
+            var scene = _scenes[0];
+            scene.m_Path = "";
+            _scenes[0] = scene;
+            return scene;
+        }
+    }
+}
