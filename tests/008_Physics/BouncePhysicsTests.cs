@@ -48,6 +48,30 @@ namespace Tests.Physics
             Assert.Equal(5.5f, hit.distance, 3);
 
             Assert.False(BouncePhysics.Raycast(float3.zero, new float3(1, 0, 0), out _, 2f, BouncePhysicsLayers.GetQueryFilterByLayerIndices(1, 2)));
+
+            // A serialized query filter reaches the same bodies.
+            var serialized = new SerializableCollisionQueryFilter { CollidesWith = 1u << 1 } | new SerializableCollisionQueryFilter { CollidesWith = 1u << 2 };
+            Assert.True(BouncePhysics.Raycast(float3.zero, new float3(1, 0, 0), out hit, 10f, serialized));
+            Assert.Same(near, hit.GetPhysicsBody());
+        }
+
+        [Fact]
+        public void ChangedColliderIsRebuiltInPlace()
+        {
+            var go = new GameObject("Ball");
+            go.transform.position = new Vector3(3, 0, 0);
+            var sphere = go.AddComponent<BounceSphereCollider>();
+            Spawn(go, 1, true);
+            Frames(1);
+            var filter = BouncePhysicsLayers.GetQueryFilterByLayerIndices(1);
+            Assert.True(BouncePhysics.Raycast(float3.zero, new float3(1, 0, 0), out var hit, 10f, filter));
+            Assert.Equal(2.5f, hit.distance, 3);
+
+            sphere.Radius = 1f;
+            Frames(1);
+
+            Assert.True(BouncePhysics.Raycast(float3.zero, new float3(1, 0, 0), out hit, 10f, filter));
+            Assert.Equal(2f, hit.distance, 3);
         }
 
         [Fact]
