@@ -1,0 +1,69 @@
+using System.Linq;
+using GraphProcessor;
+using Spaghet;
+using Spaghet.Compiler;
+using Spaghet.VM;
+using Unity.Collections;
+using Unity.Collections.LowLevel.Unsafe;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.Spaghet
+{
+    public class ScriptGraphTests
+    {
+        /// <summary>
+        /// time * factor into one light intensity output; the output drives light 0.
+        /// </summary>
+        internal static RealtimeGraph TimeTimesFactorGraph(float factor, out OutputNode output)
+        {
+            var graph = RealtimeGraph.SpawnTmp(null);
+            var time = (TimeNode)graph.AddNode(BaseNode.CreateFromType<TimeNode>(Vector2.zero));
+            var literal = BaseNode.CreateFromType<FloatNode>(Vector2.zero);
+            literal.literal = factor;
+            graph.AddNode(literal);
+            var multiply = (MultiplyNode)graph.AddNode(BaseNode.CreateFromType<MultiplyNode>(Vector2.zero));
+            output = BaseNode.CreateFromType<OutputNode>(Vector2.zero);
+            output.ScriptOutputs.Add(new ScriptOutput { Kind = ScriptOutput.OutputKind.SetLightIntensity, Name = "Lamp", PrimaryResourceIndex = 0 });
+            graph.AddNode(output);
+
+            graph.Connect(multiply.GetPort("inputs", "0"), time.GetPort("Output", null));
+            graph.Connect(multiply.GetPort("inputs", "1"), literal.GetPort("Output", null));
+            graph.Connect(output.GetPort("Inputs", "0"), multiply.GetPort("output", "0"));
+            return graph;
+        }
+
+        internal static unsafe ScriptTransform RunFrame(CompileResults compiled, float time)
+        {
+            using var globals = new NativeArray<byte>(64, Allocator.Temp);
+            UnsafeUtility.WriteArrayElement((byte*)globals.GetUnsafePtr() + GlobalsHandler.TimeAddress.Value, 0, time);
+            using var stack = new NativeArray<byte>(compiled.StackSize + 16, Allocator.Temp);
+            using var transforms = new NativeArray<ScriptTransform>(1, Allocator.Temp);
+            var state = default(PrivateState);
+            var resources = default(TsAsset.Packed);
+            fixed (byte* instructions = compiled.Instructions)
+            {
+                var result = Eval.DispatchEval((byte*)stack.GetUnsafePtr(), default, ref state, ref resources, globals, 0,
+                    default, transforms, instructions);
+                Assert.Equal(ExecutionResultCode.Success, result.ExecutionResultCode);
+            }
+            return transforms[0];
+        }
+
+        [Fact]
+        public void TimeTimesTwoCompilesAndDrivesTheLightOverTwoFrames()
+        {
+            var graph = TimeTimesFactorGraph(2f, out _);
+            var compiled = new RealtimeGraphProcessor(graph).Compile();
+
+            Assert.NotNull(compiled);
+            Assert.NotEmpty(compiled.Instructions);
+
+            var first = RunFrame(compiled, 1.5f);
+            var second = RunFrame(compiled, 4f);
+            Assert.True(first.LightIntensitySet);
+            Assert.Equal(3f, first.LightIntensity);
+            Assert.Equal(8f, second.LightIntensity);
+        }
+    }
+}
