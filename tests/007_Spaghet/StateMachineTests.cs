@@ -1,0 +1,189 @@
+using System.Collections.Generic;
+using BrDataFormat;
+using Bounce.Mathematics;
+using Bounce.TaleSpire.AssetManagement;
+using Bounce.Unmanaged;
+using BSR;
+using GraphProcessor;
+using Spaghet;
+using Spaghet.Compiler;
+using Spaghet.Runtime;
+using Spaghet.VM;
+using Unity.Collections;
+using UnityEngine;
+using Xunit;
+using StartNode = Spaghet.StartNode;
+using StateNode = Spaghet.StateNode;
+
+namespace Tests.Spaghet
+{
+    public class StateMachineTests
+    {
+        class Mailbox : ISpaghetMessageHandler
+        {
+            public readonly List<OutboundStateMessage> Sent = new List<OutboundStateMessage>();
+            public void SendMail(NativeArray<OutboundStateMessage> messages) => Sent.AddRange(messages.ToArray());
+        }
+
+        static StateNode State(string name, params string[] buttons)
+        {
+            var node = BaseNode.CreateFromType<StateNode>(Vector2.zero);
+            node.SetStateName(name);
+            foreach (var button in buttons)
+                node.Menu.Entries.Add(new MenuEntry { Name = button });
+            return node;
+        }
+
+        /// <summary>
+        /// A door: Closed (button Open) and Opened (button Close), starting Closed.
+        /// </summary>
+        internal static StateMachineGraph DoorGraph()
+        {
+            var graph = ScriptableObject.CreateInstance<StateMachineGraph>();
+            var start = (StartNode)graph.AddNode(BaseNode.CreateFromType<StartNode>(Vector2.zero));
+            var closed = (StateNode)graph.AddNode(State("Closed", "Open"));
+            var opened = (StateNode)graph.AddNode(State("Opened", "Close"));
+            graph.Connect(closed.GetPort("input", "0"), start.GetPort("output", null));
+            graph.Connect(opened.GetPort("input", "0"), closed.GetPort("output", "0"));
+            graph.Connect(closed.GetPort("input", "0"), opened.GetPort("output", "0"));
+            return graph;
+        }
+
+        /// <summary>
+        /// The door packed as a placeable, as PlaceableDataV0.Construct packs content.
+        /// </summary>
+        static Root<PlaceableDataV0> PackDoor(StateMachineGraph graph)
+        {
+            ref var placeable = ref Builder<PlaceableDataV0>.Create(Allocator.Persistent, out var builder);
+            PlaceableDataV0.Construct(ref builder, ref placeable, ContentAddressTests.ContentId, "Door",
+                ContentAddressTests.Address(), PlaceableKind.Prop, 0, default, default, new Bounds[0], new Vector3[0],
+                new ContentLoaderData[0], graph, new Dictionary<StateNode, List<PendingAssetScriptId>>(),
+                null, new Dictionary<string, string>(), false);
+            using var bytes = new NativeList<byte>(256, Allocator.Temp);
+            builder.CompleteRaw(bytes, out _, out var rootByte);
+            return new Root<PlaceableDataV0>(bytes.ToArray(Allocator.Persistent), rootByte);
+        }
+
+        [Fact]
+        public void TheDoorGraphCompilesToOneStatePerStateNode()
+        {
+            var (compiled, menus, states) = new StateMachineGraphProcessor(DoorGraph()).Compile();
+
+            Assert.NotNull(compiled);
+            Assert.Equal(new[] { "Closed", "Opened" }, System.Array.ConvertAll(states, s => s.StateName));
+            Assert.Equal("Open", menus[0].Entries[0].Name);
+            Assert.Equal(0, compiled.StartingStateCode);
+        }
+
+        [Fact]
+        public void AMenuChoiceMovesTheScriptToTheNextStateAndIsSentOut()
+        {
+            var root = PackDoor(DoorGraph());
+            var view = root.TakeView();
+            Assert.True(view.Value.HasStateMachineScript);
+            var manager = new StateMachineManager(new short3(1, 2, 3));
+            var globals = new StateMachineSharedGlobals(Allocator.Persistent);
+            try
+            {
+                int index = manager.RequestStateSlot(7, view, default);
+                manager.GetInternalState(out var states, out _, out _);
+                var before = states[index];
+                Assert.Equal(0, before.ExecutionState.ExecutionStateCode);
+                Assert.Equal(ExecutionResultCode.Yielded, before.ExecutionState.ExecutionResultCode);
+
+                StateMachineSharedGlobals.WriteGlobals(globals.Globals, 5f);
+                manager.PushMessage(LocalMessageToScript.CreateMenuChoice(before.ScriptId, before.ExecutionState.InstructionIndex, 0));
+                var mailbox = new Mailbox();
+                manager.StepManager(mailbox, globals);
+
+                Assert.True(manager.TryGetState(before.ScriptId, out var after));
+                Assert.Equal(1, after.ExecutionState.ExecutionStateCode);
+                Assert.Equal(5f, after.LocalTimeStartTime);
+                var sent = Assert.Single(mailbox.Sent);
+                Assert.Equal(1, sent.Message.ExecutionStateCode);
+                Assert.True(sent.ResetLocalTime);
+                Assert.True(sent.Message.QualifiedScriptId.ScriptId == before.ScriptId);
+                Assert.True(sent.ScriptHash.Equals(view.Value.StateMachineScript.GetValue().ScriptHash));
+            }
+            finally
+            {
+                manager.Dispose();
+                globals.Dispose();
+                root.Dispose();
+            }
+        }
+
+        [Fact]
+        public void AStaleMenuChoiceChangesNothing()
+        {
+            var root = PackDoor(DoorGraph());
+            var manager = new StateMachineManager(default);
+            var globals = new StateMachineSharedGlobals(Allocator.Persistent);
+            try
+            {
+                int index = manager.RequestStateSlot(7, root.TakeView(), default);
+                manager.GetInternalState(out var states, out _, out _);
+                var before = states[index];
+
+                manager.PushMessage(LocalMessageToScript.CreateMenuChoice(before.ScriptId, (ushort)(before.ExecutionState.InstructionIndex + 1), 0));
+                var mailbox = new Mailbox();
+                manager.StepManager(mailbox, globals);
+
+                Assert.True(manager.TryGetState(before.ScriptId, out var after));
+                Assert.Equal(0, after.ExecutionState.ExecutionStateCode);
+                Assert.Empty(mailbox.Sent);
+            }
+            finally
+            {
+                manager.Dispose();
+                globals.Dispose();
+                root.Dispose();
+            }
+        }
+
+        [Fact]
+        public void AReceivedStateIsAppliedOnlyWhenItsScriptHashMatches()
+        {
+            var root = PackDoor(DoorGraph());
+            var manager = new StateMachineManager(default);
+            try
+            {
+                var view = root.TakeView();
+                int index = manager.RequestStateSlot(7, view, default);
+                manager.GetInternalState(out var states, out _, out _);
+                var id = states[index].ScriptId;
+                var hash = view.Value.StateMachineScript.GetValue().ScriptHash;
+
+                var stranger = new StateMessageV6(id, new ScriptHash(1, 2, 3, 4), default, 0, 9, 1, 0, 0, 0, 0);
+                Assert.False(manager.ReceiveMessage(stranger, false));
+                var unknown = new StateMessageV6(new UniqueScriptId(99, 99), hash, default, 0, 9, 1, 0, 0, 0, 0);
+                Assert.False(manager.ReceiveMessage(unknown, false));
+
+                var matching = new StateMessageV6(id, hash, default, 12, 9, 1, 42, 0, 0, 0);
+                Assert.True(manager.ReceiveMessage(matching, false));
+                Assert.True(manager.TryGetState(id, out var after));
+                Assert.Equal(1, after.ExecutionState.ExecutionStateCode);
+                Assert.Equal(9, after.ExecutionState.InstructionIndex);
+                Assert.Equal(42ul, after._a);
+            }
+            finally
+            {
+                manager.Dispose();
+                root.Dispose();
+            }
+        }
+
+        [Fact]
+        public void AGraphWithoutAStartNodeDoesNotCompileAndSaysWhy()
+        {
+            var graph = ScriptableObject.CreateInstance<StateMachineGraph>();
+            var only = (StateNode)graph.AddNode(State("Alone"));
+
+            var (compiled, menus, states) = new StateMachineGraphProcessor(graph).Compile();
+
+            Assert.Null(compiled);
+            Assert.Null(menus);
+            Assert.Contains("No start nodes found. There must be one.", only.messages);
+        }
+    }
+}
