@@ -52,7 +52,7 @@ namespace Tests.Spaghet
         /// <summary>
         /// The door packed as a placeable, as PlaceableDataV0.Construct packs content.
         /// </summary>
-        static Root<PlaceableDataV0> PackDoor(StateMachineGraph graph)
+        internal static Root<PlaceableDataV0> PackDoor(StateMachineGraph graph)
         {
             ref var placeable = ref Builder<PlaceableDataV0>.Create(Allocator.Persistent, out var builder);
             PlaceableDataV0.Construct(ref builder, ref placeable, ContentAddressTests.ContentId, "Door",

@@ -339,7 +339,7 @@ namespace Spaghet.Runtime
 
                 if (_state[i].PlaceableData.IsCreated)
                 {
-                    ref readonly PlaceableDataV0 data = ref _state[i].PlaceableData.Value;
+                    ref PlaceableDataV0 data = ref _state[i].PlaceableData.Value;
                     if (data.HasStateMachineScript)
                     {
                         // Keyed by content id, so several placeables that share one content id
