@@ -36,7 +36,7 @@ public class ScriptableObjectSingleton<T> : ScriptableObject where T : Scriptabl
     {
         if (HasInstance == false)
         {
-            var attr = System.Attribute.GetCustomAttribute(typeof(T), typeof(SingletonResourceAttribute)) as SingletonResourceAttribute;
+            var attr = System.Attribute.GetCustomAttribute(typeof(T), typeof(ScriptableObjectResourceAttribute)) as ScriptableObjectResourceAttribute;
 
             if (attr == null)
             {
