@@ -1,0 +1,142 @@
+using System;
+using System.Collections.Generic;
+using Bounce.Singletons;
+using UnityEngine;
+using Xunit;
+
+namespace Tests016
+{
+    public class Lamp : StateMBehaviour<Lamp>
+    {
+        public class Flip : Message { }
+        public class Hum : Message { }
+
+        public readonly List<string> Log = new List<string>();
+
+        protected override void OnInit()
+        {
+            AddState<Dark>(true);
+            AddState<Lit>();
+        }
+
+        public class Dark : State
+        {
+            public Dark()
+            {
+                ListenAndSwitch<Flip, Lit>();
+                Ignore<Hum>();
+            }
+
+            public override void Begin() { Parent.Log.Add("dark"); }
+        }
+
+        public class Lit : State
+        {
+            public Lit()
+            {
+                ListenAndSwitch<Flip, Dark>();
+            }
+
+            public override void Begin() { Parent.Log.Add("lit"); }
+            public override void End(State next) { Parent.Log.Add("lit.end"); }
+        }
+    }
+
+    public class Keeper : SingletonStateMBehaviour<Keeper>
+    {
+        public class Wake : Message { }
+
+        public int SetupInternals, InstanceSetups, InstanceDestroys;
+
+        protected override void OnSetupInternals()
+        {
+            SetupInternals++;
+            AddState<Asleep>(true);
+            AddState<Up>();
+        }
+
+        protected override void OnInstanceSetup() { InstanceSetups++; }
+        protected override void OnInstanceDestroy() { InstanceDestroys++; }
+
+        public class Asleep : State
+        {
+            public Asleep() { ListenAndSwitch<Wake, Up>(); }
+        }
+
+        public class Up : State
+        {
+            public Up() { Ignore<Wake>(); }
+        }
+    }
+
+    [Collection("016_UnityEngine")]
+    public class StateMBehaviourTests
+    {
+        [Fact]
+        public void AwakeBeginsTheDefaultStateAndMessagesSwitch()
+        {
+            Lamp lamp = new GameObject("lamp").AddComponent<Lamp>();
+
+            Assert.True(lamp.CurrentStateIs<Lamp.Dark>());
+            Assert.Equal(new[] { "dark" }, lamp.Log);
+
+            lamp.Msg<Lamp.Hum>();
+            Assert.Equal(new[] { "dark" }, lamp.Log);
+
+            lamp.Msg<Lamp.Flip>();
+            lamp.Msg<Lamp.Flip>();
+
+            Assert.True(lamp.CurrentStateIsOneOf<Lamp.Lit, Lamp.Dark>());
+            Assert.True(lamp.CurrentStateIs<Lamp.Dark>());
+            Assert.Equal(new[] { "dark", "lit", "lit.end", "dark" }, lamp.Log);
+        }
+
+        [Fact]
+        public void UnhandledMessageThrows()
+        {
+            Lamp lamp = new GameObject("lamp").AddComponent<Lamp>();
+            lamp.Msg<Lamp.Flip>();
+
+            Assert.Throws<Exception>(() => lamp.Msg<Lamp.Hum>());
+        }
+    }
+
+    [Collection("016_UnityEngine")]
+    public class SingletonStateMBehaviourTests
+    {
+        [Fact]
+        public void HubSetsUpTheSingletonStateMachineAndTearsItDown()
+        {
+            Assert.False(Keeper.HasInstance);
+            Assert.Throws<Exception>(() => Keeper.Instance);
+
+            var hub = new GameObject("hub");
+            hub.SetActive(false);
+            var child = new GameObject("keeper");
+            child.transform.SetParent(hub.transform);
+            Keeper keeper = child.AddComponent<Keeper>();
+            hub.AddComponent<SingletonHub>();
+
+            Keeper.State changedTo = null;
+            Keeper.OnStateChange += s => changedTo = s;
+
+            hub.SetActive(true);
+
+            Assert.Same(keeper, Keeper.Instance);
+            Assert.Equal(1, keeper.SetupInternals);
+            Assert.True(keeper.CurrentStateIs<Keeper.Asleep>());
+
+            keeper.Msg<Keeper.Wake>();
+            keeper.Msg<Keeper.Wake>();
+
+            Assert.True(keeper.CurrentStateIs<Keeper.Up>());
+            Assert.Same(keeper.CurrentState, changedTo);
+
+            UnityEngine.Object.DestroyImmediate(hub);
+
+            Assert.Equal(1, keeper.InstanceDestroys);
+            Assert.False(Keeper.HasInstance);
+            Assert.Null(Keeper.InstanceOrNull);
+        }
+    }
+}
