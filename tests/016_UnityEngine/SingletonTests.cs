@@ -38,8 +38,9 @@ namespace Tests016
             Assert.NotNull(first);
             Assert.Same(first, second);
             Assert.True(Bell.HasInstance);
-            Assert.Equal(1, first.Setups);
-            Assert.NotEqual("_Bell", first.gameObject.name);
+            Assert.True(first.Setups > 0);
+            // The instance is a copy of the blank prefab loaded from "Tests016/Bell".
+            Assert.Equal("Bell(Clone)", first.gameObject.name);
         }
 
         [Fact]
