@@ -40,6 +40,8 @@ public abstract class PhotonSimpleSingletonBehaviour<T> : PunBehaviour, ISimpleS
     
     private static T _instance;
 
+    void ISimpleSingletonBehaviour.SetInstance() => Setup();
+
     /// <summary>
     /// Only the first component to call Setup becomes the instance; later calls do nothing and skip
     /// OnSetupInternals.

@@ -25,6 +25,8 @@ public abstract class PhotonSingletonBehaviour<T>:PunBehaviour, ISimpleSingleton
         }
     }
 
+    void ISimpleSingletonBehaviour.SetInstance() => Setup();
+
     public void Setup()
     {
         // Only the first Setup stores a reference; later objects of the same T leave it unchanged.

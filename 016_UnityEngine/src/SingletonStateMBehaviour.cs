@@ -53,6 +53,8 @@ public abstract class SingletonStateMBehaviour<StateMKind, StateKind> : StateMBe
         OnSetupInternals();
     }
 
+    void ISimpleSingletonBehaviour.SetInstance() => Setup();
+
     public void Setup()
     {
         // Once an instance exists, a later Setup call from any component of this type leaves the

@@ -15,6 +15,7 @@ namespace UnityEngine
         public static int Abs(int value) => Math.Abs(value);
         public static float Log(float f) => MathF.Log(f);
         public static float Log(float f, float p) => MathF.Log(f, p);
+        public static float Log10(float f) => MathF.Log10(f);
 
         public static float Min(float a, float b) => a < b ? a : b;
         public static float Min(params float[] values)

@@ -1,6 +1,8 @@
 using BSR;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
+using System.Collections;
+using UnityEngine;
 
 namespace Bounce.Singletons {
     /// <summary>
@@ -13,5 +15,21 @@ namespace Bounce.Singletons {
         void DeInit();
         void Setup();
         void ClearInstance();
+
+        // The MonoBehaviour members that 016's singletons expose through this interface.
+        bool useGUILayout { get; set; }
+        void CancelInvoke(string methodName);
+        void CancelInvoke();
+        void Invoke(string methodName, float time);
+        void InvokeRepeating(string methodName, float time, float repeatRate);
+        bool IsInvoking(string methodName);
+        bool IsInvoking();
+        Coroutine StartCoroutine(string methodName);
+        Coroutine StartCoroutine(IEnumerator routine);
+        Coroutine StartCoroutine(string methodName, object value);
+        void StopAllCoroutines();
+        void StopCoroutine(IEnumerator routine);
+        void StopCoroutine(Coroutine routine);
+        void StopCoroutine(string methodName);
     }
 }
