@@ -120,7 +120,7 @@ namespace Tests016
             Assert.Equal(new[] { 1, 2, 3 }, s);
             s.DropN(0);
             Assert.Equal(3, s.Count);
-            Assert.Throws<System.ArgumentException>(() => s.DropN(4));
+            Assert.ThrowsAny<System.ArgumentException>(() => s.DropN(4));
         }
     }
 

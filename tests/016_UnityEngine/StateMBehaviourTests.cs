@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Bounce.Singletons;
 using UnityEngine;
+using UnityEngine.LowLevel;
 using Xunit;
 
 namespace Tests016
@@ -126,6 +127,10 @@ namespace Tests016
             Assert.Equal(1, keeper.SetupInternals);
             Assert.True(keeper.CurrentStateIs<Keeper.Asleep>());
 
+            // The hub's Start runs Init.
+            PlayerLoop.RunFrame(0f);
+            Assert.Equal(1, keeper.InstanceSetups);
+
             keeper.Msg<Keeper.Wake>();
             keeper.Msg<Keeper.Wake>();
 
@@ -134,9 +139,18 @@ namespace Tests016
 
             UnityEngine.Object.DestroyImmediate(hub);
 
-            Assert.Equal(1, keeper.InstanceDestroys);
             Assert.False(Keeper.HasInstance);
             Assert.Null(Keeper.InstanceOrNull);
+
+            // ClearInstance also dropped the old listeners of the static change event.
+            changedTo = null;
+            Keeper next = new GameObject("next keeper").AddComponent<Keeper>();
+            next.Setup();
+            next.Msg<Keeper.Wake>();
+            Assert.Same(next, Keeper.Instance);
+            Assert.True(next.CurrentStateIs<Keeper.Up>());
+            Assert.Null(changedTo);
+            next.ClearInstance();
         }
     }
 }

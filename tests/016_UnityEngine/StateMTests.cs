@@ -129,10 +129,16 @@ namespace Tests016
         [InlineData(0)]
         [InlineData(1)]
         [InlineData(2)]
-        [InlineData(3)]
         public void DuplicateRegistrationsThrow(int mode)
         {
             Assert.Throws<Exception>(() => new Twice(mode));
+        }
+
+        [Fact]
+        public void StateListeningTwiceForAMessageCannotBeAdded()
+        {
+            var e = Assert.Throws<System.Reflection.TargetInvocationException>(() => new Twice(3));
+            Assert.Contains("handler has already been defined", e.InnerException.Message);
         }
     }
 
