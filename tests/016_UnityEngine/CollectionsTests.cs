@@ -239,7 +239,7 @@ namespace Tests016
         }
 
         [Fact]
-        public void RemoveFromAFullBucketFreesASlot()
+        public void RemoveTakesOneMatchFromAFullBucket()
         {
             var set = new UnorderedScanSet<int>(4, 4);
             set.AddRange(new List<int> { 1, 2, 3, 4 });
