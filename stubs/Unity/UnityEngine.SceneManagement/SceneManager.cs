@@ -1,11 +1,21 @@
-// Stand-in for UnityEngine.SceneManagement.SceneManager (engine scenes): looks up the scenes it holds by name.
+// Stand-in for UnityEngine.SceneManagement.SceneManager (engine scenes): the scenes it holds, looked up by name or index. It starts with the one loaded scene that holds the live objects.
+using System;
 using System.Collections.Generic;
 
 namespace UnityEngine.SceneManagement
 {
-    public static class SceneManager
+    public class SceneManager
     {
-        private static readonly List<Scene> _scenes = new List<Scene>();
+        internal static readonly List<Scene> _scenes = new List<Scene> { new Scene("", true) };
+
+        public static int sceneCount => _scenes.Count;
+
+        public static Scene GetSceneAt(int index)
+        {
+            if (index < 0 || index >= _scenes.Count)
+                throw new ArgumentException("Invalid scene index " + index);
+            return _scenes[index];
+        }
 
         /// <summary>
         /// Gives an invalid Scene when no scene of that name is held.
