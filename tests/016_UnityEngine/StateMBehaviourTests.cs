@@ -39,6 +39,7 @@ namespace Tests016
             }
 
             public override void Begin() { Parent.Log.Add("lit"); }
+            public override void Update() { Parent.Log.Add("lit.update"); }
             public override void End(State next) { Parent.Log.Add("lit.end"); }
         }
     }
@@ -90,6 +91,19 @@ namespace Tests016
             Assert.True(lamp.CurrentStateIsOneOf<Lamp.Lit, Lamp.Dark>());
             Assert.True(lamp.CurrentStateIs<Lamp.Dark>());
             Assert.Equal(new[] { "dark", "lit", "lit.end", "dark" }, lamp.Log);
+        }
+
+        [Fact]
+        public void FramesUpdateOnlyTheCurrentState()
+        {
+            Lamp lamp = new GameObject("lamp").AddComponent<Lamp>();
+            PlayerLoop.RunFrame(0f);
+            Assert.Equal(new[] { "dark" }, lamp.Log);
+
+            lamp.Msg<Lamp.Flip>();
+            PlayerLoop.RunFrame(0f);
+            Assert.Equal(new[] { "dark", "lit", "lit.update" }, lamp.Log);
+            UnityEngine.Object.DestroyImmediate(lamp.gameObject);
         }
 
         [Fact]
