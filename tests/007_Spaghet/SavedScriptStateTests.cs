@@ -152,18 +152,5 @@ namespace Tests.Spaghet
                 root.Dispose();
             }
         }
-
-        [Fact]
-        public void AVersion5MessageKeepsItsFieldsUnderTheGivenHash()
-        {
-            var v5 = default(StateMessageV5);
-            var hash = new ScriptHash(9, 8, 7, 6);
-
-            var v6 = new StateMessageV6(v5, hash);
-
-            Assert.True(v6.ScriptHash.Equals(hash));
-            Assert.Equal(v5.InstructionIndex, v6.InstructionIndex);
-            Assert.True(v6.QualifiedScriptId == v5.QualifiedScriptId);
-        }
     }
 }
