@@ -1,7 +1,7 @@
-// Stand-in for UnityEngine.Light (engine rendering): plain, it lights nothing and keeps the values set on it.
+// Stand-in for UnityEngine.Light (engine rendering): plain; keeps its type, color, intensity, range, spot angles, cookie and baking output, lights nothing.
 namespace UnityEngine
 {
-    public class Light : Behaviour
+    public sealed class Light : Behaviour
     {
         public LightType type { get; set; } = LightType.Point;
         public Color color { get; set; } = Color.white;

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.LightType (engine rendering): plain enum of light shapes.
+// Stand-in for UnityEngine.LightType (engine rendering): plain enum.
 namespace UnityEngine
 {
     public enum LightType
