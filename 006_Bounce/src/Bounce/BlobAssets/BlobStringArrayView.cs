@@ -50,7 +50,8 @@ namespace Bounce.BlobAssets
 		public unsafe string[] ToArrayOfStrings()
 		{
 			var ret = new string[Length];
-			System.Runtime.InteropServices.GCHandle arrayHandle = System.Runtime.InteropServices.GCHandle.Alloc(ret, System.Runtime.InteropServices.GCHandleType.Pinned);
+			// .NET refuses to pin an array of references; nothing takes its address, so a normal handle does.
+			System.Runtime.InteropServices.GCHandle arrayHandle = System.Runtime.InteropServices.GCHandle.Alloc(ret, System.Runtime.InteropServices.GCHandleType.Normal);
 			for(int i = 0; i < Length; i++)
 			{
 				ref var v = ref UnsafeUtility.ArrayElementAsRef<BlobString>(_ptr, i);

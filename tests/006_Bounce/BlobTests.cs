@@ -1,0 +1,72 @@
+using Bounce.BlobAssets;
+using Unity.Collections;
+using Unity.Entities;
+using Unity.Entities.Serialization;
+using Xunit;
+
+namespace Tests.Bounce006
+{
+    public class BlobTests
+    {
+        struct Root
+        {
+            public int Id;
+            public BlobArray<float> Values;
+            public BlobArray<BlobString> Names;
+        }
+
+        static unsafe byte[] BuildBlobBytes()
+        {
+            var b = new BlobBuilder(Allocator.Temp);
+            ref var root = ref b.ConstructRoot<Root>();
+            root.Id = 7;
+            var vals = b.Allocate(ref root.Values, 3);
+            vals.Fill(2.5f);
+            b.ConstructStringArray(ref root.Names, new[] { "one", "two" });
+            var blob = b.CreateBlobAssetReference<Root>(Allocator.Persistent);
+            b.Dispose();
+            using var w = new MemoryBinaryWriter();
+            w.Write(blob);
+            blob.Dispose();
+            return new System.Span<byte>(w.Data, w.Length).ToArray();
+        }
+
+        static ClassicallySerializableBlobAsset AssetHolding(byte[] data)
+        {
+            // The engine's serializer fills the private field; the test does the same.
+            var asset = new ClassicallySerializableBlobAsset();
+            typeof(ClassicallySerializableBlobAsset).GetField("_data", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(asset, data);
+            return asset;
+        }
+
+        [Fact]
+        public void BlobAssetBuiltReadsBackThroughViews()
+        {
+            var asset = AssetHolding(BuildBlobBytes());
+            Assert.True(asset.TryGetBlobAssetReference<Root>(out var blobRef));
+            Assert.True(asset.TryGetBlobAssetReference<Root>(out var again));
+            Assert.Equal(7, again.Value.Id);
+
+            var view = blobRef.TakeView();
+            Assert.Equal(7, view.Value.Id);
+            var values = view.Value.Values.TakeView();
+            Assert.Equal(new[] { 2.5f, 2.5f, 2.5f }, values.ToArray());
+            Assert.Equal(2.5f, view.Value.Values.TakeView(1).Value);
+            var names = view.Value.Names.TakeView();
+            Assert.Equal("two", names[1].ToString());
+            Assert.Equal("one", view.Value.Names.TakeView(0).ToString());
+            Assert.Equal(new[] { "one", "two" }, names.ToArrayOfStrings());
+            Assert.Equal("two", names.ToArrayOfViews()[1].ToString());
+        }
+
+        [Fact]
+        public void BlobAssetRefusesOtherTypeAndEmptyData()
+        {
+            var asset = AssetHolding(BuildBlobBytes());
+            Assert.True(asset.TryGetBlobAssetReference<Root>(out _));
+            Assert.False(asset.TryGetBlobAssetReference<int>(out var other));
+            Assert.False(other.IsCreated);
+            Assert.False(AssetHolding(new byte[0]).TryGetBlobAssetReference<Root>(out _));
+        }
+    }
+}
