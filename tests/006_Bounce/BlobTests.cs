@@ -22,6 +22,7 @@ namespace Tests.Bounce006
             root.Id = 7;
             var vals = b.Allocate(ref root.Values, 3);
             vals.Fill(2.5f);
+            vals[2] = 9f;
             b.ConstructStringArray(ref root.Names, new[] { "one", "two" });
             var blob = b.CreateBlobAssetReference<Root>(Allocator.Persistent);
             b.Dispose();
@@ -50,8 +51,8 @@ namespace Tests.Bounce006
             var view = blobRef.TakeView();
             Assert.Equal(7, view.Value.Id);
             var values = view.Value.Values.TakeView();
-            Assert.Equal(new[] { 2.5f, 2.5f, 2.5f }, values.ToArray());
-            Assert.Equal(2.5f, view.Value.Values.TakeView(1).Value);
+            Assert.Equal(new[] { 2.5f, 2.5f, 9f }, values.ToArray());
+            Assert.Equal(9f, view.Value.Values.TakeView(2).Value);
             var names = view.Value.Names.TakeView();
             Assert.Equal("two", names[1].ToString());
             Assert.Equal("one", view.Value.Names.TakeView(0).ToString());
