@@ -1,0 +1,8 @@
+// Stand-in for RoomOptions (PUN classic): the options a room is made with; kept, the local room does not enforce them.
+public class RoomOptions
+{
+    public byte MaxPlayers;
+    public bool IsOpen = true;
+    public bool IsVisible = true;
+    public bool PublishUserId;
+}
