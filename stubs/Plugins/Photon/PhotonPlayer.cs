@@ -40,7 +40,7 @@ public class PhotonPlayer
             changed[pair.Key] = pair.Value;
         }
         if (PhotonNetwork.inRoom)
-            PhotonNetwork.Enqueue(() => PhotonNetwork.SendMonoMessage("OnPhotonPlayerPropertiesChanged", new object[] { this, changed }));
+            PhotonNetwork.Enqueue(() => PhotonNetwork.SendMonoMessage("OnPhotonPlayerPropertiesChanged", (object)new object[] { this, changed }));
     }
 
     public override string ToString() => $"#{ID:00} '{NickName}'";
