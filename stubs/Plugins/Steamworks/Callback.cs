@@ -1,4 +1,6 @@
-// Stand-in for Steamworks.Callback<T> (Steamworks.NET): a handler registered for one callback type, called by SteamAPI.RunCallbacks.
+// Stand-in for Steamworks.Callback<T> (Steamworks.NET): a handler registered for one callback type, called by
+// SteamAPI.RunCallbacks while the Callback object is alive (a dropped one stops receiving once collected).
+using System;
 using System.Collections.Generic;
 
 namespace Steamworks
@@ -7,7 +9,7 @@ namespace Steamworks
     {
         public delegate void DispatchDelegate(T param);
 
-        static readonly List<Callback<T>> s_Registered = new List<Callback<T>>();
+        static readonly List<WeakReference<Callback<T>>> s_Registered = new List<WeakReference<Callback<T>>>();
 
         readonly DispatchDelegate m_Func;
 
@@ -19,15 +21,20 @@ namespace Steamworks
         public static Callback<T> Create(DispatchDelegate func)
         {
             var callback = new Callback<T>(func);
-            lock (s_Registered) s_Registered.Add(callback);
+            lock (s_Registered) s_Registered.Add(new WeakReference<Callback<T>>(callback));
             return callback;
         }
 
         internal static void Dispatch(T result)
         {
-            Callback<T>[] registered;
-            lock (s_Registered) registered = s_Registered.ToArray();
-            foreach (Callback<T> callback in registered) callback.m_Func(result);
+            var alive = new List<Callback<T>>();
+            lock (s_Registered)
+            {
+                s_Registered.RemoveAll(r => !r.TryGetTarget(out _));
+                foreach (WeakReference<Callback<T>> reference in s_Registered)
+                    if (reference.TryGetTarget(out Callback<T> callback)) alive.Add(callback);
+            }
+            foreach (Callback<T> callback in alive) callback.m_Func(result);
         }
     }
 }
