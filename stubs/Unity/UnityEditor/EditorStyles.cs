@@ -1,0 +1,13 @@
+// Stand-in for UnityEditor.EditorStyles (editor API): plain; the editor's named styles.
+using UnityEngine;
+
+namespace UnityEditor
+{
+    public sealed class EditorStyles
+    {
+        public static GUIStyle centeredGreyMiniLabel { get; } = "CenteredGreyMiniLabel";
+        public static GUIStyle helpBox { get; } = "HelpBox";
+        public static GUIStyle largeLabel { get; } = "LargeLabel";
+        public static GUIStyle miniButton { get; } = "MiniButton";
+    }
+}

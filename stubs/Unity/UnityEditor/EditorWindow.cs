@@ -1,0 +1,72 @@
+// Stand-in for UnityEditor.EditorWindow (editor API): a window of the editor; GetWindow and Show open it (its OnEnable runs on creation), Repaint runs one GUI pass of its OnGUI (what it drew is in GUIDriver.Shown), Close closes and destroys it.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace UnityEditor
+{
+    public class EditorWindow : ScriptableObject
+    {
+        static readonly List<EditorWindow> s_Open = new List<EditorWindow>();
+        bool m_Drawing;
+
+        /// <summary>Stand-in only: the windows open in the editor, in the order they were opened.</summary>
+        public static IReadOnlyList<EditorWindow> openWindows => s_Open;
+
+        public static EditorWindow focusedWindow { get; private set; }
+
+        public GUIContent titleContent { get; set; } = new GUIContent("");
+
+        public Rect position { get; set; } = new Rect(0, 0, 640, 480);
+
+        /// <summary>The first open window of the type, or a new one; it is shown and focused.</summary>
+        public static T GetWindow<T>(string title) where T : EditorWindow => (T)GetWindow(typeof(T), false, title);
+
+        public static EditorWindow GetWindow(Type t, bool utility, string title)
+        {
+            EditorWindow window = s_Open.Find(w => w.GetType() == t);
+            if (window == null)
+            {
+                window = (EditorWindow)CreateInstance(t);
+                window.titleContent = new GUIContent(title ?? t.Name);
+                window.Show();
+            }
+            else if (title != null)
+            {
+                window.titleContent = new GUIContent(title);
+            }
+            focusedWindow = window;
+            return window;
+        }
+
+        public void Show()
+        {
+            if (!s_Open.Contains(this)) s_Open.Add(this);
+            focusedWindow = this;
+        }
+
+        public void ShowUtility() => Show();
+
+        /// <summary>Draws the window: one GUI pass of its OnGUI (a Repaint asked for while drawing is the same pass).</summary>
+        public void Repaint()
+        {
+            if (m_Drawing || !s_Open.Contains(this)) return;
+            m_Drawing = true;
+            try
+            {
+                GUIDriver.Pass(() => Send("OnGUI"));
+            }
+            finally
+            {
+                m_Drawing = false;
+            }
+        }
+
+        public void Close()
+        {
+            s_Open.Remove(this);
+            if (focusedWindow == this) focusedWindow = null;
+            DestroyImmediate(this);
+        }
+    }
+}

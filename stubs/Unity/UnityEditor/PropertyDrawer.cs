@@ -1,0 +1,52 @@
+// Stand-in for UnityEditor.PropertyDrawer (editor API): draws one serialized field in an inspector; property fields find the drawer by the field's type (or its drawer attribute) through CustomPropertyDrawer.
+using System;
+using System.Reflection;
+using UnityEngine;
+
+namespace UnityEditor
+{
+    public abstract class PropertyDrawer
+    {
+        public FieldInfo fieldInfo { get; internal set; }
+        public PropertyAttribute attribute { get; internal set; }
+
+        public virtual void OnGUI(Rect position, SerializedProperty property, GUIContent label)
+        {
+            EditorGUI.LabelField(position, label.text, "No GUI Implemented");
+        }
+
+        public virtual float GetPropertyHeight(SerializedProperty property, GUIContent label) => EditorGUIUtility.singleLineHeight;
+
+        /// <summary>The drawer for the property's field: one for a drawer attribute on the field first, else one for its type (or a base type, when the drawer allows child types).</summary>
+        internal static PropertyDrawer For(SerializedProperty property)
+        {
+            FieldInfo field = property.m_Field;
+            if (field != null && property.m_Index < 0)
+                foreach (PropertyAttribute attribute in field.GetCustomAttributes<PropertyAttribute>(true))
+                {
+                    Type drawerType = DrawerType(attribute.GetType());
+                    if (drawerType != null) return Create(drawerType, field, attribute);
+                }
+            Type type = DrawerType(property.m_Type);
+            return type == null ? null : Create(type, field, null);
+        }
+
+        static PropertyDrawer Create(Type drawerType, FieldInfo field, PropertyAttribute attribute)
+        {
+            var drawer = (PropertyDrawer)Activator.CreateInstance(drawerType, true);
+            drawer.fieldInfo = field;
+            drawer.attribute = attribute;
+            return drawer;
+        }
+
+        static Type DrawerType(Type drawn)
+        {
+            for (Type t = drawn; t != null; t = t.BaseType)
+                foreach (Type drawerType in TypeCache.GetTypesWithAttribute<CustomPropertyDrawer>())
+                    foreach (CustomPropertyDrawer a in drawerType.GetCustomAttributes<CustomPropertyDrawer>(false))
+                        if (a.m_Type == t && (t == drawn || a.m_UseForChildren))
+                            return drawerType;
+            return null;
+        }
+    }
+}

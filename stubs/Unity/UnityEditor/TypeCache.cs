@@ -1,0 +1,77 @@
+// Stand-in for UnityEditor.TypeCache (editor API): finds types and methods by attribute in the project's assemblies (every assembly beside the program that uses the engine, loaded as the editor loads them).
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Reflection.Metadata;
+using System.Reflection.PortableExecutable;
+
+namespace UnityEditor
+{
+    public static class TypeCache
+    {
+        static List<Type> s_Types;
+
+        public static IReadOnlyList<Type> GetTypesWithAttribute<T>() where T : Attribute
+            => AllTypes().FindAll(t => t.IsDefined(typeof(T), false));
+
+        public static IReadOnlyList<MethodInfo> GetMethodsWithAttribute<T>() where T : Attribute
+        {
+            var found = new List<MethodInfo>();
+            foreach (Type type in AllTypes())
+                foreach (MethodInfo method in type.GetMethods(BindingFlags.Static | BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (method.IsDefined(typeof(T), false))
+                        found.Add(method);
+            return found;
+        }
+
+        static List<Type> AllTypes()
+        {
+            if (s_Types != null) return s_Types;
+            foreach (string dll in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+            {
+                if (!UsesEngine(dll)) continue;
+                try
+                {
+                    Assembly.Load(AssemblyName.GetAssemblyName(dll));
+                }
+                catch (Exception e) when (e is IOException || e is BadImageFormatException)
+                {
+                }
+            }
+            var types = new List<Type>();
+            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            {
+                if (assembly.IsDynamic) continue;
+                try
+                {
+                    types.AddRange(assembly.GetTypes());
+                }
+                catch (ReflectionTypeLoadException e)
+                {
+                    foreach (Type t in e.Types)
+                        if (t != null) types.Add(t);
+                }
+            }
+            return s_Types = types;
+        }
+
+        static bool UsesEngine(string dll)
+        {
+            try
+            {
+                using var stream = File.OpenRead(dll);
+                using var pe = new PEReader(stream);
+                if (!pe.HasMetadata) return false;
+                MetadataReader md = pe.GetMetadataReader();
+                foreach (AssemblyReferenceHandle handle in md.AssemblyReferences)
+                    if (md.GetString(md.GetAssemblyReference(handle).Name) == "UnityEngine")
+                        return true;
+            }
+            catch (BadImageFormatException)
+            {
+            }
+            return false;
+        }
+    }
+}
