@@ -1,6 +1,10 @@
-// Stand-in for AssetDatabase (editor API): an in-memory asset database. Assets created in it get a path and a GUID and are found again by type ("t:Name") and name filters.
+// Stand-in for AssetDatabase (editor API): the assets of the project folder on disk (the current directory, as in the editor). A file or folder under it is an asset whose GUID is kept in its .meta file; scripts load as MonoScripts and folders as DefaultAssets. Assets created here are kept in memory as loaded, their files written, and are found again by type ("t:Name") and name filters.
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using UnityEngine;
 using Object = UnityEngine.Object;
 
 namespace UnityEditor
@@ -9,69 +13,189 @@ namespace UnityEditor
     {
         static readonly object s_Lock = new object();
         static readonly Dictionary<string, Object> s_AssetsByPath = new Dictionary<string, Object>();
-        static readonly Dictionary<string, string> s_PathByGuid = new Dictionary<string, string>();
-        static readonly List<string> s_Guids = new List<string>();
+        static readonly ConditionalWeakTable<Object, string> s_PathByAsset = new ConditionalWeakTable<Object, string>();
+
+        static string FullPath(string path) => Path.Combine(Directory.GetCurrentDirectory(), path);
+
+        /// <summary>Stand-in only: forgets what was loaded (another project was opened).</summary>
+        internal static void Reset()
+        {
+            lock (s_Lock)
+            {
+                foreach (Object asset in s_AssetsByPath.Values)
+                    s_PathByAsset.Remove(asset);
+                s_AssetsByPath.Clear();
+            }
+        }
 
         public static void CreateAsset(Object asset, string path)
         {
             lock (s_Lock)
             {
-                if (!s_AssetsByPath.ContainsKey(path))
-                {
-                    string guid = Guid.NewGuid().ToString("N");
-                    s_PathByGuid[guid] = path;
-                    s_Guids.Add(guid);
-                }
-
-                s_AssetsByPath[path] = asset;
                 int slash = path.LastIndexOf('/');
                 int dot = path.LastIndexOf('.');
                 asset.name = dot > slash ? path.Substring(slash + 1, dot - slash - 1) : path.Substring(slash + 1);
+                Register(asset, path);
+                string full = FullPath(path);
+                Directory.CreateDirectory(Path.GetDirectoryName(full));
+                File.WriteAllText(full, $"%YAML 1.1\n--- !u!114\n{asset.GetType().Name}:\n  m_Name: {asset.name}\n  m_Script: {{fileID: 11500000, guid: {ScriptGuid(asset.GetType())}, type: 3}}\n");
+                AssetPathToGUID(path);
             }
+        }
+
+        /// <summary>The object becomes a sub-asset of the asset at the path: it is found at that path, the main asset stays.</summary>
+        public static void AddObjectToAsset(Object objectToAdd, string path)
+        {
+            lock (s_Lock)
+            {
+                s_PathByAsset.Remove(objectToAdd);
+                s_PathByAsset.Add(objectToAdd, path);
+            }
+        }
+
+        static void Register(Object asset, string path)
+        {
+            if (s_AssetsByPath.TryGetValue(path, out Object old)) s_PathByAsset.Remove(old);
+            s_AssetsByPath[path] = asset;
+            s_PathByAsset.Remove(asset);
+            s_PathByAsset.Add(asset, path);
+        }
+
+        /// <summary>The GUID of the project script that declares the type, "0" when there is none.</summary>
+        static string ScriptGuid(Type type)
+        {
+            foreach (string path in ProjectFiles(new[] { "Assets", "Packages" }))
+                if (Path.GetFileNameWithoutExtension(path) == type.Name && path.EndsWith(".cs"))
+                    return AssetPathToGUID(path);
+            return "0";
+        }
+
+        /// <summary>Creates the folder and its .meta; returns the folder's GUID.</summary>
+        public static string CreateFolder(string parentFolder, string newFolderName)
+        {
+            string path = parentFolder + "/" + newFolderName;
+            Directory.CreateDirectory(FullPath(path));
+            return AssetPathToGUID(path);
         }
 
         public static bool DeleteAsset(string path)
         {
             lock (s_Lock)
             {
-                if (!s_AssetsByPath.Remove(path))
-                    return false;
-                string guid = s_Guids.Find(g => s_PathByGuid[g] == path);
-                s_Guids.Remove(guid);
-                s_PathByGuid.Remove(guid);
-                return true;
+                string full = FullPath(path);
+                bool existed = s_AssetsByPath.Remove(path, out Object asset);
+                if (existed) s_PathByAsset.Remove(asset);
+                if (File.Exists(full))
+                {
+                    File.Delete(full);
+                    existed = true;
+                }
+                else if (Directory.Exists(full))
+                {
+                    Directory.Delete(full, true);
+                    existed = true;
+                }
+                if (File.Exists(full + ".meta")) File.Delete(full + ".meta");
+                return existed;
             }
         }
+
+        /// <summary>"Assets/New Foo.asset" if free, else "Assets/New Foo 1.asset", "... 2", and so on.</summary>
+        public static string GenerateUniqueAssetPath(string path)
+        {
+            string extension = Path.GetExtension(path);
+            string stem = path.Substring(0, path.Length - extension.Length);
+            string candidate = path;
+            for (int i = 1; Exists(candidate); i++)
+                candidate = $"{stem} {i}{extension}";
+            return candidate;
+        }
+
+        static bool Exists(string path)
+        {
+            lock (s_Lock)
+                return s_AssetsByPath.ContainsKey(path) || File.Exists(FullPath(path)) || Directory.Exists(FullPath(path));
+        }
+
+        /// <summary>Imports what changed on disk: new files get their .meta, assets whose files are gone are forgotten.</summary>
+        public static void Refresh()
+        {
+            lock (s_Lock)
+            {
+                foreach (string path in s_AssetsByPath.Keys.ToArray())
+                    if (!File.Exists(FullPath(path)) && !Directory.Exists(FullPath(path)))
+                    {
+                        s_PathByAsset.Remove(s_AssetsByPath[path]);
+                        s_AssetsByPath.Remove(path);
+                    }
+                foreach (string path in ProjectFiles(new[] { "Assets", "Packages" }))
+                    AssetPathToGUID(path);
+            }
+        }
+
+        /// <summary>Writes the assets marked dirty: they are no longer dirty.</summary>
+        public static void SaveAssets() => EditorUtility.ClearDirty();
 
         /// <summary>
         /// GUIDs of the assets matching every term of the filter: "t:Type" matches the asset's type or a
-        /// base type by name (case-insensitive, "t:prefab" for GameObjects); other words match the name.
+        /// base type by name (case-insensitive, "t:prefab" for GameObjects, "t:script" for scripts, "t:folder" for
+        /// folders); other words match the name. Assets created or loaded are searched, and the files and folders
+        /// under the search folders (under Assets when none are given).
         /// </summary>
-        public static string[] FindAssets(string filter)
+        public static string[] FindAssets(string filter) => FindAssets(filter, null);
+
+        public static string[] FindAssets(string filter, string[] searchInFolders)
         {
-            var found = new List<string>();
             string[] terms = filter.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            var paths = new SortedSet<string>(StringComparer.Ordinal);
             lock (s_Lock)
             {
-                foreach (string guid in s_Guids)
-                {
-                    Object asset = s_AssetsByPath[s_PathByGuid[guid]];
-                    if (Array.TrueForAll(terms, term => Matches(asset, term)))
-                        found.Add(guid);
-                }
+                foreach (string path in s_AssetsByPath.Keys)
+                    if (searchInFolders == null || searchInFolders.Any(f => path.StartsWith(f + "/")))
+                        paths.Add(path);
+                foreach (string path in ProjectFiles(searchInFolders ?? new[] { "Assets" }))
+                    paths.Add(path);
+                var found = new List<string>();
+                foreach (string path in paths)
+                    if (Array.TrueForAll(terms, term => Matches(path, term)))
+                        found.Add(AssetPathToGUID(path));
+                return found.ToArray();
             }
-
-            return found.ToArray();
         }
 
-        static bool Matches(Object asset, string term)
+        /// <summary>The asset paths of the files (not .meta) and folders under the folders, in the project on disk.</summary>
+        static IEnumerable<string> ProjectFiles(string[] folders)
         {
+            string root = Directory.GetCurrentDirectory();
+            foreach (string folder in folders)
+            {
+                string full = FullPath(folder);
+                if (!Directory.Exists(full)) continue;
+                foreach (string entry in Directory.EnumerateFileSystemEntries(full, "*", SearchOption.AllDirectories))
+                    if (!entry.EndsWith(".meta"))
+                        yield return Path.GetRelativePath(root, entry).Replace('\\', '/');
+            }
+        }
+
+        static bool Matches(string path, string term)
+        {
+            s_AssetsByPath.TryGetValue(path, out Object asset);
+            string name = asset != null ? asset.name : Path.GetFileNameWithoutExtension(path);
             if (!term.StartsWith("t:", StringComparison.OrdinalIgnoreCase))
-                return asset.name.IndexOf(term, StringComparison.OrdinalIgnoreCase) >= 0;
+                return name.IndexOf(term, StringComparison.OrdinalIgnoreCase) >= 0;
 
             string typeName = term.Substring(2);
+            if (asset == null)
+            {
+                // A file the stand-in cannot read is an asset of no type; scripts and folders it can.
+                if (path.EndsWith(".cs")) return string.Equals(typeName, "script", StringComparison.OrdinalIgnoreCase) || string.Equals(typeName, nameof(MonoScript), StringComparison.OrdinalIgnoreCase);
+                if (Directory.Exists(FullPath(path))) return string.Equals(typeName, "folder", StringComparison.OrdinalIgnoreCase) || string.Equals(typeName, nameof(DefaultAsset), StringComparison.OrdinalIgnoreCase);
+                return false;
+            }
             if (string.Equals(typeName, "prefab", StringComparison.OrdinalIgnoreCase))
-                return asset is UnityEngine.GameObject;
+                return asset is GameObject;
+            if (string.Equals(typeName, "script", StringComparison.OrdinalIgnoreCase))
+                return asset is MonoScript;
             for (Type type = asset.GetType(); type != null; type = type.BaseType)
             {
                 if (string.Equals(type.Name, typeName, StringComparison.OrdinalIgnoreCase))
@@ -81,16 +205,76 @@ namespace UnityEditor
             return false;
         }
 
+        /// <summary>The path whose .meta holds the GUID; "" when no asset has it.</summary>
         public static string GUIDToAssetPath(string guid)
         {
             lock (s_Lock)
-                return s_PathByGuid.TryGetValue(guid, out string path) ? path : "";
+            {
+                foreach (string path in s_AssetsByPath.Keys.Concat(ProjectFiles(new[] { "Assets", "Packages" })))
+                    if (ReadGuid(path) == guid)
+                        return path;
+                return "";
+            }
         }
 
-        public static T LoadAssetAtPath<T>(string assetPath) where T : Object
+        /// <summary>The GUID in the asset's .meta, which is written (the asset imported) if it is missing; "" when there is no such asset.</summary>
+        public static string AssetPathToGUID(string path)
         {
             lock (s_Lock)
-                return s_AssetsByPath.TryGetValue(assetPath, out Object asset) ? asset as T : null;
+            {
+                string guid = ReadGuid(path);
+                if (guid != null) return guid;
+                if (!Exists(path)) return "";
+                guid = Guid.NewGuid().ToString("N");
+                File.WriteAllText(FullPath(path) + ".meta", $"fileFormatVersion: 2\nguid: {guid}\n");
+                return guid;
+            }
+        }
+
+        static string ReadGuid(string path)
+        {
+            string meta = FullPath(path) + ".meta";
+            if (!File.Exists(meta)) return null;
+            foreach (string line in File.ReadLines(meta))
+                if (line.StartsWith("guid: "))
+                    return line.Substring(6).Trim();
+            return null;
+        }
+
+        /// <summary>The path of the asset (or sub-asset); "" for an object that is no asset.</summary>
+        public static string GetAssetPath(Object assetObject)
+        {
+            if (assetObject is null) return "";
+            lock (s_Lock)
+                return s_PathByAsset.TryGetValue(assetObject, out string path) ? path : "";
+        }
+
+        public static T LoadAssetAtPath<T>(string assetPath) where T : Object => LoadMainAssetAtPath(assetPath) as T;
+
+        public static Object LoadAssetAtPath(string assetPath, Type type)
+        {
+            Object asset = LoadMainAssetAtPath(assetPath);
+            return type.IsInstanceOfType(asset) ? asset : null;
+        }
+
+        /// <summary>The asset at the path: one created or loaded before, else a script or folder read from disk; null otherwise.</summary>
+        public static Object LoadMainAssetAtPath(string assetPath)
+        {
+            lock (s_Lock)
+            {
+                if (s_AssetsByPath.TryGetValue(assetPath, out Object asset)) return asset;
+                string full = FullPath(assetPath);
+                if (assetPath.EndsWith(".cs") && File.Exists(full))
+                    asset = new MonoScript(File.ReadAllText(full));
+                else if (Directory.Exists(full))
+                    asset = new DefaultAsset();
+                else
+                    return null;
+                asset.name = Path.GetFileNameWithoutExtension(assetPath);
+                Register(asset, assetPath);
+                AssetPathToGUID(assetPath);
+                return asset;
+            }
         }
     }
 }

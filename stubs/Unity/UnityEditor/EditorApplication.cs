@@ -1,5 +1,7 @@
-// Stand-in for UnityEditor.EditorApplication (editor API): plain; keeps the play mode handlers, which are told when play mode is left or entered through isPlaying.
+// Stand-in for UnityEditor.EditorApplication (editor API): keeps the play mode handlers, which are told when play mode is left or entered through isPlaying; runs menu items by their path; opens a project folder.
 using System;
+using System.IO;
+using System.Reflection;
 
 namespace UnityEditor
 {
@@ -22,6 +24,41 @@ namespace UnityEditor
                 UnityEngine.Application.s_IsPlaying = value;
                 ChangePlayModeState(value ? PlayModeStateChange.EnteredPlayMode : PlayModeStateChange.EnteredEditMode);
             }
+        }
+
+        /// <summary>
+        /// Runs the menu item at the path (its static MenuItem method) as the editor does when it is chosen;
+        /// false when there is no such item or its validate function disables it.
+        /// </summary>
+        public static bool ExecuteMenuItem(string menuItemPath)
+        {
+            MethodInfo item = null;
+            MethodInfo validate = null;
+            foreach (MethodInfo method in TypeCache.GetMethodsWithAttribute<MenuItem>())
+                foreach (MenuItem attribute in method.GetCustomAttributes<MenuItem>(false))
+                    if (attribute.menuItem == menuItemPath && method.IsStatic)
+                    {
+                        if (attribute.validate) validate ??= method;
+                        else item ??= method;
+                    }
+            if (item == null || (validate != null && !(bool)validate.Invoke(null, null)))
+                return false;
+            item.Invoke(null, null);
+            return true;
+        }
+
+        /// <summary>
+        /// Opens the project in the folder (made if missing): it becomes the current directory, Application.dataPath
+        /// is its Assets folder, and nothing of the project open before stays loaded or selected.
+        /// </summary>
+        public static void OpenProject(string projectPath, params string[] args)
+        {
+            string full = Path.GetFullPath(projectPath);
+            Directory.CreateDirectory(Path.Combine(full, "Assets"));
+            Directory.SetCurrentDirectory(full);
+            UnityEngine.Application.s_DataPath = Path.Combine(full, "Assets").Replace('\\', '/');
+            AssetDatabase.Reset();
+            Selection.activeObject = null;
         }
 
         /// <summary>

@@ -11,6 +11,8 @@ namespace UnityEditor
     public static class TypeCache
     {
         static List<Type> s_Types;
+        static int s_AssemblyCount;
+        static bool s_Loaded;
 
         public static IReadOnlyList<Type> GetTypesWithAttribute<T>() where T : Attribute
             => AllTypes().FindAll(t => t.IsDefined(typeof(T), false));
@@ -25,22 +27,26 @@ namespace UnityEditor
             return found;
         }
 
-        static List<Type> AllTypes()
+        internal static List<Type> AllTypes()
         {
-            if (s_Types != null) return s_Types;
-            foreach (string dll in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+            lock (s_Lock)
+                return AllTypesLocked();
+        }
+
+        static readonly object s_Lock = new object();
+
+        static List<Type> AllTypesLocked()
+        {
+            if (!s_Loaded)
             {
-                if (!UsesEngine(dll)) continue;
-                try
-                {
-                    Assembly.Load(AssemblyName.GetAssemblyName(dll));
-                }
-                catch (Exception e) when (e is IOException || e is BadImageFormatException)
-                {
-                }
+                s_Loaded = true;
+                LoadProjectAssemblies();
             }
+            Assembly[] assemblies = AppDomain.CurrentDomain.GetAssemblies();
+            if (s_Types != null && s_AssemblyCount == assemblies.Length) return s_Types;
+            s_AssemblyCount = assemblies.Length;
             var types = new List<Type>();
-            foreach (Assembly assembly in AppDomain.CurrentDomain.GetAssemblies())
+            foreach (Assembly assembly in assemblies)
             {
                 if (assembly.IsDynamic) continue;
                 try
@@ -54,6 +60,22 @@ namespace UnityEditor
                 }
             }
             return s_Types = types;
+        }
+
+        /// <summary>The editor loads every assembly of the project at start.</summary>
+        static void LoadProjectAssemblies()
+        {
+            foreach (string dll in Directory.GetFiles(AppContext.BaseDirectory, "*.dll"))
+            {
+                if (!UsesEngine(dll)) continue;
+                try
+                {
+                    Assembly.Load(AssemblyName.GetAssemblyName(dll));
+                }
+                catch (Exception e) when (e is IOException || e is BadImageFormatException)
+                {
+                }
+            }
         }
 
         static bool UsesEngine(string dll)

@@ -12,5 +12,6 @@ namespace UnityEngine.Experimental.Rendering
         RGBA_DXT5_UNorm,
         RGBA_BC7_SRGB,
         RGBA_BC7_UNorm,
+        R8G8B8_SRGB,
     }
 }

@@ -15,8 +15,11 @@ namespace UnityEngine
             return path.Replace('\\', '/');
         }
 
-        /// <summary>The game's own data folder (read-only content).</summary>
-        public static string dataPath => RunFolder("Data");
+        /// <summary>The game's own data folder (read-only content); in the editor, the open project's Assets folder.</summary>
+        public static string dataPath => s_DataPath ?? RunFolder("Data");
+
+        /// <summary>Set by EditorApplication.OpenProject.</summary>
+        internal static string s_DataPath;
 
         /// <summary>Where the game keeps what it saves between runs.</summary>
         public static string persistentDataPath => RunFolder("Persistent");

@@ -16,6 +16,8 @@ namespace UnityEngine
         Matrix4x4? m_ProjectionMatrix;
 
         public float fieldOfView { get; set; } = 60f;
+        public Color backgroundColor { get; set; }
+        public RenderTexture targetTexture { get; set; }
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
         public bool orthographic { get; set; }
@@ -92,5 +94,10 @@ namespace UnityEngine
         }
 
         public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));
+
+        /// <summary>Renders nothing.</summary>
+        public void Render()
+        {
+        }
     }
 }

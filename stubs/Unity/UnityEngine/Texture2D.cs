@@ -31,6 +31,36 @@ namespace UnityEngine
             m_Readable = true;
         }
 
+        /// <summary>RGB24 is kept as 8-bit RGB.</summary>
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
+            : this(width, height, GraphicsFormat.R8G8B8_SRGB, mipChain ? -1 : 1, TextureCreationFlags.None)
+        {
+        }
+
+        /// <summary>Reads from RenderTexture.active, whose stand-in holds no pixels: nothing is read.</summary>
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+        }
+
+        /// <summary>Keeps the pixels as they are (nothing is compressed).</summary>
+        public void Compress(bool highQuality)
+        {
+        }
+
+        /// <summary>For EditorUtility.CopySerialized: this texture becomes a copy of the other's size, format and pixels.</summary>
+        internal void CopyFrom(Texture2D source)
+        {
+            FreeData();
+            width = source.width;
+            height = source.height;
+            graphicsFormat = source.graphicsFormat;
+            mipmapCount = source.mipmapCount;
+            m_DataLength = source.m_DataLength;
+            m_Readable = source.m_Readable;
+            m_Data = (byte*)NativeMemory.AllocZeroed((nuint)Math.Max(1, m_DataLength));
+            if (source.m_Data != null) Buffer.MemoryCopy(source.m_Data, m_Data, m_DataLength, m_DataLength);
+        }
+
         ~Texture2D()
         {
             FreeData();
@@ -74,6 +104,8 @@ namespace UnityEngine
             var blocks = ((width + 3) / 4) * ((height + 3) / 4);
             switch (format)
             {
+                case GraphicsFormat.R8G8B8_SRGB:
+                    return width * height * 3;
                 case GraphicsFormat.R8G8B8A8_SRGB:
                 case GraphicsFormat.R8G8B8A8_UNorm:
                     return width * height * 4;

@@ -1,0 +1,59 @@
+// Stand-in for UnityEditor.EditorUtility (editor API): keeps which objects are dirty (until the assets are saved); file panels answer with the path they suggest, as a user accepting it; progress bars are printed.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Object = UnityEngine.Object;
+
+namespace UnityEditor
+{
+    public static class EditorUtility
+    {
+        static readonly HashSet<Object> s_Dirty = new HashSet<Object>();
+
+        public static void SetDirty(Object target)
+        {
+            lock (s_Dirty) s_Dirty.Add(target);
+        }
+
+        public static bool IsDirty(Object target)
+        {
+            lock (s_Dirty) return s_Dirty.Contains(target);
+        }
+
+        internal static void ClearDirty()
+        {
+            lock (s_Dirty) s_Dirty.Clear();
+        }
+
+        public static void FocusProjectWindow()
+        {
+        }
+
+        public static string SaveFilePanel(string title, string directory, string defaultName, string extension)
+            => Path.Combine(directory, defaultName + "." + extension).Replace('\\', '/');
+
+        public static string OpenFolderPanel(string title, string folder, string defaultName)
+            => Path.GetFullPath(Path.Combine(folder, defaultName)).Replace('\\', '/');
+
+        /// <summary>Copies every field of the source (below the engine's Object) onto the destination, an object of the same type.</summary>
+        public static void CopySerialized(Object source, Object dest)
+        {
+            // A texture's pixels are in native memory of its own: they are copied, not shared.
+            if (source is UnityEngine.Texture2D sourceTexture && dest is UnityEngine.Texture2D destTexture)
+            {
+                destTexture.CopyFrom(sourceTexture);
+                return;
+            }
+            for (Type t = source.GetType(); t != null && t != typeof(Object); t = t.BaseType)
+                foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    field.SetValue(dest, field.GetValue(source));
+        }
+
+        public static void DisplayProgressBar(string title, string info, float progress) => Console.WriteLine($"[{title}] {info} ({progress:P0})");
+
+        public static void ClearProgressBar()
+        {
+        }
+    }
+}

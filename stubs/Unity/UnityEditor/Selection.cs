@@ -1,0 +1,28 @@
+// Stand-in for UnityEditor.Selection (editor API): keeps the selected objects.
+using System;
+using System.Linq;
+using UnityEngine;
+using Object = UnityEngine.Object;
+
+namespace UnityEditor
+{
+    public sealed class Selection
+    {
+        static Object[] s_Objects = Array.Empty<Object>();
+
+        public static Object activeObject
+        {
+            get => s_Objects.Length > 0 ? s_Objects[0] : null;
+            set => s_Objects = value == null ? Array.Empty<Object>() : new[] { value };
+        }
+
+        public static Object[] objects
+        {
+            get => s_Objects;
+            set => s_Objects = value ?? Array.Empty<Object>();
+        }
+
+        /// <summary>The transforms of the selected scene objects.</summary>
+        public static Transform[] transforms => s_Objects.OfType<GameObject>().Select(go => go.transform).ToArray();
+    }
+}

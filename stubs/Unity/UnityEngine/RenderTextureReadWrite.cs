@@ -1,0 +1,10 @@
+// Stand-in for UnityEngine.RenderTextureReadWrite (engine rendering): plain enum.
+namespace UnityEngine
+{
+    public enum RenderTextureReadWrite
+    {
+        Default = 0,
+        Linear = 1,
+        sRGB = 2,
+    }
+}
