@@ -1,5 +1,3 @@
-using Lansarex.BouncePhysics.Unity;
-using BouncePackage.BounceEditor;
 using Unity.Mathematics;
 using UnityEditor;
 using UnityEngine;

@@ -1,6 +1,4 @@
 using System;
-using Lansarex.BouncePhysics.Unity;
-using BouncePackage.BounceEditor;
 using Unity.Mathematics;
 using Unity.Physics;
 using UnityEditor;

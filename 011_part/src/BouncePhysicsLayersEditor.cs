@@ -1,6 +1,4 @@
 using System;
-using Lansarex.BouncePhysics.Unity;
-using BouncePackage.BounceEditor;
 using UnityEditor;
 using Unity.Mathematics;
 using UnityEngine;

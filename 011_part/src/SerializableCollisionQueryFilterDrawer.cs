@@ -1,4 +1,3 @@
-using Lansarex.BouncePhysics.Unity;
 using UnityEditor;
 using UnityEngine;
 
