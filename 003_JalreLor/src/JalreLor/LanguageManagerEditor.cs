@@ -1,5 +1,3 @@
-using Bounce.BouncyPath;
-using JalreLor.BounceBinary;
 using Bounce.ManagedCollections;
 using System;
 using System.Diagnostics;

@@ -12,10 +12,20 @@ namespace UnityEditor
     public class SerializedProperty
     {
         readonly SerializedObject m_Object;
-        readonly SerializedProperty m_Parent;
-        internal readonly FieldInfo m_Field;
-        internal readonly int m_Index;
-        internal readonly Type m_Type;
+        SerializedProperty m_Parent;
+        internal FieldInfo m_Field;
+        internal int m_Index;
+        internal Type m_Type;
+        Kind m_Kind;
+
+        /// <summary>An array shows as the array property, holding an "Array" property, which holds "size" and the elements.</summary>
+        enum Kind
+        {
+            Field,
+            Element,
+            Array,
+            Size,
+        }
 
         SerializedProperty(SerializedObject obj, SerializedProperty parent, FieldInfo field, int index, Type type)
         {
@@ -24,15 +34,100 @@ namespace UnityEditor
             m_Field = field;
             m_Index = index;
             m_Type = type;
+            m_Kind = index >= 0 ? Kind.Element : Kind.Field;
+        }
+
+        SerializedProperty(SerializedProperty list, Kind kind)
+        {
+            m_Object = list.m_Object;
+            m_Parent = list;
+            m_Field = list.m_Field;
+            m_Index = -1;
+            m_Type = kind == Kind.Size ? typeof(int) : list.m_Type;
+            m_Kind = kind;
+        }
+
+        /// <summary>
+        /// Moves to the next property in order: into the children first when enterChildren, else to the next
+        /// sibling or the next property after the parent; false (and unmoved) when there is none.
+        /// </summary>
+        public bool Next(bool enterChildren)
+        {
+            SerializedProperty next = null;
+            if (enterChildren)
+                foreach (SerializedProperty child in Walk(this))
+                {
+                    next = child;
+                    break;
+                }
+            for (SerializedProperty at = this; next == null && at != null; at = at.WalkParent())
+            {
+                bool found = false;
+                foreach (SerializedProperty sibling in Walk(at.WalkParent()))
+                {
+                    if (found)
+                    {
+                        next = sibling;
+                        break;
+                    }
+                    found = sibling.propertyPath == at.propertyPath;
+                }
+            }
+            if (next == null) return false;
+            m_Parent = next.m_Parent;
+            m_Field = next.m_Field;
+            m_Index = next.m_Index;
+            m_Type = next.m_Type;
+            m_Kind = next.m_Kind;
+            return true;
+        }
+
+        SerializedProperty WalkParent() => m_Kind switch
+        {
+            Kind.Field => m_Parent,
+            Kind.Array => m_Parent,
+            _ => new SerializedProperty(m_Parent, Kind.Array),
+        };
+
+        IEnumerable<SerializedProperty> Walk(SerializedProperty parent)
+        {
+            if (parent == null) return Children(m_Object, null, false);
+            if (parent.m_Kind == Kind.Array)
+            {
+                SerializedProperty list = parent.m_Parent;
+                var children = new List<SerializedProperty> { new SerializedProperty(list, Kind.Size) };
+                for (int i = 0; i < list.arraySize; i++)
+                    children.Add(list.GetArrayElementAtIndex(i));
+                return children;
+            }
+            if (parent.m_Kind == Kind.Size) return Array.Empty<SerializedProperty>();
+            if (parent.isArray) return new[] { new SerializedProperty(parent, Kind.Array) };
+            return Children(m_Object, parent, false);
         }
 
         public SerializedObject serializedObject => m_Object;
 
-        public string name => m_Index >= 0 ? $"data[{m_Index}]" : m_Field.Name;
+        public string name => m_Kind switch
+        {
+            Kind.Element => $"data[{m_Index}]",
+            Kind.Array => "Array",
+            Kind.Size => "size",
+            _ => m_Field.Name,
+        };
 
-        public string displayName => m_Index >= 0 ? "Element " + m_Index : Nicify(m_Field.Name);
+        public string displayName => m_Kind switch
+        {
+            Kind.Element => "Element " + m_Index,
+            Kind.Field => Nicify(m_Field.Name),
+            _ => Nicify(name),
+        };
 
-        public string propertyPath => m_Parent == null ? name : m_Parent.propertyPath + (m_Index >= 0 ? ".Array." : ".") + name;
+        public string propertyPath => m_Kind switch
+        {
+            Kind.Element => m_Parent.propertyPath + ".Array." + name,
+            Kind.Size => m_Parent.propertyPath + ".Array.size",
+            _ => m_Parent == null ? name : m_Parent.propertyPath + "." + name,
+        };
 
         public bool isExpanded
         {
@@ -44,7 +139,7 @@ namespace UnityEditor
             }
         }
 
-        public bool isArray => ElementType(m_Type) != null;
+        public bool isArray => m_Kind != Kind.Array && m_Kind != Kind.Size && ElementType(m_Type) != null;
 
         public int arraySize => (Value as IList)?.Count ?? 0;
 
@@ -103,7 +198,12 @@ namespace UnityEditor
         /// <summary>The field's value, read from the object; setting it writes the field and every struct on the way back to the object.</summary>
         internal object Value
         {
-            get => m_Parent == null ? m_Field.GetValue(m_Object.targetObject) : Read(m_Parent.Value);
+            get => m_Kind switch
+            {
+                Kind.Array => m_Parent.Value,
+                Kind.Size => m_Parent.arraySize,
+                _ => m_Parent == null ? m_Field.GetValue(m_Object.targetObject) : Read(m_Parent.Value),
+            };
             set
             {
                 if (m_Parent == null)
