@@ -54,12 +54,27 @@ namespace UnityEditor
         public static void OpenProject(string projectPath, params string[] args)
         {
             string full = Path.GetFullPath(projectPath);
+            s_StartDirectory ??= Directory.GetCurrentDirectory();
             Directory.CreateDirectory(Path.Combine(full, "Assets"));
             Directory.SetCurrentDirectory(full);
             UnityEngine.Application.s_DataPath = Path.Combine(full, "Assets").Replace('\\', '/');
             AssetDatabase.Reset();
             Selection.activeObject = null;
         }
+
+        /// <summary>
+        /// Stand-in only: closes the open project: the program's own folders again (Application.dataPath under
+        /// run/), the directory the program started in, nothing loaded or selected.
+        /// </summary>
+        public static void CloseProject()
+        {
+            if (s_StartDirectory != null) Directory.SetCurrentDirectory(s_StartDirectory);
+            UnityEngine.Application.s_DataPath = null;
+            AssetDatabase.Reset();
+            Selection.activeObject = null;
+        }
+
+        static string s_StartDirectory;
 
         /// <summary>
         /// Stand-in only: what the editor does when play mode changes, i.e. tells the handlers.

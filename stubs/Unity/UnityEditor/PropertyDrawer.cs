@@ -20,6 +20,14 @@ namespace UnityEditor
         /// <summary>The drawer for the property's field: one for a drawer attribute on the field first, else one for its type (or a base type, when the drawer allows child types).</summary>
         internal static PropertyDrawer For(SerializedProperty property)
         {
+            var drawers = property.serializedObject.m_Drawers;
+            if (!drawers.TryGetValue(property.propertyPath, out PropertyDrawer drawer))
+                drawers[property.propertyPath] = drawer = Find(property);
+            return drawer;
+        }
+
+        static PropertyDrawer Find(SerializedProperty property)
+        {
             FieldInfo field = property.m_Field;
             if (field != null && property.m_Index < 0)
                 foreach (PropertyAttribute attribute in field.GetCustomAttributes<PropertyAttribute>(true))

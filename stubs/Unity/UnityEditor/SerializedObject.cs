@@ -10,6 +10,9 @@ namespace UnityEditor
         internal readonly HashSet<string> m_Expanded = new HashSet<string>();
         internal bool m_Modified;
 
+        /// <summary>The drawers of its properties, by path: a drawer keeps its state from one GUI pass to the next.</summary>
+        internal readonly Dictionary<string, PropertyDrawer> m_Drawers = new Dictionary<string, PropertyDrawer>();
+
         public SerializedObject(Object obj)
         {
             m_Target = obj;

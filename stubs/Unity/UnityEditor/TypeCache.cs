@@ -1,4 +1,4 @@
-// Stand-in for UnityEditor.TypeCache (editor API): finds types and methods by attribute in the project's assemblies (every assembly beside the program that uses the engine, loaded as the editor loads them).
+// Stand-in for UnityEditor.TypeCache (editor API): finds types and methods by attribute in the project's assemblies (the engine and every assembly that uses it; those beside the program are loaded as the editor loads them).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -48,7 +48,9 @@ namespace UnityEditor
             var types = new List<Type>();
             foreach (Assembly assembly in assemblies)
             {
+                // The project's assemblies: the engine and those that use it.
                 if (assembly.IsDynamic) continue;
+                if (assembly.GetName().Name != "UnityEngine" && !Array.Exists(assembly.GetReferencedAssemblies(), r => r.Name == "UnityEngine")) continue;
                 try
                 {
                     types.AddRange(assembly.GetTypes());
