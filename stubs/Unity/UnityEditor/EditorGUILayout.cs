@@ -85,13 +85,14 @@ namespace UnityEditor
 
         public static bool Toggle(string label, bool value, params GUILayoutOption[] options) => GUIDriver.Toggle("Toggle", label, value);
 
-        public static string TextField(string label, string text, params GUILayoutOption[] options) => GUIDriver.Field("TextField", label, text);
+        /// <summary>Text fields and areas show no text (null) as empty text, and give it back so.</summary>
+        public static string TextField(string label, string text, params GUILayoutOption[] options) => GUIDriver.Field("TextField", label, text ?? "");
 
-        public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) => GUIDriver.Field("TextField", null, text);
+        public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) => GUIDriver.Field("TextField", null, text ?? "");
 
-        public static string TextArea(string text, params GUILayoutOption[] options) => GUIDriver.Field("TextArea", null, text);
+        public static string TextArea(string text, params GUILayoutOption[] options) => GUIDriver.Field("TextArea", null, text ?? "");
 
-        public static string TextArea(string text, GUIStyle style, params GUILayoutOption[] options) => GUIDriver.Field("TextArea", null, text);
+        public static string TextArea(string text, GUIStyle style, params GUILayoutOption[] options) => GUIDriver.Field("TextArea", null, text ?? "");
 
         public static float FloatField(string label, float value, params GUILayoutOption[] options) => GUIDriver.Field("FloatField", label, value);
 

@@ -43,6 +43,7 @@ namespace UnityEngine
 
         public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) => GUIDriver.Toggle("Toggle", text, value);
 
-        public static string TextField(string text, params GUILayoutOption[] options) => GUIDriver.Field("TextField", null, text);
+        /// <summary>No text (null) shows and comes back as empty text.</summary>
+        public static string TextField(string text, params GUILayoutOption[] options) => GUIDriver.Field("TextField", null, text ?? "");
     }
 }
