@@ -25,12 +25,17 @@ namespace Tests.EditorParts
         public string ProjectPath { get; private set; }
 
         public EditorScope(bool withProject = false)
+            : this(withProject ? Path.Combine(Path.GetTempPath(), "editor-test-" + Guid.NewGuid().ToString("N")) : null)
+        {
+        }
+
+        public EditorScope(string projectPath)
         {
             EditorApplication.isPlaying = false;
             GUIDriver.ClearInput();
-            if (!withProject) return;
-            ProjectPath = Path.Combine(Path.GetTempPath(), "editor-test-" + Guid.NewGuid().ToString("N"));
-            EditorApplication.OpenProject(ProjectPath);
+            ProjectPath = projectPath;
+            if (projectPath != null)
+                EditorApplication.OpenProject(projectPath);
         }
 
         public string Full(string assetPath) => Path.Combine(ProjectPath, assetPath);

@@ -43,7 +43,15 @@ namespace UnityEditor
                     }
             if (item == null || (validate != null && !(bool)validate.Invoke(null, null)))
                 return false;
-            item.Invoke(null, null);
+            try
+            {
+                item.Invoke(null, null);
+            }
+            catch (TargetInvocationException e)
+            {
+                // As in the editor, an exception of the menu item is logged.
+                UnityEngine.Debug.LogException(e.InnerException ?? e);
+            }
             return true;
         }
 
