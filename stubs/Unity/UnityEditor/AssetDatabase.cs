@@ -217,11 +217,12 @@ namespace UnityEditor
             }
         }
 
-        /// <summary>The GUID in the asset's .meta, which is written (the asset imported) if it is missing; "" when there is no such asset.</summary>
+        /// <summary>The GUID in the asset's .meta, which is written (the asset imported) if it is missing; "" when there is no such asset (or the path is outside Assets and Packages).</summary>
         public static string AssetPathToGUID(string path)
         {
             lock (s_Lock)
             {
+                if (!path.StartsWith("Assets") && !path.StartsWith("Packages")) return "";
                 string guid = ReadGuid(path);
                 if (guid != null) return guid;
                 if (!Exists(path)) return "";
