@@ -157,7 +157,7 @@ namespace Tests.PhysicsEditor
 
         public LayerDrawerTests()
         {
-            BouncePhysicsLayers.LayerSettings.LayerNames[3] = "Creature";
+            BouncePhysicsLayers.LayerSettings.LayerNames[3] = "Scenery";
         }
 
         public void Dispose()
@@ -171,11 +171,11 @@ namespace Tests.PhysicsEditor
         {
             var editor = Editor.CreateEditor(_holder);
 
-            GUIDriver.Set("Layer", "Creature");
+            GUIDriver.Set("Layer", "Scenery");
             GUIDriver.Pass(editor.OnInspectorGUI);
 
             Assert.Equal(3, _holder.Layer.layerIndex);
-            Assert.Contains("Popup Layer: Creature", GUIDriver.Pass(editor.OnInspectorGUI));
+            Assert.Contains("Popup Layer: Scenery", GUIDriver.Pass(editor.OnInspectorGUI));
         }
 
         [Fact]
@@ -184,7 +184,7 @@ namespace Tests.PhysicsEditor
             var editor = Editor.CreateEditor(_holder);
 
             GUIDriver.Click("None");
-            GUIDriver.Click("Creature");
+            GUIDriver.Click("Scenery");
             var shown = GUIDriver.Pass(editor.OnInspectorGUI);
             Assert.Contains(shown, line => line.Trim() == "[ ] <Layer 0>");
             // The menu's choice is kept by the drawer and written on the following pass.
@@ -192,7 +192,7 @@ namespace Tests.PhysicsEditor
 
             GUIDriver.Pass(editor.OnInspectorGUI);
             Assert.Equal(1u << 3, _holder.Filter.CollidesWith);
-            Assert.Contains(GUIDriver.Pass(editor.OnInspectorGUI), line => line.Trim() == "Button [Creature]");
+            Assert.Contains(GUIDriver.Pass(editor.OnInspectorGUI), line => line.Trim() == "Button [Scenery]");
         }
 
         [Fact]
