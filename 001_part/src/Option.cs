@@ -51,8 +51,8 @@ public abstract class Option
 
 public class RadioOption : Option
 {
-    public RadioOption(NGuid id, string text, string note, NGuid[] tags, NGuid[] followups = null) :
-        base(id, text, note, tags, followups)
+    public RadioOption(NGuid id, string text, string description = null, NGuid[] tags = null, NGuid[] showFollowup = null) :
+        base(id, text, description, tags, showFollowup)
     {
     }
 
@@ -64,8 +64,8 @@ public class RadioOption : Option
 
 public class CheckboxOption : Option
 {
-    public CheckboxOption(NGuid id, string text, string note, NGuid[] tags, NGuid[] followups = null) :
-        base(id, text, note, tags, followups)
+    public CheckboxOption(NGuid id, string text, string description = null, NGuid[] tags = null, NGuid[] showFollowup = null) :
+        base(id, text, description, tags, showFollowup)
     {
     }
 

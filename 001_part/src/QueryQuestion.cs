@@ -16,14 +16,14 @@ public class QueryQuestion : QueryQuestionBase
 
     private int _pageSize = 10;
 
-    public QueryQuestion(NGuid id, string header, string note, bool showRoot, NGuid queryTag,
+    public QueryQuestion(NGuid id, string header, string note, bool showRoot, NGuid rootTag,
             Dictionary<NGuid, TagData> metaTags, Dictionary<NGuid, TagData> tagList, QuestionCondition[] conditions = null)
-        : this(id, header, note, showRoot, new[] { queryTag }, metaTags, tagList, conditions)
+        : this(id, header, note, showRoot, new[] { rootTag }, metaTags, tagList, conditions)
     { }
 
-    public QueryQuestion(NGuid id, string header, string note, bool showRoot, NGuid[] queryTags,
+    public QueryQuestion(NGuid id, string header, string note, bool showRoot, NGuid[] rootTags,
             Dictionary<NGuid, TagData> metaTags, Dictionary<NGuid, TagData> tagList, QuestionCondition[] conditions = null)
-        : base(id, header, note, showRoot, queryTags, metaTags, tagList, conditions)
+        : base(id, header, note, showRoot, rootTags, metaTags, tagList, conditions)
     {
         // Ceiling division, floored at one page so an empty list still shows page 1/1; 23 entries
         // at 10 per page give 3 pages.

@@ -359,8 +359,8 @@ public abstract class OptionsQuestion : Question
 // One option from a set can be selected
 public partial class RadioQuestion : OptionsQuestion
 {
-    public RadioQuestion(NGuid id, string header, string note, Option[] options, QuestionCondition[] conditions = null)
-        : base(id, header, note, options, conditions)
+    public RadioQuestion(NGuid id, string header, string description = null, Option[] options = null, QuestionCondition[] conditions = null)
+        : base(id, header, description, options, conditions)
     {
     }
 
@@ -406,18 +406,18 @@ public class SelectQuestion : OptionsQuestion
     /// </summary>
     private readonly int _noneOptionIndex;
 
-    public SelectQuestion(NGuid id, string header, string note, Option[] options, NGuid noneOptionId = default,
+    public SelectQuestion(NGuid id, string header, string description = null, Option[] options = null, NGuid defaultDeselect = default,
         QuestionCondition[] conditions = null)
-        : base(id, header, note, options, conditions)
+        : base(id, header, description, options, conditions)
     {
         _noneOptionIndex = -1;
-        if (noneOptionId == default)
+        if (defaultDeselect == default)
         {
             return;
         }
         for (int i = 0; i < Options.Length; i++)
         {
-            if (Options[i].Id == noneOptionId)
+            if (Options[i].Id == defaultDeselect)
             {
                 _noneOptionIndex = i;
                 break;
@@ -705,20 +705,20 @@ public class TaxonomyQuestion : QueryQuestionBase
     private bool _expanded;
     private int _drawnEntries;
 
-    public TaxonomyQuestion(NGuid id, string header, string note, bool showRoot, NGuid queryTag,
+    public TaxonomyQuestion(NGuid id, string header, string description, bool multiSelect, NGuid rootTag,
         Dictionary<NGuid, AssetManagement.TagData> metaTags, Dictionary<NGuid, AssetManagement.TagData> tagList,
-        Dictionary<string, BList<NGuid>> exampleList, NGuid excludedTagRelation, QuestionCondition[] conditions = null)
-        : this(id, header, note, showRoot, new NGuid[] { queryTag }, metaTags, tagList, exampleList, excludedTagRelation, conditions)
+        Dictionary<string, BList<NGuid>> exampleList, NGuid hiddenRootTag = default, QuestionCondition[] conditions = null)
+        : this(id, header, description, multiSelect, new NGuid[] { rootTag }, metaTags, tagList, exampleList, hiddenRootTag, conditions)
     {
     }
 
-    public TaxonomyQuestion(NGuid id, string header, string note, bool showRoot, NGuid[] queryTags,
+    public TaxonomyQuestion(NGuid id, string header, string description, bool multiSelect, NGuid[] rootTags,
         Dictionary<NGuid, AssetManagement.TagData> metaTags, Dictionary<NGuid, AssetManagement.TagData> tagList,
-        Dictionary<string, BList<NGuid>> exampleList, NGuid excludedTagRelation, QuestionCondition[] conditions = null)
-        : base(id, header, note, showRoot, queryTags, metaTags, tagList, conditions)
+        Dictionary<string, BList<NGuid>> exampleList, NGuid hiddenRootTag = default, QuestionCondition[] conditions = null)
+        : base(id, header, description, multiSelect, rootTags, metaTags, tagList, conditions)
     {
         _exampleList = exampleList;
-        _excludedTagRelations = excludedTagRelation;
+        _excludedTagRelations = hiddenRootTag;
         _expanded = false;
         _reverseExamplesList = new Dictionary<NGuid, List<string>>();
         CollectExamples();

@@ -47,6 +47,13 @@ public static class ToolkitStyles
         GUILayout.Label(new GUIContent(text, Resources.Load("Images/icon_info") as Texture2D), skin.FindStyle("InfoBox"));
     }
 
+        // A heading above a section:
+
+    public static void Heading(string text)
+    {
+        GUILayout.Label(text, EditorStyles.largeLabel);
+    }
+
         // A box with a title, and centered data below it:
 
     public static void DataLabel(string title, string data)
@@ -170,6 +177,17 @@ public static class ToolkitStyles
         return value;
     }
 
+        // Left-aligned label and radio button on the same line:
+
+    public static bool LabelRadio(string label, bool value, params GUILayoutOption[] options)
+    {
+        GUILayout.BeginHorizontal();
+        GUILayout.Label(new GUIContent(label), skin.label, GUILayout.Width(WIDE_LABEL_WIDTH));
+        value = GUILayout.Toggle(value, "", "radio", options);
+        GUILayout.EndHorizontal();
+        return value;
+    }
+
             // Left aligned set of radio buttons and their output (versus an enum):
 
     public enum RadioBoolState { Unset, Yes, No };
@@ -261,6 +279,21 @@ public static class ToolkitStyles
         }
 
         GUILayout.EndHorizontal();
+    }
+
+        // A dropdown without a label, as LabelDropdown draws it:
+
+    public static void Dropdown(string[] dropdownOptions, int selectedOption, GenericMenu.MenuFunction2 callback, params GUILayoutOption[] options)
+    {
+        if (EditorGUILayout.DropdownButton(new GUIContent(dropdownOptions[selectedOption]), FocusType.Keyboard, options))
+        {
+            GenericMenu menu = new GenericMenu();
+            for (int i = 0; i < dropdownOptions.Length; i++)
+            {
+                menu.AddItem(new GUIContent(dropdownOptions[i]), selectedOption.Equals(i), callback, i);
+            }
+            menu.ShowAsContext();
+        }
     }
 
         // A labeled button that uses the standard Taleweaver style:

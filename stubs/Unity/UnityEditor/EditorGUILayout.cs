@@ -75,6 +75,10 @@ namespace UnityEditor
         {
         }
 
+        public static void Space(float width)
+        {
+        }
+
         public static Rect GetControlRect(bool hasLabel, float height, params GUILayoutOption[] options) => new Rect(0, 0, 0, height);
 
         public static void LabelField(string label, params GUILayoutOption[] options) => GUIDriver.Show("Label " + label);

@@ -9,5 +9,6 @@ namespace UnityEditor
         public static GUIStyle helpBox { get; } = "HelpBox";
         public static GUIStyle largeLabel { get; } = "LargeLabel";
         public static GUIStyle miniButton { get; } = "MiniButton";
+        public static GUIStyle wordWrappedMiniLabel { get; } = "WordWrappedMiniLabel";
     }
 }

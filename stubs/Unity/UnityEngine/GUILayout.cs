@@ -6,6 +6,19 @@ namespace UnityEngine
         public static GUILayoutOption Width(float width) => new GUILayoutOption("Width", width);
         public static GUILayoutOption Height(float height) => new GUILayoutOption("Height", height);
         public static GUILayoutOption MaxWidth(float maxWidth) => new GUILayoutOption("MaxWidth", maxWidth);
+        public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption("ExpandWidth", expand ? 1f : 0f);
+
+        public static void FlexibleSpace()
+        {
+        }
+
+        public static Vector2 BeginScrollView(Vector2 scrollPosition, bool alwaysShowHorizontal, bool alwaysShowVertical, params GUILayoutOption[] options)
+        {
+            GUIDriver.Group("ScrollView");
+            return scrollPosition;
+        }
+
+        public static void EndScrollView() => GUIDriver.EndGroup();
 
         public static void Space(float pixels)
         {

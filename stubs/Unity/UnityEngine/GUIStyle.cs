@@ -1,10 +1,14 @@
-// Stand-in for UnityEngine.GUIStyle (IMGUI): plain; keeps its name and text alignment.
+// Stand-in for UnityEngine.GUIStyle (IMGUI): plain; keeps its name, text alignment, background, border and margin.
 namespace UnityEngine
 {
     public class GUIStyle
     {
         public string name { get; set; } = "";
         public TextAnchor alignment { get; set; }
+        public bool stretchWidth { get; set; }
+        public GUIStyleState normal { get; set; } = new GUIStyleState();
+        public RectOffset border { get; set; } = new RectOffset();
+        public RectOffset margin { get; set; } = new RectOffset();
 
         public GUIStyle()
         {

@@ -1,4 +1,4 @@
-// Stand-in for JsonUtility (Unity engine): reads JSON into an object's serialized fields (public ones and those marked [SerializeField]), as the engine does.
+// Stand-in for JsonUtility (Unity engine): writes an object's serialized fields as JSON and reads JSON into an object's serialized fields (public ones and those marked [SerializeField]), as the engine does.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -9,6 +9,64 @@ namespace UnityEngine
 {
     public static class JsonUtility
     {
+        /// <summary>
+        /// Writes the object's serialized fields (public ones and those marked [SerializeField]) as JSON, the form FromJson reads.
+        /// </summary>
+        public static string ToJson(object obj) => ToJson(obj, false);
+
+        public static string ToJson(object obj, bool prettyPrint)
+        {
+            if (obj == null)
+                return "";
+
+            using var stream = new System.IO.MemoryStream();
+            using (var writer = new Utf8JsonWriter(stream, new JsonWriterOptions { Indented = prettyPrint }))
+                WriteValue(writer, obj, obj.GetType());
+            return System.Text.Encoding.UTF8.GetString(stream.ToArray());
+        }
+
+        private static void WriteValue(Utf8JsonWriter writer, object value, Type type)
+        {
+            if (value == null)
+            {
+                // The engine writes an unset list or object as an empty one.
+                if (type == typeof(string)) writer.WriteStringValue("");
+                else if (type.IsArray || typeof(IList).IsAssignableFrom(type)) { writer.WriteStartArray(); writer.WriteEndArray(); }
+                else { writer.WriteStartObject(); writer.WriteEndObject(); }
+                return;
+            }
+            if (value is string str)
+                writer.WriteStringValue(str);
+            else if (value is bool b)
+                writer.WriteBooleanValue(b);
+            else if (type.IsEnum)
+                writer.WriteNumberValue(Convert.ToInt64(value));
+            else if (value is float f)
+                writer.WriteNumberValue(f);
+            else if (value is double d)
+                writer.WriteNumberValue(d);
+            else if (type.IsPrimitive || value is decimal)
+                writer.WriteNumberValue(Convert.ToDecimal(value));
+            else if (value is IList list)
+            {
+                var elementType = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
+                writer.WriteStartArray();
+                foreach (var item in list)
+                    WriteValue(writer, item, elementType);
+                writer.WriteEndArray();
+            }
+            else
+            {
+                writer.WriteStartObject();
+                foreach (var field in SerializedFields(value.GetType()))
+                {
+                    writer.WritePropertyName(field.Name);
+                    WriteValue(writer, field.GetValue(value), field.FieldType);
+                }
+                writer.WriteEndObject();
+            }
+        }
+
         public static T FromJson<T>(string json)
         {
             if (string.IsNullOrEmpty(json))

@@ -20,6 +20,20 @@ namespace Bounce.ManagedCollections
         }
 
         /// <summary>
+        /// True when every one of the items is in the collection (always true for no items).
+        /// </summary>
+        public static bool ContainsAll<T>(this IEnumerable<T> collection, IEnumerable<T> items)
+        {
+            var set = new HashSet<T>(collection);
+            foreach (var item in items)
+            {
+                if (!set.Contains(item))
+                    return false;
+            }
+            return true;
+        }
+
+        /// <summary>
         /// The entries as (Key, Value) pairs, in the dictionary's enumeration order.
         /// </summary>
         public static (K Key, V Value)[] ToArray<K, V>(this Dictionary<K, V> dict)

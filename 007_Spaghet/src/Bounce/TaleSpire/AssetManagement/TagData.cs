@@ -12,6 +12,12 @@ namespace Bounce.TaleSpire.AssetManagement
         public string Text;
         public LanguageDesignator Language;
         public List<NGuid> RelatedTags;
+        /// <summary>
+        /// The tags whose RelatedTags hold this one (its children in the tag tree); filled by
+        /// InitTags once every relation is known.
+        /// </summary>
+        public NGuid[] RelatedTagsReverse;
+        public string Note;
 
         public TagData(string text)
         {
@@ -21,6 +27,8 @@ namespace Bounce.TaleSpire.AssetManagement
             Language = new LanguageDesignator(Iso631.Set1.en);
 
             RelatedTags = new List<NGuid>();
+            RelatedTagsReverse = System.Array.Empty<NGuid>();
+            Note = null;
         }
     }
 }

@@ -64,6 +64,27 @@ namespace Bounce.TaleSpire.AssetManagement
             return bestMatch;
         }
         
+        /// <summary>
+        /// The best nrMatches candidates for the `wipTag` tag, lowest score first (ties keep the
+        /// list order), leaving out blacklisted tags and scores above maxStringDistance.
+        /// </summary>
+        public static (string tag, int score)[] FindPotentialTags(IReadOnlyList<string> tags, string wipTag, string[] blacklist, int nrMatches, int maxStringDistance)
+        {
+            var matches = new List<(string tag, int score)>();
+            for (int i = 0; i < tags.Count; i++)
+            {
+                if (blacklist != null && Array.IndexOf(blacklist, tags[i]) != -1)
+                    continue;
+                var score = PartialTagScore(wipTag, tags[i]);
+                if (score > maxStringDistance)
+                    continue;
+                matches.Add((tags[i], score));
+            }
+
+            // OrderBy is a stable sort, so equal scores keep the order of the tag list.
+            return System.Linq.Enumerable.ToArray(System.Linq.Enumerable.Take(System.Linq.Enumerable.OrderBy(matches, m => m.score), nrMatches));
+        }
+
         /// <inheritdoc cref="FindPotentialTag"/>
         public static (string bestMatch, int score) FindPotentialTagAndScore(IReadOnlyList<string> tags, string wipTag, int maxStringDistance)
         {

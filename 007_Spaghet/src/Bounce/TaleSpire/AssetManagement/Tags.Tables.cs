@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Bounce.ManagedCollections;
 using Bounce.Unmanaged;
 
 namespace Bounce.TaleSpire.AssetManagement
@@ -19,6 +20,12 @@ namespace Bounce.TaleSpire.AssetManagement
         public static Dictionary<string, NGuid> ContentFlagTexts;
         public static Dictionary<NGuid, TagData> CreatureTags;
         public static Dictionary<string, NGuid> CreatureTagTexts;
-        public static Dictionary<string, List<NGuid>> CreatureSynonyms;
+        public static Dictionary<string, BList<NGuid>> CreatureSynonyms;
+        /// <summary>
+        /// Tags that only group others (the roots the questionnaire asks from), and example texts
+        /// with the creature tags they are examples of.
+        /// </summary>
+        public static Dictionary<NGuid, TagData> MetaTags;
+        public static Dictionary<string, BList<NGuid>> CreatureExamples;
     }
 }

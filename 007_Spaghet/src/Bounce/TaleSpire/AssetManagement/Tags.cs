@@ -104,7 +104,7 @@ namespace Bounce.TaleSpire.AssetManagement
             {
                 // TryAdd keeps the first synonym with a given text; later duplicates are silently
                 // ignored.
-                CreatureSynonyms.TryAdd(synonym.Value.Text, ResolveSynonym(synonyms, synonym.Value.RelatedTags, synonym.Value.Text));
+                CreatureSynonyms.TryAdd(synonym.Value.Text, new BList<NGuid>(ResolveSynonym(synonyms, synonym.Value.RelatedTags, synonym.Value.Text).ToArray()));
             }
         }
         
@@ -204,7 +204,9 @@ namespace Bounce.TaleSpire.AssetManagement
             ContentFlagTexts = new Dictionary<string, NGuid>();
             CreatureTags = new Dictionary<NGuid, TagData>();
             CreatureTagTexts = new Dictionary<string, NGuid>();
-            CreatureSynonyms = new Dictionary<string, List<NGuid>>();
+            CreatureSynonyms = new Dictionary<string, BList<NGuid>>();
+            MetaTags = new Dictionary<NGuid, TagData>();
+            CreatureExamples = new Dictionary<string, BList<NGuid>>();
 
             var jsonEntries = JsonConvert.DeserializeObject<JsonEntry[]>(RAW_TAGS);
             
@@ -231,6 +233,12 @@ namespace Bounce.TaleSpire.AssetManagement
                     continue;
                 }
 
+                if (labels.Contains("meta"))
+                {
+                    ProcessTag(idLookup, MetaTags, synonyms, entry.tag, entry.relation);
+                    continue;
+                }
+
                 if (labels.Contains("contentflag"))
                 {
                     // Content flags pass a null synonym table, so a non-IMPLIES relation on a
@@ -247,10 +255,67 @@ namespace Bounce.TaleSpire.AssetManagement
 
             FlattenSynonyms(synonyms);
 
+            CreateReverseRelations(CreatureTags, MetaTags);
             CreateReverseTagLookup(CreatureTags, CreatureTagTexts);
             CreateReverseTagLookup(ContentFlags, ContentFlagTexts);
             
             Debug.Log("Done loading tags");
+        }
+
+        /// <summary>
+        /// Fills each tag's RelatedTagsReverse with the creature tags that relate to it, so the
+        /// tag tree can be walked from a root down.
+        /// </summary>
+        private static void CreateReverseRelations(Dictionary<NGuid, TagData> tags, Dictionary<NGuid, TagData> metaTags)
+        {
+            var reverse = new Dictionary<NGuid, List<NGuid>>();
+            foreach (var tag in tags)
+            {
+                foreach (var related in tag.Value.RelatedTags)
+                {
+                    if (!reverse.TryGetValue(related, out var list))
+                        reverse.Add(related, list = new List<NGuid>());
+                    list.Add(tag.Key);
+                }
+            }
+
+            foreach (var entry in reverse)
+            {
+                if (tags.TryGetValue(entry.Key, out var data))
+                {
+                    data.RelatedTagsReverse = entry.Value.ToArray();
+                    tags[entry.Key] = data;
+                }
+                else if (metaTags.TryGetValue(entry.Key, out data))
+                {
+                    data.RelatedTagsReverse = entry.Value.ToArray();
+                    metaTags[entry.Key] = data;
+                }
+            }
+        }
+
+        /// <summary>
+        /// True when the tag relates directly to the given one (holds it in its RelatedTags);
+        /// false for a tag not in the list.
+        /// </summary>
+        public static bool HasTagRelation(in Dictionary<NGuid, TagData> tagList, NGuid tag, NGuid relation)
+        {
+            return tagList.TryGetValue(tag, out var data) && data.RelatedTags.Contains(relation);
+        }
+
+        /// <summary>
+        /// A tag whose name alone may not tell a content maker what it means: one that examples
+        /// are given for.
+        /// </summary>
+        public static bool IsTagObscure(NGuid tag)
+        {
+            foreach (var example in CreatureExamples)
+            {
+                if (example.Value.Contains(tag))
+                    return true;
+            }
+
+            return false;
         }
 
         /// <summary>
