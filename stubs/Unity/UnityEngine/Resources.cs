@@ -11,8 +11,22 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 
-        /// <summary>Without a type the asset is taken to be a prefab (a GameObject).</summary>
-        public static Object Load(string path) => Load(path, typeof(GameObject));
+        /// <summary>
+        /// Without a type, the asset already loaded at the path (by its type) is given; otherwise the asset is taken to
+        /// be a prefab (a GameObject).
+        /// </summary>
+        public static Object Load(string path)
+        {
+            lock (s_Loaded)
+            {
+                foreach (var loaded in s_Loaded)
+                {
+                    if (loaded.Key.Item1 == path && loaded.Value != null && loaded.Key.Item2 != typeof(GameObject))
+                        return loaded.Value;
+                }
+            }
+            return Load(path, typeof(GameObject));
+        }
 
         public static Object Load(string path, Type systemTypeInstance)
         {

@@ -9,7 +9,7 @@ namespace Bounce.Unmanaged
     /// bytes, so ToString and TryParse round-trip.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 16)]
-    public struct NGuid : IEquatable<NGuid>
+    public struct NGuid : IEquatable<NGuid>, IComparable<NGuid>
     {
         public static readonly NGuid Empty = default;
 
@@ -61,6 +61,19 @@ namespace Bounce.Unmanaged
         public bool Equals(NGuid other) => Data.Equals(other.Data);
         public override bool Equals(object obj) => obj is NGuid other && Equals(other);
         public override int GetHashCode() => Data.GetHashCode();
+        /// <summary>
+        /// Orders by the four words of Data in turn, so sorted lists of guids compare equal when
+        /// they hold the same guids.
+        /// </summary>
+        public int CompareTo(NGuid other)
+        {
+            int c = Data.x.CompareTo(other.Data.x);
+            if (c == 0) c = Data.y.CompareTo(other.Data.y);
+            if (c == 0) c = Data.z.CompareTo(other.Data.z);
+            if (c == 0) c = Data.w.CompareTo(other.Data.w);
+            return c;
+        }
+
         public static bool operator ==(NGuid a, NGuid b) => a.Equals(b);
         public static bool operator !=(NGuid a, NGuid b) => !a.Equals(b);
 
