@@ -1,5 +1,4 @@
 using ModIO;
-using ModIO.UI;
 using UnityEditor;
 using UnityEngine;
 

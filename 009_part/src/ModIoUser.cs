@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using ModIO;
-using ModIO.UI;
 using UnityEditor;
 using UnityEngine;
 
