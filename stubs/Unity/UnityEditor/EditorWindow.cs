@@ -19,6 +19,13 @@ namespace UnityEditor
 
         public Rect position { get; set; } = new Rect(0, 0, 640, 480);
 
+        public Vector2 minSize { get; set; }
+
+        public Vector2 maxSize { get; set; }
+
+        /// <summary>True when a window of the type is open.</summary>
+        public static bool HasOpenInstances<T>() where T : EditorWindow => s_Open.Exists(w => w is T);
+
         /// <summary>The first open window of the type, or a new one; it is shown and focused.</summary>
         public static T GetWindow<T>(string title) where T : EditorWindow => (T)GetWindow(typeof(T), false, title);
 

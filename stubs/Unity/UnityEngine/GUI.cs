@@ -15,6 +15,11 @@ namespace UnityEngine
 
         public static void FocusControl(string name) => focusedControl = name;
 
+        public static void Box(Rect position, string text, GUIStyle style) => GUIDriver.Show("Box " + text);
+
+        public static void DrawTexture(Rect position, Texture image, ScaleMode scaleMode, bool alphaBlend, float imageAspect)
+            => GUIDriver.Show("Texture " + GUIDriver.Text(image));
+
         public static bool Button(Rect position, string text) => GUIDriver.Button("Button", text);
     }
 }
