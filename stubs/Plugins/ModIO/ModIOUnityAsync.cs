@@ -42,7 +42,9 @@ namespace ModIO
 
         public static Task<Result> UploadModMedia(ModProfileDetails modProfileDetails) => Task.FromResult(LocalModService.UploadMedia(modProfileDetails));
 
-        public static Task<Result> DeleteModMedia(ModId modId, string[] filenames) => Task.FromResult(LocalModService.DeleteMedia(modId, filenames));
+        /// <summary>The result of deleting the gallery images, with the mod's id.</summary>
+        public static Task<ResultAnd<ModId>> DeleteModMedia(ModId modId, string[] filenames) =>
+            Task.FromResult(new ResultAnd<ModId>(LocalModService.DeleteMedia(modId, filenames), modId));
 
         public static Task<Result> AddModKvpMetadata(ModId modId, IEnumerable<KeyValuePair<string, string>> metadataKvps) =>
             Task.FromResult(LocalModService.AddMetadata(modId, metadataKvps));

@@ -29,6 +29,8 @@ namespace UnityEditor
         /// <summary>The first open window of the type, or a new one; it is shown and focused.</summary>
         public static T GetWindow<T>(string title) where T : EditorWindow => (T)GetWindow(typeof(T), false, title);
 
+        public static T GetWindow<T>(string title, bool focus) where T : EditorWindow => (T)GetWindow(typeof(T), false, title);
+
         public static EditorWindow GetWindow(Type t, bool utility, string title)
         {
             EditorWindow window = s_Open.Find(w => w.GetType() == t);

@@ -43,5 +43,14 @@ namespace Bounce.IO
             Directory.CreateDirectory(path);
             return path;
         }
+
+        /// <summary>
+        /// Deletes the folder with everything in it; a folder that is not there is left so.
+        /// </summary>
+        public static void DeleteDirectoryRecursively(string path)
+        {
+            if (Directory.Exists(path))
+                Directory.Delete(path, true);
+        }
     }
 }

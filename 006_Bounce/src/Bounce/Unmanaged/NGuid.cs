@@ -47,6 +47,16 @@ namespace Bounce.Unmanaged
         }
 
         /// <summary>
+        /// The 16 bytes in memory order, as the byte array constructor reads them.
+        /// </summary>
+        public byte[] ToArray()
+        {
+            var bytes = new byte[16];
+            MemoryMarshal.Write(bytes, in Data);
+            return bytes;
+        }
+
+        /// <summary>
         /// A new random guid from the system's random source; false when that source fails.
         /// </summary>
         public static unsafe bool TryGenerateNewGuid(out NGuid result)

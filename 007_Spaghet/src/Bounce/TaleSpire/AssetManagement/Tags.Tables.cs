@@ -27,5 +27,16 @@ namespace Bounce.TaleSpire.AssetManagement
         /// </summary>
         public static Dictionary<NGuid, TagData> MetaTags;
         public static Dictionary<string, BList<NGuid>> CreatureExamples;
+
+        /// <summary>
+        /// The flags that say what a published mod's data supports (not what it shows), with the
+        /// mod.io tag each is published as (its 16 bytes in unpadded Base32).
+        /// </summary>
+        public static readonly Dictionary<NGuid, string> CapabilityFlags = new Dictionary<NGuid, string>
+        {
+            { new NGuid("7a55bd47-5530-44ea-ac6a-0e844f417f41"), "I66VK6RQKXVEJLDKB2CE6QL7IE" },
+            { new NGuid("cb6b11e1-c32a-4c9b-bd43-92980416485e"), "4EIWXSZKYONUZPKDSKMAIFSILY" },
+            { new NGuid("2483a002-52e6-4bf4-a282-eaa33b6900c6"), "AKQIGJHGKL2EXIUC5KRTW2IAYY" },
+        };
     }
 }
