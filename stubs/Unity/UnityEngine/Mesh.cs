@@ -52,6 +52,77 @@ namespace UnityEngine
         }
 
         /// <summary>
+        /// Normals read from the Normal attribute (three floats); empty when the mesh has none.
+        /// </summary>
+        public unsafe Vector3[] normals
+        {
+            get
+            {
+                if (!TryGetVector3Attribute(VertexAttribute.Normal, out var stream, out var stride, out var offset))
+                    return new Vector3[0];
+                var result = new Vector3[m_Buffers.VertexCount];
+                for (var i = 0; i < result.Length; i++)
+                    result[i] = *(Vector3*)(m_Buffers.Streams[stream] + i * stride + offset);
+                return result;
+            }
+        }
+
+        /// <summary>
+        /// As many positions as the mesh has vertices are written in place, keeping its other
+        /// attributes; another count lays the mesh out anew with positions only.
+        /// </summary>
+        public unsafe void SetVertices(Vector3[] inVertices)
+        {
+            if (inVertices.Length != m_Buffers.VertexCount || !TryGetVector3Attribute(VertexAttribute.Position, out var stream, out var stride, out var offset))
+            {
+                vertices = inVertices;
+                return;
+            }
+            for (var i = 0; i < inVertices.Length; i++)
+                *(Vector3*)(m_Buffers.Streams[stream] + i * stride + offset) = inVertices[i];
+        }
+
+        /// <summary>Reorders the data for the GPU; the stand-in draws nothing, so it keeps the order.</summary>
+        public void Optimize()
+        {
+        }
+
+        /// <summary>Where a three-float attribute lies in its stream.</summary>
+        bool TryGetVector3Attribute(VertexAttribute attribute, out int stream, out int stride, out int offset)
+        {
+            var b = m_Buffers;
+            stream = stride = offset = 0;
+            var p = b.IndexOf(attribute);
+            if (p < 0 || b.Layout[p].format != VertexAttributeFormat.Float32 || b.Layout[p].dimension != 3) return false;
+            var found = b.Layout[p];
+            stream = found.stream;
+            foreach (var a in b.Layout)
+            {
+                if (a.stream != found.stream) continue;
+                var size = Buffers.FormatSize(a.format) * a.dimension;
+                if (a.attribute < found.attribute) offset += size;
+                stride += size;
+            }
+            return true;
+        }
+
+        /// <summary>A copy of a mesh has its own copy of the data.</summary>
+        internal override unsafe Object CloneObject()
+        {
+            var copy = (Mesh)base.CloneObject();
+            var src = m_Buffers;
+            var dst = copy.m_Buffers = new Buffers();
+            dst.SetVertexLayout(src.VertexCount, (VertexAttributeDescriptor[])src.Layout.Clone());
+            for (var s = 0; s < src.Streams.Length; s++)
+                Buffer.MemoryCopy(src.Streams[s], dst.Streams[s], dst.StreamLengths[s], src.StreamLengths[s]);
+            dst.SetIndexLayout(src.IndexCount, src.IndexFormat);
+            Buffer.MemoryCopy(src.Index, dst.Index, dst.IndexByteLength, src.IndexByteLength);
+            dst.SubMeshes.Clear();
+            dst.SubMeshes.AddRange(src.SubMeshes);
+            return copy;
+        }
+
+        /// <summary>
         /// Indices of every sub-mesh in order. Setting them makes one sub-mesh of 32-bit indices.
         /// </summary>
         public unsafe int[] triangles
