@@ -7,7 +7,7 @@ using UnityEngine;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Mathematics;
-using BrSerialize;
+using static BrSerialize;
 using Bounce.Placeable;
 using Bounce.UnmanagedMemory;
 using DataModel.ZoneStreaming;

@@ -1,5 +1,5 @@
 using System;
-using BrSerialize; 
+using static BrSerialize; 
 using Bounce.Singletons;
 using Bounce.TaleSpire.DataModel.Runtime;
 using Bounce.Unmanaged;

@@ -1,5 +1,5 @@
 using System;
-using BrSerialize;
+using static BrSerialize;
 using Unity.Collections.LowLevel.Unsafe;
 using Unity.Burst;
 using Unity.Mathematics;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BrSerialize;
+using static BrSerialize;
 using Bounce.BlobAssets;
 using Bounce.ManagedCollections;
 using Bounce.Mathematics;
@@ -702,46 +702,46 @@ namespace DataModel
 		public void DeleteSingleAsset(Selection assetAttrs, short3 zoneCoord, Client zoneClient)
 		{
 			var op = new DeleteSingleAssetOp(zoneCoord, zoneClient, assetAttrs);
-			_localOps.Push(this, _localClient, PayloadKind.DeleteSingleAssetOp, in op);
+			_localOps.Push(this, _localClient, PayloadKind.DeleteSingleAsset, in op);
 		}
 
 		public void DeleteAssetsInSelection(LinkedSelection selection) { 
 			BDebug.AssertHard(selection.Client == _localClient, "Selection was for a board not owned by this client");
 			var op = new DeleteAssetsInSelectionOp(in selection);
-			_localOps.Push(this, _localClient, PayloadKind.DeleteAssetsInSelectionOp, in op);
+			_localOps.Push(this, _localClient, PayloadKind.DeleteAssetsInSelection, in op);
 		}
 
 		public void CopyAssetsInSelection(LinkedSelection selection) { 
 			BDebug.AssertHard(selection.Client == _localClient, "Selection was for a board not owned by this client");
 			var op = new CopyOp(selection);
-			_localOps.Push(this, _localClient, PayloadKind.CopyOp, in op);
+			_localOps.Push(this, _localClient, PayloadKind.Copy, in op);
 		}
 		
 		public void CutAssetsInSelection(LinkedSelection selection) { 
 			BDebug.AssertHard(selection.Client == _localClient, "Selection was for a board not owned by this client");
 			var copyOp = new CopyOp(selection);
-			_localOps.Push(this, _localClient, PayloadKind.CopyOp, in copyOp);
+			_localOps.Push(this, _localClient, PayloadKind.Copy, in copyOp);
 			var deleteOp = new DeleteAssetsInSelectionOp(in selection);
-			_localOps.Push(this, _localClient, PayloadKind.DeleteAssetsInSelectionOp, in deleteOp);
+			_localOps.Push(this, _localClient, PayloadKind.DeleteAssetsInSelection, in deleteOp);
 		}
 
 		public void PasteCopied(float3 position, byte angle, ulong debugId = 0)
 		{
 			var op = new PasteCopiedOp(position, angle, debugId);
-			_localOps.Push(this, _localClient, PayloadKind.PasteCopiedOp, in op);
+			_localOps.Push(this, _localClient, PayloadKind.PasteCopied, in op);
 		}
 
 		public void Undo()
 		{
 			var op = new UndoOp();
-			_localOps.Push(this, _localClient, PayloadKind.UndoOp, in op);
+			_localOps.Push(this, _localClient, PayloadKind.Undo, in op);
 
 		}
 
 		public void Redo()
 		{
 			var op = new RedoOp();
-			_localOps.Push(this, _localClient, PayloadKind.RedoOp, in op);
+			_localOps.Push(this, _localClient, PayloadKind.Redo, in op);
 
 		}
 
@@ -755,7 +755,7 @@ namespace DataModel
 				_ => throw new ArgumentOutOfRangeException()
 			};
 			var op = new AddAssetOp(assetId, origin, encodedAngle, localDropIn, debugId);
-			_localOps.Push(this, _localClient, PayloadKind.AddAssetOp, in op);
+			_localOps.Push(this, _localClient, PayloadKind.AddAsset, in op);
 		}
 		public void AddAssets(NGuid assetId, float3 origin, short3 count, float angle, ulong debugId = 0)
 		{
@@ -765,7 +765,7 @@ namespace DataModel
 			}
 			var encodedAngle = AssetMath.EncodeAngleSnappingTo90(angle);
 			var op = new AddAssetsOp(assetId, origin, encodedAngle, count, debugId);
-			_localOps.Push(this, _localClient, PayloadKind.AddAssetsOp, in op);
+			_localOps.Push(this, _localClient, PayloadKind.AddAssets, in op);
 		}
 
 		public void SendPasteData(int id, byte[] dataArray) {
@@ -774,7 +774,7 @@ namespace DataModel
 				var newData = new byte[SLAB_CHUNK_BYTE_SIZE];
 				Array.Copy(dataArray, processed, newData, 0, SLAB_CHUNK_BYTE_SIZE);
 				var boardOp = new PasteDataPartOp(id, false, newData);
-				_localOps.Push(this, _localClient, PayloadKind.PasteStringPart, boardOp);
+				_localOps.Push(this, _localClient, PayloadKind.PasteDataPart, boardOp);
 				processed += SLAB_CHUNK_BYTE_SIZE;
 			}
 
@@ -783,7 +783,7 @@ namespace DataModel
 			Array.Copy(dataArray, processed, leftoverData, 0, leftoverDataCount);
 
 			var finalBoardOp = new PasteDataPartOp(id, true, leftoverData);
-			_localOps.Push(this, _localClient, PayloadKind.PasteStringPart, finalBoardOp);
+			_localOps.Push(this, _localClient, PayloadKind.PasteDataPart, finalBoardOp);
 			Debug.Log("Sending paste string chunks");
 		}
 		
@@ -1418,12 +1418,12 @@ namespace DataModel
 
 		public void AddFog(Bounds bounds)
 		{
-			_localOps.Push(this, _localClient, PayloadKind.FogRegion, new FogRegionOp(bounds, FogRegionOp.FogAction.Add));
+			_localOps.Push(this, _localClient, PayloadKind.AddFog, new FogRegionOp(bounds, FogRegionOp.FogAction.Add));
 		}
 
 		public void RemoveFog(Bounds bounds)
 		{
-			_localOps.Push(this, _localClient, PayloadKind.FogRegion, new FogRegionOp(bounds, FogRegionOp.FogAction.Remove));
+			_localOps.Push(this, _localClient, PayloadKind.AddFog, new FogRegionOp(bounds, FogRegionOp.FogAction.Remove));
 		}
 
 		public ApplyResult ApplyOp(MessageInfo info, ClientGuid hostId, FogRegionOp regionOp)
@@ -1446,17 +1446,17 @@ namespace DataModel
 		public void AddGmBlock(AtmosphereBlock gmBlock)
 		{
 			var op = new SetAtmosphereBlock(gmBlock, true);
-			_localOps.Push(this, _localClient, PayloadKind.SetSpark, op);
+			_localOps.Push(this, _localClient, PayloadKind.SetAtmosphereBlock, op);
 		}
 		public void AddGmBlock(TextBlock gmBlock)
 		{
 			var op = new SetTextBlock(gmBlock, true);
-			_localOps.Push(this, _localClient, PayloadKind.SetText, op);
+			_localOps.Push(this, _localClient, PayloadKind.SetTextBlock, op);
 		}
 		public void AddGmBlock(CinematicBlock gmBlock)
 		{
 			var op = new SetCinematicBlock(gmBlock, true);
-			_localOps.Push(this, _localClient, PayloadKind.PushState, op);
+			_localOps.Push(this, _localClient, PayloadKind.SetCinematicBlock, op);
 		}
 
 		public void RemoveGmBlock(NGuid gmBlockId)
@@ -1476,19 +1476,19 @@ namespace DataModel
 					case AtmosphereBlock spark:
 					{
 						var op = new SetAtmosphereBlock(spark, false);
-						_localOps.Push(this, _localClient, PayloadKind.SetSpark, op);
+						_localOps.Push(this, _localClient, PayloadKind.SetAtmosphereBlock, op);
 						break;
 					}
 					case TextBlock text:
 					{
 						var op = new SetTextBlock(text, false);
-						_localOps.Push(this, _localClient, PayloadKind.SetText, op);
+						_localOps.Push(this, _localClient, PayloadKind.SetTextBlock, op);
 						break;
 					}
 					case CinematicBlock cinematic:
 					{
 						var op = new SetCinematicBlock(cinematic, false);
-						_localOps.Push(this, _localClient, PayloadKind.PushState, op);
+						_localOps.Push(this, _localClient, PayloadKind.SetCinematicBlock, op);
 						break;
 					}
 				}
@@ -1636,19 +1636,19 @@ namespace DataModel
 		public void AddHideVolume(HideVolume volume)
 		{
 			var op = new SetHideVolumeStateOp(volume);
-			_localOps.Push(this, _localClient, PayloadKind.SetHide, op);
+			_localOps.Push(this, _localClient, PayloadKind.SetHideVolumeState, op);
 		}
 		
 		public void SetHideVolumeState(HideVolume volume)
 		{
 			var op = new SetHideVolumeStateOp(volume.CloneIncrementingVersion());
-			_localOps.Push(this, _localClient, PayloadKind.SetHide, op);
+			_localOps.Push(this, _localClient, PayloadKind.SetHideVolumeState, op);
 		}
 
 		public void RemoveHideVolume(NGuid volumeId)
 		{
 			var op = new RemoveHideVolumeOp(volumeId);
-			_localOps.Push(this, _localClient, PayloadKind.RemoveHide, op);
+			_localOps.Push(this, _localClient, PayloadKind.RemoveHideVolume, op);
 		}
 
 		private static (short3 volumeMin, short3 volumeMax) HideVolumeMinMaxZoneCoords(in HideVolume volume)
@@ -2216,7 +2216,7 @@ namespace DataModel
 			for (var i = 0; i < range; i++)
 			{
 				var message = new ScriptStateOp(messages[i]);
-				_localOps.Push(this, _localClient, PayloadKind.ScriptMessageReply, message);
+				_localOps.Push(this, _localClient, PayloadKind.ScriptState, message);
 			}
 		}
 		public ApplyResult ApplyOp(MessageInfo info, ClientGuid hostId, ScriptStateOp op)

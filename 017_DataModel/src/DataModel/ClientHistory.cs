@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Bounce;
 using Bounce.Mathematics;
-using BrSerialize;
+using static BrSerialize;
 using Bounce.Singletons;
 using Bounce.TaleSpire.DataModel.Runtime;
 using Bounce.Unmanaged;

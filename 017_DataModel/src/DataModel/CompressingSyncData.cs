@@ -1,5 +1,5 @@
 using System;
-using BrSerialize;
+using static BrSerialize;
 using Bounce.Unmanaged;
 using NetMiniZ;
 using Unity.Burst;

@@ -1,6 +1,6 @@
 using System;
 using Bounce.Mathematics;
-using BrSerialize;
+using static BrSerialize;
 using Bounce.Singletons;
 using Bounce.Unmanaged;
 using Unity.Jobs;

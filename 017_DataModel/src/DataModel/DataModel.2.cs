@@ -6,7 +6,7 @@ using Bounce.Mathematics;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.TaleSpire.BounceTools;
 using Bounce.Unmanaged;
-using BrSerialize;
+using static BrSerialize;
 using Spaghet.Runtime;
 using Unity.Burst;
 using Unity.Burst.CompilerServices;

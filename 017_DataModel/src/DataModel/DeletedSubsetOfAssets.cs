@@ -1,5 +1,5 @@
 using System;
-using BrSerialize;
+using static BrSerialize;
 using Bounce.BlobAssets;
 using Bounce.MinimalBoardSessionManager;
 using Bounce.Unmanaged;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Unity.Collections;
-using BrSerialize;
+using static BrSerialize;
 using Bounce.Unmanaged;
 using UnityEngine;
 

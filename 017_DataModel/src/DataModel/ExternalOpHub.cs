@@ -1,4 +1,4 @@
-using BrSerialize;
+using static BrSerialize;
 using Bounce.Singletons;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.TaleSpire.DataModel;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Bounce;
-using BrSerialize;
+using static BrSerialize;
 
 namespace DataModel
 {

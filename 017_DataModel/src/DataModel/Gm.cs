@@ -1,4 +1,4 @@
-using BrSerialize; 
+using static BrSerialize; 
 using Unity.Mathematics; 
 using System; 
 using System.Collections.Generic;

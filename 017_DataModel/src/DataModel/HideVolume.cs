@@ -4,7 +4,7 @@ using Bounce.Unmanaged;
 using Unity.Entities;
 using UnityEngine;
 using Unity.Mathematics;
-using BrSerialize;
+using static BrSerialize;
 using static Boixels.BoixelsUtils;
 using static Boixels.Boixels;
 using static Bounce.Placeable.Placeable;

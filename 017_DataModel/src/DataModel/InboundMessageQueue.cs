@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using BrSerialize;
+using static BrSerialize;
 using Bounce;
 using Bounce.Unmanaged;
 using Unity.Collections;

@@ -1,4 +1,4 @@
-using BrSerialize;
+using static BrSerialize;
 using Bounce.ManagedCollections;
 using Bounce.Unmanaged;
 using System;

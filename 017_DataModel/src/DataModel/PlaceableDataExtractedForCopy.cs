@@ -1,4 +1,4 @@
-using BrSerialize;
+using static BrSerialize;
 using BrSerialize.Scope;
 using Bounce.Unmanaged;
 using Unity.Burst;

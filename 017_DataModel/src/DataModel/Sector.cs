@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using BrSerialize;
+using static BrSerialize;
 using Bounce;
 using Bounce.Mathematics;
 using Bounce.Unmanaged;

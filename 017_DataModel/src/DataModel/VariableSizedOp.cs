@@ -1,6 +1,6 @@
 using System;
 using Bounce;
-using BrSerialize;
+using static BrSerialize;
 
 namespace DataModel
 {

@@ -6,7 +6,7 @@ using Bounce.ManagedCollections;
 using Bounce.Mathematics;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Unmanaged;
-using BrSerialize;
+using static BrSerialize;
 using Spaghet.Runtime;
 using Spaghet.VM;
 using Unity.Burst;

@@ -4,7 +4,7 @@ using System.IO;
 using System.IO.Compression;
 using System.Xml.Serialization;
 using Bounce.Unmanaged;
-using BrSerialize;
+using static BrSerialize;
 using Unity.Collections;
 using UnityEngine;
 using Bounce;

@@ -2,7 +2,7 @@ using Bounce;
 using Bounce.Collections;
 using Bounce.ManagedCollections;
 using Bounce.Unmanaged;
-using BrSerialize;
+using static BrSerialize;
 using Unity.Collections;
 using Unity.Jobs;
 namespace LegacyDataModel.Beta

@@ -1,7 +1,7 @@
 using System;
 using System.IO;
 using Bounce.Unmanaged;
-using BrSerialize;
+using static BrSerialize;
 using Unity.Collections;
 using Unity.Jobs;
 using static BrSerialize.Helpers;

@@ -1,6 +1,6 @@
 using System.Diagnostics;
 using Spaghet.Legacy.Beta;
-using BrSerialize;
+using static BrSerialize;
 using Bounce.Mathematics;
 using Bounce.Unmanaged;
 using Unity.Collections;

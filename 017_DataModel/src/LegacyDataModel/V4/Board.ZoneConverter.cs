@@ -1,7 +1,7 @@
 using System;
 using Bounce.BlobAssets;
 using Bounce.Unmanaged;
-using BrSerialize;
+using static BrSerialize;
 using Bounce.Mathematics;
 using Bounce.TaleSpire.AssetManagement;
 using DataModel;
@@ -16,7 +16,7 @@ using UnityEngine;
 using static Bounce.Unmanaged.NativeCollectionExtensionMethods;
 using static Bounce.BDebug;
 using static Bounce.ManagedCollections.ManagedCollectionExtensions;
-using static BrSerialize.BrSerializeHelpers;
+using static BrSerializeHelpers;
 using static Bounce.TaleSpire.AssetManagement.AssetsDataView;
 
 

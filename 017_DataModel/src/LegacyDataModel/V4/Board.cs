@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using Bounce.BlobAssets;
 using Bounce.Unmanaged;
-using BrSerialize;
+using static BrSerialize;
 using Bounce.Mathematics;
 using Bounce.TaleSpire.AssetManagement;
 using DataModel;
@@ -17,7 +17,7 @@ using UnityEngine;
 using static Bounce.Unmanaged.NativeCollectionExtensionMethods;
 using static Bounce.BDebug;
 using static Bounce.ManagedCollections.ManagedCollectionExtensions;
-using static BrSerialize.BrSerializeHelpers;
+using static BrSerializeHelpers;
 using static Bounce.TaleSpire.AssetManagement.AssetsDataView;
 
 

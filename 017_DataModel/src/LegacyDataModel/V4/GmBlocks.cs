@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using BrSerialize;
+using static BrSerialize;
 using Unity.Mathematics;
 using Bounce.Unmanaged;
 using UnityEngine;

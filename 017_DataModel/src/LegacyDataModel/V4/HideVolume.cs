@@ -1,8 +1,8 @@
 using Unity.Collections;
 using System;
 using Bounce.Unmanaged;
-using static  BrSerialize.BrSerializeHelpers;
-using BrSerialize;
+using static BrSerializeHelpers;
+using static BrSerialize;
 using Unity.Entities;
 using UnityEngine;
 using static Bounce.ManagedCollections.ManagedCollectionExtensions;

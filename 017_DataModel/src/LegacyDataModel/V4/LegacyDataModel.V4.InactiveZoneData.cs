@@ -3,7 +3,7 @@ using System.Runtime.CompilerServices;
 using Bounce.BlobAssets;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Unmanaged;
-using BrSerialize;
+using static BrSerialize;
 using LegacyDataModel.V4.ClientZoneJobs;
 using Spaghet.Legacy.V4;
 using Unity.Collections;

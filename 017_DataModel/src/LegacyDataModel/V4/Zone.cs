@@ -4,7 +4,7 @@ using Bounce.Mathematics;
 using Bounce.Plugins;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Unmanaged;
-using BrSerialize;
+using static BrSerialize;
 using LegacyDataModel.V4.ClientZoneJobs;
 using Spaghet.Legacy.V4;
 using Unity.Collections;

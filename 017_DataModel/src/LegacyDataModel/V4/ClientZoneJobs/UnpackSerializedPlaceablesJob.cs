@@ -5,7 +5,7 @@ using Bounce.BlobAssets;
 using Bounce.Mathematics;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Unmanaged;
-using BrSerialize;
+using static BrSerialize;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Jobs;

@@ -1,0 +1,12 @@
+namespace DataModel
+{
+    public readonly struct CopyOp
+    {
+        public readonly Selection Selection;
+
+        public CopyOp(LinkedSelection selection)
+        {
+            Selection = selection.Selection;
+        }
+    }
+}

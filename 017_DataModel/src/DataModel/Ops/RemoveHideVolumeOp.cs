@@ -1,0 +1,14 @@
+using Bounce.Unmanaged;
+
+namespace DataModel
+{
+    public readonly struct RemoveHideVolumeOp
+    {
+        public readonly NGuid HideVolumeId;
+
+        public RemoveHideVolumeOp(NGuid hideVolumeId)
+        {
+            HideVolumeId = hideVolumeId;
+        }
+    }
+}
