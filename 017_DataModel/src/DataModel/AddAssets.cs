@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Bounce.BMath;
 using Bounce.Unmanaged;
 using Unity.Assertions;
 using UnityEngine;
@@ -8,9 +7,6 @@ using Unity.Burst;
 using Unity.Collections;
 using Unity.Mathematics;
 using static BrSerialize;
-using Bounce.Placeable;
-using Bounce.UnmanagedMemory;
-using DataModel.ZoneStreaming;
 using static DataModel.PlaceableHelpers;
 using Unity.Jobs;
 

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.CompilerServices;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Mathematics;
-using Bounce.Persistence;
 using Unity.Burst;
 using Unity.Mathematics;
 using Bounce.Unmanaged;

@@ -7,7 +7,6 @@ using Bounce.ManagedCollections;
 using Bounce.Mathematics;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Unmanaged;
-using BouncePackage.Parallelism;
 using Spaghet.Runtime;
 using Unity.Burst;
 using Unity.Collections;
@@ -16,7 +15,6 @@ using Unity.Jobs;
 using Unity.Mathematics;
 using Unity.Physics;
 using UnityEngine;
-using BitBuffer = Bounce.ManagedCollections.BitBuffer;
 using Debug = UnityEngine.Debug;
 
 namespace DataModel

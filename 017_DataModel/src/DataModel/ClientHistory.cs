@@ -4,11 +4,9 @@ using Bounce;
 using Bounce.Mathematics;
 using static BrSerialize;
 using Bounce.Singletons;
-using Bounce.TaleSpire.DataModel.Runtime;
 using Bounce.Unmanaged;
 using UnityEngine;
 using Unity.Mathematics;
-using Bounce.Unsafe;
 using Unity.Jobs;
 
 namespace DataModel

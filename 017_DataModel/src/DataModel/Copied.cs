@@ -7,7 +7,6 @@ using Bounce.IO;
 using Bounce.Mathematics;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Unmanaged;
-using TaleSpire.Locomotion;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;

@@ -4,7 +4,6 @@ using System.Runtime.CompilerServices;
 using Bounce.BlobAssets;
 using Bounce.Mathematics;
 using Bounce.TaleSpire.AssetManagement;
-using Bounce.TaleSpire.BounceTools;
 using Bounce.Unmanaged;
 using static BrSerialize;
 using Spaghet.Runtime;
@@ -15,7 +14,6 @@ using Unity.Collections.LowLevel.Unsafe;
 using Unity.Entities;
 using Unity.Jobs;
 using Unity.Mathematics;
-using Unity.Mathematics.Extensions;
 using Unity.Physics;
 using UnityEngine;
 

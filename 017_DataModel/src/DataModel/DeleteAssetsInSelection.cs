@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Bounce.BMath;
-using Bounce.BSerialize;
 using Bounce.Mathematics;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;

@@ -1,6 +1,4 @@
 using System;
-using Bounce.BMath;
-using Bounce.BSerialize;
 using Bounce.Mathematics;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;

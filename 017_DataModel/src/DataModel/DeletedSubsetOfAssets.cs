@@ -1,7 +1,6 @@
 using System;
 using static BrSerialize;
 using Bounce.BlobAssets;
-using Bounce.MinimalBoardSessionManager;
 using Bounce.Unmanaged;
 using Unity.Collections;
 using Unity.Jobs;

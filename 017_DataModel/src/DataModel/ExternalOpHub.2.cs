@@ -1,5 +1,3 @@
-using GameTools;
-using GameTools.Types;
 
 using UnityEngine;
 using UnityEngine.Assertions;

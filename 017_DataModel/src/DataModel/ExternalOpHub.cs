@@ -1,7 +1,6 @@
 using static BrSerialize;
 using Bounce.Singletons;
 using Bounce.TaleSpire.AssetManagement;
-using Bounce.TaleSpire.DataModel;
 using Bounce.Unmanaged;
 using Unity.Collections;
 using UnityEngine;

@@ -3,7 +3,6 @@ using Unity.Mathematics;
 using System; 
 using System.Collections.Generic;
 using System.Runtime.CompilerServices; 
-using Bounce.BMath;
 using Bounce.Unmanaged;
 using Unity.Collections; 
 using Unity.Entities; 

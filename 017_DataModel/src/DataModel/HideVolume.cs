@@ -1,13 +1,9 @@
 using System;
-using Bounce.BMath;
 using Bounce.Unmanaged;
 using Unity.Entities;
 using UnityEngine;
 using Unity.Mathematics;
 using static BrSerialize;
-using static Boixels.BoixelsUtils;
-using static Boixels.Boixels;
-using static Bounce.Placeable.Placeable;
 
 
 namespace DataModel

@@ -1,6 +1,4 @@
 using Bounce;
-using Bounce.BMath;
-using Bounce.BSerialize;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
 using Unity.Jobs;

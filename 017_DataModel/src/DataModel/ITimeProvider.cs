@@ -2,12 +2,6 @@ using UnityEngine;
 
 namespace DataModel
 {
-    public interface ITimeProvider
-    {
-        float Time { get; }
-    }
-    
-    
     public class DefaultTimeProvider : ITimeProvider
     {
         /// <summary>

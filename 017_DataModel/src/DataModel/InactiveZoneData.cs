@@ -7,7 +7,7 @@ using Spaghet.VM;
 using Unity.Collections;
 using Unity.Jobs;
 using Unity.Mathematics;
-using PlaceableLightLayout = DataModel.PlaceableLightManager.LightSet.LightLayout;
+using PlaceableLightLayout = PlaceableLightManager.LightSet.LightLayout;
 
 namespace DataModel
 {

@@ -2,7 +2,6 @@ using static BrSerialize;
 using Bounce.ManagedCollections;
 using Bounce.Unmanaged;
 using System;
-using BounceTools.MainThreadAssertions;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Jobs;

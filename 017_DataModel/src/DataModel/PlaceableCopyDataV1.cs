@@ -1,5 +1,4 @@
 using System.Runtime.CompilerServices;
-using Bounce.Math;
 using Bounce.Unmanaged;
 using Unity.Burst;
 using Unity.Mathematics;

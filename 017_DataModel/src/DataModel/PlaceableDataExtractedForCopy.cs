@@ -1,5 +1,4 @@
 using static BrSerialize;
-using BrSerialize.Scope;
 using Bounce.Unmanaged;
 using Unity.Burst;
 using Unity.Collections.LowLevel.Unsafe;

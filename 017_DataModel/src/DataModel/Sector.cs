@@ -6,7 +6,6 @@ using Bounce;
 using Bounce.Mathematics;
 using Bounce.Unmanaged;
 using Bounce.TaleSpire.AssetManagement;
-using Bounce.TaleSpire.BounceTools;
 using Spaghet.Runtime;
 using Spaghet.VM;
 using Unity.Burst;

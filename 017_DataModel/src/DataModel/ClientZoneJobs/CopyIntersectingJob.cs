@@ -5,7 +5,6 @@ using Unity.Burst;
 using Unity.Collections;
 using Unity.Jobs;
 using Unity.Mathematics;
-using BounceExtensions;
 using UnityEngine;
 
 namespace DataModel.ClientZoneJobs

@@ -1,5 +1,4 @@
 using Bounce.Unmanaged;
-using DataModel.Shader;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;

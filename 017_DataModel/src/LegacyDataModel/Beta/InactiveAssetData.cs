@@ -4,7 +4,6 @@ using Bounce.Unmanaged;
 using static BrSerialize;
 using Unity.Collections;
 using Unity.Jobs;
-using static BrSerialize.Helpers;
 
 namespace LegacyDataModel.Beta
 {

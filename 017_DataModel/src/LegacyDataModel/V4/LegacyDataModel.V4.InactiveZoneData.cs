@@ -3,13 +3,13 @@ using System.Runtime.CompilerServices;
 using Bounce.BlobAssets;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Unmanaged;
+using Bounce.Mathematics;
 using static BrSerialize;
 using LegacyDataModel.V4.ClientZoneJobs;
 using Spaghet.Legacy.V4;
 using Unity.Collections;
 using Unity.Jobs;
 using Unity.Mathematics;
-using Unity.Mathematics.Extensions;
 using UnityEngine;
 
 namespace LegacyDataModel.V4

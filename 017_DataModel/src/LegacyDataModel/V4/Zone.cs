@@ -1,7 +1,6 @@
 using System;
 using Bounce.BlobAssets;
 using Bounce.Mathematics;
-using Bounce.Plugins;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Unmanaged;
 using static BrSerialize;

@@ -1,5 +1,4 @@
 using Bounce.Mathematics;
-using Bounce.Plugins;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Unmanaged;
 using Unity.Collections;
