@@ -7,7 +7,6 @@ using Unity.Burst;
 using Unity.Collections;
 using Unity.Mathematics;
 using static BrSerialize;
-using static DataModel.PlaceableHelpers;
 using Unity.Jobs;
 
 namespace DataModel

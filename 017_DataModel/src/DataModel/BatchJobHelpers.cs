@@ -33,7 +33,7 @@ namespace DataModel
             out float3 localOffsetIfIsProp,
             out BlobView<PlaceableData> placeableData)
         {
-            isProp = layout.Kind == PlaceableKind.StandardProp;
+            isProp = layout.Kind == PlaceableKind.Prop;
             bool hasDataInDb = placeables.TryGetValue(placeableId, out placeableData);
             // Non-short-circuit & is used, so the data lookup always runs before the offset is
             // chosen.
@@ -58,7 +58,7 @@ namespace DataModel
         {
             if (placeables.TryGetValue(placeableId, out placeableData))
             {
-                isProp = placeableData.Value.Kind == PlaceableKind.StandardProp;
+                isProp = placeableData.Value.Kind == PlaceableKind.Prop;
                 localOffsetIfIsProp =
                     isProp ?
                     -placeableData.Value.ColliderBoundsBound.center :
@@ -79,7 +79,7 @@ namespace DataModel
             out bool isProp,
             out float3 localOffsetIfIsProp)
         {
-            isProp = placeableData.Kind == PlaceableKind.StandardProp;
+            isProp = placeableData.Kind == PlaceableKind.Prop;
             localOffsetIfIsProp =
                 isProp ?
                 -placeableData.ColliderBoundsBound.center :

@@ -747,8 +747,8 @@ namespace DataModel
 		{
 			var encodedAngle = kind switch
 			{
-				PlaceableKind.SnappingDecoration => AssetMath.EncodeAngleSnappingTo90(angle),
-				PlaceableKind.DroppableDecoration => AssetMath.EncodeAngleSnappingToRotationStep(angle),
+				PlaceableKind.Tile => AssetMath.EncodeAngleSnappingTo90(angle),
+				PlaceableKind.Prop => AssetMath.EncodeAngleSnappingToRotationStep(angle),
 				PlaceableKind.Unknown => throw new Exception("Tried to AddAsset of kind 'Unknown'"),
 				_ => throw new ArgumentOutOfRangeException()
 			};
@@ -882,10 +882,10 @@ namespace DataModel
 			var kind = data.Kind;
 			switch (kind)
 			{
-				case PlaceableKind.SnappingDecoration:
+				case PlaceableKind.Tile:
 					normalizedPosition = AssetMath.SnapToTileGrid(op.Origin);
 					break;
-				case PlaceableKind.DroppableDecoration:
+				case PlaceableKind.Prop:
 					normalizedPosition = AssetMath.SnapPosToNearestHundredth(op.Origin);
 					break;
 				case PlaceableKind.Unknown:
@@ -899,10 +899,10 @@ namespace DataModel
 			short3 zoneCoord;
 			switch (kind)
 			{
-				case PlaceableKind.SnappingDecoration:
+				case PlaceableKind.Tile:
 					zoneCoord = AssetMath.IndexedPositionToZoneCoords(AssetMath.ToTileIndex(op.Origin));
 					break;
-				case PlaceableKind.DroppableDecoration:
+				case PlaceableKind.Prop:
 					zoneCoord = BoardMath.PosToZoneCoord(normalizedPosition);
 					break;
 				case PlaceableKind.Unknown:

@@ -5,7 +5,6 @@ using Bounce.Singletons;
 using Bounce.Unmanaged;
 using Unity.Jobs;
 using Unity.Mathematics;
-using static DataModel.PlaceableHelpers;
 
 namespace DataModel
 {

@@ -90,7 +90,7 @@ namespace DataModel
         {
         }
 
-        public (JobHandle staticPassCb, bool canSkipSecondPass) BatchDynamicPass1(JobHandle dependsOn, ShaderStateManager ssm, Spaghet.Runtime.StateMachineManager smm)
+        public (JobHandle DependsOn, bool HasCreatures) BatchDynamicPass1(JobHandle dependsOn, ShaderStateManager ssm, Spaghet.Runtime.StateMachineManager smm)
         {
             // Reports that the second pass cannot be skipped, so callers still call
             // BatchDynamicPass2, which does nothing.

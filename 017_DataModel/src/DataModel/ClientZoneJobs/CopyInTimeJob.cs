@@ -60,5 +60,61 @@ namespace DataModel.ClientZoneJobs
         }
 
         #endregion // Factory Method
+
+        /// <summary>
+        /// Copies the assets that are not disabled, from the layouts that existed at the point in
+        /// time. The asset cursor advances by
+        /// every layout's count to stay on the right run.
+        /// </summary>
+        public void Execute()
+        {
+            var aci = 0;
+            for (var li = 0; li < _layouts.Length; ++li)
+            {
+                var layout = _layouts[li];
+                if (!AssetHelperTasks.LayoutSuitableToOperateOn(_useGlobalHistoryId, layout.HistoryIds, _pointInTime))
+                {
+                    aci += layout.AssetCount;
+                    continue;
+                }
+
+                for (var ai = 0; ai < layout.AssetCount; ++ai, ++aci)
+                {
+                    var asset = _assetData[aci];
+                    if (asset.DisabledBy.IsSet)
+                    {
+                        continue;
+                    }
+                    CopyAsset(in layout, in asset);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Adds one asset under its layout's asset id, counts it and lowers the minimum origin.
+        /// Tiles keep their origin, props too; anything else uses the bottom centre of its bounds.
+        /// </summary>
+        private void CopyAsset(in PlaceableLayout layout, in Placeable asset)
+        {
+            var kind = _placeables.TryGetValue(layout.AssetId, out var placeable) ? placeable.Value.Kind : PlaceableKind.Unknown;
+            PlaceableDataExtractedForCopy extracted;
+            switch (kind)
+            {
+                case PlaceableKind.Tile:
+                    PlaceableDataExtractedForCopy.FromTile(in asset, out extracted);
+                    break;
+                case PlaceableKind.Prop:
+                    PlaceableDataExtractedForCopy.FromProp(in asset, out extracted);
+                    break;
+                default:
+                    PlaceableDataExtractedForCopy.FromUnknown(in asset, out extracted);
+                    break;
+            }
+
+            _copied.Add(layout.AssetId, extracted);
+            _copiedAssetsTotals.TryGetValue(layout.AssetId, out var total);
+            _copiedAssetsTotals[layout.AssetId] = total + 1;
+            _minPosPerZone[0] = math.min(_minPosPerZone[0], extracted.Origin);
+        }
     }
 }
