@@ -8,7 +8,6 @@ using Unity.Collections;
 using Unity.Jobs;
 using Unity.Mathematics;
 using Unity.Physics;
-using Unity.Physics.Extensions;
 using UnityEngine;
 using UnityEngine.Assertions;
 using Collider = Unity.Physics.Collider;
@@ -593,7 +592,7 @@ public class BouncePhysicsBody : MonoBehaviour {
                     // Mesh colliders are built, or fetched from the cache, by a job that writes
                     // into _colliders at the given index. Until that job completes, the slot is
                     // not valid.
-                    jobHandle = BouncePhysics.DispatchMakeOrAcquireMeshColliderJob(_useMeshColliderCache, mesh, (CollisionFilter)_physicsLayer, mat, _colliders, index);
+                    jobHandle = BouncePhysics.DispatchMakeOrAcquireMeshColliderJob(_useMeshColliderCache, mesh, (CollisionFilter)_physicsLayer, mat, _colliders, index, default);
                     return true;
                 }
 
