@@ -221,7 +221,7 @@ namespace DataModel
     {
         public readonly AddAssetOp Op;
 
-        public AddAsset(MessageInfo info, ClientGuid forHost, AddAssetOp op, AddedAssets[] uncommittedInfo) : base(info, forHost, uncommittedInfo)
+        public AddAsset(in MessageInfo info, ClientGuid forHost, in AddAssetOp op, AddedAssets[] uncommittedInfo) : base(info, forHost, uncommittedInfo)
         {
             Op = op;
         }
@@ -276,7 +276,7 @@ namespace DataModel
     {
         public PasteCopiedOp Op;
         
-        public PasteCopied(PasteCopiedOp op, MessageInfo info, ClientGuid forHost, AddedAssets[] zonesAddedTo) : base(info, forHost, zonesAddedTo)
+        public PasteCopied(in PasteCopiedOp op, in MessageInfo info, ClientGuid forHost, AddedAssets[] zonesAddedTo) : base(info, forHost, zonesAddedTo)
         {
             UncommittedData = zonesAddedTo; 
             Op = op; 

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using static BrSerialize;
+using Bounce;
 using Bounce.BlobAssets;
 using Bounce.ManagedCollections;
 using Bounce.Mathematics;
@@ -554,8 +555,8 @@ namespace DataModel
 
 		public static void ZonesInBounds(Bounds bounds, out short3 minZoneCoord, out short3 maxZoneCoord, out int enclosedZonesCount, out int intersectedZonesCount)
 		{
-			var minZoneF	= bounds.min / (float) Zone.SIZE_XZ;
-			var maxZoneF	= bounds.max / (float) Zone.SIZE_XZ;
+			var minZoneF	= bounds.min / (float) Zone.SIDE_LENGTH_I;
+			var maxZoneF	= bounds.max / (float) Zone.SIDE_LENGTH_I;
 			var minZone	 = bmath.floorToShort((float3) minZoneF);
 			var maxZone	 = bmath.floorToShort((float3) maxZoneF);
 			var zoneCounts = maxZone - minZone + (short) 1;
@@ -1272,8 +1273,8 @@ namespace DataModel
 			var roughPasteBounds = new Bounds();
 			roughPasteBounds.SetMinMax((Vector3)(math.min(rotatedMin, rotatedMax) + pasteOrigin), (Vector3)(math.max(rotatedMin, rotatedMax) + pasteOrigin));
 			DebugExtension.DrawBounds(roughPasteBounds, Color.yellow, 4f);
-			var minZoneExtended = bmath.floorToShort((float3)roughPasteBounds.min / Zone.SIZE_XZ);
-			var maxZoneExtended = bmath.ceilToShort((float3)roughPasteBounds.max / Zone.SIZE_XZ);
+			var minZoneExtended = bmath.floorToShort((float3)roughPasteBounds.min / Zone.SIDE_LENGTH_I);
+			var maxZoneExtended = bmath.ceilToShort((float3)roughPasteBounds.max / Zone.SIDE_LENGTH_I);
 
 			var totalZoneCount = bmath.cproduct((int3)maxZoneExtended + math.int3(1) - (int3)minZoneExtended);
 
@@ -1372,12 +1373,12 @@ namespace DataModel
 			ZonesInBounds(bounds,out var minZone, out var maxZone, out var numEnclosedZones, out var numIntersectedZones);
 			for (var z = minZone.z; z <= maxZone.z; z++)
 			{
-				var zoneMinZ = z == minZone.z ? bmath.floorToShort(bounds.min.z - (z * Zone.SIZE_XZ)) : 0;
-				var zoneMaxZ = z == maxZone.z ? bmath.ceilToShort(bounds.max.z - (z * Zone.SIZE_XZ)) : Zone.SIZE_XZ;
+				var zoneMinZ = z == minZone.z ? bmath.floorToShort(bounds.min.z - (z * Zone.SIDE_LENGTH_I)) : 0;
+				var zoneMaxZ = z == maxZone.z ? bmath.ceilToShort(bounds.max.z - (z * Zone.SIDE_LENGTH_I)) : Zone.SIDE_LENGTH_I;
 				for (var y = minZone.y; y <= maxZone.y; y++)
 				{
-					var zoneMinY = y == minZone.y ? bmath.floorToShort(bounds.min.y - (y * Zone.SIZE_XZ)) : 0;
-					var zoneMaxY = y == maxZone.y ? bmath.ceilToShort(bounds.max.y - (y * Zone.SIZE_XZ)) : Zone.SIZE_XZ;
+					var zoneMinY = y == minZone.y ? bmath.floorToShort(bounds.min.y - (y * Zone.SIDE_LENGTH_I)) : 0;
+					var zoneMaxY = y == maxZone.y ? bmath.ceilToShort(bounds.max.y - (y * Zone.SIDE_LENGTH_I)) : Zone.SIDE_LENGTH_I;
 					for (var x = minZone.x; x <= maxZone.x; x++)
 					{
 						var zone = GetZone(x, y, z);
@@ -1385,13 +1386,13 @@ namespace DataModel
 						var minXFlag = ushort.MaxValue;
 						if (x == minZone.x)
 						{
-							var minXFlagOffset = bmath.floorToShort(bounds.min.x - (x * Zone.SIZE_XZ));
+							var minXFlagOffset = bmath.floorToShort(bounds.min.x - (x * Zone.SIDE_LENGTH_I));
 							minXFlag <<= minXFlagOffset;
 						}
 
 						if (x == maxZone.x)
 						{
-							var maxXFlagOffset = bmath.ceilToShort(bounds.max.x - (x * Zone.SIZE_XZ));
+							var maxXFlagOffset = bmath.ceilToShort(bounds.max.x - (x * Zone.SIDE_LENGTH_I));
 							var maxXFlag       = (1 << maxXFlagOffset) - 1;
 							minXFlag &= (ushort) maxXFlag;
 						}

@@ -78,7 +78,7 @@ namespace DataModel
             reader.Read(out history._highestActionId);
             reader.Read(out history._actionId);
             reader.Read(out history._committedActionId);
-            reader.ReadCollection(ref history._lastTimeTouched);
+            reader.ReadCollection(out history._lastTimeTouched);
          
             reader.Read(out ushort count);
             var elements = new SplittableLinkedList<HistoryElement>();

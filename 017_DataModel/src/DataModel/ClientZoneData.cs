@@ -73,10 +73,10 @@ namespace DataModel {
 			reader.Read(out Client client);
 			// Passing false skips allocation because the reader supplies every collection.
 			cza = new ClientZoneData(client, false);
-			reader.ReadCollection(ref cza.Placeables);
+			reader.ReadCollection(out cza.Placeables);
 			reader.ReadCollection(out cza.ActiveLayouts);
 			reader.ReadCollection(out cza.InactiveLayouts);
-			reader.ReadCollection(ref cza.UndoneDeletedTransforms);
+			reader.ReadCollection(out cza.UndoneDeletedTransforms);
 			reader.ReadCollection(out cza.UndoneDeletedLayouts);
 		}
 
@@ -232,7 +232,7 @@ namespace DataModel {
 			JobHandle assignShaderStateIdsJob;
 			NativeList<PlaceableLocalAssetData> placeables = default;
 			NativeList<PlaceableAssetCollider> assetColliders = default;
-			PlaceableManager.GetInternalPlaceableData(ref placeables, ref loadedPlaceables, ref assetColliders);
+			PlaceableManager.GetInternalPlaceableData(out placeables, out loadedPlaceables, out assetColliders);
 
 			// A committed paste writes straight into the zone's own lists, and the out lists stay
 			// default. An uncommitted paste fills fresh persistent lists that the caller owns. It
@@ -354,7 +354,7 @@ namespace DataModel {
 			NativeHashMap<NGuid, PlaceableLoadState> loadedPlaceables = default;
 			NativeList<PlaceableLocalAssetData> placeables = default;
 			NativeList<PlaceableAssetCollider> assetColliders = default;
-			PlaceableManager.GetInternalPlaceableData(ref placeables, ref loadedPlaceables, ref assetColliders);
+			PlaceableManager.GetInternalPlaceableData(out placeables, out loadedPlaceables, out assetColliders);
 
             NativeFixedStack<int>.ParallelPopper shaderStateIdsDispatch = shaderStateIds.GetParallelPopper();
             int numAssets = (int)assetsCount.cproduct();
@@ -435,7 +435,7 @@ namespace DataModel {
 			AssetsDataView.Index assetDataIndex = default;
 
 			if(data.Value.HasScript) {
-				PlaceableManager.TryGetAssetDataIndexForPlaceable(assetId, ref assetDataIndex);
+				PlaceableManager.TryGetAssetDataIndexForPlaceable(assetId, out assetDataIndex);
 				scriptStateId = stateMachineManager.RequestStateSlot((int)Client.Id, data, assetDataIndex);
 			}
 
@@ -536,7 +536,7 @@ namespace DataModel {
 			PlaceableLayout next = default;
 			// Keeps popping until the next layout would start a new batch, which restores exactly
 			// the group UndoAdd removed.
-			while(InactiveLayouts.TryPeek(ref next) && next.FollowOn) {
+			while(InactiveLayouts.TryPeek(out next) && next.FollowOn) {
 				fLayout = InactiveLayouts.Pop();
 				localAdd(ref fLayout);
 			}

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.IO.Compression;
 using System.Threading;
+using Bounce;
 using Bounce.BlobAssets;
 using Bounce.IO;
 using Bounce.Mathematics;
@@ -163,8 +164,8 @@ namespace DataModel
             
             ushort layoutsCount = default;
             ushort creaturesCount = default;
-            ((NativeArray<byte>)data).DeserializeUnmanagedAndAdvance(ref byteOffset, ref layoutsCount);
-            ((NativeArray<byte>)data).DeserializeUnmanagedAndAdvance(ref byteOffset, ref creaturesCount);
+            ((NativeArray<byte>)data).DeserializeUnmanagedAndAdvance(ref byteOffset, out layoutsCount);
+            ((NativeArray<byte>)data).DeserializeUnmanagedAndAdvance(ref byteOffset, out creaturesCount);
             Debug.LogWarning("IMPLEMENT DESERIALIZE CREATURES");
             BDebug.AssertHard(creaturesCount == 0);
             ReadLayouts(data, ref byteOffset, layoutsCount, out _layouts, out int assetsCount);
@@ -343,7 +344,7 @@ namespace DataModel
         private static unsafe NativeList<byte> UpgradeFromV1ToV2(in NativeList<byte> dataV1, ref int byteOffsetV1)
         {
             ushort layoutsCount = default;
-            ((NativeArray<byte>)dataV1).DeserializeUnmanagedAndAdvance(ref byteOffsetV1, ref layoutsCount);
+            ((NativeArray<byte>)dataV1).DeserializeUnmanagedAndAdvance(ref byteOffsetV1, out layoutsCount);
             ReadLayouts(dataV1, ref byteOffsetV1, layoutsCount, out var layoutsArr, out int assetsCount);
             BDebug.AssertHard((long)byteOffsetV1 + (long)sizeof(PlaceableCopyDataV1) * assetsCount <= dataV1.Length,
                 "Slab data is too short for its asset count");
@@ -514,8 +515,8 @@ namespace DataModel
         {
             uint magic = default;
             version = default;
-            ((NativeArray<byte>)data).DeserializeUnmanagedAndAdvance(ref byteOffset, ref magic);
-            ((NativeArray<byte>)data).DeserializeUnmanagedAndAdvance(ref byteOffset, ref version);
+            ((NativeArray<byte>)data).DeserializeUnmanagedAndAdvance(ref byteOffset, out magic);
+            ((NativeArray<byte>)data).DeserializeUnmanagedAndAdvance(ref byteOffset, out version);
             BDebug.AssertHard(magic == 3520002766u);
             BDebug.AssertHard(version >= 1 && version <= 2);
         }
@@ -530,11 +531,11 @@ namespace DataModel
                 return false;
             
             uint magic = default;
-            data.DeserializeUnmanagedAndAdvance(ref byteOffset, ref magic);
+            data.DeserializeUnmanagedAndAdvance(ref byteOffset, out magic);
             if (magic != 3520002766u)
                 return false;
             ushort version = default;
-            data.DeserializeUnmanagedAndAdvance(ref byteOffset, ref version);
+            data.DeserializeUnmanagedAndAdvance(ref byteOffset, out version);
             return version >= 1 && version <= 2;
         }
         

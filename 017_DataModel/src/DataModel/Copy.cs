@@ -21,7 +21,7 @@ namespace DataModel
         /// Copy does not derive from ActionHistoryElement, so ClientHistory gives it ActionId -1
         /// and it is never undone.
         /// </summary>
-        public Copy(CopyOp op, MessageInfo info, ClientGuid forHost, int copyId) : base(info, forHost)
+        public Copy(in CopyOp op, in MessageInfo info, ClientGuid forHost, int copyId) : base(info, forHost)
         {
             Op = op;
             CopyId = copyId;

@@ -35,7 +35,7 @@ namespace DataModel
         /// The lists are stored by reference, not copied. CommitAction clears and refills these
         /// same lists.
         /// </summary>
-        public DeleteAssetsInSelection(DeleteAssetsInSelectionOp op, MessageInfo info, ClientGuid forHost,
+        public DeleteAssetsInSelection(in DeleteAssetsInSelectionOp op, in MessageInfo info, ClientGuid forHost,
                                        List<(Zone, DeletedSubsetOfAssets)>       intersectedZones,
                                        List<(Zone, DeletedSubsetOfAssets)>       enclosedZones) : base(info, forHost)
         {

@@ -28,7 +28,7 @@ namespace DataModel
         /// The tuple is stored as given. CommitAction later replaces its Assets with the subset the
         /// commit actually deleted.
         /// </summary>
-        public DeleteSingleAsset(DeleteSingleAssetOp op, MessageInfo info, ClientGuid forHost, (Zone, DeletedSubsetOfAssets) zoneDeleted) : base(info, forHost)
+        public DeleteSingleAsset(in DeleteSingleAssetOp op, in MessageInfo info, ClientGuid forHost, (Zone, DeletedSubsetOfAssets) zoneDeleted) : base(info, forHost)
         {
             Op = op;
             ZoneDeleted = zoneDeleted;

@@ -76,13 +76,13 @@ namespace DataModel
             res = new DeletedSubsetOfAssets();
             reader.Read(out bool actingExists);
             if (actingExists)
-                reader.ReadCollection(ref res.ActingClientsTransforms);
+                reader.ReadCollection(out res.ActingClientsTransforms);
             reader.Read(out actingExists);
             if (actingExists)
                 reader.ReadCollection(out res.ActingClientsAssetToLayoutMapping);
             reader.Read(out bool otherExists);
             if (otherExists)
-                reader.ReadCollection(ref res.OtherClientsTransforms);
+                reader.ReadCollection(out res.OtherClientsTransforms);
             reader.Read(out otherExists);
             if (otherExists)
                 reader.ReadCollection(out res.OtherClientsLayouts);

@@ -60,7 +60,7 @@ namespace DataModel
             Ops.Clear();
         }
 
-        public void Push<T>(Board board, Client client, PayloadKind kind, T payload) where T : unmanaged
+        public void Push<T>(Board board, Client client, PayloadKind kind, in T payload) where T : unmanaged
         {
             if (TryGetMessageInfo(board, client, kind, out var META))
                 Ops.Add((META, payload));

@@ -164,10 +164,10 @@ namespace DataModel
         public static void DeserializeAndAdvance(Reader reader, out GmDataAsset val)
         {
             val = new GmDataAsset();
-            reader.ReadCollectionOfBrSerializable<AtmosphereBlock>(AtmosphereBlock.DeserializeAndAdvance, ref val.AtmosphereBlocks); 
+            reader.ReadCollectionOfBrSerializable<AtmosphereBlock>(AtmosphereBlock.DeserializeAndAdvance, out val.AtmosphereBlocks); 
             AdvancePastLegacyMarkers(reader); 
-            reader.ReadCollectionOfBrSerializable<TextBlock>(TextBlock.DeserializeAndAdvance, ref val.TextBlocks); 
-            reader.ReadCollectionOfBrSerializable<CinematicBlock>(CinematicBlock.DeserializeAndAdvance, ref val.CinematicBlocks); 
+            reader.ReadCollectionOfBrSerializable<TextBlock>(TextBlock.DeserializeAndAdvance, out val.TextBlocks); 
+            reader.ReadCollectionOfBrSerializable<CinematicBlock>(CinematicBlock.DeserializeAndAdvance, out val.CinematicBlocks); 
         }
 
         private static void WriteLegacyMarkerData(Writer writer)

@@ -123,7 +123,7 @@ namespace DataModel
         public UndoOp Op;
         public ActionHistoryElement UndoneElement;
 
-        public UndoElem(UndoOp op, MessageInfo info, ClientGuid forHost, ActionHistoryElement undoneElement) : base(info, forHost)
+        public UndoElem(in UndoOp op, in MessageInfo info, ClientGuid forHost, ActionHistoryElement undoneElement) : base(info, forHost)
         {
             Op            = op;
             BDebug.AssertHard(undoneElement != null, $"Trying to create UndoElem with null target");
@@ -201,7 +201,7 @@ namespace DataModel
         public RedoOp Op;
         public UndoElem RedoneElement;
 
-        public RedoElem(RedoOp op, MessageInfo info, ClientGuid forHost, UndoElem redoneElement) : base(info, forHost)
+        public RedoElem(in RedoOp op, in MessageInfo info, ClientGuid forHost, UndoElem redoneElement) : base(info, forHost)
         {
             Op            = op;
             BDebug.AssertHard(redoneElement != null, $"Trying to create RedoElem with null target");

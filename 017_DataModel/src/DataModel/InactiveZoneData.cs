@@ -100,7 +100,7 @@ namespace DataModel
             out InactiveZoneData iad)
         {
             iad = new InactiveZoneData(false);
-            reader.ReadCollection(ref iad.Placeables);
+            reader.ReadCollection(out iad.Placeables);
             reader.ReadCollection(out iad.Layouts);
         }
 

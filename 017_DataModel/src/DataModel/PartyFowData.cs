@@ -160,7 +160,7 @@ namespace DataModel
                 case SerializedContent.Mixed:
                     // The length comes from the stream, so a Mixed block is not checked to hold
                     // 256 rows.
-                    reader.ReadCollection(ref res._mask);
+                    reader.ReadCollection(out res._mask);
                     break;
                 default:
                     throw new ArgumentOutOfRangeException();

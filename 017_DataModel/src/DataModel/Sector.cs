@@ -294,7 +294,7 @@ namespace DataModel
 
 			NativeList<PlaceableLocalAssetData> localInternalPlaceableData = default;
 			NativeList<PlaceableAssetCollider> placeableColliders = default;
-			PlaceableManager.GetInternalPlaceableData(ref localInternalPlaceableData, ref existingPlaceableLoadStates, ref placeableColliders);
+			PlaceableManager.GetInternalPlaceableData(out localInternalPlaceableData, out existingPlaceableLoadStates, out placeableColliders);
 			handles = new NativeList<JobHandle>(zoneCount, Allocator.Temp);
 			try
 			{
@@ -315,7 +315,7 @@ namespace DataModel
 					if (includesScriptState)
 					{
 						NativeArray<StateMessage> messages = default;
-						reader.ReadCollection(ref messages, Allocator.TempJob);
+						reader.ReadCollection(out messages, Allocator.TempJob);
 						for (var i = 0; i < messages.Length; i++)
 						{
 							ref readonly var message = ref messages.ElementReadOnlyRef(i);

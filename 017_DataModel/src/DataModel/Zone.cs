@@ -1681,7 +1681,7 @@ namespace DataModel
             NativeList<PlaceableLocalAssetData> localAssetData = default;
             NativeHashMap<NGuid, PlaceableLoadState> loadStates = default;
             NativeList<PlaceableAssetCollider> colliders = default;
-            PlaceableManager.GetInternalPlaceableData(ref localAssetData, ref loadStates, ref colliders);
+            PlaceableManager.GetInternalPlaceableData(out localAssetData, out loadStates, out colliders);
 
             NativeList<PrivateState> privateStates = default;
             NativeHashMap<UniqueScriptId, int> scriptIndices = default;
@@ -1851,7 +1851,7 @@ namespace DataModel
                 NativeList<PlaceableLocalAssetData> localAssetData = default;
                 NativeHashMap<NGuid, PlaceableLoadState> loadStates = default;
                 NativeList<PlaceableAssetCollider> colliders = default;
-                PlaceableManager.GetInternalPlaceableData(ref localAssetData, ref loadStates, ref colliders);
+                PlaceableManager.GetInternalPlaceableData(out localAssetData, out loadStates, out colliders);
                 StateMachineManager.DeserializeForSync(coord, reader, AssetDb.Placeables, loadStates, ref zone._stateMachineManagerOrNull);
             }
 

@@ -1,5 +1,6 @@
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
+using Unity.Jobs;
 
 namespace Bounce.Unmanaged
 {
@@ -34,7 +35,85 @@ namespace Bounce.Unmanaged
             UnsafeUtility.MemClear(_state->Items, (long)sizeof(T) * fullLength);
         }
 
+        public NativeGreedyList(int capacity, Allocator allocator)
+            : this(capacity, 0, allocator)
+        {
+            _state->FullLength = 0;
+        }
+
+        public NativeGreedyList(Allocator allocator)
+            : this(0, allocator)
+        {
+        }
+
         public bool IsCreated => _state != null;
+
+        public T this[int index]
+        {
+            get => _state->Items[index];
+            set => _state->Items[index] = value;
+        }
+
+        public ref T UnsafeElementRef(int index) => ref _state->Items[index];
+
+        /// <summary>
+        /// Growing keeps every item, live and dropped; shrinking below FullLength is ignored.
+        /// </summary>
+        public int Capacity
+        {
+            get => _state->Capacity;
+            set
+            {
+                if (value > _state->Capacity)
+                {
+                    Grow(value);
+                }
+            }
+        }
+
+        private void Grow(int capacity)
+        {
+            var items = (T*)UnsafeUtility.Malloc((long)sizeof(T) * capacity, UnsafeUtility.AlignOf<T>(), _state->Allocator);
+            UnsafeUtility.MemCpy(items, _state->Items, (long)sizeof(T) * _state->FullLength);
+            UnsafeUtility.Free(_state->Items, _state->Allocator);
+            _state->Items = items;
+            _state->Capacity = capacity;
+        }
+
+        /// <summary>
+        /// The live items [0, ActiveLength) viewed in place (no copy).
+        /// </summary>
+        public NativeArray<T> ActiveAsArray()
+        {
+            return NativeArrayUnsafeUtility.ConvertExistingDataToNativeArray<T>(_state->Items, _state->ActiveLength, Allocator.None);
+        }
+
+        public void Add(T item) => AddRange(&item, 1);
+
+        public void AddRange(NativeArray<T> items) => AddRange(items.GetUnsafeReadOnlyPtr(), items.Length);
+
+        /// <summary>
+        /// Drops every item, live and dropped.
+        /// </summary>
+        public void Clear()
+        {
+            _state->ActiveLength = 0;
+            _state->FullLength = 0;
+        }
+
+        public void Dispose()
+        {
+            UnsafeUtility.Free(_state->Items, _state->Allocator);
+            UnsafeUtility.Free(_state, _state->Allocator);
+            _state = null;
+        }
+
+        public JobHandle Dispose(JobHandle dependsOn)
+        {
+            dependsOn.Complete();
+            Dispose();
+            return default;
+        }
 
         public int FullLength => _state->FullLength;
 

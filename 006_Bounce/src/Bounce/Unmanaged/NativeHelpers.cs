@@ -55,10 +55,10 @@ namespace Bounce.Unmanaged
         }
 
         #region SERIALIZE
-        public static void SerializeUnmanagedAndAppend(NativeList<byte> dst, byte thing) => dst.Add(ref thing);
-        public static void SerializeUnmanagedAndAppend<T>(NativeList<byte> dst, T thing) where T : unmanaged
+        public static void SerializeUnmanagedAndAppend(this NativeList<byte> dst, byte thing) => dst.Add(ref thing);
+        public static void SerializeUnmanagedAndAppend<T>(this NativeList<byte> dst, T thing) where T : unmanaged
             => dst.AddAsBytes(thing);
-        public static void SerializeUnmanagedAndAppend<T>(NativeList<byte> dst, ref T thing) where T : unmanaged
+        public static void SerializeUnmanagedAndAppend<T>(this NativeList<byte> dst, ref T thing) where T : unmanaged
             => dst.AddAsBytes(ref thing);
         public unsafe static void SerializeAndAppend<T>(NativeList<byte> dst, NativeArray<T> arrOfThings) where T : unmanaged
         {
@@ -452,7 +452,7 @@ namespace Bounce.Unmanaged
         }
         #endregion
         #region <DESERIALIZE>
-        public unsafe static void DeserializeUnmanagedAndAdvance<T>(NativeArray<byte> src, ref int byteOffset, out T thing) where T : unmanaged
+        public unsafe static void DeserializeUnmanagedAndAdvance<T>(this NativeArray<byte> src, ref int byteOffset, out T thing) where T : unmanaged
         {
             int size = sizeof(T);
             BDebug.AssertHard(byteOffset + size <= src.Length, "Trying to read past end of array");
@@ -1002,7 +1002,7 @@ namespace Bounce.Unmanaged
             }
             return (T*)UnsafeUtility.Malloc(num, UnsafeUtility.AlignOf<T>(), allocator);
         }
-        public static void StreamIntoNativeByteList(System.IO.Stream stream, NativeList<byte> byteList)
+        public static void StreamIntoNativeByteList(this System.IO.Stream stream, NativeList<byte> byteList)
         {
             byte[] buffer = new byte[32 * 1024]; // 32KB buffer
 

@@ -231,7 +231,7 @@ namespace DataModel.ClientZoneJobs
                         PlaceableManager.TryGetAssetDataIndexForPlaceable(
                             _placeableInfoMap,
                             _assetId,
-                            ref assetDataIndex);
+                            out assetDataIndex);
 
                         // Requests exactly totalDataNeeded slots, and scratch receives one index
                         // per new placeable, in append order.

@@ -1,4 +1,5 @@
 using System;
+using Bounce;
 using Bounce.BlobAssets;
 using Bounce.Mathematics;
 using Bounce.TaleSpire.AssetManagement;

@@ -209,10 +209,10 @@ namespace LegacyDataModel.Beta
         public static void DeserializeAndAdvance(Reader reader, out GmDataAssetV0 val)
         {
             val = new GmDataAssetV0();
-            reader.ReadCollectionOfBrSerializable(AtmosphereBlockV0.DeserializeAndAdvance, ref val.AtmosphereBlocks);
-            reader.ReadCollectionOfBrSerializable(MarkerBlock.DeserializeAndAdvance, ref val.MarkerBlocks);
-            reader.ReadCollectionOfBrSerializable(TextBlock.DeserializeAndAdvance, ref val.TextBlocks);
-            reader.ReadCollectionOfBrSerializable(CinematicBlock.DeserializeAndAdvance, ref val.CinematicBlocks);
+            reader.ReadCollectionOfBrSerializable(AtmosphereBlockV0.DeserializeAndAdvance, out val.AtmosphereBlocks);
+            reader.ReadCollectionOfBrSerializable(MarkerBlock.DeserializeAndAdvance, out val.MarkerBlocks);
+            reader.ReadCollectionOfBrSerializable(TextBlock.DeserializeAndAdvance, out val.TextBlocks);
+            reader.ReadCollectionOfBrSerializable(CinematicBlock.DeserializeAndAdvance, out val.CinematicBlocks);
         }
 
     }
@@ -230,10 +230,10 @@ namespace LegacyDataModel.Beta
         public static void DeserializeAndAdvance(Reader reader, out GmDataAssetV1 val)
         {
             val = new GmDataAssetV1();
-            reader.ReadCollectionOfBrSerializable(AtmosphereBlockV1.DeserializeAndAdvance, ref val.AtmosphereBlocks);
-            reader.ReadCollectionOfBrSerializable(MarkerBlock.DeserializeAndAdvance, ref val.MarkerBlocks);
-            reader.ReadCollectionOfBrSerializable(TextBlock.DeserializeAndAdvance, ref val.TextBlocks);
-            reader.ReadCollectionOfBrSerializable(CinematicBlock.DeserializeAndAdvance, ref val.CinematicBlocks);
+            reader.ReadCollectionOfBrSerializable(AtmosphereBlockV1.DeserializeAndAdvance, out val.AtmosphereBlocks);
+            reader.ReadCollectionOfBrSerializable(MarkerBlock.DeserializeAndAdvance, out val.MarkerBlocks);
+            reader.ReadCollectionOfBrSerializable(TextBlock.DeserializeAndAdvance, out val.TextBlocks);
+            reader.ReadCollectionOfBrSerializable(CinematicBlock.DeserializeAndAdvance, out val.CinematicBlocks);
         }
     }
     
@@ -250,10 +250,10 @@ namespace LegacyDataModel.Beta
         public static void DeserializeAndAdvance(Reader reader, out GmDataAssetV2 val)
         {
             val = new GmDataAssetV2();
-            reader.ReadCollectionOfBrSerializable(AtmosphereBlockV2.DeserializeAndAdvance, ref val.AtmosphereBlocks);
-            reader.ReadCollectionOfBrSerializable(MarkerBlock.DeserializeAndAdvance, ref val.MarkerBlocks);
-            reader.ReadCollectionOfBrSerializable(TextBlock.DeserializeAndAdvance, ref val.TextBlocks);
-            reader.ReadCollectionOfBrSerializable(CinematicBlock.DeserializeAndAdvance, ref val.CinematicBlocks);
+            reader.ReadCollectionOfBrSerializable(AtmosphereBlockV2.DeserializeAndAdvance, out val.AtmosphereBlocks);
+            reader.ReadCollectionOfBrSerializable(MarkerBlock.DeserializeAndAdvance, out val.MarkerBlocks);
+            reader.ReadCollectionOfBrSerializable(TextBlock.DeserializeAndAdvance, out val.TextBlocks);
+            reader.ReadCollectionOfBrSerializable(CinematicBlock.DeserializeAndAdvance, out val.CinematicBlocks);
         }
     }
 

@@ -25,10 +25,10 @@ namespace LegacyDataModel.V4
         public static void DeserializeAndAdvance(Reader reader, out GmDataAsset val)
         {
             val = new GmDataAsset();
-            reader.ReadCollectionOfBrSerializable( new BrSerializeHelpers.BrDeserializer<AtmosphereBlock>( AtmosphereBlock.DeserializeAndAdvance ),    ref val.AtmosphereBlocks );
-            reader.ReadCollectionOfBrSerializable( new BrSerializeHelpers.BrDeserializer<MarkerBlock>( MarkerBlock.DeserializeAndAdvance ),         ref val.MarkerBlocks );
-            reader.ReadCollectionOfBrSerializable( new BrSerializeHelpers.BrDeserializer<TextBlock>( TextBlock.DeserializeAndAdvance ),             ref val.TextBlocks );
-            reader.ReadCollectionOfBrSerializable( new BrSerializeHelpers.BrDeserializer<CinematicBlock>( CinematicBlock.DeserializeAndAdvance ),  ref val.CinematicBlocks );
+            reader.ReadCollectionOfBrSerializable( new BrSerializeHelpers.BrDeserializer<AtmosphereBlock>( AtmosphereBlock.DeserializeAndAdvance ),    out val.AtmosphereBlocks );
+            reader.ReadCollectionOfBrSerializable( new BrSerializeHelpers.BrDeserializer<MarkerBlock>( MarkerBlock.DeserializeAndAdvance ),         out val.MarkerBlocks );
+            reader.ReadCollectionOfBrSerializable( new BrSerializeHelpers.BrDeserializer<TextBlock>( TextBlock.DeserializeAndAdvance ),             out val.TextBlocks );
+            reader.ReadCollectionOfBrSerializable( new BrSerializeHelpers.BrDeserializer<CinematicBlock>( CinematicBlock.DeserializeAndAdvance ),  out val.CinematicBlocks );
         }
 
     }//end class

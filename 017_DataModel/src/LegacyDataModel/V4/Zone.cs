@@ -112,7 +112,7 @@ namespace LegacyDataModel.V4
                 NativeList<PlaceableAssetCollider> colliderCopy = default;
                 
                 PlaceableManager.GetInternalPlaceableData(
-                    ref dataCopy, ref legacyStates, ref colliderCopy);
+                    out dataCopy, out legacyStates, out colliderCopy);
                 
                 StateMachineManager.DeserializeForPersistence(
                     coord,
