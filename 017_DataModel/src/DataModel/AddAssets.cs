@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using Bounce.Mathematics;
 using Bounce.Unmanaged;
 using Unity.Assertions;
 using UnityEngine;

@@ -322,7 +322,7 @@ namespace DataModel {
 		public JobHandle AddAssets(IBoardPresentation boardPresentation, InactiveZoneData inactiveZoneData, bool isPresenting, HistoryIds ids, NGuid assetId, float3 rotatedAssetSize, int3 assetIndexStride, int3 assetsCount, byte angle, int3 localTileIndexI, int3 zoneIndexOriginI, short3 zoneCoord, StateMachineManager stateMachineManager, uint localLayoutId, float time, NativeIdGeneratorInt64 layoutIdGenerator, NativeArray<HideVolume> hideVolumes, ulong debugId, out NativeGreedyList<Placeable> assets, out NativeList<PlaceableLayout> layouts) {
 			// count and numAssets are the same product of the grid's three axes. Example: a grid
 			// of 2×3×1 gives 6 assets and 6 batch request slots.
-			int count = assetsCount.cproduct();
+			int count = bmath.cproduct(assetsCount);
 			NativeGreedyList<Placeable> transforms;
 			NativeList<PlaceableLayout> placeableLayouts;
 
@@ -357,7 +357,7 @@ namespace DataModel {
 			PlaceableManager.GetInternalPlaceableData(out placeables, out loadedPlaceables, out assetColliders);
 
             NativeFixedStack<int>.ParallelPopper shaderStateIdsDispatch = shaderStateIds.GetParallelPopper();
-            int numAssets = (int)assetsCount.cproduct();
+            int numAssets = (int)bmath.cproduct(assetsCount);
             // Left uninitialized, so the job must write every slot it reads.
             NativeArray<int> batchRequestIds = new NativeArray<int>(numAssets, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
             JobHandle assignShaderStateIdsJob = ClientZoneJobs.AddAssetsJob.Create(

@@ -130,7 +130,7 @@ namespace DataModel
             SubBoardSectorId = new SubBoardSectorId(SubBoardId, SectorId);
             // For example, the coordinate (1, 0, -2) gives a world origin of (16, 0, -32) and an
             // index origin of (32, 0, -64).
-            Origin = coord * SIDE_LENGTH;
+            Origin = (float3)coord * SIDE_LENGTH;
             IndexOrigin = (int3)coord * IndexSizeI;
             _bounds = CalcBoundsFromCoord(coord);
             _localHideVolumes = new NativeList<HideVolume>(2, Allocator.Persistent);
@@ -156,7 +156,7 @@ namespace DataModel
             _profileNameUpdateScripts = _profilerName + ".UpdateScripts";
             BoardMath.BaseBoardZoneCoordToInfo(coord, out SubBoardId, out SectorId, out SubSectorId);
             SubBoardSectorId = new SubBoardSectorId(SubBoardId, SectorId);
-            Origin = coord * SIDE_LENGTH;
+            Origin = (float3)coord * SIDE_LENGTH;
             IndexOrigin = (int3)coord * IndexSizeI;
             _bounds = CalcBoundsFromCoord(coord);
             _localHideVolumes = new NativeList<HideVolume>(2, Allocator.Persistent);

@@ -145,7 +145,7 @@ namespace DataModel.ClientZoneJobs
 
             // Number of placeables to create, the product of the grid counts; for example a grid
             // of 2 by 3 by 1 gives 6. Zero in any axis means nothing is appended.
-            var totalDataNeeded = math.cproduct(_assetsCount);
+            var totalDataNeeded = bmath.cproduct(_assetsCount);
 
             // Converts the integer step between grid cells into a world offset, so each cell's
             // position is the origin plus a whole number of steps.

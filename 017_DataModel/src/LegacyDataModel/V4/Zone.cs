@@ -49,7 +49,7 @@ namespace LegacyDataModel.V4
         {
             Coord = coord;
             Code = ZoneCode.Encode(coord);
-            Origin = coord * Zone.SIDE_LENGTH;
+            Origin = (float3)coord * Zone.SIDE_LENGTH;
 
             _stateMachineManagerOrNull = stateMachineManager;
             LocalHideVolumes = new NativeList<HideVolume>(2, Allocator.Persistent);
