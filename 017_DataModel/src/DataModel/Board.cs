@@ -1195,7 +1195,7 @@ namespace DataModel
 
 		private NativeList<byte> CopyImpl(Client client, bool isForLocalClient, ClientHistory clientHistory, Selection selection, bool committed)
 		{
-			var perZoneData = new NativeMultiHashMap<NGuid, PlaceableDataExtractedForCopy>(100, Allocator.TempJob);
+			var perZoneData = new NativeParallelMultiHashMap<NGuid, PlaceableDataExtractedForCopy>(100, Allocator.TempJob);
 			var uniqueAssetData = new NativeHashMap<NGuid, int>(20, Allocator.TempJob);
 			var gmBlockHandle = new JobHandle();
 			var band = new NativeArray<float3>(1, Allocator.TempJob, NativeArrayOptions.ClearMemory);

@@ -120,7 +120,7 @@ namespace DataModel {
 		/// The jobs are chained rather than combined because both write the shared copied and
 		/// totals maps and minPosPerZone.
 		/// </summary>
-		public JobHandle CopyIntersecting(Selection selection, bool useGlobalHistoryId, NativeMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied, NativeHashMap<NGuid, int> copiedAssetsTotals, NativeArray<float3> minPosPerZone, JobHandle dependsOn) {
+		public JobHandle CopyIntersecting(Selection selection, bool useGlobalHistoryId, NativeParallelMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied, NativeHashMap<NGuid, int> copiedAssetsTotals, NativeArray<float3> minPosPerZone, JobHandle dependsOn) {
 			dependsOn = ClientZoneJobs.CopyIntersectingJob.Create(
 				selection,
 				useGlobalHistoryId,
@@ -144,7 +144,7 @@ namespace DataModel {
 			return dependsOn;
 		}
 
-		public JobHandle CopyInTime(HistoryIds pointInTime, bool useGlobalHistoryId, NativeMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied, NativeHashMap<NGuid, int> copiedAssetsTotals, NativeArray<float3> minPosPerZone, JobHandle dependsOn) {
+		public JobHandle CopyInTime(HistoryIds pointInTime, bool useGlobalHistoryId, NativeParallelMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied, NativeHashMap<NGuid, int> copiedAssetsTotals, NativeArray<float3> minPosPerZone, JobHandle dependsOn) {
 			dependsOn = ClientZoneJobs.CopyInTimeJob.Create(
 				pointInTime,
 				useGlobalHistoryId,

@@ -373,7 +373,7 @@ namespace DataModel
 
         public JobHandle CopyIntersecting(
             Selection selection,
-            NativeMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied,
+            NativeParallelMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied,
             NativeHashMap<NGuid, int> copiedAssetsTotals,
             NativeArray<float3> minPosPerZone,
             JobHandle dependsOn)
@@ -393,7 +393,7 @@ namespace DataModel
 
         public JobHandle CopyInTime(
             HistoryIds pointInTime,
-            NativeMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied,
+            NativeParallelMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied,
             NativeHashMap<NGuid, int> copiedAssetsTotals,
             NativeArray<float3> minPosPerZone,
             JobHandle dependsOn)

@@ -378,7 +378,7 @@ namespace DataModel
 
 				// Body jobs must finish before hide volumes and blocks are pushed to the board
 				// from the zones they filled.
-				JobHandle.CompleteAll(handles.AsNativeArray());
+				JobHandle.CompleteAll(handles.AsArray());
 				handles.Clear();
 
 				// Skipped when the additive file will supply these later.
@@ -413,7 +413,7 @@ namespace DataModel
 
 				// The caller receives only the hide-volume pushes to wait on; body handles are
 				// already complete.
-				var completeDependency = JobHandle.CombineDependencies(handles.AsNativeArray());
+				var completeDependency = JobHandle.CombineDependencies(handles.AsArray());
 
 				return (sector, filledSector, completeDependency);
 			}

@@ -1023,7 +1023,7 @@ namespace DataModel
         }
 
         public JobHandle CopyIntersecting(Client client, Selection selection, 
-            NativeMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied, NativeHashMap<NGuid, int> copiedAssetsTotals, NativeArray<float3> minPosPerZone, 
+            NativeParallelMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied, NativeHashMap<NGuid, int> copiedAssetsTotals, NativeArray<float3> minPosPerZone, 
             JobHandle dependsOn)
         {
             int zoneCount = _perClientZoneAssetData.Length;
@@ -1048,7 +1048,7 @@ namespace DataModel
         }
         
         public JobHandle CopyInTime(Client client, HistoryIds pointInTime,  
-            NativeMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied, NativeHashMap<NGuid, int> copiedAssetsTotals, NativeArray<float3> minPosPerZone, 
+            NativeParallelMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied, NativeHashMap<NGuid, int> copiedAssetsTotals, NativeArray<float3> minPosPerZone, 
             JobHandle dependsOn)
         {
             int zoneCount = _perClientZoneAssetData.Length;

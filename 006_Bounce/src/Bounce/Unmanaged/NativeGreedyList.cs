@@ -56,6 +56,8 @@ namespace Bounce.Unmanaged
 
         public ref T UnsafeElementRef(int index) => ref _state->Items[index];
 
+        public ref T ElementReadOnlyRef(int index) => ref _state->Items[index];
+
         /// <summary>
         /// Growing keeps every item, live and dropped; shrinking below FullLength is ignored.
         /// </summary>
@@ -91,6 +93,11 @@ namespace Bounce.Unmanaged
         public void Add(T item) => AddRange(&item, 1);
 
         public void AddRange(NativeArray<T> items) => AddRange(items.GetUnsafeReadOnlyPtr(), items.Length);
+
+        /// <summary>
+        /// Appends count items of src from start on.
+        /// </summary>
+        public void AddRange(NativeArray<T> src, int start, int count) => AddRange((T*)src.GetUnsafeReadOnlyPtr() + start, count);
 
         /// <summary>
         /// Drops every item, live and dropped.

@@ -1,3 +1,4 @@
+using System.Threading;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
 
@@ -20,6 +21,18 @@ namespace Bounce.Unmanaged
         }
 
         public bool IsCreated => _state != null;
+
+        public int Value => Volatile.Read(ref _state->Value);
+
+        /// <summary>
+        /// Adds one atomically and returns the new value.
+        /// </summary>
+        public int Increment() => Interlocked.Increment(ref _state->Value);
+
+        /// <summary>
+        /// Adds amount atomically and returns the new value.
+        /// </summary>
+        public int Add(int amount) => Interlocked.Add(ref _state->Value, amount);
 
         public void Dispose()
         {

@@ -11,7 +11,7 @@ namespace DataModel.ClientZoneJobs
 	public struct CollateCopyJob : IJob
 	{
 		NativeList<byte> _resultBuffer;
-        [ReadOnly]NativeMultiHashMap<NGuid, PlaceableDataExtractedForCopy> _copied;
+        [ReadOnly]NativeParallelMultiHashMap<NGuid, PlaceableDataExtractedForCopy> _copied;
 
         [ReadOnly]NativeArray<float3> _minPosPerZone;
         [ReadOnly] NativeHashMap<NGuid, int> _copiedAssetsTotals;
@@ -19,7 +19,7 @@ namespace DataModel.ClientZoneJobs
         #region Factory Method
 
         public static CollateCopyJob Create(
-            NativeMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied,
+            NativeParallelMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied,
             NativeHashMap<NGuid, int> copiedAssetsTotals,
             NativeArray<float3> minPosPerZone,
             NativeList<byte> resultBuffer)

@@ -27,7 +27,7 @@ namespace DataModel.ClientZoneJobs
         [ReadOnly]NativeHashMap<NGuid, BlobView<PlaceableData>> _placeables;
 
         // outputs
-        NativeMultiHashMap<NGuid, PlaceableDataExtractedForCopy> _copied;
+        NativeParallelMultiHashMap<NGuid, PlaceableDataExtractedForCopy> _copied;
         NativeHashMap<NGuid, int> _copiedAssetsTotals;
         NativeArray<float3> _minPosPerZone;
 
@@ -40,7 +40,7 @@ namespace DataModel.ClientZoneJobs
             NativeArray<PlaceableLayout> layouts,
             NativeHashMap<NGuid, BlobView<PlaceableData>> placeables,
 
-            NativeMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied,
+            NativeParallelMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied,
             NativeHashMap<NGuid, int> copiedAssetsTotals,
             NativeArray<float3> minPosPerZone
             )
