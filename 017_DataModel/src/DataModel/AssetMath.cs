@@ -6,6 +6,7 @@ using Unity.Burst;
 using Unity.Mathematics;
 using Bounce.Unmanaged;
 using static Unity.Mathematics.math;
+using quaternion = Unity.Mathematics.quaternion;
 using static Bounce.Mathematics.Extensions;
 using UnityEngine;
 

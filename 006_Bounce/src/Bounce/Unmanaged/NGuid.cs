@@ -9,7 +9,7 @@ namespace Bounce.Unmanaged
     /// bytes, so ToString and TryParse round-trip.
     /// </summary>
     [StructLayout(LayoutKind.Sequential, Size = 16)]
-    public struct NGuid : IEquatable<NGuid>
+    public struct NGuid : IEquatable<NGuid>, IComparable<NGuid>
     {
         public static readonly NGuid Empty = default;
 
@@ -37,6 +37,19 @@ namespace Bounce.Unmanaged
         public override int GetHashCode() => Data.GetHashCode();
         public static bool operator ==(NGuid a, NGuid b) => a.Equals(b);
         public static bool operator !=(NGuid a, NGuid b) => !a.Equals(b);
+
+        /// <summary>
+        /// Orders by the four words of Data, x first, so equal guids compare 0.
+        /// </summary>
+        public int CompareTo(NGuid other)
+        {
+            var c = Data.x.CompareTo(other.Data.x);
+            if (c != 0) return c;
+            c = Data.y.CompareTo(other.Data.y);
+            if (c != 0) return c;
+            c = Data.z.CompareTo(other.Data.z);
+            return c != 0 ? c : Data.w.CompareTo(other.Data.w);
+        }
 
         public override string ToString()
         {
