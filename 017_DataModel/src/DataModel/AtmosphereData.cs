@@ -61,7 +61,7 @@ namespace DataModel
 		/// </summary>
 		public override int GetHashCode()
 		{
-			return HashCode.Combine(music, musicVolume, ambientMusic,
+			return Bounce.Unmanaged.HashCode.Combine(music, musicVolume, ambientMusic,
 				ambientVolume, dayCycle, timeOfDay, sunDirection,
 				posteffect, postEffectAmount, fogMultiplier,
 				exposure);

@@ -33,8 +33,9 @@ namespace DataModel
         public static bool BaseBoardZoneInBounds(short3 zoneCoord)
         {
             var index = ZoneCoordToBaseBoardZoneIndex(zoneCoord);
-            var max = new int3(SUB_BOARDS_XZ, SUB_BOARDS_Y, SUB_BOARDS_XZ) * ZONES_PER_SUB_BOARD;
-            return math.all(index >= 0) && math.all(index < max);
+            return index.x >= 0 && index.x < SUB_BOARDS_XZ * ZONES_PER_SUB_BOARD
+                && index.y >= 0 && index.y < SUB_BOARDS_Y * ZONES_PER_SUB_BOARD
+                && index.z >= 0 && index.z < SUB_BOARDS_XZ * ZONES_PER_SUB_BOARD;
         }
 
         /// <summary>
@@ -43,13 +44,14 @@ namespace DataModel
         public static void BaseBoardZoneCoordToInfo(short3 zoneCoord, out SubBoardId subBoardId, out SectorId sectorId, out SubSectorId subSectorId)
         {
             var index = ZoneCoordToBaseBoardZoneIndex(zoneCoord);
-            var subBoard = index / ZONES_PER_SUB_BOARD;
-            var inSubBoard = index - subBoard * ZONES_PER_SUB_BOARD;
-            var sector = inSubBoard / SubSectorId.ZONES_PER_AXIS;
-            var inSector = inSubBoard - sector * SubSectorId.ZONES_PER_AXIS;
-            subBoardId = new SubBoardId((byte)subBoard.x, (byte)subBoard.y, (byte)subBoard.z);
-            sectorId = new SectorId((byte)sector.x, (byte)sector.y, (byte)sector.z);
-            subSectorId = new SubSectorId((byte)inSector.x, (byte)inSector.y, (byte)inSector.z);
+            subBoardId = new SubBoardId(
+                (byte)(index.x / ZONES_PER_SUB_BOARD), (byte)(index.y / ZONES_PER_SUB_BOARD), (byte)(index.z / ZONES_PER_SUB_BOARD));
+            sectorId = new SectorId(
+                (byte)(index.x % ZONES_PER_SUB_BOARD / SubSectorId.ZONES_PER_AXIS),
+                (byte)(index.y % ZONES_PER_SUB_BOARD / SubSectorId.ZONES_PER_AXIS),
+                (byte)(index.z % ZONES_PER_SUB_BOARD / SubSectorId.ZONES_PER_AXIS));
+            subSectorId = new SubSectorId(
+                (byte)(index.x % SubSectorId.ZONES_PER_AXIS), (byte)(index.y % SubSectorId.ZONES_PER_AXIS), (byte)(index.z % SubSectorId.ZONES_PER_AXIS));
         }
     }
 }

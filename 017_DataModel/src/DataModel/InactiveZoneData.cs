@@ -256,7 +256,7 @@ namespace DataModel
             if (deleted.IsCreated)
             {
                 var layoutPred = new ClientZoneJobs.DeleteIntersectingLayoutPredicate(
-                    selection.PointInTime, checkFirst: true);
+                    selection.PointInTime, useGlobalHistoryId: true);
 
                 var deletePred = new ClientZoneJobs.DeleteIntersectingDeletePredicate(selection);
 
@@ -281,7 +281,7 @@ namespace DataModel
         public JobHandle DisableIntersectingSelection(Selection selection, uint disabledId)
         {
             var layoutPred = new ClientZoneJobs.DeleteIntersectingLayoutPredicate(
-                selection.PointInTime, checkFirst: true);
+                selection.PointInTime, useGlobalHistoryId: true);
 
             var deletePred = new ClientZoneJobs.DeleteIntersectingDeletePredicate(selection);
 
@@ -299,7 +299,7 @@ namespace DataModel
             uint disabledId)
         {
             var layoutPred = new ClientZoneJobs.DeleteSingleLayoutPredicate(
-                assetAttrs, checkFirst: true);
+                assetAttrs, useGlobalIds: true);
 
             var deletePred = new ClientZoneJobs.DeleteSingleDeletePredicate(assetAttrs);
 
@@ -353,7 +353,7 @@ namespace DataModel
             JobHandle dependsOn)
         {
             var layoutPred = new ClientZoneJobs.DeleteSingleLayoutPredicate(
-                assetAttrs, checkFirst: true);
+                assetAttrs, useGlobalIds: true);
 
             var deletePred = new ClientZoneJobs.DeleteSingleDeletePredicate(assetAttrs);
 

@@ -346,7 +346,7 @@ namespace DataModel
 						reader.Read(out Bounce.Mathematics.short3 zoneCoord);
 						reader.Read(out byte partiesWithFowCount);
 
-						var fowPerPartyBuffer = new SubkeyScanMap<int, PartyFowData>(maxCapacity: 64);
+						var fowPerPartyBuffer = new SubkeyScanMap<int, PartyFowData>(64);
 						for (int partyI = 0; partyI < partiesWithFowCount; partyI++)
 						{
 							PartyFowData.DeserializeV0(reader, out var fowData);
@@ -389,8 +389,8 @@ namespace DataModel
 						var zone = zones[zoneI];
 						var asset = zoneAssets[zoneI];
 
-						var (hideDataDependency, wasHideVolumeChange) = Zone.PushHideVolumesToBoard (zone, registerWithBoard: true); // HideVolumes
-						var wasBlockDeletedOrCreated = asset.RegisterGmBlocksWithBoard (board, kickDescriptionChanged: false); // Blocks
+						var (hideDataDependency, wasHideVolumeChange) = Zone.PushHideVolumesToBoard (zone, forceDirty: true, markModified: false); // HideVolumes
+						var wasBlockDeletedOrCreated = asset.RegisterGmBlocksWithBoard (board, markModified: false); // Blocks
 
 						if ((wasHideVolumeChange || wasBlockDeletedOrCreated) && filledSector != Board.ChangeKind.Placeable)
 							filledSector = Board.ChangeKind.Additive;

@@ -25,7 +25,7 @@ namespace LegacyDataModel.Beta
 
 		public override int GetHashCode()
 		{
-			return HashCode.Combine(GlobalHistoryId, LocalHistoryId);
+			return Bounce.Unmanaged.HashCode.Combine(GlobalHistoryId, LocalHistoryId);
 		}
 
 		public static bool operator ==(HistoryIds lhs, HistoryIds rhs)
