@@ -464,7 +464,7 @@ namespace DataModel {
 					// different FollowsId.
 					while(i < length && InactiveLayouts[i].FollowsId == startingLayoutId) {
 						PlaceableLayout layout = InactiveLayouts[i];
-						foundLayoutIds.Add(ref layout.CzaLocalUniqueId);
+						foundLayoutIds.Add(layout.CzaLocalUniqueId);
 						++i;
 					}
 					return true;
@@ -478,7 +478,7 @@ namespace DataModel {
 
 					while(i < length && ActiveLayouts[i].FollowsId == startingLayoutId) {
 						PlaceableLayout layout = ActiveLayouts[i];
-						foundLayoutIds.Add(ref layout.CzaLocalUniqueId);
+						foundLayoutIds.Add(layout.CzaLocalUniqueId);
 						++i;
 					}
 					return true;

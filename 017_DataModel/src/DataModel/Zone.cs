@@ -2156,7 +2156,7 @@ namespace DataModel
                                         {
                                             var place = _srcPlaceables.ElementReadOnlyRef(j);
                                             
-                                            SerializedPlaceable.FromTile(_zoneOrigin, place, _dstScriptState.Length, out var dstPlaceable);
+                                            SerializedPlaceable.FromTile(ref _zoneOrigin, place, _dstScriptState.Length, out var dstPlaceable);
                                             _dstPlaceables[dstPlaceableIndex] = dstPlaceable;
                                             _dstScriptState.Add(_srcScriptState[place.ScriptIndex].ToSerialized());
 
@@ -2168,7 +2168,7 @@ namespace DataModel
                                         {
                                             var place = _srcPlaceables.ElementReadOnlyRef(j);
 
-                                            SerializedPlaceable.FromProp(_zoneOrigin, place, _dstScriptState.Length, out var dstPlaceable);
+                                            SerializedPlaceable.FromProp(ref _zoneOrigin, place, _dstScriptState.Length, out var dstPlaceable);
                                             _dstPlaceables[dstPlaceableIndex] = dstPlaceable;
                                             _dstScriptState.Add(_srcScriptState[place.ScriptIndex].ToSerialized());
 
@@ -2195,7 +2195,7 @@ namespace DataModel
                                     case PlaceableKind.Tile:
                                         for (int j = srcPlaceableIndex; j < endSrc; j++)
                                         {
-                                            SerializedPlaceable.FromTile(_zoneOrigin, _srcPlaceables.ElementReadOnlyRef(j), -1, out var dstPlaceable);
+                                            SerializedPlaceable.FromTile(ref _zoneOrigin, _srcPlaceables.ElementReadOnlyRef(j), -1, out var dstPlaceable);
 
                                             _dstPlaceables[dstPlaceableIndex] = dstPlaceable;
 
@@ -2205,7 +2205,7 @@ namespace DataModel
                                     case PlaceableKind.Prop:
                                         for (int j = srcPlaceableIndex; j < endSrc; j++)
                                         {
-                                            SerializedPlaceable.FromProp(_zoneOrigin, _srcPlaceables.ElementReadOnlyRef(j), -1, out var dstPlaceable);
+                                            SerializedPlaceable.FromProp(ref _zoneOrigin, _srcPlaceables.ElementReadOnlyRef(j), -1, out var dstPlaceable);
 
                                             _dstPlaceables[dstPlaceableIndex] = dstPlaceable;
 

@@ -9,5 +9,6 @@ namespace Unity.Physics
         public RigidTransform WorldFromBody;
         public ExtId ExtId;
         public byte CustomTags;
+        public Unity.Entities.Entity Entity;
     }
 }

@@ -44,5 +44,9 @@ namespace Bounce.Unmanaged
         public static int Combine<T1, T2, T3, T4, T5, T6, T7, T8, T9, T10>(T1 value1, T2 value2, T3 value3,
             T4 value4, T5 value5, T6 value6, T7 value7, T8 value8, T9 value9, T10 value10)
             => (int)Add((uint)Combine(value1, value2, value3, value4, value5, value6, value7, value8, value9), Of(value10));
+
+        public static int Combine<T1, T2, T3, T4, T5, T6, T7, T8, T9, T10, T11>(T1 value1, T2 value2, T3 value3,
+            T4 value4, T5 value5, T6 value6, T7 value7, T8 value8, T9 value9, T10 value10, T11 value11)
+            => (int)Add((uint)Combine(value1, value2, value3, value4, value5, value6, value7, value8, value9, value10), Of(value11));
     }
 }

@@ -31,6 +31,13 @@ namespace Bounce.Unmanaged
             _state = null;
         }
 
+        public Unity.Jobs.JobHandle Dispose(Unity.Jobs.JobHandle dependsOn)
+        {
+            dependsOn.Complete();
+            Dispose();
+            return default;
+        }
+
         public void SerializeAndAppend(BrSerialize.Writer writer)
         {
             if (_state == null)

@@ -12,8 +12,9 @@ namespace DataModel.ClientZoneJobs
     /// Summarises one asset set for the presentation: one entry per placeable id with the number
     /// of enabled pieces, the bounds around them and the range of layouts that hold them (other
     /// ids inside that range are skipped by the readers). Layouts of ids in dynamicPlaceableIds
-    /// become dynamic roots instead; ids the placeable info map does not know yet are listed as
-    /// missing once and left out. secondaryIndex tags which list of the set the entries describe.
+    /// become dynamic roots instead; ids the placeable info map does not know yet are left out and,
+    /// unless allowMissingLayoutCullingGroups is false, listed as missing once. secondaryIndex tags
+    /// which list of the set the entries describe.
     /// </summary>
     [BurstCompile]
     public struct SurveyAssets : IJob
@@ -27,10 +28,11 @@ namespace DataModel.ClientZoneJobs
         [ReadOnly] private NativeHashMap<NGuid, PlaceableLoadState> _placeableInfoMap;
         private NativeList<NGuid> _missingPlaceables;
         private byte _secondaryIndex;
+        private bool _allowMissing;
 
         public static SurveyAssets Create(uint dataSetIndex, NativeArray<Placeable> assets, NativeList<PlaceableLayout> layouts,
             NativeList<AssetSurveyEntry> results, NativeList<DynamicPlaceableRoot> dynamicPlaceables, NativeList<NGuid> dynamicPlaceableIds,
-            NativeHashMap<NGuid, PlaceableLoadState> placeableInfoMap, NativeList<NGuid> missingPlaceables, byte secondaryIndex)
+            NativeHashMap<NGuid, PlaceableLoadState> placeableInfoMap, NativeList<NGuid> missingPlaceables, byte secondaryIndex = 0, bool allowMissingLayoutCullingGroups = true)
         {
             return new SurveyAssets
             {
@@ -42,7 +44,8 @@ namespace DataModel.ClientZoneJobs
                 _dynamicPlaceableIds = dynamicPlaceableIds,
                 _placeableInfoMap = placeableInfoMap,
                 _missingPlaceables = missingPlaceables,
-                _secondaryIndex = secondaryIndex
+                _secondaryIndex = secondaryIndex,
+                _allowMissing = allowMissingLayoutCullingGroups
             };
         }
 
@@ -79,7 +82,7 @@ namespace DataModel.ClientZoneJobs
 
                 if (!_placeableInfoMap.ContainsKey(id))
                 {
-                    if (!Contains(_missingPlaceables, id))
+                    if (_allowMissing && !Contains(_missingPlaceables, id))
                     {
                         _missingPlaceables.Add(id);
                     }
