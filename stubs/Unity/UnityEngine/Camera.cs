@@ -92,5 +92,12 @@ namespace UnityEngine
         }
 
         public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));
+
+        readonly System.Collections.Generic.List<(Rendering.CameraEvent, Rendering.CommandBuffer)> m_CommandBuffers = new System.Collections.Generic.List<(Rendering.CameraEvent, Rendering.CommandBuffer)>();
+
+        /// <summary>Command buffers are kept per event; the stand-in runs none of them.</summary>
+        public void AddCommandBuffer(Rendering.CameraEvent evt, Rendering.CommandBuffer buffer) => m_CommandBuffers.Add((evt, buffer));
+
+        public void RemoveCommandBuffer(Rendering.CameraEvent evt, Rendering.CommandBuffer buffer) => m_CommandBuffers.RemoveAll(e => e.Item1 == evt && e.Item2 == buffer);
     }
 }

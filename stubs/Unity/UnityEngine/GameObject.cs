@@ -218,6 +218,15 @@ namespace UnityEngine
             return default;
         }
 
+        /// <summary>A scene object named after the shape, with a MeshFilter holding a (blank) mesh of that
+        /// name; the stand-in writes no shape data.</summary>
+        public static GameObject CreatePrimitive(PrimitiveType type)
+        {
+            var go = new GameObject(type.ToString());
+            go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = type.ToString() };
+            return go;
+        }
+
         /// <summary>An active scene object by name, or by a path of names from a root ("a/b/c").</summary>
         public static GameObject Find(string name)
         {

@@ -1,0 +1,48 @@
+// Stand-in for UnityEngine.AssetBundle (engine asset bundles): plain; prefabs are not written, so a
+// bundle file here is a text file naming the bundle's assets, one a line, and loading one of them
+// gives a blank prefab (a GameObject outside the scene) of that name, the same object each time.
+using System.Collections.Generic;
+using System.IO;
+
+namespace UnityEngine
+{
+    public class AssetBundle : Object
+    {
+        readonly HashSet<string> m_AssetNames = new HashSet<string>();
+        readonly Dictionary<string, GameObject> m_Loaded = new Dictionary<string, GameObject>();
+
+        /// <summary>A file that cannot be read gives a request whose assetBundle is null.</summary>
+        public static AssetBundleCreateRequest LoadFromFileAsync(string path)
+        {
+            var request = new AssetBundleCreateRequest();
+            if (File.Exists(path))
+            {
+                var bundle = new AssetBundle { name = Path.GetFileName(path) };
+                foreach (string line in File.ReadAllLines(path))
+                {
+                    string assetName = line.Trim();
+                    if (assetName.Length != 0) bundle.m_AssetNames.Add(assetName);
+                }
+                request.assetBundle = bundle;
+            }
+            request.isDone = true;
+            return request;
+        }
+
+        public AssetBundleRequest LoadAssetAsync(string name)
+        {
+            var request = new AssetBundleRequest();
+            if (m_AssetNames.Contains(name))
+            {
+                if (!m_Loaded.TryGetValue(name, out GameObject asset))
+                {
+                    asset = new GameObject(name, true);
+                    m_Loaded[name] = asset;
+                }
+                request.asset = asset;
+            }
+            request.isDone = true;
+            return request;
+        }
+    }
+}

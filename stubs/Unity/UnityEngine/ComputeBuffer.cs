@@ -1,0 +1,52 @@
+// Stand-in for UnityEngine.ComputeBuffer (engine rendering): plain; keeps its count * stride bytes in
+// memory and copies uploads into them, checking the ranges as the engine does. Nothing reads it on a GPU.
+using System;
+using Unity.Collections;
+using Unity.Collections.LowLevel.Unsafe;
+
+namespace UnityEngine
+{
+    public sealed class ComputeBuffer : IDisposable
+    {
+        byte[] m_Data;
+
+        public ComputeBuffer(int count, int stride, ComputeBufferType type)
+        {
+            if (count <= 0) throw new ArgumentException("Attempting to create a zero length compute buffer", nameof(count));
+            if (stride <= 0) throw new ArgumentException("Attempting to create a compute buffer with a zero stride", nameof(stride));
+            this.count = count;
+            this.stride = stride;
+            m_Data = new byte[(long)count * stride];
+        }
+
+        public int count { get; }
+
+        readonly int stride;
+
+        /// <summary>
+        /// Copies count elements from data[nativeBufferStartIndex] to this buffer at
+        /// computeBufferStartIndex; a range outside either one throws.
+        /// </summary>
+        public unsafe void SetData<T>(NativeArray<T> data, int nativeBufferStartIndex, int computeBufferStartIndex, int count) where T : struct
+        {
+            if (m_Data == null) throw new ObjectDisposedException(nameof(ComputeBuffer));
+            int size = UnsafeUtility.SizeOf<T>();
+            if (size != stride) throw new ArgumentException($"SetData(): stride of the data ({size}) and the buffer ({stride}) differ");
+            if (count < 0 || nativeBufferStartIndex < 0 || computeBufferStartIndex < 0
+                || nativeBufferStartIndex + count > data.Length || computeBufferStartIndex + count > this.count)
+                throw new ArgumentOutOfRangeException(nameof(count),
+                    $"Bad indices/count arguments (nativeBufferStartIndex:{nativeBufferStartIndex} computeBufferStartIndex:{computeBufferStartIndex} count:{count})");
+            if (count == 0) return;
+            byte* src = (byte*)data.GetUnsafeReadOnlyPtr() + (long)nativeBufferStartIndex * size;
+            fixed (byte* dst = &m_Data[(long)computeBufferStartIndex * size])
+            {
+                Buffer.MemoryCopy(src, dst, (long)count * size, (long)count * size);
+            }
+        }
+
+        public void Dispose()
+        {
+            m_Data = null;
+        }
+    }
+}
