@@ -219,11 +219,12 @@ namespace UnityEngine
         }
 
         /// <summary>A scene object named after the shape, with a MeshFilter holding a (blank) mesh of that
-        /// name; the stand-in writes no shape data.</summary>
+        /// name and a MeshRenderer; the stand-in writes no shape data.</summary>
         public static GameObject CreatePrimitive(PrimitiveType type)
         {
             var go = new GameObject(type.ToString());
             go.AddComponent<MeshFilter>().sharedMesh = new Mesh { name = type.ToString() };
+            go.AddComponent<MeshRenderer>();
             return go;
         }
 

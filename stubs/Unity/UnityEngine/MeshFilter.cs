@@ -1,7 +1,7 @@
-// Stand-in for UnityEngine.MeshFilter (engine rendering): plain; keeps the mesh it is given.
+// Stand-in for UnityEngine.MeshFilter (engine rendering): plain, it keeps the mesh set on it.
 namespace UnityEngine
 {
-    public sealed class MeshFilter : Component
+    public class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
     }

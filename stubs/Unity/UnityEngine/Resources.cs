@@ -11,8 +11,16 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 
-        /// <summary>Without a type the asset is taken to be a prefab (a GameObject).</summary>
-        public static Object Load(string path) => Load(path, typeof(GameObject));
+        /// <summary>Assets that callers load without a type and then cast to another asset type: the
+        /// type they cast to, as the engine would find it from the asset itself.</summary>
+        static readonly Dictionary<string, Type> s_UntypedAssetTypes = new Dictionary<string, Type>
+        {
+            { "CustomLights/UnitySoftTextureSingle", typeof(Texture2D) }, // 015 PlaceableLightManager
+        };
+
+        /// <summary>Without a type the asset is taken to be a prefab (a GameObject), unless it is one of the
+        /// assets listed above.</summary>
+        public static Object Load(string path) => Load(path, s_UntypedAssetTypes.TryGetValue(path, out Type type) ? type : typeof(GameObject));
 
         public static Object Load(string path, Type systemTypeInstance)
         {
