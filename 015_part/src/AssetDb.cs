@@ -18,7 +18,7 @@ public static class AssetDb
 
     private static readonly List<BlobAssetReference<PlaceableData>> _dummyPlaceableBlobs = new List<BlobAssetReference<PlaceableData>>();
 
-    public static NativeHashMap<NGuid, BlobView<PlaceableData>> Placeables { get; } = new NativeHashMap<NGuid, BlobView<PlaceableData>>(512, Allocator.Persistent);
+    public static NativeHashMap<NGuid, BlobView<PlaceableData>> Placeables = new NativeHashMap<NGuid, BlobView<PlaceableData>>(512, Allocator.Persistent);
 
     /// <summary>
     /// The folder the content packs live in: each pack's bundles sit under

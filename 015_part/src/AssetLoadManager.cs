@@ -160,7 +160,7 @@ public class AssetLoadManager : SimpleSingletonBehaviour<AssetLoadManager>
 		BlobAssetReference<TsAssetResources.Packed> unused = default;
 		// The placeholder must carry loadable resource data, otherwise substituting it for missing
 		// assets would fail later.
-		BDebug.AssertHard(assetReceiver.TryGetData(ref unused), "Dummy asset resource binary data not loading");
+		BDebug.AssertHard(assetReceiver.TryGetData(out unused), "Dummy asset resource binary data not loading");
 		return _dummyAsset;
 	}
 

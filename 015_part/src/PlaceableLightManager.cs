@@ -469,10 +469,10 @@ public class PlaceableLightManager : SimpleSingletonBehaviour<PlaceableLightMana
                 var ptr = (TsLightRenderData*)lightDataArr.GetUnsafeReadOnlyPtr();
                 switch (prototype.Kind) {
                     // Nil layouts draw nothing and do not change the bounds.
-                    case TsLight.LightKind.Nil:
+                    case TsLight.LightKind.Unknown:
                         return influenceBounds;
-                    case TsLight.LightKind.Sphere:
-                    case TsLight.LightKind.Cone:
+                    case TsLight.LightKind.Point:
+                    case TsLight.LightKind.Spot:
                         CalcInfluenceBoundsImpl(camNearClipPlane, range, ptr, in layout, ref influenceBounds, dataIndex);
                         return influenceBounds;
                     default:
@@ -511,9 +511,9 @@ public class PlaceableLightManager : SimpleSingletonBehaviour<PlaceableLightMana
             // read through dataIndex.
             int count = layout.StartIndex + layout.Count;
             switch (prototype.Kind) {
-                case TsLight.LightKind.Nil:
+                case TsLight.LightKind.Unknown:
                     return;
-                case TsLight.LightKind.Sphere:
+                case TsLight.LightKind.Point:
                     buf.DisableShaderKeyword("DIRECTIONAL");
                     buf.DisableShaderKeyword("SPOT");
                     // Unity's implicit bool on an object: a missing or destroyed cookie selects
@@ -535,7 +535,7 @@ public class PlaceableLightManager : SimpleSingletonBehaviour<PlaceableLightMana
                         ++dataIndex;
                     }
                     break;
-                case TsLight.LightKind.Cone:
+                case TsLight.LightKind.Spot:
                     buf.DisableShaderKeyword("DIRECTIONAL");
                     buf.DisableShaderKeyword("POINT");
                     buf.DisableShaderKeyword("POINT_COOKIE");

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
+using Bounce;
 using Bounce.Collections;
 using Bounce.ManagedCollections;
 using Bounce.Singletons;
@@ -15,7 +16,6 @@ using Unity.Entities;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.Profiling;
-using Bounce.Unmanaged.Collections;
 using Unity.Physics;
 using Material = UnityEngine.Material;
 using Collider = Unity.Physics.Collider;
@@ -437,7 +437,7 @@ public class PlaceableManager : SimpleSingletonBehaviour<PlaceableManager>
         ref BlobArray<MultiMeshSet.Packed> meshSetsPacked = ref assetResourcesPacked.Value.MeshSets;
         for (int i = 0; i < meshSetsPacked.Length; i++)
         {
-            ref BlobArray<int> meshRendererIndices = ref meshSetsPacked[i].MeshRendererIndices;
+            ref BSR.Array<int> meshRendererIndices = ref meshSetsPacked[i].MeshRendererIndices;
             for (int j = 0; j < meshRendererIndices.Length; j++)
             {
                 if (meshRendererIndices[j] != -1)
@@ -713,11 +713,11 @@ public class PlaceableManager : SimpleSingletonBehaviour<PlaceableManager>
                         BevelRadius = ProcessBevelRadius(boxCol.BevelRadius, minScale, halfExtent)
                     };
 
-                    BlobAssetReference<Collider> tileCol = BoxCollider.Create(geo, tileFilter, material);
+                    PhysicsBlobReference<Collider> tileCol = BoxCollider.Create(geo, tileFilter, material);
                     PlaceableAssetCollider tileCollider = new PlaceableAssetCollider(tileCol);
                     staticTileColliders.Add(ref tileCollider);
 
-                    BlobAssetReference<Collider> propCol = BoxCollider.Create(geo, propFilter, material);
+                    PhysicsBlobReference<Collider> propCol = BoxCollider.Create(geo, propFilter, material);
                     PlaceableAssetCollider propCollider = new PlaceableAssetCollider(propCol);
                     staticPropColliders.Add(ref propCollider);
                 }
@@ -741,11 +741,11 @@ public class PlaceableManager : SimpleSingletonBehaviour<PlaceableManager>
                     if (meshColData.MeshData.Convex)
                     {
                         ConvexHullGenerationParameters genParams = ConvexHullGenerationParameters.Default;
-                        BlobAssetReference<Collider> tileCol = ConvexCollider.Create(tmpVerts, genParams, tileFilter, material);
+                        PhysicsBlobReference<Collider> tileCol = ConvexCollider.Create(tmpVerts, genParams, tileFilter, material);
                         PlaceableAssetCollider tileCollider = new PlaceableAssetCollider(tileCol);
                         staticTileColliders.Add(ref tileCollider);
 
-                        BlobAssetReference<Collider> propCol = ConvexCollider.Create(tmpVerts, genParams, propFilter, material);
+                        PhysicsBlobReference<Collider> propCol = ConvexCollider.Create(tmpVerts, genParams, propFilter, material);
                         PlaceableAssetCollider propCollider = new PlaceableAssetCollider(propCol);
                         staticPropColliders.Add(ref propCollider);
                     }
@@ -754,11 +754,11 @@ public class PlaceableManager : SimpleSingletonBehaviour<PlaceableManager>
                         // Non-convex meshes become triangle mesh colliders, using the source
                         // triangles with the transformed vertices.
                         NativeArray<int3> tris = meshColData.MeshData.Triangles.AsTempArray();
-                        BlobAssetReference<Collider> tileCol = MeshCollider.Create(tmpVerts, tris, tileFilter, material);
+                        PhysicsBlobReference<Collider> tileCol = MeshCollider.Create(tmpVerts, tris, tileFilter, material);
                         PlaceableAssetCollider tileCollider = new PlaceableAssetCollider(tileCol);
                         staticTileColliders.Add(ref tileCollider);
 
-                        BlobAssetReference<Collider> propCol = MeshCollider.Create(tmpVerts, tris, propFilter, material);
+                        PhysicsBlobReference<Collider> propCol = MeshCollider.Create(tmpVerts, tris, propFilter, material);
                         PlaceableAssetCollider propCollider = new PlaceableAssetCollider(propCol);
                         staticPropColliders.Add(ref propCollider);
                     }
@@ -785,11 +785,11 @@ public class PlaceableManager : SimpleSingletonBehaviour<PlaceableManager>
                         BevelRadius = ProcessBevelRadius(boxCol.BevelRadius, minScale, halfExtent)
                     };
 
-                    BlobAssetReference<Collider> tileCol = BoxCollider.Create(geo, tileFilter, material);
+                    PhysicsBlobReference<Collider> tileCol = BoxCollider.Create(geo, tileFilter, material);
                     PlaceableAssetCollider tileCollider = new PlaceableAssetCollider(tileCol);
                     dynamicTileColliders.Add(ref tileCollider);
 
-                    BlobAssetReference<Collider> propCol = BoxCollider.Create(geo, propFilter, material);
+                    PhysicsBlobReference<Collider> propCol = BoxCollider.Create(geo, propFilter, material);
                     PlaceableAssetCollider propCollider = new PlaceableAssetCollider(propCol);
                     dynamicPropColliders.Add(ref propCollider);
                 }
@@ -810,22 +810,22 @@ public class PlaceableManager : SimpleSingletonBehaviour<PlaceableManager>
                     if (meshColData.MeshData.Convex)
                     {
                         ConvexHullGenerationParameters genParams = ConvexHullGenerationParameters.Default;
-                        BlobAssetReference<Collider> tileCol = ConvexCollider.Create(tmpVerts, genParams, tileFilter, material);
+                        PhysicsBlobReference<Collider> tileCol = ConvexCollider.Create(tmpVerts, genParams, tileFilter, material);
                         PlaceableAssetCollider tileCollider = new PlaceableAssetCollider(tileCol);
                         dynamicTileColliders.Add(ref tileCollider);
 
-                        BlobAssetReference<Collider> propCol = ConvexCollider.Create(tmpVerts, genParams, propFilter, material);
+                        PhysicsBlobReference<Collider> propCol = ConvexCollider.Create(tmpVerts, genParams, propFilter, material);
                         PlaceableAssetCollider propCollider = new PlaceableAssetCollider(propCol);
                         dynamicPropColliders.Add(ref propCollider);
                     }
                     else
                     {
                         NativeArray<int3> tris = meshColData.MeshData.Triangles.AsTempArray();
-                        BlobAssetReference<Collider> tileCol = MeshCollider.Create(tmpVerts, tris, tileFilter, material);
+                        PhysicsBlobReference<Collider> tileCol = MeshCollider.Create(tmpVerts, tris, tileFilter, material);
                         PlaceableAssetCollider tileCollider = new PlaceableAssetCollider(tileCol);
                         dynamicTileColliders.Add(ref tileCollider);
 
-                        BlobAssetReference<Collider> propCol = MeshCollider.Create(tmpVerts, tris, propFilter, material);
+                        PhysicsBlobReference<Collider> propCol = MeshCollider.Create(tmpVerts, tris, propFilter, material);
                         PlaceableAssetCollider propCollider = new PlaceableAssetCollider(propCol);
                         dynamicPropColliders.Add(ref propCollider);
                     }

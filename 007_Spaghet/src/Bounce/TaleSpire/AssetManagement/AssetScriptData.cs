@@ -8,6 +8,7 @@ using Spaghet.Compiler;
 using Spaghet.Runtime;
 using UnityEngine;
 using Bounce.UnsafeViews;
+using Bounce.BlobAssets;
 using TaleSpire.ContentManagement;
 using Bounce.ManagedCollections;
 using Unity.Collections;
@@ -173,7 +174,9 @@ namespace Bounce.TaleSpire.AssetManagement
 
     public readonly struct PlaceableLocalAssetData
     {
-        private readonly UnsafeView<TsAsset.Packed> _resources;
+        private readonly BlobView<TsAssetResources.Packed> _resources;
+
+        public ref TsAssetResources.Packed Resources => ref _resources.Value;
 
         /// <summary>
         /// Only the constructor sets this, so a default instance reads false and marks an empty
@@ -190,7 +193,7 @@ namespace Bounce.TaleSpire.AssetManagement
         /// </summary>
         public RigidTransform PlaceableLocalRigidTransform => new RigidTransform(PlaceableLocalRotation, PlaceableLocalPosition);
 
-        public PlaceableLocalAssetData(float3 placeableLocalPosition, quaternion placeableLocalRotation, float3 placeableLocalScale, UnsafeView<TsAsset.Packed> resources)
+        public PlaceableLocalAssetData(float3 placeableLocalPosition, quaternion placeableLocalRotation, float3 placeableLocalScale, BlobView<TsAssetResources.Packed> resources)
         {
             IsCreated = true;
             
@@ -714,7 +717,7 @@ namespace Bounce.TaleSpire.AssetManagement
         public readonly PhysicsBlobReference<Collider> HiddenCollider;
         public readonly MassProperties MassProperties;
 
-        public PlaceableAssetCollider(PhysicsBlobReference<Collider> defaultCollider, PhysicsBlobReference<Collider> hiddenCollider)
+        public PlaceableAssetCollider(PhysicsBlobReference<Collider> defaultCollider, PhysicsBlobReference<Collider> hiddenCollider = default)
         {
             DefaultCollider = defaultCollider;
             HiddenCollider = hiddenCollider;
