@@ -16,7 +16,64 @@ namespace UnityEngine
 
         public int subMeshCount => m_Buffers.SubMeshes.Count;
 
-        public bool isReadable => true;
+        /// <summary>False once UploadMeshData was told to drop the CPU copy (the stand-in keeps it).</summary>
+        public bool isReadable { get; private set; } = true;
+
+        public void UploadMeshData(bool markNoLongerReadable)
+        {
+            if (markNoLongerReadable) isReadable = false;
+        }
+
+        /// <summary>
+        /// One normal per vertex: written in place when the mesh has normals, else added in a stream
+        /// of its own, keeping the other attributes. A length other than the vertex count is refused
+        /// with an error, as the engine does.
+        /// </summary>
+        public unsafe Vector3[] normals
+        {
+            set
+            {
+                var b = m_Buffers;
+                if (value.Length != b.VertexCount)
+                {
+                    Debug.LogError("Mesh.normals is out of bounds. The supplied array needs to be the same size as the Mesh.vertices array.");
+                    return;
+                }
+                var n = b.IndexOf(VertexAttribute.Normal);
+                if (n < 0)
+                {
+                    var stream = 0;
+                    foreach (var a in b.Layout)
+                        stream = Math.Max(stream, a.stream + 1);
+                    var saved = new byte[b.Streams.Length][];
+                    for (var s = 0; s < saved.Length; s++)
+                    {
+                        saved[s] = new byte[b.StreamLengths[s]];
+                        fixed (byte* dst = saved[s])
+                            Buffer.MemoryCopy(b.Streams[s], dst, saved[s].Length, saved[s].Length);
+                    }
+                    var layout = new VertexAttributeDescriptor[b.Layout.Length + 1];
+                    Array.Copy(b.Layout, layout, b.Layout.Length);
+                    layout[b.Layout.Length] = new VertexAttributeDescriptor(VertexAttribute.Normal, VertexAttributeFormat.Float32, 3, stream);
+                    b.SetVertexLayout(value.Length, layout);
+                    for (var s = 0; s < saved.Length; s++)
+                        fixed (byte* src = saved[s])
+                            Buffer.MemoryCopy(src, b.Streams[s], b.StreamLengths[s], saved[s].Length);
+                    n = b.IndexOf(VertexAttribute.Normal);
+                }
+                var normal = b.Layout[n];
+                int stride = 0, offset = 0;
+                foreach (var a in b.Layout)
+                {
+                    if (a.stream != normal.stream) continue;
+                    var size = Buffers.FormatSize(a.format) * a.dimension;
+                    if (a.attribute < normal.attribute) offset += size;
+                    stride += size;
+                }
+                for (var i = 0; i < value.Length; i++)
+                    *(Vector3*)(b.Streams[normal.stream] + i * stride + offset) = value[i];
+            }
+        }
 
         /// <summary>
         /// Positions read from the Position attribute (three floats). Setting them lays the mesh out
