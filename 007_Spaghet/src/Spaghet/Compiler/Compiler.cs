@@ -98,6 +98,31 @@ namespace Spaghet.Compiler
             packed.StartingStateCode    = 0;
             builder.Pack(ref packed.Instructions, new byte[0]);
         }
+
+        /// <summary>
+        /// ConstructRunAll for a script inside a blob asset: PlaceableData, the older placeable
+        /// record, is built with a BlobBuilder.
+        /// </summary>
+        public static void ConstructRunAll(Unity.Entities.BlobBuilder builder, ref Packed packed)
+        {
+            packed.StackSize            = 0;
+            packed.StartingOpIndex      = 0;
+            packed.StartingOpByteOffset = 0;
+            packed.StartingStateCode    = ushort.MaxValue;
+            Bounce.BlobAssets.BlobBuilderBsrExtensions.Allocate(builder, ref packed.Instructions, 0);
+        }
+
+        /// <summary>
+        /// ConstructEmpty for a script inside a blob asset (see the BlobBuilder ConstructRunAll).
+        /// </summary>
+        public static void ConstructEmpty(Unity.Entities.BlobBuilder builder, ref Packed packed)
+        {
+            packed.StackSize            = 0;
+            packed.StartingOpIndex      = 0;
+            packed.StartingOpByteOffset = 0;
+            packed.StartingStateCode    = 0;
+            Bounce.BlobAssets.BlobBuilderBsrExtensions.Allocate(builder, ref packed.Instructions, 0);
+        }
         
         public struct Packed
         {
