@@ -25,7 +25,8 @@ namespace Tests015
             public void OnPlaceableLoaded(NGuid placeableId) => Loaded.Add(placeableId);
         }
 
-        /// <summary>A placeable of one asset, entered in the asset table as a pack's index would.</summary>
+        /// <summary>A placeable of one asset, entered in the asset table and reserved with the placeable
+        /// manager, as loading a pack's index would.</summary>
         private static void AddPlaceable(NGuid id, ref AssetLoaderData.Packed asset)
         {
             using (var builder = new BlobBuilder(Allocator.Temp))
@@ -42,6 +43,8 @@ namespace Tests015
                 assets[0].Scale = asset.Scale;
                 var blob = builder.CreateBlobAssetReference<PlaceableData>(Allocator.Persistent);
                 AssetDb.Placeables[id] = blob.TakeView();
+                PlaceableManager.GetInternalPlaceableData(out var assetInfo, out var infoMap, out _);
+                PlaceableManager.ReservePlaceable(assetInfo, infoMap, ref blob.Value);
             }
         }
 
