@@ -25,6 +25,8 @@ namespace BSR
 
         public ref T ElementRef(int index) => ref ItemsPtr[index];
 
+        public void* GetUnsafePtr() => ItemsPtr;
+
         /// <summary>
         /// A NativeArray over the items in place (no copy); it must not outlive the blob.
         /// </summary>
@@ -32,5 +34,7 @@ namespace BSR
             NativeArrayUnsafeUtility.ConvertExistingDataToNativeArray<T>(ItemsPtr, _length, Allocator.None);
 
         public UnsafeArrayView<T> TakeView() => new UnsafeArrayView<T>(ItemsPtr, _length);
+
+        public UnsafeView<T> TakeView(int index) => new UnsafeView<T>(ItemsPtr + index);
     }
 }

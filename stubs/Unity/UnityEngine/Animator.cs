@@ -3,6 +3,8 @@ namespace UnityEngine
 {
     public class Animator : Behaviour
     {
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+
         /// <summary>
         /// FNV-1a over the UTF-16 code units: the same name always gives the same id.
         /// </summary>
