@@ -94,6 +94,24 @@ namespace Tests015
         }
 
         [Fact]
+        public void UploadingMoreThanTheBufferHoldsFails()
+        {
+            var buffer = new GpuLightBuffer();
+            try
+            {
+                var section = buffer.RequestChunk(8);
+                using (var data = new NativeArray<TsLight.GpuData>(2000, Allocator.Temp))
+                {
+                    Assert.Throws<ArgumentOutOfRangeException>(() => buffer.UploadData(data, section));
+                }
+            }
+            finally
+            {
+                buffer.Dispose();
+            }
+        }
+
+        [Fact]
         public void RecyclingAChunkOfASizeNeverHandedOutThrows()
         {
             var buffer = new GpuLightBuffer();

@@ -79,6 +79,19 @@ namespace Tests015
         }
 
         [Fact]
+        public void AMaterialOnAShaderWithoutReplacementGetsTheFallbackShader()
+        {
+            AssetFixture.Ensure();
+            var material = new Material(Shader.Find("Legacy/Diffuse"));
+
+            PlaceableManager.ReplaceShaderWithStandardVariant(material);
+            PlaceableManager.ReplaceShaderWithStandardVariant(null);
+
+            Assert.NotNull(material.shader);
+            Assert.Same(ShaderReplacementSettings.ReplacementSettings.FallbackStandardShader, material.shader);
+        }
+
+        [Fact]
         public void AnUnknownPlaceableBecomesTheDummyPlaceable()
         {
             AssetFixture.Ensure();
