@@ -80,5 +80,62 @@ namespace UnityEngine
 
             return ReadObject(element, type);
         }
+
+        /// <summary>Writes the object's serialized fields (public ones and those marked [SerializeField]) as JSON, as the engine does: enums as numbers, arrays and lists as arrays, nested objects inline.</summary>
+        public static string ToJson(object obj) => ToJson(obj, false);
+
+        public static string ToJson(object obj, bool prettyPrint)
+        {
+            if (obj == null)
+                return "";
+
+            using var stream = new System.IO.MemoryStream();
+            using (var writer = new Utf8JsonWriter(stream, new JsonWriterOptions { Indented = prettyPrint }))
+                WriteObject(writer, obj);
+            return System.Text.Encoding.UTF8.GetString(stream.ToArray());
+        }
+
+        private static void WriteObject(Utf8JsonWriter writer, object obj)
+        {
+            writer.WriteStartObject();
+            foreach (var field in SerializedFields(obj.GetType()))
+            {
+                writer.WritePropertyName(field.Name);
+                WriteValue(writer, field.GetValue(obj), field.FieldType);
+            }
+            writer.WriteEndObject();
+        }
+
+        private static void WriteValue(Utf8JsonWriter writer, object value, Type type)
+        {
+            if (type == typeof(string))
+                writer.WriteStringValue((string)value ?? "");
+            else if (type.IsEnum)
+                writer.WriteNumberValue(Convert.ToInt64(value));
+            else if (type == typeof(bool))
+                writer.WriteBooleanValue((bool)value);
+            else if (type == typeof(float))
+                writer.WriteNumberValue((float)value);
+            else if (type == typeof(double))
+                writer.WriteNumberValue((double)value);
+            else if (type.IsPrimitive || type == typeof(decimal))
+                writer.WriteNumberValue(Convert.ToDecimal(value));
+            else if (typeof(IList).IsAssignableFrom(type))
+            {
+                var elementType = type.IsArray ? type.GetElementType() : type.GetGenericArguments()[0];
+                writer.WriteStartArray();
+                if (value != null)
+                    foreach (var item in (IList)value)
+                        WriteValue(writer, item, elementType);
+                writer.WriteEndArray();
+            }
+            else if (value == null)
+            {
+                writer.WriteStartObject();
+                writer.WriteEndObject();
+            }
+            else
+                WriteObject(writer, value);
+        }
     }
 }

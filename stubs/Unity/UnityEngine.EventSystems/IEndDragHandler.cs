@@ -1,0 +1,8 @@
+// Stand-in for IEndDragHandler (Unity UI package): receives the end of a drag.
+namespace UnityEngine.EventSystems
+{
+    public interface IEndDragHandler : IEventSystemHandler
+    {
+        void OnEndDrag(PointerEventData eventData);
+    }
+}

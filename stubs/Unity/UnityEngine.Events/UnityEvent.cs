@@ -1,0 +1,19 @@
+// Stand-in for UnityEvent (engine core): real; Invoke calls the listeners in the order they were added.
+using System;
+
+namespace UnityEngine.Events
+{
+    [Serializable]
+    public class UnityEvent : UnityEventBase
+    {
+        public void AddListener(UnityAction call) => Add(call);
+
+        public void RemoveListener(UnityAction call) => Remove(call);
+
+        public void Invoke()
+        {
+            foreach (UnityAction call in Calls)
+                call();
+        }
+    }
+}

@@ -1,0 +1,19 @@
+// Stand-in for UnityEvent<T0> (engine core): real; Invoke calls the listeners in the order they were added.
+using System;
+
+namespace UnityEngine.Events
+{
+    [Serializable]
+    public class UnityEvent<T0> : UnityEventBase
+    {
+        public void AddListener(UnityAction<T0> call) => Add(call);
+
+        public void RemoveListener(UnityAction<T0> call) => Remove(call);
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (UnityAction<T0> call in Calls)
+                call(arg0);
+        }
+    }
+}

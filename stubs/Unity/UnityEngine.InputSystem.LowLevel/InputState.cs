@@ -1,0 +1,23 @@
+// Stand-in for InputState (Input System package): gives a stand-in control its input; the enabled actions bound to it respond at once, and a rebinding in progress sees it.
+using System.Collections.Generic;
+
+namespace UnityEngine.InputSystem.LowLevel
+{
+    public static class InputState
+    {
+        internal static readonly List<InputAction> s_EnabledActions = new List<InputAction>();
+
+        /// <summary>Listeners that see each change before the actions (an interactive rebinding).</summary>
+        internal static readonly List<System.Action<InputControl>> s_Listeners = new List<System.Action<InputControl>>();
+
+        public static void Change<TValue>(InputControl control, TValue value) where TValue : struct
+        {
+            control.SetBoxed(value);
+            foreach (var listener in s_Listeners.ToArray())
+                listener(control);
+            foreach (InputAction action in s_EnabledActions.ToArray())
+                if (action.IsBoundTo(control))
+                    action.Process(control);
+        }
+    }
+}

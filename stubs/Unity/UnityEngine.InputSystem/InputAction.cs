@@ -1,0 +1,299 @@
+// Stand-in for InputAction (Input System package): an action bound to device controls; it fires only when a stand-in device is given input (InputState.Change). A button press starts and performs it, the release cancels it; a value action performs on each change and cancels at rest; a binding's interactions (tap, hold, multi-tap) are judged when the press is released.
+using System;
+using System.Collections.Generic;
+using UnityEngine.InputSystem.Interactions;
+using UnityEngine.InputSystem.LowLevel;
+
+namespace UnityEngine.InputSystem
+{
+    public sealed class InputAction
+    {
+        public struct CallbackContext
+        {
+            internal InputAction m_Action;
+            internal InputActionPhase m_Phase;
+            internal IInputInteraction m_Interaction;
+            internal InputControl m_Control;
+
+            public InputAction action => m_Action;
+            public InputActionPhase phase => m_Phase;
+            public IInputInteraction interaction => m_Interaction;
+            public InputControl control => m_Control;
+            public bool started => m_Phase == InputActionPhase.Started;
+            public bool performed => m_Phase == InputActionPhase.Performed;
+            public bool canceled => m_Phase == InputActionPhase.Canceled;
+
+            public TValue ReadValue<TValue>() where TValue : struct => m_Action?.ReadValue<TValue>() ?? default;
+        }
+
+        internal InputActionMap m_ActionMap;
+        internal string m_Name;
+        internal string m_Id;
+        internal InputActionType m_Type;
+        internal string m_Interactions;
+        internal readonly List<InputBinding> m_Bindings = new List<InputBinding>();
+
+        private InputActionPhase m_Phase = InputActionPhase.Disabled;
+        private float m_PressTime;
+        private float m_LastTapTime = float.NegativeInfinity;
+        private int m_TapCount;
+
+        internal InputAction(string name, InputActionType type)
+        {
+            m_Name = name;
+            m_Type = type;
+        }
+
+        public string name => m_Name;
+
+        public InputActionMap actionMap => m_ActionMap;
+
+        public IReadOnlyList<InputBinding> bindings => m_Bindings;
+
+        public bool enabled => m_Phase != InputActionPhase.Disabled;
+
+        public InputActionPhase phase => m_Phase;
+
+        public event Action<CallbackContext> started;
+        public event Action<CallbackContext> performed;
+        public event Action<CallbackContext> canceled;
+
+        public void Enable()
+        {
+            if (enabled) return;
+            m_Phase = InputActionPhase.Waiting;
+            InputState.s_EnabledActions.Add(this);
+        }
+
+        /// <summary>An action in progress is canceled first.</summary>
+        public void Disable()
+        {
+            if (!enabled) return;
+            Reset();
+            m_Phase = InputActionPhase.Disabled;
+            InputState.s_EnabledActions.Remove(this);
+        }
+
+        /// <summary>Cancels an action in progress and waits for input again.</summary>
+        public void Reset()
+        {
+            if (m_Phase == InputActionPhase.Started || m_Phase == InputActionPhase.Performed)
+                Fire(canceled, InputActionPhase.Canceled, FirstInteraction(null), null);
+            if (enabled) m_Phase = InputActionPhase.Waiting;
+            m_TapCount = 0;
+        }
+
+        /// <summary>The value of the most actuated binding (a composite gives the value of its parts).</summary>
+        public TValue ReadValue<TValue>() where TValue : struct => CurrentValue(out _) is TValue v ? v : default;
+
+        public bool IsPressed() => enabled && Actuation() >= InputSystem.settings.defaultButtonPressPoint;
+
+        private object CurrentValue(out float magnitude)
+        {
+            object best = null;
+            magnitude = -1f;
+            for (int i = 0; i < m_Bindings.Count; i++)
+            {
+                InputBinding b = m_Bindings[i];
+                if (b.isPartOfComposite) continue;
+                object value;
+                float m;
+                if (b.isComposite)
+                    value = CompositeValue(i, out m);
+                else
+                {
+                    InputControl c = Resolve(b.effectivePath);
+                    if (c == null) continue;
+                    value = c.BoxedValue;
+                    m = c.Magnitude;
+                }
+                if (m > magnitude)
+                {
+                    magnitude = m;
+                    best = value;
+                }
+            }
+            if (magnitude < 0f) magnitude = 0f;
+            return best;
+        }
+
+        private float Actuation()
+        {
+            CurrentValue(out float m);
+            return m;
+        }
+
+        /// <summary>2DVector/Dpad (up, down, left, right), 1DAxis/Axis (negative, positive) and the one- and two-modifier buttons.</summary>
+        private object CompositeValue(int index, out float magnitude)
+        {
+            var parts = new Dictionary<string, float>(StringComparer.OrdinalIgnoreCase);
+            for (int i = index + 1; i < m_Bindings.Count && m_Bindings[i].isPartOfComposite; i++)
+            {
+                InputControl c = Resolve(m_Bindings[i].effectivePath);
+                float v = c?.Magnitude ?? 0f;
+                parts[m_Bindings[i].name] = parts.TryGetValue(m_Bindings[i].name, out float prev) ? Math.Max(prev, v) : v;
+            }
+            float P(string n) => parts.TryGetValue(n, out float v) ? v : 0f;
+            string kind = m_Bindings[index].path ?? "";
+            int paren = kind.IndexOf('(');
+            if (paren >= 0) kind = kind.Substring(0, paren);
+            switch (kind.ToLowerInvariant())
+            {
+                case "2dvector":
+                case "dpad":
+                    var v2 = new Vector2(P("right") - P("left"), P("up") - P("down"));
+                    if (v2.magnitude > 1f) v2 = v2.normalized;
+                    magnitude = v2.magnitude;
+                    return v2;
+                case "1daxis":
+                case "axis":
+                    float axis = P("positive") - P("negative");
+                    magnitude = Math.Abs(axis);
+                    return axis;
+                default:
+                    bool modifiers = (parts.ContainsKey("modifier") ? P("modifier") >= 0.5f : true)
+                                     && (parts.ContainsKey("modifier1") ? P("modifier1") >= 0.5f : true)
+                                     && (parts.ContainsKey("modifier2") ? P("modifier2") >= 0.5f : true);
+                    float button = modifiers ? Math.Max(P("button"), P("binding")) : 0f;
+                    magnitude = button;
+                    return button;
+            }
+        }
+
+        /// <summary>"&lt;Layout&gt;/control" to the stand-in device's control; null when no such device is made.</summary>
+        internal static InputControl Resolve(string path)
+        {
+            if (string.IsNullOrEmpty(path) || path[0] != '<') return null;
+            int close = path.IndexOf('>');
+            int slash = path.IndexOf('/', close + 1);
+            if (close < 0 || slash < 0) return null;
+            InputDevice device = InputDevice.Find(path.Substring(1, close - 1));
+            return device?.GetControl(path.Substring(slash + 1));
+        }
+
+        internal bool IsBoundTo(InputControl control)
+        {
+            foreach (InputBinding b in m_Bindings)
+                if (!b.isComposite && Resolve(b.effectivePath) == control)
+                    return true;
+            return false;
+        }
+
+        /// <summary>The interactions named by the action and its bindings, in order.</summary>
+        private List<string> Interactions()
+        {
+            var names = new List<string>();
+            void Add(string list)
+            {
+                if (string.IsNullOrEmpty(list)) return;
+                foreach (string item in list.Split(',', ';'))
+                {
+                    string n = item.Trim();
+                    int paren = n.IndexOf('(');
+                    if (paren >= 0) n = n.Substring(0, paren);
+                    if (n.Length > 0 && !names.Contains(n)) names.Add(n);
+                }
+            }
+            Add(m_Interactions);
+            foreach (InputBinding b in m_Bindings) Add(b.interactions);
+            return names;
+        }
+
+        private static IInputInteraction Make(string interaction)
+        {
+            switch (interaction.ToLowerInvariant())
+            {
+                case "tap": return new TapInteraction();
+                case "hold": return new HoldInteraction();
+                case "multitap": return new MultiTapInteraction();
+                default: return null;
+            }
+        }
+
+        private IInputInteraction FirstInteraction(List<string> names)
+        {
+            names ??= Interactions();
+            return names.Count > 0 ? Make(names[0]) : null;
+        }
+
+        /// <summary>Called by InputState.Change when one of the action's controls was given input.</summary>
+        internal void Process(InputControl control)
+        {
+            if (!enabled) return;
+            float pressPoint = InputSystem.settings.defaultButtonPressPoint;
+            float actuation = Actuation();
+            List<string> interactions = Interactions();
+            bool inProgress = m_Phase == InputActionPhase.Started || m_Phase == InputActionPhase.Performed;
+
+            if (interactions.Count > 0)
+            {
+                float now = Time.realtimeSinceStartup;
+                if (!inProgress && actuation >= pressPoint)
+                {
+                    m_PressTime = now;
+                    Fire(started, InputActionPhase.Started, Make(interactions[0]), control);
+                }
+                else if (inProgress && actuation < pressPoint)
+                {
+                    InputSettings s = InputSystem.settings;
+                    float held = now - m_PressTime;
+                    bool tap = held <= s.defaultTapTime;
+                    m_TapCount = tap && m_PressTime - m_LastTapTime <= s.multiTapDelayTime ? m_TapCount + 1 : (tap ? 1 : 0);
+                    if (tap) m_LastTapTime = now;
+                    foreach (string name in interactions)
+                    {
+                        string n = name.ToLowerInvariant();
+                        if ((n == "tap" && tap) || (n == "multitap" && tap && m_TapCount >= 2) || (n == "hold" && held >= s.defaultHoldTime))
+                        {
+                            if (n == "multitap") m_TapCount = 0;
+                            Fire(performed, InputActionPhase.Performed, Make(name), control);
+                            if (n == "hold") Fire(canceled, InputActionPhase.Canceled, Make(name), control);
+                            m_Phase = InputActionPhase.Waiting;
+                            return;
+                        }
+                    }
+                    Fire(canceled, InputActionPhase.Canceled, Make(interactions[0]), control);
+                    m_Phase = InputActionPhase.Waiting;
+                }
+                return;
+            }
+
+            if (m_Type == InputActionType.PassThrough)
+            {
+                Fire(performed, InputActionPhase.Performed, null, control);
+                m_Phase = InputActionPhase.Waiting;
+            }
+            else if (m_Type == InputActionType.Button)
+            {
+                if (!inProgress && actuation >= pressPoint)
+                {
+                    Fire(started, InputActionPhase.Started, null, control);
+                    Fire(performed, InputActionPhase.Performed, null, control);
+                }
+                else if (inProgress && actuation < pressPoint)
+                {
+                    Fire(canceled, InputActionPhase.Canceled, null, control);
+                    m_Phase = InputActionPhase.Waiting;
+                }
+            }
+            else if (actuation > 0f)
+            {
+                if (!inProgress) Fire(started, InputActionPhase.Started, null, control);
+                Fire(performed, InputActionPhase.Performed, null, control);
+            }
+            else if (inProgress)
+            {
+                Fire(canceled, InputActionPhase.Canceled, null, control);
+                m_Phase = InputActionPhase.Waiting;
+            }
+        }
+
+        private void Fire(Action<CallbackContext> callbacks, InputActionPhase phase, IInputInteraction interaction, InputControl control)
+        {
+            m_Phase = phase;
+            callbacks?.Invoke(new CallbackContext { m_Action = this, m_Phase = phase, m_Interaction = interaction, m_Control = control });
+        }
+
+        public override string ToString() => m_ActionMap != null ? m_ActionMap.name + "/" + m_Name : m_Name;
+    }
+}

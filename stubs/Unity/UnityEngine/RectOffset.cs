@@ -1,0 +1,14 @@
+// Stand-in for UnityEngine.RectOffset (engine core): four edge offsets, kept.
+using System;
+
+namespace UnityEngine
+{
+    [Serializable]
+    public class RectOffset
+    {
+        public int left { get; set; }
+        public int right { get; set; }
+        public int top { get; set; }
+        public int bottom { get; set; }
+    }
+}
