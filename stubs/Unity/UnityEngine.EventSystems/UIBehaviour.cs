@@ -10,5 +10,7 @@ namespace UnityEngine.EventSystems
         protected virtual void OnValidate()
         {
         }
+
+        public virtual bool IsActive() => isActiveAndEnabled;
     }
 }

@@ -1,8 +1,32 @@
-// Stand-in for Playable (engine core): a handle to a node of a playable graph, plain.
-
+// Stand-in for Playable (engine core): a handle to a node of a playable graph; keeps the node's inputs, weights and times as set, plays nothing.
 namespace UnityEngine.Playables
 {
     public struct Playable
     {
+        internal PlayableNode m_Node;
+
+        internal Playable(PlayableNode node) => m_Node = node;
+
+        public static Playable Null => default;
+
+        public static Playable Create(PlayableGraph graph, int inputCount = 0) => new Playable(new PlayableNode(graph, inputCount));
+
+        public bool IsValid() => m_Node != null;
+
+        public PlayableGraph GetGraph() => m_Node?.m_Graph ?? default;
+
+        public int GetInputCount() => m_Node?.m_Inputs.Count ?? 0;
+
+        public Playable GetInput(int inputPort) => new Playable(m_Node.m_Inputs[inputPort]);
+
+        public float GetInputWeight(int inputIndex) => m_Node.m_Weights[inputIndex];
+
+        public double GetTime() => m_Node?.m_Time ?? 0d;
+
+        public double GetDuration() => m_Node?.m_Duration ?? 0d;
+
+        public float GetLeadTime() => m_Node?.m_LeadTime ?? 0f;
+
+        public void SetLeadTime(float value) => m_Node.m_LeadTime = value;
     }
 }

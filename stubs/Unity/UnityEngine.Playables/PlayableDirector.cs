@@ -1,9 +1,63 @@
-// Stand-in for PlayableDirector (engine core): plays a timeline, plain; keeps its asset, time and state, plays nothing by itself.
-using UnityEngine;
+// Stand-in for PlayableDirector (engine core): plays a timeline, plain; keeps its asset, bindings, time and state and sends played, paused and stopped, but plays nothing, so its time moves only when set.
+using System;
+using System.Collections.Generic;
 
 namespace UnityEngine.Playables
 {
     public class PlayableDirector : Behaviour
     {
+        [SerializeField] private PlayableAsset m_PlayableAsset;
+        private readonly Dictionary<Object, Object> m_Bindings = new Dictionary<Object, Object>();
+        private bool m_Playing;
+
+        public event Action<PlayableDirector> played;
+        public event Action<PlayableDirector> paused;
+        public event Action<PlayableDirector> stopped;
+
+        public PlayableAsset playableAsset
+        {
+            get => m_PlayableAsset;
+            set => m_PlayableAsset = value;
+        }
+
+        public double time { get; set; }
+
+        /// <summary>The asset's duration; 0 without an asset.</summary>
+        public double duration => m_PlayableAsset != null ? m_PlayableAsset.duration : 0d;
+
+        public void Play()
+        {
+            m_Playing = true;
+            played?.Invoke(this);
+        }
+
+        public void Pause()
+        {
+            if (!m_Playing) return;
+            m_Playing = false;
+            paused?.Invoke(this);
+        }
+
+        public void Resume()
+        {
+            if (m_Playing) return;
+            m_Playing = true;
+            played?.Invoke(this);
+        }
+
+        public void Stop()
+        {
+            m_Playing = false;
+            time = 0d;
+            stopped?.Invoke(this);
+        }
+
+        public void Evaluate()
+        {
+        }
+
+        public void SetGenericBinding(Object key, Object value) => m_Bindings[key] = value;
+
+        public Object GetGenericBinding(Object key) => key != null && m_Bindings.TryGetValue(key, out Object value) ? value : null;
     }
 }

@@ -1,8 +1,12 @@
-// Stand-in for ITimeControl (Timeline package): an object a control track drives in time.
-
+// Stand-in for ITimeControl (Timeline package): an object that a control track drives in time.
 namespace UnityEngine.Timeline
 {
     public interface ITimeControl
     {
+        void SetTime(double time);
+
+        void OnControlTimeStart();
+
+        void OnControlTimeStop();
     }
 }

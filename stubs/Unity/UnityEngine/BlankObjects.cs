@@ -1,6 +1,6 @@
 // Stand-in helper (engine core): builds the blank objects that stand in for assets that are not written
 // (scenes, prefabs, resources), and gives a new object's null serialized engine-object fields a blank
-// object of their type, one level deep; lists and arrays stay empty.
+// object of their type, one level deep, and their null serialized stand-in classes (UnityEvent, ...) a new one; lists and arrays stay empty.
 using System;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -43,19 +43,36 @@ namespace UnityEngine
             return obj;
         }
 
-        /// <summary>Each serialized field of an engine-object type that is null gets a blank object of its type.</summary>
+        /// <summary>Each serialized field of an engine-object type that is null gets a blank object of its type, and each of a serializable stand-in class (UnityEvent, LocalizedString, ...) a new one.</summary>
         internal static void FillSerializedFields(Object target)
         {
             for (Type t = target.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsInitOnly || !typeof(Object).IsAssignableFrom(f.FieldType) || !ObjectCloner.IsSerialized(f)) continue;
+                    if (f.IsInitOnly || !ObjectCloner.IsSerialized(f)) continue;
+                    if (IsSerializableStandIn(f.FieldType))
+                    {
+                        // A serialized UnityEvent, LocalizedString, ... is never null in the engine.
+                        if (f.GetValue(target) == null) f.SetValue(target, Activator.CreateInstance(f.FieldType, true));
+                        continue;
+                    }
+                    if (!typeof(Object).IsAssignableFrom(f.FieldType)) continue;
                     if (f.GetValue(target) is Object current && current != null) continue;
                     Object blank = Create(f.FieldType, f.Name, false);
                     if (blank != null) f.SetValue(target, blank);
                 }
             }
+        }
+
+        /// <summary>A [Serializable] class of the stand-ins (or one derived from it, like a project's UnityEvent subclass) that can be made without arguments.</summary>
+        static bool IsSerializableStandIn(Type type)
+        {
+            if (!type.IsClass || type.IsAbstract || typeof(Object).IsAssignableFrom(type) || !type.IsSerializable) return false;
+            for (Type t = type; t != null; t = t.BaseType)
+                if (t.Assembly == typeof(Object).Assembly && t != typeof(object))
+                    return type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
+            return false;
         }
     }
 }
