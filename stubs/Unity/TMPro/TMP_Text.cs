@@ -68,11 +68,11 @@ namespace TMPro
                 rt.sizeDelta = Measure(m_text);
         }
 
-        /// <summary>The size of the text as shown (the visible characters only, unless onlyVisibleCharacters is false).</summary>
-        public Vector2 GetRenderedValues(bool onlyVisibleCharacters = true)
+        /// <summary>The size of the text as shown: the visible characters only (maxVisibleCharacters), unless ignoreInactive is false.</summary>
+        public Vector2 GetRenderedValues(bool ignoreInactive = true)
         {
             string shown = m_text ?? "";
-            if (onlyVisibleCharacters && shown.Length > m_maxVisibleCharacters)
+            if (ignoreInactive && shown.Length > m_maxVisibleCharacters)
                 shown = shown.Substring(0, m_maxVisibleCharacters);
             return Measure(shown);
         }

@@ -14,11 +14,15 @@ namespace UnityEngine.InputSystem
             internal InputActionPhase m_Phase;
             internal IInputInteraction m_Interaction;
             internal InputControl m_Control;
+            internal double m_Duration;
 
             public InputAction action => m_Action;
             public InputActionPhase phase => m_Phase;
             public IInputInteraction interaction => m_Interaction;
             public InputControl control => m_Control;
+
+            /// <summary>Seconds since the press that started the action.</summary>
+            public double duration => m_Duration;
             public bool started => m_Phase == InputActionPhase.Started;
             public bool performed => m_Phase == InputActionPhase.Performed;
             public bool canceled => m_Phase == InputActionPhase.Canceled;
@@ -230,7 +234,6 @@ namespace UnityEngine.InputSystem
                 float now = Time.realtimeSinceStartup;
                 if (!inProgress && actuation >= pressPoint)
                 {
-                    m_PressTime = now;
                     Fire(started, InputActionPhase.Started, Make(interactions[0]), control);
                 }
                 else if (inProgress && actuation < pressPoint)
@@ -290,8 +293,10 @@ namespace UnityEngine.InputSystem
 
         private void Fire(Action<CallbackContext> callbacks, InputActionPhase phase, IInputInteraction interaction, InputControl control)
         {
+            float now = Time.realtimeSinceStartup;
+            if (phase == InputActionPhase.Started) m_PressTime = now;
             m_Phase = phase;
-            callbacks?.Invoke(new CallbackContext { m_Action = this, m_Phase = phase, m_Interaction = interaction, m_Control = control });
+            callbacks?.Invoke(new CallbackContext { m_Action = this, m_Phase = phase, m_Interaction = interaction, m_Control = control, m_Duration = now - m_PressTime });
         }
 
         public override string ToString() => m_ActionMap != null ? m_ActionMap.name + "/" + m_Name : m_Name;

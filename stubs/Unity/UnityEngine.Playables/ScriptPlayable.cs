@@ -26,6 +26,8 @@ namespace UnityEngine.Playables
 
         public double GetDuration() => m_Node?.m_Duration ?? 0d;
 
+        public double GetTime() => m_Node?.m_Time ?? 0d;
+
         public void SetTime(double value) => m_Node.m_Time = value;
 
         public static implicit operator Playable(ScriptPlayable<T> playable) => new Playable(playable.m_Node);

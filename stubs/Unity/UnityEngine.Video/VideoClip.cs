@@ -1,9 +1,7 @@
-// Stand-in for VideoClip (engine core): a video asset, plain.
-using UnityEngine;
-
+// Stand-in for VideoClip (engine core): a video asset, plain; holds no frames.
 namespace UnityEngine.Video
 {
-    public class VideoClip : Object
+    public sealed class VideoClip : Object
     {
     }
 }

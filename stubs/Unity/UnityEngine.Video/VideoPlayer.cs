@@ -1,9 +1,12 @@
-// Stand-in for VideoPlayer (engine core): plays a video, plain; keeps its clip, URL and state, plays nothing.
-using UnityEngine;
-
+// Stand-in for VideoPlayer (engine core): plays a video, plain; keeps its clip, shows nothing.
 namespace UnityEngine.Video
 {
-    public class VideoPlayer : Behaviour
+    public sealed class VideoPlayer : Behaviour
     {
+        public VideoClip clip { get; set; }
+
+        public void Play()
+        {
+        }
     }
 }
