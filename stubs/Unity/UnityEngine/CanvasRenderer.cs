@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.CanvasRenderer (engine core, UI): hands UI geometry to the renderer, plain; keeps the vertices it was given, draws nothing.
+// Stand-in for UnityEngine.CanvasRenderer (engine core, UI): hands UI geometry to the renderer, plain; keeps the vertices and material it was given, draws nothing.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -6,6 +6,8 @@ namespace UnityEngine
     public sealed class CanvasRenderer : Component
     {
         readonly List<UIVertex> m_Vertices = new List<UIVertex>();
+        Material m_Material;
+        Texture m_Texture;
 
         public void Clear() => m_Vertices.Clear();
 
@@ -13,6 +15,12 @@ namespace UnityEngine
         {
             m_Vertices.Clear();
             m_Vertices.AddRange(vertices);
+        }
+
+        public void SetMaterial(Material material, Texture texture)
+        {
+            m_Material = material;
+            m_Texture = texture;
         }
     }
 }
