@@ -7,11 +7,7 @@ namespace UnityEngine.Playables
 
         internal Playable(PlayableNode node) => m_Node = node;
 
-        public static Playable Null => default;
-
         public static Playable Create(PlayableGraph graph, int inputCount = 0) => new Playable(new PlayableNode(graph, inputCount));
-
-        public bool IsValid() => m_Node != null;
 
         public PlayableGraph GetGraph() => m_Node?.m_Graph ?? default;
 
