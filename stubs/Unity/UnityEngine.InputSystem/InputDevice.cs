@@ -35,6 +35,9 @@ namespace UnityEngine.InputSystem
         /// <summary>The named control; a device with keys (the keyboard) makes a button for a key name it has not seen yet.</summary>
         internal virtual InputControl GetControl(string controlName) => m_Controls.TryGetValue(controlName, out var c) ? c : null;
 
+        /// <summary>The control under its name in binding paths, e.g. Keyboard.current["space"]: how a test or the start gives the stand-in device input.</summary>
+        public InputControl this[string path] => GetControl(path) ?? throw new System.Collections.Generic.KeyNotFoundException($"Cannot find control '{path}' on {name}");
+
         /// <summary>The device a binding path's "&lt;Layout&gt;" names.</summary>
         internal static InputDevice Find(string layout)
         {
