@@ -68,7 +68,7 @@ namespace UnityEngine
         /// <summary>A [Serializable] class of the stand-ins (or one derived from it, like a project's UnityEvent subclass) that can be made without arguments.</summary>
         static bool IsSerializableStandIn(Type type)
         {
-            if (!type.IsClass || type.IsAbstract || typeof(Object).IsAssignableFrom(type) || !type.IsSerializable) return false;
+            if (!type.IsClass || type.IsAbstract || typeof(Object).IsAssignableFrom(type) || !type.IsDefined(typeof(SerializableAttribute), false)) return false;
             for (Type t = type; t != null; t = t.BaseType)
                 if (t.Assembly == typeof(Object).Assembly && t != typeof(object))
                     return type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
