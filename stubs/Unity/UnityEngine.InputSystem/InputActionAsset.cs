@@ -73,9 +73,5 @@ namespace UnityEngine.InputSystem
                 throw new ArgumentException($"No action '{actionNameOrId}' in '{name}'", nameof(actionNameOrId));
             return null;
         }
-
-        public void Enable() => m_Maps.ForEach(m => m.Enable());
-
-        public void Disable() => m_Maps.ForEach(m => m.Disable());
     }
 }

@@ -18,8 +18,6 @@ namespace UnityEngine.InputSystem
 
         public IReadOnlyList<InputAction> actions => m_Actions;
 
-        public bool enabled => m_Actions.Exists(a => a.enabled);
-
         public void Enable() => m_Actions.ForEach(a => a.Enable());
 
         public void Disable() => m_Actions.ForEach(a => a.Disable());
