@@ -2,12 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using Bounce;
-using Bounce.BounceStackRepresentation;
+using BSR;
 using Bounce.ManagedCollections;
 using Spaghet.Compiler.IntermediateRepresentation;
 using Spaghet.Runtime;
 using Unity.Collections;
 using UnityEngine;
+using BrDataFormat;
 
 namespace Spaghet.Compiler
 {
@@ -98,6 +99,31 @@ namespace Spaghet.Compiler
             packed.StartingStateCode    = 0;
             builder.Pack(ref packed.Instructions, new byte[0]);
         }
+
+        /// <summary>
+        /// ConstructRunAll for a script inside a blob asset: PlaceableData, the older placeable
+        /// record, is built with a BlobBuilder.
+        /// </summary>
+        public static void ConstructRunAll(Unity.Entities.BlobBuilder builder, ref Packed packed)
+        {
+            packed.StackSize            = 0;
+            packed.StartingOpIndex      = 0;
+            packed.StartingOpByteOffset = 0;
+            packed.StartingStateCode    = ushort.MaxValue;
+            Bounce.BlobAssets.BlobBuilderBsrExtensions.Allocate(builder, ref packed.Instructions, 0);
+        }
+
+        /// <summary>
+        /// ConstructEmpty for a script inside a blob asset (see the BlobBuilder ConstructRunAll).
+        /// </summary>
+        public static void ConstructEmpty(Unity.Entities.BlobBuilder builder, ref Packed packed)
+        {
+            packed.StackSize            = 0;
+            packed.StartingOpIndex      = 0;
+            packed.StartingOpByteOffset = 0;
+            packed.StartingStateCode    = 0;
+            Bounce.BlobAssets.BlobBuilderBsrExtensions.Allocate(builder, ref packed.Instructions, 0);
+        }
         
         public struct Packed
         {
@@ -185,7 +211,7 @@ namespace Spaghet.Compiler
                 nextOpIndex += _minOpsRequiredForState + transitionsNodeKeys.Length;
             }
 
-            using var h = new Ops.HandCompiler(Allocator.Temp);      
+            using var h = new Ops.HandCompiler(Allocator.Temp, 0);      
 
             for ( ushort nodeIndex = 0; nodeIndex < nodeCount; nodeIndex++ )
             {
