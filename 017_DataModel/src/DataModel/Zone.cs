@@ -1752,7 +1752,7 @@ namespace DataModel
             for (int i = 0; i < count; i++)
             {
                 ref readonly var layout = ref layouts.ElementReadOnlyRef(i);
-                if (assetDbPlaceables.TryGetValue(layout.PlaceableId, out var view) && view.Value.HasScript)
+                if (assetDbPlaceables.TryGetValue(layout.PlaceableId.Value, out var view) && view.Value.HasScript)
                 {
                     return true;
                 }
@@ -2135,7 +2135,7 @@ namespace DataModel
                             // placeable stores the current length of _dstScriptState as its index.
                             // The two lists therefore stay paired one to one. Placeables without
                             // script state store -1.
-                            if (dstLay.HasScriptState)
+                            if (dstLay.HasStateMachineScriptState)
                             {
                                 switch (lay.Kind)
                                 {
@@ -2296,7 +2296,7 @@ namespace DataModel
                             {
                                 var hasScript = _assetDbPlaceables.TryGetValue(lay.AssetId, out var view) && view.Value.HasScript;
                                 _collatedLayoutLookup[lay.AssetId] = _dstLayouts.Length;
-                                _dstLayouts.Add(new SerializedPlaceableLayout(lay.AssetId, lay.AssetCount, hasScript));
+                                _dstLayouts.Add(new SerializedPlaceableLayout(new ContentGuid(lay.AssetId), lay.AssetCount, hasScript));
                             }
                         }
                     }

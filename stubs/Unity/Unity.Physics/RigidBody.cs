@@ -9,6 +9,5 @@ namespace Unity.Physics
         public RigidTransform WorldFromBody;
         public ExtId ExtId;
         public byte CustomTags;
-        public Unity.Entities.Entity Entity;
     }
 }

@@ -24,6 +24,10 @@ namespace UnityEngine.Rendering
 
         public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material) { }
 
+        public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int submeshIndex, int shaderPass) { }
+
+        public void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, int shaderPass, Matrix4x4[] matrices, int count) { }
+
         public void Dispose() { }
     }
 }

@@ -19,6 +19,10 @@ namespace UnityEngine
             m_Data = new byte[(long)count * stride];
         }
 
+        public ComputeBuffer(int count, int stride) : this(count, stride, ComputeBufferType.Default)
+        {
+        }
+
         public int count { get; }
 
         readonly int stride;
@@ -48,5 +52,7 @@ namespace UnityEngine
         {
             m_Data = null;
         }
+
+        public void Release() => Dispose();
     }
 }

@@ -16,5 +16,7 @@ namespace UnityEngine
         }
 
         public Shader shader { get; set; }
+
+        public bool enableInstancing { get; set; }
     }
 }

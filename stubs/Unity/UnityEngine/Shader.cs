@@ -41,5 +41,7 @@ namespace UnityEngine
         {
             lock (s_GlobalBuffers) s_GlobalBuffers[nameID] = value;
         }
+
+        public static void SetGlobalBuffer(string name, ComputeBuffer value) => SetGlobalBuffer(PropertyToID(name), value);
     }
 }

@@ -140,7 +140,7 @@ namespace DataModel.ClientZoneJobs
                                 {
                                     Collider = col,
                                     WorldFromBody = transform,
-                                    Entity = entity,
+                                    ExtId = entity,
                                     CustomTags = 255
                                 });
                             }
@@ -153,9 +153,9 @@ namespace DataModel.ClientZoneJobs
                                     var asPair = assetCollidersA[al];
                                     _results.Add(new RigidBody
                                     {
-                                        Collider = asPair.Collider,
+                                        Collider = asPair.DefaultCollider,
                                         WorldFromBody = transform,
-                                        Entity = entity,
+                                        ExtId = entity,
                                         CustomTags = 255
                                     });
                                 }

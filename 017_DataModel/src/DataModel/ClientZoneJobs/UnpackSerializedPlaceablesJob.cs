@@ -109,13 +109,13 @@ namespace DataModel.ClientZoneJobs
                 // Stays default when the placeable id is unknown, and the kind then stays at 0.
                 Bounds boundsForEachPlaceablePlusRandomization = default;
 
-                if (_placeables.TryGetValue(layout.PlaceableId, out var placeable))
+                if (_placeables.TryGetValue(layout.PlaceableId.Value, out var placeable))
                 {
                     kind = placeable.Value.Kind;
                     boundsForEachPlaceablePlusRandomization = placeable.Value.ColliderBoundsBound;
 
                     // Should we have a state or not?
-                    if (placeable.Value.HasScript != layout.HasScriptState)
+                    if (placeable.Value.HasScript != layout.HasStateMachineScriptState)
                     {
                         // Exclusive end of this layout's range of source placeables. With offset 5
                         // and AssetCount 3 it is 8, covering entries 5, 6 and 7.
@@ -125,7 +125,7 @@ namespace DataModel.ClientZoneJobs
                             // There are definitely some unavoidable errors in pack-unpack.
                             // Because Spaghets were added after V1, this data might not have any
                             // associated states. So we'll discard it then.
-                            PlaceableManager.TryGetAssetDataIndexForPlaceable(_placeableInfoMap, layout.PlaceableId, out var placeableAssetInfoIndex);
+                            PlaceableManager.TryGetAssetDataIndexForPlaceable(_placeableInfoMap, layout.PlaceableId.Value, out var placeableAssetInfoIndex);
 
                             stateIndicesTmp.Clear();
                             // One slot is requested per asset in the layout, and slot j goes to
@@ -153,7 +153,7 @@ namespace DataModel.ClientZoneJobs
                 // Compute new Layouts for these placeables.
                 uint id = ++resultCount;
                 // Ids count up from 1, so the third layout gets id 3.
-                _dstLayouts.Add(new PlaceableLayout(id, id, layout.PlaceableId, kind, default, layout.AssetCount));
+                _dstLayouts.Add(new PlaceableLayout(id, id, layout.PlaceableId.Value, kind, default, layout.AssetCount));
                 
                 // Advanced for unknown placeables as well, so later layouts still line up with
                 // their own source entries.
