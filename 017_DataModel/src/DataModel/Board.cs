@@ -423,7 +423,7 @@ namespace DataModel
 								motionBase	  += motionDatumCount;
 							}
 
-							if (BouncePhysics.TryPrepForSimulate(BoardPresentation, rigidBodyBase, motionBase, out var staticBodies, out var dynamicBodies, out var motionData, out var motionVelocity, out var simulateHandle)) {
+							if (BouncePhysics.TryPrepForSimulate(BoardPresentation, rigidBodyBase, motionBase, out var staticBodies, out var dynamicBodies, out var motionData, out var motionVelocity, out _, out var simulateHandle)) {
 								for (var i = 0; i < zoneCount; i++) {
 									var (rigidBodyBase2, rigidBodyCount, motionBase2, motionDatumCount) = jobHandleArgs[i];
 									var handle = physicsWrites;
@@ -669,6 +669,28 @@ namespace DataModel
 				placeableRef.GetUnsafePtr(),
 				placeableRef.ComputeZoneCoord(),
 				out placeableKind, out zone, out zoneLocalLayoutId, out assetId, out lastOwner);
+
+		/// <summary>
+		/// Looks the pointer up in the zone at zoneCoord only; a zone that is not loaded, or a
+		/// pointer into none of its sets, gives false.
+		/// </summary>
+		private unsafe bool TryGetAssetInfoFromPointer(Placeable* ptr, short3 zoneCoord,
+			out PlaceableKind placeableKind, out Zone zone, out uint zoneLocalLayoutId, out NGuid assetId,
+			out Client lastOwner)
+		{
+			if (TryGetZone(zoneCoord, out zone) && zone.TryGetAssetInfoFromPointer(ptr, out zone, out var layoutPtr, out lastOwner))
+			{
+				placeableKind = layoutPtr->Kind;
+				zoneLocalLayoutId = layoutPtr->CzaLocalUniqueId;
+				assetId = layoutPtr->AssetId;
+				return true;
+			}
+			placeableKind = PlaceableKind.Unknown;
+			zoneLocalLayoutId = PlaceableLayout.UNSET_LAYOUT_ID;
+			assetId = default;
+			lastOwner = Client.Null;
+			return false;
+		}
 
 		private void SetPresenterOnAllZones()
 		{
