@@ -11,15 +11,7 @@ namespace UnityEditor
         Object m_Target;
         SerializedObject m_SerializedObject;
 
-        public Object target
-        {
-            get => m_Target;
-            set
-            {
-                m_Target = value;
-                m_SerializedObject = null;
-            }
-        }
+        public Object target => m_Target;
 
         public SerializedObject serializedObject => m_SerializedObject ??= new SerializedObject(m_Target);
 

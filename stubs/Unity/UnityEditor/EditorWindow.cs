@@ -13,13 +13,11 @@ namespace UnityEditor
         /// <summary>Stand-in only: the windows open in the editor, in the order they were opened.</summary>
         public static IReadOnlyList<EditorWindow> openWindows => s_Open;
 
-        public static EditorWindow focusedWindow { get; private set; }
-
         public GUIContent titleContent { get; set; } = new GUIContent("");
 
         public Rect position { get; set; } = new Rect(0, 0, 640, 480);
 
-        /// <summary>The first open window of the type, or a new one; it is shown and focused.</summary>
+        /// <summary>The first open window of the type, or a new one, shown.</summary>
         public static T GetWindow<T>(string title) where T : EditorWindow => (T)GetWindow(typeof(T), false, title);
 
         public static EditorWindow GetWindow(Type t, bool utility, string title)
@@ -35,14 +33,12 @@ namespace UnityEditor
             {
                 window.titleContent = new GUIContent(title);
             }
-            focusedWindow = window;
             return window;
         }
 
         public void Show()
         {
             if (!s_Open.Contains(this)) s_Open.Add(this);
-            focusedWindow = this;
         }
 
         public void ShowUtility() => Show();
@@ -65,7 +61,6 @@ namespace UnityEditor
         public void Close()
         {
             s_Open.Remove(this);
-            if (focusedWindow == this) focusedWindow = null;
             DestroyImmediate(this);
         }
     }

@@ -4,6 +4,5 @@ namespace UnityEditor
     public enum InteractionMode
     {
         AutomatedAction,
-        UserAction,
     }
 }

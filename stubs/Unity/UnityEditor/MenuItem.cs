@@ -8,7 +8,6 @@ namespace UnityEditor
     {
         public string menuItem;
         public bool validate;
-        public int priority;
 
         public MenuItem(string itemName) : this(itemName, false)
         {
@@ -22,7 +21,6 @@ namespace UnityEditor
         {
             menuItem = itemName;
             validate = isValidateFunction;
-            this.priority = priority;
         }
     }
 }

@@ -13,8 +13,6 @@ namespace UnityEditor
             m_Text = text;
         }
 
-        public string text => m_Text;
-
         /// <summary>The class of the script, or null when none of the project's assemblies has it.</summary>
         public Type GetClass()
         {

@@ -79,10 +79,8 @@ namespace UnityEditor
             if (Equals(value, prefab.Value)) return;
             modifications.Add(new PropertyModification
             {
-                target = target,
                 propertyPath = instance.propertyPath,
                 value = value is Object ? null : System.Convert.ToString(value, CultureInfo.InvariantCulture),
-                objectReference = value as Object,
             });
         }
     }

@@ -7,15 +7,10 @@ namespace UnityEditor
 {
     public abstract class PropertyDrawer
     {
-        public FieldInfo fieldInfo { get; internal set; }
-        public PropertyAttribute attribute { get; internal set; }
-
         public virtual void OnGUI(Rect position, SerializedProperty property, GUIContent label)
         {
             EditorGUI.LabelField(position, label.text, "No GUI Implemented");
         }
-
-        public virtual float GetPropertyHeight(SerializedProperty property, GUIContent label) => EditorGUIUtility.singleLineHeight;
 
         /// <summary>The drawer for the property's field: one for a drawer attribute on the field first, else one for its type (or a base type, when the drawer allows child types).</summary>
         internal static PropertyDrawer For(SerializedProperty property)
@@ -33,18 +28,10 @@ namespace UnityEditor
                 foreach (PropertyAttribute attribute in field.GetCustomAttributes<PropertyAttribute>(true))
                 {
                     Type drawerType = DrawerType(attribute.GetType());
-                    if (drawerType != null) return Create(drawerType, field, attribute);
+                    if (drawerType != null) return (PropertyDrawer)Activator.CreateInstance(drawerType, true);
                 }
             Type type = DrawerType(property.m_Type);
-            return type == null ? null : Create(type, field, null);
-        }
-
-        static PropertyDrawer Create(Type drawerType, FieldInfo field, PropertyAttribute attribute)
-        {
-            var drawer = (PropertyDrawer)Activator.CreateInstance(drawerType, true);
-            drawer.fieldInfo = field;
-            drawer.attribute = attribute;
-            return drawer;
+            return type == null ? null : (PropertyDrawer)Activator.CreateInstance(type, true);
         }
 
         static Type DrawerType(Type drawn)

@@ -16,12 +16,6 @@ namespace UnityEditor
             set => s_Objects = value == null ? Array.Empty<Object>() : new[] { value };
         }
 
-        public static Object[] objects
-        {
-            get => s_Objects;
-            set => s_Objects = value ?? Array.Empty<Object>();
-        }
-
         /// <summary>The transforms of the selected scene objects.</summary>
         public static Transform[] transforms => s_Objects.OfType<GameObject>().Select(go => go.transform).ToArray();
     }

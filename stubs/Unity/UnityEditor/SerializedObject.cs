@@ -20,8 +20,6 @@ namespace UnityEditor
 
         public Object targetObject => m_Target;
 
-        public bool hasModifiedProperties => m_Modified;
-
         /// <summary>The property at a path such as "Default.m_fontSize" or "list.Array.data[2]"; null when there is no serialized field there.</summary>
         public SerializedProperty FindProperty(string propertyPath) => SerializedProperty.Find(this, null, propertyPath);
 

@@ -183,12 +183,6 @@ namespace UnityEditor
             set => Value = value;
         }
 
-        public Vector3 vector3Value
-        {
-            get => (Vector3)Value;
-            set => Value = value;
-        }
-
         public Object objectReferenceValue
         {
             get => Value as Object;

@@ -7,10 +7,6 @@ namespace UnityEngine
         public Texture image { get; set; }
         public string tooltip { get; set; } = "";
 
-        public GUIContent()
-        {
-        }
-
         public GUIContent(string text)
         {
             this.text = text;

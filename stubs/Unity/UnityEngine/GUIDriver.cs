@@ -143,6 +143,7 @@ namespace UnityEngine
             null => "None",
             Object o => (object)o == null || !o ? "None" : o.name,
             float f => f.ToString(CultureInfo.InvariantCulture),
+            AnimationCurve curve => $"curve of {curve.keys.Length} keys",
             _ => value.ToString(),
         };
     }

@@ -3,7 +3,6 @@ namespace UnityEngine
 {
     public enum RenderTextureFormat
     {
-        ARGB32 = 0,
         Default = 7,
     }
 }

@@ -4,7 +4,5 @@ namespace UnityEngine
     public enum RenderTextureReadWrite
     {
         Default = 0,
-        Linear = 1,
-        sRGB = 2,
     }
 }
