@@ -121,4 +121,35 @@ namespace Tests.LocalizationEditor
             Object.DestroyImmediate(parameters);
         }
     }
+
+    [Collection("Editor")]
+    public class UiDropdownEditorTests : System.IDisposable
+    {
+        private readonly EditorScope _editor = new EditorScope();
+        private readonly GameObject _menu = new GameObject("Menu");
+
+        public void Dispose()
+        {
+            Object.DestroyImmediate(_menu);
+            _editor.Dispose();
+        }
+
+        [Fact]
+        public void LocalizingADropdownGivesItAnIdWithItsDefaultContext()
+        {
+            var dropdown = _menu.AddComponent<UiDropdown>();
+            var editor = Editor.CreateEditor(dropdown);
+            Assert.IsType<UiDropdownEditor>(editor);
+
+            GUIDriver.Click("Should be localized");
+            GUIDriver.Click("Set default context");
+            GUIDriver.Pass(editor.OnInspectorGUI);
+
+            Assert.True(dropdown.ShouldBeLocalized);
+            Assert.Equal("Menu", dropdown.Context);
+            var entries = new BList<Entry>(1);
+            dropdown.ExtractEntries(entries);
+            Assert.NotEqual(default, (NGuid)entries[0].Id);
+        }
+    }
 }
