@@ -3,6 +3,10 @@ namespace UnityEngine.EventSystems
 {
     public abstract class UIBehaviour : MonoBehaviour
     {
+        protected virtual void Awake()
+        {
+        }
+
         protected virtual void OnEnable()
         {
         }
@@ -10,5 +14,7 @@ namespace UnityEngine.EventSystems
         protected virtual void OnValidate()
         {
         }
+
+        public virtual bool IsActive() => isActiveAndEnabled;
     }
 }

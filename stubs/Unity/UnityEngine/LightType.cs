@@ -3,6 +3,7 @@ namespace UnityEngine
 {
     public enum LightType
     {
+        Spot = 0,
         Directional = 1,
         Point = 2,
     }

@@ -1,8 +1,10 @@
-// Stand-in for UnityEngine.Renderer (engine rendering): plain; its bounds are those it is given (none drawn).
+// Stand-in for UnityEngine.Renderer (engine rendering): plain, it draws nothing and keeps the world bounds set on it.
 namespace UnityEngine
 {
     public class Renderer : Component
     {
         public Bounds bounds { get; set; }
+        public Material sharedMaterial { get; set; }
+        public Rendering.ShadowCastingMode shadowCastingMode { get; set; } = Rendering.ShadowCastingMode.On;
     }
 }

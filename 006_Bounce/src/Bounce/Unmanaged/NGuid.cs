@@ -21,6 +21,32 @@ namespace Bounce.Unmanaged
         }
 
         /// <summary>
+        /// The guid's 16 bytes in its own byte order, as ToString writes them back.
+        /// </summary>
+        public NGuid(Guid guid)
+        {
+            Span<byte> bytes = stackalloc byte[16];
+            guid.TryWriteBytes(bytes);
+            Data = MemoryMarshal.Read<uint4>(bytes);
+        }
+
+        /// <summary>
+        /// Text that is not a guid throws, as Guid's own parse does.
+        /// </summary>
+        public NGuid(string str)
+            : this(Guid.Parse(str))
+        {
+        }
+
+        /// <summary>
+        /// The first 16 bytes, in memory order (as NativeHelpers.WriteUnmanagedIntoByteArray writes an NGuid).
+        /// </summary>
+        public NGuid(byte[] bytes)
+        {
+            Data = MemoryMarshal.Read<uint4>(bytes);
+        }
+
+        /// <summary>
         /// A new random guid from the system's random source; false when that source fails.
         /// </summary>
         public static unsafe bool TryGenerateNewGuid(out NGuid result)

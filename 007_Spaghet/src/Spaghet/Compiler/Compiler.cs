@@ -2,12 +2,13 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using Bounce;
-using Bounce.BounceStackRepresentation;
+using BSR;
 using Bounce.ManagedCollections;
 using Spaghet.Compiler.IntermediateRepresentation;
 using Spaghet.Runtime;
 using Unity.Collections;
 using UnityEngine;
+using BrDataFormat;
 
 namespace Spaghet.Compiler
 {
@@ -185,7 +186,7 @@ namespace Spaghet.Compiler
                 nextOpIndex += _minOpsRequiredForState + transitionsNodeKeys.Length;
             }
 
-            using var h = new Ops.HandCompiler(Allocator.Temp);      
+            using var h = new Ops.HandCompiler(Allocator.Temp, 0);      
 
             for ( ushort nodeIndex = 0; nodeIndex < nodeCount; nodeIndex++ )
             {

@@ -5,11 +5,9 @@ using System.Runtime.CompilerServices;
 using Bounce;
 using Bounce.Collections;
 using Spaghet.Compiler;
-using BrSerialize;
+using static BrSerialize;
 
 using Bounce.TaleSpire.AssetManagement;
-using Bounce.TaleSpire.Ids;
-using BrSerialize.Util;
 using Spaghet.VM;
 
 using Bounce.Unmanaged;
@@ -341,7 +339,7 @@ namespace Spaghet.Runtime
 
                 if (_state[i].PlaceableData.IsCreated)
                 {
-                    ref readonly PlaceableDataV0 data = ref _state[i].PlaceableData.Value;
+                    ref PlaceableDataV0 data = ref _state[i].PlaceableData.Value;
                     if (data.HasStateMachineScript)
                     {
                         // Keyed by content id, so several placeables that share one content id
