@@ -19,12 +19,21 @@ namespace UnityEditor
         }
 
         /// <summary>
-        /// Objects are never prefab instances here, so there is no instance root.
+        /// The nearest object (the object itself or a parent) that was saved as a prefab and stays connected
+        /// to it; null when there is none.
         /// </summary>
-        public static GameObject GetNearestPrefabInstanceRoot(Object componentOrGameObject) => null;
+        public static GameObject GetNearestPrefabInstanceRoot(Object componentOrGameObject)
+        {
+            GameObject go = componentOrGameObject as GameObject ?? (componentOrGameObject as Component)?.gameObject;
+            for (Transform t = go != null ? go.transform : null; t != null; t = t.parent)
+                if (s_PrefabOfInstance.TryGetValue(t.gameObject, out _))
+                    return t.gameObject;
+            return null;
+        }
 
         /// <summary>
-        /// Plain: there are no prefab instances whose overrides could be recorded.
+        /// Plain: an instance's overrides are found by comparing it with its prefab when asked for, so there
+        /// is nothing to record.
         /// </summary>
         public static void RecordPrefabInstancePropertyModifications(Object targetObject)
         {
