@@ -16,7 +16,9 @@ public static class Program
 {
     public static int Main(string[] args)
     {
+        // The default project is made anew each run; a project given is opened as it is.
         string project = Path.Combine(AppContext.BaseDirectory, "run", "ExampleProject");
+        if (Directory.Exists(project)) Directory.Delete(project, true);
         int frames = 3;
         for (int i = 0; i + 1 < args.Length; i++)
         {
@@ -24,7 +26,6 @@ public static class Program
             else if (args[i] == "--frames") frames = int.Parse(args[++i]);
         }
 
-        if (Directory.Exists(project)) Directory.Delete(project, true);
         EditorApplication.OpenProject(project);
         EditorApplication.isPlaying = false;
         Console.WriteLine("Project: " + Directory.GetCurrentDirectory());
