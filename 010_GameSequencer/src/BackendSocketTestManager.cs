@@ -1,4 +1,4 @@
-using BackendSocketClient;
+using static BackendSocketClient;
 using Bounce.Singletons;
 using Bounce.Unmanaged;
 using Messages;

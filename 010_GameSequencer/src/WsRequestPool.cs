@@ -49,6 +49,8 @@ sealed class VerySimplePool<T> where T : new()
 }
 
 
+namespace GarteTro // the generated GarteTro messages name it GarteTro.VerySimpleThreadSafePool
+{
 /// <summary>
 /// Same behaviour as VerySimplePool, but every access to the stack is serialized by one lock.
 /// </summary>
@@ -89,4 +91,5 @@ sealed class VerySimpleThreadSafePool<T> where T : new()
         }
 
     }
+}
 }

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Bounce.Unmanaged;
-using BackendSocketClient;
+using static BackendSocketClient;
 
 namespace GarteTro
 {

@@ -1,3 +1,4 @@
+global using Lansarex.TaleSpire.Runtime; // its callers name BackendSocketClient without importing this namespace
 using Bounce.Unmanaged;
 using GarteTro;
 using System;
