@@ -1,4 +1,4 @@
-using static BackendSocketClient;
+using static Lansarex.TaleSpire.Runtime.BackendSocketClient;
 using Bounce.Singletons;
 using Bounce.Unmanaged;
 using Messages;

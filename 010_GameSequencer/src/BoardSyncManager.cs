@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using BrSerialize;
+using static BrSerialize;
 using Bounce.Mathematics;
 using Bounce.Unmanaged;
 using Bounce.Singletons;

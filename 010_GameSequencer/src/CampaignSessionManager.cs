@@ -6,7 +6,7 @@ using BouncyUnity;
 using GarteTro;
 using Data;
 using Photon;
-using PicoHash;
+using static PicoHash;
 using Unity.Mathematics;
 using UnityEngine;
 using Bounce.ManagedCollections;

@@ -1,6 +1,6 @@
 using Bounce.ManagedCollections;
 using Bounce.Unmanaged;
-using BrSerialize;
+using static BrSerialize;
 using DataModel;
 using MiniZExtensions;
 using NetMiniZ;

@@ -1,4 +1,4 @@
-using BrSerialize;
+using static BrSerialize;
 using Bounce.Unmanaged;
 using Bounce.ManagedCollections;
 using System;

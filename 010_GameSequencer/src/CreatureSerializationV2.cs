@@ -4,7 +4,7 @@ using Bounce;
 using Bounce.ManagedCollections;
 using Bounce.Mathematics;
 using Bounce.Unmanaged;
-using BrSerialize;
+using static BrSerialize;
 using Unity.Collections;
 using Unity.Mathematics;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using RenvaVan.IO;
-using BrSerialize;
+using static BrSerialize;
 using GarteTro;
 using Bounce;
 using Bounce.Unmanaged;

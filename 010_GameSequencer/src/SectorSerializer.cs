@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Bounce;
 using Bounce.Unmanaged;
-using BrSerialize;
+using static BrSerialize;
 using DataModel;
 using NetMiniZ;
 using Spaghet.Runtime;

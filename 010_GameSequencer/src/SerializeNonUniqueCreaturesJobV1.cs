@@ -1,4 +1,4 @@
-using BrSerialize;
+using static BrSerialize;
 using System.Runtime.InteropServices;
 using Bounce.Unmanaged;
 using NetMiniZ;

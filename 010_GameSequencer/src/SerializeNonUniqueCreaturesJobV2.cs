@@ -1,5 +1,5 @@
 using System.Runtime.InteropServices;
-using BrSerialize;
+using static BrSerialize;
 using NetMiniZ;
 using Bounce.Unmanaged;
 using Unity.Collections;

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Bounce.Unmanaged;
-using static BackendSocketClient;
+using static Lansarex.TaleSpire.Runtime.BackendSocketClient;
 
 namespace GarteTro
 {

@@ -44,7 +44,7 @@ namespace GarteTro
         /// The message id is written before the api byte, so a reader has to take them in that
         /// order.
         /// </summary>
-        public static void WriteMsgId(NativeList<byte> data, byte api, byte msgId)
+        public static void WriteMsgId(this NativeList<byte> data, byte api, byte msgId)
         {
             data.SerializeUnmanagedAndAppend(msgId);
             data.SerializeUnmanagedAndAppend(api);
@@ -53,47 +53,47 @@ namespace GarteTro
         /// <summary>
         /// Stored as one byte, 0 or 1; Read of a bool returns false for any other byte value.
         /// </summary>
-        public static void Write(NativeList<byte> data, bool value)
+        public static void Write(this NativeList<byte> data, bool value)
         {
             data.SerializeUnmanagedAndAppend((byte)(value ? 1 : 0));
         }
         
-        public static void Write(NativeList<byte> data, byte value)
+        public static void Write(this NativeList<byte> data, byte value)
         {
             data.SerializeUnmanagedAndAppend(value);
         }
         
-        public static void Write(NativeList<byte> data, short value)
+        public static void Write(this NativeList<byte> data, short value)
         {
             data.SerializeUnmanagedAndAppend(value);
         }
         
-        public static void Write(NativeList<byte> data, ushort value)
+        public static void Write(this NativeList<byte> data, ushort value)
         {
             data.SerializeUnmanagedAndAppend(value);
         }
         
-        public static void Write(NativeList<byte> data, int value)
+        public static void Write(this NativeList<byte> data, int value)
         {
             data.SerializeUnmanagedAndAppend(value);
         }
         
-        public static void Write(NativeList<byte> data, uint value)
+        public static void Write(this NativeList<byte> data, uint value)
         {
             data.SerializeUnmanagedAndAppend(value);
         }
         
-        public static void Write(NativeList<byte> data, long value)
+        public static void Write(this NativeList<byte> data, long value)
         {
             data.SerializeUnmanagedAndAppend(value);
         }
         
-        public static void Write(NativeList<byte> data, ulong value)
+        public static void Write(this NativeList<byte> data, ulong value)
         {
             data.SerializeUnmanagedAndAppend(value);
         }
         
-        public static void Write(NativeList<byte> data, string value)
+        public static void Write(this NativeList<byte> data, string value)
         {
             data.SerializeAndAppend(value);
         }
@@ -101,107 +101,107 @@ namespace GarteTro
         /// <summary>
         /// Same as the plain string overload but passes a limit through to SerializeAndAppend.
         /// </summary>
-        public static void Write(NativeList<byte> data, string value, int limit)
+        public static void Write(this NativeList<byte> data, string value, int limit)
         {
             data.SerializeAndAppend(value, limit);
         }
         
-        public static void Write(NativeList<byte> data, float value)
+        public static void Write(this NativeList<byte> data, float value)
         {
             data.SerializeUnmanagedAndAppend(value);
         }
 
-        public static void Write(NativeList<byte> data, NGuid value)
+        public static void Write(this NativeList<byte> data, NGuid value)
         {
             data.SerializeUnmanagedAndAppend(value);
         }
 
-        public static void Write(NativeList<byte> data, bool[] value)
+        public static void Write(this NativeList<byte> data, bool[] value)
         {
             SerializeAndAppendShortArr(data, value);
         }
 
-        public static void Write(NativeList<byte> data, byte[] value)
+        public static void Write(this NativeList<byte> data, byte[] value)
         {
             SerializeAndAppendShortArr(data, value);
         }
         
-        public static void Write(NativeList<byte> data, short[] value)
+        public static void Write(this NativeList<byte> data, short[] value)
         {
             SerializeAndAppendShortArr(data, value);
         }
         
-        public static void Write(NativeList<byte> data, ushort[] value)
+        public static void Write(this NativeList<byte> data, ushort[] value)
         {
             SerializeAndAppendShortArr(data, value);
         }
         
-        public static void Write(NativeList<byte> data, int[] value)
+        public static void Write(this NativeList<byte> data, int[] value)
         {
             SerializeAndAppendShortArr(data, value);
         }
         
-        public static void Write(NativeList<byte> data, uint[] value)
+        public static void Write(this NativeList<byte> data, uint[] value)
         {
             SerializeAndAppendShortArr(data, value);
         }
         
-        public static void Write(NativeList<byte> data, long[] value)
+        public static void Write(this NativeList<byte> data, long[] value)
         {
             SerializeAndAppendShortArr(data, value);
         }
         
-        public static void Write(NativeList<byte> data, ulong[] value)
+        public static void Write(this NativeList<byte> data, ulong[] value)
         {
             SerializeAndAppendShortArr(data, value);
         }
         
-        public static void Write(NativeList<byte> data, float[] value)
+        public static void Write(this NativeList<byte> data, float[] value)
         {
             SerializeAndAppendShortArr(data, value);
         }
 
-        public static void Write(NativeList<byte> data, NGuid[] value)
+        public static void Write(this NativeList<byte> data, NGuid[] value)
         {
             SerializeAndAppendShortArr(data, value);
         }
 
-        public static void Write(NativeList<byte> data, int2 value)
+        public static void Write(this NativeList<byte> data, int2 value)
         {
             data.SerializeUnmanagedAndAppend(value);
         }
 
-        public static void Write(NativeList<byte> data, int3 value)
+        public static void Write(this NativeList<byte> data, int3 value)
         {
             data.SerializeUnmanagedAndAppend(value);
         }
 
-        public static void Write(NativeList<byte> data, int4 value)
+        public static void Write(this NativeList<byte> data, int4 value)
         {
             data.SerializeUnmanagedAndAppend(value);
         }
 
-        public static void Write(NativeList<byte> data, short3 value)
+        public static void Write(this NativeList<byte> data, short3 value)
         {
             data.SerializeUnmanagedAndAppend(value);
         }
 
-        public static void Write(NativeList<byte> data, float2 value)
+        public static void Write(this NativeList<byte> data, float2 value)
         {
             data.SerializeUnmanagedAndAppend(value);
         }
 
-        public static void Write(NativeList<byte> data, float3 value)
+        public static void Write(this NativeList<byte> data, float3 value)
         {
             data.SerializeUnmanagedAndAppend(value);
         }
 
-        public static void Write(NativeList<byte> data, float4 value)
+        public static void Write(this NativeList<byte> data, float4 value)
         {
             data.SerializeUnmanagedAndAppend(value);
         }
 
-        public static void Write(NativeList<byte> data, quaternion value)
+        public static void Write(this NativeList<byte> data, quaternion value)
         {
             data.SerializeUnmanagedAndAppend(value);
         }
@@ -210,7 +210,7 @@ namespace GarteTro
         /// Layout is a ushort count followed by each string; a null array is written as count
         /// 0xFFFF, which is why a real array must hold fewer than 65535 entries.
         /// </summary>
-        public static void Write(NativeList<byte> data, string[] value)
+        public static void Write(this NativeList<byte> data, string[] value)
         {
             if (value == null)
             {
@@ -228,7 +228,7 @@ namespace GarteTro
             }
         }
 
-        public static void Write(NativeList<byte> data, List<string> value)
+        public static void Write(this NativeList<byte> data, List<string> value)
         {
             if (value == null) {
                 data.SerializeUnmanagedAndAppend(unchecked((ushort) -1));
@@ -247,7 +247,7 @@ namespace GarteTro
         /// Nested records are prefixed by a presence byte: 0 for null, 1 followed by the record's
         /// own bytes.
         /// </summary>
-        public static void Write<T>(NativeList<byte> data, in T value) where T : IWsData
+        public static void Write<T>(this NativeList<byte> data, in T value) where T : IWsData
         {
             if (value == null)
             {
@@ -263,7 +263,7 @@ namespace GarteTro
         /// Written as a ushort count followed by each element through the presence-byte overload,
         /// so every element carries its own 0/1 prefix.
         /// </summary>
-        public static void Write<T>(NativeList<byte> data, List<T> value) where T : IWsData
+        public static void Write<T>(this NativeList<byte> data, List<T> value) where T : IWsData
         {
             if (value == null)
             {

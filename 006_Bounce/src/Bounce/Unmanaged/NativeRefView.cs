@@ -1,3 +1,4 @@
+using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
 
 namespace Bounce.Unmanaged
@@ -21,5 +22,15 @@ namespace Bounce.Unmanaged
         public int Length => _length;
 
         public ref T this[int index] => ref _ptr[index];
+
+        public T* GetUnsafePtr() => _ptr;
+
+        /// <summary>
+        /// A view of the array's items; it is valid as long as the array is.
+        /// </summary>
+        public static implicit operator NativeRefView<T>(NativeArray<T> array)
+        {
+            return new NativeRefView<T>((T*)array.GetUnsafePtr(), array.Length);
+        }
     }
 }
