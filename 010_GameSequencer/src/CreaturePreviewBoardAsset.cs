@@ -104,7 +104,7 @@ public class CreaturePreviewBoardAsset : MovableBoardAsset, IAssetContainer
 		// instead. An explicit scale stays as it is.
 		if (creatureData.GetScaleForMorph(0) == 0)
 		{
-			creatureData.SetScaleForMorph(0, CreatureDataV1.SnapScale(data.DefaultScale, 1f));
+			creatureData.SetScaleForMorph(0, CreatureDataV2.SnapScale(data.DefaultScale, 1f));
 		}
 
 		CreatureData = creatureData;

@@ -31,7 +31,7 @@ public class Slot : FactoryItemBehaviour
         _image.gameObject.SetActive(true);
     }
 
-    public void SetData(CreatureDataV1 info)
+    public void SetData(CreatureDataV2 info)
     {
         SetData(info.GetActiveBoardAssetId());
     }

@@ -260,6 +260,27 @@ namespace GarteTro
         }
 
         /// <summary>
+        /// The array form of the List overload below, as Read of T[] takes it back: a ushort count
+        /// (0xFFFF for null), then each element with its presence byte.
+        /// </summary>
+        public static void Write<T>(this NativeList<byte> data, T[] value) where T : IWsData
+        {
+            if (value == null)
+            {
+                data.SerializeUnmanagedAndAppend(unchecked((ushort) -1));
+                return;
+            }
+
+            var length  = value.Length;
+            BDebug.AssertHard(length  < ushort.MaxValue, "Array is too long {0}", value);
+            data.SerializeUnmanagedAndAppend(Convert.ToUInt16(length ));
+            for (int i = 0; i < length; ++i)
+            {
+                Write(data, value[i]);
+            }
+        }
+
+        /// <summary>
         /// Written as a ushort count followed by each element through the presence-byte overload,
         /// so every element carries its own 0/1 prefix.
         /// </summary>

@@ -173,7 +173,7 @@ namespace Bounce.Unmanaged
             fixed (T* src = fa)
                 dst.AddRange(src, size);
         }
-        public unsafe static void SerializeAndAppend(NativeList<byte> dst, string str)
+        public unsafe static void SerializeAndAppend(this NativeList<byte> dst, string str)
         {
             // https://docs.microsoft.com/en-us/dotnet/api/system.string.copyto?redirectedfrom=MSDN&view=net-5.0#System_String_CopyTo_System_Int32_System_Char___System_Int32_System_Int32_
             if (str is null)
@@ -198,7 +198,7 @@ namespace Bounce.Unmanaged
         /// </summary>
         /// <param name="str">the string</param>
         /// <param name="limit">how many characters of the string we will use, at most. If limit is 5 and the string length is 10, only the first five characters will be in the result</param>
-        public unsafe static void SerializeAndAppend(NativeList<byte> dst, string str, int limit)
+        public unsafe static void SerializeAndAppend(this NativeList<byte> dst, string str, int limit)
         {
             // https://docs.microsoft.com/en-us/dotnet/api/system.string.copyto?redirectedfrom=MSDN&view=net-5.0#System_String_CopyTo_System_Int32_System_Char___System_Int32_System_Int32_
             if (str is null)
