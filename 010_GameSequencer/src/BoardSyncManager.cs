@@ -1,3 +1,4 @@
+using Bounce.Sectors;
 using System;
 using System.Collections.Generic;
 using static BrSerialize;

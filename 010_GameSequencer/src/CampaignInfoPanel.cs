@@ -210,7 +210,7 @@ $@"<size=18>Last Played</size>
                             {
                                 return;
                             }, 
-                            we => retries-- != 0, timeOutSeconds: 15f);
+                            we => retries-- != 0, timeout: 15f);
                     }
                     else
                     {

@@ -71,7 +71,7 @@ public class CampaignUpgrader : SingletonStateMBehaviour<CampaignUpgrader>
 	{
 		base.Noisy = true;
 		
-		AddState<Inactive>( starting: true );
+		AddState<Inactive>( defaultState: true );
 		AddState<FetchingBoardsInfo>();
 		AddState<WaitingOnUpgraderToBeIdle>();
 		AddState<UpgradeBoards>();
@@ -157,7 +157,7 @@ public class CampaignUpgrader : SingletonStateMBehaviour<CampaignUpgrader>
 			// Only the campaign owner may upgrade. Anyone else goes straight to Failed without a
 			// fetch.
 			if (CampaignSessionManager.Info.IsOwner)
-				CampaignSessionManager.FetchBoardInfoFromServer( StateChangeCount, forceFetch: false, OnSuccess, OnFailure );
+				CampaignSessionManager.FetchBoardInfoFromServer( StateChangeCount, forLoad: false, OnSuccess, OnFailure );
 			else
 				SwitchState<Failed>();
 		}
@@ -319,7 +319,7 @@ public class CampaignUpgrader : SingletonStateMBehaviour<CampaignUpgrader>
 			//       Even if there could be some timing and reregistration issues in the back-end, then in this TaleSpire build it
 			//       should be safe to assume. There are now timeouts in BoardUpgrader, so this should be improved to make sure a
 			//       request still has been answered and not answered too slow.
-			CampaignSessionManager.FetchBoardInfoFromServer( StateChangeCount, forceFetch: false, OnSuccess, OnFailure );
+			CampaignSessionManager.FetchBoardInfoFromServer( StateChangeCount, forLoad: false, OnSuccess, OnFailure );
 		}
 
 
@@ -385,7 +385,7 @@ public class CampaignUpgrader : SingletonStateMBehaviour<CampaignUpgrader>
 					
 					SwitchState<Failed>();
 				},
-				failureHandler: we =>
+				shouldRetryCallback: we =>
 				{
 					return --retries != 0
 					       && StateChangeCount == tpRef;

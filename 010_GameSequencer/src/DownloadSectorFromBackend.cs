@@ -48,7 +48,7 @@ public class DownloadSectorFromBackend : StateM<DownloadSectorFromBackend>
     _expectedPersistMd5 = pendingDownload.PersistMd5;
     _expectedAdditiveMd5 = pendingDownload.AdditiveMd5;
 
-    AddState<DownloadingPersistFile>(default_: true);
+    AddState<DownloadingPersistFile>(defaultState: true);
     AddState<DownloadingAdditiveFile>();
     AddState<Succeeded>();
     AddState<Failed>();

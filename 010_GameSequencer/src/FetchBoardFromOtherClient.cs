@@ -37,7 +37,7 @@ public class FetchBoardFromOtherClient : StateM<FetchBoardFromOtherClient>
     ClientId = clientGuid;
     _filePath = BoardSessionManager.GenFetchFilePath();
 
-    AddState<RequestingBoard>(default_: true);
+    AddState<RequestingBoard>(defaultState: true);
     AddState<WaitingOnMessageSayingItsAvailable>();
     AddState<Fetching>();
     AddState<Succeeded>();

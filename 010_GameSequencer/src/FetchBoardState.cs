@@ -52,7 +52,7 @@ internal class FetchBoardState : StateM<FetchBoardState>
   {
     BoardInfo = boardInfo;
 
-    AddState<FetchingInfo>(default_: true);
+    AddState<FetchingInfo>(defaultState: true);
     AddState<DownloadingNonUniqueCreatures>();
     AddState<AwaitingCampaignState>();
     AddState<Succeeded>();

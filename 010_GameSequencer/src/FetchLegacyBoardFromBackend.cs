@@ -26,7 +26,7 @@ public class FetchLegacyBoardFromBackend : StateM<FetchLegacyBoardFromBackend>
 			throw new System.Exception( "FetchBoardFromBackend: destinationPath may not be null" );
 		}
 
-		AddState<FetchingInfo   >( starting: true );
+		AddState<FetchingInfo   >( defaultState: true );
 		AddState<DownloadingBoard>();
 		AddState<Succeeded>();
 		AddState<Failed   >();

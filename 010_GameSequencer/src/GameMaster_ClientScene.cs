@@ -20,7 +20,7 @@ public partial class GameMaster
     {
       // The coroutine runs on the backend manager because this instance may be destroyed when its
       // scenes unload.
-      BoardSessionManager.RequestToLeaveBoard(force: true, callback: () => BackendManager.Instance.StartCoroutine(DoReturnToLogin(title, message)));
+      BoardSessionManager.RequestToLeaveBoard(shouldSyncIfRequired: true, callOnCompletion: () => BackendManager.Instance.StartCoroutine(DoReturnToLogin(title, message)));
     }, true);
   }
 
@@ -66,7 +66,7 @@ public partial class GameMaster
 
     LoadingOverlayManager.RunLoadingScreen(() =>
     {
-      BoardSessionManager.RequestToLeaveBoard(force: true, callback: () => BackendManager.Instance.StartCoroutine(DoSwitchCampaign(info, destination)));
+      BoardSessionManager.RequestToLeaveBoard(shouldSyncIfRequired: true, callOnCompletion: () => BackendManager.Instance.StartCoroutine(DoSwitchCampaign(info, destination)));
     }, true);
   }
 

@@ -11,7 +11,7 @@ public class LocalPlayer
     
     public static PlayerRights Rights => _rights;
 
-    public static void SetRights(PlayerRights newRights, bool applyLocalSideEffects, bool updateIfOurClientIsPrinicipleGm)
+    public static void SetRights(PlayerRights newRights, bool applyLocalSideEffects, bool updateIfOurClientIsPrinicipleGm = false)
     {
         var fromRights = _rights;
         _rights = newRights;

@@ -108,7 +108,7 @@ public class StandaloneBackendSocketClient : StateMBehaviour<StandaloneBackendSo
         // Persistent buffer that is reused for every request write. It is freed in OnDestroy.
         _tmpMessageData = new NativeList<byte>(1024, Allocator.Persistent);
 
-        AddState<Disconnected>(initial: true);
+        AddState<Disconnected>(defaultState: true);
         AddState<Connecting>();
         AddState<Connected>();
     }

@@ -36,7 +36,7 @@ public class UploadSectorToBackend : StateM<UploadSectorToBackend>
     public UploadSectorToBackend(in SectorUploadManager.Modified data, System.Action onSuccess = null, System.Action onFailure = null, bool noisy = false) : base(noisy)
     {
         AddState<DelayStart>();
-        AddState<WaitOnSerialize>(givenToStateMachine: true);
+        AddState<WaitOnSerialize>(defaultState: true);
         AddState<RequestingUploadUrl>();
         AddState<UploadData>();
         AddState<UpdateDbInfo>();
@@ -224,11 +224,11 @@ public class UploadSectorToBackend : StateM<UploadSectorToBackend>
             Debug.Log($"CommitSectorUpload: globalId={Parent._sectorSectorSerializer.GlobalHistoryId}");
             
             GarteTro.Api3.CommitSectorUpload(
-              save:        !Parent._sectorSectorSerializer.FullPersist,
-              globalId:    Parent._sectorSectorSerializer.GlobalHistoryId,
-              boardId:     b.Id.Value,
-              campaignId:  b.CampaignId.Value,
-              token:       Parent._uploadToken,
+              _isStateFile:        !Parent._sectorSectorSerializer.FullPersist,
+              _mostRecentGlobalId:    Parent._sectorSectorSerializer.GlobalHistoryId,
+              _nonCritBoardId:     b.Id.Value,
+              _nonCritCampaignId:  b.CampaignId.Value,
+              _uploadToken:       Parent._uploadToken,
               resp =>
               {
                   if (resp.ResCode == 0)

@@ -25,7 +25,7 @@ public class UploadSyncToBackend : StateM<UploadSyncToBackend>
 
     public UploadSyncToBackend(CompressingSyncData compressingSync, BoardInfo boardInfo, Action<bool, string> onResult, bool noisy = false) : base(noisy)
     {
-        AddState<WaitOnLocalSave>(givenToStateMachine: true);
+        AddState<WaitOnLocalSave>(defaultState: true);
         AddState<RequestingUploadUrl>();
         AddState<UploadData>();
         AddState<Succeeded>();
