@@ -26,7 +26,7 @@ public static partial class PicoHash
         /// low 29 bits); bytes short of a whole 64-byte block wait in Buffer for the next call or
         /// for Final.
         /// </summary>
-        static void Update(Context* ctx, byte* data, uint size)
+        public static void Update(Context* ctx, byte* data, uint size)
         {
             var savedLo = ctx->Lo;
             if ((ctx->Lo = (savedLo + size) & 0x1fffffff) < savedLo)
@@ -62,7 +62,7 @@ public static partial class PicoHash
         /// Pads the last block with 0x80, zeros and the bit length (little-endian), hashes it and
         /// writes A, B, C and D to the 16-byte digest, each little-endian.
         /// </summary>
-        static void Final(Context* ctx, byte* digest)
+        public static void Final(Context* ctx, byte* digest)
         {
             var buffer = (byte*)&ctx->Buffer;
             var used = ctx->Lo & 0x3f;

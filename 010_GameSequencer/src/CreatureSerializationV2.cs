@@ -249,19 +249,19 @@ public static class CreatureSerializationV2
     // Every table read here is disposed at the end, including when no figures were read. An
     // exception thrown partway skips those Dispose calls.
     NativeArray<NGuid> boardIds = default;
-    reader.ReadCollection(ref boardIds);
+    reader.ReadCollection(out boardIds);
     NativeArray<ushort> boardIdIndices = default;
-    reader.ReadCollection(ref boardIdIndices);
+    reader.ReadCollection(out boardIdIndices);
     NativeArray<NGuid> emoteIds = default;
-    reader.ReadCollection(ref emoteIds);
+    reader.ReadCollection(out emoteIds);
     NativeArray<ushort> emoteIdIndices = default;
-    reader.ReadCollection(ref emoteIdIndices);
+    reader.ReadCollection(out emoteIdIndices);
     NativeArray<EmoteSlotOverride.Serialized> emoteOverrides = default;
-    reader.ReadCollection(ref emoteOverrides);
+    reader.ReadCollection(out emoteOverrides);
     NativeArray<PlayerGuid> ownerLookup = default;
-    reader.ReadCollection(ref ownerLookup);
+    reader.ReadCollection(out ownerLookup);
     NativeArray<byte> owners = default;
-    reader.ReadCollection(ref owners);
+    reader.ReadCollection(out owners);
 
     // When reading these indeed we need to *add* data
     int dataStartIndex = data.Length;
@@ -426,7 +426,7 @@ public static class CreatureSerializationV2
     NativeArray<UniqueIndex> uniqueIndices = default;
     if (uniqueIndicesCreated)
     {
-      reader.ReadCollection(ref uniqueIndices);
+      reader.ReadCollection(out uniqueIndices);
 
       for (int i = 0, len = uniqueIndices.Length; i < len; i++)
       {
