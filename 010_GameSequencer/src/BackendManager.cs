@@ -4,7 +4,6 @@ using System.Linq;
 using Bounce.Unmanaged;
 using GarteTro;
 using Photon.Pun;
-using SWS;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 

@@ -1,7 +1,6 @@
 using static Lansarex.TaleSpire.Runtime.BackendSocketClient;
 using Bounce.Singletons;
 using Bounce.Unmanaged;
-using Messages;
 using Unity.Collections;
 using UnityEngine;
 

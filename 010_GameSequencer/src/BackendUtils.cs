@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using Messages;
 using Unity.Mathematics;
 using UnityEngine;
 

@@ -1,17 +1,13 @@
 using System;
 using System.Collections.Generic;
-using BouncyBackend;
 using Bounce.Singletons;
-using BouncyUnity;
 using GarteTro;
-using Data;
 using Photon;
 using static PicoHash;
 using Unity.Mathematics;
 using UnityEngine;
 using Bounce.ManagedCollections;
 using Bounce.Unmanaged;
-using static Bounce.ObjectValidation;
 using Math = System.Math;
 
 public class CampaignSessionManager : PhotonSimpleSingletonStateMBehaviour<CampaignSessionManager>,

@@ -1,5 +1,4 @@
 using GarteTro;
-using Bounce.Manini;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 

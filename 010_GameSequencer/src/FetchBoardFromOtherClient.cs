@@ -1,6 +1,5 @@
 using GarteTro;
 using Bounce.Unmanaged;
-using GameChannel;
 using UnityEngine;
 
 /// <summary>

@@ -1,6 +1,6 @@
 using System;
 using GarteTro;
-using MelsaRa;
+using static BrSerialize;
 using DataModel;
 using MessagePack;
 using Bounce.ManagedCollections;

@@ -1,7 +1,5 @@
 using Bounce.ManagedCollections;
 using GarteTro;
-using BRLib.GameEvent;
-using BRLib.Signal;
 using Bounce.Singletons;
 using Bounce.Unmanaged;
 using System;

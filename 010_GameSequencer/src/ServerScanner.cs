@@ -4,7 +4,6 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Security;
 using Bounce.Singletons;
-using Unity.Entities.UniversalDelegates;
 using UnityEngine;
 
 public class ServerScanner : SimpleSingletonBehaviour<ServerScanner>
