@@ -176,6 +176,11 @@ public sealed class SubkeyScanMap<K,V> where K : unmanaged, IEquatable<K> {
     return TryGetValueIndex(key, out val, out _);
   }
 
+  /// <summary>
+  /// The value for key, or defaultVal when the key is absent.
+  /// </summary>
+  public V GetOrDefault(K key, V defaultVal = default) => TryGetValue(key, out var val) ? val : defaultVal;
+
   public bool ContainsKey(K key) => FindIndex(key) != -1;
 
   public int FindIndex(K key) {

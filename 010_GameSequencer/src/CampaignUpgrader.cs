@@ -390,7 +390,7 @@ public class CampaignUpgrader : SingletonStateMBehaviour<CampaignUpgrader>
 					return --retries != 0
 					       && StateChangeCount == tpRef;
 				},
-				timeoutS: 15.0f );
+				timeout: 15.0f );
 		}
 	}
 	

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using Unity.Mathematics;
 
 namespace Bounce.Unmanaged
 {
@@ -11,6 +12,39 @@ namespace Bounce.Unmanaged
     public unsafe struct MD5 : IEquatable<MD5>
     {
         public fixed byte Bytes[16];
+
+        /// <summary>
+        /// The digest from its 16 bytes seen as a uint4, as NGuid holds its own; the backend sends a
+        /// checksum as an NGuid, and this carries it over byte for byte.
+        /// </summary>
+        public MD5(uint4 data)
+        {
+            fixed (byte* b = Bytes)
+                *(uint4*)b = data;
+        }
+
+        /// <summary>
+        /// The 16 bytes seen as a uint4, as NGuid.Data.
+        /// </summary>
+        public uint4 Data
+        {
+            get
+            {
+                fixed (byte* b = Bytes)
+                    return *(uint4*)b;
+            }
+        }
+
+        /// <summary>
+        /// A copy of the 16 bytes in order.
+        /// </summary>
+        public byte[] ToArray()
+        {
+            var arr = new byte[16];
+            for (int i = 0; i < 16; i++)
+                arr[i] = Bytes[i];
+            return arr;
+        }
 
         public bool Equals(MD5 other)
         {

@@ -560,6 +560,15 @@ namespace Bounce.Unmanaged
             return val;
         }
         
+        public static TValue GetOrDefault<TKey, TValue>(this NativeHashMap<TKey, TValue> hashmap, TKey key, TValue defaultVal = default) 
+            where TValue : unmanaged where TKey : unmanaged, IEquatable<TKey> {
+            // As the NativeParallelHashMap overload: a miss gives defaultVal.
+            if (!hashmap.TryGetValue(key, out var val))
+                val = defaultVal;
+       
+            return val;
+        }
+        
         public static bool IsCreatedAndContainsElements<T>(this NativeList<T> list) where T : unmanaged {
             // IsCreated is checked first so Length is never read on an unallocated list.
             return list.IsCreated
