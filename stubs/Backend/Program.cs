@@ -32,8 +32,9 @@
 //   arrays of plain values ushort count (0xFFFF null) then the raw elements; a record (IWsData)
 //   a presence byte (0 null, 1) then its fields; arrays and lists of records ushort count then
 //   each record with its presence byte.
-//   Answered: api 3 msg 2 create campaign, 46-49 campaign/board event (un)subscription,
-//   130 campaign list. Any other request is logged and left unanswered (the client's request
+//   Answered: api 3 msg 2 create campaign, 5 remove member, 11 mark campaign deleted, 12 update
+//   last played, 46-49 campaign/board event (un)subscription, 130 campaign list; api 4 msg 32
+//   update own alias. Any other request is logged and left unanswered (the client's request
 //   times out and goes to its exception callback).
 using System;
 using System.Net;

@@ -84,6 +84,9 @@ namespace BackendStandIn
                 switch (api, msg)
                 {
                     case (3, 2): CreateCampaign(r, w); break;
+                    case (3, 5): RemoveMember(r, w); break;
+                    case (3, 11): MarkCampaignDeleted(r, w); break;
+                    case (3, 12): UpdateLastPlayed(r, w); break;
                     case (3, 46): // subscribe to campaign events
                     case (3, 47): // unsubscribe from campaign events
                     case (3, 48): // subscribe to board events
@@ -91,6 +94,7 @@ namespace BackendStandIn
                         r.Guid();
                         break;
                     case (3, 130): CampaignList(r, w); break;
+                    case (4, 32): UpdateOwnAlias(r, w); break;
                     default:
                         Log($"{_user.Alias}: no answer for api {api} message {msg} (request {requestId}); the client's request times out");
                         return null;
@@ -111,6 +115,58 @@ namespace BackendStandIn
             var campaign = _store.CreateCampaign(_user, name, region);
             Log($"{_user.Alias}: created campaign \"{name}\" {campaign.Id}");
             w.Guid(campaign.Id).Int(0);
+        }
+
+        /// <summary>
+        /// Api3CampaignRemoveMemberRequest: CampaignId, SessionId, UserId. Response: ResCode (0 ok,
+        /// 1 no such campaign or member).
+        /// </summary>
+        void RemoveMember(WireReader r, WireWriter w)
+        {
+            var campaignId = r.Guid();
+            r.Guid();
+            var userId = r.Guid();
+            var ok = _store.Campaigns.TryGetValue(campaignId, out var c) && c.Members.Remove(userId);
+            w.Int(ok ? 0 : 1);
+        }
+
+        /// <summary>
+        /// Api3CampaignMarkDeletedRequest: CampaignId, SessionId. Response: ResCode (0 ok, 1 no such
+        /// campaign or not its owner).
+        /// </summary>
+        void MarkCampaignDeleted(WireReader r, WireWriter w)
+        {
+            var campaignId = r.Guid();
+            r.Guid();
+            var ok = _store.Campaigns.TryGetValue(campaignId, out var c) && c.OwnerId == _user.Id;
+            if (ok)
+            {
+                _store.Campaigns.Remove(campaignId);
+                Log($"{_user.Alias}: deleted campaign \"{c.Alias}\"");
+            }
+            w.Int(ok ? 0 : 1);
+        }
+
+        /// <summary>
+        /// Api3CampaignUpdateLastPlayedRequest: CampaignId, SessionId. Response: Reason, Success.
+        /// </summary>
+        void UpdateLastPlayed(WireReader r, WireWriter w)
+        {
+            var campaignId = r.Guid();
+            r.Guid();
+            var ok = _store.Campaigns.TryGetValue(campaignId, out var c);
+            if (ok)
+                c.LastPlayed = DateTime.UtcNow;
+            w.String(ok ? "" : "No such campaign").Bool(ok);
+        }
+
+        /// <summary>
+        /// Api4UpdateOwnUserAliasRequest: NewAlias. Response: ResCode.
+        /// </summary>
+        void UpdateOwnAlias(WireReader r, WireWriter w)
+        {
+            _user.Alias = r.String();
+            w.Int(0);
         }
 
         /// <summary>
