@@ -355,7 +355,7 @@ public class LocalConnectionManager : SimpleSingletonBehaviour<LocalConnectionMa
             {
                 CreatureSpawnerBoardTool.SwitchCreatureTool(new CreatureDataV2(assetId));
             }
-            else if (AssetDb.TryGetPlaceableData(assetId, ref placeableData))
+            else if (AssetDb.TryGetPlaceableData(assetId, out placeableData))
             {
                 TileBuilderBoardTool.SetupTileForPlacement(assetId, Unity.Mathematics.float3.zero, 0, default);
             }

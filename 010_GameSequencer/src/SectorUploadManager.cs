@@ -229,7 +229,7 @@ public class SectorUploadManager : Bounce.Singletons.SimpleSingletonBehaviour<Se
         }
     }
 
-    public static void ForceSaveAndEnqueueAllBoardChanges(BoardInfo boardInfo, Board board, SyncCompleteNotifier.Handle handle)
+    public static void ForceSaveAndEnqueueAllBoardChanges(BoardInfo boardInfo, Board board, SyncCompleteNotifier.Handle handle = default)
     {
         BoardSyncManager.ForceEnqueueAllBoardChanges();
 

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using Bounce.Unmanaged;
-using static DataModel;
+using DataModel;
 
 /// <summary>
 /// Uploads one compressed board sync snapshot. Unlike the sector upload there is no commit step and

@@ -27,9 +27,9 @@ namespace Bounce.Unmanaged
 
             return arr;
         }
-        public unsafe static byte[] UnmanagedToByteArray<T>(T value) where T : unmanaged => UnmanagedToByteArray<T>(ref value);
+        public unsafe static byte[] UnmanagedToByteArray<T>(this T value) where T : unmanaged => UnmanagedToByteArray<T>(ref value);
 
-        public unsafe static T ByteArrayToUnmanaged<T>(byte[] arr) where T : unmanaged
+        public unsafe static T ByteArrayToUnmanaged<T>(this byte[] arr) where T : unmanaged
         {
             int size = sizeof(T);
             if (arr.Length < size)

@@ -1,4 +1,5 @@
 global using Lansarex.TaleSpire.Runtime; // its callers name BackendSocketClient without importing this namespace
+using Bounce;
 using Bounce.Unmanaged;
 using GarteTro;
 using System;
