@@ -376,7 +376,7 @@ public class LocalConnectionManager : SimpleSingletonBehaviour<LocalConnectionMa
         }
 
         NGuid lansaRexGuid = default;
-        if (!NGuid.TryParseHexString(urlParts[2], ref lansaRexGuid))
+        if (!NGuid.TryParseHexString(urlParts[2], out lansaRexGuid))
         {
             SystemMessage.DisplayInfoText("That does not seem to be a valid board uri");
             return;
@@ -402,7 +402,7 @@ public class LocalConnectionManager : SimpleSingletonBehaviour<LocalConnectionMa
         switch (urlParts[1])
         {
             case "bookmark":
-                if (NGuid.TryParseHexString(urlParts[2], ref lansaRexGuid))
+                if (NGuid.TryParseHexString(urlParts[2], out lansaRexGuid))
                 {
                     MarkerManager.ProcessGotoBookmarkData(new MarkerGuid(lansaRexGuid));
                 }

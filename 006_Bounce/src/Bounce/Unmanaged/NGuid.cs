@@ -79,6 +79,21 @@ namespace Bounce.Unmanaged
             return TryParse(str.AsSpan(), out result);
         }
 
+        /// <summary>
+        /// The guid as 32 hex digits without dashes (its "N" text form); anything else fails and
+        /// gives the default.
+        /// </summary>
+        public static bool TryParseHexString(string str, out NGuid result)
+        {
+            if (str == null || !Guid.TryParseExact(str, "N", out var guid))
+            {
+                result = default;
+                return false;
+            }
+            result = new NGuid(guid);
+            return true;
+        }
+
         public static bool TryParse(ReadOnlySpan<char> str, out NGuid result)
         {
             if (!Guid.TryParse(str, out var guid))
