@@ -3,7 +3,6 @@ using System.Collections;
 using System.Linq;
 using Bounce.Unmanaged;
 using GarteTro;
-using Photon.Pun;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 

@@ -1,9 +1,5 @@
 using System.Collections.Generic;
 using Bounce.Unmanaged;
-using Lansarex.TaleSpire.Runtime.Machines;
-using Lansarex.TaleSpire.Runtime.Services.AdminAuth;
-using Lansarex.TaleSpire.Runtime.UI;
-using Lansarex.TaleSpire.Runtime.UI.GM_Tools;
 using ExitGames.Client.Photon;
 using UnityEngine;
 
