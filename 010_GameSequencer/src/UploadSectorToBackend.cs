@@ -152,10 +152,10 @@ public class UploadSectorToBackend : StateM<UploadSectorToBackend>
             int retries = _maxRetries;
 
             GarteTro.Api3.GetSectorUploadUrl(
-              digest: new NGuid(Parent._sectorSectorSerializer.Md5Hash.Data),
-              format: Parent._sectorSectorSerializer.Format,
-              boardId: Parent.BoardInfo.Id.Value,
-              campaignId: Parent.BoardInfo.CampaignId.Value,
+              _checksum: new NGuid(Parent._sectorSectorSerializer.Md5Hash.Data),
+              _format: Parent._sectorSectorSerializer.Format,
+              _nonCritBoardId: Parent.BoardInfo.Id.Value,
+              _nonCritCampaignId: Parent.BoardInfo.CampaignId.Value,
               Parent.SubBoardSectorId.AsUInt,
               resp =>
               {

@@ -109,7 +109,7 @@ public class UploadSyncToBackend : StateM<UploadSyncToBackend>
             // if some of the 3 retries remain.
             int urlRetries = MAX_RETRIES;
 
-            GarteTro.Api3.SyncBoardGetUploadUrl(Parent._info.CampaignId.Value, digest: new NGuid(Parent._compressingSync.Md5Hash.Data), BackendManager.SessionId, resp =>
+            GarteTro.Api3.SyncBoardGetUploadUrl(Parent._info.CampaignId.Value, _checksum: new NGuid(Parent._compressingSync.Md5Hash.Data), BackendManager.SessionId, resp =>
             {
                 if (resp.Success)
                 {
