@@ -71,6 +71,15 @@ public readonly partial struct CampaignMarker
 
     #region Comparer
 
+    /// <summary>
+    /// Markers sort by name, case-insensitively (the lower-case name the search also uses); a
+    /// marker without a name comes first.
+    /// </summary>
+    public static int CompareCampaignMarkers(CampaignMarker x, CampaignMarker y)
+    {
+        return string.CompareOrdinal(x.NameLowerCase, y.NameLowerCase);
+    }
+
     public class Comparer : IComparer<CampaignMarker>
     {
         public int Compare(CampaignMarker x, CampaignMarker y)

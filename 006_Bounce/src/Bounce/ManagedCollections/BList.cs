@@ -157,6 +157,17 @@ namespace Bounce.ManagedCollections
             _length = last;
         }
 
+        /// <summary>
+        /// Moves the later items down one slot, so the order is kept.
+        /// </summary>
+        public void RemoveAtShifting(int index)
+        {
+            var last = _length - 1;
+            Array.Copy(_items, index + 1, _items, index, last - index);
+            _items[last] = default;
+            _length = last;
+        }
+
         public int FindIndex(Predicate<T> match)
         {
             return Array.FindIndex(_items, 0, _length, match);
