@@ -2,7 +2,6 @@ using Bounce.ManagedCollections;
 using Bounce.Unmanaged;
 using static BrSerialize;
 using DataModel;
-using MiniZExtensions;
 using NetMiniZ;
 using System;
 using System.Collections.Generic;
@@ -130,7 +129,7 @@ public struct SerializeNonUniqueCreaturesJobV0 : IJob
         }
         var data = (NativeArray<byte>)_writer.GetInternalData();
         // Compression level 8, using the scratch buffer passed in so the job does not allocate.
-        var compressionStatus = MiniZ.Compress(ref data, ref _compressedData, 8, ref _compressTmp);
+        var compressionStatus = MiniZ.Compress(ref data, _compressedData, 8, ref _compressTmp);
         if (compressionStatus.Status != 0)
         {
             // When compression fails, the hash is left as default and must not be used.

@@ -287,7 +287,7 @@ public class SectorSerializer : IDisposable, IZoneCollator
             // Compression level 8, using the preallocated scratch buffer so that nothing is
             // allocated inside the job.
             var compressResult = MiniZ.Compress(_src, _dst, 8, _tmpCompressBuffer);
-            if (compressResult.Status != MiniZ.ZResult.Ok)
+            if (compressResult.Status != MiniZ.CompressResult.OK)
             {
                 _result[0] = new CompressStatusAndMd5HashPair(compressResult.Status, default);
                 return;

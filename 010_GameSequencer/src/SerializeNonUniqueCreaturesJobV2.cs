@@ -47,9 +47,9 @@ public struct SerializeNonUniqueCreaturesJobV2 : IJob
 
     NativeArray<byte> internalData = _writer.GetInternalData();
     // The level argument 8 goes to MiniZ. compressTmp is scratch space provided by the caller.
-    var res = MiniZ.Compress(ref internalData, ref _compressedData, 8, ref _compressTmp);
+    var res = MiniZ.Compress(ref internalData, _compressedData, 8, ref _compressTmp);
 
-    if (res.Status != CompressStatus.Ok)
+    if (res.Status != MiniZ.CompressResult.OK)
     {
       // On failure the hash is left at its default, so callers must check the status before using
       // it.

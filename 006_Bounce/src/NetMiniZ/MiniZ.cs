@@ -45,6 +45,11 @@ namespace NetMiniZ
         
         public readonly struct CompressResult
         {
+            /// <summary>
+            /// The Status of a finished compression or decompression.
+            /// </summary>
+            public const Int32 OK = 0;
+
             public readonly Int32 Status;
             public readonly Int32 TotalIn;
             public readonly Int32 TotalOut;
