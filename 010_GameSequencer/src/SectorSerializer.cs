@@ -283,7 +283,7 @@ public class SectorSerializer : IDisposable, IZoneCollator
             var xhash = XHash(_src);
             // The hash covers everything before it, so it must be the last thing appended before
             // compressing.
-            SerializeUnmanagedAndAppend(_src, xhash);
+            NativeHelpers.SerializeUnmanagedAndAppend(_src, xhash);
             // Compression level 8, using the preallocated scratch buffer so that nothing is
             // allocated inside the job.
             var compressResult = MiniZ.Compress(_src, _dst, 8, _tmpCompressBuffer);
