@@ -486,7 +486,7 @@ public class BoardSyncManager : PhotonSimpleSingletonBehaviour<BoardSyncManager>
 
 		_externalSyncManager.OnSyncSerializeExternal(writer);
 		
-		return new CompressingSyncData(writer);
+		return new CompressingSyncData(writer, default);
 	}
 		
 	public (SyncDeserializeResult Result, Board board) DeserializeForSyncAndRegister(NativeList<byte> compressedData)
