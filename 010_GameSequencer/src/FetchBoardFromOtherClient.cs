@@ -1,6 +1,5 @@
 using GarteTro;
 using Bounce.Unmanaged;
-using GameChannel;
 using UnityEngine;
 
 /// <summary>
@@ -37,7 +36,7 @@ public class FetchBoardFromOtherClient : StateM<FetchBoardFromOtherClient>
     ClientId = clientGuid;
     _filePath = BoardSessionManager.GenFetchFilePath();
 
-    AddState<RequestingBoard>(default_: true);
+    AddState<RequestingBoard>(defaultState: true);
     AddState<WaitingOnMessageSayingItsAvailable>();
     AddState<Fetching>();
     AddState<Succeeded>();

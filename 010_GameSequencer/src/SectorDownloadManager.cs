@@ -1,8 +1,9 @@
+using Bounce.Sectors;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using RenvaVan.IO;
-using BrSerialize;
+using static BrSerialize;
 using GarteTro;
 using Bounce;
 using Bounce.Unmanaged;
