@@ -3,8 +3,6 @@ using System.Collections;
 using System.Linq;
 using Bounce.Unmanaged;
 using GarteTro;
-using Photon.Pun;
-using SWS;
 using UnityEngine;
 using Debug = UnityEngine.Debug;
 

@@ -1,7 +1,7 @@
 using System;
 using UnityEngine;
 using Bounce.Unmanaged;
-using static DataModel;
+using DataModel;
 
 /// <summary>
 /// Uploads one compressed board sync snapshot. Unlike the sector upload there is no commit step and
@@ -25,7 +25,7 @@ public class UploadSyncToBackend : StateM<UploadSyncToBackend>
 
     public UploadSyncToBackend(CompressingSyncData compressingSync, BoardInfo boardInfo, Action<bool, string> onResult, bool noisy = false) : base(noisy)
     {
-        AddState<WaitOnLocalSave>(givenToStateMachine: true);
+        AddState<WaitOnLocalSave>(defaultState: true);
         AddState<RequestingUploadUrl>();
         AddState<UploadData>();
         AddState<Succeeded>();
@@ -109,7 +109,7 @@ public class UploadSyncToBackend : StateM<UploadSyncToBackend>
             // if some of the 3 retries remain.
             int urlRetries = MAX_RETRIES;
 
-            GarteTro.Api3.SyncBoardGetUploadUrl(Parent._info.CampaignId.Value, digest: new NGuid(Parent._compressingSync.Md5Hash.Data), BackendManager.SessionId, resp =>
+            GarteTro.Api3.SyncBoardGetUploadUrl(Parent._info.CampaignId.Value, _checksum: new NGuid(Parent._compressingSync.Md5Hash.Data), BackendManager.SessionId, resp =>
             {
                 if (resp.Success)
                 {

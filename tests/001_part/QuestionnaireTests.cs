@@ -24,8 +24,6 @@ namespace Tests.EditorParts
 
         public QuestionnaireTests()
         {
-            // The editor skin is an asset of the package, loaded by its path.
-            Resources.Load<GUISkin>("Skin/TaleweaverSkin");
             var humanoid = new TagData("humanoid") { RelatedTagsReverse = new[] { Elf } };
             var elf = new TagData("elf");
             elf.RelatedTags.Add(Humanoid);

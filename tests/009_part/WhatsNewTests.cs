@@ -14,7 +14,6 @@ namespace Tests.EditorParts
 
         public WhatsNewTests()
         {
-            Resources.Load<GUISkin>("Skin/TaleweaverSkin");
             File.Delete(LastVersionPath);
         }
 

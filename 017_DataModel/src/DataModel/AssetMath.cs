@@ -2,11 +2,11 @@ using System;
 using System.Runtime.CompilerServices;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Mathematics;
-using Bounce.Persistence;
 using Unity.Burst;
 using Unity.Mathematics;
 using Bounce.Unmanaged;
 using static Unity.Mathematics.math;
+using quaternion = Unity.Mathematics.quaternion;
 using static Bounce.Mathematics.Extensions;
 using UnityEngine;
 

@@ -1,13 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using BrSerialize;
+using static BrSerialize;
+using Bounce;
 using Bounce.BlobAssets;
 using Bounce.ManagedCollections;
 using Bounce.Mathematics;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Unmanaged;
-using BouncePackage.Parallelism;
 using Spaghet.Runtime;
 using Unity.Burst;
 using Unity.Collections;
@@ -16,7 +16,6 @@ using Unity.Jobs;
 using Unity.Mathematics;
 using Unity.Physics;
 using UnityEngine;
-using BitBuffer = Bounce.ManagedCollections.BitBuffer;
 using Debug = UnityEngine.Debug;
 
 namespace DataModel
@@ -424,7 +423,7 @@ namespace DataModel
 								motionBase	  += motionDatumCount;
 							}
 
-							if (BouncePhysics.TryPrepForSimulate(BoardPresentation, rigidBodyBase, motionBase, out var staticBodies, out var dynamicBodies, out var motionData, out var motionVelocity, out var simulateHandle)) {
+							if (BouncePhysics.TryPrepForSimulate(BoardPresentation, rigidBodyBase, motionBase, out var staticBodies, out var dynamicBodies, out var motionData, out var motionVelocity, out _, out var simulateHandle)) {
 								for (var i = 0; i < zoneCount; i++) {
 									var (rigidBodyBase2, rigidBodyCount, motionBase2, motionDatumCount) = jobHandleArgs[i];
 									var handle = physicsWrites;
@@ -556,8 +555,8 @@ namespace DataModel
 
 		public static void ZonesInBounds(Bounds bounds, out short3 minZoneCoord, out short3 maxZoneCoord, out int enclosedZonesCount, out int intersectedZonesCount)
 		{
-			var minZoneF	= bounds.min / (float) Zone.SIZE_XZ;
-			var maxZoneF	= bounds.max / (float) Zone.SIZE_XZ;
+			var minZoneF	= bounds.min / (float) Zone.SIDE_LENGTH_I;
+			var maxZoneF	= bounds.max / (float) Zone.SIDE_LENGTH_I;
 			var minZone	 = bmath.floorToShort((float3) minZoneF);
 			var maxZone	 = bmath.floorToShort((float3) maxZoneF);
 			var zoneCounts = maxZone - minZone + (short) 1;
@@ -671,6 +670,28 @@ namespace DataModel
 				placeableRef.ComputeZoneCoord(),
 				out placeableKind, out zone, out zoneLocalLayoutId, out assetId, out lastOwner);
 
+		/// <summary>
+		/// Looks the pointer up in the zone at zoneCoord only; a zone that is not loaded, or a
+		/// pointer into none of its sets, gives false.
+		/// </summary>
+		private unsafe bool TryGetAssetInfoFromPointer(Placeable* ptr, short3 zoneCoord,
+			out PlaceableKind placeableKind, out Zone zone, out uint zoneLocalLayoutId, out NGuid assetId,
+			out Client lastOwner)
+		{
+			if (TryGetZone(zoneCoord, out zone) && zone.TryGetAssetInfoFromPointer(ptr, out zone, out var layoutPtr, out lastOwner))
+			{
+				placeableKind = layoutPtr->Kind;
+				zoneLocalLayoutId = layoutPtr->CzaLocalUniqueId;
+				assetId = layoutPtr->AssetId;
+				return true;
+			}
+			placeableKind = PlaceableKind.Unknown;
+			zoneLocalLayoutId = PlaceableLayout.UNSET_LAYOUT_ID;
+			assetId = default;
+			lastOwner = Client.Null;
+			return false;
+		}
+
 		private void SetPresenterOnAllZones()
 		{
 			var zones     = _zones.List;
@@ -702,46 +723,46 @@ namespace DataModel
 		public void DeleteSingleAsset(Selection assetAttrs, short3 zoneCoord, Client zoneClient)
 		{
 			var op = new DeleteSingleAssetOp(zoneCoord, zoneClient, assetAttrs);
-			_localOps.Push(this, _localClient, PayloadKind.DeleteSingleAssetOp, in op);
+			_localOps.Push(this, _localClient, PayloadKind.DeleteSingleAsset, in op);
 		}
 
 		public void DeleteAssetsInSelection(LinkedSelection selection) { 
 			BDebug.AssertHard(selection.Client == _localClient, "Selection was for a board not owned by this client");
 			var op = new DeleteAssetsInSelectionOp(in selection);
-			_localOps.Push(this, _localClient, PayloadKind.DeleteAssetsInSelectionOp, in op);
+			_localOps.Push(this, _localClient, PayloadKind.DeleteAssetsInSelection, in op);
 		}
 
 		public void CopyAssetsInSelection(LinkedSelection selection) { 
 			BDebug.AssertHard(selection.Client == _localClient, "Selection was for a board not owned by this client");
 			var op = new CopyOp(selection);
-			_localOps.Push(this, _localClient, PayloadKind.CopyOp, in op);
+			_localOps.Push(this, _localClient, PayloadKind.Copy, in op);
 		}
 		
 		public void CutAssetsInSelection(LinkedSelection selection) { 
 			BDebug.AssertHard(selection.Client == _localClient, "Selection was for a board not owned by this client");
 			var copyOp = new CopyOp(selection);
-			_localOps.Push(this, _localClient, PayloadKind.CopyOp, in copyOp);
+			_localOps.Push(this, _localClient, PayloadKind.Copy, in copyOp);
 			var deleteOp = new DeleteAssetsInSelectionOp(in selection);
-			_localOps.Push(this, _localClient, PayloadKind.DeleteAssetsInSelectionOp, in deleteOp);
+			_localOps.Push(this, _localClient, PayloadKind.DeleteAssetsInSelection, in deleteOp);
 		}
 
 		public void PasteCopied(float3 position, byte angle, ulong debugId = 0)
 		{
 			var op = new PasteCopiedOp(position, angle, debugId);
-			_localOps.Push(this, _localClient, PayloadKind.PasteCopiedOp, in op);
+			_localOps.Push(this, _localClient, PayloadKind.PasteCopied, in op);
 		}
 
 		public void Undo()
 		{
 			var op = new UndoOp();
-			_localOps.Push(this, _localClient, PayloadKind.UndoOp, in op);
+			_localOps.Push(this, _localClient, PayloadKind.Undo, in op);
 
 		}
 
 		public void Redo()
 		{
 			var op = new RedoOp();
-			_localOps.Push(this, _localClient, PayloadKind.RedoOp, in op);
+			_localOps.Push(this, _localClient, PayloadKind.Redo, in op);
 
 		}
 
@@ -749,13 +770,13 @@ namespace DataModel
 		{
 			var encodedAngle = kind switch
 			{
-				PlaceableKind.SnappingDecoration => AssetMath.EncodeAngleSnappingTo90(angle),
-				PlaceableKind.DroppableDecoration => AssetMath.EncodeAngleSnappingToRotationStep(angle),
+				PlaceableKind.Tile => AssetMath.EncodeAngleSnappingTo90(angle),
+				PlaceableKind.Prop => AssetMath.EncodeAngleSnappingToRotationStep(angle),
 				PlaceableKind.Unknown => throw new Exception("Tried to AddAsset of kind 'Unknown'"),
 				_ => throw new ArgumentOutOfRangeException()
 			};
 			var op = new AddAssetOp(assetId, origin, encodedAngle, localDropIn, debugId);
-			_localOps.Push(this, _localClient, PayloadKind.AddAssetOp, in op);
+			_localOps.Push(this, _localClient, PayloadKind.AddAsset, in op);
 		}
 		public void AddAssets(NGuid assetId, float3 origin, short3 count, float angle, ulong debugId = 0)
 		{
@@ -765,7 +786,7 @@ namespace DataModel
 			}
 			var encodedAngle = AssetMath.EncodeAngleSnappingTo90(angle);
 			var op = new AddAssetsOp(assetId, origin, encodedAngle, count, debugId);
-			_localOps.Push(this, _localClient, PayloadKind.AddAssetsOp, in op);
+			_localOps.Push(this, _localClient, PayloadKind.AddAssets, in op);
 		}
 
 		public void SendPasteData(int id, byte[] dataArray) {
@@ -774,7 +795,7 @@ namespace DataModel
 				var newData = new byte[SLAB_CHUNK_BYTE_SIZE];
 				Array.Copy(dataArray, processed, newData, 0, SLAB_CHUNK_BYTE_SIZE);
 				var boardOp = new PasteDataPartOp(id, false, newData);
-				_localOps.Push(this, _localClient, PayloadKind.PasteStringPart, boardOp);
+				_localOps.Push(this, _localClient, PayloadKind.PasteDataPart, boardOp);
 				processed += SLAB_CHUNK_BYTE_SIZE;
 			}
 
@@ -783,7 +804,7 @@ namespace DataModel
 			Array.Copy(dataArray, processed, leftoverData, 0, leftoverDataCount);
 
 			var finalBoardOp = new PasteDataPartOp(id, true, leftoverData);
-			_localOps.Push(this, _localClient, PayloadKind.PasteStringPart, finalBoardOp);
+			_localOps.Push(this, _localClient, PayloadKind.PasteDataPart, finalBoardOp);
 			Debug.Log("Sending paste string chunks");
 		}
 		
@@ -884,10 +905,10 @@ namespace DataModel
 			var kind = data.Kind;
 			switch (kind)
 			{
-				case PlaceableKind.SnappingDecoration:
+				case PlaceableKind.Tile:
 					normalizedPosition = AssetMath.SnapToTileGrid(op.Origin);
 					break;
-				case PlaceableKind.DroppableDecoration:
+				case PlaceableKind.Prop:
 					normalizedPosition = AssetMath.SnapPosToNearestHundredth(op.Origin);
 					break;
 				case PlaceableKind.Unknown:
@@ -901,10 +922,10 @@ namespace DataModel
 			short3 zoneCoord;
 			switch (kind)
 			{
-				case PlaceableKind.SnappingDecoration:
+				case PlaceableKind.Tile:
 					zoneCoord = AssetMath.IndexedPositionToZoneCoords(AssetMath.ToTileIndex(op.Origin));
 					break;
-				case PlaceableKind.DroppableDecoration:
+				case PlaceableKind.Prop:
 					zoneCoord = BoardMath.PosToZoneCoord(normalizedPosition);
 					break;
 				case PlaceableKind.Unknown:
@@ -1196,7 +1217,7 @@ namespace DataModel
 
 		private NativeList<byte> CopyImpl(Client client, bool isForLocalClient, ClientHistory clientHistory, Selection selection, bool committed)
 		{
-			var perZoneData = new NativeMultiHashMap<NGuid, PlaceableDataExtractedForCopy>(100, Allocator.TempJob);
+			var perZoneData = new NativeParallelMultiHashMap<NGuid, PlaceableDataExtractedForCopy>(100, Allocator.TempJob);
 			var uniqueAssetData = new NativeHashMap<NGuid, int>(20, Allocator.TempJob);
 			var gmBlockHandle = new JobHandle();
 			var band = new NativeArray<float3>(1, Allocator.TempJob, NativeArrayOptions.ClearMemory);
@@ -1274,8 +1295,8 @@ namespace DataModel
 			var roughPasteBounds = new Bounds();
 			roughPasteBounds.SetMinMax((Vector3)(math.min(rotatedMin, rotatedMax) + pasteOrigin), (Vector3)(math.max(rotatedMin, rotatedMax) + pasteOrigin));
 			DebugExtension.DrawBounds(roughPasteBounds, Color.yellow, 4f);
-			var minZoneExtended = bmath.floorToShort((float3)roughPasteBounds.min / Zone.SIZE_XZ);
-			var maxZoneExtended = bmath.ceilToShort((float3)roughPasteBounds.max / Zone.SIZE_XZ);
+			var minZoneExtended = bmath.floorToShort((float3)roughPasteBounds.min / Zone.SIDE_LENGTH_I);
+			var maxZoneExtended = bmath.ceilToShort((float3)roughPasteBounds.max / Zone.SIDE_LENGTH_I);
 
 			var totalZoneCount = bmath.cproduct((int3)maxZoneExtended + math.int3(1) - (int3)minZoneExtended);
 
@@ -1374,12 +1395,12 @@ namespace DataModel
 			ZonesInBounds(bounds,out var minZone, out var maxZone, out var numEnclosedZones, out var numIntersectedZones);
 			for (var z = minZone.z; z <= maxZone.z; z++)
 			{
-				var zoneMinZ = z == minZone.z ? bmath.floorToShort(bounds.min.z - (z * Zone.SIZE_XZ)) : 0;
-				var zoneMaxZ = z == maxZone.z ? bmath.ceilToShort(bounds.max.z - (z * Zone.SIZE_XZ)) : Zone.SIZE_XZ;
+				var zoneMinZ = z == minZone.z ? bmath.floorToShort(bounds.min.z - (z * Zone.SIDE_LENGTH_I)) : 0;
+				var zoneMaxZ = z == maxZone.z ? bmath.ceilToShort(bounds.max.z - (z * Zone.SIDE_LENGTH_I)) : Zone.SIDE_LENGTH_I;
 				for (var y = minZone.y; y <= maxZone.y; y++)
 				{
-					var zoneMinY = y == minZone.y ? bmath.floorToShort(bounds.min.y - (y * Zone.SIZE_XZ)) : 0;
-					var zoneMaxY = y == maxZone.y ? bmath.ceilToShort(bounds.max.y - (y * Zone.SIZE_XZ)) : Zone.SIZE_XZ;
+					var zoneMinY = y == minZone.y ? bmath.floorToShort(bounds.min.y - (y * Zone.SIDE_LENGTH_I)) : 0;
+					var zoneMaxY = y == maxZone.y ? bmath.ceilToShort(bounds.max.y - (y * Zone.SIDE_LENGTH_I)) : Zone.SIDE_LENGTH_I;
 					for (var x = minZone.x; x <= maxZone.x; x++)
 					{
 						var zone = GetZone(x, y, z);
@@ -1387,13 +1408,13 @@ namespace DataModel
 						var minXFlag = ushort.MaxValue;
 						if (x == minZone.x)
 						{
-							var minXFlagOffset = bmath.floorToShort(bounds.min.x - (x * Zone.SIZE_XZ));
+							var minXFlagOffset = bmath.floorToShort(bounds.min.x - (x * Zone.SIDE_LENGTH_I));
 							minXFlag <<= minXFlagOffset;
 						}
 
 						if (x == maxZone.x)
 						{
-							var maxXFlagOffset = bmath.ceilToShort(bounds.max.x - (x * Zone.SIZE_XZ));
+							var maxXFlagOffset = bmath.ceilToShort(bounds.max.x - (x * Zone.SIDE_LENGTH_I));
 							var maxXFlag       = (1 << maxXFlagOffset) - 1;
 							minXFlag &= (ushort) maxXFlag;
 						}
@@ -1418,12 +1439,12 @@ namespace DataModel
 
 		public void AddFog(Bounds bounds)
 		{
-			_localOps.Push(this, _localClient, PayloadKind.FogRegion, new FogRegionOp(bounds, FogRegionOp.FogAction.Add));
+			_localOps.Push(this, _localClient, PayloadKind.AddFog, new FogRegionOp(bounds, FogRegionOp.FogAction.Add));
 		}
 
 		public void RemoveFog(Bounds bounds)
 		{
-			_localOps.Push(this, _localClient, PayloadKind.FogRegion, new FogRegionOp(bounds, FogRegionOp.FogAction.Remove));
+			_localOps.Push(this, _localClient, PayloadKind.AddFog, new FogRegionOp(bounds, FogRegionOp.FogAction.Remove));
 		}
 
 		public ApplyResult ApplyOp(MessageInfo info, ClientGuid hostId, FogRegionOp regionOp)
@@ -1446,17 +1467,17 @@ namespace DataModel
 		public void AddGmBlock(AtmosphereBlock gmBlock)
 		{
 			var op = new SetAtmosphereBlock(gmBlock, true);
-			_localOps.Push(this, _localClient, PayloadKind.SetSpark, op);
+			_localOps.Push(this, _localClient, PayloadKind.SetAtmosphereBlock, op);
 		}
 		public void AddGmBlock(TextBlock gmBlock)
 		{
 			var op = new SetTextBlock(gmBlock, true);
-			_localOps.Push(this, _localClient, PayloadKind.SetText, op);
+			_localOps.Push(this, _localClient, PayloadKind.SetTextBlock, op);
 		}
 		public void AddGmBlock(CinematicBlock gmBlock)
 		{
 			var op = new SetCinematicBlock(gmBlock, true);
-			_localOps.Push(this, _localClient, PayloadKind.PushState, op);
+			_localOps.Push(this, _localClient, PayloadKind.SetCinematicBlock, op);
 		}
 
 		public void RemoveGmBlock(NGuid gmBlockId)
@@ -1476,19 +1497,19 @@ namespace DataModel
 					case AtmosphereBlock spark:
 					{
 						var op = new SetAtmosphereBlock(spark, false);
-						_localOps.Push(this, _localClient, PayloadKind.SetSpark, op);
+						_localOps.Push(this, _localClient, PayloadKind.SetAtmosphereBlock, op);
 						break;
 					}
 					case TextBlock text:
 					{
 						var op = new SetTextBlock(text, false);
-						_localOps.Push(this, _localClient, PayloadKind.SetText, op);
+						_localOps.Push(this, _localClient, PayloadKind.SetTextBlock, op);
 						break;
 					}
 					case CinematicBlock cinematic:
 					{
 						var op = new SetCinematicBlock(cinematic, false);
-						_localOps.Push(this, _localClient, PayloadKind.PushState, op);
+						_localOps.Push(this, _localClient, PayloadKind.SetCinematicBlock, op);
 						break;
 					}
 				}
@@ -1636,19 +1657,19 @@ namespace DataModel
 		public void AddHideVolume(HideVolume volume)
 		{
 			var op = new SetHideVolumeStateOp(volume);
-			_localOps.Push(this, _localClient, PayloadKind.SetHide, op);
+			_localOps.Push(this, _localClient, PayloadKind.SetHideVolumeState, op);
 		}
 		
 		public void SetHideVolumeState(HideVolume volume)
 		{
 			var op = new SetHideVolumeStateOp(volume.CloneIncrementingVersion());
-			_localOps.Push(this, _localClient, PayloadKind.SetHide, op);
+			_localOps.Push(this, _localClient, PayloadKind.SetHideVolumeState, op);
 		}
 
 		public void RemoveHideVolume(NGuid volumeId)
 		{
 			var op = new RemoveHideVolumeOp(volumeId);
-			_localOps.Push(this, _localClient, PayloadKind.RemoveHide, op);
+			_localOps.Push(this, _localClient, PayloadKind.RemoveHideVolume, op);
 		}
 
 		private static (short3 volumeMin, short3 volumeMax) HideVolumeMinMaxZoneCoords(in HideVolume volume)
@@ -2216,7 +2237,7 @@ namespace DataModel
 			for (var i = 0; i < range; i++)
 			{
 				var message = new ScriptStateOp(messages[i]);
-				_localOps.Push(this, _localClient, PayloadKind.ScriptMessageReply, message);
+				_localOps.Push(this, _localClient, PayloadKind.ScriptState, message);
 			}
 		}
 		public ApplyResult ApplyOp(MessageInfo info, ClientGuid hostId, ScriptStateOp op)

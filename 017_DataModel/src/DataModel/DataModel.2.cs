@@ -4,9 +4,8 @@ using System.Runtime.CompilerServices;
 using Bounce.BlobAssets;
 using Bounce.Mathematics;
 using Bounce.TaleSpire.AssetManagement;
-using Bounce.TaleSpire.BounceTools;
 using Bounce.Unmanaged;
-using BrSerialize;
+using static BrSerialize;
 using Spaghet.Runtime;
 using Unity.Burst;
 using Unity.Burst.CompilerServices;
@@ -15,7 +14,6 @@ using Unity.Collections.LowLevel.Unsafe;
 using Unity.Entities;
 using Unity.Jobs;
 using Unity.Mathematics;
-using Unity.Mathematics.Extensions;
 using Unity.Physics;
 using UnityEngine;
 

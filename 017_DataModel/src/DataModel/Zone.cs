@@ -6,7 +6,7 @@ using Bounce.ManagedCollections;
 using Bounce.Mathematics;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Unmanaged;
-using BrSerialize;
+using static BrSerialize;
 using Spaghet.Runtime;
 using Spaghet.VM;
 using Unity.Burst;
@@ -130,7 +130,7 @@ namespace DataModel
             SubBoardSectorId = new SubBoardSectorId(SubBoardId, SectorId);
             // For example, the coordinate (1, 0, -2) gives a world origin of (16, 0, -32) and an
             // index origin of (32, 0, -64).
-            Origin = coord * SIDE_LENGTH;
+            Origin = (float3)coord * SIDE_LENGTH;
             IndexOrigin = (int3)coord * IndexSizeI;
             _bounds = CalcBoundsFromCoord(coord);
             _localHideVolumes = new NativeList<HideVolume>(2, Allocator.Persistent);
@@ -156,7 +156,7 @@ namespace DataModel
             _profileNameUpdateScripts = _profilerName + ".UpdateScripts";
             BoardMath.BaseBoardZoneCoordToInfo(coord, out SubBoardId, out SectorId, out SubSectorId);
             SubBoardSectorId = new SubBoardSectorId(SubBoardId, SectorId);
-            Origin = coord * SIDE_LENGTH;
+            Origin = (float3)coord * SIDE_LENGTH;
             IndexOrigin = (int3)coord * IndexSizeI;
             _bounds = CalcBoundsFromCoord(coord);
             _localHideVolumes = new NativeList<HideVolume>(2, Allocator.Persistent);
@@ -1023,7 +1023,7 @@ namespace DataModel
         }
 
         public JobHandle CopyIntersecting(Client client, Selection selection, 
-            NativeMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied, NativeHashMap<NGuid, int> copiedAssetsTotals, NativeArray<float3> minPosPerZone, 
+            NativeParallelMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied, NativeHashMap<NGuid, int> copiedAssetsTotals, NativeArray<float3> minPosPerZone, 
             JobHandle dependsOn)
         {
             int zoneCount = _perClientZoneAssetData.Length;
@@ -1048,7 +1048,7 @@ namespace DataModel
         }
         
         public JobHandle CopyInTime(Client client, HistoryIds pointInTime,  
-            NativeMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied, NativeHashMap<NGuid, int> copiedAssetsTotals, NativeArray<float3> minPosPerZone, 
+            NativeParallelMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied, NativeHashMap<NGuid, int> copiedAssetsTotals, NativeArray<float3> minPosPerZone, 
             JobHandle dependsOn)
         {
             int zoneCount = _perClientZoneAssetData.Length;
@@ -1681,7 +1681,7 @@ namespace DataModel
             NativeList<PlaceableLocalAssetData> localAssetData = default;
             NativeHashMap<NGuid, PlaceableLoadState> loadStates = default;
             NativeList<PlaceableAssetCollider> colliders = default;
-            PlaceableManager.GetInternalPlaceableData(ref localAssetData, ref loadStates, ref colliders);
+            PlaceableManager.GetInternalPlaceableData(out localAssetData, out loadStates, out colliders);
 
             NativeList<PrivateState> privateStates = default;
             NativeHashMap<UniqueScriptId, int> scriptIndices = default;
@@ -1752,7 +1752,7 @@ namespace DataModel
             for (int i = 0; i < count; i++)
             {
                 ref readonly var layout = ref layouts.ElementReadOnlyRef(i);
-                if (assetDbPlaceables.TryGetValue(layout.PlaceableId, out var view) && view.Value.HasScript)
+                if (assetDbPlaceables.TryGetValue(layout.PlaceableId.Value, out var view) && view.Value.HasScript)
                 {
                     return true;
                 }
@@ -1851,7 +1851,7 @@ namespace DataModel
                 NativeList<PlaceableLocalAssetData> localAssetData = default;
                 NativeHashMap<NGuid, PlaceableLoadState> loadStates = default;
                 NativeList<PlaceableAssetCollider> colliders = default;
-                PlaceableManager.GetInternalPlaceableData(ref localAssetData, ref loadStates, ref colliders);
+                PlaceableManager.GetInternalPlaceableData(out localAssetData, out loadStates, out colliders);
                 StateMachineManager.DeserializeForSync(coord, reader, AssetDb.Placeables, loadStates, ref zone._stateMachineManagerOrNull);
             }
 
@@ -2135,7 +2135,7 @@ namespace DataModel
                             // placeable stores the current length of _dstScriptState as its index.
                             // The two lists therefore stay paired one to one. Placeables without
                             // script state store -1.
-                            if (dstLay.HasScriptState)
+                            if (dstLay.HasStateMachineScriptState)
                             {
                                 switch (lay.Kind)
                                 {
@@ -2156,7 +2156,7 @@ namespace DataModel
                                         {
                                             var place = _srcPlaceables.ElementReadOnlyRef(j);
                                             
-                                            SerializedPlaceable.FromTile(_zoneOrigin, place, _dstScriptState.Length, out var dstPlaceable);
+                                            SerializedPlaceable.FromTile(ref _zoneOrigin, place, _dstScriptState.Length, out var dstPlaceable);
                                             _dstPlaceables[dstPlaceableIndex] = dstPlaceable;
                                             _dstScriptState.Add(_srcScriptState[place.ScriptIndex].ToSerialized());
 
@@ -2168,7 +2168,7 @@ namespace DataModel
                                         {
                                             var place = _srcPlaceables.ElementReadOnlyRef(j);
 
-                                            SerializedPlaceable.FromProp(_zoneOrigin, place, _dstScriptState.Length, out var dstPlaceable);
+                                            SerializedPlaceable.FromProp(ref _zoneOrigin, place, _dstScriptState.Length, out var dstPlaceable);
                                             _dstPlaceables[dstPlaceableIndex] = dstPlaceable;
                                             _dstScriptState.Add(_srcScriptState[place.ScriptIndex].ToSerialized());
 
@@ -2195,7 +2195,7 @@ namespace DataModel
                                     case PlaceableKind.Tile:
                                         for (int j = srcPlaceableIndex; j < endSrc; j++)
                                         {
-                                            SerializedPlaceable.FromTile(_zoneOrigin, _srcPlaceables.ElementReadOnlyRef(j), -1, out var dstPlaceable);
+                                            SerializedPlaceable.FromTile(ref _zoneOrigin, _srcPlaceables.ElementReadOnlyRef(j), -1, out var dstPlaceable);
 
                                             _dstPlaceables[dstPlaceableIndex] = dstPlaceable;
 
@@ -2205,7 +2205,7 @@ namespace DataModel
                                     case PlaceableKind.Prop:
                                         for (int j = srcPlaceableIndex; j < endSrc; j++)
                                         {
-                                            SerializedPlaceable.FromProp(_zoneOrigin, _srcPlaceables.ElementReadOnlyRef(j), -1, out var dstPlaceable);
+                                            SerializedPlaceable.FromProp(ref _zoneOrigin, _srcPlaceables.ElementReadOnlyRef(j), -1, out var dstPlaceable);
 
                                             _dstPlaceables[dstPlaceableIndex] = dstPlaceable;
 
@@ -2296,7 +2296,7 @@ namespace DataModel
                             {
                                 var hasScript = _assetDbPlaceables.TryGetValue(lay.AssetId, out var view) && view.Value.HasScript;
                                 _collatedLayoutLookup[lay.AssetId] = _dstLayouts.Length;
-                                _dstLayouts.Add(new SerializedPlaceableLayout(lay.AssetId, lay.AssetCount, hasScript));
+                                _dstLayouts.Add(new SerializedPlaceableLayout(new ContentGuid(lay.AssetId), lay.AssetCount, hasScript));
                             }
                         }
                     }

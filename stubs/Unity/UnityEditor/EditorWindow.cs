@@ -13,8 +13,6 @@ namespace UnityEditor
         /// <summary>Stand-in only: the windows open in the editor, in the order they were opened.</summary>
         public static IReadOnlyList<EditorWindow> openWindows => s_Open;
 
-        public static EditorWindow focusedWindow { get; private set; }
-
         public GUIContent titleContent { get; set; } = new GUIContent("");
 
         public Rect position { get; set; } = new Rect(0, 0, 640, 480);
@@ -26,7 +24,7 @@ namespace UnityEditor
         /// <summary>True when a window of the type is open.</summary>
         public static bool HasOpenInstances<T>() where T : EditorWindow => s_Open.Exists(w => w is T);
 
-        /// <summary>The first open window of the type, or a new one; it is shown and focused.</summary>
+        /// <summary>The first open window of the type, or a new one, shown.</summary>
         public static T GetWindow<T>(string title) where T : EditorWindow => (T)GetWindow(typeof(T), false, title);
 
         public static T GetWindow<T>(string title, bool focus) where T : EditorWindow => (T)GetWindow(typeof(T), false, title);
@@ -44,14 +42,12 @@ namespace UnityEditor
             {
                 window.titleContent = new GUIContent(title);
             }
-            focusedWindow = window;
             return window;
         }
 
         public void Show()
         {
             if (!s_Open.Contains(this)) s_Open.Add(this);
-            focusedWindow = this;
         }
 
         public void ShowUtility() => Show();
@@ -74,7 +70,6 @@ namespace UnityEditor
         public void Close()
         {
             s_Open.Remove(this);
-            if (focusedWindow == this) focusedWindow = null;
             DestroyImmediate(this);
         }
     }

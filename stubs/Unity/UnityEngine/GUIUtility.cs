@@ -1,11 +1,11 @@
-// Stand-in for UnityEngine.GUIUtility (IMGUI): the system clipboard, kept in-process; control ids count up.
+// Stand-in for UnityEngine.GUIUtility (IMGUI): plain; control ids count up; the system clipboard, kept in-process.
 namespace UnityEngine
 {
     public class GUIUtility
     {
-        public static string systemCopyBuffer { get; set; } = "";
-
         static int s_NextControlId;
+
+        public static string systemCopyBuffer { get; set; } = "";
 
         public static int GetControlID(FocusType focus) => ++s_NextControlId;
     }

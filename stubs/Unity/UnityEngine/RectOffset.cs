@@ -1,6 +1,9 @@
-// Stand-in for UnityEngine.RectOffset (IMGUI): plain; keeps the four edge offsets.
+// Stand-in for UnityEngine.RectOffset (engine core): four edge offsets, kept.
+using System;
+
 namespace UnityEngine
 {
+    [Serializable]
     public class RectOffset
     {
         public int left { get; set; }
@@ -19,8 +22,5 @@ namespace UnityEngine
             this.top = top;
             this.bottom = bottom;
         }
-
-        public int horizontal => left + right;
-        public int vertical => top + bottom;
     }
 }

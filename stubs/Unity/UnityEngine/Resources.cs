@@ -11,22 +11,17 @@ namespace UnityEngine
 
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
 
-        /// <summary>
-        /// Without a type, the asset already loaded at the path (by its type) is given; otherwise the asset is taken to
-        /// be a prefab (a GameObject).
-        /// </summary>
-        public static Object Load(string path)
+        /// <summary>Assets that callers load without a type and then cast to another asset type: the
+        /// type they cast to, as the engine would find it from the asset itself.</summary>
+        static readonly Dictionary<string, Type> s_UntypedAssetTypes = new Dictionary<string, Type>
         {
-            lock (s_Loaded)
-            {
-                foreach (var loaded in s_Loaded)
-                {
-                    if (loaded.Key.Item1 == path && loaded.Value != null && loaded.Key.Item2 != typeof(GameObject))
-                        return loaded.Value;
-                }
-            }
-            return Load(path, typeof(GameObject));
-        }
+            { "CustomLights/UnitySoftTextureSingle", typeof(Texture2D) }, // 015 PlaceableLightManager
+            { "Skin/TaleweaverSkin", typeof(GUISkin) }, // 002 ToolkitStyles
+        };
+
+        /// <summary>Without a type the asset is taken to be a prefab (a GameObject), unless it is one of the
+        /// assets listed above.</summary>
+        public static Object Load(string path) => Load(path, s_UntypedAssetTypes.TryGetValue(path, out Type type) ? type : typeof(GameObject));
 
         public static Object Load(string path, Type systemTypeInstance)
         {

@@ -71,21 +71,21 @@ namespace Bounce.Unmanaged
         public bool Equals(NGuid other) => Data.Equals(other.Data);
         public override bool Equals(object obj) => obj is NGuid other && Equals(other);
         public override int GetHashCode() => Data.GetHashCode();
+        public static bool operator ==(NGuid a, NGuid b) => a.Equals(b);
+        public static bool operator !=(NGuid a, NGuid b) => !a.Equals(b);
+
         /// <summary>
-        /// Orders by the four words of Data in turn, so sorted lists of guids compare equal when
-        /// they hold the same guids.
+        /// Orders by the four words of Data, x first, so equal guids compare 0.
         /// </summary>
         public int CompareTo(NGuid other)
         {
-            int c = Data.x.CompareTo(other.Data.x);
-            if (c == 0) c = Data.y.CompareTo(other.Data.y);
-            if (c == 0) c = Data.z.CompareTo(other.Data.z);
-            if (c == 0) c = Data.w.CompareTo(other.Data.w);
-            return c;
+            var c = Data.x.CompareTo(other.Data.x);
+            if (c != 0) return c;
+            c = Data.y.CompareTo(other.Data.y);
+            if (c != 0) return c;
+            c = Data.z.CompareTo(other.Data.z);
+            return c != 0 ? c : Data.w.CompareTo(other.Data.w);
         }
-
-        public static bool operator ==(NGuid a, NGuid b) => a.Equals(b);
-        public static bool operator !=(NGuid a, NGuid b) => !a.Equals(b);
 
         public override string ToString()
         {
@@ -100,6 +100,21 @@ namespace Bounce.Unmanaged
         public static bool TryParse(string str, out NGuid result)
         {
             return TryParse(str.AsSpan(), out result);
+        }
+
+        /// <summary>
+        /// The guid as 32 hex digits without dashes (its "N" text form); anything else fails and
+        /// gives the default.
+        /// </summary>
+        public static bool TryParseHexString(string str, out NGuid result)
+        {
+            if (str == null || !Guid.TryParseExact(str, "N", out var guid))
+            {
+                result = default;
+                return false;
+            }
+            result = new NGuid(guid);
+            return true;
         }
 
         public static bool TryParse(ReadOnlySpan<char> str, out NGuid result)

@@ -1,10 +1,9 @@
 using System;
 using Bounce.BlobAssets;
 using Bounce.Mathematics;
-using Bounce.Plugins;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Unmanaged;
-using BrSerialize;
+using static BrSerialize;
 using LegacyDataModel.V4.ClientZoneJobs;
 using Spaghet.Legacy.V4;
 using Unity.Collections;
@@ -50,7 +49,7 @@ namespace LegacyDataModel.V4
         {
             Coord = coord;
             Code = ZoneCode.Encode(coord);
-            Origin = coord * Zone.SIDE_LENGTH;
+            Origin = (float3)coord * Zone.SIDE_LENGTH;
 
             _stateMachineManagerOrNull = stateMachineManager;
             LocalHideVolumes = new NativeList<HideVolume>(2, Allocator.Persistent);
@@ -113,7 +112,7 @@ namespace LegacyDataModel.V4
                 NativeList<PlaceableAssetCollider> colliderCopy = default;
                 
                 PlaceableManager.GetInternalPlaceableData(
-                    ref dataCopy, ref legacyStates, ref colliderCopy);
+                    out dataCopy, out legacyStates, out colliderCopy);
                 
                 StateMachineManager.DeserializeForPersistence(
                     coord,
