@@ -1,5 +1,4 @@
 using System;
-using Bounce.Core.GraphicsCollectionSettings;
 using Bounce.Singletons;
 using UnityEngine;
 using UnityEngine.Rendering.PostProcessing;

@@ -1,10 +1,6 @@
 using System;
-using BouncePhysics;
-using BounceSingletons;
-using Bounce.BounceMath;
+using static BouncePhysics;
 using DataModel;
-using StarcloudCore;
-using TaleSpireCore;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.InputSystem;

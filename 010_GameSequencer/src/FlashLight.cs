@@ -1,6 +1,4 @@
-using Bounce.Networking;
 using Bounce.Singletons;
-using Bounce.Unsafe;
 using UnityEngine;
 
 

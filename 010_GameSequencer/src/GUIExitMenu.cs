@@ -1,7 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using TaleSpire.UI.GameEscapeMenu;
-using TaleSpire.UI;
 
 public class GUIExitMenu : MonoBehaviour
 {

@@ -2,7 +2,6 @@ using System;
 using DataModel;
 using TMPro;
 using UnityEngine;
-using UnityEngine.AI;
 using UnityEngine.UI;
 
 /// <summary>

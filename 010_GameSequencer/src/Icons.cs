@@ -1,5 +1,4 @@
 using Bounce.Singletons;
-using NaughtyAttributes;
 using UnityEngine;
 
 [SingletonResource("Icons/_Icons")]

@@ -1,5 +1,4 @@
 using System;
-using BounceTools.Settings;
 using Runtime.Scripts;
 using Tweening;
 using Unity.Mathematics;

@@ -1,8 +1,6 @@
-using BrSerialize;
+using static BrSerialize;
 using Bounce.Unmanaged;
 using DataModel;
-using BCore.Extensions;
-using LogPackaging;
 using GarteTro;
 
 using static LocalConnectionManager;

@@ -1,6 +1,5 @@
 using Bounce.Singletons;
 using Bounce.Unmanaged;
-using Boardtools.BoardTools.PlaceTools;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,9 +1,6 @@
 using System;
-using Stateless;
 using UnityEngine;
 using UnityEngine.UI;
-using BTween = Bounce.Tweens.BounceTween;
-using BEase = Bounce.Tweens.BounceTween.BounceEase;
 using TMPro;
 using UnityEngine.Localization;
 

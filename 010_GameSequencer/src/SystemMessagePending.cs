@@ -1,6 +1,4 @@
 using System;
-using BTween = Bounce.Tweens.BounceTween;
-using BEase = Bounce.Tweens.BounceTween.BounceEase;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -2,13 +2,9 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.Events;
-using BeauShadow;
-using BTween = Bounce.Tweens.BounceTween;
-using BEase = Bounce.Tweens.BounceTween.BounceEase;
 
 using Bounce.Singletons;
 using GameChat;
-using UI.Toolbar;
 
 public class UIAtmosphereSettings : MonoBehaviour
 {

@@ -22,7 +22,7 @@ public class UIClientsPanel : MonoBehaviour
     private void Awake()
     {
         // Six portraits are pre-built so typical sessions avoid spawning during play.
-        _factory = new SpawnFactory<UIClientPortrait>(_prefab, transform: transform, initialPoolSize: 6, performWarmUp: true, poolTransform: _portraitsPool);
+        _factory = new SpawnFactory<UIClientPortrait>(_prefab, transform: transform, initialPoolSize: 6, performWarmUp: true, poolParent: _portraitsPool);
     }
 
     private void Start()

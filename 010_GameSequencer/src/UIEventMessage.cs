@@ -1,4 +1,3 @@
-using Bounce.Unsafe;
 using System.Collections.Generic;
 using Bounce.Singletons;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using Bounce.ManagedCollections;
-using Bounce.TWCharSheet;
 using TMPro;
 using UnityEngine;
 

@@ -1,14 +1,11 @@
 using System.Collections;
-using BeauShadow;
 using TMPro;
 using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.InputSystem;
 using UnityEngine.Localization;
 
-using Bounce.Circuitry;
 using Bounce.Singletons;
-using UI.GamemasterScreen.KickPlayers;
 
 public class UIHotKey : MonoBehaviour
 {

@@ -24,7 +24,7 @@ public class UIInGameText : MonoBehaviour
     readonly List<HiredText> _updateList = new List<HiredText>();
     void Awake()
     {
-        _factory = new SpawnFactory<UIIngameTextItem>(prefab, activeCanvasTransform, 10, parent:poolTransform); 
+        _factory = new SpawnFactory<UIIngameTextItem>(prefab, activeCanvasTransform, 10, poolParent:poolTransform); 
     }
 
     public HiredText HireText(string text, float3  worldPos)

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using Bounce.ManagedCollections;
-using GameChannel;
 using TMPro;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -9,7 +8,6 @@ using UnityEngine.Localization;
 using UnityEngine.UI;
 using UnityEngine.Events;
 using UnityEngine.InputSystem.Controls;
-using CameraController = Bounce.CameraSystem.CameraController;
 using KeyCode = UnityEngine.KeyCode;
 
 

@@ -1,4 +1,3 @@
-using Bounce.Unsafe;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,5 +1,3 @@
-using TaleSpire.Campaign;
-using TaleSpire.Campaign.Creatures;
 using UnityEngine;
 
 /// <summary>
@@ -44,7 +42,7 @@ public class UIUniqueCreaturesPanel : MonoBehaviour, UIContainerContent.IOnOpen
 			UI_ListIconItem ui_ListIconItem = this._list.AddToList() as UI_ListIconItem;
 			ui_ListIconItem.SetData(uniqueCreatureInfo.Data);
 			ui_ListIconItem.SetTitle(CreatureManager.AliasOrAssetName(uniqueCreatureInfo.Data));
-			global::System.Collections.Generic.List<UniqueCreatureOwner> owners = uniqueCreatureInfo.Owners;
+			PlayerGuid[] owners = uniqueCreatureInfo.Owners;
 			ui_ListIconItem.SetDescription("");
 		}
 	}

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using Bounce.ManagedCollections;
 using TMPro;
-using UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Serialization;

@@ -1,8 +1,6 @@
 using System;
-using TaleSpire.UI.Core;
 using UnityEngine;
 using UnityEngine.Events;
-using TaleSpire.Utility;
 
 /// <summary>
 /// Side panel that shows one content page at a time, with states for closed, open and changing

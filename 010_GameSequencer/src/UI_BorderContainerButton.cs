@@ -1,4 +1,3 @@
-using Bounce.AssetManagement;
 using TMPro;
 using Unity.Mathematics;
 using UnityEngine;

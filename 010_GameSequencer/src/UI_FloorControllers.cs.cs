@@ -1,6 +1,5 @@
 using System;
 using Bounce.Singletons;
-using Bounce.Unsafe;
 using DataModel;
 using Runtime.Scripts;
 using UnityEngine;

@@ -5,7 +5,6 @@ using System.Linq;
 using Bounce.ManagedCollections;
 using Bounce.Singletons;
 using Bounce.Unmanaged;
-using NaughtyAttributes;
 using TMPro;
 using Tweening;
 using UnityEngine;
@@ -162,10 +161,10 @@ public class UI_HelpBar : MonoBehaviour
 
     private void Awake()
     {
-        _keyIconFactory = new SpawnFactory<UI_InputKeyIcon>(keyIconPrefab, factoryParent, 10, poolTransform: poolParent);
-        _mouseIconsFactory = new SpawnFactory<IconFactoryItemBehaviour>(mouseIconsPrefab, factoryParent, 10, poolTransform: poolParent);
-        _iconKeysFactory = new SpawnFactory<IconFactoryItemBehaviour>(plusIconPrefab, factoryParent, 5, poolTransform: poolParent);
-        _textFactory = new SpawnFactory<TextFactoryItemBehaviour>(textPrefab, factoryParent, 5, poolTransform: poolParent);
+        _keyIconFactory = new SpawnFactory<UI_InputKeyIcon>(keyIconPrefab, factoryParent, 10, poolParent: poolParent);
+        _mouseIconsFactory = new SpawnFactory<IconFactoryItemBehaviour>(mouseIconsPrefab, factoryParent, 10, poolParent: poolParent);
+        _iconKeysFactory = new SpawnFactory<IconFactoryItemBehaviour>(plusIconPrefab, factoryParent, 5, poolParent: poolParent);
+        _textFactory = new SpawnFactory<TextFactoryItemBehaviour>(textPrefab, factoryParent, 5, poolParent: poolParent);
 
         _instance = this;
     }

@@ -1,7 +1,5 @@
 using Bounce.Unmanaged;
-using Boardtools.BoardTools.PlaceTools;
 using TMPro;
-using UI.FactoryBase;
 using UnityEngine;
 using UnityEngine.UI;
 

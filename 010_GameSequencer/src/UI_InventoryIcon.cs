@@ -1,7 +1,5 @@
 using System;
-using Bounce.AssetManagement;
 using Bounce.Unmanaged;
-using TaleSpire.Locomotion;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.EventSystems;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Bounce.Unmanaged;
-using TaleSpire.CampaignManagement;
 using UnityEngine;
 
 /// <summary>

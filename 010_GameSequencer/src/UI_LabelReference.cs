@@ -1,4 +1,3 @@
-using BehaviorDesigner.Runtime;
 using TMPro;
 using UnityEngine;
 

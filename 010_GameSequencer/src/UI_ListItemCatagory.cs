@@ -1,5 +1,4 @@
 using System.Text;
-using Bounce.AssetManagement;
 using Bounce.Unmanaged;
 using TMPro;
 using UnityEngine;

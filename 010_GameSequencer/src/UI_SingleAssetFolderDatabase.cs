@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Bounce.ManagedCollections;
 using TMPro;
-using UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.Serialization;

@@ -4,9 +4,7 @@ using UnityEngine.Networking;
 using System;
 using System.Collections.Concurrent;
 
-using static Bounce.Singletons.SimpleSingletonBehaviour<AssetDownloadManager>;
 using static Bounce.Singletons.SimpleSingletonBehaviour<CampaignSessionManager>;
-using Bounce.Static.MultipartWeb;
 using System.Net.Http.Headers;
 
 using GarteTro;
