@@ -1,7 +1,7 @@
 using DataModel;
 using Photon;
 using System.Diagnostics;
-using BrSerialize;
+using static BrSerialize;
 using Bounce;
 using Bounce.Unmanaged;
 using Unity.Collections;

@@ -6,7 +6,7 @@ using Unity.Mathematics;
 using UnityEngine;
 
 [System.Serializable]
-public readonly struct Marker : BrSerialize.IBrSerializable
+public readonly struct Marker : IBrSerializable
 {
     public readonly MarkerGuid Id;
     public readonly float3 Position;

@@ -1,5 +1,5 @@
 using UnityEngine;
-using AssetDb;
+using static AssetDb;
 
 /// <summary>
 /// Passes the asset database's icon requests on to the shared Icons singleton.

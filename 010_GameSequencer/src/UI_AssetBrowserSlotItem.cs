@@ -1,4 +1,4 @@
-using AssetDb;
+using static AssetDb;
 using Bounce.Unmanaged;
 using TMPro;
 using Tweening;

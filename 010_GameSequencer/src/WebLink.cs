@@ -4,7 +4,7 @@ using UnityEngine.Networking;
 using System;
 using System.Collections.Concurrent;
 
-using static Bounce.Singletons.SimpleSingletonBehaviour<CampaignSessionManager>;
+using static PhotonSimpleSingletonStateMBehaviour<CampaignSessionManager>;
 using System.Net.Http.Headers;
 
 using GarteTro;
