@@ -12,7 +12,7 @@ using UnityEngine;
 /// map lives in Persistent native memory for the whole session; the blobs the views point into are
 /// kept here too and are never freed while the map can still hand them out.
 /// </summary>
-public static class AssetDb
+public static partial class AssetDb
 {
     private const string TALE_WEAVER_DATA_DIR_NAME = "Taleweaver";
 
