@@ -92,5 +92,36 @@ namespace Bounce.ManagedCollections
             }
             return false;
         }
+
+        /// <summary>
+        /// True when every item of the set is in the list (an empty set always is).
+        /// </summary>
+        public static bool ContainsAll<T>(this IReadOnlyList<T> list, HashList<T> items)
+        {
+            for (int count = items.Count, i = 0; i < count; i++)
+            {
+                if (list.IndexOf(items[i]) < 0)
+                    return false;
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// The first item with the lowest score not above maxDistance, or null when none is.
+        /// </summary>
+        public static T FindBestMatch<T>(this IReadOnlyList<T> list, Func<T, int> score, int maxDistance = int.MaxValue) where T : class
+        {
+            var bestScore = int.MaxValue;
+            T best = null;
+            for (int count = list.Count, i = 0; i < count; i++)
+            {
+                var s = score(list[i]);
+                if (s >= bestScore || s > maxDistance)
+                    continue;
+                bestScore = s;
+                best = list[i];
+            }
+            return best;
+        }
     }
 }
