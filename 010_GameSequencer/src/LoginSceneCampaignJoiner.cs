@@ -30,11 +30,11 @@ public class LoginSceneCampaignJoiner : SimpleSingletonBehaviour<LoginSceneCampa
                     {
                         LoginSceneCampaignJoiner.Instance._launcher.Launch(delegate
                         {
-                            LoadingOverlayManager.EndLoadingScreen(autoTransitionOnComplete: false, forcedMinimumDuration: 2f);
+                            LoadingOverlayManager.EndLoadingScreen(fadeOutMusic: false, fadeOutTime: 2f);
                         });
                     }
                 });
             });
-        }, fadeInView: true, delayBeforeFade: 2);
+        }, fadeOutMusic: true, fadeOutTime: 2);
     }
 }
