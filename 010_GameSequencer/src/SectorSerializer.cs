@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Bounce;
 using Bounce.Unmanaged;
-using BrSerialize;
+using static BrSerialize;
 using DataModel;
 using NetMiniZ;
 using Spaghet.Runtime;
@@ -283,11 +283,11 @@ public class SectorSerializer : IDisposable, IZoneCollator
             var xhash = XHash(_src);
             // The hash covers everything before it, so it must be the last thing appended before
             // compressing.
-            SerializeUnmanagedAndAppend(_src, xhash);
+            NativeHelpers.SerializeUnmanagedAndAppend(_src, xhash);
             // Compression level 8, using the preallocated scratch buffer so that nothing is
             // allocated inside the job.
             var compressResult = MiniZ.Compress(_src, _dst, 8, _tmpCompressBuffer);
-            if (compressResult.Status != MiniZ.ZResult.Ok)
+            if (compressResult.Status != MiniZ.CompressResult.OK)
             {
                 _result[0] = new CompressStatusAndMd5HashPair(compressResult.Status, default);
                 return;

@@ -2,13 +2,11 @@ using System;
 using System.Collections.Generic;
 using Bounce;
 using Bounce.Mathematics;
-using BrSerialize;
+using static BrSerialize;
 using Bounce.Singletons;
-using Bounce.TaleSpire.DataModel.Runtime;
 using Bounce.Unmanaged;
 using UnityEngine;
 using Unity.Mathematics;
-using Bounce.Unsafe;
 using Unity.Jobs;
 
 namespace DataModel
@@ -80,7 +78,7 @@ namespace DataModel
             reader.Read(out history._highestActionId);
             reader.Read(out history._actionId);
             reader.Read(out history._committedActionId);
-            reader.ReadCollection(ref history._lastTimeTouched);
+            reader.ReadCollection(out history._lastTimeTouched);
          
             reader.Read(out ushort count);
             var elements = new SplittableLinkedList<HistoryElement>();

@@ -73,10 +73,10 @@ namespace DataModel {
 			reader.Read(out Client client);
 			// Passing false skips allocation because the reader supplies every collection.
 			cza = new ClientZoneData(client, false);
-			reader.ReadCollection(ref cza.Placeables);
+			reader.ReadCollection(out cza.Placeables);
 			reader.ReadCollection(out cza.ActiveLayouts);
 			reader.ReadCollection(out cza.InactiveLayouts);
-			reader.ReadCollection(ref cza.UndoneDeletedTransforms);
+			reader.ReadCollection(out cza.UndoneDeletedTransforms);
 			reader.ReadCollection(out cza.UndoneDeletedLayouts);
 		}
 
@@ -120,7 +120,7 @@ namespace DataModel {
 		/// The jobs are chained rather than combined because both write the shared copied and
 		/// totals maps and minPosPerZone.
 		/// </summary>
-		public JobHandle CopyIntersecting(Selection selection, bool useGlobalHistoryId, NativeMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied, NativeHashMap<NGuid, int> copiedAssetsTotals, NativeArray<float3> minPosPerZone, JobHandle dependsOn) {
+		public JobHandle CopyIntersecting(Selection selection, bool useGlobalHistoryId, NativeParallelMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied, NativeHashMap<NGuid, int> copiedAssetsTotals, NativeArray<float3> minPosPerZone, JobHandle dependsOn) {
 			dependsOn = ClientZoneJobs.CopyIntersectingJob.Create(
 				selection,
 				useGlobalHistoryId,
@@ -144,7 +144,7 @@ namespace DataModel {
 			return dependsOn;
 		}
 
-		public JobHandle CopyInTime(HistoryIds pointInTime, bool useGlobalHistoryId, NativeMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied, NativeHashMap<NGuid, int> copiedAssetsTotals, NativeArray<float3> minPosPerZone, JobHandle dependsOn) {
+		public JobHandle CopyInTime(HistoryIds pointInTime, bool useGlobalHistoryId, NativeParallelMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied, NativeHashMap<NGuid, int> copiedAssetsTotals, NativeArray<float3> minPosPerZone, JobHandle dependsOn) {
 			dependsOn = ClientZoneJobs.CopyInTimeJob.Create(
 				pointInTime,
 				useGlobalHistoryId,
@@ -232,7 +232,7 @@ namespace DataModel {
 			JobHandle assignShaderStateIdsJob;
 			NativeList<PlaceableLocalAssetData> placeables = default;
 			NativeList<PlaceableAssetCollider> assetColliders = default;
-			PlaceableManager.GetInternalPlaceableData(ref placeables, ref loadedPlaceables, ref assetColliders);
+			PlaceableManager.GetInternalPlaceableData(out placeables, out loadedPlaceables, out assetColliders);
 
 			// A committed paste writes straight into the zone's own lists, and the out lists stay
 			// default. An uncommitted paste fills fresh persistent lists that the caller owns. It
@@ -322,7 +322,7 @@ namespace DataModel {
 		public JobHandle AddAssets(IBoardPresentation boardPresentation, InactiveZoneData inactiveZoneData, bool isPresenting, HistoryIds ids, NGuid assetId, float3 rotatedAssetSize, int3 assetIndexStride, int3 assetsCount, byte angle, int3 localTileIndexI, int3 zoneIndexOriginI, short3 zoneCoord, StateMachineManager stateMachineManager, uint localLayoutId, float time, NativeIdGeneratorInt64 layoutIdGenerator, NativeArray<HideVolume> hideVolumes, ulong debugId, out NativeGreedyList<Placeable> assets, out NativeList<PlaceableLayout> layouts) {
 			// count and numAssets are the same product of the grid's three axes. Example: a grid
 			// of 2×3×1 gives 6 assets and 6 batch request slots.
-			int count = assetsCount.cproduct();
+			int count = bmath.cproduct(assetsCount);
 			NativeGreedyList<Placeable> transforms;
 			NativeList<PlaceableLayout> placeableLayouts;
 
@@ -354,10 +354,10 @@ namespace DataModel {
 			NativeHashMap<NGuid, PlaceableLoadState> loadedPlaceables = default;
 			NativeList<PlaceableLocalAssetData> placeables = default;
 			NativeList<PlaceableAssetCollider> assetColliders = default;
-			PlaceableManager.GetInternalPlaceableData(ref placeables, ref loadedPlaceables, ref assetColliders);
+			PlaceableManager.GetInternalPlaceableData(out placeables, out loadedPlaceables, out assetColliders);
 
             NativeFixedStack<int>.ParallelPopper shaderStateIdsDispatch = shaderStateIds.GetParallelPopper();
-            int numAssets = (int)assetsCount.cproduct();
+            int numAssets = (int)bmath.cproduct(assetsCount);
             // Left uninitialized, so the job must write every slot it reads.
             NativeArray<int> batchRequestIds = new NativeArray<int>(numAssets, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
             JobHandle assignShaderStateIdsJob = ClientZoneJobs.AddAssetsJob.Create(
@@ -435,7 +435,7 @@ namespace DataModel {
 			AssetsDataView.Index assetDataIndex = default;
 
 			if(data.Value.HasScript) {
-				PlaceableManager.TryGetAssetDataIndexForPlaceable(assetId, ref assetDataIndex);
+				PlaceableManager.TryGetAssetDataIndexForPlaceable(assetId, out assetDataIndex);
 				scriptStateId = stateMachineManager.RequestStateSlot((int)Client.Id, data, assetDataIndex);
 			}
 
@@ -464,7 +464,7 @@ namespace DataModel {
 					// different FollowsId.
 					while(i < length && InactiveLayouts[i].FollowsId == startingLayoutId) {
 						PlaceableLayout layout = InactiveLayouts[i];
-						foundLayoutIds.Add(ref layout.CzaLocalUniqueId);
+						foundLayoutIds.Add(layout.CzaLocalUniqueId);
 						++i;
 					}
 					return true;
@@ -478,7 +478,7 @@ namespace DataModel {
 
 					while(i < length && ActiveLayouts[i].FollowsId == startingLayoutId) {
 						PlaceableLayout layout = ActiveLayouts[i];
-						foundLayoutIds.Add(ref layout.CzaLocalUniqueId);
+						foundLayoutIds.Add(layout.CzaLocalUniqueId);
 						++i;
 					}
 					return true;
@@ -536,7 +536,7 @@ namespace DataModel {
 			PlaceableLayout next = default;
 			// Keeps popping until the next layout would start a new batch, which restores exactly
 			// the group UndoAdd removed.
-			while(InactiveLayouts.TryPeek(ref next) && next.FollowOn) {
+			while(InactiveLayouts.TryPeek(out next) && next.FollowOn) {
 				fLayout = InactiveLayouts.Pop();
 				localAdd(ref fLayout);
 			}

@@ -1,7 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Bounce.BMath;
-using Bounce.BSerialize;
 using Bounce.Mathematics;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
@@ -37,7 +35,7 @@ namespace DataModel
         /// The lists are stored by reference, not copied. CommitAction clears and refills these
         /// same lists.
         /// </summary>
-        public DeleteAssetsInSelection(DeleteAssetsInSelectionOp op, MessageInfo info, ClientGuid forHost,
+        public DeleteAssetsInSelection(in DeleteAssetsInSelectionOp op, in MessageInfo info, ClientGuid forHost,
                                        List<(Zone, DeletedSubsetOfAssets)>       intersectedZones,
                                        List<(Zone, DeletedSubsetOfAssets)>       enclosedZones) : base(info, forHost)
         {

@@ -1,5 +1,4 @@
-using BrSerialize;
-using BrSerialize.Scope;
+using static BrSerialize;
 using Bounce.Unmanaged;
 using Unity.Burst;
 using Unity.Collections.LowLevel.Unsafe;

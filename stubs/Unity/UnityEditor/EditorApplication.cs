@@ -1,5 +1,7 @@
-// Stand-in for UnityEditor.EditorApplication (editor API): plain; keeps the play mode handlers, which are told when play mode is left or entered through isPlaying.
+// Stand-in for UnityEditor.EditorApplication (editor API): keeps the play mode handlers, which are told when play mode is left or entered through isPlaying; runs menu items by their path; opens a project folder.
 using System;
+using System.IO;
+using System.Reflection;
 
 namespace UnityEditor
 {
@@ -23,6 +25,64 @@ namespace UnityEditor
                 ChangePlayModeState(value ? PlayModeStateChange.EnteredPlayMode : PlayModeStateChange.EnteredEditMode);
             }
         }
+
+        /// <summary>
+        /// Runs the menu item at the path (its static MenuItem method) as the editor does when it is chosen;
+        /// false when there is no such item or its validate function disables it.
+        /// </summary>
+        public static bool ExecuteMenuItem(string menuItemPath)
+        {
+            MethodInfo item = null;
+            MethodInfo validate = null;
+            foreach (MethodInfo method in TypeCache.GetMethodsWithAttribute<MenuItem>())
+                foreach (MenuItem attribute in method.GetCustomAttributes<MenuItem>(false))
+                    if (attribute.menuItem == menuItemPath && method.IsStatic)
+                    {
+                        if (attribute.validate) validate ??= method;
+                        else item ??= method;
+                    }
+            if (item == null || (validate != null && !(bool)validate.Invoke(null, null)))
+                return false;
+            try
+            {
+                item.Invoke(null, null);
+            }
+            catch (TargetInvocationException e)
+            {
+                // As in the editor, an exception of the menu item is logged.
+                UnityEngine.Debug.LogException(e.InnerException ?? e);
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Opens the project in the folder (made if missing): it becomes the current directory, Application.dataPath
+        /// is its Assets folder, and nothing of the project open before stays loaded or selected.
+        /// </summary>
+        public static void OpenProject(string projectPath, params string[] args)
+        {
+            string full = Path.GetFullPath(projectPath);
+            s_StartDirectory ??= Directory.GetCurrentDirectory();
+            Directory.CreateDirectory(Path.Combine(full, "Assets"));
+            Directory.SetCurrentDirectory(full);
+            UnityEngine.Application.s_DataPath = Path.Combine(full, "Assets").Replace('\\', '/');
+            AssetDatabase.Reset();
+            Selection.activeObject = null;
+        }
+
+        /// <summary>
+        /// Stand-in only: closes the open project: the program's own folders again (Application.dataPath under
+        /// run/), the directory the program started in, nothing loaded or selected.
+        /// </summary>
+        public static void CloseProject()
+        {
+            if (s_StartDirectory != null) Directory.SetCurrentDirectory(s_StartDirectory);
+            UnityEngine.Application.s_DataPath = null;
+            AssetDatabase.Reset();
+            Selection.activeObject = null;
+        }
+
+        static string s_StartDirectory;
 
         /// <summary>
         /// Stand-in only: what the editor does when play mode changes, i.e. tells the handlers.

@@ -1,10 +1,9 @@
 using System;
 using System.IO;
 using Bounce.Unmanaged;
-using BrSerialize;
+using static BrSerialize;
 using Unity.Collections;
 using Unity.Jobs;
-using static BrSerialize.Helpers;
 
 namespace LegacyDataModel.Beta
 {

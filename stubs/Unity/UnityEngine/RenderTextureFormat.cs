@@ -1,0 +1,8 @@
+// Stand-in for UnityEngine.RenderTextureFormat (engine rendering): plain enum.
+namespace UnityEngine
+{
+    public enum RenderTextureFormat
+    {
+        Default = 7,
+    }
+}
