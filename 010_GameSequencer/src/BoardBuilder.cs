@@ -1,6 +1,5 @@
 using System;
 using Bounce.Singletons;
-using Bounce.StateMachine;
 using UnityEngine;
 using UnityEngine.InputSystem.Interactions;
 using Bounce.TaleSpire.AssetManagement;

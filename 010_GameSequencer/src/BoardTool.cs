@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using Bounce;
 using Bounce.Unmanaged;
-using GameCreator.Camera;
 using TMPro;
 using Unity.Mathematics;
 using UnityEngine;

@@ -1,32 +1,20 @@
 using System;
 using Bounce;
 using Bounce.Unmanaged;
-using Lansarex.TS;
-using Holder;
 using Newtonsoft.Json.Linq;
-using Payload;
 using TaleSpire;
-using TaleSpire.Canvas;
-using TaleSpire.Localization;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.EventSystems;
 using UnityEngine.Profiling;
 using UnityEngine.InputSystem;
-using Bounce.Numerics;
 using Bounce.TaleSpire.AssetManagement;
 using Lansarex.TaleSpire.Runtime;
-using GameCreator.Camera;
-using TaleSpire.Assets;
 using WebSocketSharp;
 using Unity.Mathematics;
-using Types = Content.Runtime.MiniBoard.Types;
 using Unity.Physics;
 
-using SharedData.Runtime;
 using Bounce.ManagedCollections;
-using Holder.SerializedTypes;
-using Unity.Physics.Extensions;
 
 [SingletonResource("_BoardToolManager")]
 public class BoardToolManager : SingletonBehaviour<BoardToolManager>

@@ -3,7 +3,7 @@ using Bounce.Singletons;
 using DataModel;
 using Unity.Mathematics;
 using UnityEngine;
-using BouncePhysics;
+using static BouncePhysics;
 using System.IO;
 using Bounce.Unmanaged;
 using Unity.Collections;

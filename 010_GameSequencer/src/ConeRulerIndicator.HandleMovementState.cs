@@ -1,5 +1,4 @@
-using ControllerManager;
-using ControllerManager.InputControllers;
+using static ControllerManager;
 using Unity.Mathematics;
 using UnityEngine;
 

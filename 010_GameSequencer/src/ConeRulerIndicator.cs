@@ -1,6 +1,6 @@
 using System;
 using System.Globalization;
-using ControllerManager;
+using static ControllerManager;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.InputSystem;

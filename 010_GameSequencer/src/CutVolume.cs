@@ -2,7 +2,6 @@ using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.Rendering;
 using UnityEngine.Rendering.PostProcessing;
-using Bounce.Core;
 using Bounce.Mathematics;
 using UnityEngine.Serialization;
 using Random =  UnityEngine.Random;

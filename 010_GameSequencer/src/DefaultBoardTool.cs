@@ -1,6 +1,6 @@
 using Bounce.Singletons;
 using TaleSpire.GameMaster.Blocks;
-using BouncePhysics;
+using static BouncePhysics;
 using DataModel;
 using Unity.Physics;
 using UnityEngine;

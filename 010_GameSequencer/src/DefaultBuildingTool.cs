@@ -1,8 +1,7 @@
 using UnityEngine;
 using UnityEngine.Assertions;
-using SingletonBehaviour;
 using Unity.Mathematics;
-using ControllerManager;
+using static ControllerManager;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Interactions;
 using PlaceableRef = DataModel.PlaceableRef;

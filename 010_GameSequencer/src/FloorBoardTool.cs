@@ -1,5 +1,4 @@
 using DataModel;
-using TaleSpire.Locomotion;
 using UnityEngine;
 
 /// <summary>

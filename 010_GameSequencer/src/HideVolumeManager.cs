@@ -1,13 +1,12 @@
 using Bounce.Singletons;
 using DataModel;
-using BrSerialize;
+using static BrSerialize;
 using UnityEngine;
 using System;
 using System.Collections.Generic;
 using Unity.Mathematics;
 using Bounce.Unmanaged;
 using Bounce.Mathematics;
-using Bounce.Rendering;
 using UnityEngine.Rendering;
 
 public class HideVolumeManager : SimpleSingletonBehaviour<HideVolumeManager>, IHideVolumePresentation

@@ -1,8 +1,5 @@
-using Bounce.Manager;
-using Bounce.Manager.Input;
 using Bounce.Unmanaged;
 using DataModel;
-using Modding;
 using Unity.Mathematics;
 using UnityEngine;
 using FloatCurve = DataModel.FloatCurve;

@@ -1,6 +1,4 @@
-using Bounce.Manager.Input;
 using DataModel;
-using ModdingTales;
 using UnityEngine;
 
 [CreateAssetMenu(fileName = "BoardToolMenu", menuName = "BoardTool/Menu", order = 999)]

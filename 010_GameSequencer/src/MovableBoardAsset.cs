@@ -1,13 +1,11 @@
 using DataModel;
 using Photon;
-using Thread;
 using Tweening;
 using Unity.Collections;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.Serialization;
 using static Unity.Mathematics.math;
-using OptionalUI;
 using Time = UnityEngine.Time;
 using Debug = UnityEngine.Debug;
 using Random = UnityEngine.Random;

@@ -1,5 +1,5 @@
-using BouncePhysics;
-using ControllerManager;
+using static BouncePhysics;
+using static ControllerManager;
 using DataModel;
 using UnityEngine;
 

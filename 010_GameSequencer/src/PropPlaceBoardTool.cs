@@ -4,7 +4,6 @@ using Tweening;
 using UnityEngine;
 using System;
 using Bounce.TaleSpire.AssetManagement;
-using Media;
 using Unity.Mathematics;
 using UnityEngine.InputSystem;
 using UnityEngine.InputSystem.Interactions;

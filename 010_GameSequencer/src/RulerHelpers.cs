@@ -3,7 +3,6 @@ using Unity.Mathematics;
 using Ray = UnityEngine.Ray;
 using Bounce.Unmanaged;
 using Plane = UnityEngine.Plane;
-using RenvaVan.TaleSpire;
 
 public static class RulerHelpers {
 

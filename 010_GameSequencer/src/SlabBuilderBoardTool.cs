@@ -1,4 +1,4 @@
-using ControllerManager;
+using static ControllerManager;
 using DataModel;
 using Unity.Mathematics;
 using UnityEngine;

@@ -1,5 +1,3 @@
-using Lansarex.TaleSpire.DataModel.Gameplay;
-using Lansarex.TaleSpire.Runtime.Tools;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.InputSystem;

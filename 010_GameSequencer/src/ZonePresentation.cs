@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Bounce;
 using Bounce.BlobAssets;
-using Bounce.CodeGen;
-using Bounce.EditorImpl;
 using Bounce.ManagedCollections;
 using Bounce.Singletons;
 using Bounce.TaleSpire.AssetManagement;

@@ -3,7 +3,7 @@ using Bounce.BlobAssets;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.TaleSpire.Physics;
 using Bounce.Unmanaged;
-using BouncePhysics;
+using static BouncePhysics;
 using Spaghet.VM;
 using Unity.Burst;
 using Unity.Collections;

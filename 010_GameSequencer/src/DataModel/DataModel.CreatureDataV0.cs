@@ -1,7 +1,7 @@
 using System;
 using Bounce.Mathematics;
 using Bounce.Unmanaged;
-using BrSerialize;
+using static BrSerialize;
 using Unity.Mathematics;
 
 namespace DataModel

@@ -1,6 +1,5 @@
 using System;
 using DataModel;
-using GameCommunication;
 using UnityEngine;
 
 namespace Runtime.Scripts {

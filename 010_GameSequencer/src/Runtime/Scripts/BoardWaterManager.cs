@@ -1,10 +1,9 @@
 using System;
 using DataModel;
-using GameCommunication;
 using UnityEngine;
 using Unity.Mathematics;
 using Bounce.Unmanaged;
-using BrSerialize;
+using static BrSerialize;
 
 namespace Runtime.Scripts {
     /// <summary>
