@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.InputSystem;
-using ControllerManager = BoardToolManager.ControllerManager;
 
 /// <summary>
 /// The default tool in Expanded UI mode.

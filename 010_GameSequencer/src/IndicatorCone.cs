@@ -1,6 +1,5 @@
 using Unity.Mathematics;
 using UnityEngine;
-using Dalravik.TaleSpire.ExtensionMethods;
 
 [RequireComponent(typeof(MeshFilter), typeof(MeshRenderer))]
 public class IndicatorCone : MonoBehaviour

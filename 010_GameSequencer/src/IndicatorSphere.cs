@@ -1,5 +1,4 @@
 using System.ComponentModel.Design.Serialization;
-using Dalravik.TaleSpire.ExtensionMethods;
 using Unity.Mathematics;
 using UnityEngine;
 

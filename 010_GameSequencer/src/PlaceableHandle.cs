@@ -1,10 +1,8 @@
 using Bounce.BlobAssets;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Unmanaged;
-using Cysharp.Threading.Tasks;
 using DataModel;
 using Spaghet.Runtime;
-using Spaghet.Runtime.Menu;
 using Spaghet.VM;
 using System;
 using System.Runtime.CompilerServices;

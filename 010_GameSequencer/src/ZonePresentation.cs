@@ -1007,7 +1007,7 @@ public class ZonePresentation : IZonePresentation
     /// Returns added as true only when a dynamic job was scheduled. With no dynamic placeables, the
     /// physics lists are still cleared so old bodies are not reported.
     /// </summary>
-    public (JobHandle dependsOn, bool added) BatchDynamicPass1(JobHandle dependsOn, ShaderStateManager ssm, StateMachineManager smm)
+    public (JobHandle DependsOn, bool HasCreatures) BatchDynamicPass1(JobHandle dependsOn, ShaderStateManager ssm, StateMachineManager smm)
     {
         if (_dynamicPlaceables.Length > 0)
         {

@@ -16,7 +16,7 @@ using Unity.Jobs;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.Rendering;
-using static AssetMath;
+using static DataModel.AssetMath;
 
 namespace DataModel
 {

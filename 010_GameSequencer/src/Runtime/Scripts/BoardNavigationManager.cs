@@ -69,7 +69,7 @@ namespace Runtime.Scripts {
             writer.Write(CurrentNorthDirection);
         }
 
-        public void OnBoardSyncDeserialize(Board board, BrSerialize.Reader reader) {
+        public void OnBoardSyncDeserialize(DataModel.Board board, BrSerialize.Reader reader) {
             reader.Read(out float north);
             SetNorth(north, false);
         }

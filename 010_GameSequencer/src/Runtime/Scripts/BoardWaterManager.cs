@@ -75,7 +75,7 @@ namespace Runtime.Scripts {
             writer.Write(CurrentWaterState);
         }
 
-        public void OnBoardSyncDeserialize(Board board, BrSerialize.Reader reader) {
+        public void OnBoardSyncDeserialize(DataModel.Board board, BrSerialize.Reader reader) {
             reader.Read(out WaterState state);
             SetWaterState(state, false);
         }
