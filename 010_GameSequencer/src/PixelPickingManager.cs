@@ -378,14 +378,11 @@ public class PixelPickingManager : SimpleSingletonBehaviour<PixelPickingManager>
 
     private static NativeArray<ulong> _resultIds;
 
-    [DllImport("OneFrameReadbackBuffer", EntryPoint = "CreateStagingBuffer")]
-    private static extern IntPtr CreateStagingBuffer();
+    private static IntPtr CreateStagingBuffer() => OneFrameReadbackBuffer.CreateStagingBuffer();
 
-    [DllImport("OneFrameReadbackBuffer", EntryPoint = "ReleaseStagingBuffer")]
-    private static extern void ReleaseStagingBuffer(IntPtr ptr);
+    private static void ReleaseStagingBuffer(IntPtr ptr) => OneFrameReadbackBuffer.ReleaseStagingBuffer(ptr);
 
-    [DllImport("OneFrameReadbackBuffer", EntryPoint = "GetRenderEventFunc")]
-    private static extern IntPtr GetRenderEventFunc();
+    private static IntPtr GetRenderEventFunc() => OneFrameReadbackBuffer.GetRenderEventFunc();
 
     private static CommandBuffer _fetchResultCommandBuffer;
     private static NativeArray<IntPtr> _fetchArgs;
