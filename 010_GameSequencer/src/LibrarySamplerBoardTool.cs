@@ -2,7 +2,6 @@ using Bounce.Unmanaged;
 using DataModel;
 using Unity.Mathematics;
 using UnityEngine;
-using FloatCurve = DataModel.FloatCurve;
 
 [CreateAssetMenu(fileName = "LibrarySampler", menuName = "BoardTool/Library Sampler")]
 public class LibrarySamplerBoardTool : BoardTool

@@ -91,5 +91,30 @@ namespace Bounce.ManagedCollections
             }
             return removed;
         }
+
+        /// <summary>
+        /// Removes the last element and returns it; the list must not be empty.
+        /// </summary>
+        public static T PopLast<T>(this List<T> list)
+        {
+            var last = list.Count - 1;
+            var item = list[last];
+            list.RemoveAt(last);
+            return item;
+        }
+
+        /// <summary>
+        /// As PopLast, but false (and item default) for an empty list.
+        /// </summary>
+        public static bool TryPopLastElement<T>(this List<T> list, out T item)
+        {
+            if (list.Count == 0)
+            {
+                item = default;
+                return false;
+            }
+            item = list.PopLast();
+            return true;
+        }
     }
 }
