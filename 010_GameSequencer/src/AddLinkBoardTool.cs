@@ -1,5 +1,4 @@
 using System;
-using Photon.Pun;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.Localization;
