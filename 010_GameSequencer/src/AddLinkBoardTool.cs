@@ -68,7 +68,7 @@ public class AddLinkBoardTool : BoardTool
 		// GUI buttons to find a marker.
 		if (PixelPickingManager.TryGetPicked(out pos, out placeableRef, out creature, out bucket) != PixelPickingManager.PickedKind.CreatureBoardAsset)
 		{
-			if (BouncePhysics.Raycast(cameraRay, ref hit, 1000f, InGameGuiQueryFilter) && hit.TryGetTargetAsGameObject(out var result) && result.POI.TryGetComponent<GMBlockButtonMarker>(out var gmButton) && (object)gmButton != null && gmButton.MarkerBlock != null)
+			if (BouncePhysics.Raycast(cameraRay, out hit, 1000f, InGameGuiQueryFilter) && hit.TryGetTargetAsGameObject(out var result) && result.POI.TryGetComponent<GMBlockButtonMarker>(out var gmButton) && (object)gmButton != null && gmButton.MarkerBlock != null)
 			{
 				// Creature and marker are mutually exclusive; at most one target is held at a
 				// time.

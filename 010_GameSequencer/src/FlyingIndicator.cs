@@ -155,7 +155,7 @@ public class FlyingIndicator : MonoBehaviour
         // Casts from 0.1 above the transform so ground at the pivot's height is still hit; on a
         // miss the indicator keeps its last state.
         if (!BouncePhysics.Raycast(transform.position + Vector3.up * 0.1f,
-                Vector3.down, ref indicatorHit, 100000f, _indicatorQueryFilter))
+                Vector3.down, out indicatorHit, 100000f, _indicatorQueryFilter))
         {
             return;
         }

@@ -375,7 +375,7 @@ public class PropPlaceBoardTool : BuildingBoardTool
 				for (int j = 0; j < points.Length; j++)
 				{
 					float3 localExtents = t.TransformDirection(points[j]);
-					if (BouncePhysics.Raycast(new Ray(sweepStart, Vector3.Normalize(localExtents)), ref hitInfo, math.length(localExtents), _owner._tileMatQueryFilter))
+					if (BouncePhysics.Raycast(new Ray(sweepStart, Vector3.Normalize(localExtents)), out hitInfo, math.length(localExtents), _owner._tileMatQueryFilter))
 					{
 						float3 diff = sweepStart + localExtents - hitInfo.point;
 						// Scaling by the absolute normal keeps only the overshoot along the

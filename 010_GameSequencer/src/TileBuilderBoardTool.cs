@@ -880,7 +880,7 @@ public class TileBuilderBoardTool : BuildingBoardTool
                 snapedBounds.Expand(-0.1f);
                 // When something lies within 0.75 below the pushed-out box, the tile returns to
                 // the raw hit point and is lifted up to four 0.25 steps to the first free space.
-                if(BouncePhysics.BoxCast(snapedBounds.center,snapedBounds.extents, Vector3.down, ref roofHit, Quaternion.identity, 0.75f, _owner._tileLayerMask))
+                if(BouncePhysics.BoxCast(snapedBounds.center,snapedBounds.extents, Vector3.down, out roofHit, Quaternion.identity, 0.75f, _owner._tileLayerMask))
                 {
                     Holder.CenterPos = hitInformation.Position;
 
@@ -1086,7 +1086,7 @@ public class TileBuilderBoardTool : BuildingBoardTool
                 Debug.DrawRay(search.worldBoundsCenter + new Vector3(0, 0.1f, 0), dir, Color.cyan);
 
                 BouncePhysics.HitInfo flatVectorHit = default;
-                if (BouncePhysics.Raycast(new Ray(origin: search.worldBoundsCenter + new Vector3(0, 0.1f, 0), dir.normalized), ref flatVectorHit, dir.magnitude, _owner._pointSelectionLayerMask))
+                if (BouncePhysics.Raycast(new Ray(origin: search.worldBoundsCenter + new Vector3(0, 0.1f, 0), dir.normalized), out flatVectorHit, dir.magnitude, _owner._pointSelectionLayerMask))
                 {
                     hitOut = new HitInformation(flatVectorHit);
 
