@@ -138,8 +138,8 @@ namespace DataModel
                     ref var state = ref _state.ElementRef(placeable.ScriptIndex);
                     ref var placeableData = ref UnsafeUtility.AsRef<PlaceableData>((void*)state.PlaceableData);
 
-                    BatchJobHelpers.CalcLocalOffsetIfIsProp(ref placeableData, ref canBeProp, ref localOffset);
-                    BatchJobHelpers.AssetDataToRigidTransform(ref placeable, canBeProp, localOffset, ref rigidTransform, ref bounds);
+                    BatchJobHelpers.CalcLocalOffsetIfIsProp(ref placeableData, out canBeProp, out localOffset);
+                    BatchJobHelpers.AssetDataToRigidTransform(ref placeable, canBeProp, localOffset, out rigidTransform, out bounds);
                     var localToWorldRoot = float4x4.TRS(rigidTransform.pos, rigidTransform.rot, new float3(1f));
 
                     var assetsRefAndIndex = state.AssetsDataViewIndex;
@@ -383,7 +383,7 @@ namespace DataModel
                             // Light Sources are added here.
                             {
                                 ref var shaderState = ref _shaderState.ElementRef(placeable.ShaderStateId);
-                                shaderState.GetLightLayouts(ref pointLightCount, ref spotLightCount, ref spotLightAngle, ref digest);
+                                shaderState.GetLightLayouts(out pointLightCount, out spotLightCount, out spotLightAngle, out digest);
 
                                 ref var dynamicLightsInfoArray = ref placeableAssetData.Resources.DynamicLightsInfo;
                                 var dynamicLightsInfoCount = dynamicLightsInfoArray.Length;

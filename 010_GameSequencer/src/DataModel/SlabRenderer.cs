@@ -320,7 +320,7 @@ namespace DataModel
 			NativeList<PlaceableLocalAssetData> localAssetData = default;
 			NativeHashMap<NGuid, PlaceableLoadState> loadingState = default;
 			NativeList<PlaceableAssetCollider> assetColliders = default;
-			PlaceableManager.GetInternalPlaceableData(ref localAssetData, ref loadingState, ref assetColliders);
+			PlaceableManager.GetInternalPlaceableData(out localAssetData, out loadingState, out assetColliders);
 			var shaderState = new NativeArray <ShaderState>(1, Allocator.TempJob);
 			var assetSurvey = new NativeList<AssetSurveyEntry>(100, Allocator.TempJob);
 			var dynamicAssets = new NativeList<DynamicPlaceableRoot>(100, Allocator.TempJob);
