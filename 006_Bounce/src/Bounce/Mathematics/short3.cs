@@ -33,6 +33,11 @@ namespace Bounce.Mathematics
         {
             return new short3((short)(a.x + b), (short)(a.y + b), (short)(a.z + b));
         }
+        [MethodImpl(MethodImplOptions.AggressiveInlining)]
+        public static short3 operator -(short3 a, short b)
+        {
+            return new short3((short)(a.x - b), (short)(a.y - b), (short)(a.z - b));
+        }
 
         public override bool Equals(object other)
         {
