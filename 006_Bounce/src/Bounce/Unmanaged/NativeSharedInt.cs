@@ -1,6 +1,7 @@
 using System.Threading;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
+using Unity.Jobs;
 
 namespace Bounce.Unmanaged
 {
@@ -18,6 +19,13 @@ namespace Bounce.Unmanaged
             _state = (NativeSharedIntState*)UnsafeUtility.Malloc(sizeof(NativeSharedIntState), UnsafeUtility.AlignOf<NativeSharedIntState>(), allocator);
             _state->Value = value;
             _state->Allocator = allocator;
+        }
+
+        /// <summary>
+        /// Starts at zero.
+        /// </summary>
+        public NativeSharedInt(Allocator allocator) : this(0, allocator)
+        {
         }
 
         public bool IsCreated => _state != null;
@@ -38,6 +46,16 @@ namespace Bounce.Unmanaged
         {
             UnsafeUtility.Free(_state, _state->Allocator);
             _state = null;
+        }
+
+        /// <summary>
+        /// Frees once the jobs in inputDeps are done.
+        /// </summary>
+        public JobHandle Dispose(JobHandle inputDeps)
+        {
+            inputDeps.Complete();
+            Dispose();
+            return default;
         }
     }
 }
