@@ -551,6 +551,21 @@ namespace Bounce.Unmanaged
             return keysArray;
         }
 
+        /// <summary>
+        /// As for a NativeParallelHashMap: the keys, sorted.
+        /// </summary>
+        [BurstCompile]
+        public static NativeArray<TKey> GetUniqueKeys<TKey, TValue>(this NativeHashMap<TKey, TValue> hashMap,  Allocator allocator, out int keyCount)
+            where TKey : struct, IEquatable<TKey>, IComparable<TKey>
+            where TValue : struct {
+            var keysArray= hashMap.GetKeyArray(allocator);
+            
+            keysArray.Sort();
+            var count = keysArray.Unique();
+            keyCount = count;
+            return keysArray;
+        }
+
         public static TValue GetOrDefault<TKey, TValue>(this NativeParallelHashMap<TKey, TValue> hashmap, TKey key, TValue defaultVal = default) 
             where TValue : unmanaged where TKey : unmanaged, IEquatable<TKey> {
             // TryGetValue sets val to default on a miss, so defaultVal is assigned explicitly.
