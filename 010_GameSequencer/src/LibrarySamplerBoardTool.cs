@@ -1,11 +1,7 @@
-using Bounce.Manager;
-using Bounce.Manager.Input;
 using Bounce.Unmanaged;
 using DataModel;
-using Modding;
 using Unity.Mathematics;
 using UnityEngine;
-using FloatCurve = DataModel.FloatCurve;
 
 [CreateAssetMenu(fileName = "LibrarySampler", menuName = "BoardTool/Library Sampler")]
 public class LibrarySamplerBoardTool : BoardTool

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using Bounce;
 using Bounce.BlobAssets;
-using Bounce.CodeGen;
-using Bounce.EditorImpl;
 using Bounce.ManagedCollections;
 using Bounce.Singletons;
 using Bounce.TaleSpire.AssetManagement;
@@ -980,7 +978,7 @@ public class ZonePresentation : IZonePresentation
             NativeHashMap<NGuid, PlaceableLoadState> assetHandles;
             NativeList<PlaceableAssetCollider> colliders;
             NativeSharedIntArray scriptsCounter;
-            NativeHashMap<UniqueScriptId, int> nghm;
+            NativeParallelHashMap<UniqueScriptId, int> nghm;
             PlaceableManager.GetInternalPlaceableData(out assetDatas, out assetHandles, out colliders);
             smm.GetInternalState(out privateStates, out scriptsCounter, out nghm);
 
@@ -1009,7 +1007,7 @@ public class ZonePresentation : IZonePresentation
     /// Returns added as true only when a dynamic job was scheduled. With no dynamic placeables, the
     /// physics lists are still cleared so old bodies are not reported.
     /// </summary>
-    public (JobHandle dependsOn, bool added) BatchDynamicPass1(JobHandle dependsOn, ShaderStateManager ssm, StateMachineManager smm)
+    public (JobHandle DependsOn, bool HasCreatures) BatchDynamicPass1(JobHandle dependsOn, ShaderStateManager ssm, StateMachineManager smm)
     {
         if (_dynamicPlaceables.Length > 0)
         {
@@ -1017,7 +1015,7 @@ public class ZonePresentation : IZonePresentation
             NativeList<PlaceableAssetCollider> colliders;
             NativeList<PrivateState> privateStates;
             NativeSharedIntArray scriptsCounter;
-            NativeHashMap<UniqueScriptId, int> nghm;
+            NativeParallelHashMap<UniqueScriptId, int> nghm;
             PlaceableManager.GetInternalPlaceableData(out assetDatas, out var assetHandles, out colliders);
             smm.GetInternalState(out privateStates, out scriptsCounter, out nghm);
 
