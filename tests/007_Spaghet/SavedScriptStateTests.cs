@@ -52,7 +52,7 @@ namespace Tests.Spaghet
 
             var partial = new StateMachineManager.PartialStateMachineManager(default, serialized,
                 new NativeList<PrivateState>(4, Allocator.Persistent),
-                new NativeParallelHashMap<UniqueScriptId, int>(4, Allocator.Persistent), heads, hashes);
+                new NativeHashMap<UniqueScriptId, int>(4, Allocator.Persistent), heads, hashes);
             using var layouts = new NativeList<SerializedPlaceableLayout>(1, Allocator.Persistent);
             layouts.Add(new SerializedPlaceableLayout(ContentAddressTests.ContentId, 2, true));
             using var db = new NativeParallelHashMap<ContentGuid, UnsafeView<PlaceableDataV0>>(1, Allocator.Persistent);

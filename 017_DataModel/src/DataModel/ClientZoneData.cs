@@ -223,7 +223,7 @@ namespace DataModel {
 			NativeList<PrivateState> srcScriptState = default;
 			NativeSharedIntArray scriptStateIds = default;
 			NativeHashMap<UniqueScriptId, int> inverseScriptStateIds = default;
-			stateMachineManager.GetInternalState(ref srcScriptState, ref scriptStateIds, ref inverseScriptStateIds);
+			stateMachineManager.GetInternalState(out srcScriptState, out scriptStateIds, out inverseScriptStateIds);
 
 			NativeHashMap<NGuid, PlaceableLoadState> loadedPlaceables = default;
 			NativeGreedyList<Placeable> placeableAssets;
@@ -348,7 +348,7 @@ namespace DataModel {
 			NativeList<PrivateState> srcScriptState = default;
 			NativeSharedIntArray scriptStateIds = default;
 			NativeHashMap<UniqueScriptId, int> inverseScriptStateIds = default;
-			stateMachineManager.GetInternalState(ref srcScriptState, ref scriptStateIds, ref inverseScriptStateIds);
+			stateMachineManager.GetInternalState(out srcScriptState, out scriptStateIds, out inverseScriptStateIds);
 
 			// Placeables
 			NativeHashMap<NGuid, PlaceableLoadState> loadedPlaceables = default;

@@ -35,7 +35,7 @@ namespace DataModel
                 // Completing is still needed after IsCompleted so the safety system allows reading
                 // _result on the main thread.
                 JobHandle.Complete();
-                return _result[0].StatusCode == MiniZ.Status.OK;
+                return _result[0].StatusCode == MiniZ.CompressResult.OK;
             }
         }
 
@@ -100,9 +100,9 @@ namespace DataModel
 
                 NativeArray<byte> srcArray = _src;
                 var compressResult =
-                    MiniZ.Compress(ref srcArray, ref _dst, NetBoardData.NetMiniZOptions, ref _tmpCompressBuffer);
+                    MiniZ.Compress(srcArray, _dst, 8, _tmpCompressBuffer);
 
-                if (compressResult.Status != MiniZ.Status.OK)
+                if (compressResult.Status != MiniZ.CompressResult.OK)
                 {
                     // A default hash is stored on failure so _result[0] is always written before
                     // the job ends.

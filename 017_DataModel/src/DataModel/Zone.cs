@@ -752,7 +752,7 @@ namespace DataModel
             _board.EnqueueForScriptUpdate(this);
         }
         
-        public void ReceiveMessage(in StateMessage msg, bool resetLocalTime) {
+        public void ReceiveMessage(in StateMessageV6 msg, bool resetLocalTime) {
             UniqueScriptId scriptId = default;
             StateMachineManager.ReceiveMessage(in msg, resetLocalTime, ref scriptId);
         }
@@ -1485,7 +1485,7 @@ namespace DataModel
             NativeHashMap<UniqueScriptId, int> scriptIndices = default;
             if (needState)
             {
-                _stateMachineManagerOrNull.GetInternalState(ref srcScriptState, ref scriptIdHeads, ref scriptIndices);
+                _stateMachineManagerOrNull.GetInternalState(out srcScriptState, out scriptIdHeads, out scriptIndices);
                 // The heads are copied into a persistent array, so the returned data stays valid
                 // independently of the live manager.
                 scriptIdHeads = new NativeSharedIntArray(scriptIdHeads, Allocator.Persistent); // make a copy
@@ -1704,13 +1704,13 @@ namespace DataModel
                 // are not disposed here.
                 zone._stateMachineManagerOrNull = StateMachineManager.CreateFromPersisted(zone.Coord, layouts, scriptIndexSlice,
                     scriptState, scriptIdHeads, AssetDb.Placeables, loadStates);
-                zone._stateMachineManagerOrNull.GetInternalState(ref privateStates, ref scriptIdHeads, ref scriptIndices);
+                zone._stateMachineManagerOrNull.GetInternalState(out privateStates, out scriptIdHeads, out scriptIndices);
                 disposeScriptData = false;
             }
             else if (HaveAnyAssetsGainedScriptsSinceLastLoad(in layouts))
             {
                 zone._stateMachineManagerOrNull = new StateMachineManager(zone.Coord);
-                zone._stateMachineManagerOrNull.GetInternalState(ref privateStates, ref scriptIdHeads, ref scriptIndices);
+                zone._stateMachineManagerOrNull.GetInternalState(out privateStates, out scriptIdHeads, out scriptIndices);
                 disposeScriptData = false;
             }
             else

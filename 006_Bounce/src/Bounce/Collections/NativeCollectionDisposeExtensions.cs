@@ -31,6 +31,14 @@ namespace Bounce.Collections
             map = default;
         }
 
+        public static void MaybeDisposeAndSetDefault<K, V>(this ref NativeHashMap<K, V> map)
+            where K : struct, System.IEquatable<K> where V : struct
+        {
+            if (map.IsCreated)
+                map.Dispose();
+            map = default;
+        }
+
         public static void MaybeDisposeAndSetDefault(this ref NativeSharedIntArray arr)
         {
             if (arr.IsCreated)

@@ -18,7 +18,7 @@ namespace Spaghet.Runtime
     public struct RunStateMachineScriptsJob : IJob
     {
         NativeList<PrivateState> _states;
-        NativeParallelHashMap<UniqueScriptId, int> _stateLookup;
+        NativeHashMap<UniqueScriptId, int> _stateLookup;
         NativeList<LocalMessageToScript> _inboundMessages;
         NativeParallelHashMap<UniqueScriptId, InboundMessageInfo> _inboundMessageIndex;
         NativeList<OutboundStateMessage> _outboundMessages;
@@ -26,7 +26,7 @@ namespace Spaghet.Runtime
         NativeList<byte> _globals;
 
         public static RunStateMachineScriptsJob Create(NativeList<PrivateState> states,
-            NativeParallelHashMap<UniqueScriptId, int> stateLookup,
+            NativeHashMap<UniqueScriptId, int> stateLookup,
             NativeList<LocalMessageToScript> inboundMessages,
             NativeParallelHashMap<UniqueScriptId, InboundMessageInfo> inboundMessageIndex,
             NativeList<OutboundStateMessage> outboundMessages, short3 zoneCoord, NativeList<byte> globals)

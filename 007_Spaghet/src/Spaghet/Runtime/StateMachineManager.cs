@@ -43,7 +43,7 @@ namespace Spaghet.Runtime
     {
         readonly short3 _zoneCoord;
         NativeList<PrivateState> _state;
-        NativeParallelHashMap<UniqueScriptId, int> _stateLookup;
+        NativeHashMap<UniqueScriptId, int> _stateLookup;
         
         NativeList<LocalMessageToScript> _inboundMessages;
         NativeParallelHashMap<UniqueScriptId, InboundMessageInfo> _inboundMessageIndex;
@@ -77,7 +77,7 @@ namespace Spaghet.Runtime
             _state = stateStore;
 
             int stateLength = _state.Length;
-            _stateLookup = new NativeParallelHashMap<UniqueScriptId, int>(stateLength, Allocator.Persistent);
+            _stateLookup = new NativeHashMap<UniqueScriptId, int>(stateLength, Allocator.Persistent);
             for (int i = 0; i < stateLength; i++)
             {
                 ref PrivateState pState = ref _state.ElementReadOnlyRef(i);
@@ -102,7 +102,7 @@ namespace Spaghet.Runtime
         /// </summary>
         StateMachineManager(short3 zoneCoord, NativeList<PrivateState> stateStore,
             NativeSharedIntArray scriptIdHeads,
-            NativeParallelHashMap<UniqueScriptId, int> stateLookup)
+            NativeHashMap<UniqueScriptId, int> stateLookup)
         {
             _zoneCoord = zoneCoord;
             _state = stateStore;
@@ -154,7 +154,7 @@ namespace Spaghet.Runtime
         /// Dispose.
         /// </summary>
         public void GetInternalState(out NativeList<PrivateState> state, out NativeSharedIntArray scriptIdHeads,  
-            out NativeParallelHashMap<UniqueScriptId, int>  stateLookup)
+            out NativeHashMap<UniqueScriptId, int>  stateLookup)
         {
             state = _state;
             scriptIdHeads = _scriptIdHeads;
@@ -177,7 +177,7 @@ namespace Spaghet.Runtime
 
         [BurstCompile]
         public static void RequestStateSlots(NativeList<PrivateState> state,
-            NativeSharedIntArray scriptIdHeads, NativeParallelHashMap<UniqueScriptId, int> stateLookup,
+            NativeSharedIntArray scriptIdHeads, NativeHashMap<UniqueScriptId, int> stateLookup,
             int ownerId, int placeableCount, UnsafeView<PlaceableDataV0> placeableData,
             AssetsDataView.Index assetsDataViewIndex, NativeList<int> assignedStateIndicies)
         {
@@ -263,6 +263,15 @@ namespace Spaghet.Runtime
             }
 
             return false;
+        }
+
+        /// <summary>
+        /// As above, also giving back the id of the script the message is addressed to.
+        /// </summary>
+        public bool ReceiveMessage(in StateMessageV6 msg, bool resetLocalTime, ref UniqueScriptId scriptId)
+        {
+            scriptId = msg.QualifiedScriptId.ScriptId;
+            return ReceiveMessage(in msg, resetLocalTime);
         }
 
         /// <summary>
@@ -438,7 +447,7 @@ namespace Spaghet.Runtime
             (NativeList<PrivateState.Serialized> serializedScriptStates,
                 NativeArray<int> indexRemapTable,
                 NativeList<PrivateState> scriptStates,
-                NativeParallelHashMap<UniqueScriptId, int> stateLookup,
+                NativeHashMap<UniqueScriptId, int> stateLookup,
                 NativeSharedIntArray scriptIdHeads,
                 NativeParallelHashMap<ContentGuid, ScriptHash> scriptHashes) = partialStateMachineManager;
 
@@ -613,7 +622,7 @@ namespace Spaghet.Runtime
             NativeList<PrivateState> _deserializedScriptStates;
 
             // The index into the script states that corresponds to a UniqueScriptId
-            NativeParallelHashMap<UniqueScriptId, int> _stateLookup;
+            NativeHashMap<UniqueScriptId, int> _stateLookup;
 
             // The next free script id per owner
             NativeSharedIntArray _scriptIdHeads;
@@ -624,7 +633,7 @@ namespace Spaghet.Runtime
 
             public PartialStateMachineManager(short3 zoneCoord, NativeList<PrivateState.Serialized> serializedScriptStates,
                 NativeList<PrivateState> deserializedScriptStates, 
-                NativeParallelHashMap<UniqueScriptId, int> stateLookup, NativeSharedIntArray scriptIdHeads,
+                NativeHashMap<UniqueScriptId, int> stateLookup, NativeSharedIntArray scriptIdHeads,
                 NativeParallelHashMap<ContentGuid, ScriptHash> scriptHashes)
             {
                 // One entry per saved state, cleared to 0 so that every old index starts as
@@ -664,7 +673,7 @@ namespace Spaghet.Runtime
             /// </summary>
             public void Deconstruct(out NativeList<PrivateState.Serialized> serializedScriptStates,
                 out NativeArray<int> indexRemapTable, out NativeList<PrivateState> deserializedScriptStates,
-                out NativeParallelHashMap<UniqueScriptId, int> stateLookup, out NativeSharedIntArray scriptIdHeads,
+                out NativeHashMap<UniqueScriptId, int> stateLookup, out NativeSharedIntArray scriptIdHeads,
                 out NativeParallelHashMap<ContentGuid, ScriptHash> scriptHashes)
             {
                 serializedScriptStates = _serializedScriptStates;

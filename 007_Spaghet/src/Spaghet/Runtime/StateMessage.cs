@@ -32,5 +32,20 @@ namespace Spaghet.Runtime
             StateC = stateC;
             StateD = stateD;
         }
+
+        /// <summary>
+        /// Drops the script hash of a V6 message; every other field is copied unchanged.
+        /// </summary>
+        public StateMessage(in StateMessageV6 src)
+        {
+            QualifiedScriptId = src.QualifiedScriptId;
+            InstructionReadHead = src.InstructionReadHead;
+            InstructionIndex = src.InstructionIndex;
+            ExecutionStateCode = src.ExecutionStateCode;
+            StateA = src.StateA;
+            StateB = src.StateB;
+            StateC = src.StateC;
+            StateD = src.StateD;
+        }
     }
 }

@@ -12,5 +12,7 @@ namespace Bounce.TaleSpire.AssetManagement
         Unknown,
         Tile,
         Prop,
+        Symmetric,
+        Plain,
     }
 }
