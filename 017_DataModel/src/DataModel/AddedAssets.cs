@@ -70,7 +70,7 @@ namespace DataModel
         // Called by zone to prep physics layers
         public JobHandle WriteStaticColliders(
             NativeHashMap<NGuid, BlobView<PlaceableData>> tiles,
-            NativeList<BlobAssetReference<Unity.Physics.Collider>> tileColliders,
+            NativeList<Unity.Physics.PhysicsBlobReference<Unity.Physics.Collider>> tileColliders,
             NativeHashMap<NGuid, PlaceableLoadState> placeableInfoMap, NativeList<PlaceableAssetCollider> placeableAssetColliders,
             NativeList<Unity.Physics.RigidBody> results,
             JobHandle dependsOn )

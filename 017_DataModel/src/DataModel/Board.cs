@@ -2244,7 +2244,7 @@ namespace DataModel
 		{
 			var zoneCoord = op.Message.QualifiedScriptId.ZoneCoord;
 
-			if (!ModificationTracker.OnMessage(zoneCoord, new StateMessage(op.Message)))
+			if (!ModificationTracker.OnMessage(zoneCoord, op.Message))
 			{
 				return ApplyResult.AreaNotLoaded;
 			}

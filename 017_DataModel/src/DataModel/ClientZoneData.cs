@@ -882,7 +882,7 @@ namespace DataModel {
 			return dependsOn;
 		}
 
-		public JobHandle WriteStaticColliders(NativeHashMap<NGuid, BlobView<PlaceableData>> tiles, NativeList<BlobAssetReference<Unity.Physics.Collider>> tileColliders, NativeHashMap<NGuid, PlaceableLoadState> placeableInfoMap, NativeList<PlaceableAssetCollider> placeableAssetColliders, NativeList<Unity.Physics.RigidBody> results, JobHandle dependsOn) {
+		public JobHandle WriteStaticColliders(NativeHashMap<NGuid, BlobView<PlaceableData>> tiles, NativeList<Unity.Physics.PhysicsBlobReference<Unity.Physics.Collider>> tileColliders, NativeHashMap<NGuid, PlaceableLoadState> placeableInfoMap, NativeList<PlaceableAssetCollider> placeableAssetColliders, NativeList<Unity.Physics.RigidBody> results, JobHandle dependsOn) {
 			dependsOn = ClientZoneJobs.BatchStaticColliders.Create(tiles, tileColliders, placeableInfoMap, placeableAssetColliders, Placeables.ActiveAsArray(), ActiveLayouts, results).Schedule(dependsOn);
 			dependsOn = ClientZoneJobs.BatchStaticColliders.Create(tiles, tileColliders, placeableInfoMap, placeableAssetColliders, UndoneDeletedTransforms.ActiveAsArray(), UndoneDeletedLayouts, results).Schedule(dependsOn);
 			return dependsOn;

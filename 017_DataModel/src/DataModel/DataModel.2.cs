@@ -233,7 +233,7 @@ namespace DataModel
 	{
 		JobHandle SurveyAssets(uint dataSetIndex, NativeList<AssetSurveyEntry> results, NativeList<DynamicPlaceableRoot> dynamicPlaceables, NativeList<NGuid> dynamicPlaceableIds, NativeHashMap<NGuid, PlaceableLoadState> placeableInfoMap, NativeList<NGuid> missingPlaceables, JobHandle dependsOn);
 
-		JobHandle WriteStaticColliders(NativeHashMap<NGuid, BlobView<PlaceableData>> tiles, NativeList<BlobAssetReference<Unity.Physics.Collider>> tileColliders, NativeHashMap<NGuid, PlaceableLoadState> placeableInfoMap, NativeList<PlaceableAssetCollider> placeableAssetColliders, NativeList<RigidBody> results, JobHandle dependsOn);
+		JobHandle WriteStaticColliders(NativeHashMap<NGuid, BlobView<PlaceableData>> tiles, NativeList<Unity.Physics.PhysicsBlobReference<Unity.Physics.Collider>> tileColliders, NativeHashMap<NGuid, PlaceableLoadState> placeableInfoMap, NativeList<PlaceableAssetCollider> placeableAssetColliders, NativeList<RigidBody> results, JobHandle dependsOn);
 
 		/// <summary>
 		/// Unsafely, because the output arrays are written without container safety checks. Callers

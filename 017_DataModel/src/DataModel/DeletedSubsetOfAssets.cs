@@ -139,7 +139,7 @@ namespace DataModel
         /// </summary>
         public JobHandle WriteStaticColliders(
             NativeHashMap<NGuid, BlobView<PlaceableData>> tiles,
-            NativeList<BlobAssetReference<Unity.Physics.Collider>> tileColliders,
+            NativeList<Unity.Physics.PhysicsBlobReference<Unity.Physics.Collider>> tileColliders,
             NativeHashMap<NGuid, PlaceableLoadState> placeableInfoMap,
             NativeList<PlaceableAssetCollider> placeableAssetColliders,
             NativeList<RigidBody> results,

@@ -506,7 +506,7 @@ namespace DataModel
 
         public JobHandle WriteStaticColliders(
             NativeHashMap<NGuid, BlobView<PlaceableData>> tiles,
-            NativeList<Unity.Entities.BlobAssetReference<Unity.Physics.Collider>> tileColliders,
+            NativeList<Unity.Physics.PhysicsBlobReference<Unity.Physics.Collider>> tileColliders,
             NativeHashMap<NGuid, PlaceableLoadState> placeableInfoMap,
             NativeList<PlaceableAssetCollider> placeableAssetColliders,
             NativeList<Unity.Physics.RigidBody> results,

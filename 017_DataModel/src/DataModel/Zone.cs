@@ -752,7 +752,7 @@ namespace DataModel
             _board.EnqueueForScriptUpdate(this);
         }
         
-        public void ReceiveMessage(in StateMessageV6 msg, bool resetLocalTime) {
+        public void ReceiveMessage(in StateMessage msg, bool resetLocalTime) {
             UniqueScriptId scriptId = default;
             StateMachineManager.ReceiveMessage(in msg, resetLocalTime, ref scriptId);
         }

@@ -53,6 +53,12 @@ namespace Spaghet.Runtime
 
         NativeList<JobHandle> _tempJobHandles;
 
+        // This zone's own globals block (time), for StepManager calls that bring none and for the
+        // jobs that animate the zone's dynamics.
+        StateMachineSharedGlobals _sharedGlobals;
+
+        public NativeList<byte> Globals => _sharedGlobals.Globals;
+
         public static NativeSharedIntArray CreateScriptIdHeadsArray(Allocator allocator)
         {
             return new NativeSharedIntArray(16, 1, allocator);
@@ -92,6 +98,7 @@ namespace Spaghet.Runtime
             _inboundMessageIndex =
                 new NativeParallelHashMap<UniqueScriptId, InboundMessageInfo>(10, Allocator.Persistent);
             _outboundMessages = new NativeList<OutboundStateMessage>(10, Allocator.Persistent);
+            _sharedGlobals = new StateMachineSharedGlobals(Allocator.Persistent);
 
             _scriptIdHeads = scriptIdHeads;
         }
@@ -116,6 +123,7 @@ namespace Spaghet.Runtime
             _inboundMessageIndex =
                 new NativeParallelHashMap<UniqueScriptId, InboundMessageInfo>(10, Allocator.Persistent);
             _outboundMessages = new NativeList<OutboundStateMessage>(10, Allocator.Persistent);
+            _sharedGlobals = new StateMachineSharedGlobals(Allocator.Persistent);
         }
 
 
@@ -133,6 +141,16 @@ namespace Spaghet.Runtime
             _inboundMessages.MaybeDisposeAndSetDefault();
             _outboundMessages.MaybeDisposeAndSetDefault();
             _scriptIdHeads.MaybeDisposeAndSetDefault();
+            _sharedGlobals?.Dispose();
+            _sharedGlobals = null;
+        }
+
+        /// <summary>
+        /// Called every frame: writes the current time into this zone's globals.
+        /// </summary>
+        public void Update()
+        {
+            StateMachineSharedGlobals.WriteGlobals(_sharedGlobals.Globals, Time.time);
         }
 
         public bool TryGetState(UniqueScriptId id, out PrivateState privateState)
@@ -266,12 +284,25 @@ namespace Spaghet.Runtime
         }
 
         /// <summary>
-        /// As above, also giving back the id of the script the message is addressed to.
+        /// Sets the state of a receiving script from a message that carries no script hash (as ops
+        /// and saved sectors hold them), so it is applied to whatever script has that id.
+        /// scriptId gives back the id the message is addressed to.
         /// </summary>
-        public bool ReceiveMessage(in StateMessageV6 msg, bool resetLocalTime, ref UniqueScriptId scriptId)
+        /// <returns>If a script exists that matches the message id</returns>
+        public bool ReceiveMessage(in StateMessage msg, bool resetLocalTime, ref UniqueScriptId scriptId)
         {
             scriptId = msg.QualifiedScriptId.ScriptId;
-            return ReceiveMessage(in msg, resetLocalTime);
+            if (_stateLookup.TryGetValue(scriptId, out int stateIndex))
+            {
+                ref PrivateState privateState = ref _state.ElementReadOnlyRef(stateIndex);
+                ScriptHash scriptHash = privateState.PlaceableData.Value.StateMachineScript.GetValue().ScriptHash;
+                privateState.ApplyStateMessage(new StateMessageV6(scriptId, scriptHash, msg.QualifiedScriptId.ZoneCoord,
+                    msg.InstructionReadHead, msg.InstructionIndex, msg.ExecutionStateCode,
+                    msg.StateA, msg.StateB, msg.StateC, msg.StateD), resetLocalTime, Time.time);
+                return true;
+            }
+
+            return false;
         }
 
         /// <summary>
@@ -307,6 +338,8 @@ namespace Spaghet.Runtime
         /// <summary>
         /// Run the scripts on the queued inbound messages and send the resulting outbound messages
         /// </summary>
+        public void StepManager(ISpaghetMessageHandler owner) => StepManager(owner, _sharedGlobals);
+
         public void StepManager(ISpaghetMessageHandler owner, StateMachineSharedGlobals sharedGlobals)
         {
             // The job is only scheduled when a message is queued, but the queues are cleared

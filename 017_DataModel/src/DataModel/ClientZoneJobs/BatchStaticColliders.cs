@@ -19,7 +19,7 @@ namespace DataModel.ClientZoneJobs
 	public struct BatchStaticColliders : IJob
 	{
         [ReadOnly] NativeHashMap<NGuid, BlobView<PlaceableData>> _placeables;
-        [ReadOnly] NativeList<BlobAssetReference<Unity.Physics.Collider>> _placeableColliders;
+        [ReadOnly] NativeList<Unity.Physics.PhysicsBlobReference<Unity.Physics.Collider>> _placeableColliders;
 
         [ReadOnly] NativeHashMap<NGuid, PlaceableLoadState> _placeableInfoMap;
         [ReadOnly] NativeList<PlaceableAssetCollider> _placeableAssetColliders;
@@ -33,7 +33,7 @@ namespace DataModel.ClientZoneJobs
 
         public static BatchStaticColliders Create(
             NativeHashMap<NGuid, BlobView<PlaceableData>> tiles,
-            NativeList<BlobAssetReference<Unity.Physics.Collider>> tileColliders,
+            NativeList<Unity.Physics.PhysicsBlobReference<Unity.Physics.Collider>> tileColliders,
             NativeHashMap<NGuid, PlaceableLoadState> placeableInfoMap,
             NativeList<PlaceableAssetCollider> placeableAssetColliders,
             NativeArray<Placeable> transforms, 
@@ -63,7 +63,7 @@ namespace DataModel.ClientZoneJobs
         {
             // the pack might be missing or not registered at all
 
-            NativeArray<BlobAssetReference<Unity.Physics.Collider>> colliders = default;
+            NativeArray<Unity.Physics.PhysicsBlobReference<Unity.Physics.Collider>> colliders = default;
             NativeArray<PlaceableAssetCollider> assetCollidersA = default;
 
             NGuid cachedId = default;

@@ -4,12 +4,12 @@ namespace DataModel
 {
     public readonly struct ScriptStateOp
     {
-        public readonly StateMessageV6 Message;
+        public readonly StateMessage Message;
         public readonly bool ResetLocalTime;
 
         public ScriptStateOp(OutboundStateMessage message)
         {
-            Message = message.Message;
+            Message = new StateMessage(message.Message);
             ResetLocalTime = message.ResetLocalTime;
         }
     }
