@@ -499,6 +499,13 @@ namespace DataModel
 			Load = 1,
 			Placeable = 2,
 			Additive = 3,
+
+			// The names the sync manager gives these: party (placeable) changes go to the full
+			// persist, GM changes to the additive file, sync changes come in from loading.
+			None = Invalid,
+			Sync = Load,
+			Party = Placeable,
+			Gm = Additive,
 		}
 		public ChangeKind DeserializePersistedSectorIntoBoard(SubBoardSectorId id, Reader reader, DeserializeApproach approach)
 		{

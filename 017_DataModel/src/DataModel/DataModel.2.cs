@@ -26,7 +26,8 @@ namespace DataModel
 	public enum PersistDeserializeResult : int
 	{
 		Success,
-		NewerVersionError
+		NewerVersionError,
+		TooRecent = NewerVersionError,
 	}
 
 	/// <summary>
@@ -38,7 +39,9 @@ namespace DataModel
 		Success,
 		OutOfOrderCommitA,
 		OutOfOrderCommitB,
-		UnhandledException
+		UnhandledException,
+		OutOfOrderCommit = OutOfOrderCommitA,
+		ConsistencyBreak = OutOfOrderCommitB,
 	}
 
 	public enum PushStringToTsClipboardResult
@@ -62,7 +65,10 @@ namespace DataModel
 	{
 		Success,
 		OlderVersionError,
-		NewerVersionError
+		NewerVersionError,
+		// What each asks of the player: data from an older game, or from a newer one.
+		NeedOlderGameVersion = OlderVersionError,
+		NeedNewerGameVersion = NewerVersionError,
 	}
 
 	/// <summary>

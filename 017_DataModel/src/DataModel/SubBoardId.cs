@@ -21,6 +21,12 @@ namespace DataModel
             Value = (ushort)(x | (y << 5) | (z << 10));
         }
 
+        public SubBoardId(byte3 coord) : this(coord.x, coord.y, coord.z)
+        {
+        }
+
+        public static explicit operator ushort(SubBoardId id) => id.Value;
+
         public byte3 ToCoord() => new byte3((byte)(Value & 31), (byte)((Value >> 5) & 31), (byte)((Value >> 10) & 31));
 
         public bool Equals(SubBoardId other) => Value == other.Value;
