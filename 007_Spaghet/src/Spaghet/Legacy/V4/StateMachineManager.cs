@@ -20,5 +20,16 @@ namespace Spaghet.Legacy.V4
             State = state;
             ScriptIdHeads = scriptIdHeads;
         }
+
+        /// <summary>
+        /// Frees the states and the script id heads; the manager is not used afterwards.
+        /// </summary>
+        public void Dispose()
+        {
+            if (State.IsCreated)
+                State.Dispose();
+            if (ScriptIdHeads.IsCreated)
+                ScriptIdHeads.Dispose();
+        }
     }
 }
