@@ -1,5 +1,8 @@
+using Bounce.BlobAssets;
 using Bounce.Mathematics;
+using Bounce.TaleSpire.AssetManagement;
 using Bounce.Unmanaged;
+using Spaghet.Compiler;
 using Unity.Collections;
 
 namespace Spaghet.Legacy.V4
@@ -13,16 +16,82 @@ namespace Spaghet.Legacy.V4
         public readonly short3 ZoneCoord;
         public readonly NativeList<PrivateState> State;
         public readonly NativeSharedIntArray ScriptIdHeads;
+        // Script id to state index, built from the states as the runtime manager builds its own.
+        readonly NativeHashMap<UniqueScriptId, int> _stateLookup;
 
         public StateMachineManager(short3 zoneCoord, NativeList<PrivateState> state, NativeSharedIntArray scriptIdHeads)
         {
             ZoneCoord = zoneCoord;
             State = state;
             ScriptIdHeads = scriptIdHeads;
+
+            int stateLength = state.Length;
+            _stateLookup = new NativeHashMap<UniqueScriptId, int>(stateLength, Allocator.Persistent);
+            for (int i = 0; i < stateLength; i++)
+            {
+                var scriptId = state[i].ScriptId;
+                if (scriptId.OwnerId != 0 || scriptId.ScriptId != 0)
+                    _stateLookup.Add(scriptId, i);
+            }
         }
 
         /// <summary>
-        /// Frees the states and the script id heads; the manager is not used afterwards.
+        /// Hands out this manager's own collections; they are freed by Dispose.
+        /// </summary>
+        public void GetInternalState(out NativeList<PrivateState> state, out NativeSharedIntArray scriptIdHeads,
+            out NativeHashMap<UniqueScriptId, int> stateLookup)
+        {
+            state = State;
+            scriptIdHeads = ScriptIdHeads;
+            stateLookup = _stateLookup;
+        }
+
+        /// <summary>
+        /// Appends placeableCount new states for the placeable, each with a fresh id of the owner
+        /// and starting where its compiled script starts, and adds their indices to
+        /// assignedStateIndicies.
+        /// </summary>
+        public static void RequestStateSlots(NativeList<PrivateState> state,
+            NativeSharedIntArray scriptIdHeads, NativeHashMap<UniqueScriptId, int> stateLookup,
+            int ownerId, int placeableCount, BlobView<PlaceableData> placeableData,
+            AssetsDataView.Index assetsDataViewIndex, NativeList<int> assignedStateIndicies)
+        {
+            if (placeableCount == 0)
+                return;
+
+            // Reserves a block of placeableCount ids for this owner; the first is the returned head
+            // minus the count.
+            uint nextScriptId = (uint)(scriptIdHeads.Add(ownerId, placeableCount) - placeableCount);
+            ref readonly CompileResults.Packed cpr = ref placeableData.Value.StateMachineScript.Value.Compiled;
+
+            for (int i = 0; i < placeableCount; i++)
+            {
+                var usid = new UniqueScriptId(ownerId, nextScriptId);
+                int index = state.Length;
+                unsafe
+                {
+                    state.Add(new PrivateState
+                    {
+                        ScriptId = usid,
+                        PlaceableData = (System.IntPtr)placeableData.GetUnsafePtr(),
+                        LocalTimeStartTime = 0,
+                        ExecutionState =
+                        {
+                            ExecutionResultCode = ExecutionResultCode.Yielded,
+                            InstructionIndex = cpr.StartingOpIndex,
+                            InstructionReadHead = cpr.StartingOpByteOffset,
+                            ExecutionStateCode = cpr.StartingStateCode
+                        }
+                    });
+                }
+                stateLookup.Add(usid, index);
+                assignedStateIndicies.Add(index);
+                nextScriptId++;
+            }
+        }
+
+        /// <summary>
+        /// Frees the states, the script id heads and the lookup; the manager is not used afterwards.
         /// </summary>
         public void Dispose()
         {
@@ -30,6 +99,8 @@ namespace Spaghet.Legacy.V4
                 State.Dispose();
             if (ScriptIdHeads.IsCreated)
                 ScriptIdHeads.Dispose();
+            if (_stateLookup.IsCreated)
+                _stateLookup.Dispose();
         }
     }
 }
