@@ -1,24 +1,16 @@
 using System;
 using System.Collections.Generic;
-using BattleBots.Lib;
-using BattleBots.Main;
-using BattleBots.MapGenerator;
 using Bounce.ManagedCollections;
 using Bounce.Unmanaged;
-using Lansarex.TaleSpire.DataModel.Runtime;
 using Tweening;
-using PhysicsMaterial = BattleBots.Main.PhysicsMaterial;
 using Unity.Mathematics;
 using Unity.Entities;
 using UnityEngine;
-using Bounce.Platform;
-using BouncePhysics;
+using static BouncePhysics;
 using Random = UnityEngine.Random;
 using Bounce.BlobAssets;
-using LegacyReferences;
 using Unity.Collections;
 using Unity.Physics;
-using Lansarex.TaleSpire.BounceTools.Runtime;
 using Material = UnityEngine.Material;
 using SphereCollider = Unity.Physics.SphereCollider;
 
@@ -611,7 +603,7 @@ public class Creature : MonoBehaviour
         private float3 _previousPosition;
 
         private bool _useInitialHitLocation = false;
-        private Entity _ignoreCreatureId;
+        private ExtId _ignoreCreatureId;
 
         private struct LegalCheckSphere
         {
@@ -643,7 +635,7 @@ public class Creature : MonoBehaviour
         /// <param name="startPosition"></param>
         /// <param name="ignoreCreatureId"></param>
         /// <param name="useInitialHitLocation"></param>
-        public void Init(float3 startPosition, Entity ignoreCreatureId = default, bool useInitialHitLocation = false)
+        public void Init(float3 startPosition, ExtId ignoreCreatureId = default, bool useInitialHitLocation = false)
         {
             // Resets all drag state. The start position counts as legal until a check says
             // otherwise.
@@ -671,7 +663,7 @@ public class Creature : MonoBehaviour
             // Casts a cylinder straight down from just above the drag point against tiles, board
             // mats and props, and finds the ground under the piece. If nothing is hit within 100
             // units, no state changes and the last legal spot stays as it was.
-            if (BouncePhysics.BouncePhysics.CylinderCast(origin, legalHeightOffset, projectRadius * 0.5f, -Vector3.up,
+            if (BouncePhysics.CylinderCast(origin, legalHeightOffset, projectRadius * 0.5f, -Vector3.up,
                 out HitInfo cylinderSpotHit, 100f, _tileAndMatQuery))
             {
                 // A hit above the cast origin cannot be ground under the piece, so the whole
@@ -699,7 +691,7 @@ public class Creature : MonoBehaviour
                 _sphereColliders.Clear();
                 // At most 20 creature bodies fit in the buffers made in the constructor; any
                 // beyond that are not seen in this check.
-                int hitCount = BouncePhysics.BouncePhysics.OverlapSphereNonAlloc(cylinderHitPos, creatureSearchRadius, _hits, _hitBodies, _creatureQuery);
+                int hitCount = BouncePhysics.OverlapSphereNonAlloc(cylinderHitPos, creatureSearchRadius, _hits, _hitBodies, _creatureQuery);
 
                 if (hitCount > 0)
                 {
@@ -713,7 +705,7 @@ public class Creature : MonoBehaviour
                         BouncePhysicsBody hitPhysicsBody = _hits[h].GetPhysicsBody();
 
                         // Skips the dragged piece's own body so it never blocks its own placement.
-                        if (_ignoreCreatureId != Entity.Null && _hits[h].Entity == _ignoreCreatureId)
+                        if (_ignoreCreatureId != ExtId.Null && _hits[h].Entity == _ignoreCreatureId)
                             continue;
 
                         // Raises the creature centre by 0.1 before the line test, so the line does
@@ -723,7 +715,7 @@ public class Creature : MonoBehaviour
                         _sphereColliders.Add(new LegalCheckSphere() { Center = hitbodyPosition, Radius = s.Value.Radius });
 
                         //If there is a creature hovering another offset the distance is further away than just another creature overlap sphere include. 
-                        if (!BouncePhysics.BouncePhysics.Linecast(hitbodyPosition, projectOrigin, _tileAndMatQuery))
+                        if (!BouncePhysics.Linecast(hitbodyPosition, projectOrigin, _tileAndMatQuery))
                         {
                             if (_isLegal)
                             {
@@ -754,12 +746,12 @@ public class Creature : MonoBehaviour
                     // Checks that the space above the candidate point is free of tiles and props.
                     // The sphere is slightly smaller than the search radius so that it does not
                     // touch surfaces it only grazes.
-                    if (!BouncePhysics.BouncePhysics.CheckSphere(projectingSphereOrigin + new float3(0f, creatureSearchRadius + projectingFromFastLookOffset, 0f), creatureSearchRadius * 0.99f, _tileAndMatQuery)) //go above the fastLookDirection
+                    if (!BouncePhysics.CheckSphere(projectingSphereOrigin + new float3(0f, creatureSearchRadius + projectingFromFastLookOffset, 0f), creatureSearchRadius * 0.99f, _tileAndMatQuery)) //go above the fastLookDirection
                     {
-                        if (!BouncePhysics.BouncePhysics.CheckSphere(projectingSphereOrigin, creatureSearchRadius * 0.85f, _creatureQuery)) //make sure there is no creature at the fastLookDirection
+                        if (!BouncePhysics.CheckSphere(projectingSphereOrigin, creatureSearchRadius * 0.85f, _creatureQuery)) //make sure there is no creature at the fastLookDirection
                         {
                             //project to the ground
-                            if (BouncePhysics.BouncePhysics.SphereCast(projectingSphereOrigin + new float3(0f, creatureSearchRadius + projectingFromFastLookOffset, 0f), creatureSearchRadius - 0.1f, -Vector3.up, out HitInfo projectedFastLookHit, 100000f, _tileAndMatQuery))
+                            if (BouncePhysics.SphereCast(projectingSphereOrigin + new float3(0f, creatureSearchRadius + projectingFromFastLookOffset, 0f), creatureSearchRadius - 0.1f, -Vector3.up, out HitInfo projectedFastLookHit, 100000f, _tileAndMatQuery))
                             {
                                 // The surface must face upward: a dot product above 0.4 with the
                                 // up vector, which is about 66 degrees from flat or less. Steeper
@@ -768,7 +760,7 @@ public class Creature : MonoBehaviour
                                 {
                                     // Checks again for creatures at the actual ground point, since
                                     // it can differ from the height of the last legal spot.
-                                    if (!BouncePhysics.BouncePhysics.CheckSphere(projectedFastLookHit.point, creatureSearchRadius * 0.85f, _creatureQuery)) //make sure there is no other creatures preventing it from moving to fastLookDirection
+                                    if (!BouncePhysics.CheckSphere(projectedFastLookHit.point, creatureSearchRadius * 0.85f, _creatureQuery)) //make sure there is no other creatures preventing it from moving to fastLookDirection
                                         _lastLegal = projectedFastLookHit.point;
                                 }
                             }

@@ -2,10 +2,10 @@ using System;
 using Bounce.Unmanaged;
 
 /// <summary>
-/// The id of a marker (a bookmark or link on the board), wrapping an NGuid like the other id types
-/// so that it cannot be passed in place of them.
+/// The id of a marker (bookmark), wrapping an NGuid like the other id types (BoardGuid,
+/// CampaignGuid...), so that ids of different kinds cannot be passed in place of each other.
 /// </summary>
-public struct MarkerGuid : IEquatable<MarkerGuid>
+public readonly struct MarkerGuid : IEquatable<MarkerGuid>
 {
     public readonly NGuid Value;
 
@@ -14,7 +14,7 @@ public struct MarkerGuid : IEquatable<MarkerGuid>
         Value = value;
     }
 
-    public MarkerGuid(Guid guid) : this(new NGuid(guid))
+    public MarkerGuid(Guid value) : this(new NGuid(value))
     {
     }
 
@@ -24,10 +24,7 @@ public struct MarkerGuid : IEquatable<MarkerGuid>
 
     public bool Equals(MarkerGuid other) => Value == other.Value;
 
-    public override bool Equals(object obj)
-    {
-        return obj is MarkerGuid && Equals((MarkerGuid)obj);
-    }
+    public override bool Equals(object obj) => obj is MarkerGuid other && Equals(other);
 
     public override int GetHashCode() => Value.GetHashCode();
 }
