@@ -2,7 +2,6 @@ using System;
 using System.Globalization;
 using GarteTro;
 using Bounce.Mathematics;
-using BounceTools.Settings;
 using Bounce.Unmanaged;
 using Bounce.Singletons;
 using UnityEngine;

@@ -1,10 +1,7 @@
-using Lansarex.TaleSpire.Assets.Scripts.Unity.Gis;
 using Unity.Entities;
-using TaleSpire.MonsterLab;
 using Unity.Collections;
 using Unity.Mathematics;
 using UnityEngine;
-using CoreLib.Util.Extensions;
 
 public class CreatureKeyMoveBoardTool : BoardTool {
     private static CreatureKeyMoveBoardTool _instance;

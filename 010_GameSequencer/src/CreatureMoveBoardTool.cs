@@ -2,7 +2,6 @@ using Bounce.Unmanaged;
 using DataModel;
 using System;
 using System.Globalization;
-using TaleSpireCore;
 using Unity.Entities;
 using Unity.Mathematics;
 using Unity.Physics;

@@ -1,12 +1,11 @@
 using UnityEngine;
 using UnityEngine.InputSystem;
-using ControllerManager;
+using static ControllerManager;
 using Unity.Mathematics;
 using Unity.Physics;
 using UnityEngine.Serialization;
-using SingletonBehaviour;
 using UnityEngine.EventSystems;
-using BouncePhysics;
+using static BouncePhysics;
 
 /// <summary>
 /// Board tool that carries a creature preview under the cursor and spawns real creatures on click.

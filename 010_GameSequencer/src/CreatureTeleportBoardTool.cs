@@ -1,6 +1,6 @@
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Unmanaged;
-using BouncePhysics;
+using static BouncePhysics;
 using Unity.Collections;
 using Unity.Entities;
 using Unity.Mathematics;

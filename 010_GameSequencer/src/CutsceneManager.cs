@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Bounce.ManagedCollections;
 using Bounce.Singletons;
 using Bounce.Unmanaged;
-using BrSerialize;
+using static BrSerialize;
 using DataModel;
 using UnityEngine;
 

@@ -1,8 +1,4 @@
 using System.Collections.Generic;
-using Lansarex.Global.Data;
-using Lansarex.TaleSpire.AssetManagement;
-using Lansarex.TaleSpire.Runtime.Data;
-using Lansarex.TaleSpire.Runtime.Dice;
 using TMPro;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using Bounce.BouncePhysics;
 using Bounce.Singletons;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Unmanaged;

@@ -2,8 +2,6 @@ using Bounce.Unmanaged;
 using RTLTMPro;
 using System;
 using TaleSpire.GameMaster.Blocks;
-using TaleSpire.UnmanagedData.Nodes.Profanity;
-using UI;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.TextCore;

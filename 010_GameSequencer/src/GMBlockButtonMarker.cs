@@ -1,11 +1,9 @@
 using Bounce.Unmanaged;
 using System;
-using UI;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.TextCore;
 using TaleSpire.GameMaster.Blocks;
-using UI.BoardTools;
 
 public class GMBlockButtonMarker : MonoBehaviour, IGMInteractMenu
 {

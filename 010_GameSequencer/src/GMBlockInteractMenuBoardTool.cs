@@ -1,4 +1,3 @@
-using DataModel.GameMaster.Blocks;
 using TaleSpire.GameMaster.Blocks;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using DataModel;
-using DataModel.GameMaster.Blocks;
 using TaleSpire.GameMaster.Blocks;
 using Unity.Collections;
 using Unity.Mathematics;

@@ -1,8 +1,7 @@
 using Bounce.Singletons;
 using Bounce.Unmanaged;
-using BouncePhysics;
+using static BouncePhysics;
 using TaleSpire.GameMaster.Blocks;
-using TaleSpire.TSLocalization;
 using Unity.Collections;
 using Unity.Mathematics;
 using Unity.Physics;

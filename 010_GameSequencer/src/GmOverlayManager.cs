@@ -3,7 +3,6 @@ using UnityEngine.Events;
 using UnityEngine.Rendering.PostProcessing;
 using UnityEngine.Rendering;
 using System.Collections.Generic;
-using UI.AssetManagement;
 
 public class GmOverlayManager : SingletonBehaviour<GmOverlayManager>
 {

@@ -1,4 +1,4 @@
-using BrSerialize;
+using static BrSerialize;
 using Bounce.Mathematics;
 using Bounce.Unmanaged;
 using DataModel;

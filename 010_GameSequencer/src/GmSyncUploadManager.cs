@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using static DataModel;
+using DataModel;
 using UnityEngine;
 using Bounce.ManagedCollections;
 using Bounce.Unmanaged;

@@ -1,7 +1,7 @@
 using Bounce.Unmanaged;
 using Bounce.Singletons;
 using DataModel;
-using BrSerializeHelpers;
+using static BrSerializeHelpers;
 using System.Collections.Generic;
 using System;
 

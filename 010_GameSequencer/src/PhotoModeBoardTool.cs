@@ -1,4 +1,3 @@
-using Bounce.Manager;
 using Bounce.Singletons;
 using Bounce.Unmanaged;
 using DataModel;

@@ -1,4 +1,3 @@
-using Bounce.Core;
 using Bounce.Singletons;
 using UnityEngine;
 

@@ -1,12 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Lansarex.Global.Worlds;
-using Lansarex.TaleSpire.Components.Alterations;
 using Bounce.TaleSpire.AssetManagement;
 using Lansarex.TaleSpire.Runtime;
-using Lansarex.TaleSpire.Runtime.Alterations;
 using DataModel;
-using RedRaver;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -1,4 +1,3 @@
-using Bounce.Serialization;
 using UnityEngine;
 
 namespace GameSequencer

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using Bounce.Singletons;
 using Bounce.Unmanaged;
-using Bounce.Serialization;
 using Bounce.TaleSpire.AssetManagement;
 using Shapes;
 using UnityEngine;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Bounce;
 using Bounce.BlobAssets;
 using Bounce.Singletons;
-using BrSerialize;
+using static BrSerialize;
 using DataModel;
 using GameChat.UI;
 using KinematicCharacterController;
