@@ -479,8 +479,8 @@ public class AtmosphereManager : SimpleSingletonBehaviour<AtmosphereManager>, IE
         }
     }
 
-    public static readonly Database.EffectDatabase EffectDatabase = new Database.EffectDatabase();
-    public static readonly Database.DayCycleDatabase DayCycleDatabase = new Database.DayCycleDatabase();
+    public static readonly TaleSpire.Atmosphere.Database.EffectDatabase EffectDatabase = new TaleSpire.Atmosphere.Database.EffectDatabase();
+    public static readonly TaleSpire.Atmosphere.Database.DayCycleDatabase DayCycleDatabase = new TaleSpire.Atmosphere.Database.DayCycleDatabase();
 
     public static float GetEffectVolume()
     {
