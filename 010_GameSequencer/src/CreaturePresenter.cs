@@ -626,6 +626,43 @@ public class CreaturePresenter : PhotonSimpleSingletonBehaviour<CreaturePresente
                 _namePositions = creatureNamePositions,
             };
         }
+
+        /// <summary>
+        /// A creature wants a label while its head is within the radius of the center, in front
+        /// of the camera and on screen, and, outside GM mode, not hidden. One that wants a label
+        /// and has none is pushed for the main thread to give one; one that has a label writes its
+        /// screen position there, or gives the label up and marks it hidden with a negative z.
+        /// </summary>
+        public void Execute(int index, TransformAccess transform)
+        {
+            CreatureNameJobData nameData = _creatureNameData[index];
+            bool wantsIndicator = false;
+
+            float3 screenPosition = default;
+            if (transform.isValid)
+            {
+                float3 position = transform.position;
+                screenPosition = bmath.ConvertWorldToScreenCoordinates(in _camera, in position);
+                wantsIndicator = math.distancesq(position, _center) <= _radiusSq
+                                 && screenPosition.z > 0f
+                                 && screenPosition.x >= 0f && screenPosition.x <= _camera.PixelWidth
+                                 && screenPosition.y >= 0f && screenPosition.y <= _camera.PixelHeight
+                                 && (_inGmMode || !nameData.ShaderStateRef.IsValid || !nameData.ShaderStateRef.State.IsHidden);
+            }
+
+            if (wantsIndicator)
+            {
+                if (nameData.NameTransformIndex == 0)
+                    _indicesThatNeedAnIndicator.Push(index);
+                else
+                    _namePositions[nameData.NameTransformIndex] = screenPosition;
+            }
+            else if (nameData.NameTransformIndex != 0)
+            {
+                _indicesOfIndicatorsThatWereRemoved.Push(nameData.NameTransformIndex);
+                _namePositions[nameData.NameTransformIndex] = new float3(0f, 0f, -1f);
+            }
+        }
     }
 
     private struct ApplyNamePositionsJob : IJobParallelForTransform

@@ -13,7 +13,7 @@ using UnityEngine.SceneManagement;
 
 
 [BurstCompile]
-public partial class Die : Photon.PunBehaviour, IBounceFixedUpdate, IBounceCollisionEventReceiever
+public partial class Die : Photon.PunBehaviour, IBounceFixedUpdate, IBounceCollisionEventReceiver
 {
     
     /// <summary>
@@ -346,9 +346,9 @@ public partial class Die : Photon.PunBehaviour, IBounceFixedUpdate, IBounceColli
         }
     }
 
-    public BouncePhysics.FixedUpdateDelegate GetFixedUpdateMethod()
+    public void OnRegisterFixedUpdate(ref BouncePhysics.FixedUpdateCreator fixedUpdateCreator)
     {
-        return BounceFixedUpdate;
+        fixedUpdateCreator.Register(BounceFixedUpdate);
     }
     [BurstCompile]
     static private void BounceFixedUpdate(ref BouncePhysics.FixedUpdateState state)

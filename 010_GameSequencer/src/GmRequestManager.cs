@@ -13,9 +13,8 @@ using System;
 using System.Collections.Concurrent;
 using Unity.Mathematics;
 using static Unity.Mathematics.math;
-using static Bounce.Singletons.LateInit;
 using Bounce.BlobAssets;
-using static Bounce.Singletons.SimpleSingletonBehaviour<BoardSessionManager>;
+using static PhotonSimpleSingletonStateMBehaviour<BoardSessionManager>;
 
 public class GmRequestManager : SimpleSingletonBehaviour<GmRequestManager>, IExternalSyncDataProvider, IExternalOpReceiver<StateMachineGmRequestOp>, IExternalOpReceiver<CreatureAttackRequestOp>, IExternalOpReceiver<ResolveGmRequestOp>
 {
