@@ -14,6 +14,7 @@ using System.Collections.Concurrent;
 using Unity.Mathematics;
 using static Unity.Mathematics.math;
 using Bounce.BlobAssets;
+using BrDataFormat;
 using static PhotonSimpleSingletonStateMBehaviour<BoardSessionManager>;
 
 public class GmRequestManager : SimpleSingletonBehaviour<GmRequestManager>, IExternalSyncDataProvider, IExternalOpReceiver<StateMachineGmRequestOp>, IExternalOpReceiver<CreatureAttackRequestOp>, IExternalOpReceiver<ResolveGmRequestOp>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Bounce;
 using Bounce.BlobAssets;
+using BrDataFormat;
 using Bounce.Singletons;
 using static BrSerialize;
 using DataModel;
