@@ -1,6 +1,7 @@
+using Bounce.Sectors;
 using System;
 using System.Collections.Generic;
-using BrSerialize;
+using static BrSerialize;
 using Bounce.Mathematics;
 using Bounce.Unmanaged;
 using Bounce.Singletons;
@@ -485,7 +486,7 @@ public class BoardSyncManager : PhotonSimpleSingletonBehaviour<BoardSyncManager>
 
 		_externalSyncManager.OnSyncSerializeExternal(writer);
 		
-		return new CompressingSyncData(writer);
+		return new CompressingSyncData(writer, default);
 	}
 		
 	public (SyncDeserializeResult Result, Board board) DeserializeForSyncAndRegister(NativeList<byte> compressedData)

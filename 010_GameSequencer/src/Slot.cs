@@ -1,6 +1,5 @@
 using Bounce.Singletons;
 using Bounce.Unmanaged;
-using Boardtools.BoardTools.PlaceTools;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.UI;
@@ -31,7 +30,7 @@ public class Slot : FactoryItemBehaviour
         _image.gameObject.SetActive(true);
     }
 
-    public void SetData(CreatureDataV1 info)
+    public void SetData(CreatureDataV2 info)
     {
         SetData(info.GetActiveBoardAssetId());
     }

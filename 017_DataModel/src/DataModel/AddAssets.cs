@@ -1,17 +1,13 @@
 using System;
 using System.Collections.Generic;
-using Bounce.BMath;
+using Bounce.Mathematics;
 using Bounce.Unmanaged;
 using Unity.Assertions;
 using UnityEngine;
 using Unity.Burst;
 using Unity.Collections;
 using Unity.Mathematics;
-using BrSerialize;
-using Bounce.Placeable;
-using Bounce.UnmanagedMemory;
-using DataModel.ZoneStreaming;
-using static DataModel.PlaceableHelpers;
+using static BrSerialize;
 using Unity.Jobs;
 
 namespace DataModel
@@ -226,7 +222,7 @@ namespace DataModel
     {
         public readonly AddAssetOp Op;
 
-        public AddAsset(MessageInfo info, ClientGuid forHost, AddAssetOp op, AddedAssets[] uncommittedInfo) : base(info, forHost, uncommittedInfo)
+        public AddAsset(in MessageInfo info, ClientGuid forHost, in AddAssetOp op, AddedAssets[] uncommittedInfo) : base(info, forHost, uncommittedInfo)
         {
             Op = op;
         }
@@ -281,7 +277,7 @@ namespace DataModel
     {
         public PasteCopiedOp Op;
         
-        public PasteCopied(PasteCopiedOp op, MessageInfo info, ClientGuid forHost, AddedAssets[] zonesAddedTo) : base(info, forHost, zonesAddedTo)
+        public PasteCopied(in PasteCopiedOp op, in MessageInfo info, ClientGuid forHost, AddedAssets[] zonesAddedTo) : base(info, forHost, zonesAddedTo)
         {
             UncommittedData = zonesAddedTo; 
             Op = op; 

@@ -7,7 +7,7 @@ using Spaghet.VM;
 using Unity.Collections;
 using Unity.Jobs;
 using Unity.Mathematics;
-using PlaceableLightLayout = DataModel.PlaceableLightManager.LightSet.LightLayout;
+using PlaceableLightLayout = PlaceableLightManager.LightSet.LightLayout;
 
 namespace DataModel
 {
@@ -100,7 +100,7 @@ namespace DataModel
             out InactiveZoneData iad)
         {
             iad = new InactiveZoneData(false);
-            reader.ReadCollection(ref iad.Placeables);
+            reader.ReadCollection(out iad.Placeables);
             reader.ReadCollection(out iad.Layouts);
         }
 
@@ -256,7 +256,7 @@ namespace DataModel
             if (deleted.IsCreated)
             {
                 var layoutPred = new ClientZoneJobs.DeleteIntersectingLayoutPredicate(
-                    selection.PointInTime, checkFirst: true);
+                    selection.PointInTime, useGlobalHistoryId: true);
 
                 var deletePred = new ClientZoneJobs.DeleteIntersectingDeletePredicate(selection);
 
@@ -281,7 +281,7 @@ namespace DataModel
         public JobHandle DisableIntersectingSelection(Selection selection, uint disabledId)
         {
             var layoutPred = new ClientZoneJobs.DeleteIntersectingLayoutPredicate(
-                selection.PointInTime, checkFirst: true);
+                selection.PointInTime, useGlobalHistoryId: true);
 
             var deletePred = new ClientZoneJobs.DeleteIntersectingDeletePredicate(selection);
 
@@ -299,7 +299,7 @@ namespace DataModel
             uint disabledId)
         {
             var layoutPred = new ClientZoneJobs.DeleteSingleLayoutPredicate(
-                assetAttrs, checkFirst: true);
+                assetAttrs, useGlobalIds: true);
 
             var deletePred = new ClientZoneJobs.DeleteSingleDeletePredicate(assetAttrs);
 
@@ -353,7 +353,7 @@ namespace DataModel
             JobHandle dependsOn)
         {
             var layoutPred = new ClientZoneJobs.DeleteSingleLayoutPredicate(
-                assetAttrs, checkFirst: true);
+                assetAttrs, useGlobalIds: true);
 
             var deletePred = new ClientZoneJobs.DeleteSingleDeletePredicate(assetAttrs);
 
@@ -373,7 +373,7 @@ namespace DataModel
 
         public JobHandle CopyIntersecting(
             Selection selection,
-            NativeMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied,
+            NativeParallelMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied,
             NativeHashMap<NGuid, int> copiedAssetsTotals,
             NativeArray<float3> minPosPerZone,
             JobHandle dependsOn)
@@ -393,7 +393,7 @@ namespace DataModel
 
         public JobHandle CopyInTime(
             HistoryIds pointInTime,
-            NativeMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied,
+            NativeParallelMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied,
             NativeHashMap<NGuid, int> copiedAssetsTotals,
             NativeArray<float3> minPosPerZone,
             JobHandle dependsOn)

@@ -1,12 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using BrSerialize;
+using static BrSerialize;
 using Bounce;
 using Bounce.Mathematics;
 using Bounce.Unmanaged;
 using Bounce.TaleSpire.AssetManagement;
-using Bounce.TaleSpire.BounceTools;
 using Spaghet.Runtime;
 using Spaghet.VM;
 using Unity.Burst;
@@ -295,7 +294,7 @@ namespace DataModel
 
 			NativeList<PlaceableLocalAssetData> localInternalPlaceableData = default;
 			NativeList<PlaceableAssetCollider> placeableColliders = default;
-			PlaceableManager.GetInternalPlaceableData(ref localInternalPlaceableData, ref existingPlaceableLoadStates, ref placeableColliders);
+			PlaceableManager.GetInternalPlaceableData(out localInternalPlaceableData, out existingPlaceableLoadStates, out placeableColliders);
 			handles = new NativeList<JobHandle>(zoneCount, Allocator.Temp);
 			try
 			{
@@ -316,7 +315,7 @@ namespace DataModel
 					if (includesScriptState)
 					{
 						NativeArray<StateMessage> messages = default;
-						reader.ReadCollection(ref messages, Allocator.TempJob);
+						reader.ReadCollection(out messages, Allocator.TempJob);
 						for (var i = 0; i < messages.Length; i++)
 						{
 							ref readonly var message = ref messages.ElementReadOnlyRef(i);
@@ -347,7 +346,7 @@ namespace DataModel
 						reader.Read(out Bounce.Mathematics.short3 zoneCoord);
 						reader.Read(out byte partiesWithFowCount);
 
-						var fowPerPartyBuffer = new SubkeyScanMap<int, PartyFowData>(maxCapacity: 64);
+						var fowPerPartyBuffer = new SubkeyScanMap<int, PartyFowData>(64);
 						for (int partyI = 0; partyI < partiesWithFowCount; partyI++)
 						{
 							PartyFowData.DeserializeV0(reader, out var fowData);
@@ -379,7 +378,7 @@ namespace DataModel
 
 				// Body jobs must finish before hide volumes and blocks are pushed to the board
 				// from the zones they filled.
-				JobHandle.CompleteAll(handles.AsNativeArray());
+				JobHandle.CompleteAll(handles.AsArray());
 				handles.Clear();
 
 				// Skipped when the additive file will supply these later.
@@ -390,8 +389,8 @@ namespace DataModel
 						var zone = zones[zoneI];
 						var asset = zoneAssets[zoneI];
 
-						var (hideDataDependency, wasHideVolumeChange) = Zone.PushHideVolumesToBoard (zone, registerWithBoard: true); // HideVolumes
-						var wasBlockDeletedOrCreated = asset.RegisterGmBlocksWithBoard (board, kickDescriptionChanged: false); // Blocks
+						var (hideDataDependency, wasHideVolumeChange) = Zone.PushHideVolumesToBoard (zone, forceDirty: true, markModified: false); // HideVolumes
+						var wasBlockDeletedOrCreated = asset.RegisterGmBlocksWithBoard (board, markModified: false); // Blocks
 
 						if ((wasHideVolumeChange || wasBlockDeletedOrCreated) && filledSector != Board.ChangeKind.Placeable)
 							filledSector = Board.ChangeKind.Additive;
@@ -414,7 +413,7 @@ namespace DataModel
 
 				// The caller receives only the hide-volume pushes to wait on; body handles are
 				// already complete.
-				var completeDependency = JobHandle.CombineDependencies(handles.AsNativeArray());
+				var completeDependency = JobHandle.CombineDependencies(handles.AsArray());
 
 				return (sector, filledSector, completeDependency);
 			}

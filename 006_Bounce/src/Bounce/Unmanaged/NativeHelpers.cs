@@ -27,9 +27,9 @@ namespace Bounce.Unmanaged
 
             return arr;
         }
-        public unsafe static byte[] UnmanagedToByteArray<T>(T value) where T : unmanaged => UnmanagedToByteArray<T>(ref value);
+        public unsafe static byte[] UnmanagedToByteArray<T>(this T value) where T : unmanaged => UnmanagedToByteArray<T>(ref value);
 
-        public unsafe static T ByteArrayToUnmanaged<T>(byte[] arr) where T : unmanaged
+        public unsafe static T ByteArrayToUnmanaged<T>(this byte[] arr) where T : unmanaged
         {
             int size = sizeof(T);
             if (arr.Length < size)
@@ -55,10 +55,10 @@ namespace Bounce.Unmanaged
         }
 
         #region SERIALIZE
-        public static void SerializeUnmanagedAndAppend(NativeList<byte> dst, byte thing) => dst.Add(ref thing);
-        public static void SerializeUnmanagedAndAppend<T>(NativeList<byte> dst, T thing) where T : unmanaged
+        public static void SerializeUnmanagedAndAppend(this NativeList<byte> dst, byte thing) => dst.Add(ref thing);
+        public static void SerializeUnmanagedAndAppend<T>(this NativeList<byte> dst, T thing) where T : unmanaged
             => dst.AddAsBytes(thing);
-        public static void SerializeUnmanagedAndAppend<T>(NativeList<byte> dst, ref T thing) where T : unmanaged
+        public static void SerializeUnmanagedAndAppend<T>(this NativeList<byte> dst, ref T thing) where T : unmanaged
             => dst.AddAsBytes(ref thing);
         public unsafe static void SerializeAndAppend<T>(NativeList<byte> dst, NativeArray<T> arrOfThings) where T : unmanaged
         {
@@ -173,7 +173,7 @@ namespace Bounce.Unmanaged
             fixed (T* src = fa)
                 dst.AddRange(src, size);
         }
-        public unsafe static void SerializeAndAppend(NativeList<byte> dst, string str)
+        public unsafe static void SerializeAndAppend(this NativeList<byte> dst, string str)
         {
             // https://docs.microsoft.com/en-us/dotnet/api/system.string.copyto?redirectedfrom=MSDN&view=net-5.0#System_String_CopyTo_System_Int32_System_Char___System_Int32_System_Int32_
             if (str is null)
@@ -198,7 +198,7 @@ namespace Bounce.Unmanaged
         /// </summary>
         /// <param name="str">the string</param>
         /// <param name="limit">how many characters of the string we will use, at most. If limit is 5 and the string length is 10, only the first five characters will be in the result</param>
-        public unsafe static void SerializeAndAppend(NativeList<byte> dst, string str, int limit)
+        public unsafe static void SerializeAndAppend(this NativeList<byte> dst, string str, int limit)
         {
             // https://docs.microsoft.com/en-us/dotnet/api/system.string.copyto?redirectedfrom=MSDN&view=net-5.0#System_String_CopyTo_System_Int32_System_Char___System_Int32_System_Int32_
             if (str is null)
@@ -452,7 +452,7 @@ namespace Bounce.Unmanaged
         }
         #endregion
         #region <DESERIALIZE>
-        public unsafe static void DeserializeUnmanagedAndAdvance<T>(NativeArray<byte> src, ref int byteOffset, out T thing) where T : unmanaged
+        public unsafe static void DeserializeUnmanagedAndAdvance<T>(this NativeArray<byte> src, ref int byteOffset, out T thing) where T : unmanaged
         {
             int size = sizeof(T);
             BDebug.AssertHard(byteOffset + size <= src.Length, "Trying to read past end of array");
@@ -1002,7 +1002,7 @@ namespace Bounce.Unmanaged
             }
             return (T*)UnsafeUtility.Malloc(num, UnsafeUtility.AlignOf<T>(), allocator);
         }
-        public static void StreamIntoNativeByteList(System.IO.Stream stream, NativeList<byte> byteList)
+        public static void StreamIntoNativeByteList(this System.IO.Stream stream, NativeList<byte> byteList)
         {
             byte[] buffer = new byte[32 * 1024]; // 32KB buffer
 
