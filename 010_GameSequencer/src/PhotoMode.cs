@@ -454,7 +454,7 @@ public class PhotoMode : MonoBehaviour
             BouncePhysics.HitInfo hit = default;
             // The view centre is projected onto the board up to 50 units away; if nothing is hit,
             // the point 10 units ahead is used.
-            if (BouncePhysics.SphereCast(ray, 0.5f, ref hit, 50, _boardMatAndTileFilter, false))
+            if (BouncePhysics.SphereCast(ray, 0.5f, out hit, 50, _boardMatAndTileFilter, false))
             {
                 point = hit.point;
             }

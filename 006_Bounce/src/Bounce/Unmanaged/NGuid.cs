@@ -93,6 +93,21 @@ namespace Bounce.Unmanaged
         }
 
         /// <summary>
+        /// As ContentGuid's: null counts as a successful parse to the default id; anything else goes
+        /// through TryParse.
+        /// </summary>
+        public static bool TryParseAcceptingNull(string str, out NGuid result)
+        {
+            if (str is null)
+            {
+                result = default;
+                return true;
+            }
+
+            return TryParse(str, out result);
+        }
+
+        /// <summary>
         /// The guid as 32 hex digits without dashes (its "N" text form); anything else fails and
         /// gives the default.
         /// </summary>
