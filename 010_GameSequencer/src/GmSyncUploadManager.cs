@@ -284,7 +284,7 @@ public partial class GmSyncUploadManager : Bounce.Singletons.SimpleSingletonBeha
 			onResult = upload.OnResult;
 		}
 
-		var uploadBoard = new UploadSyncToBackend(saveTask, boardInfo, onResult, addSyncFootprint: true);
+		var uploadBoard = new UploadSyncToBackend(saveTask, boardInfo, onResult);
 		_uploadQueue.Enqueue(uploadBoard);
 	}
 }

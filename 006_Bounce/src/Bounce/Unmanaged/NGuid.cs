@@ -93,6 +93,20 @@ namespace Bounce.Unmanaged
         }
 
         /// <summary>
+        /// One id standing for the pair: the MD5 digest of a's bytes followed by b's, so the same
+        /// pair always gives the same id and (a, b) gives another id than (b, a).
+        /// </summary>
+        public static unsafe NGuid Merge(NGuid a, NGuid b)
+        {
+            uint4* pair = stackalloc uint4[2];
+            pair[0] = a.Data;
+            pair[1] = b.Data;
+            uint4 digest;
+            PicoHash.MD5.Hash((byte*)&digest, (byte*)pair, 2 * sizeof(uint4));
+            return new NGuid(digest);
+        }
+
+        /// <summary>
         /// As ContentGuid's: null counts as a successful parse to the default id; anything else goes
         /// through TryParse.
         /// </summary>
