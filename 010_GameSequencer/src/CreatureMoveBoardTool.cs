@@ -7,7 +7,6 @@ using Unity.Mathematics;
 using Unity.Physics;
 using UnityEngine;
 using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.HID;
 using UnityEngine.UI;
 using Plane = UnityEngine.Plane;
 using Ray = UnityEngine.Ray;

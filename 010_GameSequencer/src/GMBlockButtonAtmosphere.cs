@@ -1,10 +1,8 @@
 using Bounce.Unmanaged;
-using RTLTMPro;
 using System;
 using TaleSpire.GameMaster.Blocks;
 using Unity.Mathematics;
 using UnityEngine;
-using UnityEngine.TextCore;
 using UnityEngine.UI;
 
 public class GMBlockButtonAtmosphere : MonoBehaviour, IGMInteractMenu

@@ -2,7 +2,6 @@ using Bounce.Unmanaged;
 using System;
 using Unity.Mathematics;
 using UnityEngine;
-using UnityEngine.TextCore;
 using TaleSpire.GameMaster.Blocks;
 
 public class GMBlockButtonMarker : MonoBehaviour, IGMInteractMenu
