@@ -2,14 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Bounce.BlobAssets;
-using Bounce.Mwc;
 using Bounce.Unmanaged;
-using BrSerialize;
-using ChartUpdating.Rendering;
+using static BrSerialize;
 using DataModel;
-using ModStuff.Stats;
 using TaleSpire;
-using TaleSpire.Assets;
 using TaleSpire.Atmosphere;
 using TaleSpire.Atmosphere.Database;
 using UnityEngine;
@@ -483,8 +479,8 @@ public class AtmosphereManager : SimpleSingletonBehaviour<AtmosphereManager>, IE
         }
     }
 
-    public static readonly Database.EffectDatabase EffectDatabase = new Database.EffectDatabase();
-    public static readonly Database.DayCycleDatabase DayCycleDatabase = new Database.DayCycleDatabase();
+    public static readonly TaleSpire.Atmosphere.Database.EffectDatabase EffectDatabase = new TaleSpire.Atmosphere.Database.EffectDatabase();
+    public static readonly TaleSpire.Atmosphere.Database.DayCycleDatabase DayCycleDatabase = new TaleSpire.Atmosphere.Database.DayCycleDatabase();
 
     public static float GetEffectVolume()
     {

@@ -6,17 +6,16 @@ using Spaghet.Runtime;
 using Bounce.Unmanaged;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Mathematics;
-using BrSerialize;
-using BrSerializeHelpers;
+using static BrSerialize;
+using static BrSerializeHelpers;
 using GmRequests;
-using LogPackaging;
 using System;
 using System.Collections.Concurrent;
 using Unity.Mathematics;
 using static Unity.Mathematics.math;
-using static Bounce.Singletons.LateInit;
 using Bounce.BlobAssets;
-using static Bounce.Singletons.SimpleSingletonBehaviour<BoardSessionManager>;
+using BrDataFormat;
+using static PhotonSimpleSingletonStateMBehaviour<BoardSessionManager>;
 
 public class GmRequestManager : SimpleSingletonBehaviour<GmRequestManager>, IExternalSyncDataProvider, IExternalOpReceiver<StateMachineGmRequestOp>, IExternalOpReceiver<CreatureAttackRequestOp>, IExternalOpReceiver<ResolveGmRequestOp>
 {

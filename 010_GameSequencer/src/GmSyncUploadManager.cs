@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
-using static DataModel;
+using DataModel;
 using UnityEngine;
 using Bounce.ManagedCollections;
 using Bounce.Unmanaged;
@@ -284,7 +284,7 @@ public partial class GmSyncUploadManager : Bounce.Singletons.SimpleSingletonBeha
 			onResult = upload.OnResult;
 		}
 
-		var uploadBoard = new UploadSyncToBackend(saveTask, boardInfo, onResult, addSyncFootprint: true);
+		var uploadBoard = new UploadSyncToBackend(saveTask, boardInfo, onResult);
 		_uploadQueue.Enqueue(uploadBoard);
 	}
 }
