@@ -92,7 +92,7 @@ namespace BrDataFormat
                         // Only Normal is handled; any other kind throws here.
                         switch (entry.Kind)
                         {
-                            case MenuEntry.EntryKind.Normal:
+                            case MenuEntry.EntryKind.Button:
                                 GUILayout.Label("Name", EditorStyles.boldLabel);
                                 var newName = EditorGUILayout.TextField(entry.Name);
                                 if (newName != entry.Name)

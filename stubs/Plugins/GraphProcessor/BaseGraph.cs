@@ -42,6 +42,8 @@ namespace GraphProcessor
             inputPort.owner.UpdateAllPorts();
             outputPort.owner.UpdateAllPorts();
             UpdateComputeOrder();
+            inputPort.owner.OnEdgeConnected(edge);
+            outputPort.owner.OnEdgeConnected(edge);
             return edge;
         }
 
@@ -50,6 +52,8 @@ namespace GraphProcessor
             edges.Remove(edge);
             edge.inputPort?.Remove(edge);
             edge.outputPort?.Remove(edge);
+            edge.inputNode?.OnEdgeDisconnected(edge);
+            edge.outputNode?.OnEdgeDisconnected(edge);
         }
 
         /// <summary>

@@ -33,6 +33,14 @@ namespace GraphProcessor
         [NonSerialized] public readonly List<string> messages = new List<string>();
         [NonSerialized] public readonly List<NodeMessageType> messageTypes = new List<NodeMessageType>();
 
+        /// <summary>Raised by the graph after an edge to or from one of this node's ports is connected or disconnected.</summary>
+        public event Action<SerializableEdge> onAfterEdgeConnected;
+        public event Action<SerializableEdge> onAfterEdgeDisconnected;
+
+        internal void OnEdgeConnected(SerializableEdge edge) => onAfterEdgeConnected?.Invoke(edge);
+
+        internal void OnEdgeDisconnected(SerializableEdge edge) => onAfterEdgeDisconnected?.Invoke(edge);
+
         public static T CreateFromType<T>(Vector2 position) where T : BaseNode => (T)CreateFromType(typeof(T), position);
 
         public static BaseNode CreateFromType(Type nodeType, Vector2 position)

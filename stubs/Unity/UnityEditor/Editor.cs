@@ -17,6 +17,9 @@ namespace UnityEditor
 
         public virtual void OnInspectorGUI() => DrawDefaultInspector();
 
+        /// <summary>An inspector built as UIElements returns its root here; null draws OnInspectorGUI instead.</summary>
+        public virtual UnityEngine.UIElements.VisualElement CreateInspectorGUI() => null;
+
         /// <summary>Draws a field for each visible serialized field of the target; true when one was changed.</summary>
         public bool DrawDefaultInspector()
         {

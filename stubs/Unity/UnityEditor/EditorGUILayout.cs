@@ -75,6 +75,10 @@ namespace UnityEditor
         {
         }
 
+        public static void Separator()
+        {
+        }
+
         public static Rect GetControlRect(bool hasLabel, float height, params GUILayoutOption[] options) => new Rect(0, 0, 0, height);
 
         public static void LabelField(string label, params GUILayoutOption[] options) => GUIDriver.Show("Label " + label);
@@ -87,6 +91,8 @@ namespace UnityEditor
 
         /// <summary>Text fields and areas show no text (null) as empty text, and give it back so.</summary>
         public static string TextField(string label, string text, params GUILayoutOption[] options) => GUIDriver.Field("TextField", label, text ?? "");
+
+        public static string TextField(string text, params GUILayoutOption[] options) => GUIDriver.Field("TextField", null, text ?? "");
 
         public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) => GUIDriver.Field("TextField", null, text ?? "");
 

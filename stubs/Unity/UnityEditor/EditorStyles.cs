@@ -5,9 +5,11 @@ namespace UnityEditor
 {
     public sealed class EditorStyles
     {
+        public static GUIStyle boldLabel { get; } = "BoldLabel";
         public static GUIStyle centeredGreyMiniLabel { get; } = "CenteredGreyMiniLabel";
         public static GUIStyle helpBox { get; } = "HelpBox";
         public static GUIStyle largeLabel { get; } = "LargeLabel";
         public static GUIStyle miniButton { get; } = "MiniButton";
+        public static GUIStyle objectFieldThumb { get; } = "ObjectFieldThumb";
     }
 }

@@ -18,6 +18,17 @@ namespace UnityEditor
         public Rect position { get; set; } = new Rect(0, 0, 640, 480);
 
         /// <summary>The first open window of the type, or a new one, shown.</summary>
+        public static T GetWindow<T>() where T : EditorWindow => (T)GetWindow(typeof(T), false, null);
+
+        /// <summary>Always opens a new window of the type, even when one is open.</summary>
+        public static T CreateWindow<T>(params Type[] desiredDockNextTo) where T : EditorWindow
+        {
+            var window = (T)CreateInstance(typeof(T));
+            window.titleContent = new GUIContent(typeof(T).Name);
+            window.Show();
+            return window;
+        }
+
         public static T GetWindow<T>(string title) where T : EditorWindow => (T)GetWindow(typeof(T), false, title);
 
         public static EditorWindow GetWindow(Type t, bool utility, string title)

@@ -12,5 +12,7 @@ namespace UnityEditor
         {
             lock (s_Recorded) s_Recorded.Add(name);
         }
+
+        public static void RegisterCompleteObjectUndo(Object objectToUndo, string name) => RecordObject(objectToUndo, name);
     }
 }

@@ -41,6 +41,8 @@ namespace UnityEngine
         public static bool Button(Texture image, GUIStyle style, params GUILayoutOption[] options) => GUIDriver.Button("Button", GUIDriver.Text(image));
         public static bool Button(GUIContent content, GUIStyle style, params GUILayoutOption[] options) => GUIDriver.Button("Button", content?.text);
 
+        public static bool Toggle(bool value, string text, params GUILayoutOption[] options) => GUIDriver.Toggle("Toggle", text, value);
+
         public static bool Toggle(bool value, string text, GUIStyle style, params GUILayoutOption[] options) => GUIDriver.Toggle("Toggle", text, value);
 
         public static string TextArea(string text, params GUILayoutOption[] options) => GUIDriver.Field("TextArea", null, text ?? "");
