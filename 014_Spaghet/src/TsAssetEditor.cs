@@ -1,4 +1,3 @@
-using Bounce.Runtime;
 using Bounce.TaleSpire;
 using Bounce.TaleSpire.AssetManagement;
 using Spaghet;

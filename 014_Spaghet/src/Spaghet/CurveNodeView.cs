@@ -1,4 +1,3 @@
-using System.Runtime.Remoting.Messaging;
 using GraphProcessor;
 using UnityEditor.UIElements;
 using UnityEngine;

@@ -1,6 +1,7 @@
 using System;
 using GraphProcessor;
 using Spaghet.Runtime;
+using BrDataFormat;
 using UnityEditor;
 using UnityEditor.Experimental.GraphView;
 using UnityEditor.UIElements;
@@ -66,7 +67,7 @@ namespace Spaghet
     /// Entries are removed after the loop so the enumeration is not invalidated; one removal per
     /// repaint.
     /// </summary>
-    void MenuWidget(Spaghet.Runtime.Menu menu)
+    void MenuWidget(BrDataFormat.Menu menu)
     {
       MenuEntry toRemove = null;
       foreach (var entry in menu.Entries)
@@ -86,7 +87,7 @@ namespace Spaghet
           // a case here.
           switch (entry.Kind)
           {
-            case MenuEntry.EntryKind.State:
+            case MenuEntry.EntryKind.Button:
               {
                 GUILayout.Label($"Name", EditorStyles.boldLabel);
                 var data = entry as MenuEntry;

@@ -1,5 +1,7 @@
-// Stand-in for UnityEngine.UIElements.INotifyValueChangedExtensions (UIElements): registers a handler that a field calls when its value changes.
-namespace UnityEngine.UIElements
+// Stand-in for UnityEditor.UIElements.INotifyValueChangedExtensions (editor UIElements): registers a handler that a field calls when its value changes.
+using UnityEngine.UIElements;
+
+namespace UnityEditor.UIElements
 {
     public static class INotifyValueChangedExtensions
     {
