@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Linq;
+using GraphProcessor;
+using Spaghet;
+using Tests.EditorParts;
+using UnityEditor;
+using UnityEditor.UIElements;
+using UnityEngine;
+using UnityEngine.UIElements;
+using Xunit;
+using static Tests.DataFormatEditor.DataFormatGraphEditorTests;
+
+namespace Tests.SpaghetEditor
+{
+    [Collection("Editor")]
+    public class ScriptGraphEditorTests : IDisposable
+    {
+        private static readonly string ProjectPath = Path.Combine(Path.GetTempPath(), "editor-test-spaghet-" + Environment.ProcessId);
+        private readonly EditorScope _editor = new EditorScope(ProjectPath);
+
+        public void Dispose() => _editor.Dispose();
+
+        private static T OpenThroughInspector<T>(UnityEngine.Object graph) where T : BaseGraphWindow
+        {
+            var button = Editor.CreateEditor(graph).CreateInspectorGUI().Children().OfType<Button>().Single();
+            button.Click();
+            return EditorWindow.openWindows.OfType<T>().Single();
+        }
+
+        [Fact]
+        public void AStateMachineScriptMadeFromTheMenuIsEditedThroughItsWindowAndCompiles()
+        {
+            Assert.True(EditorApplication.ExecuteMenuItem("Assets/Create/StateMachineScript"));
+            var graph = Assert.IsType<StateMachineGraph>(Selection.activeObject);
+            Assert.Equal("Assets/StateMachineScript.asset", AssetDatabase.GetAssetPath(graph));
+            Assert.IsType<StateMachineAssetInspector>(Editor.CreateEditor(graph));
+
+            var window = OpenThroughInspector<StateMachineGraphWindow>(graph);
+            var view = window.graphView;
+            var start = view.AddNode(BaseNode.CreateFromType<StartNode>(Vector2.zero));
+            var closed = view.AddNode(BaseNode.CreateFromType<StateNode>(Vector2.zero));
+            ((StateNode)closed.nodeTarget).SetStateName("Closed");
+            view.Connect(Port(closed, true, "input", "0"), Port(start, false, "output", null));
+            Assert.Same(graph, view.graph);
+            Assert.Single(graph.edges);
+
+            var (compiled, menus, states) = new StateMachineGraphProcessor(graph).Compile();
+            Assert.NotNull(compiled);
+            window.Close();
+        }
+
+        [Fact]
+        public void ARealtimeScriptMadeFromTheMenuTakesItsLiteralFromTheFloatFieldAndCompiles()
+        {
+            Assert.True(EditorApplication.ExecuteMenuItem("Assets/Create/RealtimeScript"));
+            var graph = Assert.IsType<RealtimeGraph>(Selection.activeObject);
+            var window = OpenThroughInspector<RealtimeGraphWindow>(graph);
+            var view = window.graphView;
+
+            var time = view.AddNode(BaseNode.CreateFromType<TimeNode>(Vector2.zero));
+            var literal = view.AddNode(BaseNode.CreateFromType<FloatNode>(Vector2.zero));
+            var multiply = view.AddNode(BaseNode.CreateFromType<MultiplyNode>(Vector2.zero));
+            var outputNode = BaseNode.CreateFromType<OutputNode>(Vector2.zero);
+            outputNode.ScriptOutputs.Add(new ScriptOutput { Kind = ScriptOutput.OutputKind.SetLightIntensity, Name = "Lamp", PrimaryResourceIndex = 0 });
+            var output = view.AddNode(outputNode);
+
+            Assert.IsType<FloatNodeView>(literal);
+            literal.controlsContainer.Children().OfType<FloatField>().Single().value = 3f;
+            Assert.Equal(3f, ((FloatNode)literal.nodeTarget).literal);
+
+            view.Connect(Port(multiply, true, "inputs", "0"), Port(time, false, "Output", null));
+            view.Connect(Port(multiply, true, "inputs", "1"), Port(literal, false, "Output", null));
+            view.Connect(Port(output, true, "Inputs", "0"), Port(multiply, false, "output", "0"));
+            Assert.Equal(3, graph.edges.Count);
+            Assert.Equal(3, multiply.inputPortViews.Count);
+
+            Assert.NotNull(new RealtimeGraphProcessor(graph).Compile());
+            window.Close();
+        }
+
+        [Fact]
+        public void TheIntFieldOnlyRecordsAnUndoStepAndLeavesTheNode()
+        {
+            var graph = RealtimeGraph.SpawnTmp(null);
+            var view = new RealtimeGraphView(null);
+            view.Initialize(graph);
+            var nodeView = view.AddNode(BaseNode.CreateFromType<IntNode>(Vector2.zero));
+            var before = ((IntNode)nodeView.nodeTarget).literal;
+
+            nodeView.controlsContainer.Children().OfType<IntegerField>().Single().value = 9;
+
+            Assert.Equal(before, ((IntNode)nodeView.nodeTarget).literal);
+        }
+    }
+}
