@@ -31,6 +31,8 @@ namespace BSR
             _data.Dispose();
         }
 
+        public ref V GetValue() => ref *(V*)((byte*)_data.GetUnsafeReadOnlyPtr() + _rootValueByte);
+
         public UnsafeView<V> TakeView() =>
             new UnsafeView<V>((V*)((byte*)_data.GetUnsafeReadOnlyPtr() + _rootValueByte));
     }

@@ -93,13 +93,13 @@ namespace Spaghet
 
           switch (entry.Kind)
           {
-            case ScriptOutput.OutputKind.Animator:
+            case ScriptOutput.OutputKind.Animation:
               {
                 AnimOutputGui(entry);
                 break;
               }
 
-            case ScriptOutput.OutputKind.MeshRenderer:
+            case ScriptOutput.OutputKind.SetMesh:
               {
                 MeshOutputGui(entry);
                 break;
@@ -107,14 +107,14 @@ namespace Spaghet
 
             // SkinnedMeshRenderer shares the Transform picker, so for that kind the user selects a
             // Transform, not the renderer itself.
-            case ScriptOutput.OutputKind.SkinnedMeshRenderer:
-            case ScriptOutput.OutputKind.Transform:
+            case ScriptOutput.OutputKind.SetPosition:
+            case ScriptOutput.OutputKind.SetRotation:
               {
                 ComponentOutputGui<Transform>(entry, "Transform");
                 break;
               }
 
-            case ScriptOutput.OutputKind.Light:
+            case ScriptOutput.OutputKind.SetLightIntensity:
               {
                 ComponentOutputGui<Light>(entry, "Light");
                 break;
@@ -163,7 +163,7 @@ namespace Spaghet
         EditorGUILayout.Space();
         // The stored id is looked up only among tagged children of the asset root; an unparsable
         // id or one not found shows as an empty field.
-        var meshRenderer = Bounce.Unmanaged.NGuid.TryParse(data.TargetId, out var id) ? targetIds.Find(x => x.Id == id)?.GetComponent<MeshRenderer>() : null;
+        var meshRenderer = Bounce.Unmanaged.NGuid.TryParse(data.TargetId, out var id) ? Array.Find(targetIds, x => x.Id == id)?.GetComponent<MeshRenderer>() : null;
         meshRenderer = (MeshRenderer)EditorGUILayout.ObjectField("Mesh Renderer", meshRenderer, typeof(MeshRenderer), true);
         // Clearing the field stores the all-f GUID as the "no target" marker instead of an empty
         // string.
@@ -213,7 +213,7 @@ namespace Spaghet
 
         // The component must sit on the same GameObject as the tag; a tagged object without a T
         // reads as unset.
-        var targetId = Bounce.Unmanaged.NGuid.TryParse(data.TargetId, out var id) ? targetIds.Find(x => x.Id == id)?.GetComponent<T>() : default;
+        var targetId = Bounce.Unmanaged.NGuid.TryParse(data.TargetId, out var id) ? Array.Find(targetIds, x => x.Id == id)?.GetComponent<T>() : default;
         targetId = (T)EditorGUILayout.ObjectField(label, targetId, typeof(T), true);
         data.TargetId = targetId == null ? "ffffffff-ffff-ffff-ffff-ffffffffffff" : GetScriptTargetId(targetId.gameObject).IdStr;
 

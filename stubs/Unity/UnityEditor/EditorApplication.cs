@@ -9,6 +9,12 @@ namespace UnityEditor
     {
         public static event Action<PlayModeStateChange> playModeStateChanged;
 
+        public delegate void CallbackFunction();
+
+        /// <summary>Called on every editor tick; plain: the stand-in keeps the handlers.</summary>
+        public static CallbackFunction update;
+
+
         /// <summary>
         /// Setting it leaves or enters play mode as the editor does: the handlers are told before and
         /// after Application.isPlaying changes.

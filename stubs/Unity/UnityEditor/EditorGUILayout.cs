@@ -114,6 +114,11 @@ namespace UnityEditor
 
         public static AnimationCurve CurveField(AnimationCurve value, params GUILayoutOption[] options) => GUIDriver.Field("CurveField", null, value);
 
+        public static int Popup(int selectedIndex, string[] displayedOptions, params GUILayoutOption[] options)
+            => GUIDriver.Choice("Popup", null, selectedIndex, displayedOptions);
+
+        public static void HelpBox(string message, MessageType type) => GUIDriver.Show("HelpBox " + type + " " + message);
+
         public static int Popup(string label, int selectedIndex, string[] displayedOptions, params GUILayoutOption[] options)
             => GUIDriver.Choice("Popup", label, selectedIndex, displayedOptions);
 

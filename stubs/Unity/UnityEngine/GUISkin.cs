@@ -10,6 +10,7 @@ namespace UnityEngine
         public GUIStyle textArea { get; set; } = "textarea";
         public GUIStyle toggle { get; set; } = "toggle";
         public GUIStyle button { get; set; } = "button";
+        public GUIStyle box { get; set; } = "box";
         public GUIStyle[] customStyles { get; set; } = Array.Empty<GUIStyle>();
 
         public GUIStyle FindStyle(string styleName) => Array.Find(customStyles, s => s.name == styleName);
