@@ -94,3 +94,52 @@ namespace Tests.SpaghetEditor
         }
     }
 }
+
+namespace Tests.SpaghetEditor
+{
+    [Collection("Editor")]
+    public class ScriptAssetInspectorTests
+    {
+        [Fact]
+        public void OutsidePrefabModeTheScriptAssetInspectorShowsItsScriptsButTakesNoEdits()
+        {
+            var go = new GameObject("Chest");
+            var asset = go.AddComponent<TsAsset>();
+            asset.Scripts = new System.Collections.Generic.List<TsAssetScript> { new TsAssetScript { Name = "Lid" } };
+            var editor = Editor.CreateEditor(asset);
+            Assert.IsType<TsAssetEditor>(editor);
+
+            GUIDriver.ClearInput();
+            GUIDriver.Click("Add New Script");
+            var shown = GUIDriver.Pass(editor.OnInspectorGUI);
+            GUIDriver.ClearInput();
+
+            Assert.Contains(shown, l => l.Contains("This element can only be edited in prefab mode"));
+            Assert.Contains(shown, l => l.Contains("Lid") && l.EndsWith("(disabled)"));
+            Assert.Single(asset.Scripts);
+        }
+
+        [Fact]
+        public void TheOutputNodeViewAddsAScriptOutputAndItsPort()
+        {
+            var root = new GameObject("Chest");
+            var graph = RealtimeGraph.SpawnTmp(new RealtimeGraphContext(new TsAssetScript(), root.transform));
+            var view = new RealtimeGraphView(null);
+            view.Initialize(graph);
+            var nodeView = view.AddNode(BaseNode.CreateFromType<OutputNode>(Vector2.zero));
+            var node = (OutputNode)nodeView.nodeTarget;
+            var imgui = nodeView.controlsContainer.Children().OfType<IMGUIContainer>().Single();
+            int portsBefore = nodeView.inputPortViews.Count;
+
+            GUIDriver.ClearInput();
+            GUIDriver.Click("Add Script Output");
+            imgui.Draw();
+            var shown = imgui.Draw();
+
+            Assert.Single(node.ScriptOutputs);
+            Assert.Equal(node.inputPorts.Count, nodeView.inputPortViews.Count);
+            Assert.True(nodeView.inputPortViews.Count > portsBefore);
+            Assert.Contains(shown, l => l.Contains("- requires animator -"));
+        }
+    }
+}

@@ -16,6 +16,7 @@ namespace UnityEngine
         static readonly Dictionary<string, Type> s_UntypedAssetTypes = new Dictionary<string, Type>
         {
             { "CustomLights/UnitySoftTextureSingle", typeof(Texture2D) }, // 015 PlaceableLightManager
+            { "Skin/TaleweaverSkin", typeof(GUISkin) }, // 002 ToolkitStyles
         };
 
         /// <summary>Without a type the asset is taken to be a prefab (a GameObject), unless it is one of the
