@@ -143,3 +143,27 @@ namespace Tests.SpaghetEditor
         }
     }
 }
+
+namespace Tests.SpaghetEditor
+{
+    [Collection("Editor")]
+    public class RealtimeScriptSaveTests
+    {
+        [Fact]
+        public void TheToolbarSaveButtonHandsTheGraphToItsScript()
+        {
+            var root = new GameObject("Chest");
+            var script = new TsAssetScript { Name = "Lid" };
+            RealtimeGraphWindow.OpenTmpGraphWindow(script.OpenGraph(root.transform));
+            var window = EditorWindow.openWindows.OfType<RealtimeGraphWindow>().Last();
+            window.graphView.AddNode(BaseNode.CreateFromType<TimeNode>(Vector2.zero));
+
+            var toolbar = new RealtimeToolbarView(window, window.graphView);
+            toolbar.Buttons.Single(b => b.text == "Save").Click();
+            window.Close();
+
+            // The script mints its id on its first save.
+            Assert.NotEqual(default, script.Id);
+        }
+    }
+}
