@@ -26,7 +26,8 @@ namespace DataModel
 	public enum PersistDeserializeResult : int
 	{
 		Success,
-		NewerVersionError
+		NewerVersionError,
+		TooRecent = NewerVersionError,
 	}
 
 	/// <summary>
@@ -38,7 +39,9 @@ namespace DataModel
 		Success,
 		OutOfOrderCommitA,
 		OutOfOrderCommitB,
-		UnhandledException
+		UnhandledException,
+		OutOfOrderCommit = OutOfOrderCommitA,
+		ConsistencyBreak = OutOfOrderCommitB,
 	}
 
 	public enum PushStringToTsClipboardResult
@@ -62,7 +65,10 @@ namespace DataModel
 	{
 		Success,
 		OlderVersionError,
-		NewerVersionError
+		NewerVersionError,
+		// What each asks of the player: data from an older game, or from a newer one.
+		NeedOlderGameVersion = OlderVersionError,
+		NeedNewerGameVersion = NewerVersionError,
 	}
 
 	/// <summary>
@@ -233,7 +239,7 @@ namespace DataModel
 	{
 		JobHandle SurveyAssets(uint dataSetIndex, NativeList<AssetSurveyEntry> results, NativeList<DynamicPlaceableRoot> dynamicPlaceables, NativeList<NGuid> dynamicPlaceableIds, NativeHashMap<NGuid, PlaceableLoadState> placeableInfoMap, NativeList<NGuid> missingPlaceables, JobHandle dependsOn);
 
-		JobHandle WriteStaticColliders(NativeHashMap<NGuid, BlobView<PlaceableData>> tiles, NativeList<BlobAssetReference<Unity.Physics.Collider>> tileColliders, NativeHashMap<NGuid, PlaceableLoadState> placeableInfoMap, NativeList<PlaceableAssetCollider> placeableAssetColliders, NativeList<RigidBody> results, JobHandle dependsOn);
+		JobHandle WriteStaticColliders(NativeHashMap<NGuid, BlobView<PlaceableData>> tiles, NativeList<Unity.Physics.PhysicsBlobReference<Unity.Physics.Collider>> tileColliders, NativeHashMap<NGuid, PlaceableLoadState> placeableInfoMap, NativeList<PlaceableAssetCollider> placeableAssetColliders, NativeList<RigidBody> results, JobHandle dependsOn);
 
 		/// <summary>
 		/// Unsafely, because the output arrays are written without container safety checks. Callers

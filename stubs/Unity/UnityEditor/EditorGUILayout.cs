@@ -75,6 +75,10 @@ namespace UnityEditor
         {
         }
 
+        public static void Space(float width)
+        {
+        }
+
         public static void Separator()
         {
         }

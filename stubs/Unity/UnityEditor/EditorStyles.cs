@@ -11,5 +11,6 @@ namespace UnityEditor
         public static GUIStyle largeLabel { get; } = "LargeLabel";
         public static GUIStyle miniButton { get; } = "MiniButton";
         public static GUIStyle objectFieldThumb { get; } = "ObjectFieldThumb";
+        public static GUIStyle wordWrappedMiniLabel { get; } = "WordWrappedMiniLabel";
     }
 }

@@ -20,6 +20,20 @@ namespace Bounce.ManagedCollections
         }
 
         /// <summary>
+        /// True when every one of the items is in the collection (always true for no items).
+        /// </summary>
+        public static bool ContainsAll<T>(this IEnumerable<T> collection, IEnumerable<T> items)
+        {
+            var set = new HashSet<T>(collection);
+            foreach (var item in items)
+            {
+                if (!set.Contains(item))
+                    return false;
+            }
+            return true;
+        }
+
+        /// <summary>
         /// The entries as (Key, Value) pairs, in the dictionary's enumeration order.
         /// </summary>
         public static (K Key, V Value)[] ToArray<K, V>(this Dictionary<K, V> dict)
@@ -90,6 +104,31 @@ namespace Bounce.ManagedCollections
                 }
             }
             return removed;
+        }
+
+        /// <summary>
+        /// Removes the last element and returns it; the list must not be empty.
+        /// </summary>
+        public static T PopLast<T>(this List<T> list)
+        {
+            var last = list.Count - 1;
+            var item = list[last];
+            list.RemoveAt(last);
+            return item;
+        }
+
+        /// <summary>
+        /// As PopLast, but false (and item default) for an empty list.
+        /// </summary>
+        public static bool TryPopLastElement<T>(this List<T> list, out T item)
+        {
+            if (list.Count == 0)
+            {
+                item = default;
+                return false;
+            }
+            item = list.PopLast();
+            return true;
         }
     }
 }

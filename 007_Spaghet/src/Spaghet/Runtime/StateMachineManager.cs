@@ -43,7 +43,7 @@ namespace Spaghet.Runtime
     {
         readonly short3 _zoneCoord;
         NativeList<PrivateState> _state;
-        NativeParallelHashMap<UniqueScriptId, int> _stateLookup;
+        NativeHashMap<UniqueScriptId, int> _stateLookup;
         
         NativeList<LocalMessageToScript> _inboundMessages;
         NativeParallelHashMap<UniqueScriptId, InboundMessageInfo> _inboundMessageIndex;
@@ -52,6 +52,12 @@ namespace Spaghet.Runtime
         NativeSharedIntArray _scriptIdHeads;
 
         NativeList<JobHandle> _tempJobHandles;
+
+        // This zone's own globals block (time), for StepManager calls that bring none and for the
+        // jobs that animate the zone's dynamics.
+        StateMachineSharedGlobals _sharedGlobals;
+
+        public NativeList<byte> Globals => _sharedGlobals.Globals;
 
         public static NativeSharedIntArray CreateScriptIdHeadsArray(Allocator allocator)
         {
@@ -77,7 +83,7 @@ namespace Spaghet.Runtime
             _state = stateStore;
 
             int stateLength = _state.Length;
-            _stateLookup = new NativeParallelHashMap<UniqueScriptId, int>(stateLength, Allocator.Persistent);
+            _stateLookup = new NativeHashMap<UniqueScriptId, int>(stateLength, Allocator.Persistent);
             for (int i = 0; i < stateLength; i++)
             {
                 ref PrivateState pState = ref _state.ElementReadOnlyRef(i);
@@ -92,6 +98,7 @@ namespace Spaghet.Runtime
             _inboundMessageIndex =
                 new NativeParallelHashMap<UniqueScriptId, InboundMessageInfo>(10, Allocator.Persistent);
             _outboundMessages = new NativeList<OutboundStateMessage>(10, Allocator.Persistent);
+            _sharedGlobals = new StateMachineSharedGlobals(Allocator.Persistent);
 
             _scriptIdHeads = scriptIdHeads;
         }
@@ -102,7 +109,7 @@ namespace Spaghet.Runtime
         /// </summary>
         StateMachineManager(short3 zoneCoord, NativeList<PrivateState> stateStore,
             NativeSharedIntArray scriptIdHeads,
-            NativeParallelHashMap<UniqueScriptId, int> stateLookup)
+            NativeHashMap<UniqueScriptId, int> stateLookup)
         {
             _zoneCoord = zoneCoord;
             _state = stateStore;
@@ -116,6 +123,7 @@ namespace Spaghet.Runtime
             _inboundMessageIndex =
                 new NativeParallelHashMap<UniqueScriptId, InboundMessageInfo>(10, Allocator.Persistent);
             _outboundMessages = new NativeList<OutboundStateMessage>(10, Allocator.Persistent);
+            _sharedGlobals = new StateMachineSharedGlobals(Allocator.Persistent);
         }
 
 
@@ -133,6 +141,16 @@ namespace Spaghet.Runtime
             _inboundMessages.MaybeDisposeAndSetDefault();
             _outboundMessages.MaybeDisposeAndSetDefault();
             _scriptIdHeads.MaybeDisposeAndSetDefault();
+            _sharedGlobals?.Dispose();
+            _sharedGlobals = null;
+        }
+
+        /// <summary>
+        /// Called every frame: writes the current time into this zone's globals.
+        /// </summary>
+        public void Update()
+        {
+            StateMachineSharedGlobals.WriteGlobals(_sharedGlobals.Globals, Time.time);
         }
 
         public bool TryGetState(UniqueScriptId id, out PrivateState privateState)
@@ -154,7 +172,7 @@ namespace Spaghet.Runtime
         /// Dispose.
         /// </summary>
         public void GetInternalState(out NativeList<PrivateState> state, out NativeSharedIntArray scriptIdHeads,  
-            out NativeParallelHashMap<UniqueScriptId, int>  stateLookup)
+            out NativeHashMap<UniqueScriptId, int>  stateLookup)
         {
             state = _state;
             scriptIdHeads = _scriptIdHeads;
@@ -177,7 +195,7 @@ namespace Spaghet.Runtime
 
         [BurstCompile]
         public static void RequestStateSlots(NativeList<PrivateState> state,
-            NativeSharedIntArray scriptIdHeads, NativeParallelHashMap<UniqueScriptId, int> stateLookup,
+            NativeSharedIntArray scriptIdHeads, NativeHashMap<UniqueScriptId, int> stateLookup,
             int ownerId, int placeableCount, UnsafeView<PlaceableDataV0> placeableData,
             AssetsDataView.Index assetsDataViewIndex, NativeList<int> assignedStateIndicies)
         {
@@ -266,6 +284,28 @@ namespace Spaghet.Runtime
         }
 
         /// <summary>
+        /// Sets the state of a receiving script from a message that carries no script hash (as ops
+        /// and saved sectors hold them), so it is applied to whatever script has that id.
+        /// scriptId gives back the id the message is addressed to.
+        /// </summary>
+        /// <returns>If a script exists that matches the message id</returns>
+        public bool ReceiveMessage(in StateMessage msg, bool resetLocalTime, ref UniqueScriptId scriptId)
+        {
+            scriptId = msg.QualifiedScriptId.ScriptId;
+            if (_stateLookup.TryGetValue(scriptId, out int stateIndex))
+            {
+                ref PrivateState privateState = ref _state.ElementReadOnlyRef(stateIndex);
+                ScriptHash scriptHash = privateState.PlaceableData.Value.StateMachineScript.GetValue().ScriptHash;
+                privateState.ApplyStateMessage(new StateMessageV6(scriptId, scriptHash, msg.QualifiedScriptId.ZoneCoord,
+                    msg.InstructionReadHead, msg.InstructionIndex, msg.ExecutionStateCode,
+                    msg.StateA, msg.StateB, msg.StateC, msg.StateD), resetLocalTime, Time.time);
+                return true;
+            }
+
+            return false;
+        }
+
+        /// <summary>
         /// Queue a message for the script it is addressed to, to be handled on the next step
         /// </summary>
         public void PushMessage(LocalMessageToScript msg)
@@ -298,6 +338,8 @@ namespace Spaghet.Runtime
         /// <summary>
         /// Run the scripts on the queued inbound messages and send the resulting outbound messages
         /// </summary>
+        public void StepManager(ISpaghetMessageHandler owner) => StepManager(owner, _sharedGlobals);
+
         public void StepManager(ISpaghetMessageHandler owner, StateMachineSharedGlobals sharedGlobals)
         {
             // The job is only scheduled when a message is queued, but the queues are cleared
@@ -438,7 +480,7 @@ namespace Spaghet.Runtime
             (NativeList<PrivateState.Serialized> serializedScriptStates,
                 NativeArray<int> indexRemapTable,
                 NativeList<PrivateState> scriptStates,
-                NativeParallelHashMap<UniqueScriptId, int> stateLookup,
+                NativeHashMap<UniqueScriptId, int> stateLookup,
                 NativeSharedIntArray scriptIdHeads,
                 NativeParallelHashMap<ContentGuid, ScriptHash> scriptHashes) = partialStateMachineManager;
 
@@ -613,7 +655,7 @@ namespace Spaghet.Runtime
             NativeList<PrivateState> _deserializedScriptStates;
 
             // The index into the script states that corresponds to a UniqueScriptId
-            NativeParallelHashMap<UniqueScriptId, int> _stateLookup;
+            NativeHashMap<UniqueScriptId, int> _stateLookup;
 
             // The next free script id per owner
             NativeSharedIntArray _scriptIdHeads;
@@ -624,7 +666,7 @@ namespace Spaghet.Runtime
 
             public PartialStateMachineManager(short3 zoneCoord, NativeList<PrivateState.Serialized> serializedScriptStates,
                 NativeList<PrivateState> deserializedScriptStates, 
-                NativeParallelHashMap<UniqueScriptId, int> stateLookup, NativeSharedIntArray scriptIdHeads,
+                NativeHashMap<UniqueScriptId, int> stateLookup, NativeSharedIntArray scriptIdHeads,
                 NativeParallelHashMap<ContentGuid, ScriptHash> scriptHashes)
             {
                 // One entry per saved state, cleared to 0 so that every old index starts as
@@ -664,7 +706,7 @@ namespace Spaghet.Runtime
             /// </summary>
             public void Deconstruct(out NativeList<PrivateState.Serialized> serializedScriptStates,
                 out NativeArray<int> indexRemapTable, out NativeList<PrivateState> deserializedScriptStates,
-                out NativeParallelHashMap<UniqueScriptId, int> stateLookup, out NativeSharedIntArray scriptIdHeads,
+                out NativeHashMap<UniqueScriptId, int> stateLookup, out NativeSharedIntArray scriptIdHeads,
                 out NativeParallelHashMap<ContentGuid, ScriptHash> scriptHashes)
             {
                 serializedScriptStates = _serializedScriptStates;

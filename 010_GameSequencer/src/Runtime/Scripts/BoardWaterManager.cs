@@ -1,10 +1,9 @@
 using System;
 using DataModel;
-using GameCommunication;
 using UnityEngine;
 using Unity.Mathematics;
 using Bounce.Unmanaged;
-using BrSerialize;
+using static BrSerialize;
 
 namespace Runtime.Scripts {
     /// <summary>
@@ -76,7 +75,7 @@ namespace Runtime.Scripts {
             writer.Write(CurrentWaterState);
         }
 
-        public void OnBoardSyncDeserialize(Board board, BrSerialize.Reader reader) {
+        public void OnBoardSyncDeserialize(DataModel.Board board, BrSerialize.Reader reader) {
             reader.Read(out WaterState state);
             SetWaterState(state, false);
         }
