@@ -79,6 +79,10 @@ namespace UnityEditor
         {
         }
 
+        public static void Separator()
+        {
+        }
+
         public static Rect GetControlRect(bool hasLabel, float height, params GUILayoutOption[] options) => new Rect(0, 0, 0, height);
 
         public static void LabelField(string label, params GUILayoutOption[] options) => GUIDriver.Show("Label " + label);
@@ -91,6 +95,8 @@ namespace UnityEditor
 
         /// <summary>Text fields and areas show no text (null) as empty text, and give it back so.</summary>
         public static string TextField(string label, string text, params GUILayoutOption[] options) => GUIDriver.Field("TextField", label, text ?? "");
+
+        public static string TextField(string text, params GUILayoutOption[] options) => GUIDriver.Field("TextField", null, text ?? "");
 
         public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) => GUIDriver.Field("TextField", null, text ?? "");
 
@@ -111,6 +117,11 @@ namespace UnityEditor
         public static Vector4 Vector4Field(string label, Vector4 value, params GUILayoutOption[] options) => GUIDriver.Field("Vector4Field", label, value);
 
         public static AnimationCurve CurveField(AnimationCurve value, params GUILayoutOption[] options) => GUIDriver.Field("CurveField", null, value);
+
+        public static int Popup(int selectedIndex, string[] displayedOptions, params GUILayoutOption[] options)
+            => GUIDriver.Choice("Popup", null, selectedIndex, displayedOptions);
+
+        public static void HelpBox(string message, MessageType type) => GUIDriver.Show("HelpBox " + type + " " + message);
 
         public static int Popup(string label, int selectedIndex, string[] displayedOptions, params GUILayoutOption[] options)
             => GUIDriver.Choice("Popup", label, selectedIndex, displayedOptions);
