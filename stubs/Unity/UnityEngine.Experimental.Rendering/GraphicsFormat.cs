@@ -13,5 +13,6 @@ namespace UnityEngine.Experimental.Rendering
         RGBA_BC7_SRGB,
         RGBA_BC7_UNorm,
         R8G8B8_SRGB,
+        R32G32_SFloat,
     }
 }

@@ -7,6 +7,7 @@ namespace UnityEngine
         public float volume { get; set; } = 1f;
         public float pitch { get; set; } = 1f;
         public float spatialBlend { get; set; }
+        public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
 
         public void Play()
         {

@@ -1,4 +1,6 @@
-// Stand-in for UnityEngine.Material (engine rendering): plain, it keeps its shader and draws nothing.
+// Stand-in for UnityEngine.Material (engine rendering): plain, it keeps its shader and the values set on it, and draws nothing.
+using System.Collections.Generic;
+
 namespace UnityEngine
 {
     public class Material : Object
@@ -18,5 +20,13 @@ namespace UnityEngine
         public Shader shader { get; set; }
 
         public bool enableInstancing { get; set; }
+        public Color color { get => _values.TryGetValue(Shader.PropertyToID("_Color"), out var c) ? (Color)c : default; set => _values[Shader.PropertyToID("_Color")] = value; }
+
+        private readonly Dictionary<int, object> _values = new Dictionary<int, object>();
+
+        public void SetFloat(int nameID, float value) => _values[nameID] = value;
+        public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
+        public void SetColor(int nameID, Color value) => _values[nameID] = value;
+        public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
     }
 }

@@ -4,5 +4,7 @@ namespace UnityEngine
     public enum RenderTextureFormat
     {
         Default = 7,
+        DefaultHDR = 9,
+        RGFloat = 12,
     }
 }

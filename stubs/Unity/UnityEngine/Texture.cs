@@ -9,5 +9,6 @@ namespace UnityEngine
         public virtual int height { get; set; }
         public virtual GraphicsFormat graphicsFormat { get; protected set; }
         public int mipmapCount { get; protected set; }
+        public FilterMode filterMode { get; set; }
     }
 }
