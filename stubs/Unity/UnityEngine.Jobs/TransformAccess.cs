@@ -10,6 +10,8 @@ namespace UnityEngine.Jobs
             m_Transform = transform;
         }
 
+        public bool isValid => m_Transform != null;
+
         public Vector3 position
         {
             get => m_Transform.position;

@@ -90,6 +90,16 @@ namespace UnityEngine
             t = -2f * t * t * t + 3f * t * t;
             return to * t + from * (1f - t);
         }
+        public static float Pow(float f, float p) => MathF.Pow(f, p);
+
+        /// <summary>Moves current towards target by at most maxDelta, without passing it.</summary>
+        public static float MoveTowards(float current, float target, float maxDelta)
+        {
+            if (MathF.Abs(target - current) <= maxDelta)
+                return target;
+            return current + MathF.Sign(target - current) * maxDelta;
+        }
+
         public static int NextPowerOfTwo(int value)
         {
             value -= 1;
