@@ -4,6 +4,11 @@ namespace UnityEngine.Rendering
 {
     public enum CameraEvent
     {
+        BeforeGBuffer = 2,
+        AfterGBuffer = 3,
+        BeforeLighting = 5,
         AfterLighting = 6,
+        BeforeFinalPass = 7,
+        AfterEverything = 22,
     }
 }

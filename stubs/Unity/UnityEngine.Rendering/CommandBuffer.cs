@@ -16,8 +16,6 @@ namespace UnityEngine.Rendering
 
         public void SetGlobalFloat(string name, float value) { }
 
-        public void SetGlobalTexture(string name, Texture value) { }
-
         public void SetGlobalMatrix(string name, Matrix4x4 value) { }
 
         public void SetGlobalVector(string name, Vector4 value) { }
@@ -27,6 +25,24 @@ namespace UnityEngine.Rendering
         public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int submeshIndex, int shaderPass) { }
 
         public void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, int shaderPass, Matrix4x4[] matrices, int count) { }
+
+        public void GetTemporaryRT(int nameID, int width, int height, int depthBuffer, FilterMode filter) { }
+
+        public void GetTemporaryRT(int nameID, int width, int height, int depthBuffer, FilterMode filter, RenderTextureFormat format) { }
+
+        public void ReleaseTemporaryRT(int nameID) { }
+
+        public void SetRenderTarget(RenderTargetIdentifier rt) { }
+
+        public void SetRenderTarget(RenderTargetIdentifier color, RenderTargetIdentifier depth, int mipLevel) { }
+
+        public void ClearRenderTarget(bool clearDepth, bool clearColor, Color backgroundColor) { }
+
+        public void DrawRenderer(Renderer renderer, Material material) { }
+
+        public void SetGlobalTexture(string name, RenderTargetIdentifier value) { }
+
+        public void IssuePluginEventAndData(IntPtr callback, int eventID, IntPtr data) { }
 
         public void Dispose() { }
     }
