@@ -5,6 +5,10 @@ namespace UnityEngine
     {
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
 
+        public void SetTrigger(string name) { }
+
+        public void SetBool(int id, bool value) { }
+
         /// <summary>
         /// FNV-1a over the UTF-16 code units: the same name always gives the same id.
         /// </summary>

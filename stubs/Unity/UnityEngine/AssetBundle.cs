@@ -29,6 +29,22 @@ namespace UnityEngine
             return request;
         }
 
+        public string[] GetAllAssetNames()
+        {
+            var names = new string[m_AssetNames.Count];
+            m_AssetNames.CopyTo(names);
+            return names;
+        }
+
+        /// <summary>Forgets the loaded assets; with true they are destroyed too.</summary>
+        public void Unload(bool unloadAllLoadedObjects)
+        {
+            if (unloadAllLoadedObjects)
+                foreach (GameObject asset in m_Loaded.Values) DestroyImmediate(asset);
+            m_Loaded.Clear();
+            m_AssetNames.Clear();
+        }
+
         public AssetBundleRequest LoadAssetAsync(string name)
         {
             var request = new AssetBundleRequest();

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.ComputeShader (engine rendering): plain; keeps the buffers bound to each
-// kernel by property id and runs nothing.
+// kernel by property id, numbers kernels by name and runs nothing.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -7,6 +7,19 @@ namespace UnityEngine
     public sealed class ComputeShader : Object
     {
         readonly Dictionary<(int, int), ComputeBuffer> m_Buffers = new Dictionary<(int, int), ComputeBuffer>();
+
+        readonly Dictionary<string, int> m_Kernels = new Dictionary<string, int>();
+
+        /// <summary>Each kernel name gets its own index on this shader, the same one each time.</summary>
+        public int FindKernel(string name)
+        {
+            if (!m_Kernels.TryGetValue(name, out int index))
+            {
+                index = m_Kernels.Count;
+                m_Kernels[name] = index;
+            }
+            return index;
+        }
 
         public void SetBuffer(int kernelIndex, int nameID, ComputeBuffer buffer)
         {

@@ -9,5 +9,11 @@ namespace UnityEngine
             ShadowCastingMode castShadows = ShadowCastingMode.On, bool receiveShadows = true)
         {
         }
+
+        public static void Blit(Texture source, RenderTexture dest) { }
+
+        public static void SetRenderTarget(RenderTexture rt, int mipLevel, CubemapFace face) { }
+
+        public static void ExecuteCommandBuffer(CommandBuffer buffer) { }
     }
 }

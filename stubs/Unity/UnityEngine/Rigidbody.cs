@@ -8,5 +8,7 @@ namespace UnityEngine
         public float angularDrag { get; set; } = 0.05f;
         public bool useGravity { get; set; } = true;
         public bool isKinematic { get; set; }
+
+        public void AddExplosionForce(float explosionForce, Vector3 explosionPosition, float explosionRadius) { }
     }
 }
