@@ -85,6 +85,20 @@ public class PhotonView : MonoBehaviour
         }
     }
 
+    /// <summary>Calls the method on this view's object for one player: run here at once when that is the
+    /// local player (the room's only one), else it reaches nobody.</summary>
+    public void RPC(string methodName, PhotonPlayer targetPlayer, params object[] parameters)
+    {
+        if (!PhotonNetwork.inRoom)
+        {
+            Debug.LogWarning($"RPC \"{methodName}\" is not sent: the client is not in a room.");
+            return;
+        }
+        PhotonNetwork.networkingPeer.TrafficStatsGameLevel.OperationCount++;
+        if (ReferenceEquals(targetPlayer, PhotonNetwork.player))
+            ExecuteRpc(methodName, parameters ?? Array.Empty<object>(), new PhotonMessageInfo(PhotonNetwork.player, Time.time, this));
+    }
+
     internal void ExecuteRpc(string methodName, object[] parameters, PhotonMessageInfo info)
     {
         bool found = false;

@@ -9,6 +9,9 @@ namespace Unity.Collections
         public static void Sort<T>(this NativeArray<T> array) where T : struct, IComparable<T> =>
             new Span<T>(array.m_Buffer, array.Length).Sort();
 
+        public static void Sort<T, U>(this NativeArray<T> array, U comp) where T : struct where U : System.Collections.Generic.IComparer<T> =>
+            new Span<T>(array.m_Buffer, array.Length).Sort(comp);
+
         // Moves the first of each run of equal neighbours to the front and returns how many there are.
         public static int Unique<T>(this NativeArray<T> array) where T : struct, IEquatable<T>
         {

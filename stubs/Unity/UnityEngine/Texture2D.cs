@@ -37,8 +37,24 @@ namespace UnityEngine
         {
         }
 
+        /// <summary>RGBA32 (kept as 8-bit RGBA) with the full mip chain.</summary>
+        public Texture2D(int width, int height)
+            : this(width, height, GraphicsFormat.R8G8B8A8_SRGB, -1, TextureCreationFlags.None)
+        {
+        }
+
+        /// <summary>RGB24 is kept as 8-bit RGB; whether it is linear is not kept.</summary>
+        public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
+            : this(width, height, textureFormat, mipChain)
+        {
+        }
+
         /// <summary>Reads from RenderTexture.active, whose stand-in holds no pixels: nothing is read.</summary>
         public void ReadPixels(Rect source, int destX, int destY)
+        {
+        }
+
+        public void ReadPixels(Rect source, int destX, int destY, bool recalculateMipMaps)
         {
         }
 
