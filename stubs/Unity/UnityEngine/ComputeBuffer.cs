@@ -25,6 +25,9 @@ namespace UnityEngine
 
         public int count { get; }
 
+        /// <summary>The buffer's bytes, for AsyncGPUReadback.</summary>
+        internal byte[] data => m_Data;
+
         readonly int stride;
 
         /// <summary>
