@@ -10,6 +10,8 @@ namespace UnityEngine
         public void SetInt(string name, int value) => _values[Shader.PropertyToID(name)] = value;
         public void SetInt(int nameID, int value) => _values[nameID] = value;
         public void SetFloat(int nameID, float value) => _values[nameID] = value;
+        public void SetFloat(string name, float value) => _values[Shader.PropertyToID(name)] = value;
+        public void SetTexture(string name, Texture value) => _values[Shader.PropertyToID(name)] = value;
         public void SetColor(int nameID, Color value) => _values[nameID] = value;
         public void SetBuffer(int nameID, ComputeBuffer value) => _values[nameID] = value;
 
