@@ -41,48 +41,207 @@ namespace UnityEngine
                     result[i] = *(Vector3*)(m_Buffers.Streams[stream] + i * stride + offset);
                 return result;
             }
-            set
+            set => SetVertexAttribute(VertexAttribute.Normal, 3, value, "normals");
+        }
+
+        /// <summary>
+        /// One value per vertex of a float attribute: written in place when the mesh has it, else added in a
+        /// stream of its own, keeping the other attributes. A length other than the vertex count is refused
+        /// with an error, as the engine does.
+        /// </summary>
+        unsafe void SetVertexAttribute<T>(VertexAttribute attribute, int dimension, T[] value, string arrayName) where T : unmanaged
+        {
+            var b = m_Buffers;
+            if (value.Length != b.VertexCount)
             {
-                var b = m_Buffers;
-                if (value.Length != b.VertexCount)
-                {
-                    Debug.LogError("Mesh.normals is out of bounds. The supplied array needs to be the same size as the Mesh.vertices array.");
-                    return;
-                }
-                var n = b.IndexOf(VertexAttribute.Normal);
-                if (n < 0)
-                {
-                    var stream = 0;
-                    foreach (var a in b.Layout)
-                        stream = Math.Max(stream, a.stream + 1);
-                    var saved = new byte[b.Streams.Length][];
-                    for (var s = 0; s < saved.Length; s++)
-                    {
-                        saved[s] = new byte[b.StreamLengths[s]];
-                        fixed (byte* dst = saved[s])
-                            Buffer.MemoryCopy(b.Streams[s], dst, saved[s].Length, saved[s].Length);
-                    }
-                    var layout = new VertexAttributeDescriptor[b.Layout.Length + 1];
-                    Array.Copy(b.Layout, layout, b.Layout.Length);
-                    layout[b.Layout.Length] = new VertexAttributeDescriptor(VertexAttribute.Normal, VertexAttributeFormat.Float32, 3, stream);
-                    b.SetVertexLayout(value.Length, layout);
-                    for (var s = 0; s < saved.Length; s++)
-                        fixed (byte* src = saved[s])
-                            Buffer.MemoryCopy(src, b.Streams[s], b.StreamLengths[s], saved[s].Length);
-                    n = b.IndexOf(VertexAttribute.Normal);
-                }
-                var normal = b.Layout[n];
-                int stride = 0, offset = 0;
-                foreach (var a in b.Layout)
-                {
-                    if (a.stream != normal.stream) continue;
-                    var size = Buffers.FormatSize(a.format) * a.dimension;
-                    if (a.attribute < normal.attribute) offset += size;
-                    stride += size;
-                }
-                for (var i = 0; i < value.Length; i++)
-                    *(Vector3*)(b.Streams[normal.stream] + i * stride + offset) = value[i];
+                Debug.LogError($"Mesh.{arrayName} is out of bounds. The supplied array needs to be the same size as the Mesh.vertices array.");
+                return;
             }
+            var n = b.IndexOf(attribute);
+            if (n < 0)
+            {
+                var stream = 0;
+                foreach (var a in b.Layout)
+                    stream = Math.Max(stream, a.stream + 1);
+                var saved = new byte[b.Streams.Length][];
+                for (var s = 0; s < saved.Length; s++)
+                {
+                    saved[s] = new byte[b.StreamLengths[s]];
+                    fixed (byte* dst = saved[s])
+                        Buffer.MemoryCopy(b.Streams[s], dst, saved[s].Length, saved[s].Length);
+                }
+                var layout = new VertexAttributeDescriptor[b.Layout.Length + 1];
+                Array.Copy(b.Layout, layout, b.Layout.Length);
+                layout[b.Layout.Length] = new VertexAttributeDescriptor(attribute, VertexAttributeFormat.Float32, dimension, stream);
+                b.SetVertexLayout(value.Length, layout);
+                for (var s = 0; s < saved.Length; s++)
+                    fixed (byte* src = saved[s])
+                        Buffer.MemoryCopy(src, b.Streams[s], b.StreamLengths[s], saved[s].Length);
+                n = b.IndexOf(attribute);
+            }
+            var normal = b.Layout[n];
+            int stride = 0, offset = 0;
+            foreach (var a in b.Layout)
+            {
+                if (a.stream != normal.stream) continue;
+                var size = Buffers.FormatSize(a.format) * a.dimension;
+                if (a.attribute < normal.attribute) offset += size;
+                stride += size;
+            }
+            for (var i = 0; i < value.Length; i++)
+                *(T*)(b.Streams[normal.stream] + i * stride + offset) = value[i];
+        }
+
+        /// <summary>The values of a float attribute of that many components; empty when the mesh has none.</summary>
+        unsafe T[] GetVertexAttribute<T>(VertexAttribute attribute, int dimension) where T : unmanaged
+        {
+            var b = m_Buffers;
+            var p = b.IndexOf(attribute);
+            if (p < 0 || b.Layout[p].format != VertexAttributeFormat.Float32 || b.Layout[p].dimension != dimension) return new T[0];
+            var found = b.Layout[p];
+            int stride = 0, offset = 0;
+            foreach (var a in b.Layout)
+            {
+                if (a.stream != found.stream) continue;
+                var size = Buffers.FormatSize(a.format) * a.dimension;
+                if (a.attribute < found.attribute) offset += size;
+                stride += size;
+            }
+            var result = new T[b.VertexCount];
+            for (var i = 0; i < result.Length; i++)
+                result[i] = *(T*)(b.Streams[found.stream] + i * stride + offset);
+            return result;
+        }
+
+        /// <summary>Colours kept as four floats each.</summary>
+        public Color[] colors
+        {
+            get => GetVertexAttribute<Color>(VertexAttribute.Color, 4);
+            set => SetVertexAttribute(VertexAttribute.Color, 4, value, "colors");
+        }
+
+        public Vector2[] uv
+        {
+            get => GetVertexAttribute<Vector2>(VertexAttribute.TexCoord0, 2);
+            set => SetVertexAttribute(VertexAttribute.TexCoord0, 2, value, "uv");
+        }
+
+        public Vector4[] tangents
+        {
+            get => GetVertexAttribute<Vector4>(VertexAttribute.Tangent, 4);
+            set => SetVertexAttribute(VertexAttribute.Tangent, 4, value, "tangents");
+        }
+
+        public void SetVertices(Unity.Collections.NativeArray<Vector3> inVertices) => SetVertices(inVertices.ToArray());
+
+        public void SetNormals(Vector3[] inNormals) => normals = inNormals;
+
+        public void SetNormals(Unity.Collections.NativeArray<Vector3> inNormals) => normals = inNormals.ToArray();
+
+        public void SetTangents(Vector4[] inTangents) => tangents = inTangents;
+
+        public void SetUVs(int channel, Vector2[] uvs) => SetVertexAttribute(VertexAttribute.TexCoord0 + channel, 2, uvs, "uv");
+
+        public void SetTriangles(int[] triangles, int submesh) => SetSubMeshIndices(triangles, MeshTopology.Triangles, submesh);
+
+        public void SetIndices(Unity.Collections.NativeArray<int> indices, MeshTopology topology, int submesh) => SetSubMeshIndices(indices.ToArray(), topology, submesh);
+
+        /// <summary>Replaces one sub-mesh's indices, keeping the others; the index buffer becomes 32-bit.</summary>
+        unsafe void SetSubMeshIndices(int[] indices, MeshTopology topology, int submesh)
+        {
+            var all = triangles;
+            var subs = m_Buffers.SubMeshes;
+            var count = Math.Max(subs.Count, submesh + 1);
+            var parts = new int[count][];
+            var topologies = new MeshTopology[count];
+            for (var s = 0; s < count; s++)
+            {
+                if (s == submesh) { parts[s] = indices; topologies[s] = topology; }
+                else if (s < subs.Count) { parts[s] = new ArraySegment<int>(all, subs[s].indexStart, subs[s].indexCount).ToArray(); topologies[s] = subs[s].topology; }
+                else { parts[s] = new int[0]; topologies[s] = MeshTopology.Triangles; }
+            }
+            var total = 0;
+            foreach (var part in parts) total += part.Length;
+            m_Buffers.SetIndexLayout(total, IndexFormat.UInt32);
+            subs.Clear();
+            var start = 0;
+            for (var s = 0; s < count; s++)
+            {
+                fixed (int* src = parts[s])
+                    Buffer.MemoryCopy(src, (int*)m_Buffers.Index + start, (total - start) * 4, parts[s].Length * 4);
+                subs.Add(new SubMeshDescriptor(start, parts[s].Length, topologies[s]));
+                start += parts[s].Length;
+            }
+        }
+
+        public uint GetIndexCount(int submesh) => (uint)m_Buffers.SubMeshes[submesh].indexCount;
+
+        public uint GetIndexStart(int submesh) => (uint)m_Buffers.SubMeshes[submesh].indexStart;
+
+        /// <summary>The bounds of the vertex positions.</summary>
+        public void RecalculateBounds()
+        {
+            var v = vertices;
+            if (v.Length == 0) { bounds = default; return; }
+            Vector3 min = v[0], max = v[0];
+            foreach (var p in v)
+            {
+                min = new Vector3(Math.Min(min.x, p.x), Math.Min(min.y, p.y), Math.Min(min.z, p.z));
+                max = new Vector3(Math.Max(max.x, p.x), Math.Max(max.y, p.y), Math.Max(max.z, p.z));
+            }
+            var result = new Bounds();
+            result.SetMinMax(min, max);
+            bounds = result;
+        }
+
+        /// <summary>Each vertex normal is the normalised sum of the (area-weighted) normals of the triangles that use it.</summary>
+        public void RecalculateNormals()
+        {
+            var v = vertices;
+            var t = triangles;
+            var n = new Vector3[v.Length];
+            for (var i = 0; i + 2 < t.Length; i += 3)
+            {
+                var face = Vector3.Cross(v[t[i + 1]] - v[t[i]], v[t[i + 2]] - v[t[i]]);
+                n[t[i]] += face;
+                n[t[i + 1]] += face;
+                n[t[i + 2]] += face;
+            }
+            for (var i = 0; i < n.Length; i++) n[i] = n[i].normalized;
+            normals = n;
+        }
+
+        /// <summary>Tangents from the positions, normals and first uv set: per-triangle directions summed per vertex,
+        /// made orthogonal to the normal; w gives the handedness.</summary>
+        public void RecalculateTangents()
+        {
+            var v = vertices;
+            var t = triangles;
+            var n = normals;
+            var uvs = uv;
+            if (n.Length != v.Length || uvs.Length != v.Length) return;
+            var tan = new Vector3[v.Length];
+            var bitan = new Vector3[v.Length];
+            for (var i = 0; i + 2 < t.Length; i += 3)
+            {
+                int a = t[i], b = t[i + 1], c = t[i + 2];
+                Vector3 e1 = v[b] - v[a], e2 = v[c] - v[a];
+                Vector2 d1 = uvs[b] - uvs[a], d2 = uvs[c] - uvs[a];
+                var det = d1.x * d2.y - d2.x * d1.y;
+                var r = det == 0f ? 0f : 1f / det;
+                var sdir = (e1 * d2.y - e2 * d1.y) * r;
+                var tdir = (e2 * d1.x - e1 * d2.x) * r;
+                tan[a] += sdir; tan[b] += sdir; tan[c] += sdir;
+                bitan[a] += tdir; bitan[b] += tdir; bitan[c] += tdir;
+            }
+            var result = new Vector4[v.Length];
+            for (var i = 0; i < v.Length; i++)
+            {
+                var o = (tan[i] - n[i] * Vector3.Dot(n[i], tan[i])).normalized;
+                var w = Vector3.Dot(Vector3.Cross(n[i], tan[i]), bitan[i]) < 0f ? -1f : 1f;
+                result[i] = new Vector4(o.x, o.y, o.z, w);
+            }
+            tangents = result;
         }
 
         /// <summary>
