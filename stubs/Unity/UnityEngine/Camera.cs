@@ -21,6 +21,11 @@ namespace UnityEngine
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
         public bool orthographic { get; set; }
+        public bool allowHDR { get; set; } = true;
+        public int cullingMask { get; set; } = -1;
+        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
+        public DepthTextureMode depthTextureMode { get; set; }
+        public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
         public float orthographicSize { get; set; } = 5f;
 
         public int pixelWidth => 1920;
@@ -101,6 +106,11 @@ namespace UnityEngine
         }
 
         readonly System.Collections.Generic.List<(Rendering.CameraEvent, Rendering.CommandBuffer)> m_CommandBuffers = new System.Collections.Generic.List<(Rendering.CameraEvent, Rendering.CommandBuffer)>();
+
+        /// <summary>Renders nothing (the stand-in draws nothing); true, as for a supported target.</summary>
+        public bool RenderToCubemap(RenderTexture cubemap) => true;
+
+        public bool RenderToCubemap(RenderTexture cubemap, int faceMask) => true;
 
         /// <summary>Command buffers are kept per event; the stand-in runs none of them.</summary>
         public void AddCommandBuffer(Rendering.CameraEvent evt, Rendering.CommandBuffer buffer) => m_CommandBuffers.Add((evt, buffer));
