@@ -85,7 +85,7 @@ namespace DataModel.ClientZoneJobs
                     {
                         continue;
                     }
-                    CopyAsset(in layout, in asset);
+                    CopyAsset(in layout, in asset, _placeables, _copied, _copiedAssetsTotals, _minPosPerZone);
                 }
             }
         }
@@ -93,10 +93,14 @@ namespace DataModel.ClientZoneJobs
         /// <summary>
         /// Adds one asset under its layout's asset id, counts it and lowers the minimum origin.
         /// Tiles keep their origin, props too; anything else uses the bottom centre of its bounds.
+        /// Shared with CopyIntersectingJob, which copies into the same outputs.
         /// </summary>
-        private void CopyAsset(in PlaceableLayout layout, in Placeable asset)
+        internal static void CopyAsset(in PlaceableLayout layout, in Placeable asset,
+            NativeHashMap<NGuid, BlobView<PlaceableData>> placeables,
+            NativeParallelMultiHashMap<NGuid, PlaceableDataExtractedForCopy> copied,
+            NativeHashMap<NGuid, int> copiedAssetsTotals, NativeArray<float3> minPosPerZone)
         {
-            var kind = _placeables.TryGetValue(layout.AssetId, out var placeable) ? placeable.Value.Kind : PlaceableKind.Unknown;
+            var kind = placeables.TryGetValue(layout.AssetId, out var placeable) ? placeable.Value.Kind : PlaceableKind.Unknown;
             PlaceableDataExtractedForCopy extracted;
             switch (kind)
             {
@@ -111,10 +115,10 @@ namespace DataModel.ClientZoneJobs
                     break;
             }
 
-            _copied.Add(layout.AssetId, extracted);
-            _copiedAssetsTotals.TryGetValue(layout.AssetId, out var total);
-            _copiedAssetsTotals[layout.AssetId] = total + 1;
-            _minPosPerZone[0] = math.min(_minPosPerZone[0], extracted.Origin);
+            copied.Add(layout.AssetId, extracted);
+            copiedAssetsTotals.TryGetValue(layout.AssetId, out var total);
+            copiedAssetsTotals[layout.AssetId] = total + 1;
+            minPosPerZone[0] = math.min(minPosPerZone[0], extracted.Origin);
         }
     }
 }

@@ -84,36 +84,9 @@ namespace DataModel.ClientZoneJobs
                     {
                         continue;
                     }
-                    CopyAsset(in layout, in asset);
+                    CopyInTimeJob.CopyAsset(in layout, in asset, _placeables, _copied, _copiedAssetsTotals, _minPosPerZone);
                 }
             }
-        }
-
-        /// <summary>
-        /// Adds one asset under its layout's asset id, counts it and lowers the minimum origin.
-        /// Tiles keep their origin, props too; anything else uses the bottom centre of its bounds.
-        /// </summary>
-        private void CopyAsset(in PlaceableLayout layout, in Placeable asset)
-        {
-            var kind = _placeables.TryGetValue(layout.AssetId, out var placeable) ? placeable.Value.Kind : PlaceableKind.Unknown;
-            PlaceableDataExtractedForCopy extracted;
-            switch (kind)
-            {
-                case PlaceableKind.Tile:
-                    PlaceableDataExtractedForCopy.FromTile(in asset, out extracted);
-                    break;
-                case PlaceableKind.Prop:
-                    PlaceableDataExtractedForCopy.FromProp(in asset, out extracted);
-                    break;
-                default:
-                    PlaceableDataExtractedForCopy.FromUnknown(in asset, out extracted);
-                    break;
-            }
-
-            _copied.Add(layout.AssetId, extracted);
-            _copiedAssetsTotals.TryGetValue(layout.AssetId, out var total);
-            _copiedAssetsTotals[layout.AssetId] = total + 1;
-            _minPosPerZone[0] = math.min(_minPosPerZone[0], extracted.Origin);
         }
     }
 }
