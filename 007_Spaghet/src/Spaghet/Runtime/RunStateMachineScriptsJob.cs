@@ -58,7 +58,7 @@ namespace Spaghet.Runtime
                     continue;
 
                 ref PrivateState state = ref _states.ElementRef(stateIndex);
-                if (!state.PlaceableData.IsCreated || !state.PlaceableData.Value.HasStateMachineScript)
+                if (!state.PlaceableData.IsCreated || !state.PlaceableData.Value.StateMachineScript.Value.HasStateMachineScript)
                     continue;
                 if (state.ExecutionState.InstructionIndex != msg.ExpectededOpIndex)
                     continue;
@@ -67,7 +67,7 @@ namespace Spaghet.Runtime
                 if (resumeCode < 0)
                     continue;
 
-                ref var script = ref state.PlaceableData.Value.StateMachineScript.GetValue();
+                ref var script = ref state.PlaceableData.Value.StateMachineScript.Value;
                 if (stack.Length < script.Compiled.StackSize)
                     stack.Resize(script.Compiled.StackSize, NativeArrayOptions.ClearMemory);
                 var instructions = (byte*)script.Compiled.Instructions.AsTempArray().GetUnsafeReadOnlyPtr();

@@ -15,6 +15,7 @@ using Bounce.Unmanaged;
 using Bounce.Mathematics;
 
 using Bounce.UnsafeViews;
+using Bounce.BlobAssets;
 
 using Unity.Burst.Intrinsics;
 using Unity.Collections.LowLevel.Unsafe;
@@ -39,7 +40,7 @@ namespace Spaghet.Runtime
     /// Owns the native collections for one zone's scripts and frees them in Dispose. State index 0
     /// is always a null entry, so a real script's state index is never 0.
     /// </summary>
-    public class StateMachineManager
+    public partial class StateMachineManager
     {
         readonly short3 _zoneCoord;
         NativeList<PrivateState> _state;
@@ -185,7 +186,7 @@ namespace Spaghet.Runtime
         /// </summary>
         [BurstDiscard]
         public int RequestStateSlot(int ownerId,
-            UnsafeView<PlaceableDataV0> boardObjectData, AssetsDataView.Index assetsDataViewIndex)
+            BlobView<PlaceableData> boardObjectData, AssetsDataView.Index assetsDataViewIndex)
         {
             using var indicies = new NativeList<int>(1, Allocator.Temp);
             RequestStateSlots(_state, _scriptIdHeads, _stateLookup, ownerId, 1,
@@ -196,14 +197,14 @@ namespace Spaghet.Runtime
         [BurstCompile]
         public static void RequestStateSlots(NativeList<PrivateState> state,
             NativeSharedIntArray scriptIdHeads, NativeHashMap<UniqueScriptId, int> stateLookup,
-            int ownerId, int placeableCount, UnsafeView<PlaceableDataV0> placeableData,
+            int ownerId, int placeableCount, BlobView<PlaceableData> placeableData,
             AssetsDataView.Index assetsDataViewIndex, NativeList<int> assignedStateIndicies)
         {
             // Without a list to receive the indices, no slots are assigned at all.
             if (!assignedStateIndicies.IsCreated)
                 return;
             
-            BDebug.Assert(placeableData.Value.HasSpaghetScripts);
+            BDebug.Assert(placeableData.Value.StateMachineScript.Value.HasSpaghetScripts);
             if (placeableCount == 0)
                 return;
 
@@ -223,7 +224,7 @@ namespace Spaghet.Runtime
 
 
         static void AssignStateSlots(int ownerId, int placeableCount,
-            UnsafeView<PlaceableDataV0> placeableData, 
+            BlobView<PlaceableData> placeableData, 
             NativeList<PrivateState> states, NativeSharedIntArray scriptIdHeads)
         {
             // Reserves a block of placeableCount ids for this owner and takes its first id as the
@@ -233,7 +234,7 @@ namespace Spaghet.Runtime
 
             // Every new slot runs the same compiled script, so all of them start at its starting
             // op, byte offset and state code.
-            ref readonly CompileResults.Packed cpr = ref placeableData.Value.StateMachineScript.GetValue().Compiled;
+            ref readonly CompileResults.Packed cpr = ref placeableData.Value.StateMachineScript.Value.Compiled;
 
             for (int i = 0;  i < placeableCount; i++)
             {
@@ -268,7 +269,7 @@ namespace Spaghet.Runtime
             if (_stateLookup.TryGetValue(msg.QualifiedScriptId.ScriptId, out int stateIndex))
             {
                 ref PrivateState privateState = ref _state.ElementReadOnlyRef(stateIndex);
-                ScriptHash scriptHash = privateState.PlaceableData.Value.StateMachineScript.GetValue().ScriptHash;
+                ScriptHash scriptHash = privateState.PlaceableData.Value.StateMachineScript.Value.ScriptHash;
                 // A matching id is not enough. State from a script whose compiled hash differs is
                 // rejected, not applied.
                 if (scriptHash.Equals(msg.ScriptHash))
@@ -295,7 +296,7 @@ namespace Spaghet.Runtime
             if (_stateLookup.TryGetValue(scriptId, out int stateIndex))
             {
                 ref PrivateState privateState = ref _state.ElementReadOnlyRef(stateIndex);
-                ScriptHash scriptHash = privateState.PlaceableData.Value.StateMachineScript.GetValue().ScriptHash;
+                ScriptHash scriptHash = privateState.PlaceableData.Value.StateMachineScript.Value.ScriptHash;
                 privateState.ApplyStateMessage(new StateMessageV6(scriptId, scriptHash, msg.QualifiedScriptId.ZoneCoord,
                     msg.InstructionReadHead, msg.InstructionIndex, msg.ExecutionStateCode,
                     msg.StateA, msg.StateB, msg.StateC, msg.StateD), resetLocalTime, Time.time);
@@ -381,12 +382,12 @@ namespace Spaghet.Runtime
 
                 if (_state[i].PlaceableData.IsCreated)
                 {
-                    ref PlaceableDataV0 data = ref _state[i].PlaceableData.Value;
-                    if (data.HasStateMachineScript)
+                    ref PlaceableData data = ref _state[i].PlaceableData.Value;
+                    if (data.StateMachineScript.Value.HasStateMachineScript)
                     {
                         // Keyed by content id, so several placeables that share one content id
                         // write a single entry.
-                        scriptHashes[data.Id] = data.StateMachineScript.GetValue().ScriptHash;
+                        scriptHashes[new ContentGuid(data.Id)] = data.StateMachineScript.Value.ScriptHash;
                     }
                 }
             }
@@ -424,8 +425,8 @@ namespace Spaghet.Runtime
             NativeList<SerializedPlaceableLayout> serializedLayouts,
             // This is the Board placeable or Asset inventory item owning a script index
             NativeArray<T> placeables,
-            // This is the container of PlaceablesV0 that can be indexed by ContentGuid. Entries in this container do not need a script index
-            NativeParallelHashMap<ContentGuid, UnsafeView<PlaceableDataV0>> placeablesDb,
+            // This is the container of placeables that can be indexed by their id. Entries in this container do not need a script index
+            NativeHashMap<NGuid, BlobView<PlaceableData>> placeablesDb,
             JobHandle dependsOn)
             where T : unmanaged, IScriptIndexOwner
         {
@@ -436,8 +437,8 @@ namespace Spaghet.Runtime
             {
                 ref SerializedPlaceableLayout layout = ref serializedLayouts.ElementReadOnlyRef(i);
                 
-                bool hasPlaceableData = placeablesDb.TryGetValue(layout.PlaceableId, 
-                    out UnsafeView< PlaceableDataV0 > placeableDataView);
+                bool hasPlaceableData = placeablesDb.TryGetValue(layout.PlaceableId.Value, 
+                    out BlobView<PlaceableData> placeableDataView);
 
                 // Convert the state machine serialized state (assuming it exists) to 
                 // PrivateState
@@ -472,7 +473,7 @@ namespace Spaghet.Runtime
         /// <param name="placeables">The Board placeable or Asset inventory item owning a script index</param>
         public static void ProcessLayoutFixingScriptStateAndPlaceables<T>(in ContentGuid layoutContentId, 
             int layoutAssetCount, bool layoutHasScriptState, int baseElementIndexIntoPlaceableSlice,
-            bool hasPlaceableData, UnsafeView<PlaceableDataV0> placeableDataView,
+            bool hasPlaceableData, BlobView<PlaceableData> placeableDataView,
             NativeArray<T> placeables,
             PartialStateMachineManager partialStateMachineManager)
             where T : unmanaged, IScriptIndexOwner
@@ -491,14 +492,14 @@ namespace Spaghet.Runtime
 
             // A layout needs script state only when its placeable data is known and has scripts.
             bool shouldHaveSmState =
-                hasPlaceableData && placeableDataView.Value.HasSpaghetScripts;
+                hasPlaceableData && placeableDataView.Value.StateMachineScript.Value.HasSpaghetScripts;
 
             // Saved state counts as stale only when a saved hash exists for this content and
             // differs from the current script's hash. A missing hash is treated as not stale.
             bool layoutScriptHashStale = shouldHaveSmState && scriptHashes.IsCreated &&
                                          scriptHashes.TryGetValue(layoutContentId, out var scriptHash) &&
                                          !scriptHash.Equals(placeableDataView.Value.StateMachineScript
-                                             .GetValue().ScriptHash);
+                                             .Value.ScriptHash);
 
             int endIndex = baseElementIndexIntoPlaceableSlice + layoutAssetCount;
 
@@ -619,7 +620,7 @@ namespace Spaghet.Runtime
                 {
                     ScriptId = new UniqueScriptId(uid.OwnerId, uid.ScriptId),
                     LocalTimeStartTime = os.LocalTimeStartTime,
-                    PlaceableData = UnsafeView<PlaceableDataV0>.UnsafeCreateFromPtr(os.PlaceableData),
+                    PlaceableData = BlobView<PlaceableData>.UnsafeCreateFromPtr((void*)os.PlaceableData),
                     ExecutionState = new ExecutionState()
                     {
                         InstructionReadHead = es.InstructionReadHead,

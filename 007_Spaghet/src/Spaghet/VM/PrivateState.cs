@@ -1,6 +1,6 @@
 using System.Runtime.InteropServices;
 using Bounce.TaleSpire.AssetManagement;
-using Bounce.UnsafeViews;
+using Bounce.BlobAssets;
 using Spaghet.Runtime;
 using Unity.Burst;
 
@@ -16,7 +16,7 @@ namespace Spaghet.VM
     public unsafe struct PrivateState
     {
         public UniqueScriptId ScriptId;
-        public UnsafeView<PlaceableDataV0> PlaceableData;
+        public BlobView<PlaceableData> PlaceableData;
         public float LocalTimeStartTime;
         public ExecutionState ExecutionState;
 
@@ -56,11 +56,13 @@ namespace Spaghet.VM
         }
 
         /// <summary>
-        /// Everything but the placeable data, which is a pointer into this run's memory.
+        /// Everything but the placeable data, which is a pointer into this run's memory: the
+        /// placeable's id stands for it, so a reader finds the data again in its own table.
         /// </summary>
         public Serialized ToSerialized() => new Serialized
         {
             ScriptId = ScriptId,
+            PlaceableId = PlaceableData.IsCreated ? PlaceableData.Value.Id : default,
             LocalTimeStartTime = LocalTimeStartTime,
             ExecutionState = ExecutionState,
             A = _a,
@@ -69,7 +71,7 @@ namespace Spaghet.VM
             D = _d,
         };
 
-        public static PrivateState FromSerialized(in Serialized serialized, UnsafeView<PlaceableDataV0> placeableData) => new PrivateState
+        public static PrivateState FromSerialized(in Serialized serialized, BlobView<PlaceableData> placeableData) => new PrivateState
         {
             ScriptId = serialized.ScriptId,
             PlaceableData = placeableData,
@@ -84,6 +86,7 @@ namespace Spaghet.VM
         public struct Serialized
         {
             public UniqueScriptId ScriptId;
+            public Bounce.Unmanaged.NGuid PlaceableId;
             public float LocalTimeStartTime;
             public ExecutionState ExecutionState;
             public ulong A;
