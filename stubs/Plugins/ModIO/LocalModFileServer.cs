@@ -1,7 +1,7 @@
-// Stand-in helper for the mod.io plug-in: serves the uploaded mod files of the run over HTTP on 127.0.0.1 (a free port),
-// so the download addresses the service gives out can be fetched as from the real service.
+// Stand-in helper for the mod.io plug-in: serves the mod files kept in LocalModService's folder over HTTP on 127.0.0.1
+// (a free port), so the download addresses the service gives out can be fetched as from the real service.
 using System;
-using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -10,7 +10,7 @@ namespace ModIO
 {
     internal static class LocalModFileServer
     {
-        static readonly Dictionary<string, byte[]> s_Files = new Dictionary<string, byte[]>();
+        static readonly object s_Lock = new object();
         static HttpListener s_Listener;
         static string s_BaseUrl;
 
@@ -19,20 +19,12 @@ namespace ModIO
         {
             get
             {
-                lock (s_Files)
+                lock (s_Lock)
                 {
                     if (s_Listener == null) Start();
                     return s_BaseUrl;
                 }
             }
-        }
-
-        /// <summary>Serves the bytes at the path (below BaseUrl) and gives the full address.</summary>
-        internal static string Publish(string path, byte[] data)
-        {
-            string url = BaseUrl + path;
-            lock (s_Files) s_Files["/" + path] = data;
-            return url;
         }
 
         static void Start()
@@ -61,8 +53,12 @@ namespace ModIO
                 {
                     return;
                 }
-                byte[] data;
-                lock (s_Files) s_Files.TryGetValue(context.Request.Url.AbsolutePath, out data);
+                // A mod file's address below BaseUrl is its path below the service's folder.
+                string folder = LocalModService.Folder;
+                string path = folder == null ? null : Path.GetFullPath(Path.Combine(folder, context.Request.Url.AbsolutePath.TrimStart('/')));
+                byte[] data = path != null && path.StartsWith(Path.Combine(folder, "mods") + Path.DirectorySeparatorChar) && path.EndsWith(".zip") && File.Exists(path)
+                    ? File.ReadAllBytes(path)
+                    : null;
                 try
                 {
                     if (data == null) context.Response.StatusCode = 404;

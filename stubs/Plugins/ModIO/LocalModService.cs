@@ -1,33 +1,28 @@
-// Stand-in helper for the mod.io plug-in: the service, kept in memory for the run: the signed-in user, the mods with
-// their profiles, media, metadata and files. Uploaded files are zipped from their folder and served by LocalModFileServer.
-// The user is the settings MODIO_USER_ID (default 1) and MODIO_USERNAME (default "player") from the environment.
+// Stand-in helper for the mod.io plug-in: the service, kept in a folder on disk and read back on each call: the mods
+// with their profiles and metadata (mods/<id>/mod.json), media (mods/<id>/media/, each image's raw pixel data, as the
+// texture stand-in encodes no PNG) and files (mods/<id>/files/<file id>.zip, zipped from their folder and served by
+// LocalModFileServer). The folder is the setting MODIO_DATA_DIR from the environment, default "mod.io" under
+// Application.persistentDataPath; the signed-in user is MODIO_USER_ID (default 1) and MODIO_USERNAME (default "player").
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text;
+using System.Text.Json;
 using UnityEngine;
 
 namespace ModIO
 {
     internal static class LocalModService
     {
-        sealed class StoredMod
-        {
-            public ModProfile Profile;
-            public Texture2D Logo;
-            public readonly List<KeyValuePair<string, Texture2D>> Gallery = new List<KeyValuePair<string, Texture2D>>();
-            public readonly List<KeyValuePair<string, string>> Metadata = new List<KeyValuePair<string, string>>();
-        }
-
         static readonly object s_Lock = new object();
-        static readonly Dictionary<long, StoredMod> s_Mods = new Dictionary<long, StoredMod>();
-        static long s_LastModId;
-        static long s_LastFileId;
-        static long s_LastSubmission;
+        static readonly JsonSerializerOptions s_Json = new JsonSerializerOptions { IncludeFields = true, WriteIndented = true };
 
-        internal static bool Initialized;
+        /// <summary>The folder the mods are kept in, chosen when the plug-in is initialized.</summary>
+        internal static string Folder;
+
+        internal static bool Initialized => Folder != null;
         internal static bool SignedIn;
         internal static ProgressHandle CurrentUploadHandle;
 
@@ -36,6 +31,15 @@ namespace ModIO
             userId = long.TryParse(Environment.GetEnvironmentVariable("MODIO_USER_ID"), out long id) ? id : 1,
             username = Environment.GetEnvironmentVariable("MODIO_USERNAME") is string name && name.Length > 0 ? name : "player"
         };
+
+        /// <summary>Takes the folder from the settings; what it already holds is served from now on.</summary>
+        internal static void Initialize()
+        {
+            string folder = Environment.GetEnvironmentVariable("MODIO_DATA_DIR");
+            if (string.IsNullOrEmpty(folder)) folder = Path.Combine(Application.persistentDataPath, "mod.io");
+            Directory.CreateDirectory(Path.Combine(folder, "mods"));
+            lock (s_Lock) Folder = Path.GetFullPath(folder);
+        }
 
         /// <summary>Null if the call may go ahead, else why not.</summary>
         internal static string Refusal(bool needsUser)
@@ -51,8 +55,8 @@ namespace ModIO
             {
                 string refusal = Refusal(false);
                 if (refusal != null) return new ResultAnd<ModProfile>(Result.Failure(refusal), default);
-                return s_Mods.TryGetValue(modId.id, out StoredMod mod)
-                    ? new ResultAnd<ModProfile>(Result.Success, Snapshot(mod))
+                return Read(modId.id, out ModProfile mod)
+                    ? new ResultAnd<ModProfile>(Result.Success, Answer(mod))
                     : new ResultAnd<ModProfile>(Result.Failure($"No mod with id {modId.id}."), default);
             }
         }
@@ -66,7 +70,7 @@ namespace ModIO
                 string refusal = Refusal(onlyOwn);
                 if (refusal != null) return new ResultAnd<ModPage>(Result.Failure(refusal), default);
                 long me = SignedIn ? LocalUser.userId : -1;
-                IEnumerable<ModProfile> found = s_Mods.Values.Select(Snapshot)
+                IEnumerable<ModProfile> found = ReadAll().Select(Answer)
                     .Where(p => onlyOwn ? p.creator.userId == me : p.visible || p.creator.userId == me)
                     .Where(p => filter.tags.All(t => p.tags != null && p.tags.Contains(t)))
                     .Where(p => filter.searchPhrases.All(s => Contains(p.name, s) || Contains(p.summary, s) || Contains(p.description, s)))
@@ -98,24 +102,22 @@ namespace ModIO
                                  ?? (details.logo == null ? "A mod needs a logo." : null);
                 if (refusal != null) return new ResultAnd<ModId>(Result.Failure(refusal), default);
                 token.used = true;
-                var id = new ModId(++s_LastModId);
-                string nameId = NameId(details.name);
-                var mod = new StoredMod
+                List<ModProfile> mods = ReadAll().ToList();
+                var id = new ModId(mods.Select(m => m.id.id).DefaultIfEmpty(0).Max() + 1);
+                var mod = new ModProfile
                 {
-                    Profile = new ModProfile
-                    {
-                        id = id,
-                        nameId = nameId,
-                        profilePageUrl = LocalModFileServer.BaseUrl + "m/" + nameId,
-                        status = ModStatus.Accepted,
-                        visible = true,
-                        tags = Array.Empty<string>(),
-                        dateAdded = ++s_LastSubmission,
-                        creator = LocalUser
-                    }
+                    id = id,
+                    nameId = NameId(details.name, mods),
+                    status = ModStatus.Accepted,
+                    visible = true,
+                    tags = Array.Empty<string>(),
+                    metadataKeyValuePairs = Array.Empty<KeyValuePair<string, string>>(),
+                    galleryImagesOriginal = Array.Empty<DownloadReference>(),
+                    dateAdded = DateTimeOffset.UtcNow.ToUnixTimeSeconds(),
+                    creator = LocalUser
                 };
-                s_Mods[id.id] = mod;
-                Apply(mod, details);
+                Apply(ref mod, details);
+                Write(mod);
                 return new ResultAnd<ModId>(Result.Success, id);
             }
         }
@@ -124,9 +126,10 @@ namespace ModIO
         {
             lock (s_Lock)
             {
-                string refusal = Own(details?.modId, out StoredMod mod);
+                string refusal = Own(details?.modId, out ModProfile mod);
                 if (refusal != null) return Result.Failure(refusal);
-                Apply(mod, details);
+                Apply(ref mod, details);
+                Write(mod);
                 return Result.Success;
             }
         }
@@ -136,17 +139,21 @@ namespace ModIO
         {
             lock (s_Lock)
             {
-                string refusal = Own(details?.modId, out StoredMod mod);
+                string refusal = Own(details?.modId, out ModProfile mod);
                 if (refusal == null && details.images != null && (details.imagesNames == null || details.imagesNames.Length != details.images.Length))
                     refusal = "Each gallery image needs a name.";
                 if (refusal != null) return Result.Failure(refusal);
-                if (details.logo != null) mod.Logo = details.logo;
+                if (details.logo != null) StoreLogo(ref mod, details.logo);
+                var gallery = mod.galleryImagesOriginal.ToList();
                 for (int i = 0; details.images != null && i < details.images.Length; i++)
                 {
                     string name = Path.GetFileNameWithoutExtension(details.imagesNames[i]) + ".png";
-                    mod.Gallery.RemoveAll(g => g.Key == name);
-                    mod.Gallery.Add(new KeyValuePair<string, Texture2D>(name, details.images[i]));
+                    StoreImage(mod.id, name, details.images[i]);
+                    gallery.RemoveAll(g => g.filename == name);
+                    gallery.Add(new DownloadReference { filename = name });
                 }
+                mod.galleryImagesOriginal = gallery.ToArray();
+                Write(mod);
                 return Result.Success;
             }
         }
@@ -155,9 +162,12 @@ namespace ModIO
         {
             lock (s_Lock)
             {
-                string refusal = Own(modId, out StoredMod mod);
+                string refusal = Own(modId, out ModProfile mod);
                 if (refusal != null) return Result.Failure(refusal);
-                mod.Gallery.RemoveAll(g => filenames.Contains(g.Key));
+                foreach (DownloadReference image in mod.galleryImagesOriginal.Where(g => filenames.Contains(g.filename)))
+                    File.Delete(Path.Combine(ModFolder(modId.id), "media", image.filename));
+                mod.galleryImagesOriginal = mod.galleryImagesOriginal.Where(g => !filenames.Contains(g.filename)).ToArray();
+                Write(mod);
                 return Result.Success;
             }
         }
@@ -166,9 +176,10 @@ namespace ModIO
         {
             lock (s_Lock)
             {
-                string refusal = Own(modId, out StoredMod mod);
+                string refusal = Own(modId, out ModProfile mod);
                 if (refusal != null) return Result.Failure(refusal);
-                mod.Metadata.AddRange(metadata);
+                mod.metadataKeyValuePairs = mod.metadataKeyValuePairs.Concat(metadata).ToArray();
+                Write(mod);
                 return Result.Success;
             }
         }
@@ -177,65 +188,99 @@ namespace ModIO
         {
             lock (s_Lock)
             {
-                string refusal = Own(modId, out StoredMod mod);
+                string refusal = Own(modId, out ModProfile mod);
                 if (refusal != null) return Result.Failure(refusal);
-                foreach (KeyValuePair<string, string> pair in metadata.ToList()) mod.Metadata.Remove(pair);
+                var kept = mod.metadataKeyValuePairs.ToList();
+                foreach (KeyValuePair<string, string> pair in metadata.ToList()) kept.Remove(pair);
+                mod.metadataKeyValuePairs = kept.ToArray();
+                Write(mod);
                 return Result.Success;
             }
         }
 
-        /// <summary>Zips the folder's contents and makes it the mod's current file.</summary>
+        /// <summary>Zips the folder's contents into the mod's files and makes it the mod's current file.</summary>
         internal static Result UploadModfile(ModfileDetails details, ProgressHandle handle)
         {
             lock (s_Lock)
             {
-                string refusal = Own(details?.modId, out StoredMod mod)
+                string refusal = Own(details?.modId, out ModProfile mod)
                                  ?? (string.IsNullOrEmpty(details.directory) || !Directory.Exists(details.directory) ? "The mod file folder does not exist: " + details.directory : null);
                 if (refusal != null)
                 {
                     handle.Failed = true;
                     return Result.Failure(refusal);
                 }
-                byte[] zip;
+                long fileId = ReadAll().Select(m => m.modfile.id).DefaultIfEmpty(0).Max() + 1;
+                string zip = Path.Combine(Folder, FilePath(mod.id.id, fileId));
                 try
                 {
-                    using var stream = new MemoryStream();
-                    ZipFile.CreateFromDirectory(details.directory, stream);
-                    zip = stream.ToArray();
+                    Directory.CreateDirectory(Path.GetDirectoryName(zip));
+                    ZipFile.CreateFromDirectory(details.directory, zip);
                 }
                 catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
                 {
                     handle.Failed = true;
                     return Result.Failure("The mod file could not be read: " + e.Message);
                 }
-                long fileId = ++s_LastFileId;
-                mod.Profile.modfile = new Modfile
+                mod.modfile = new Modfile
                 {
                     id = fileId,
                     version = details.version,
                     changelog = details.changelog,
-                    metadata = details.metadata,
-                    downloadBinaryUrl = LocalModFileServer.Publish($"files/{mod.Profile.id.id}/{fileId}.zip", zip)
+                    metadata = details.metadata
                 };
+                Write(mod);
                 handle.Progress = 1f;
                 handle.Completed = true;
                 return Result.Success;
             }
         }
 
-        static string Own(ModId? modId, out StoredMod mod)
+        /// <summary>A mod file's path below the folder, which is also its address below LocalModFileServer.BaseUrl.</summary>
+        static string FilePath(long modId, long fileId) => $"mods/{modId}/files/{fileId}.zip";
+
+        static string ModFolder(long modId) => Path.Combine(Folder, "mods", modId.ToString());
+
+        static bool Read(long modId, out ModProfile mod)
         {
-            mod = null;
+            string path = Path.Combine(ModFolder(modId), "mod.json");
+            mod = File.Exists(path) ? JsonSerializer.Deserialize<ModProfile>(File.ReadAllText(path), s_Json) : default;
+            return File.Exists(path);
+        }
+
+        static IEnumerable<ModProfile> ReadAll()
+        {
+            foreach (string folder in Directory.EnumerateDirectories(Path.Combine(Folder, "mods")))
+                if (long.TryParse(Path.GetFileName(folder), out long id) && Read(id, out ModProfile mod))
+                    yield return mod;
+        }
+
+        static void Write(ModProfile mod)
+        {
+            Directory.CreateDirectory(ModFolder(mod.id.id));
+            File.WriteAllText(Path.Combine(ModFolder(mod.id.id), "mod.json"), JsonSerializer.Serialize(mod, s_Json));
+        }
+
+        /// <summary>The stored mod with the addresses of this run's file server.</summary>
+        static ModProfile Answer(ModProfile mod)
+        {
+            mod.profilePageUrl = LocalModFileServer.BaseUrl + "m/" + mod.nameId;
+            if (mod.modfile.id != 0) mod.modfile.downloadBinaryUrl = LocalModFileServer.BaseUrl + FilePath(mod.id.id, mod.modfile.id);
+            return mod;
+        }
+
+        static string Own(ModId? modId, out ModProfile mod)
+        {
+            mod = default;
             string refusal = Refusal(true);
             if (refusal != null) return refusal;
-            if (modId == null || !s_Mods.TryGetValue(modId.Value.id, out mod)) return $"No mod with id {modId?.id.ToString() ?? "(none)"}.";
-            if (mod.Profile.creator.userId != LocalUser.userId) return "The mod belongs to another user.";
+            if (modId == null || !Read(modId.Value.id, out mod)) return $"No mod with id {modId?.id.ToString() ?? "(none)"}.";
+            if (mod.creator.userId != LocalUser.userId) return "The mod belongs to another user.";
             return null;
         }
 
-        static void Apply(StoredMod mod, ModProfileDetails details)
+        static void Apply(ref ModProfile p, ModProfileDetails details)
         {
-            ref ModProfile p = ref mod.Profile;
             if (details.visible.HasValue) p.visible = details.visible.Value;
             if (details.name != null) p.name = details.name;
             if (details.summary != null) p.summary = details.summary;
@@ -244,23 +289,26 @@ namespace ModIO
             if (details.maturityOptions.HasValue) p.maturityOptions = details.maturityOptions.Value;
             if (details.communityOptions.HasValue) p.communityOptions = details.communityOptions.Value;
             if (details.tags != null) p.tags = (string[])details.tags.Clone();
-            if (details.logo != null) mod.Logo = details.logo;
+            if (details.logo != null) StoreLogo(ref p, details.logo);
         }
 
-        static ModProfile Snapshot(StoredMod mod)
+        static void StoreLogo(ref ModProfile mod, Texture2D logo)
         {
-            ModProfile p = mod.Profile;
-            p.tags = (string[])p.tags.Clone();
-            p.metadataKeyValuePairs = mod.Metadata.ToArray();
-            p.logoImageOriginal = new DownloadReference { filename = mod.Logo != null ? "logo.png" : null };
-            p.galleryImagesOriginal = mod.Gallery.Select(g => new DownloadReference { filename = g.Key }).ToArray();
-            return p;
+            StoreImage(mod.id, "logo.png", logo);
+            mod.logoImageOriginal = new DownloadReference { filename = "logo.png" };
+        }
+
+        static void StoreImage(ModId modId, string filename, Texture2D image)
+        {
+            string media = Path.Combine(ModFolder(modId.id), "media");
+            Directory.CreateDirectory(media);
+            File.WriteAllBytes(Path.Combine(media, filename), image.GetRawTextureData<byte>().ToArray());
         }
 
         static bool Contains(string text, string phrase) => text != null && text.IndexOf(phrase, StringComparison.OrdinalIgnoreCase) >= 0;
 
         /// <summary>The name as an address segment ("My Mod!" gives "my-mod"), made unique.</summary>
-        static string NameId(string name)
+        static string NameId(string name, List<ModProfile> mods)
         {
             var sb = new StringBuilder();
             foreach (char c in name.ToLowerInvariant())
@@ -269,7 +317,7 @@ namespace ModIO
             string baseId = sb.ToString().Trim('-');
             if (baseId.Length == 0) baseId = "mod";
             string nameId = baseId;
-            for (int n = 2; s_Mods.Values.Any(m => m.Profile.nameId == nameId); n++) nameId = baseId + "-" + n;
+            for (int n = 2; mods.Any(m => m.nameId == nameId); n++) nameId = baseId + "-" + n;
             return nameId;
         }
     }

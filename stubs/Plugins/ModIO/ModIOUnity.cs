@@ -1,5 +1,5 @@
-// Stand-in for ModIO.ModIOUnity (mod.io plug-in): the calls that answer through a callback, or at once; served by the
-// in-memory LocalModService.
+// Stand-in for ModIO.ModIOUnity (mod.io plug-in): the calls that answer through a callback, or at once; served by
+// LocalModService from its folder on disk.
 using System;
 
 namespace ModIO
@@ -8,7 +8,7 @@ namespace ModIO
     {
         public static Result InitializeForUser(string userProfileIdentifier)
         {
-            LocalModService.Initialized = true;
+            LocalModService.Initialize();
             return Result.Success;
         }
 

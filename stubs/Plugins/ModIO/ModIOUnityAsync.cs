@@ -1,5 +1,5 @@
-// Stand-in for ModIO.ModIOUnityAsync (mod.io plug-in): the calls that answer through a task; served by the in-memory
-// LocalModService. The sign-in service is plain: asking for a sign-in code signs the local user in.
+// Stand-in for ModIO.ModIOUnityAsync (mod.io plug-in): the calls that answer through a task; served by
+// LocalModService from its folder on disk. The sign-in service is plain: asking for a sign-in code signs the local user in.
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
