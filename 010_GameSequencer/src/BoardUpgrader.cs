@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using Bounce.ManagedCollections;
 using Bounce.Unmanaged;
-using MapUtilities;
 using TMPro;
 using Unity.Collections;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using Lansarex.TaleSpire.Runtime.Tools;
 using DataModel;
 using GameSequencer;
 using Unity.Mathematics;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DataModel;
-using TaleSpire.Animations;
 using TaleSpire.GameMaster.Blocks;
 using UnityEngine;
 using UnityEngine.Localization;

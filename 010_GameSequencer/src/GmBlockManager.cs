@@ -239,6 +239,11 @@ public partial class GmBlockManager : SimpleSingletonBehaviour<GmBlockManager>, 
         }
     }
 
+    // The board's text blocks are shown as markers named by their text.
+    public void OnGmBlockAdded(TextBlock gmBlock) => OnGmBlockAdded(new Marker(new MarkerGuid(gmBlock.Id), gmBlock.Position, 0f, gmBlock.Text, null));
+
+    public void OnGmBlockStateChanged(TextBlock gmBlock) => OnGmBlockStateChanged(new Marker(new MarkerGuid(gmBlock.Id), gmBlock.Position, 0f, gmBlock.Text, null));
+
     public void OnGmBlockAdded(Marker marker)
     {
         NGuid id = marker.Id.Value;

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Bounce;
 using Bounce.Singletons;
 using DataModel;
-using SRF;
+using Bounce.ManagedCollections;
 using Unity.Collections;
 using Unity.Mathematics;
 using UnityEngine;

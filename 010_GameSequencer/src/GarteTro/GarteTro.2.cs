@@ -5,7 +5,6 @@ using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
 using Bounce.Unmanaged;
 using Unity.Mathematics;
-using Unity.Profiling;
 using UnityEngine.Assertions;
 
 using LitJson;

@@ -5,8 +5,14 @@ namespace UnityEngine.Video
     {
         public VideoClip clip { get; set; }
 
+        public bool isPrepared { get; private set; }
+
         public void Play()
         {
         }
+
+        public void Prepare() => isPrepared = clip != null;
+
+        public void Stop() => isPrepared = false;
     }
 }
