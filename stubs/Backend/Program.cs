@@ -1,4 +1,4 @@
-// Stand-in for the game's server (stubs/Backend): a plain server on 127.0.0.1 that answers the client's HTTP and websocket requests and keeps users, sessions, campaigns and boards in memory.
+// Stand-in for the game's server (stubs/Backend): a plain server on 127.0.0.1 that answers the client's HTTP and websocket requests and keeps users, sessions, campaigns, members, invites, boards, sectors, creature files, bookmarks and published boards in memory.
 //
 // Run: dotnet run --project stubs/Backend [-- --url http://127.0.0.1:5080/]
 // The client reaches it through its own setting: BackendOptions.Server = "http://127.0.0.1:5080"
@@ -32,10 +32,33 @@
 //   arrays of plain values ushort count (0xFFFF null) then the raw elements; a record (IWsData)
 //   a presence byte (0 null, 1) then its fields; arrays and lists of records ushort count then
 //   each record with its presence byte.
-//   Answered: api 3 msg 2 create campaign, 5 remove member, 11 mark campaign deleted, 12 update
-//   last played, 46-49 campaign/board event (un)subscription, 130 campaign list; api 4 msg 32
-//   update own alias. Any other request is logged and left unanswered (the client's request
-//   times out and goes to its exception callback).
+//   Requests without a campaign or board id act on the campaign and board the connection
+//   subscribed to (3/46, 3/48). Events go to the connections subscribed to the campaign or board.
+//   Answered (api/msg, as the GarteTro request and response types lay them out):
+//   campaigns: 3/2 create (with its default board), 3/130 list, 3/11 delete, 3/12 last played,
+//       4/34 rename (event 4/35), 3/118 and 3/128 early-access upgrade/rollback (events 3/119, 3/129)
+//   members: 3/7 list, 3/6 rights (event 3/66), 3/5 remove or leave (event 3/60), 4/32 own alias
+//   invites: 3/13 create (event 3/57), 3/68 list, 3/15 revoke (event 3/58), 3/65 redeem (event 3/59)
+//   subscriptions: 3/46-3/49 campaign and board events (answers without fields)
+//   settings: 3/94 get, 3/86 stat names (event 3/87), 3/95 length units (event 3/96),
+//       3/34 and 3/35 GM inventory
+//   boards: 3/17 list with default, 3/3 set default, 3/100 add and subscribe, 3/101 rename
+//       (event 3/61 for both), 3/20 delete (event 3/62), 3/24 legacy board file (none kept: ResCode 1)
+//   board state: 5/12 get; 3/108 atmosphere, 3/109 mat, 3/110 water, 3/111 north; 3/117 upgraded
+//   sectors: 3/106 upload url, 3/107 commit (persist or additive file), 3/113 masks, 3/114 summaries
+//   creatures: 3/115 upload url and 3/116 commit of the board's creature file; 5/0 unique
+//       creatures and 3/89 legacy creatures (none: no request the client makes adds any)
+//   bookmarks: 3/127 set a board's, 5/11 list the campaign's
+//   published boards: 3/120 publish, 3/121 list own, 3/123 enable, 3/122 delete (events 3/124,
+//       3/125 to the publisher), 3/126 import into the campaign (event 3/61)
+//   sync: 3/36 upload url, 3/37 download url; chat: 3/102 (event 3/104 to the board);
+//       summon: 3/84 (event 3/85 to the campaign)
+//   Any other request is logged and left unanswered (the client's request times out and goes to
+//   its exception callback); the client calls none of the others.
+//
+// Files: the upload urls handed out are <server>/files/<key>; PUT stores the body (DumberUploader),
+//   GET answers it with its Content-Length (DumberDownloader). The MD5 the client gives is kept
+//   as the file's checksum.
 using System;
 using System.Net;
 using System.Threading;
@@ -52,7 +75,7 @@ namespace BackendStandIn
                 if (args[i] == "--url")
                     url = args[i + 1].EndsWith("/") ? args[i + 1] : args[i + 1] + "/";
 
-            var store = new Store();
+            var store = new Store(url);
             var http = new HttpApi(store);
             var listener = new HttpListener();
             listener.Prefixes.Add(url);
@@ -104,6 +127,12 @@ namespace BackendStandIn
                     return;
                 }
 
+                if (path.StartsWith("/files/"))
+                {
+                    ServeFile(ctx, store, path.Substring("/files/".Length));
+                    return;
+                }
+
                 if (path.StartsWith("/api/") && req.HttpMethod == "PUT")
                 {
                     string body;
@@ -126,9 +155,36 @@ namespace BackendStandIn
             }
         }
 
-        static void Reply(HttpListenerContext ctx, int status, string text, string contentType = "text/plain")
+        /// <summary>
+        /// The upload and download urls handed out over the websocket: PUT stores the body under
+        /// the key (DumberUploader.S3), GET answers it with its length (DumberDownloader.S3).
+        /// </summary>
+        static void ServeFile(HttpListenerContext ctx, Store store, string key)
         {
-            var bytes = System.Text.Encoding.UTF8.GetBytes(text);
+            byte[] data;
+            if (ctx.Request.HttpMethod == "PUT")
+            {
+                var body = new System.IO.MemoryStream();
+                ctx.Request.InputStream.CopyTo(body);
+                lock (store.Lock)
+                    store.Files[key] = body.ToArray();
+                Console.WriteLine($"[files] stored {key} ({body.Length} bytes)");
+                Reply(ctx, 200, "");
+                return;
+            }
+            lock (store.Lock)
+                store.Files.TryGetValue(key, out data);
+            if (data == null)
+                Reply(ctx, 404, "no such file");
+            else
+                Reply(ctx, 200, data, "application/octet-stream");
+        }
+
+        static void Reply(HttpListenerContext ctx, int status, string text, string contentType = "text/plain") =>
+            Reply(ctx, status, System.Text.Encoding.UTF8.GetBytes(text), contentType);
+
+        static void Reply(HttpListenerContext ctx, int status, byte[] bytes, string contentType)
+        {
             ctx.Response.StatusCode = status;
             ctx.Response.ContentType = contentType;
             ctx.Response.ContentLength64 = bytes.Length;

@@ -1,6 +1,5 @@
-// Stand-in for the game's server (stubs/Backend): the websocket that BackendSocketClient opens at /api/redeem_session, answering the GarteTro requests.
+// Stand-in for the game's server (stubs/Backend): the websocket that BackendSocketClient opens at /api/redeem_session, answering the GarteTro requests and sending their events.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net.WebSockets;
 using System.Threading;
@@ -9,19 +8,18 @@ using System.Threading.Tasks;
 namespace BackendStandIn
 {
     /// <summary>
-    /// One connection of a signed-in user. Requests are answered in the order they come.
+    /// One connection of a signed-in user. Requests are answered in the order they come; requests
+    /// without a campaign or board id act on the campaign and board the connection subscribed to.
+    /// The handlers are in CampaignRequests.cs and BoardRequests.cs.
     /// </summary>
-    public sealed class SocketApi
+    public sealed partial class SocketApi
     {
-        /// <summary>
-        /// Campaigns and boards made here are current; CampaignUpgrader takes version 0 as a board
-        /// from before early access that still needs upgrading.
-        /// </summary>
-        const int CURRENT_VERSION = 1;
-
         readonly Store _store;
         readonly WebSocket _socket;
         readonly User _user;
+        readonly SemaphoreSlim _sending = new SemaphoreSlim(1);
+        Campaign _campaign;
+        Board _board;
 
         public SocketApi(Store store, WebSocket socket, User user)
         {
@@ -32,6 +30,8 @@ namespace BackendStandIn
 
         public async Task RunAsync(CancellationToken ct)
         {
+            lock (_store.Lock)
+                _store.Sockets.Add(this);
             var buffer = new byte[64 * 1024];
             var frame = new MemoryStream();
             while (_socket.State == WebSocketState.Open && !ct.IsCancellationRequested)
@@ -55,9 +55,22 @@ namespace BackendStandIn
 
                 var reply = Handle(data);
                 if (reply != null)
-                    await _socket.SendAsync(reply, WebSocketMessageType.Binary, true, ct);
+                    await Send(reply);
             }
+            lock (_store.Lock)
+                _store.Sockets.Remove(this);
             Log($"{_user.Alias}: connection closed");
+        }
+
+        /// <summary>
+        /// One send at a time on the socket: answers and events from other connections share it.
+        /// </summary>
+        async Task Send(byte[] frame)
+        {
+            await _sending.WaitAsync();
+            try { await _socket.SendAsync(frame, WebSocketMessageType.Binary, true, CancellationToken.None); }
+            catch (Exception e) when (e is WebSocketException || e is ObjectDisposedException) { }
+            finally { _sending.Release(); }
         }
 
         /// <summary>
@@ -84,17 +97,60 @@ namespace BackendStandIn
                 switch (api, msg)
                 {
                     case (3, 2): CreateCampaign(r, w); break;
+                    case (3, 3): SetDefaultBoard(r, w); break;
                     case (3, 5): RemoveMember(r, w); break;
+                    case (3, 6): UpdateMemberRights(r, w); break;
+                    case (3, 7): ListMembers(r, w); break;
                     case (3, 11): MarkCampaignDeleted(r, w); break;
                     case (3, 12): UpdateLastPlayed(r, w); break;
-                    case (3, 46): // subscribe to campaign events
-                    case (3, 47): // unsubscribe from campaign events
-                    case (3, 48): // subscribe to board events
-                    case (3, 49): // unsubscribe from board events
-                        r.Guid();
-                        break;
+                    case (3, 13): CreateInvite(r, w); break;
+                    case (3, 15): RevokeInvite(r, w); break;
+                    case (3, 17): BoardsSummaries(r, w); break;
+                    case (3, 20): MarkBoardDeleted(r, w); break;
+                    case (3, 24): BoardGetInfo(r, w); break;
+                    case (3, 34): GetInventory(r, w); break;
+                    case (3, 35): SetInventory(r, w); break;
+                    case (3, 36): SyncUploadUrl(r, w); break;
+                    case (3, 37): SyncDownloadUrl(r, w); break;
+                    case (3, 46): SubscribeCampaign(r); break;
+                    case (3, 47): r.Guid(); _campaign = null; break;
+                    case (3, 48): SubscribeBoard(r); break;
+                    case (3, 49): r.Guid(); _board = null; break;
+                    case (3, 65): RedeemInvite(r, w); break;
+                    case (3, 68): ListInvites(r, w); break;
+                    case (3, 84): SummonAll(r, w); break;
+                    case (3, 86): SetStatNames(r, w); break;
+                    case (3, 89): LegacyCreatures(r, w); break;
+                    case (3, 94): GetSettings(w); break;
+                    case (3, 95): SetLengthUnits(r, w); break;
+                    case (3, 100): AddBoard(r, w); break;
+                    case (3, 101): UpdateBoardInfo(r, w); break;
+                    case (3, 102): SendChat(r, w); break;
+                    case (3, 106): SectorUploadUrl(r, w); break;
+                    case (3, 107): CommitSector(r, w); break;
+                    case (3, 108): SetAtmosphere(r, w); break;
+                    case (3, 109): SetBoardMat(r, w); break;
+                    case (3, 110): SetWater(r, w); break;
+                    case (3, 111): SetNorth(r, w); break;
+                    case (3, 113): SectorMasks(r, w); break;
+                    case (3, 114): SectorSummaries(r, w); break;
+                    case (3, 115): CreaturesUploadUrl(r, w); break;
+                    case (3, 116): CommitCreatures(r, w); break;
+                    case (3, 117): MarkBoardUpgraded(w); break;
+                    case (3, 118): MarkCampaignUpgraded(w); break;
+                    case (3, 120): PublishBoard(r, w); break;
+                    case (3, 121): ListPublished(w); break;
+                    case (3, 122): DeletePublished(r, w); break;
+                    case (3, 123): SetPublishedState(r, w); break;
+                    case (3, 126): ImportPublished(r, w); break;
+                    case (3, 127): SetBookmarks(r, w); break;
+                    case (3, 128): RollbackUpgrade(r, w); break;
                     case (3, 130): CampaignList(r, w); break;
                     case (4, 32): UpdateOwnAlias(r, w); break;
+                    case (4, 34): UpdateCampaignAlias(r, w); break;
+                    case (5, 0): ListUniqueCreatures(w); break;
+                    case (5, 11): ListBookmarks(w); break;
+                    case (5, 12): GetBoardState(r, w); break;
                     default:
                         Log($"{_user.Alias}: no answer for api {api} message {msg} (request {requestId}); the client's request times out");
                         return null;
@@ -104,109 +160,29 @@ namespace BackendStandIn
         }
 
         /// <summary>
-        /// Api3CreateCampaignRequest: Name, Region, SessionId. Api3CreateCampaignResponse:
-        /// CampaignGuid, ResCode (0 is ok). The campaign gets its default board.
+        /// An event frame: [209][-((api - 3) * 1000 + msg)][fields], as UnpackBroadcastMsgId takes
+        /// it apart.
         /// </summary>
-        void CreateCampaign(WireReader r, WireWriter w)
-        {
-            var name = r.String();
-            var region = r.String();
-            r.Guid();
-            var campaign = _store.CreateCampaign(_user, name, region);
-            Log($"{_user.Alias}: created campaign \"{name}\" {campaign.Id}");
-            w.Guid(campaign.Id).Int(0);
-        }
+        static WireWriter Event(int api, int msg) => new WireWriter().Byte(WireWriter.HEADER).Int(-((api - 3) * 1000 + msg));
 
         /// <summary>
-        /// Api3CampaignRemoveMemberRequest: CampaignId, SessionId, UserId. Response: ResCode (0 ok,
-        /// 1 no such campaign or member).
+        /// Sends the event to every connection that matches, this one included.
         /// </summary>
-        void RemoveMember(WireReader r, WireWriter w)
+        void Broadcast(WireWriter e, Func<SocketApi, bool> to)
         {
-            var campaignId = r.Guid();
-            r.Guid();
-            var userId = r.Guid();
-            var ok = _store.Campaigns.TryGetValue(campaignId, out var c) && c.Members.Remove(userId);
-            w.Int(ok ? 0 : 1);
+            var frame = e.ToArray();
+            foreach (var s in _store.Sockets)
+                if (to(s))
+                    _ = s.Send(frame);
         }
 
-        /// <summary>
-        /// Api3CampaignMarkDeletedRequest: CampaignId, SessionId. Response: ResCode (0 ok, 1 no such
-        /// campaign or not its owner).
-        /// </summary>
-        void MarkCampaignDeleted(WireReader r, WireWriter w)
-        {
-            var campaignId = r.Guid();
-            r.Guid();
-            var ok = _store.Campaigns.TryGetValue(campaignId, out var c) && c.OwnerId == _user.Id;
-            if (ok)
-            {
-                _store.Campaigns.Remove(campaignId);
-                Log($"{_user.Alias}: deleted campaign \"{c.Alias}\"");
-            }
-            w.Int(ok ? 0 : 1);
-        }
+        void ToCampaign(Campaign c, WireWriter e) => Broadcast(e, s => s._campaign == c);
+        void ToBoard(Board b, WireWriter e) => Broadcast(e, s => s._board == b);
 
         /// <summary>
-        /// Api3CampaignUpdateLastPlayedRequest: CampaignId, SessionId. Response: Reason, Success.
+        /// To the connections of the campaign's members, whether in it or not (their campaign lists).
         /// </summary>
-        void UpdateLastPlayed(WireReader r, WireWriter w)
-        {
-            var campaignId = r.Guid();
-            r.Guid();
-            var ok = _store.Campaigns.TryGetValue(campaignId, out var c);
-            if (ok)
-                c.LastPlayed = DateTime.UtcNow;
-            w.String(ok ? "" : "No such campaign").Bool(ok);
-        }
-
-        /// <summary>
-        /// Api4UpdateOwnUserAliasRequest: NewAlias. Response: ResCode.
-        /// </summary>
-        void UpdateOwnAlias(WireReader r, WireWriter w)
-        {
-            _user.Alias = r.String();
-            w.Int(0);
-        }
-
-        /// <summary>
-        /// Api3CampaignList3Request: SessionId. Api3CampaignList3Response: the user's campaigns as
-        /// Api3CampaignInfo2 records, then ResCode.
-        /// </summary>
-        void CampaignList(WireReader r, WireWriter w)
-        {
-            r.Guid();
-            var campaigns = new List<Campaign>();
-            foreach (var c in _store.Campaigns.Values)
-                if (c.Members.Contains(_user.Id))
-                    campaigns.Add(c);
-            w.Records(campaigns, WriteCampaignInfo2).Int(0);
-        }
-
-        /// <summary>
-        /// Api3CampaignInfo2, in its field order.
-        /// </summary>
-        void WriteCampaignInfo2(WireWriter w, Campaign c)
-        {
-            var isOwner = c.OwnerId == _user.Id;
-            var defaultBoard = c.Boards.Find(b => b.Id == c.DefaultBoardId);
-            var owners = new List<string> { c.OwnerId.ToString("D") };
-            w.String(c.Alias)
-             .Guid(c.Id)
-             .Bool(isOwner)              // CanGm
-             .Bool(isOwner)              // CanInvite
-             .Bool(isOwner)              // CanPromote
-             .Bool(false)                // CreatedBeforeEarlyAccess
-             .String(defaultBoard?.Alias)
-             .String(defaultBoard?.Description)
-             .Guid(c.DefaultBoardId)
-             .String(c.Description)
-             .Bool(isOwner)
-             .String(c.LastPlayed.ToString("O"))
-             .Strings(owners)
-             .String(c.Region)
-             .Int(CURRENT_VERSION);
-        }
+        void ToMembers(Campaign c, WireWriter e) => Broadcast(e, s => c.Member(s._user.Id) != null);
 
         static void Log(string s) => Console.WriteLine("[ws] " + s);
     }

@@ -14,12 +14,107 @@ namespace BackendStandIn
         public string Password;
     }
 
+    /// <summary>
+    /// A campaign member's rights, as Api3CampaignMember carries them.
+    /// </summary>
+    public sealed class Member
+    {
+        public Guid UserId;
+        public bool CanGm;
+        public bool CanInvite;
+        public bool CanPlay;
+        public bool CanPromote;
+    }
+
+    /// <summary>
+    /// A file the client uploaded to a url handed out here: its key in Store.Files and the MD5 the
+    /// client gave for it (as an NGuid).
+    /// </summary>
+    public sealed class FileRef
+    {
+        public string Key;
+        public Guid Checksum;
+    }
+
+    /// <summary>
+    /// A board sector's two files: the full persist and the state changes since it (additive).
+    /// </summary>
+    public sealed class Sector
+    {
+        public FileRef Persist;
+        public FileRef Additive;
+    }
+
+    /// <summary>
+    /// Api3WaterState0.
+    /// </summary>
+    public sealed class Water
+    {
+        public float Depth;
+        public float FogFactor;
+        public int Kind;
+    }
+
+    /// <summary>
+    /// Api3Atmosphere0.
+    /// </summary>
+    public sealed class Atmosphere
+    {
+        public Guid AmbientMusic;
+        public float AmbientVolume;
+        public Guid DayCycle;
+        public float Exposure;
+        public float FogMultiplier;
+        public Guid Music;
+        public float MusicVolume;
+        public Guid PostEffect;
+        public float PostEffectAmount;
+        public float SunDirection;
+        public float TimeOfDay;
+        public Water Water;
+    }
+
+    public sealed class Bookmark
+    {
+        public Guid Id;
+        public Guid BoardId;
+        public string Alias;
+        public string Description;
+        public string Link;
+        public float Height;
+        public float X, Y, Z;
+    }
+
     public sealed class Board
     {
         public Guid Id;
         public Guid CampaignId;
         public string Alias;
         public string Description;
+        public int Version = Store.CURRENT_VERSION;
+        public Atmosphere Atmosphere;
+        public byte BoardMatColorIndex;
+        public float North;
+        public Water Water;
+        public long MostRecentGlobalId;
+        public FileRef Creatures;
+        public readonly Dictionary<uint, Sector> Sectors = new Dictionary<uint, Sector>();
+
+        /// <summary>
+        /// A copy of the board's content under a new id (published snapshots and their imports).
+        /// </summary>
+        public Board Copy(Guid campaignId, string alias)
+        {
+            var b = new Board
+            {
+                Id = Guid.NewGuid(), CampaignId = campaignId, Alias = alias, Description = Description, Version = Version,
+                Atmosphere = Atmosphere, BoardMatColorIndex = BoardMatColorIndex, North = North, Water = Water,
+                MostRecentGlobalId = MostRecentGlobalId, Creatures = Creatures,
+            };
+            foreach (var s in Sectors)
+                b.Sectors.Add(s.Key, new Sector { Persist = s.Value.Persist, Additive = s.Value.Additive });
+            return b;
+        }
     }
 
     public sealed class Campaign
@@ -30,9 +125,44 @@ namespace BackendStandIn
         public string Region;
         public Guid OwnerId;
         public Guid DefaultBoardId;
-        public readonly List<Guid> Members = new List<Guid>();
+        public int Version = Store.CURRENT_VERSION;
+        public readonly List<Member> Members = new List<Member>();
         public readonly List<Board> Boards = new List<Board>();
+        public readonly List<Bookmark> Bookmarks = new List<Bookmark>();
         public DateTime LastPlayed = DateTime.UtcNow;
+        public string Inventory;
+        public string[] StatNames;
+        public string[] UnitNames;
+        public float[] UnitSizes;
+
+        public Member Member(Guid userId) => Members.Find(m => m.UserId == userId);
+    }
+
+    public sealed class Invite
+    {
+        public string Code;
+        public Guid CampaignId;
+        public DateTime Expiry;
+    }
+
+    public sealed class PublishedBoard
+    {
+        public Guid Id;
+        public Guid OwnerId;
+        public string Name;
+        public string Description;
+        public bool Enabled = true;
+        public Board Snapshot;
+    }
+
+    /// <summary>
+    /// An upload url handed out and not yet committed: where the file goes and what it is for.
+    /// </summary>
+    public sealed class Upload
+    {
+        public FileRef File;
+        public Guid BoardId;
+        public uint SubBoardSectorId;
     }
 
     /// <summary>
@@ -40,10 +170,35 @@ namespace BackendStandIn
     /// </summary>
     public sealed class Store
     {
+        /// <summary>
+        /// Campaigns and boards made here are current; CampaignUpgrader takes version 0 as a board
+        /// from before early access that still needs upgrading.
+        /// </summary>
+        public const int CURRENT_VERSION = 1;
+
+        /// <summary>
+        /// How long an invite code stays redeemable.
+        /// </summary>
+        public static readonly TimeSpan InviteLifetime = TimeSpan.FromDays(2);
+
         public readonly object Lock = new object();
         public readonly Dictionary<Guid, User> Users = new Dictionary<Guid, User>();
         public readonly Dictionary<Guid, User> Sessions = new Dictionary<Guid, User>();
         public readonly Dictionary<Guid, Campaign> Campaigns = new Dictionary<Guid, Campaign>();
+        public readonly Dictionary<string, Invite> Invites = new Dictionary<string, Invite>();
+        public readonly Dictionary<Guid, PublishedBoard> Published = new Dictionary<Guid, PublishedBoard>();
+        public readonly Dictionary<string, Upload> Uploads = new Dictionary<string, Upload>();
+        /// <summary>
+        /// Uploaded files by key, served at FilesUrl + key.
+        /// </summary>
+        public readonly Dictionary<string, byte[]> Files = new Dictionary<string, byte[]>();
+        public readonly List<SocketApi> Sockets = new List<SocketApi>();
+        public string FilesUrl;
+
+        public Store(string url)
+        {
+            FilesUrl = url + "files/";
+        }
 
         public User UserBySteamId(ulong steamId, string alias)
         {
@@ -76,9 +231,35 @@ namespace BackendStandIn
             var board = new Board { Id = Guid.NewGuid(), CampaignId = campaign.Id, Alias = "Default board", Description = "" };
             campaign.Boards.Add(board);
             campaign.DefaultBoardId = board.Id;
-            campaign.Members.Add(owner.Id);
+            campaign.Members.Add(new Member { UserId = owner.Id, CanGm = true, CanInvite = true, CanPlay = true, CanPromote = true });
             Campaigns.Add(campaign.Id, campaign);
             return campaign;
         }
+
+        public Board FindBoard(Guid boardId)
+        {
+            foreach (var c in Campaigns.Values)
+                foreach (var b in c.Boards)
+                    if (b.Id == boardId)
+                        return b;
+            return null;
+        }
+
+        /// <summary>
+        /// Hands out an upload url: the file lands under a new key, and the token returned names
+        /// the upload for its commit.
+        /// </summary>
+        public (string token, string url) NewUpload(Guid checksum, Guid boardId, uint subBoardSectorId)
+        {
+            var file = new FileRef { Key = Guid.NewGuid().ToString("N"), Checksum = checksum };
+            var token = Guid.NewGuid().ToString("N");
+            Uploads.Add(token, new Upload { File = file, BoardId = boardId, SubBoardSectorId = subBoardSectorId });
+            return (token, FilesUrl + file.Key);
+        }
+
+        /// <summary>
+        /// The download url of a stored file, null for none.
+        /// </summary>
+        public string Url(FileRef file) => file == null ? null : FilesUrl + file.Key;
     }
 }

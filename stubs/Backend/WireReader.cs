@@ -1,5 +1,7 @@
 // Stand-in for the game's server (stubs/Backend): reads a websocket frame as the client's GarteTro.Wrangle writes it.
 using System;
+using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using System.Text;
 
 namespace BackendStandIn
@@ -41,6 +43,25 @@ namespace BackendStandIn
             return v;
         }
 
+        public long Long()
+        {
+            var v = BitConverter.ToInt64(_data, _at);
+            _at += 8;
+            return v;
+        }
+
+        public float Float()
+        {
+            var v = BitConverter.ToSingle(_data, _at);
+            _at += 4;
+            return v;
+        }
+
+        /// <summary>
+        /// A record (IWsData) comes behind a presence byte; true when one follows.
+        /// </summary>
+        public bool Present() => Byte() == 1;
+
         public Guid Guid()
         {
             var v = new Guid(new ReadOnlySpan<byte>(_data, _at, 16));
@@ -57,6 +78,32 @@ namespace BackendStandIn
             var s = Encoding.UTF8.GetString(_data, _at, length);
             _at += length;
             return s;
+        }
+
+        public string[] Strings()
+        {
+            var count = BitConverter.ToUInt16(_data, _at);
+            _at += 2;
+            if (count == 0xFFFF)
+                return null;
+            var values = new string[count];
+            for (int i = 0; i < count; i++)
+                values[i] = String();
+            return values;
+        }
+
+        /// <summary>
+        /// An array of plain values: the ushort count (0xFFFF for null), then the raw elements.
+        /// </summary>
+        public T[] Array<T>() where T : unmanaged
+        {
+            var count = BitConverter.ToUInt16(_data, _at);
+            _at += 2;
+            if (count == 0xFFFF)
+                return null;
+            var values = MemoryMarshal.Cast<byte, T>(new ReadOnlySpan<byte>(_data, _at, count * Unsafe.SizeOf<T>())).ToArray();
+            _at += count * Unsafe.SizeOf<T>();
+            return values;
         }
     }
 }

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.InteropServices;
 using System.Text;
 
 namespace BackendStandIn
@@ -60,6 +61,32 @@ namespace BackendStandIn
             _writer.Write((ushort)values.Count);
             foreach (var s in values)
                 String(s);
+            return this;
+        }
+
+        /// <summary>
+        /// An array of plain values: the ushort count (0xFFFF for null), then the raw elements.
+        /// </summary>
+        public WireWriter Array<T>(T[] values) where T : unmanaged
+        {
+            if (values == null)
+            {
+                _writer.Write((ushort)0xFFFF);
+                return this;
+            }
+            _writer.Write((ushort)values.Length);
+            _writer.Write(MemoryMarshal.AsBytes(values.AsSpan()));
+            return this;
+        }
+
+        /// <summary>
+        /// One record behind its presence byte: 0 for null, else 1 and its fields.
+        /// </summary>
+        public WireWriter Record<T>(T value, Action<WireWriter, T> write) where T : class
+        {
+            _writer.Write((byte)(value == null ? 0 : 1));
+            if (value != null)
+                write(this, value);
             return this;
         }
 
