@@ -123,13 +123,14 @@ namespace BackendStandIn
 
         /// <summary>
         /// Api3CampaignUpdateLastPlayedRequest: CampaignId, SessionId. Response: Reason, Success.
+        /// Last played is the user's own (null in the campaign infos until they have played).
         /// </summary>
         void UpdateLastPlayed(WireReader r, WireWriter w)
         {
             var c = Find(r.Guid());
             r.Guid();
             if (c != null)
-                c.LastPlayed = DateTime.UtcNow;
+                c.Member(_user.Id).LastPlayed = DateTime.UtcNow;
             w.String(c != null ? "" : "No such campaign").Bool(c != null);
         }
 
@@ -204,7 +205,7 @@ namespace BackendStandIn
                 .Bool(m.CanGm).Bool(m.CanInvite).Bool(m.CanPromote)
                 .String(c.Description)
                 .Bool(c.OwnerId == _user.Id)
-                .String(c.LastPlayed.ToString("O"))
+                .String(m.LastPlayed?.ToString("O"))
                 .Strings(new[] { c.OwnerId.ToString("D") })
                 .String(c.Region)
                 .Int(c.Version));
@@ -430,7 +431,7 @@ namespace BackendStandIn
              .Guid(c.DefaultBoardId)
              .String(c.Description)
              .Bool(c.OwnerId == _user.Id)
-             .String(c.LastPlayed.ToString("O"))
+             .String(m.LastPlayed?.ToString("O"))
              .Strings(new[] { c.OwnerId.ToString("D") })
              .String(c.Region)
              .Int(c.Version);

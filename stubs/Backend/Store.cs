@@ -24,6 +24,10 @@ namespace BackendStandIn
         public bool CanInvite;
         public bool CanPlay;
         public bool CanPromote;
+        /// <summary>
+        /// When this member last played the campaign; null until then.
+        /// </summary>
+        public DateTime? LastPlayed;
     }
 
     /// <summary>
@@ -129,7 +133,6 @@ namespace BackendStandIn
         public readonly List<Member> Members = new List<Member>();
         public readonly List<Board> Boards = new List<Board>();
         public readonly List<Bookmark> Bookmarks = new List<Bookmark>();
-        public DateTime LastPlayed = DateTime.UtcNow;
         public string Inventory;
         public string[] StatNames;
         public string[] UnitNames;
