@@ -41,9 +41,9 @@ public class SpawnFactory<T> where T : FactoryItemBehaviour
     }
 
     /// <summary>
-    /// Takes a free item, or makes one when none is left. The item stays inactive unless setActive.
+    /// Takes a free item, or makes one when none is left, and shows it unless setActive is false (as callers that keep it hidden pass).
     /// </summary>
-    public T HireItem(bool setActive = false)
+    public T HireItem(bool setActive = true)
     {
         T item = _available.Count > 0 ? _available.Pop() : Spawn();
 

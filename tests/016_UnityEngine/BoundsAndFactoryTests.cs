@@ -27,7 +27,7 @@ namespace Tests016
             Assert.Equal(2, pool.childCount);
 
             Token a = factory.HireItem(true);
-            Token b = factory.HireItem();
+            Token b = factory.HireItem(false);
 
             Assert.Same(active, a.transform.parent);
             Assert.True(a.gameObject.activeSelf);

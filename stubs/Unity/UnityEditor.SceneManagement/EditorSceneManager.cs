@@ -7,10 +7,8 @@ namespace UnityEditor.SceneManagement
     {
         public static Scene OpenScene(string scenePath, OpenSceneMode mode)
         {
-            var scene = _scenes[0];
-            scene.m_Path = scenePath;
-            _scenes[0] = scene;
-            return scene;
+            _scenes[0].Path = scenePath;
+            return GetSceneAt(0);
         }
 
         /// <summary>
@@ -20,10 +18,8 @@ namespace UnityEditor.SceneManagement
 
         public static Scene NewScene(NewSceneSetup setup, NewSceneMode mode)
         {
-            var scene = _scenes[0];
-            scene.m_Path = "";
-            _scenes[0] = scene;
-            return scene;
+            _scenes[0].Path = "";
+            return GetSceneAt(0);
         }
     }
 }

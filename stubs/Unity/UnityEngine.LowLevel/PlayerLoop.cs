@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.LowLevel.PlayerLoop (engine core): the engine's frame loop. It keeps the scene
 // objects, scripts, coroutines, Invoke calls and pending Destroy calls, and RunFrame runs one frame:
-// time, Start, FixedUpdate, Update, Invoke, coroutines, LateUpdate, end-of-frame coroutines, destroys.
+// time, scene loads and unloads, Start, FixedUpdate, Update, Invoke, coroutines, async continuations, LateUpdate, end-of-frame coroutines, destroys.
 // The Start program and tests call RunFrame; it is not an engine API.
 using System;
 using System.Collections.Generic;
@@ -41,6 +41,12 @@ namespace UnityEngine.LowLevel
         /// blank object of its type. Call it while the GameObject is inactive, before Awake.
         /// </summary>
         public static void FillSerializedReferences(Object target) => BlankObjects.FillSerializedFields(target);
+
+        /// <summary>
+        /// For the Start program: the builder that creates the objects of the scene of that name when it loads
+        /// (scene files are not written).
+        /// </summary>
+        public static void RegisterSceneBuilder(string sceneName, Action build) => SceneManagement.SceneManager.RegisterBuilder(sceneName, build);
 
         internal static void RegisterGameObject(GameObject go) { lock (s_Lock) s_GameObjects.Add(go); }
         internal static void UnregisterGameObject(GameObject go) { lock (s_Lock) s_GameObjects.Remove(go); }
@@ -121,11 +127,15 @@ namespace UnityEngine.LowLevel
         /// <summary>Runs one frame with the given unscaled frame time in seconds.</summary>
         public static void RunFrame(float unscaledDeltaTime)
         {
+            UnitySynchronizationContext.InitializeOnMainThread();
             Time.frameCount++;
             Time.unscaledDeltaTime = unscaledDeltaTime;
             Time.unscaledTime += unscaledDeltaTime;
             Time.deltaTime = Math.Min(unscaledDeltaTime, Time.maximumDeltaTime) * Time.timeScale;
             Time.time += Time.deltaTime;
+
+            // Scene loads and unloads asked for since the last frame.
+            SceneManagement.SceneManager.RunPending();
 
             // Start, once, before the first Update of each enabled script.
             foreach (MonoBehaviour b in Behaviours())
@@ -150,6 +160,8 @@ namespace UnityEngine.LowLevel
             CallOnRunning("Update");
             RunInvokes();
             StepCoroutines(false);
+            // Continuations of async methods posted to the main thread.
+            UnitySynchronizationContext.ExecuteTasks();
             CallOnRunning("LateUpdate");
 
             InEndOfFrame = true;

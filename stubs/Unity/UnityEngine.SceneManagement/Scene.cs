@@ -1,4 +1,5 @@
-// Stand-in for UnityEngine.SceneManagement.Scene (engine scenes): a handle to a scene the SceneManager stand-in knows. The stand-in does not track which scene an object is in: the scene that holds the live objects gives their roots.
+// Stand-in for UnityEngine.SceneManagement.Scene (engine scenes): a handle to a scene the SceneManager stand-in holds;
+// what it answers is the scene's state now, so a copy taken before a load sees it loaded.
 using System.Collections.Generic;
 using UnityEngine.LowLevel;
 
@@ -6,28 +7,27 @@ namespace UnityEngine.SceneManagement
 {
     public struct Scene
     {
-        internal Scene(string name, bool loaded)
+        internal readonly int m_Handle;
+
+        internal Scene(int handle)
         {
-            this.name = name;
-            isLoaded = loaded;
-            m_Path = "";
+            m_Handle = handle;
         }
 
-        internal string m_Path;
+        /// <summary>Null for a scene not held.</summary>
+        public string name => SceneManager.Find(m_Handle)?.Name;
 
-        public string name { get; }
+        public bool isLoaded => SceneManager.Find(m_Handle)?.Loaded ?? false;
 
-        public bool isLoaded { get; internal set; }
-
-        public string path => m_Path ?? "";
+        public string path => SceneManager.Find(m_Handle)?.Path ?? "";
 
         /// <summary>
-        /// A default Scene (what GetSceneByName gives for an unknown name) is not valid.
+        /// A default Scene (what GetSceneByName gives for an unknown name) or one unloaded since is not valid.
         /// </summary>
-        public bool IsValid() => name != null;
+        public bool IsValid() => SceneManager.Find(m_Handle) != null;
 
         /// <summary>
-        /// The live GameObjects without a parent, in creation order; none for a scene not loaded.
+        /// The scene's live GameObjects without a parent, in creation order; none for a scene not loaded.
         /// </summary>
         public GameObject[] GetRootGameObjects()
         {
@@ -36,7 +36,7 @@ namespace UnityEngine.SceneManagement
             {
                 foreach (GameObject go in PlayerLoop.SceneObjects())
                 {
-                    if (go != null && go.transform.parent == null)
+                    if (go != null && go.transform.parent == null && go.m_SceneHandle == m_Handle)
                         roots.Add(go);
                 }
             }

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.AsyncOperation (engine core): an operation the stand-ins finish when they
-// start it, so isDone is true from the first look; a coroutine yielding it goes on at once.
+// Stand-in for UnityEngine.AsyncOperation (engine core): an operation of the stand-ins; the asset loads finish
+// when they start, a scene unload at the start of the next frame. A coroutine yielding it waits until it is done.
 namespace UnityEngine
 {
     public class AsyncOperation : YieldInstruction

@@ -4,6 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using UnityEngine.LowLevel;
+using UnityEngine.SceneManagement;
 
 namespace UnityEngine
 {
@@ -15,7 +16,10 @@ namespace UnityEngine
         string m_Tag = "Untagged";
         /// <summary>An asset (a loaded resource or a blank serialized reference): not in the scene, no life cycle.</summary>
         internal bool m_IsAsset;
-        internal bool m_DontDestroyOnLoad;
+        /// <summary>The scene of this object as a root (a child is in its root's scene).</summary>
+        internal int m_SceneHandle;
+        /// <summary>Made by a scene being built: it wakes when the whole scene is built.</summary>
+        internal bool m_Loading;
 
         public GameObject() : this("New Game Object") { }
 
@@ -32,12 +36,17 @@ namespace UnityEngine
             m_IsAsset = isAsset;
             m_Transform = new Transform { m_GameObject = this };
             m_Components.Add(m_Transform);
-            if (!isAsset) PlayerLoop.RegisterGameObject(this);
+            if (isAsset) return;
+            SceneManager.OnGameObjectCreated(this);
+            PlayerLoop.RegisterGameObject(this);
         }
 
         public Transform transform => m_Transform;
 
         public GameObject gameObject => this;
+
+        /// <summary>The scene its root is in; none for an asset.</summary>
+        public Scene scene => m_IsAsset ? default : new Scene(m_Transform.root.gameObject.m_SceneHandle);
 
         public int layer { get; set; }
 
@@ -60,7 +69,7 @@ namespace UnityEngine
         }
 
         /// <summary>True when the object takes part in the life cycle now: in the scene, alive and active.</summary>
-        internal bool IsLive => !m_IsAsset && !m_Destroyed && activeInHierarchy;
+        internal bool IsLive => !m_IsAsset && !m_Destroyed && !m_Loading && activeInHierarchy;
 
         public void SetActive(bool value)
         {

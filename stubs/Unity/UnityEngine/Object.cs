@@ -69,11 +69,11 @@ namespace UnityEngine
         /// <summary>Runs the object's teardown; each type adds its own (components, children, callbacks).</summary>
         internal virtual void DestroyNow() => m_Destroyed = true;
 
-        /// <summary>Keeps the object's root alive across scene loads.</summary>
+        /// <summary>Keeps the object's root alive across scene loads: it moves to the DontDestroyOnLoad scene.</summary>
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null) go.transform.root.gameObject.m_DontDestroyOnLoad = true;
+            if (go != null) go.transform.root.gameObject.m_SceneHandle = UnityEngine.SceneManagement.SceneManager.DontDestroyOnLoadHandle;
         }
 
         public static T FindObjectOfType<T>() where T : Object => (T)FindObjectOfType(typeof(T));

@@ -184,6 +184,8 @@ namespace UnityEngine
 
         internal void SetParentInternal(Transform parent)
         {
+            // A child that becomes a root stays in its root's scene.
+            if (parent == null && m_Parent != null) gameObject.m_SceneHandle = root.gameObject.m_SceneHandle;
             m_Parent?.m_Children.Remove(this);
             m_Parent = parent;
             parent?.m_Children.Add(this);

@@ -1,0 +1,81 @@
+// The start: does the engine's part for the game (010) and no more. It registers a builder for each scene the game
+// loads (Scenes/*.cs: the objects each scene holds, as the code looks them up), makes the first scene (Startup), and
+// runs frames at 60 per second until Application.Quit or --frames N. The engine's log goes to the console; at the
+// end it prints the texts on screen. The game reaches its server through BackendOptions.Server; when nothing answers
+// there, the server stand-in (stubs/Backend) is started in this process.
+//
+//   dotnet run --project Start [-- --frames N] [--server http://127.0.0.1:5080]
+using System;
+using System.Diagnostics;
+using System.Net.Http;
+using System.Threading;
+using System.Threading.Tasks;
+using UnityEngine;
+using UnityEngine.LowLevel;
+using UnityEngine.SceneManagement;
+
+namespace Start
+{
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            int frames = -1;
+            string server = "http://127.0.0.1:5080";
+            for (int i = 0; i < args.Length - 1; i++)
+            {
+                if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
+                else if (args[i] == "--server") server = args[i + 1].TrimEnd('/');
+            }
+
+            EnsureServer(server);
+
+            PlayerLoop.RegisterSceneBuilder("Startup", StartupScene.Build);
+            PlayerLoop.RegisterSceneBuilder("Systems", () => SystemsScene.Build(server));
+            PlayerLoop.RegisterSceneBuilder("Login", LoginScene.Build);
+            PlayerLoop.RegisterSceneBuilder("BuilderScene", BuilderScene.Build);
+            PlayerLoop.RegisterSceneBuilder("UI", UiScene.Build);
+            SceneManager.LoadScene("Startup", LoadSceneMode.Single);
+
+            RunFrames(frames);
+            ScreenText.Print();
+            // Threads the game leaves running (sockets, watchers) end with the program.
+            Environment.Exit(0);
+            return 0;
+        }
+
+        /// <summary>Frames at 60 per second, as the engine with vertical sync would run them.</summary>
+        public static void RunFrames(int frames)
+        {
+            const double frameSeconds = 1.0 / 60.0;
+            var clock = Stopwatch.StartNew();
+            for (int frame = 0; !PlayerLoop.QuitRequested && (frames < 0 || frame < frames); frame++)
+            {
+                PlayerLoop.RunFrame();
+                double wait = (frame + 1) * frameSeconds - clock.Elapsed.TotalSeconds;
+                if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
+            }
+        }
+
+        /// <summary>Starts the server stand-in in this process unless a server answers its ping at that address.</summary>
+        static void EnsureServer(string server)
+        {
+            if (Ping(server)) return;
+            Task.Run(() => BackendStandIn.Program.Main(new[] { "--url", server + "/" }));
+            for (int i = 0; i < 50 && !Ping(server); i++) Thread.Sleep(100);
+        }
+
+        static bool Ping(string server)
+        {
+            using var client = new HttpClient { Timeout = TimeSpan.FromSeconds(1) };
+            try
+            {
+                return client.GetAsync(server + "/api/ping").Result.IsSuccessStatusCode;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+    }
+}
