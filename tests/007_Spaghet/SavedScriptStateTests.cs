@@ -3,8 +3,7 @@ using System.Collections.Generic;
 using Bounce.Mathematics;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Unmanaged;
-using Bounce.UnsafeViews;
-using BSR;
+using Bounce.BlobAssets;
 using Spaghet.Runtime;
 using Spaghet.VM;
 using Unity.Collections;
@@ -24,7 +23,7 @@ namespace Tests.Spaghet
         /// <summary>
         /// A manager with two door scripts; the second one is opened (state 1).
         /// </summary>
-        static StateMachineManager TwoDoors(UnsafeView<PlaceableDataV0> door, out UniqueScriptId first, out UniqueScriptId second)
+        static StateMachineManager TwoDoors(BlobView<PlaceableData> door, out UniqueScriptId first, out UniqueScriptId second)
         {
             var manager = new StateMachineManager(new short3(4, 0, 4));
             int a = manager.RequestStateSlot(5, door, default);
@@ -32,12 +31,12 @@ namespace Tests.Spaghet
             manager.GetInternalState(out var states, out _, out _);
             first = states[a].ScriptId;
             second = states[b].ScriptId;
-            var hash = door.Value.StateMachineScript.GetValue().ScriptHash;
+            var hash = door.Value.StateMachineScript.Value.ScriptHash;
             Assert.True(manager.ReceiveMessage(new StateMessageV6(second, hash, default, 12, 9, 1, 7, 0, 0, 0), false));
             return manager;
         }
 
-        static StateMachineManager Restore(StateMachineManager saved, UnsafeView<PlaceableDataV0> door, bool staleHash, NativeArray<Owner> owners)
+        static StateMachineManager Restore(StateMachineManager saved, BlobView<PlaceableData> door, bool staleHash, NativeArray<Owner> owners)
         {
             using var bytes = new NativeList<byte>(256, Allocator.Persistent);
             saved.SerializeForSync(new BrSerialize.Writer(bytes));
@@ -48,15 +47,15 @@ namespace Tests.Spaghet
                 hashes[ContentAddressTests.ContentId] = new ScriptHash(1, 2, 3, 4);
             Assert.Equal(3, serialized.Length);
             Assert.True(hashes.TryGetValue(ContentAddressTests.ContentId, out var savedHash));
-            Assert.Equal(!staleHash, savedHash.Equals(door.Value.StateMachineScript.GetValue().ScriptHash));
+            Assert.Equal(!staleHash, savedHash.Equals(door.Value.StateMachineScript.Value.ScriptHash));
 
             var partial = new StateMachineManager.PartialStateMachineManager(default, serialized,
                 new NativeList<PrivateState>(4, Allocator.Persistent),
                 new NativeHashMap<UniqueScriptId, int>(4, Allocator.Persistent), heads, hashes);
             using var layouts = new NativeList<SerializedPlaceableLayout>(1, Allocator.Persistent);
             layouts.Add(new SerializedPlaceableLayout(ContentAddressTests.ContentId, 2, true));
-            using var db = new NativeParallelHashMap<ContentGuid, UnsafeView<PlaceableDataV0>>(1, Allocator.Persistent);
-            db.Add(ContentAddressTests.ContentId, door);
+            using var db = new NativeHashMap<NGuid, BlobView<PlaceableData>>(1, Allocator.Persistent);
+            db.Add(ContentAddressTests.ContentId.Value, door);
 
             StateMachineManager.StartCreateFromPersisted(partial, layouts, owners, db, default).Complete();
             return partial.ToStateMachineManager();
@@ -142,7 +141,7 @@ namespace Tests.Spaghet
                 Assert.Equal(9, s.ExecutionState.InstructionIndex);
                 Assert.Equal(1, s.ExecutionState.ExecutionStateCode);
                 Assert.Equal(ExecutionResultCode.Yielded, s.ExecutionState.ExecutionResultCode);
-                Assert.True(s.PlaceableData.Value.HasStateMachineScript);
+                Assert.True(s.PlaceableData.Value.StateMachineScript.Value.HasStateMachineScript);
             }
             finally
             {

@@ -3,13 +3,14 @@ using BrDataFormat;
 using Bounce.Mathematics;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Unmanaged;
-using BSR;
+using Bounce.BlobAssets;
 using GraphProcessor;
 using Spaghet;
 using Spaghet.Compiler;
 using Spaghet.Runtime;
 using Spaghet.VM;
 using Unity.Collections;
+using Unity.Entities;
 using UnityEngine;
 using Xunit;
 using StartNode = Spaghet.StartNode;
@@ -50,18 +51,27 @@ namespace Tests.Spaghet
         }
 
         /// <summary>
-        /// The door packed as a placeable, as PlaceableDataV0.Construct packs content.
+        /// The door as the board's placeable record: a PlaceableData blob whose state machine
+        /// script holds the door graph's compiled script and its hash.
         /// </summary>
-        internal static Root<PlaceableDataV0> PackDoor(StateMachineGraph graph)
+        internal static BlobAssetReference<PlaceableData> PackDoor(StateMachineGraph graph)
         {
-            ref var placeable = ref Builder<PlaceableDataV0>.Create(Allocator.Persistent, out var builder);
-            PlaceableDataV0.Construct(ref builder, ref placeable, ContentAddressTests.ContentId, "Door",
-                ContentAddressTests.Address(), PlaceableKind.Prop, 0, default, default, new Bounds[0], new Vector3[0],
-                new ContentLoaderData[0], graph, new Dictionary<StateNode, List<PendingAssetScriptId>>(),
-                null, new Dictionary<string, string>(), false);
-            using var bytes = new NativeList<byte>(256, Allocator.Temp);
-            builder.CompleteRaw(bytes, out _, out var rootByte);
-            return new Root<PlaceableDataV0>(bytes.ToArray(Allocator.Persistent), rootByte);
+            var (compiled, _, _) = new StateMachineGraphProcessor(graph).Compile();
+            using var builder = new BlobBuilder(Allocator.Temp);
+            ref var placeable = ref builder.ConstructRoot<PlaceableData>();
+            placeable.Id = ContentAddressTests.ContentId.Value;
+            placeable.Kind = PlaceableKind.Prop;
+            ref var script = ref builder.Allocate(ref placeable.StateMachineScript);
+            script.Compiled.StackSize = compiled.StackSize;
+            script.Compiled.StartingOpIndex = compiled.StartingOpIndex;
+            script.Compiled.StartingOpByteOffset = compiled.StartingOpByteOffset;
+            script.Compiled.StartingStateCode = compiled.StartingStateCode;
+            var instructions = builder.Allocate(ref script.Compiled.Instructions, compiled.Instructions.Length);
+            for (int i = 0; i < compiled.Instructions.Length; i++)
+                instructions[i] = compiled.Instructions[i];
+            builder.Allocate(ref script.Menus, 0);
+            script.ScriptHash = ScriptHash.HashSpaghetScript(compiled);
+            return builder.CreateBlobAssetReference<PlaceableData>(Allocator.Persistent);
         }
 
         [Fact]
@@ -80,7 +90,7 @@ namespace Tests.Spaghet
         {
             var root = PackDoor(DoorGraph());
             var view = root.TakeView();
-            Assert.True(view.Value.HasStateMachineScript);
+            Assert.True(view.Value.StateMachineScript.Value.HasStateMachineScript);
             var manager = new StateMachineManager(new short3(1, 2, 3));
             var globals = new StateMachineSharedGlobals(Allocator.Persistent);
             try
@@ -103,7 +113,7 @@ namespace Tests.Spaghet
                 Assert.Equal(1, sent.Message.ExecutionStateCode);
                 Assert.True(sent.ResetLocalTime);
                 Assert.True(sent.Message.QualifiedScriptId.ScriptId == before.ScriptId);
-                Assert.True(sent.ScriptHash.Equals(view.Value.StateMachineScript.GetValue().ScriptHash));
+                Assert.True(sent.ScriptHash.Equals(view.Value.StateMachineScript.Value.ScriptHash));
             }
             finally
             {
@@ -152,7 +162,7 @@ namespace Tests.Spaghet
                 int index = manager.RequestStateSlot(7, view, default);
                 manager.GetInternalState(out var states, out _, out _);
                 var id = states[index].ScriptId;
-                var hash = view.Value.StateMachineScript.GetValue().ScriptHash;
+                var hash = view.Value.StateMachineScript.Value.ScriptHash;
 
                 var stranger = new StateMessageV6(id, new ScriptHash(1, 2, 3, 4), default, 0, 9, 1, 0, 0, 0, 0);
                 Assert.False(manager.ReceiveMessage(stranger, false));
