@@ -1,7 +1,9 @@
 namespace Spaghet.Legacy.V4
 {
     /// <summary>
-    /// Byte-sized codes kept in step with Spaghet.VM.ExecutionResultCode up to 12.
+    /// Byte-sized codes kept in step with Spaghet.VM.ExecutionResultCode up to 12. Updated marks a
+    /// state set from outside the VM, whose read head, instruction index and state code are the
+    /// Spaghet.Execution reserved values.
     /// </summary>
     public enum ExecutionResultCode : byte
     {
@@ -17,6 +19,7 @@ namespace Spaghet.Legacy.V4
         AttemptedStoreToGlobal = 9,
         InvalidInstructionOffset = 10,
         TooManyMessagesSentWithinWindow = 11,
-        YieldToOutOfBoundsArg = 12
+        YieldToOutOfBoundsArg = 12,
+        Updated = 13
     }
 }

@@ -13,5 +13,10 @@ namespace Spaghet.Legacy.V4
         [FieldOffset(4)] public ushort ExecutionStateCode;
         [FieldOffset(6)] public ExecutionResultCode ExecutionResultCode;
         [FieldOffset(7)] public byte ExecutionFlags;
+
+        /// <summary>
+        /// 0xFFFF in the state code is a sentinel, not a real state, as in Spaghet.VM.ExecutionState.
+        /// </summary>
+        public bool IgnoreStateMachineAndRunAllSubAssetScripts => ExecutionStateCode == 0xFFFF;
     }
 }

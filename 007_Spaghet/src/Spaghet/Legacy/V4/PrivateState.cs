@@ -19,5 +19,20 @@ namespace Spaghet.Legacy.V4
         public ulong _b;
         public ulong _c;
         public ulong _d;
+
+        /// <summary>
+        /// The persisted form: the placeable's id stands for the pointer to its data.
+        /// </summary>
+        public struct Serialized
+        {
+            public UniqueScriptId ScriptId;
+            public Bounce.Unmanaged.NGuid PlaceableId;
+            public float LocalTimeStartTime;
+            public ExecutionState ExecutionState;
+            public ulong A;
+            public ulong B;
+            public ulong C;
+            public ulong D;
+        }
     }
 }

@@ -4,6 +4,7 @@ using Bounce.TaleSpire.AssetManagement;
 using Bounce.Unmanaged;
 using Spaghet.Compiler;
 using Unity.Collections;
+using static BrSerialize;
 
 namespace Spaghet.Legacy.V4
 {
@@ -88,6 +89,47 @@ namespace Spaghet.Legacy.V4
                 assignedStateIndicies.Add(index);
                 nextScriptId++;
             }
+        }
+
+        /// <summary>
+        /// Reads a zone's persisted script state into a new manager for the zone, in the order the
+        /// runtime manager's sync form has it: the state count (the null entry at index 0 included),
+        /// each state with its placeable's id, the script hashes (not kept), then the script id
+        /// heads. Each state points at its placeable's data found by id in placeables, or at
+        /// nothing when the id is not there.
+        /// </summary>
+        public static void DeserializeForPersistence(short3 coord, Reader reader,
+            NativeHashMap<NGuid, PlaceableLoadState> legacyStates,
+            NativeHashMap<NGuid, BlobView<PlaceableData>> placeables, ref StateMachineManager manager)
+        {
+            reader.Read(out ushort stateCount);
+            var state = new NativeList<PrivateState>(stateCount, Allocator.Persistent);
+            for (int i = 0; i < stateCount; i++)
+            {
+                reader.Read(out PrivateState.Serialized serialized);
+                placeables.TryGetValue(serialized.PlaceableId, out var placeableData);
+                unsafe
+                {
+                    state.Add(new PrivateState
+                    {
+                        ScriptId = serialized.ScriptId,
+                        PlaceableData = (System.IntPtr)placeableData.GetUnsafePtr(),
+                        LocalTimeStartTime = serialized.LocalTimeStartTime,
+                        ExecutionState = serialized.ExecutionState,
+                        _a = serialized.A,
+                        _b = serialized.B,
+                        _c = serialized.C,
+                        _d = serialized.D,
+                    });
+                }
+            }
+
+            reader.ReadCollection(out NativeParallelHashMap<ContentGuid, Runtime.ScriptHash> scriptHashes);
+            scriptHashes.Dispose();
+            NativeSharedIntArray.DeserializeAndAdvance(reader, out var scriptIdHeads, Allocator.Persistent);
+
+            manager?.Dispose();
+            manager = new StateMachineManager(coord, state, scriptIdHeads);
         }
 
         /// <summary>
