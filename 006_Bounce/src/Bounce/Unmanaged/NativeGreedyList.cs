@@ -124,10 +124,19 @@ namespace Bounce.Unmanaged
 
         public int FullLength => _state->FullLength;
 
+        /// <summary>
+        /// Setting it past FullLength (into capacity reserved beforehand, as the unpack jobs do
+        /// before writing the items in place) makes the list that long.
+        /// </summary>
         public int ActiveLength
         {
             get => _state->ActiveLength;
-            set => _state->ActiveLength = value;
+            set
+            {
+                _state->ActiveLength = value;
+                if (value > _state->FullLength)
+                    _state->FullLength = value;
+            }
         }
 
         public void* GetUnsafePtr() => _state->Items;

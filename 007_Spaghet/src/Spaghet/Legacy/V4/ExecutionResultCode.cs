@@ -1,9 +1,9 @@
 namespace Spaghet.Legacy.V4
 {
     /// <summary>
-    /// Byte-sized codes kept in step with Spaghet.VM.ExecutionResultCode up to 12. Updated marks a
-    /// state set from outside the VM, whose read head, instruction index and state code are the
-    /// Spaghet.Execution reserved values.
+    /// Byte-sized codes kept in step with Spaghet.VM.ExecutionResultCode up to 12.
+    /// Updated marks a state set from outside the VM, whose read head, instruction index and state
+    /// code are the Spaghet.Execution reserved values.
     /// </summary>
     public enum ExecutionResultCode : byte
     {

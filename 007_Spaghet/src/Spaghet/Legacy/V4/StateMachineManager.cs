@@ -93,10 +93,11 @@ namespace Spaghet.Legacy.V4
 
         /// <summary>
         /// Reads a zone's persisted script state into a new manager for the zone, in the order the
-        /// runtime manager's sync form has it: the state count (the null entry at index 0 included),
-        /// each state with its placeable's id, the script hashes (not kept), then the script id
-        /// heads. Each state points at its placeable's data found by id in placeables, or at
-        /// nothing when the id is not there.
+        /// runtime manager's sync form has it: the state count, each state with its placeable's id,
+        /// the script hashes (not kept), then the script id heads. Version 4 states are counted
+        /// from index 0, with no null entry (a placeable without a script has index -1). Each state
+        /// points at its placeable's data found by id in placeables, or at nothing when the id is
+        /// not there.
         /// </summary>
         public static void DeserializeForPersistence(short3 coord, Reader reader,
             NativeHashMap<NGuid, PlaceableLoadState> legacyStates,
