@@ -90,7 +90,9 @@ namespace Tests017
         }
 
         /// <summary>The enabled committed placeables of the local client in the zones around the origin.</summary>
-        public List<(short3 zone, NGuid assetId, Placeable placeable)> Placed()
+        public List<(short3 zone, NGuid assetId, Placeable placeable)> Placed() => Placed(Board);
+
+        public static List<(short3 zone, NGuid assetId, Placeable placeable)> Placed(Board board)
         {
             var result = new List<(short3, NGuid, Placeable)>();
             var sets = new List<IAssetSet>();
@@ -98,7 +100,7 @@ namespace Tests017
             for (short y = -1; y <= 1; y++)
             for (short z = -3; z <= 3; z++)
             {
-                if (!Board.TryGetZone(x, y, z, out var zone)) continue;
+                if (!board.TryGetZone(x, y, z, out var zone)) continue;
                 sets.Clear();
                 zone.ProvideActiveAssetSets(sets);
                 foreach (var set in sets)

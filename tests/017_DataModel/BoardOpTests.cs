@@ -1,0 +1,87 @@
+using System.Linq;
+using Bounce.Mathematics;
+using Bounce.TaleSpire.AssetManagement;
+using DataModel;
+using Unity.Mathematics;
+using UnityEngine;
+using Xunit;
+using static BrSerialize;
+
+namespace Tests017
+{
+    public class BoardOpTests
+    {
+        private static Bounds MinMax(float3 min, float3 max)
+        {
+            var bounds = new Bounds();
+            bounds.SetMinMax(min, max);
+            return bounds;
+        }
+
+        [Fact]
+        public void AGridOfTilesIsAddedUndoneAndRedone()
+        {
+            using var t = new TestBoard();
+            t.Board.AddAssets(TestBoard.Tile, new float3(0, 0, 0), new short3(3, 1, 2), 0);
+            t.Step();
+
+            var origins = t.Placed().Select(p => p.placeable.WorldOrigin).ToList();
+            Assert.Equal(6, origins.Count);
+            // The 2 by 1 tiles step 2 along x and 1 along z.
+            Assert.Contains(new float3(4, 0, 1), origins);
+
+            t.Board.Undo();
+            t.Step();
+            Assert.Empty(t.Placed());
+
+            t.Board.Redo();
+            t.Step();
+            Assert.Equal(origins.OrderBy(o => o.x).ThenBy(o => o.z), t.Placed().Select(p => p.placeable.WorldOrigin).OrderBy(o => o.x).ThenBy(o => o.z));
+        }
+
+        [Fact]
+        public void DeletingASelectionRemovesOnlyWhatItTouchesUntilUndone()
+        {
+            using var t = new TestBoard();
+            t.Board.AddAsset(PlaceableKind.Tile, TestBoard.Tile, new float3(2, 0, 2), 0, ShaderState.DropInAnimationKind.Place);
+            t.Board.AddAsset(PlaceableKind.Prop, TestBoard.Prop, new float3(3.5f, 0.5f, 2.5f), 0, ShaderState.DropInAnimationKind.Place);
+            t.Step();
+
+            // Above the tile's top (y 0.5), through the prop standing on it.
+            t.Board.DeleteAssetsInSelection(t.Board.MakeSelection(MinMax(new float3(3, 0.75f, 2), new float3(4, 2, 3))));
+            t.Step();
+            Assert.Equal(new[] { TestBoard.Tile }, t.Placed().Select(p => p.assetId));
+
+            t.Board.Undo();
+            t.Step();
+            Assert.Equal(2, t.Placed().Count);
+        }
+
+        [Fact]
+        public void ABoardSerializedForSyncReadsBackWithTheSamePlaceables()
+        {
+            using var t = new TestBoard();
+            t.Board.AddAssets(TestBoard.Tile, new float3(14, 0, 0), new short3(2, 1, 1), 0);
+            t.Board.AddAsset(PlaceableKind.Prop, TestBoard.Prop, new float3(3.5f, 0.5f, 2.5f), 90, ShaderState.DropInAnimationKind.Place);
+            t.Step();
+
+            using var data = t.Board.SerializeForTestingSync();
+            var reader = new Reader();
+            reader.Reset(data.AsArray(), 0);
+            using var presentation = new TestBoardPresentation();
+            Assert.Equal(SyncDeserializeResult.Success, Board.DeserializeForTestingSync(reader, presentation, out var copy));
+            try
+            {
+                static string Key((short3 zone, Bounce.Unmanaged.NGuid assetId, Placeable placeable) p) =>
+                    $"{p.zone} {p.assetId} {p.placeable.WorldOrigin} {p.placeable.Rotation} {p.placeable.SelectionBounds}";
+                var expected = t.Placed().Select(Key).OrderBy(k => k).ToList();
+                Assert.Equal(3, expected.Count);
+                Assert.Equal(expected, TestBoard.Placed(copy).Select(Key).OrderBy(k => k).ToList());
+            }
+            finally
+            {
+                copy.Dispose();
+            }
+        }
+    }
+}
