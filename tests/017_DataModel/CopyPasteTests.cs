@@ -106,5 +106,20 @@ namespace Tests017
 
             Assert.Equal(4, t.Placed().Count);
         }
+    
+        [Fact]
+        public void AfterAPasteASingleAssetIsAddedWithItsOwnShaderState()
+        {
+            using var t = BoardWithCopiedTileAndProp();
+            t.Board.PasteCopied(new float3(6, 0, 2), 0);
+            t.Step();
+
+            t.Board.AddAsset(PlaceableKind.Prop, TestBoard.Prop, new float3(10.5f, 0, 10.5f), 0, ShaderState.DropInAnimationKind.Place);
+            t.Step();
+
+            var placed = t.Placed();
+            Assert.Equal(5, placed.Count);
+            Assert.Equal(5, placed.Select(p => p.placeable.ShaderStateId).Distinct().Count());
+        }
     }
 }

@@ -280,6 +280,7 @@ namespace DataModel {
 			).Schedule();
 			// Disposal is chained after the job so the list lives as long as the job uses it.
 			assignShaderStateIdsJob = batchRequestIds.Dispose(assignShaderStateIdsJob);
+			assignShaderStateIdsJob = shaderStateIdsDispatch.Dispose(assignShaderStateIdsJob);
 
 			return assignShaderStateIdsJob;
 		}
