@@ -5,6 +5,8 @@ public static class Mathfx
     /// </summary>
     public static int TrueMod(int a, int b) => ((a % b) + b) % b;
 
+    public static float TrueMod(float a, float b) => ((a % b) + b) % b;
+
     /// <summary>
     /// Distance from point to the ray's line, as bmath.DistanceToRay.
     /// </summary>

@@ -232,7 +232,7 @@ public static class UnMeshTools
     /// job reports a failure.
     /// </summary>
     public static Mesh UnMeshToMesh(
-        UnsafeView<UnMesh> srcMeshView,
+        this UnsafeView<UnMesh> srcMeshView,
         Allocator allocatorForDecompressed = Allocator.Persistent,
         Allocator allocatorForTempBuffer = Allocator.TempJob,
         Allocator allocatorForResult = Allocator.Persistent)

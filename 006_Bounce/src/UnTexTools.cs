@@ -81,7 +81,7 @@ public static class UnTexTools {
   /// <summary>
   /// Blocks the calling thread until the populate job completes.
   /// </summary>
-  public static Texture2D UnTexToTexture(UnsafeView<UnTex2d> src, bool makeNoLongerReadable, JobHandle dependsOn = default) {
+  public static Texture2D UnTexToTexture(this UnsafeView<UnTex2d> src, bool makeNoLongerReadable = false, JobHandle dependsOn = default) {
     var workingData = StartUnTexToTexture(src, dependsOn);
     return CompleteUnTexToTexture(workingData, makeNoLongerReadable);
   }

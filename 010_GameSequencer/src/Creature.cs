@@ -357,7 +357,7 @@ public class Creature : MonoBehaviour
         }
     }
 
-    public void PlayPersistantTimeline(NGuid nguid, int state)
+    public void PlayPersistantTimeline(NGuid nguid, int state = 0)
     {
         var p = GetActionTimeline(ActionTimelineDatabase.GetActionPrefab(nguid));
         if (p != null)
@@ -699,7 +699,7 @@ public class Creature : MonoBehaviour
                     {
                         // Only sphere colliders count as creatures here, because the radius is
                         // needed below to work out clearance.
-                        if (!_hitBodies[h].Collider.TryGetAsSphere(out BlobView<SphereCollider> s))
+                        if (!_hitBodies[h].Collider.TryGetAsSphere(out Bounce.UnsafeViews.UnsafeView<SphereCollider> s))
                             continue;
 
                         BouncePhysicsBody hitPhysicsBody = _hits[h].GetPhysicsBody();

@@ -162,7 +162,7 @@ public partial class CreatureBoardAsset : MovableBoardAsset, IAssetContainer, IG
         if (AssetDb.TryGetCreatureData(activeBoardAssetGuid, ref charData))
             return Init(creatureData, ref charData.Value, shaderRef, assetIndex);
         BlobView<PlaceableData> placeableData = default;
-        if (AssetDb.TryGetPlaceableData(activeBoardAssetGuid, ref placeableData))
+        if (AssetDb.TryGetPlaceableData(activeBoardAssetGuid, out placeableData))
             return Init(creatureData, ref placeableData.Value, shaderRef, assetIndex);
 
         // If neither lookup succeeds, the object is destroyed and null is returned. Callers of

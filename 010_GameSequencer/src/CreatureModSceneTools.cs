@@ -219,8 +219,8 @@ public class CreatureModSceneTools : MonoBehaviour
         this.UsePaint = def.Shading switch
         {
             CreatureModV3.ShaderKind.Invalid => throw new Exception("Invalid shading approach"),
-            CreatureModV3.ShaderKind.Colored => true,
-            CreatureModV3.ShaderKind.Prop => false,
+            CreatureModV3.ShaderKind.StandardWithPaint => true,
+            CreatureModV3.ShaderKind.StandardNoPaint => false,
             _ => throw new ArgumentOutOfRangeException()
         };
 

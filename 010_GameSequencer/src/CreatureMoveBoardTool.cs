@@ -255,7 +255,7 @@ public class CreatureMoveBoardTool : BoardTool
         }
         else
         {
-            _nav.EnableNav(_pickUpLocation, _pickupObject.IsFlying ? CreatureNavigationController.States.Flying : CreatureNavigationController.States.Walking);
+            _nav.EnableNav(_pickUpLocation, _pickupObject.IsFlying ? CreatureNavigationController.States.Flying : CreatureNavigationController.States.Normal);
         }
         _nav.SetCapsuleBottomPosition(_pickUpLocation, false);
 
@@ -513,7 +513,7 @@ public class CreatureMoveBoardTool : BoardTool
             }
 
             BouncePhysics.HitInfo hit = default;
-            if (BouncePhysics.CylinderCast(pos, 0.075f, radius, dir, ref hit, 1000f, _tileAndMatQuery))
+            if (BouncePhysics.CylinderCast(pos, 0.075f, radius, dir, out hit, 1000f, _tileAndMatQuery))
             {
                 if (debugDraw)
                 {

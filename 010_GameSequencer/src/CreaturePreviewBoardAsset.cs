@@ -85,7 +85,7 @@ public class CreaturePreviewBoardAsset : MovableBoardAsset, IAssetContainer
 		}
 
 		BlobView<PlaceableData> placeableAsset = default;
-		if (AssetDb.TryGetPlaceableData(id, ref placeableAsset))
+		if (AssetDb.TryGetPlaceableData(id, out placeableAsset))
 		{
 			Init(creatureData, ref placeableAsset.Value, position, rotation);
 			return;

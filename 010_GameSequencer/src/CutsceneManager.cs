@@ -127,7 +127,7 @@ public class CutsceneManager : SimpleSingletonBehaviour<CutsceneManager>, IExter
     {
         if (GmBlock != null)
         {
-            CameraController.MoveToPosition(GmBlock.Position, witdrawToken:false);
+            CameraController.MoveToPosition(GmBlock.Position, forceMoveCutPlane:false);
         }
     }
 

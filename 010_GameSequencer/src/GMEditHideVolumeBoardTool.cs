@@ -27,7 +27,7 @@ public class GMEditHideVolumeBoardTool : BoardTool
 		base.OnCameraClick(click);
 		BouncePhysics.HitInfo hit = default;
 		// Left tap on a GM-only volume selects it for live editing.
-		if (click.interactionType == CameraController.ClickEventInteraction.TAP && click.buttonID == 0 && BouncePhysics.Raycast(CameraController.GetCameraRay(), ref hit, 1000f, _gmOnlyQuery) && hit.TryGetTargetAsGameObject(out var result))
+		if (click.interactionType == CameraController.ClickEventInteraction.TAP && click.buttonID == 0 && BouncePhysics.Raycast(CameraController.GetCameraRay(), out hit, 1000f, _gmOnlyQuery) && hit.TryGetTargetAsGameObject(out var result))
 		{
 			HideVolumeItem component = result.POI.GetComponent<HideVolumeItem>();
 			if (component != null)
@@ -38,7 +38,7 @@ public class GMEditHideVolumeBoardTool : BoardTool
 		BouncePhysics.HitInfo hit2 = default;
 		// Right tap on a volume opens its context menu at the hit point; the menu tool must be
 		// given the volume before the switch.
-		if (click.interactionType == CameraController.ClickEventInteraction.TAP && click.buttonID == 1 && BouncePhysics.Raycast(CameraController.GetCameraRay(), ref hit2, 1000f, _gmOnlyQuery) && hit2.TryGetTargetAsGameObject(out var result2))
+		if (click.interactionType == CameraController.ClickEventInteraction.TAP && click.buttonID == 1 && BouncePhysics.Raycast(CameraController.GetCameraRay(), out hit2, 1000f, _gmOnlyQuery) && hit2.TryGetTargetAsGameObject(out var result2))
 		{
 			HideVolumeItem component2 = result2.POI.GetComponent<HideVolumeItem>();
 			if (component2 != null)

@@ -122,7 +122,7 @@ public partial class GmBlockManager : SimpleSingletonBehaviour<GmBlockManager>, 
         if (_blocksLookup.TryGetValue(blockId, out int index)) {
             // Swap-back moves the last entry into the freed slot in all three lists, so only that
             // moved entry's lookup index needs rewriting.
-            _ = _blocksBases.RemoveAtSwapBack(index);
+            _blocksBases.RemoveAtSwapBack(index);
             _blockPositions.RemoveAtSwapBack(index);
             _blockIds.RemoveAtSwapBack(index);
 

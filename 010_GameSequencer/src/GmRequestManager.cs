@@ -91,7 +91,7 @@ public class GmRequestManager : SimpleSingletonBehaviour<GmRequestManager>, IExt
             {
                 case 0:
                     StateMachineGmRequest sreq = default;
-                    reader.ReadBrSerializable(StateMachineGmRequest.DeserializeAndAdvance, ref sreq);
+                    reader.ReadBrSerializable(StateMachineGmRequest.DeserializeAndAdvance, out sreq);
                     if (sreq == null)
                     {
                         continue;
@@ -103,7 +103,7 @@ public class GmRequestManager : SimpleSingletonBehaviour<GmRequestManager>, IExt
                 case 1:
                     {
                         CreatureAttackGmRequest req = default;
-                        reader.ReadBrSerializable(CreatureAttackGmRequest.DeserializeAndAdvance, ref req);
+                        reader.ReadBrSerializable(CreatureAttackGmRequest.DeserializeAndAdvance, out req);
                         Add(req);
                         break;
                     }
@@ -238,7 +238,7 @@ public class GmRequestManager : SimpleSingletonBehaviour<GmRequestManager>, IExt
         var client = info.Client;
 
         ClientGuid clientId = default;
-        if (BoardSessionManager.ClientDataModelIds.TryGetKeyByValue(client, ref clientId)
+        if (BoardSessionManager.ClientDataModelIds.TryGetKeyByValue(client, out clientId)
             && TryGetRequestSpec(op.AssetId, op.GmRequestSpecIndex, out var spec))
         {
             var req = new StateMachineGmRequest(op, clientId, spec);
@@ -246,7 +246,7 @@ public class GmRequestManager : SimpleSingletonBehaviour<GmRequestManager>, IExt
         }
     }
 
-    public static bool TryGetRequestSpec(NGuid assetId, int gmRequestSpecIndex, out Bounce.BlobAssets.BlobView<MenuEntry.Packed> spec)
+    public static unsafe bool TryGetRequestSpec(NGuid assetId, int gmRequestSpecIndex, out Bounce.BlobAssets.BlobView<MenuEntry.Packed> spec)
     {
         var blobref = AssetDb.GetPlaceableData(assetId);
         if (blobref.Value.HasScript)
@@ -259,7 +259,7 @@ public class GmRequestManager : SimpleSingletonBehaviour<GmRequestManager>, IExt
                 {
                     if (entries[j].GmRequestId == gmRequestSpecIndex)
                     {
-                        spec = entries.TakeView(j);
+                        spec = Bounce.BlobAssets.BlobView<MenuEntry.Packed>.UnsafeCreateFromPtr(entries.TakeView(j).GetUnsafePtr());
                         return true;
                     }
                 }
@@ -286,7 +286,7 @@ public class GmRequestManager : SimpleSingletonBehaviour<GmRequestManager>, IExt
         var client = info.Client;
 
         ClientGuid clientId = default;
-        if (BoardSessionManager.ClientDataModelIds.TryGetKeyByValue(client, ref clientId))
+        if (BoardSessionManager.ClientDataModelIds.TryGetKeyByValue(client, out clientId))
         {
             var req = new CreatureAttackGmRequest(op, clientId);
             Add(req);

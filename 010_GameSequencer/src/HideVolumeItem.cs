@@ -51,9 +51,9 @@ public class HideVolumeItem : FactoryItemBehaviour
         _hideVolume = new HideVolume(_hideVolume.Id, WipBounds, _hideVolume.State, _hideVolume.Version + 1);
     }
 
-    public void CanEdit(bool value)
+    public void CanEdit(bool newState)
     {
-        _taleVolume.SetEditable(value);
+        _taleVolume.SetEditable(newState);
     }
 
     public void VisibilityChange(bool visibility)

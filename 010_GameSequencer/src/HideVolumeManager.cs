@@ -14,12 +14,12 @@ public class HideVolumeManager : SimpleSingletonBehaviour<HideVolumeManager>, IH
     private Dictionary<NGuid, HideVolumeItem> _lookup = new Dictionary<NGuid, HideVolumeItem>();
 
     static bool _volumeVisibility = false;
-    public static void SetVolumeVisbility(bool visibility)
+    public static void SetVolumeVisbility(bool visible)
     {
-        if (_volumeVisibility != visibility)
+        if (_volumeVisibility != visible)
         {
-            _volumeVisibility = visibility;
-            OnVolumeVisibilityChange?.Invoke(visibility);
+            _volumeVisibility = visible;
+            OnVolumeVisibilityChange?.Invoke(visible);
         }
     }
 

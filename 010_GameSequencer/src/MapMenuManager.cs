@@ -30,7 +30,7 @@ public class MapMenuManager : SingletonBehaviour<MapMenuManager>
     /// <summary>
     /// Opening a root menu always closes whatever is open first.
     /// </summary>
-    public static MapMenu OpenMenu(Vector3 pos, bool isWorldPosition)
+    public static MapMenu OpenMenu(Vector3 pos, bool isWorldPosition = true)
     {
         Instance.CloseAll();
         return Instance.OpenUpMapMenu(pos, isWorldPosition, MapMenu.MenuType.ROOT, null);

@@ -251,7 +251,7 @@ public class UI_InitativeManager : MonoBehaviour, IInit
 
         _editInUse.RemoveAll(x =>
         {
-            var remove = !list.Contains(x.CreatureId);
+            var remove = list.IndexOf(x.CreatureId) == -1;
             if (remove)
             {
                 // Unparented before returning so the leftover child does not count in

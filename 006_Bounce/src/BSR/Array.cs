@@ -33,6 +33,17 @@ namespace BSR
         public NativeArray<T> AsTempArray() =>
             NativeArrayUnsafeUtility.ConvertExistingDataToNativeArray<T>(ItemsPtr, _length, Allocator.None);
 
+        /// <summary>
+        /// A managed copy of the items.
+        /// </summary>
+        public T[] ToArray()
+        {
+            var result = new T[_length];
+            for (var i = 0; i < _length; i++)
+                result[i] = ItemsPtr[i];
+            return result;
+        }
+
         public UnsafeArrayView<T> TakeView() => new UnsafeArrayView<T>(ItemsPtr, _length);
 
         public UnsafeView<T> TakeView(int index) => new UnsafeView<T>(ItemsPtr + index);

@@ -228,7 +228,7 @@ namespace GameSequencer
                     _cutsceneData.fileName = Path.GetFileNameWithoutExtension(path);
                     _cutsceneData.Save();
                 }
-            }, null, "Cancel", null, defaultText: _cutsceneData.fileName);
+            }, null, "Cancel", null, inputString: _cutsceneData.fileName);
         }
 
         public void Save()

@@ -48,6 +48,7 @@ namespace GarteTro {
   }
   public class Api3SendChatMessageResponse : WsResponseMsg {
     public int  ResCode;
+    public const int ResCodeSuccess = 0;
     public override bool Read(Bounce.Unmanaged.NativeRefView<byte> data,ref int byteOffset) {
       return Wrangle.Read(data,ref byteOffset,out this.ResCode);
     }

@@ -9,7 +9,7 @@ namespace Bounce.ManagedCollections
     /// A growable list over a plain array that hands out its backing buffer. Only the first Length
     /// entries of the buffer are in use; the rest is spare capacity.
     /// </summary>
-    public class BList<T> : IEnumerable<T>
+    public class BList<T> : IReadOnlyList<T>
     {
         private T[] _items;
         private int _length;
@@ -188,6 +188,10 @@ namespace Bounce.ManagedCollections
         }
 
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
+
+        int IReadOnlyCollection<T>.Count => _length;
+
+        T IReadOnlyList<T>.this[int index] => _items[index];
     }
 
     public static class BList

@@ -52,6 +52,10 @@ namespace Bounce.Mathematics
             return x == other.x && y == other.y && z == other.z;
         }
 
+        public static bool operator ==(short3 a, short3 b) => a.Equals(b);
+
+        public static bool operator !=(short3 a, short3 b) => !a.Equals(b);
+
         public override readonly int GetHashCode()
         {
             return (((23 * 31) + x) * 31 + y) * 31 + z;

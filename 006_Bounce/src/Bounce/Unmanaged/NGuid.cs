@@ -94,6 +94,13 @@ namespace Bounce.Unmanaged
             return new Guid(bytes).ToString("D");
         }
 
+        public static explicit operator Guid(NGuid nguid)
+        {
+            Span<byte> bytes = stackalloc byte[16];
+            MemoryMarshal.Write(bytes, in nguid.Data);
+            return new Guid(bytes);
+        }
+
         /// <summary>
         /// Null or text that is not a guid gives false and a default NGuid.
         /// </summary>

@@ -55,6 +55,12 @@ namespace Bounce.Unmanaged
             return true;
         }
 
+        public void Clear()
+        {
+            BDebug.AssertHard(NativeFixedStackState.RefCountRef(_state) == 0, "NativeFixedStack cleared while a parallel pusher or popper is live");
+            _state->Head = 0;
+        }
+
         /// <summary>
         /// The pushed items, bottom first, in place: the array is valid until the next push or pop.
         /// </summary>
@@ -140,6 +146,23 @@ namespace Bounce.Unmanaged
             }
 
             public void PopUpToN(int n, NativeList<T> dst, int dstOffset, out int popped) => PopUpToN(n, dst.AsArray(), dstOffset, out popped);
+
+            public bool TryPop(out T item)
+            {
+                int head;
+                do
+                {
+                    head = Volatile.Read(ref _state->Head);
+                    if (head == 0)
+                    {
+                        item = default;
+                        return false;
+                    }
+                } while (Interlocked.CompareExchange(ref _state->Head, head - 1, head) != head);
+
+                item = ((T*)((byte*)_state + ItemsOffset))[head - 1];
+                return true;
+            }
 
             public void Dispose()
             {

@@ -183,7 +183,7 @@ namespace GameSequencer.UI
             BouncePhysics.HitInfo hitInfo2 = default;
             if (_selection == Selection.Target || _selection == Selection.Victim || _selection == Selection.ResetCreature)
             {
-                if (BouncePhysics.Raycast(ray, ref hitInfo, 100, raycastMask))
+                if (BouncePhysics.Raycast(ray, out hitInfo, 100, raycastMask))
                 {
                     if (hitInfo.POI is CreatureBoardAsset poi)
                     {
@@ -237,7 +237,7 @@ namespace GameSequencer.UI
                     }
                 }
             }
-            else if (BouncePhysics.Raycast(ray, ref hitInfo2, 100, raycastMaskTiles))
+            else if (BouncePhysics.Raycast(ray, out hitInfo2, 100, raycastMaskTiles))
             {
                 if (Input.GetKeyDown(KeyCode.LeftShift))
                     _p = new Plane(Vector3.down, new Vector3(0,hitInfo2.point.y, 0));
@@ -287,7 +287,7 @@ namespace GameSequencer.UI
             Ray ray = ActiveCameraManager.ActiveCamera.ScreenPointToRay(MouseManager.Position);
 
             BouncePhysics.HitInfo hitInfo2 = default;
-            if (BouncePhysics.Raycast(ray, ref hitInfo2, 100, raycastMaskTiles))
+            if (BouncePhysics.Raycast(ray, out hitInfo2, 100, raycastMaskTiles))
             {
                 _clip.pos02 = hitInfo2.point;
 
