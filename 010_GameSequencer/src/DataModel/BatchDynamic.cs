@@ -508,7 +508,7 @@ namespace DataModel
             }
         }
 
-        internal static void AddCollider(Entity id, in PlaceableAssetCollider pac, float4x4 transform, NativeList<RigidBody> rigidBodies, NativeList<MotionData> motions, NativeList<MotionVelocity> velocities)
+        internal static void AddCollider(ExtId id, in PlaceableAssetCollider pac, float4x4 transform, NativeList<RigidBody> rigidBodies, NativeList<MotionData> motions, NativeList<MotionVelocity> velocities)
         {
             // The body transform drops any scale in the matrix, keeping only rotation and
             // translation.
@@ -519,7 +519,7 @@ namespace DataModel
                 rigidBodies.Add(new RigidBody {
                     Collider = pac.Collider,
                     WorldFromBody = rigidTransform,
-                    Entity = id,
+                    ExtId = id,
                     CustomTags = byte.MaxValue,
                 });
             }

@@ -97,9 +97,9 @@ namespace Unity.Collections
             return default;
         }
 
-        public ValuesEnumerator GetValuesForKey(TKey key) => new ValuesEnumerator { m_Buffer = m_Buffer, m_Key = key, m_Index = -1, m_Started = false };
+        public Enumerator GetValuesForKey(TKey key) => new Enumerator { m_Buffer = m_Buffer, m_Key = key, m_Index = -1, m_Started = false };
 
-        public struct ValuesEnumerator : IEnumerator<TValue>
+        public struct Enumerator : IEnumerator<TValue>
         {
             internal HashMapData* m_Buffer;
             internal TKey m_Key;
@@ -130,7 +130,7 @@ namespace Unity.Collections
 
             object IEnumerator.Current => Current;
 
-            public ValuesEnumerator GetEnumerator() => this;
+            public Enumerator GetEnumerator() => this;
 
             public void Dispose()
             {

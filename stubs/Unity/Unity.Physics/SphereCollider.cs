@@ -14,6 +14,8 @@ namespace Unity.Physics
             set => m_Header.Filter = value;
         }
 
+        public float Radius => m_Geometry.Radius;
+
         public SphereGeometry Geometry
         {
             get => m_Geometry;

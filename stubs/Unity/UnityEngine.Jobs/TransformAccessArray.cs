@@ -21,7 +21,11 @@ namespace UnityEngine.Jobs
         /// <summary>Room before the list grows.</summary>
         public int capacity => m_Transforms.Capacity;
 
-        public Transform this[int index] => m_Transforms[index];
+        public Transform this[int index]
+        {
+            get => m_Transforms[index];
+            set => m_Transforms[index] = value;
+        }
 
         public void Add(Transform transform) => m_Transforms.Add(transform);
 

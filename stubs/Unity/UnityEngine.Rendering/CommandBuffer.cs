@@ -20,9 +20,34 @@ namespace UnityEngine.Rendering
 
         public void SetGlobalVector(string name, Vector4 value) { }
 
+        public void SetGlobalVector(int nameID, Vector4 value) { }
+
+        public void SetGlobalInt(int nameID, int value) { }
+
+        public void SetGlobalBuffer(int nameID, ComputeBuffer value) { }
+
+        public void SetComputeTextureParam(ComputeShader computeShader, int kernelIndex, int nameID, RenderTargetIdentifier rt) { }
+
+        public void SetComputeTextureParam(ComputeShader computeShader, int kernelIndex, int nameID, RenderTargetIdentifier rt, int mipLevel, RenderTextureSubElement element) { }
+
+        public void SetComputeBufferParam(ComputeShader computeShader, int kernelIndex, int nameID, ComputeBuffer buffer) { }
+
+        public void SetComputeVectorParam(ComputeShader computeShader, int nameID, Vector4 val) { }
+
+        public void DispatchCompute(ComputeShader computeShader, int kernelIndex, int threadGroupsX, int threadGroupsY, int threadGroupsZ) { }
+
+        public void SetViewport(Rect pixelRect) { }
+
+        public void EnableScissorRect(Rect scissor) { }
+
+        public void DisableScissorRect() { }
+
         public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material) { }
 
         public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int submeshIndex, int shaderPass) { }
+
+        public void DrawMeshInstancedIndirect(Mesh mesh, int submeshIndex, Material material, int shaderPass, ComputeBuffer bufferWithArgs,
+            int argsOffset = 0, MaterialPropertyBlock properties = null) { }
 
         public void DrawMeshInstanced(Mesh mesh, int submeshIndex, Material material, int shaderPass, Matrix4x4[] matrices, int count) { }
 

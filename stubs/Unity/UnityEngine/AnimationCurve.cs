@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.AnimationCurve (engine): real; keys kept in time order, Evaluate is cubic Hermite between keys with their tangents, and the pre/post wrap modes clamp, loop or ping-pong outside them.
+// Stand-in for UnityEngine.AnimationCurve (engine): real; keys kept in time order (added, moved and removed as the engine does), Evaluate is cubic Hermite between keys with their tangents, and the pre/post wrap modes clamp, loop or ping-pong outside them.
 using System;
 
 namespace UnityEngine
@@ -23,6 +23,70 @@ namespace UnityEngine
                 m_Keys = value == null ? new Keyframe[0] : (Keyframe[])value.Clone();
                 Array.Sort(m_Keys, (a, b) => a.time.CompareTo(b.time));
             }
+        }
+
+        public int length => m_Keys.Length;
+
+        public Keyframe this[int index] => m_Keys[index];
+
+        /// <summary>Puts the key in time order; -1, and no key added, when a key already sits at its time.</summary>
+        public int AddKey(Keyframe key)
+        {
+            var index = 0;
+            foreach (var k in m_Keys)
+            {
+                if (k.time == key.time)
+                    return -1;
+                if (k.time < key.time)
+                    index++;
+            }
+            var keys = new Keyframe[m_Keys.Length + 1];
+            Array.Copy(m_Keys, keys, index);
+            keys[index] = key;
+            Array.Copy(m_Keys, index, keys, index + 1, m_Keys.Length - index);
+            m_Keys = keys;
+            return index;
+        }
+
+        /// <summary>A key with smooth tangents.</summary>
+        public int AddKey(float time, float value)
+        {
+            var index = AddKey(new Keyframe(time, value));
+            if (index >= 0)
+                SmoothTangents(index, 0);
+            return index;
+        }
+
+        public void RemoveKey(int index)
+        {
+            var keys = new Keyframe[m_Keys.Length - 1];
+            Array.Copy(m_Keys, keys, index);
+            Array.Copy(m_Keys, index + 1, keys, index, keys.Length - index);
+            m_Keys = keys;
+        }
+
+        /// <summary>Replaces the key at index with key, in time order; the key's new index, or -1 (and the curve
+        /// unchanged) when another key already sits at its time.</summary>
+        public int MoveKey(int index, Keyframe key)
+        {
+            var old = m_Keys;
+            RemoveKey(index);
+            var moved = AddKey(key);
+            if (moved < 0)
+                m_Keys = old;
+            return moved;
+        }
+
+        /// <summary>Both tangents of the key take the slope between its neighbours (or to its one neighbour);
+        /// the weight is not used.</summary>
+        public void SmoothTangents(int index, float weight)
+        {
+            var prev = m_Keys[Math.Max(index - 1, 0)];
+            var next = m_Keys[Math.Min(index + 1, m_Keys.Length - 1)];
+            var dt = next.time - prev.time;
+            var slope = dt > 0 ? (next.value - prev.value) / dt : 0;
+            m_Keys[index].inTangent = slope;
+            m_Keys[index].outTangent = slope;
         }
 
         public WrapMode preWrapMode { get; set; } = WrapMode.ClampForever;

@@ -9,7 +9,7 @@ namespace UnityEngine
     public class AssetBundle : Object
     {
         readonly HashSet<string> m_AssetNames = new HashSet<string>();
-        readonly Dictionary<string, GameObject> m_Loaded = new Dictionary<string, GameObject>();
+        readonly Dictionary<(string, System.Type), Object> m_Loaded = new Dictionary<(string, System.Type), Object>();
 
         /// <summary>A file that cannot be read gives a request whose assetBundle is null.</summary>
         public static AssetBundleCreateRequest LoadFromFileAsync(string path)
@@ -40,20 +40,23 @@ namespace UnityEngine
         public void Unload(bool unloadAllLoadedObjects)
         {
             if (unloadAllLoadedObjects)
-                foreach (GameObject asset in m_Loaded.Values) DestroyImmediate(asset);
+                foreach (Object asset in m_Loaded.Values) DestroyImmediate(asset);
             m_Loaded.Clear();
             m_AssetNames.Clear();
         }
 
-        public AssetBundleRequest LoadAssetAsync(string name)
+        public AssetBundleRequest LoadAssetAsync(string name) => LoadAssetAsync<GameObject>(name);
+
+        /// <summary>An asset of the bundle as T: a blank object of that type and name, the same one each time.</summary>
+        public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object
         {
             var request = new AssetBundleRequest();
             if (m_AssetNames.Contains(name))
             {
-                if (!m_Loaded.TryGetValue(name, out GameObject asset))
+                if (!m_Loaded.TryGetValue((name, typeof(T)), out Object asset))
                 {
-                    asset = new GameObject(name, true);
-                    m_Loaded[name] = asset;
+                    asset = BlankObjects.Create(typeof(T), name, true);
+                    m_Loaded[(name, typeof(T))] = asset;
                 }
                 request.asset = asset;
             }

@@ -27,6 +27,10 @@ namespace UnityEngine
         public DepthTextureMode depthTextureMode { get; set; }
         public RenderingPath renderingPath { get; set; } = RenderingPath.UsePlayerSettings;
         public float orthographicSize { get; set; } = 5f;
+        public CameraType cameraType { get; set; } = CameraType.Game;
+
+        /// <summary>Where on the screen the camera draws, in 0..1; kept only.</summary>
+        public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
         public int pixelWidth => 1920;
         public int pixelHeight => 1080;
@@ -104,6 +108,8 @@ namespace UnityEngine
         public void Render()
         {
         }
+
+        public void SetReplacementShader(Shader shader, string replacementTag) { }
 
         readonly System.Collections.Generic.List<(Rendering.CameraEvent, Rendering.CommandBuffer)> m_CommandBuffers = new System.Collections.Generic.List<(Rendering.CameraEvent, Rendering.CommandBuffer)>();
 

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.ComputeBuffer (engine rendering): plain; keeps its count * stride bytes in
-// memory and copies uploads into them, checking the ranges as the engine does. Nothing reads it on a GPU.
+// pinned memory and copies uploads into them, checking the ranges as the engine does. Nothing reads it on a GPU.
 using System;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
@@ -16,7 +16,7 @@ namespace UnityEngine
             if (stride <= 0) throw new ArgumentException("Attempting to create a compute buffer with a zero stride", nameof(stride));
             this.count = count;
             this.stride = stride;
-            m_Data = new byte[(long)count * stride];
+            m_Data = GC.AllocateArray<byte>(checked(count * stride), pinned: true);
         }
 
         public ComputeBuffer(int count, int stride) : this(count, stride, ComputeBufferType.Default)
@@ -29,6 +29,11 @@ namespace UnityEngine
         internal byte[] data => m_Data;
 
         readonly int stride;
+
+        /// <summary>Where the buffer's bytes lie (they do not move); zero once released.</summary>
+        public IntPtr GetNativeBufferPtr() => m_Data == null ? IntPtr.Zero : System.Runtime.InteropServices.Marshal.UnsafeAddrOfPinnedArrayElement(m_Data, 0);
+
+        public void SetData<T>(NativeArray<T> data) where T : struct => SetData(data, 0, 0, data.Length);
 
         /// <summary>
         /// Copies count elements from data[nativeBufferStartIndex] to this buffer at

@@ -5,5 +5,6 @@ namespace UnityEngine
     {
         Default = 0,
         Structured = 1,
+        IndirectArguments = 256,
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in for UnityEngine.ComputeShader (engine rendering): plain; keeps the buffers bound to each
-// kernel by property id, numbers kernels by name and runs nothing.
+// kernel by property id, numbers kernels by name, takes other parameters without keeping them and runs nothing.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -25,5 +25,16 @@ namespace UnityEngine
         {
             m_Buffers[(kernelIndex, nameID)] = buffer;
         }
+
+        public void SetTexture(int kernelIndex, int nameID, Texture texture) { }
+
+        public void SetVector(int nameID, Vector4 val) { }
+
+        public void SetInt(int nameID, int val) { }
+
+        public void SetMatrix(int nameID, Matrix4x4 val) { }
+
+        /// <summary>Runs nothing (no GPU).</summary>
+        public void Dispatch(int kernelIndex, int threadGroupsX, int threadGroupsY, int threadGroupsZ) { }
     }
 }

@@ -32,8 +32,15 @@ namespace UnityEngine
             m_IsAsset = isAsset;
             m_Transform = new Transform { m_GameObject = this };
             m_Components.Add(m_Transform);
-            if (!isAsset) PlayerLoop.RegisterGameObject(this);
+            if (!isAsset)
+            {
+                scene = SceneManagement.SceneManager.GetActiveScene();
+                PlayerLoop.RegisterGameObject(this);
+            }
         }
+
+        /// <summary>The scene that was active when the object was made; none for an asset.</summary>
+        public SceneManagement.Scene scene { get; internal set; }
 
         public Transform transform => m_Transform;
 

@@ -10,6 +10,21 @@ namespace UnityEngine
         {
         }
 
+        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera, int submeshIndex,
+            MaterialPropertyBlock properties, bool castShadows, bool receiveShadows = true, bool useLightProbes = true)
+        {
+        }
+
+        public static void DrawMeshInstancedIndirect(Mesh mesh, int submeshIndex, Material material, Bounds bounds, ComputeBuffer bufferWithArgs,
+            int argsOffset = 0, MaterialPropertyBlock properties = null, ShadowCastingMode castShadows = ShadowCastingMode.On,
+            bool receiveShadows = true, int layer = 0, Camera camera = null, LightProbeUsage lightProbeUsage = LightProbeUsage.BlendProbes)
+        {
+        }
+
+        public static void SetRandomWriteTarget(int index, ComputeBuffer uav, bool preserveCounterValue = false) { }
+
+        public static void ClearRandomWriteTargets() { }
+
         public static void Blit(Texture source, RenderTexture dest) { }
 
         public static void SetRenderTarget(RenderTexture rt, int mipLevel, CubemapFace face) { }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Keyframe (engine): plain; one key of an AnimationCurve (time, value and the slopes into and out of it).
+// Stand-in for UnityEngine.Keyframe (engine): plain; one key of an AnimationCurve (time, value, the slopes into and out of it and their weights).
 namespace UnityEngine
 {
     public struct Keyframe
@@ -19,9 +19,19 @@ namespace UnityEngine
             this.outTangent = outTangent;
         }
 
+        public Keyframe(float time, float value, float inTangent, float outTangent, float inWeight, float outWeight)
+            : this(time, value, inTangent, outTangent)
+        {
+            this.inWeight = inWeight;
+            this.outWeight = outWeight;
+        }
+
         public float time { get; set; }
         public float value { get; set; }
         public float inTangent { get; set; }
         public float outTangent { get; set; }
+        /// <summary>Kept only: the stand-in evaluates every key unweighted.</summary>
+        public float inWeight { get; set; }
+        public float outWeight { get; set; }
     }
 }

@@ -28,5 +28,6 @@ namespace UnityEngine
         public void SetFloat(string name, float value) => SetFloat(Shader.PropertyToID(name), value);
         public void SetColor(int nameID, Color value) => _values[nameID] = value;
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
+        public void SetVector(int nameID, Vector4 value) => _values[nameID] = value;
     }
 }

@@ -14,6 +14,7 @@ namespace UnityEngine
         public void SetTexture(string name, Texture value) => _values[Shader.PropertyToID(name)] = value;
         public void SetColor(int nameID, Color value) => _values[nameID] = value;
         public void SetBuffer(int nameID, ComputeBuffer value) => _values[nameID] = value;
+        public void SetVector(string name, Vector4 value) => _values[Shader.PropertyToID(name)] = value;
 
         internal void CopyTo(MaterialPropertyBlock other)
         {

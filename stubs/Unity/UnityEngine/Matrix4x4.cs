@@ -92,6 +92,9 @@ namespace UnityEngine
             m10 * v.x + m11 * v.y + m12 * v.z,
             m20 * v.x + m21 * v.y + m22 * v.z);
 
+        /// <summary>The rotation part, scale taken out (from the z and y axes' directions).</summary>
+        public Quaternion rotation => Quaternion.LookRotation(new Vector3(m02, m12, m22), new Vector3(m01, m11, m21));
+
         public Matrix4x4 transpose
         {
             get

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.Mesh (engine): real CPU copy; keeps its vertex streams (laid out as its vertex attributes say), index buffer, sub-meshes and bounds in native memory, read and written through Mesh.MeshData. Draws nothing.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 using UnityEngine.Rendering;
 
@@ -177,6 +178,58 @@ namespace UnityEngine
         public uint GetIndexCount(int submesh) => (uint)m_Buffers.SubMeshes[submesh].indexCount;
 
         public uint GetIndexStart(int submesh) => (uint)m_Buffers.SubMeshes[submesh].indexStart;
+
+        public uint GetBaseVertex(int submesh) => (uint)m_Buffers.SubMeshes[submesh].baseVertex;
+
+        /// <summary>A hint for the GPU upload; the stand-in keeps the data as it is.</summary>
+        public void MarkDynamic()
+        {
+        }
+
+        /// <summary>
+        /// This mesh becomes the given sub-meshes, each with all its mesh's vertices (moved by its transform when
+        /// useMatrices is set), merged into one sub-mesh or one sub-mesh each. Normals, tangents, uvs and colours
+        /// are kept when every mesh has them.
+        /// </summary>
+        public void CombineMeshes(CombineInstance[] combine, bool mergeSubMeshes = true, bool useMatrices = true)
+        {
+            var v = new List<Vector3>();
+            var n = new List<Vector3>();
+            var t = new List<Vector4>();
+            var uvs = new List<Vector2>();
+            var c = new List<Color>();
+            var parts = new List<int[]>();
+            foreach (var ci in combine)
+            {
+                var m = ci.mesh;
+                var matrix = useMatrices ? ci.transform : Matrix4x4.identity;
+                var baseVertex = v.Count;
+                foreach (var p in m.vertices) v.Add(matrix.MultiplyPoint3x4(p));
+                foreach (var p in m.normals) n.Add(matrix.MultiplyVector(p).normalized);
+                foreach (var p in m.tangents)
+                {
+                    var d = matrix.MultiplyVector(new Vector3(p.x, p.y, p.z)).normalized;
+                    t.Add(new Vector4(d.x, d.y, d.z, p.w));
+                }
+                uvs.AddRange(m.uv);
+                c.AddRange(m.colors);
+                var sub = m.m_Buffers.SubMeshes[ci.subMeshIndex];
+                var indices = new ArraySegment<int>(m.triangles, sub.indexStart, sub.indexCount).ToArray();
+                for (var i = 0; i < indices.Length; i++) indices[i] += sub.baseVertex + baseVertex;
+                parts.Add(indices);
+            }
+            vertices = v.ToArray();
+            if (n.Count == v.Count) normals = n.ToArray();
+            if (t.Count == v.Count) tangents = t.ToArray();
+            if (uvs.Count == v.Count) uv = uvs.ToArray();
+            if (c.Count == v.Count) colors = c.ToArray();
+            m_Buffers.SubMeshes.Clear();
+            if (mergeSubMeshes)
+                SetTriangles(parts.SelectMany(p => p).ToArray(), 0);
+            else
+                for (var i = 0; i < parts.Count; i++) SetTriangles(parts[i], i);
+            RecalculateBounds();
+        }
 
         /// <summary>The bounds of the vertex positions.</summary>
         public void RecalculateBounds()

@@ -48,14 +48,23 @@ namespace UnityEngine
             set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
         }
 
-        public Vector2 min => new Vector2(xMin, yMin);
+        /// <summary>Setting a min edge keeps the max edge where it is, and the other way round.</summary>
+        public Vector2 min
+        {
+            get => new Vector2(xMin, yMin);
+            set { xMin = value.x; yMin = value.y; }
+        }
 
-        public Vector2 max => new Vector2(xMax, yMax);
+        public Vector2 max
+        {
+            get => new Vector2(xMax, yMax);
+            set { xMax = value.x; yMax = value.y; }
+        }
 
-        public float xMin => m_XMin;
-        public float yMin => m_YMin;
-        public float xMax => m_Width + m_XMin;
-        public float yMax => m_Height + m_YMin;
+        public float xMin { get => m_XMin; set { float oldXMax = xMax; m_XMin = value; m_Width = oldXMax - m_XMin; } }
+        public float yMin { get => m_YMin; set { float oldYMax = yMax; m_YMin = value; m_Height = oldYMax - m_YMin; } }
+        public float xMax { get => m_Width + m_XMin; set => m_Width = value - m_XMin; }
+        public float yMax { get => m_Height + m_YMin; set => m_Height = value - m_YMin; }
 
         /// <summary>The min edges are inside, the max edges are not.</summary>
         public bool Contains(Vector2 point) => point.x >= xMin && point.x < xMax && point.y >= yMin && point.y < yMax;

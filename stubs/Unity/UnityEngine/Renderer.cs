@@ -23,6 +23,9 @@ namespace UnityEngine
             set => _material = sharedMaterial = value;
         }
 
+        /// <summary>The renderer's own copies of its materials (the same ones each time).</summary>
+        public Material[] materials => material != null ? new[] { material } : new Material[0];
+
         public void GetPropertyBlock(MaterialPropertyBlock properties) => _block.CopyTo(properties);
 
         public void SetPropertyBlock(MaterialPropertyBlock properties) => properties.CopyTo(_block);

@@ -92,6 +92,11 @@ namespace UnityEngine
             return NativeArrayUnsafeUtility.ConvertExistingDataToNativeArray<T>(m_Data, m_DataLength / System.Runtime.CompilerServices.Unsafe.SizeOf<T>(), Allocator.None);
         }
 
+        /// <summary>The MD5 of the pixel data; kept from when the CPU copy was dropped.</summary>
+        public Hash128 imageContentsHash => m_Data != null ? Hash128.OfBytes(new ReadOnlySpan<byte>(m_Data, m_DataLength)) : m_HashWithoutData;
+
+        private Hash128 m_HashWithoutData;
+
         public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false)
         {
             if (makeNoLongerReadable)
@@ -103,6 +108,7 @@ namespace UnityEngine
 
         private void FreeData()
         {
+            if (m_Data != null) m_HashWithoutData = imageContentsHash;
             NativeMemory.Free(m_Data);
             m_Data = null;
         }

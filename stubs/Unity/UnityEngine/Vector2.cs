@@ -43,6 +43,8 @@ namespace UnityEngine
             }
         }
 
+        public void Normalize() => this = normalized;
+
         public static float Dot(Vector2 lhs, Vector2 rhs) => lhs.x * rhs.x + lhs.y * rhs.y;
         public static float Distance(Vector2 a, Vector2 b) => (a - b).magnitude;
         public static float SqrMagnitude(Vector2 a) => a.x * a.x + a.y * a.y;

@@ -43,6 +43,9 @@ namespace UnityEngine
 
         public void Normalize() => this = Normalize(this);
 
+        /// <summary>Multiplies each component by the same component of scale.</summary>
+        public void Scale(Vector3 scale) { x *= scale.x; y *= scale.y; z *= scale.z; }
+
         public static Vector3 Normalize(Vector3 value)
         {
             float mag = value.magnitude;
