@@ -220,7 +220,7 @@ public static class BrSerialize
         {
             NativeHelpers.DeserializeAndAdvanceManagedDictOfNative(_data, ref _byteOffset, out dict);
         }
-        public void ReadCollectionOfCollections<K0, K1, V>(out Dictionary<K0, NativeParallelHashMap<K1, V>> dict)  
+        public void ReadCollectionOfCollections<K0, K1, V>(out Dictionary<K0, NativeHashMap<K1, V>> dict)  
             where K0 : unmanaged, System.IEquatable<K0>
             where K1 : unmanaged, System.IEquatable<K1>
             where V : unmanaged 
@@ -228,6 +228,12 @@ public static class BrSerialize
             NativeHelpers.DeserializeAndAdvanceManagedDictOfNative(_data, ref _byteOffset, out dict);
         }
         public void ReadCollection<K, V>(out NativeParallelHashMap<K, V> map)  
+            where K : unmanaged, System.IEquatable<K>
+            where V : unmanaged 
+        {
+            NativeHelpers.DeserializeAndAdvance(_data, ref _byteOffset, out map);
+        }
+        public void ReadCollection<K, V>(out NativeHashMap<K, V> map)  
             where K : unmanaged, System.IEquatable<K>
             where V : unmanaged 
         {
@@ -283,7 +289,7 @@ public static class BrSerialize
         {
             NativeHelpers.DeserializeAppendAndAdvanceManagedDictOfNative(_data, ref _byteOffset, dict);
         }
-        public void ReadCollectionOfCollectionsInto<K0, K1, V>(Dictionary<K0, NativeParallelHashMap<K1, V>> dict)  
+        public void ReadCollectionOfCollectionsInto<K0, K1, V>(Dictionary<K0, NativeHashMap<K1, V>> dict)  
             where K0 : unmanaged, System.IEquatable<K0>
             where K1 : unmanaged, System.IEquatable<K1>
             where V : unmanaged 
@@ -557,12 +563,18 @@ public static class BrSerialize
         {
             NativeHelpers.SerializeAndAppendManagedDictOfNative(_data, dict);
         }
-        public void WriteCollectionOfCollections<K0, K1, V>(Dictionary<K0, NativeParallelHashMap<K1, V>> dict)  
+        public void WriteCollectionOfCollections<K0, K1, V>(Dictionary<K0, NativeHashMap<K1, V>> dict)  
             where K0 : unmanaged, System.IEquatable<K0>
             where K1 : unmanaged, System.IEquatable<K1>
             where V : unmanaged 
         {
             NativeHelpers.SerializeAndAppendManagedDictOfNative(_data, dict);
+        }
+        public void WriteCollection<K, V>(NativeHashMap<K, V> map)  
+            where K : unmanaged, System.IEquatable<K>
+            where V : unmanaged 
+        {
+            NativeHelpers.SerializeAndAppend(_data, map);
         }
         public void WriteCollection<K, V>(NativeParallelHashMap<K, V> map)  
             where K : unmanaged, System.IEquatable<K>

@@ -149,7 +149,7 @@ public class LocalConnectionManager : SimpleSingletonBehaviour<LocalConnectionMa
             var ps = new PipeSecurity();
             ps.AddAccessRule(ar);
 
-            using (var pipeServerStream = new NamedPipeServerStream(PIPE_NAME, PipeDirection.In, 2, PipeTransmissionMode.Message, PipeOptions.None, 1024*4, 1024*4, ps))
+            using (var pipeServerStream = NamedPipeServerStreamAcl.Create(PIPE_NAME, PipeDirection.In, 2, PipeTransmissionMode.Message, PipeOptions.None, 1024*4, 1024*4, ps))
             {
                 Log("LCM: Awaiting connection");
                 pipeServerStream.WaitForConnection();
@@ -351,7 +351,7 @@ public class LocalConnectionManager : SimpleSingletonBehaviour<LocalConnectionMa
         BlobView<Bounce.TaleSpire.AssetManagement.PlaceableData> placeableData = default;
         if (NGuid.TryParse(urlParts[1], out NGuid assetId))
         {
-            if (AssetDb.TryGetCreatureData(assetId, ref creatureData))
+            if (AssetDb.TryGetCreatureData(assetId, out creatureData))
             {
                 CreatureSpawnerBoardTool.SwitchCreatureTool(new CreatureDataV2(assetId));
             }

@@ -852,7 +852,7 @@ public class SectorDownloadManager : SimpleSingletonBehaviour<SectorDownloadMana
                                 throw new Exception("File was written for additive, but loaded as full");
                             // When an additive file follows, the persist data is applied without
                             // the changed flag. Only the persist-only case includes it.
-                            changes = BoardSessionManager.Board.DeserializePersistedSectorIntoBoard(id, _reader, additiveRead != null ? Board.DeserializeApproach.ExcludeChangedFlag : Board.DeserializeApproach.IncludeChangedFlag);
+                            changes = BoardSessionManager.Board.DeserializePersistedSectorIntoBoard(id, _reader, additiveRead != null ? Board.DeserializeApproach.ExcludeThingsThatWillBeInAnAdditiveFile : Board.DeserializeApproach.ApplyAll);
                             persistSectorData.Dispose();
                         }
                         else
@@ -874,7 +874,7 @@ public class SectorDownloadManager : SimpleSingletonBehaviour<SectorDownloadMana
                             _reader.Read(out bool isAdditive);
                             if(!isAdditive)
                                 throw new Exception("File was written for full persist, but loaded as additive");
-                            Board.DeserializeApproach approach = Board.DeserializeApproach.ExcludeChangedFlag;
+                            Board.DeserializeApproach approach = Board.DeserializeApproach.ApplyAdditively;
                             // When an additive file is present, its change kind replaces the one
                             // from the persist file.
                             changes = BoardSessionManager.Board.DeserializePersistedSectorIntoBoard(id, _reader, approach);

@@ -218,7 +218,7 @@ public class SectorSerializer : IDisposable, IZoneCollator
         var s = new Writer(_serializedData);
         // The format literal here must stay equal to the Format field.
         Sector.SerializeSectorHeaderAndAppend(s, 5u);
-        s.Write(FullPersist);
+        s.Write(!FullPersist);
         jh = Sector.SerializeForPersistence(s, _zoneData, _combinedCollateHandle, _combinedCollateHandle);
         // Script state is written only for partial saves. A full persist has no script-state block
         // at all, so a reader must check the FullPersist flag first.

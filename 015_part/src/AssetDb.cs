@@ -21,6 +21,11 @@ public static partial class AssetDb
     public static NativeHashMap<NGuid, BlobView<PlaceableData>> Placeables = new NativeHashMap<NGuid, BlobView<PlaceableData>>(512, Allocator.Persistent);
 
     /// <summary>
+    /// The runtime table of creatures, keyed by creature asset id, beside Placeables.
+    /// </summary>
+    public static NativeHashMap<NGuid, BlobView<CreatureData>> Creatures = new NativeHashMap<NGuid, BlobView<CreatureData>>(512, Allocator.Persistent);
+
+    /// <summary>
     /// The folder the content packs live in: each pack's bundles sit under
     /// "&lt;packId&gt;/Assets/&lt;bundleId&gt;" inside it (see AssetLoaderData.Packed.GenBundleKey).
     /// </summary>
@@ -40,6 +45,11 @@ public static partial class AssetDb
     public static bool TryGetPlaceableData(NGuid id, out BlobView<PlaceableData> data)
     {
         return Placeables.TryGetValue(id, out data);
+    }
+
+    public static bool TryGetCreatureData(NGuid id, out BlobView<CreatureData> data)
+    {
+        return Creatures.TryGetValue(id, out data);
     }
 
     /// <summary>

@@ -324,7 +324,7 @@ namespace Bounce.Unmanaged
                 SerializeAndAppend(dst, v);
             }
         }
-        public static void SerializeAndAppendManagedDictOfNative<K0, K1, V>(NativeList<byte> dst, System.Collections.Generic.Dictionary<K0, NativeParallelHashMap<K1, V>> dict)
+        public static void SerializeAndAppendManagedDictOfNative<K0, K1, V>(NativeList<byte> dst, System.Collections.Generic.Dictionary<K0, NativeHashMap<K1, V>> dict)
             where K0 : unmanaged, System.IEquatable<K0> where K1 : unmanaged, System.IEquatable<K1> where V : unmanaged
         {
             if (dict is null)
@@ -368,6 +368,22 @@ namespace Bounce.Unmanaged
                 len++;
             }
             lengthRes.SetValue(len);
+        }
+
+        public static void SerializeAndAppend<K, V>(NativeList<byte> dst, NativeHashMap<K, V> map) where K : unmanaged, System.IEquatable<K> where V : unmanaged
+        {
+            if (!map.IsCreated)
+            {
+                SerializeUnmanagedAndAppend(dst, -1);
+                return;
+            }
+
+            SerializeUnmanagedAndAppend(dst, map.Count());
+            foreach (var (k, v) in map)
+            {
+                SerializeUnmanagedAndAppend(dst, k);
+                SerializeUnmanagedAndAppend(dst, v);
+            }
         }
 
         public static ReservedSpace<T> ReserveSpaceForSerialize<T>(NativeList<byte> dst)
@@ -586,7 +602,7 @@ namespace Bounce.Unmanaged
                 dict.Add(k, v);
             }
         }
-        public static void DeserializeAppendAndAdvanceManagedDictOfNative<K0, K1, V>(NativeArray<byte> data, ref int byteOffset, System.Collections.Generic.Dictionary<K0, NativeParallelHashMap<K1, V>> dict, Allocator allocator = Allocator.Persistent)
+        public static void DeserializeAppendAndAdvanceManagedDictOfNative<K0, K1, V>(NativeArray<byte> data, ref int byteOffset, System.Collections.Generic.Dictionary<K0, NativeHashMap<K1, V>> dict, Allocator allocator = Allocator.Persistent)
             where K0 : unmanaged, System.IEquatable<K0>
             where K1 : unmanaged, System.IEquatable<K1>
             where V : unmanaged
@@ -600,7 +616,7 @@ namespace Bounce.Unmanaged
             for (int i = 0; i < mayBeLength; ++i)
             {
                 DeserializeUnmanagedAndAdvance(data, ref byteOffset, out K0 k);
-                DeserializeAndAdvance(data, ref byteOffset, out NativeParallelHashMap<K1, V> v, allocator);
+                DeserializeAndAdvance(data, ref byteOffset, out NativeHashMap<K1, V> v, allocator);
                 dict.Add(k, v);
             }
         }
@@ -799,7 +815,7 @@ namespace Bounce.Unmanaged
                 dict.Add(k, v);
             }
         }
-        public static void DeserializeAndAdvanceManagedDictOfNative<K0, K1, V>(NativeArray<byte> data, ref int byteOffset, out System.Collections.Generic.Dictionary<K0, NativeParallelHashMap<K1, V>> dict, Allocator allocator = Allocator.Persistent)
+        public static void DeserializeAndAdvanceManagedDictOfNative<K0, K1, V>(NativeArray<byte> data, ref int byteOffset, out System.Collections.Generic.Dictionary<K0, NativeHashMap<K1, V>> dict, Allocator allocator = Allocator.Persistent)
             where K0 : unmanaged, System.IEquatable<K0>
             where K1 : unmanaged, System.IEquatable<K1>
             where V : unmanaged
@@ -811,11 +827,11 @@ namespace Bounce.Unmanaged
                 return;
             }
 
-            dict = new System.Collections.Generic.Dictionary<K0, NativeParallelHashMap<K1, V>>(mayBeLength);
+            dict = new System.Collections.Generic.Dictionary<K0, NativeHashMap<K1, V>>(mayBeLength);
             for (int i = 0; i < mayBeLength; ++i)
             {
                 DeserializeUnmanagedAndAdvance(data, ref byteOffset, out K0 k);
-                DeserializeAndAdvance(data, ref byteOffset, out NativeParallelHashMap<K1, V> v, allocator);
+                DeserializeAndAdvance(data, ref byteOffset, out NativeHashMap<K1, V> v, allocator);
                 dict.Add(k, v);
             }
         }
@@ -878,6 +894,24 @@ namespace Bounce.Unmanaged
                 return;
             }
             map = new NativeParallelHashMap<K, V>(mayBeLength, allocator);
+            for (int i = 0; i < mayBeLength; ++i)
+            {
+                DeserializeUnmanagedAndAdvance(data, ref byteOffset, out K k);
+                DeserializeUnmanagedAndAdvance(data, ref byteOffset, out V v);
+                map.Add(k, v);
+            }
+        }
+
+        public static void DeserializeAndAdvance<K, V>(NativeArray<byte> data, ref int byteOffset, out NativeHashMap<K, V> map, Allocator allocator = Allocator.Persistent)
+            where K : unmanaged, System.IEquatable<K> where V : unmanaged
+        {
+            DeserializeUnmanagedAndAdvance(data, ref byteOffset, out int mayBeLength);
+            if (mayBeLength == -1)
+            {
+                map = default;
+                return;
+            }
+            map = new NativeHashMap<K, V>(mayBeLength, allocator);
             for (int i = 0; i < mayBeLength; ++i)
             {
                 DeserializeUnmanagedAndAdvance(data, ref byteOffset, out K k);
