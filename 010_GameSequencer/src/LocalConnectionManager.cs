@@ -149,7 +149,7 @@ public class LocalConnectionManager : SimpleSingletonBehaviour<LocalConnectionMa
             var ps = new PipeSecurity();
             ps.AddAccessRule(ar);
 
-            using (var pipeServerStream = new NamedPipeServerStream(PIPE_NAME, PipeDirection.In, 2, PipeTransmissionMode.Message, PipeOptions.None, 1024*4, 1024*4, ps))
+            using (var pipeServerStream = NamedPipeServerStreamAcl.Create(PIPE_NAME, PipeDirection.In, 2, PipeTransmissionMode.Message, PipeOptions.None, 1024*4, 1024*4, ps))
             {
                 Log("LCM: Awaiting connection");
                 pipeServerStream.WaitForConnection();

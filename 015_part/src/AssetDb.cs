@@ -20,9 +20,12 @@ public static partial class AssetDb
 
     public static NativeHashMap<NGuid, BlobView<PlaceableData>> Placeables = new NativeHashMap<NGuid, BlobView<PlaceableData>>(512, Allocator.Persistent);
 
-    public static NativeHashMap<NGuid, BlobView<CreatureData>> Creatures = new NativeHashMap<NGuid, BlobView<CreatureData>>(512, Allocator.Persistent);
-
     public static NativeHashMap<NGuid, BlobView<MusicData>> Music = new NativeHashMap<NGuid, BlobView<MusicData>>(64, Allocator.Persistent);
+
+    /// <summary>
+    /// The runtime table of creatures, keyed by creature asset id, beside Placeables.
+    /// </summary>
+    public static NativeHashMap<NGuid, BlobView<CreatureData>> Creatures = new NativeHashMap<NGuid, BlobView<CreatureData>>(512, Allocator.Persistent);
 
     /// <summary>
     /// The folder the content packs live in: each pack's bundles sit under
