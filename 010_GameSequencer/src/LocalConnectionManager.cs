@@ -391,6 +391,12 @@ public class LocalConnectionManager : SimpleSingletonBehaviour<LocalConnectionMa
         PublishedBoardManager.AskToAddPublishedBoardToCurrentCampaign(lansaRexGuid, boardName);
     }
 
+    public static string MakeGotoBookmarkLink(MarkerGuid id)
+    {
+        // The id as 32 hex digits, as ProcessGoto parses it back.
+        return GOTO_BOOKMARK_PREFIX + id.Value.ToString().Replace("-", "");
+    }
+
     private static void ProcessGoto(string[] urlParts)
     {
         if (urlParts.Length != 3)
