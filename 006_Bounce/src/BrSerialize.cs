@@ -47,7 +47,7 @@ public static class BrSerialize
         /// Points the reader at a new buffer and offset so one instance can be reused. The offset
         /// is not checked against the buffer length here.
         /// </summary>
-        public void Reset(NativeArray<byte> data, int startingByteOffset)
+        public void Reset(NativeArray<byte> data, int startingByteOffset = 0)
         {
             _data         = data;
             _byteOffset = startingByteOffset;

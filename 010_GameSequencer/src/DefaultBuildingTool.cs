@@ -233,12 +233,12 @@ public class DefaultBuildingTool : BuildingBoardTool
             _defaultHelpCollection = new UI_HelpBar.HelpCollection();
             _defaultHelpCollection.Add(new UI_HelpBar.HelpAction("Pick up object", new UI_HelpBar.HelpAction.Action[]
             {
-                new UI_HelpBar.HelpAction.Action(GameInput.InGameMap.MouseLeftButton)
+                new UI_HelpBar.HelpAction.Action(ControllerManager.GameInput.InGameMap.MouseLeftButton)
             }));
             _defaultHelpCollection.Add(new UI_HelpBar.HelpAction("Drag Select", new UI_HelpBar.HelpAction.Action[]
             {
-                new UI_HelpBar.HelpAction.Action(GameInput.InGameMap.SnapObjectModifier,true),
-                new UI_HelpBar.HelpAction.Action(GameInput.InGameMap.MouseLeftButton)
+                new UI_HelpBar.HelpAction.Action(ControllerManager.GameInput.InGameMap.SnapObjectModifier,true),
+                new UI_HelpBar.HelpAction.Action(ControllerManager.GameInput.InGameMap.MouseLeftButton)
             }));
         }
 
@@ -252,22 +252,22 @@ public class DefaultBuildingTool : BuildingBoardTool
             _hoverObjectHelpCollection = new UI_HelpBar.HelpCollection();
             _hoverObjectHelpCollection.Add(new UI_HelpBar.HelpAction("Pick up object", new UI_HelpBar.HelpAction.Action[]
             {
-                new UI_HelpBar.HelpAction.Action(GameInput.InGameMap.MouseLeftButton)
+                new UI_HelpBar.HelpAction.Action(ControllerManager.GameInput.InGameMap.MouseLeftButton)
             }));
             _hoverObjectHelpCollection.Add(new UI_HelpBar.HelpAction("Move Object Vertically", new UI_HelpBar.HelpAction.Action[]
             {
-                new UI_HelpBar.HelpAction.Action(GameInput.InGameMap.ElevationObjectModifier, true),
-                new UI_HelpBar.HelpAction.Action(GameInput.InGameMap.MouseLeftButton)
+                new UI_HelpBar.HelpAction.Action(ControllerManager.GameInput.InGameMap.ElevationObjectModifier, true),
+                new UI_HelpBar.HelpAction.Action(ControllerManager.GameInput.InGameMap.MouseLeftButton)
             }));
             _hoverObjectHelpCollection.Add(new UI_HelpBar.HelpAction("Move Object On Plane", new UI_HelpBar.HelpAction.Action[]
             {
-                new UI_HelpBar.HelpAction.Action(GameInput.InGameMap.SlideObjectModifier, true),
-                new UI_HelpBar.HelpAction.Action(GameInput.InGameMap.MouseLeftButton)
+                new UI_HelpBar.HelpAction.Action(ControllerManager.GameInput.InGameMap.SlideObjectModifier, true),
+                new UI_HelpBar.HelpAction.Action(ControllerManager.GameInput.InGameMap.MouseLeftButton)
             }));
             _hoverObjectHelpCollection.Add(new UI_HelpBar.HelpAction("Rotate Object in Place", new UI_HelpBar.HelpAction.Action[]
             {
-                new UI_HelpBar.HelpAction.Action(GameInput.InGameMap.RotateObjectModifier, true),
-                new UI_HelpBar.HelpAction.Action(GameInput.InGameMap.MouseLeftButton)
+                new UI_HelpBar.HelpAction.Action(ControllerManager.GameInput.InGameMap.RotateObjectModifier, true),
+                new UI_HelpBar.HelpAction.Action(ControllerManager.GameInput.InGameMap.MouseLeftButton)
             }));
         }
 

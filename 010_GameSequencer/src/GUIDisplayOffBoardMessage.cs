@@ -40,6 +40,6 @@ public class GUIDisplayOffBoardMessage : GUIDisplayItemBase
 
     private void PrimeSidePanel()
     {
-        SingletonBehaviour<GUIManager>.Instance.OpenBorderPanel(GUIManager.BorderPanels.BoardPanel, playSFXIfOpened: false);
+        SingletonBehaviour<GUIManager>.Instance.OpenBorderPanel(GUIManager.BorderPanels.BoardPanel, expandUI: false);
     }
 }

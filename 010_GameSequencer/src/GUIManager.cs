@@ -987,7 +987,7 @@ public class GUIManager : SingletonBehaviour<GUIManager>
 
     public void ClearDice()
     {
-        DiceManager.Instance.ClearAllDice();
+        DiceManager.Instance.RemoveAllDiceFromBoard();
     }
 
     public void ShowHiddenUI()

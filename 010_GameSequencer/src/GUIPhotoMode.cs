@@ -289,7 +289,7 @@ public class GUIPhotoMode : MonoBehaviour
     {
         switch (from)
         {
-            case PhotoMode.CameraControlStyle.FreeRoamCam:
+            case PhotoMode.CameraControlStyle.FreeCam:
                 fovUIOccluder.SetActive(false);
                 break;
 
@@ -304,7 +304,7 @@ public class GUIPhotoMode : MonoBehaviour
 
         switch (to)
         {
-            case PhotoMode.CameraControlStyle.FreeRoamCam:
+            case PhotoMode.CameraControlStyle.FreeCam:
                 fovUIOccluder.SetActive(true);
                 break;
             

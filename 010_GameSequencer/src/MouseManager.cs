@@ -467,6 +467,15 @@ public class MouseManager : SimpleSingletonBehaviour<MouseManager>
             SelectToLink,
         }
 
+        /// <summary>
+        /// Named slots: both above slot 5 (hovering over UI), a drag above a hover.
+        /// </summary>
+        public static class Priority
+        {
+            public const int Prop = 6;
+            public const int Chapters = 8;
+        }
+
         static MouseIcon[] _cursorIcons = null;
         /// <summary>
         /// Each slot holds one icon request. A caller clears its own slot and does not touch the
@@ -757,7 +766,7 @@ public class MouseManager : SimpleSingletonBehaviour<MouseManager>
         return HasInstance ? Instance._cursorText.text : null;
     }
 
-    public static void ShowMouseText(string text, bool show)
+    public static void ShowMouseText(string text, bool show = true)
     {
         if (HasInstance)
         {

@@ -37,7 +37,7 @@ public class UIDiceTray : MonoBehaviour
     private bool _gmButtonHeld = false;
 
     private int _diceRollId = -1;
-    private DiceRollDescriptor _lastRollDescriptor = null;
+    private DiceRollDescriptor _lastRollDescriptor = default;
     
     readonly DiceGroupDictionaryList _trayItemsDictionary = new DiceGroupDictionaryList();
 

@@ -30,7 +30,7 @@ public class SystemMessage : SingletonBehaviour<SystemMessage>
 	/// Every dialog entry point opens the input blocker and disables board tools first; the panel's
 	/// Close later reopens them through SystemMessage.Close.
 	/// </summary>
-	public static SystemMessageNormal SendSystemMessage(string title, string message, string acceptBtnText, Action onAccept, string cancelBtnText = "", Action onCancel = null)
+	public static SystemMessageNormal SendSystemMessage(string title, string message, string acceptBtnText = "OK", Action onAccept = null, string cancelBtnText = "", Action onCancel = null)
 	{
 		Instance.Open();
 

@@ -66,7 +66,7 @@ public class UINumberInput : MonoBehaviour
                 var expression = new NCalc.Expression(s);
 
                 // On a parse error the raw text stays in the field and only a warning is logged.
-                if (!string.IsNullOrEmpty(expression.Error))
+                if (expression.Error != null)
                 {
                     Debug.LogWarning(expression.Error);
                     return;

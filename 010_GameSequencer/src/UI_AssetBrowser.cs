@@ -251,7 +251,7 @@ public class UI_AssetBrowser : MonoBehaviour, IHandleGUIDisplay {
 
 	IEnumerator Start() {
 		// Waits for the asset database, then a further fixed delay, before building the lists.
-		yield return new WaitUntil(() => { return Bounce.Singletons.SimpleSingletonBehaviour<AssetDb>.HasInstance; });
+		yield return new WaitUntil(() => { return Bounce.Singletons.SimpleSingletonBehaviour<AssetLoadManager>.HasInstance; });
 		yield return new WaitForSeconds(4f);
 		_listItems = new SpawnFactory<UIListItemClickEvents>(listItemPrefab, listItemParent, 20, false, listItemPool);
 		_gridItems = new SpawnFactory<UI_AssetBrowserSlotItem>(gridItemPrefab, slotItemParent, 20, false, slotItemPool);
@@ -517,7 +517,7 @@ public class UI_AssetBrowser : MonoBehaviour, IHandleGUIDisplay {
 	private Tweening.Tween _openTween;
 	private bool _isOpen;
 
-	public void Open(bool value) {
+	public void Open(bool value = true) {
 		if (!_uiIsShowing) {
 			return;
 		}

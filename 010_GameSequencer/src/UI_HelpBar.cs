@@ -26,6 +26,14 @@ public class UI_HelpBar : MonoBehaviour
     /// </summary>
     private static readonly HelpCollection[] _helpPriorityArray = new HelpCollection[10];
 
+    /// <summary>
+    /// Named slots: a tool's hover help goes above the tool's own help in slot 0.
+    /// </summary>
+    public static class Priority
+    {
+        public const int Tool = 1;
+    }
+
     private static UI_HelpBar _instance;
 
     /// <summary>
@@ -109,7 +117,7 @@ public class UI_HelpBar : MonoBehaviour
         }
     }
 
-    public static void ClearPrioritySlot(int prioritySlot)
+    public static void ClearPrioritySlot(int prioritySlot = 0)
     {
         prioritySlot = WithinPriorityRange(prioritySlot);
 

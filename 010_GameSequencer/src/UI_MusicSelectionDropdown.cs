@@ -41,7 +41,7 @@ public class UI_MusicSelectionDropdown : MonoBehaviour
 
             // Index 0 is always this stop entry, so track i in _guidList sits at dropdown index i
             // + 1.
-            _options.Add(_type == MusicData.MusicKind.Ambience ? "Default" : "Silence");
+            _options.Add(_type == MusicData.MusicKind.Ambient ? "Default" : "Silence");
 
             for (var i = 0; i < ids.Length; i++)
             {
@@ -127,7 +127,7 @@ public class UI_MusicSelectionDropdown : MonoBehaviour
                 case MusicData.MusicKind.Music:
                     AtmosphereManager.Instance.StopCurrentMusicTracks();
                     break;
-                case MusicData.MusicKind.Ambience:
+                case MusicData.MusicKind.Ambient:
                     AtmosphereManager.Instance.StopCurrentAmbientTracks();
                     break;
             }

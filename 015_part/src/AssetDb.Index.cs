@@ -34,10 +34,14 @@ public static partial class AssetDb
         public readonly string Group;
         public readonly string[] Tags;
         public readonly bool IsDeprecated;
+        public readonly string GroupTagName;
+        public readonly int GroupTagOrder;
         public Sprite Icon;
 
-        public DbEntry(NGuid id, EntryKind kind, string name, string description, string group, string[] tags, bool isDeprecated)
+        public DbEntry(NGuid id, EntryKind kind, string name, string description, string group, string[] tags, bool isDeprecated, string groupTagName, int groupTagOrder)
         {
+            GroupTagName = groupTagName;
+            GroupTagOrder = groupTagOrder;
             Id = id;
             Kind = kind;
             Name = name;
@@ -156,7 +160,8 @@ public static partial class AssetDb
             var tags = new string[data.Tags.Length];
             for (int i = 0; i < tags.Length; i++)
                 tags[i] = data.Tags[i].ToString();
-            _indexEntries.Add(pair.Key, new DbEntry(pair.Key, kind, data.Name.ToString(), data.Description.ToString(), data.Group.ToString(), tags, data.IsDeprecated));
+            ref var groupTag = ref data.GroupTag.Value;
+            _indexEntries.Add(pair.Key, new DbEntry(pair.Key, kind, data.Name.ToString(), data.Description.ToString(), data.Group.ToString(), tags, data.IsDeprecated, groupTag.Name.GetString(), groupTag.Order));
         }
 
         var kinds = (DbEntry.EntryKind[])Enum.GetValues(typeof(DbEntry.EntryKind));

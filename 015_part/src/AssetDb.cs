@@ -21,6 +21,11 @@ public static partial class AssetDb
     public static NativeHashMap<NGuid, BlobView<PlaceableData>> Placeables = new NativeHashMap<NGuid, BlobView<PlaceableData>>(512, Allocator.Persistent);
 
     /// <summary>
+    /// The music and ambience tracks, keyed by track id, as Placeables holds the placeables.
+    /// </summary>
+    public static NativeHashMap<NGuid, BlobView<MusicData>> Music = new NativeHashMap<NGuid, BlobView<MusicData>>(64, Allocator.Persistent);
+
+    /// <summary>
     /// The folder the content packs live in: each pack's bundles sit under
     /// "&lt;packId&gt;/Assets/&lt;bundleId&gt;" inside it (see AssetLoaderData.Packed.GenBundleKey).
     /// </summary>

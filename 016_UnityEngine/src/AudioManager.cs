@@ -172,7 +172,7 @@ public class AudioManager: SingletonBehaviour<AudioManager> {
     /// <summary>
     /// Does nothing without an instance or with no free robot.
     /// </summary>
-    public static void Play(AudioEvent audioEvent, Vector3 position, float volumeScale = 1f, float pitchOffset = 0f)
+    public static void Play(AudioEvent audioEvent, Vector3 position = default, float volumeScale = 1f, float pitchOffset = 0f)
     {
         if (!HasInstance)
             return;

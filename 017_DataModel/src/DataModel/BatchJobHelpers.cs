@@ -50,7 +50,7 @@ namespace DataModel
         /// </summary>
         [BurstCompile]
         public static bool TryFetchPlaceableDataAndCalcLocalOffsetIfIsProp(
-            ref NativeHashMap<NGuid, BlobView<PlaceableData>> placeables,
+            ref readonly NativeHashMap<NGuid, BlobView<PlaceableData>> placeables,
             NGuid placeableId,
             out bool isProp,
             out float3 localOffsetIfIsProp,
@@ -95,7 +95,7 @@ namespace DataModel
         /// </summary>
         [BurstCompile]
         public static void AssetDataToRigidTransform(
-            ref Placeable asset,
+            ref readonly Placeable asset,
             bool isProp,
             float3 localOffsetIfIsProp,
             out RigidTransform transform,

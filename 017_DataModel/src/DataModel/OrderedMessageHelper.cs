@@ -53,6 +53,17 @@ namespace DataModel
             return VariableSizedOp.Deserialize<T>(reader, out size);
         }
 
+        /// <summary>
+        /// The MessageInfo header followed by the raw payload, as UnpackRawAndAdvance reads them back.
+        /// </summary>
+        public static unsafe byte[] PackAsByteArray(MessageInfo info, byte[] payload)
+        {
+            var data = new byte[sizeof(MessageInfo) + payload.Length];
+            MemoryMarshal.Write(data, in info);
+            payload.CopyTo(data, sizeof(MessageInfo));
+            return data;
+        }
+
         public static void UnpackRawAndAdvance(Reader reader, out byte[] payload, out MessageInfo info)
         {
             info = UnpackInfoAndAdvance(reader);

@@ -51,11 +51,11 @@ namespace DataModel
         }
         
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static unsafe PlaceableGpuIdentifier Create(ref Placeable placeable)
+        public static unsafe PlaceableGpuIdentifier Create(ref readonly Placeable placeable)
         {
             // The address is only meaningful while the referenced Placeable stays at the same
             // place in memory.
-            var address = (ulong)UnsafeUtility.AddressOf(ref placeable);
+            var address = (ulong)UnsafeUtility.AddressOf(ref Unsafe.AsRef(in placeable));
             address &= ENTITY_POINTER_MASK;
             address |= (ulong)TargetKind.Placeable;
             var identifier = new int3(placeable.ShaderStateId, 0, 0);

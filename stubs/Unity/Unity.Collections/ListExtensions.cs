@@ -12,5 +12,14 @@ namespace Unity.Collections
             list[index] = list[last];
             list.RemoveAt(last);
         }
+
+        /// <summary>The first element equal to item, removed as RemoveAtSwapBack does; false if none.</summary>
+        public static bool RemoveSwapBack<T>(this List<T> list, T item)
+        {
+            int index = list.IndexOf(item);
+            if (index < 0) return false;
+            list.RemoveAtSwapBack(index);
+            return true;
+        }
     }
 }

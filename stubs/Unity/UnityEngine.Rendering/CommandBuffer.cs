@@ -20,6 +20,8 @@ namespace UnityEngine.Rendering
 
         public void SetGlobalVector(string name, Vector4 value) { }
 
+        public void SetGlobalVector(int nameID, Vector4 value) { }
+
         public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material) { }
 
         public void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int submeshIndex, int shaderPass) { }

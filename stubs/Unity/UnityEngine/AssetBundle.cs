@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine.AssetBundle (engine asset bundles): plain; prefabs are not written, so a
 // bundle file here is a text file naming the bundle's assets, one a line, and loading one of them
-// gives a blank prefab (a GameObject outside the scene) of that name, the same object each time.
+// gives a blank prefab (a GameObject outside the scene), or a blank object of the asked type, of that
+// name, the same object each time.
+using System;
 using System.Collections.Generic;
 using System.IO;
 
@@ -9,7 +11,7 @@ namespace UnityEngine
     public class AssetBundle : Object
     {
         readonly HashSet<string> m_AssetNames = new HashSet<string>();
-        readonly Dictionary<string, GameObject> m_Loaded = new Dictionary<string, GameObject>();
+        readonly Dictionary<(string, Type), Object> m_Loaded = new Dictionary<(string, Type), Object>();
 
         /// <summary>A file that cannot be read gives a request whose assetBundle is null.</summary>
         public static AssetBundleCreateRequest LoadFromFileAsync(string path)
@@ -40,20 +42,24 @@ namespace UnityEngine
         public void Unload(bool unloadAllLoadedObjects)
         {
             if (unloadAllLoadedObjects)
-                foreach (GameObject asset in m_Loaded.Values) DestroyImmediate(asset);
+                foreach (Object asset in m_Loaded.Values) DestroyImmediate(asset);
             m_Loaded.Clear();
             m_AssetNames.Clear();
         }
 
-        public AssetBundleRequest LoadAssetAsync(string name)
+        public AssetBundleRequest LoadAssetAsync(string name) => LoadAssetAsync(name, typeof(GameObject));
+
+        public AssetBundleRequest LoadAssetAsync<T>(string name) where T : Object => LoadAssetAsync(name, typeof(T));
+
+        AssetBundleRequest LoadAssetAsync(string name, Type type)
         {
             var request = new AssetBundleRequest();
             if (m_AssetNames.Contains(name))
             {
-                if (!m_Loaded.TryGetValue(name, out GameObject asset))
+                if (!m_Loaded.TryGetValue((name, type), out Object asset))
                 {
-                    asset = new GameObject(name, true);
-                    m_Loaded[name] = asset;
+                    asset = BlankObjects.Create(type, name, true);
+                    m_Loaded[(name, type)] = asset;
                 }
                 request.asset = asset;
             }

@@ -51,6 +51,9 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The whole array, to the start of this buffer.</summary>
+        public void SetData<T>(NativeArray<T> data) where T : struct => SetData(data, 0, 0, data.Length);
+
         public void Dispose()
         {
             m_Data = null;

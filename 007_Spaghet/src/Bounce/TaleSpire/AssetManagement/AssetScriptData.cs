@@ -141,6 +141,27 @@ namespace Bounce.TaleSpire.AssetManagement
             Length = count;
         }
 
+        public Enumerator GetEnumerator() => new Enumerator(this);
+
+        /// <summary>
+        /// Walks the view's entries in order, through the bounds-checked indexer.
+        /// </summary>
+        public ref struct Enumerator
+        {
+            private readonly AssetsDataView _view;
+            private int _index;
+
+            public Enumerator(AssetsDataView view)
+            {
+                _view = view;
+                _index = -1;
+            }
+
+            public bool MoveNext() => ++_index < _view.Length;
+
+            public PlaceableLocalAssetData Current => _view[_index];
+        }
+
         /// <summary>
         /// Packs base index (low 24 bits) and count (high 8 bits) into one int; base 10 with count
         /// 3 gives 0x0300000A.

@@ -61,6 +61,8 @@ namespace Bounce.TaleSpire.AssetManagement
             builder.AllocateString(ref placeable.Name, "Dummy Object");
             builder.AllocateString(ref placeable.Description, "Dummy object, used when the specified one can't be found");
             builder.AllocateString(ref placeable.Group, "Dummy");
+            // An empty group tag (no name, order 0), so readers of GroupTag find one.
+            builder.Allocate(ref placeable.GroupTag);
 
             // Center at 0.5 with size 1 puts the cube's corner at the origin, spanning 0 to 1 on
             // each axis.
