@@ -540,7 +540,7 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics> {
 			{
 				// Returns null unless the hit target is a physics body.
 				var hitTarget = UnsafeGetTarget(out _, out var hitPhysBody);
-				return hitTarget == TargetKind.PhysicsBody ? hitPhysBody.POI : null;
+				return hitTarget == TargetKind.GlobalObject ? hitPhysBody.POI : null;
 			}
 		}
 

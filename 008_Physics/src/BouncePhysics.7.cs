@@ -1151,7 +1151,7 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
         ushort
     {
         Unknown = 0,
-        Pointer = 1,
-        PhysicsBody = 2,
+        BoardObject = 1,
+        GlobalObject = 2,
     }
 }

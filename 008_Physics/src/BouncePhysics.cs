@@ -621,10 +621,10 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
         {
             case EntityPacking.Kind.Ids:
                 pickable = GetRegistered((RegisteredBodyKind) (byte)versionedKind, id1);
-                return TargetKind.PhysicsBody;
+                return TargetKind.GlobalObject;
             case EntityPacking.Kind.Pointer:
                 pickable = null;
-                return TargetKind.Pointer;
+                return TargetKind.BoardObject;
             case EntityPacking.Kind.None:
                 pickable = null;
                 return TargetKind.Unknown;
@@ -714,7 +714,7 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
                 // values.
                 return (TargetKind) bodyKind;
             case EntityPacking.Kind.Pointer:
-                return TargetKind.Pointer;
+                return TargetKind.BoardObject;
             case EntityPacking.Kind.None:
             default:
                 return TargetKind.Unknown;

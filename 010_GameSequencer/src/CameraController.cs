@@ -285,7 +285,7 @@ public class CameraController : SimpleSingletonBehaviour<CameraController>
 
                     CameraHeight = height;
 
-                    if (_owner._autoHideOnRootMove && !BouncePhysics.BouncePhysics.CheckBox(hpos,
+                    if (_owner._autoHideOnRootMove && !BouncePhysics.CheckBox(hpos,
                                         Vector3.one * 0.24f,
                                         Quaternion.identity, _explorerQuery))
                         FindAndSetHidePlaneHeightAtLocation(hpos);
@@ -592,14 +592,14 @@ public class CameraController : SimpleSingletonBehaviour<CameraController>
         public bool GetRayPoint(out HitInfo hitPoint, CollisionFilter filter)
         {
             // All queries use a fixed reach of 500 units.
-            var hitCount = BouncePhysics.BouncePhysics.RaycastNonAlloc(GetCameraRay(), _rayHitBuffer, 500.0f, filter);
+            var hitCount = BouncePhysics.RaycastNonAlloc(GetCameraRay(), _rayHitBuffer, 500.0f, filter);
             var distance = 500.0f;
             return GetRayPointCommon(in distance, in hitCount, _rayHitBuffer, out hitPoint);
         }
 
         public unsafe bool GetRayPointOnPlaceable(out HitInfo hitPoint, PlaceableRef placeableRef)
         {
-            var hitCount = BouncePhysics.BouncePhysics.RaycastNonAlloc(GetCameraRay(), _rayHitBuffer, 500.0f, _tilesAndPropsFilter, placeableRef.GetUnsafePtr());
+            var hitCount = BouncePhysics.RaycastNonAlloc(GetCameraRay(), _rayHitBuffer, 500.0f, _tilesAndPropsFilter, placeableRef.GetUnsafePtr());
             var distance = 500.0f;
             return GetRayPointCommon(in distance, in hitCount, _rayHitBuffer, out hitPoint);
         }
@@ -612,14 +612,14 @@ public class CameraController : SimpleSingletonBehaviour<CameraController>
                 ray = cam.ScreenPointToRay(MouseManager.Position);
             
             var distance = 500.0f;
-            var hitCount = BouncePhysics.BouncePhysics.SphereCastNonAlloc(ray, radius, _rayHitBuffer, distance, filter);
+            var hitCount = BouncePhysics.SphereCastNonAlloc(ray, radius, _rayHitBuffer, distance, filter);
             return GetRayPointCommon(in distance, in hitCount, _rayHitBuffer, out hitPoint);
         }
 
         public bool GetRayPoint(Ray ray, out HitInfo hitPoint, CollisionFilter filter, float radius)
         {
             var distance = 500.0f;
-            var hitCount = BouncePhysics.BouncePhysics.SphereCastNonAlloc(ray, radius, _rayHitBuffer, distance, filter);
+            var hitCount = BouncePhysics.SphereCastNonAlloc(ray, radius, _rayHitBuffer, distance, filter);
             
             return GetRayPointCommon(in distance, in hitCount, _rayHitBuffer, out hitPoint);
         }
@@ -674,7 +674,7 @@ public class CameraController : SimpleSingletonBehaviour<CameraController>
             var distance = 500.0f;
             var didHit = false;
             
-            var hitCount = BouncePhysics.BouncePhysics.RaycastNonAlloc(GetCameraRay(), _rayHitBuffer, distance, filter);
+            var hitCount = BouncePhysics.RaycastNonAlloc(GetCameraRay(), _rayHitBuffer, distance, filter);
 
             for (int i = 0; i < hitCount; i++)
             {
@@ -709,7 +709,7 @@ public class CameraController : SimpleSingletonBehaviour<CameraController>
             var distance = 500.0f;
             var didHit = false;
 
-            var hitCount = BouncePhysics.BouncePhysics.RaycastNonAlloc(GetCameraRay(), _rayHitBuffer, _rayHitBodies, distance, filter);
+            var hitCount = BouncePhysics.RaycastNonAlloc(GetCameraRay(), _rayHitBuffer, _rayHitBodies, distance, filter);
 
             for (int i = 0; i < hitCount; i++)
             {
@@ -752,7 +752,7 @@ public class CameraController : SimpleSingletonBehaviour<CameraController>
             hitPoint = new HitInfo();
 
             var hitCount =
-                BouncePhysics.BouncePhysics.BoxCastNonAlloc(bound.center + startOffset, 
+                BouncePhysics.BoxCastNonAlloc(bound.center + startOffset, 
                     bound.extents, dir, _rayHitBuffer, Quaternion.identity, distance, filter);
 
             bool didHit = false;
@@ -1388,7 +1388,7 @@ public class CameraController : SimpleSingletonBehaviour<CameraController>
             var filter = _testQuery;
             Debug.DrawRay(ray.origin, math.normalize(ray.direction) * 100, Color.magenta);
 
-            if (BouncePhysics.BouncePhysics.Raycast(ray, out var hit, 100, filter))
+            if (BouncePhysics.Raycast(ray, out var hit, 100, filter))
             {
                 DebugExtension.DebugWireSphere(hit.point, color: Color.red, radius: .1f, duration: 0, depthTest: true);
 
@@ -1528,7 +1528,7 @@ public class CameraController : SimpleSingletonBehaviour<CameraController>
     private void UpdateGroundHeight()
     {
         //Gets the ground height for focusing
-        int creaturesInArea = BouncePhysics.BouncePhysics.OverlapSphereNonAlloc(transform.position, _searchRadius, _creaturesInAreaHits, _creaturesInAreaBodies,
+        int creaturesInArea = BouncePhysics.OverlapSphereNonAlloc(transform.position, _searchRadius, _creaturesInAreaHits, _creaturesInAreaBodies,
             _creatureLayer);
         
         // The overlap count is reset to zero, so the creature block below is skipped and focus

@@ -61,7 +61,7 @@ public class DiceBoardTool : BoardTool
             switch (click.interactionType)
             {
                 case CameraController.ClickEventInteraction.WHILE_DOWN:
-                    HitInfo hit;
+                    BouncePhysics.HitInfo hit;
                     if (CameraController.Raycast.GetRayPoint(out hit, _diceRayCastLayers))
                     {
                         // Dice gather 3 units short of the hit along the click ray. With no hit,

@@ -259,12 +259,12 @@ public sealed class PlaceableHandle : IEquatable<PlaceableHandle>, IInteractable
 				Action<MapMenuItem, object> action = menuEntry.RequiresGmApproval && !canBypassAsGm ? 
 										new Action<MapMenuItem, object>((x, y) =>
 										{
-											Debug.Log($"{nameof(StaticInteractableBoardAsset)}.{nameof(StaticInteractableBoardAsset.Interact)}: Sending Gm Request");
+											Debug.Log($"{nameof(PlaceableHandle)}.{nameof(PlaceableHandle.Interact)}: Sending Gm Request");
 											GmRequestManager.SendGmRequest(msg, _zone.Coord, reqId, guid);
 										}) : 
 										(x, y) =>
 										{
-											Debug.Log($"{nameof(StaticInteractableBoardAsset)}.{nameof(StaticInteractableBoardAsset.Interact)}: Ask Script to perform action");
+											Debug.Log($"{nameof(PlaceableHandle)}.{nameof(PlaceableHandle.Interact)}: Ask Script to perform action");
 											_zone.SendScriptMessage(msg);
 										};
 				m.AddItem(
