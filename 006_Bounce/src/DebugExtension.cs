@@ -25,4 +25,27 @@ public static class DebugExtension
             }
         }
     }
+
+    public static void DebugWireSphere(Vector3 position, float radius = 1f, float duration = 0f, bool depthTest = true)
+    {
+        DebugWireSphere(position, Color.white, radius, duration, depthTest);
+    }
+
+    /// <summary>
+    /// Draws the sphere as its three axis circles of debug lines for duration seconds.
+    /// </summary>
+    public static void DebugWireSphere(Vector3 position, Color color, float radius = 1f, float duration = 0f, bool depthTest = true)
+    {
+        const int segments = 16;
+        for (var i = 0; i < segments; i++)
+        {
+            var a0 = i * 2f * Mathf.PI / segments;
+            var a1 = (i + 1) * 2f * Mathf.PI / segments;
+            var p0 = new Vector2(Mathf.Cos(a0), Mathf.Sin(a0)) * radius;
+            var p1 = new Vector2(Mathf.Cos(a1), Mathf.Sin(a1)) * radius;
+            Debug.DrawLine(position + new Vector3(p0.x, p0.y, 0f), position + new Vector3(p1.x, p1.y, 0f), color, duration, depthTest);
+            Debug.DrawLine(position + new Vector3(p0.x, 0f, p0.y), position + new Vector3(p1.x, 0f, p1.y), color, duration, depthTest);
+            Debug.DrawLine(position + new Vector3(0f, p0.x, p0.y), position + new Vector3(0f, p1.x, p1.y), color, duration, depthTest);
+        }
+    }
 }

@@ -168,7 +168,7 @@ public class BoardBuilder : SimpleSingletonBehaviour<BoardBuilder>
     }
 
     public static void AddAsset(Bounce.TaleSpire.AssetManagement.PlaceableKind kind, NGuid assetId, float3 origin,
-        float angle, DataModel.ShaderState.DropInAnimationKind localDropIn, ulong debugId = (ulong)0L) =>
+        float angle, DataModel.ShaderState.DropInAnimationKind localDropIn = DataModel.ShaderState.DropInAnimationKind.Animate, ulong debugId = (ulong)0L) =>
         BoardSessionManager.Board.AddAsset(kind, assetId, origin, angle, localDropIn, debugId);
 
     public static void AddAssets(NGuid assetId, float3 origin, Bounce.Mathematics.short3 count, float angle, ulong debugId = (ulong)0L) =>
@@ -244,12 +244,12 @@ public class BoardBuilder : SimpleSingletonBehaviour<BoardBuilder>
                     // through to whatever the game clipboard already held.
                     DirtyClipboardHelper.PushToClipboard(CLEARED_CLIPBOARD_STRING);
                     break;
-                case PushStringToTsClipboardResult.TooBig:
+                case PushStringToTsClipboardResult.TooLarge:
                     SystemMessage.DisplayInfoText(
                         "Sorry but TaleSpire currently will only handle slab strings which are up to 30kb in size.",
                         3.5f);
                     break;
-                case PushStringToTsClipboardResult.BadData:
+                case PushStringToTsClipboardResult.Failure:
                     SystemMessage.DisplayInfoText(
                         "The contents of the system clipboard don't seem to be something that TaleSpire can paste",
                         3.5f);

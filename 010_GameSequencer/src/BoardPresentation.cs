@@ -389,7 +389,7 @@ public class BoardPresentation : DataModel.IBoardPresentation, IDisposable
         }
         else
         {
-            return DataModel.PresentUpdateResult.PartialError;
+            return DataModel.PresentUpdateResult.SomeFailed;
         }
     }
 

@@ -295,20 +295,20 @@ public abstract class BoardTool : MonoBehaviour
     }
 
     /// <summary>
-    /// Removing first keeps the handler from being attached twice; passing cancel only
+    /// Removing first keeps the handler from being attached twice; passing unsubscribe only
     /// unsubscribes.
     /// </summary>
-    protected void SubscribeButton(ControllerManager.Button button, System.Action<InputAction.CallbackContext, ControllerManager.Button.ButtonInputState> buttonCallback, bool cancel = false)
+    protected void SubscribeButton(ControllerManager.Button button, System.Action<InputAction.CallbackContext, ControllerManager.Button.ButtonInputState> buttonCallback, bool unsubscribe = false)
     {
         button.OnButtonEvent -= buttonCallback;
-        if(!cancel) 
+        if(!unsubscribe) 
             button.OnButtonEvent += buttonCallback;
     }
     
-    protected void SubscribeActionEvent(ControllerManager.ActionEvent actionEvent, System.Action<InputAction.CallbackContext> buttonCallback, bool cancel = false)
+    protected void SubscribeActionEvent(ControllerManager.ActionEvent actionEvent, System.Action<InputAction.CallbackContext> buttonCallback, bool unsubscribe = false)
     {
         actionEvent.OnPerformed -= buttonCallback;
-        if(!cancel) 
+        if(!unsubscribe) 
             actionEvent.OnPerformed += buttonCallback;
     }
     

@@ -104,7 +104,7 @@ public class BoardToolManager : SingletonBehaviour<BoardToolManager>
         {
             if (_enabled && _currentGUI != null)
             {
-                _currentGUI.Click((int)MouseManager.MouseButton.MouseButtonType.LEFT);
+                _currentGUI.Click((int)MouseManager.MouseButtonValue.Left);
             }
         }
 
@@ -112,7 +112,7 @@ public class BoardToolManager : SingletonBehaviour<BoardToolManager>
         {
             if (_enabled && _currentGUI != null)
             {
-                _currentGUI.Click((int)MouseManager.MouseButton.MouseButtonType.RIGHT);
+                _currentGUI.Click((int)MouseManager.MouseButtonValue.Right);
             }
         }
 
@@ -124,7 +124,7 @@ public class BoardToolManager : SingletonBehaviour<BoardToolManager>
             if (!value)
             {
                 if(_currentGUI != null) 
-                    _currentGUI.HoverExit((int)MouseManager.MouseButton.MouseButtonType.LEFT);
+                    _currentGUI.HoverExit((int)MouseManager.MouseButtonValue.Left);
                 _currentGUI = null;
             }
 

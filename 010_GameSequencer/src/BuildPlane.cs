@@ -90,9 +90,9 @@ public class BuildPlane : MonoBehaviour
     }
 
     /// <summary>
-    /// Preview height overrides the set height while enabled; the prop flag is not used.
+    /// Preview height overrides the set height while enabled; the showEditButtons flag is not used.
     /// </summary>
-    public void PreviewBuildPlane(bool enable, float height = 0, bool prop = false)
+    public void PreviewBuildPlane(bool enable, float height = 0, bool showEditButtons = false)
     {
         _previewHeight = height;
         _isPreviewing = enable;

@@ -26,7 +26,7 @@ public class BuildPlaneTool : BoardTool
         base.OnCameraClick(click);
         // Only a left button click sets the height; other buttons and non-click events are
         // ignored.
-        if (click.isClick && click.buttonID == (int)CameraController.InputButton.LeftMouse)
+        if (click.isClick && click.buttonID == (int)MouseManager.MouseButtonValue.Left)
         {
             if (CameraController.Raycast.GetRayPoint(out BouncePhysics.HitInfo hit))
             {

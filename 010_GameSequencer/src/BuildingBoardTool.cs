@@ -57,7 +57,7 @@ public abstract class BuildingBoardTool : BoardTool
             case PlaceableKind.Tile:
                 TileBuilderBoardTool.SetupTileForPlacement(uuid, position, rotation, bounds, true, alreadyOnBoard:alreadyOnBoard);
                 break;
-            case PlaceableKind.Decoration:
+            case PlaceableKind.Prop:
                 PropPlaceBoardTool.SetupPropForPlacement(uuid, position, rotation, bounds, true, alreadyOnBoard:alreadyOnBoard);
                 break;
         }

@@ -616,7 +616,7 @@ public class CameraController : SimpleSingletonBehaviour<CameraController>
             return GetRayPointCommon(in distance, in hitCount, _rayHitBuffer, out hitPoint);
         }
 
-        public bool GetRayPoint(Ray ray, out HitInfo hitPoint, CollisionFilter filter, float radius)
+        public bool GetRayPoint(Ray ray, out HitInfo hitPoint, CollisionFilter filter, float radius = 0f)
         {
             var distance = 500.0f;
             var hitCount = BouncePhysics.SphereCastNonAlloc(ray, radius, _rayHitBuffer, distance, filter);
@@ -1028,7 +1028,7 @@ public class CameraController : SimpleSingletonBehaviour<CameraController>
     /// the hide plane follows only if forced or unlocked. Without it, the target jumps and the
     /// plane moves only if forced and unlocked.
     /// </summary>
-    public static void MoveToPosition(Vector3 pos, bool transition, bool forceMoveCutPlane = false)
+    public static void MoveToPosition(Vector3 pos, bool transition = true, bool forceMoveCutPlane = false)
     {
         if (!HasInstance)
             return;

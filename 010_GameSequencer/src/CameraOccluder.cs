@@ -37,7 +37,7 @@ internal struct CTTileOccluder : PlacableVisitor<CTTileOccluder>
         if (shaderState.DropInDirectionIsIn == isInside)
         {
             ShaderState.DropInDirection dropInDirection = isInside ? ShaderState.DropInDirection.Out : ShaderState.DropInDirection.In;
-            ShaderState.UpdateDropInState(ref shaderState, _time, ShaderState.DropInAnimationKind.FromDistance, dropInDirection);
+            ShaderState.UpdateDropInState(ref shaderState, _time, ShaderState.DropInAnimationKind.Animate, dropInDirection);
         }
     }
 
@@ -81,7 +81,7 @@ public class CameraTriggerOccluder :MonoBehaviour
     private CTCreatureOccluder _creatureUpdater;
     private Bounds _oldBoardBounds;
 
-    private float2 _defaultSize = float2.zero;
+    private float2 _defaultSize = Unity.Mathematics.float2.zero;
 
 	[SerializeField] private int recorded;
 
@@ -165,7 +165,7 @@ public class CameraTriggerOccluder :MonoBehaviour
 		pos.y += 0.4f;
 		float searchHeight = _SEARCH_LENGHT;
 		BouncePhysics.HitInfo hit = default;
-		if (BouncePhysics.SphereCast(pos, 0.15f, Vector3.up, ref hit, _SEARCH_LENGHT, _heightSearchMask, true))
+		if (BouncePhysics.SphereCast(pos, 0.15f, Vector3.up, out hit, _SEARCH_LENGHT, _heightSearchMask, true))
 		{
 			// Returns 0.5 below the first hit overhead. If nothing is hit within _SEARCH_LENGHT,
 			// the search length itself is returned as the height.

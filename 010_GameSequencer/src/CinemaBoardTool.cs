@@ -83,7 +83,7 @@ public class CinemaBoardTool : BoardTool
     private void DisablePhotoMode(InputAction.CallbackContext context,
         ControllerManager.Button.ButtonInputState state)
     {
-        if (state == ControllerManager.Button.ButtonInputState.DOWN)
+        if (state == ControllerManager.Button.ButtonInputState.Down)
         {
             Back();
         }

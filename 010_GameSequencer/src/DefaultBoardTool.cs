@@ -425,7 +425,7 @@ public class DefaultBoardTool : BoardTool
     private void CheckForHovertext()
     {
         HitInfo hit = default;
-        if (BouncePhysics.Raycast.Raycast(CameraController.GetCameraRay(), out hit, 500, _diceQuery))
+        if (BouncePhysics.Raycast(CameraController.GetCameraRay(), out hit, 500, _diceQuery))
         {
             Die die = hit.GetPhysicsBody()?.POI as Die;
             if (die != null)
@@ -435,7 +435,7 @@ public class DefaultBoardTool : BoardTool
                 if (die.IsRolling == false && Vector3.Dot(hit.normal, Vector3.up) > 0.25f)
                 {
 
-                    MouseManager.ShowMouseText($"{die.DieName} : {die.HighlitIcon.Value}", true);
+                    MouseManager.ShowMouseText($"{die.DieName} : {die.HighlitIcon._value}", true);
                     isShowingText = true;
                     return;
 

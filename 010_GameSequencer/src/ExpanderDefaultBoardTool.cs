@@ -13,13 +13,13 @@ public class ExpanderDefaultBoardTool : BoardTool
 
 	public override void End()
 	{
-		SubscribeButton(ControllerManager.Modifiers.BtnExpandMenu, ExpandButtonClick, clear: true);
+		SubscribeButton(ControllerManager.Modifiers.BtnExpandMenu, ExpandButtonClick, unsubscribe: true);
 	}
 
 	private void ExpandButtonClick(InputAction.CallbackContext arg1, ControllerManager.Button.ButtonInputState arg2)
 	{
 		// Only the press edge opens the menu; release and other states are ignored.
-		if (arg2 == ControllerManager.Button.ButtonInputState.Pressed)
+		if (arg2 == ControllerManager.Button.ButtonInputState.Down)
 		{
 			// Flags the hit-space prompt as already used before the tool switch.
 			UI_HitSpaceToOpen._hasBeenPressed = true;
@@ -33,6 +33,6 @@ public class ExpanderDefaultBoardTool : BoardTool
 	/// </summary>
 	private void OnDisable()
 	{
-		SubscribeButton(ControllerManager.Modifiers.BtnExpandMenu, ExpandButtonClick, clear: true);
+		SubscribeButton(ControllerManager.Modifiers.BtnExpandMenu, ExpandButtonClick, unsubscribe: true);
 	}
 }

@@ -25,6 +25,17 @@ public class Indicators : SingletonBehaviour<Indicators>
         Instance._boundPainter.SetBounds(bounds, Quaternion.identity);
     }
 
+    public static void DrawBounds(Bounds bounds, Quaternion orientation)
+    {
+        Instance._boundPainter.SetBounds(bounds, orientation);
+    }
+
+    public static void DrawBounds(Bounds bounds, Quaternion orientation, Color color)
+    {
+        Instance._boundPainter.SetColor(color);
+        Instance._boundPainter.SetBounds(bounds, orientation);
+    }
+
     /// <summary>
     /// An indexed outline is created on first use and kept afterwards. Each index persists and is
     /// drawn every frame, but only shows while it is refreshed.

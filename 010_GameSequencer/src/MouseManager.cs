@@ -121,6 +121,11 @@ public class MouseManager : SimpleSingletonBehaviour<MouseManager>
 
     public static float2 ViewPortDelta => HasInstance ? Instance._viewportDelta.Delta : float2.zero;
 
+    /// <summary>
+    /// The button ids of click events: 0 left, 1 right, 2 middle.
+    /// </summary>
+    public enum MouseButtonValue { Left = 0, Right = 1, Middle = 2 }
+
     public abstract class MouseButton
     {
         protected static Mouse Mouse => Mouse.current;
@@ -675,7 +680,7 @@ public class MouseManager : SimpleSingletonBehaviour<MouseManager>
         CalculatePerSecondGroundDelta();
     }
 
-    public static void ShowCursor(bool show)
+    public static void ShowCursor(bool show = true)
     {
         if (HasInstance)
             Instance._showCursor = show;

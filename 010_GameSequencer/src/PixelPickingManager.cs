@@ -61,7 +61,7 @@ public class PixelPickingManager : SimpleSingletonBehaviour<PixelPickingManager>
         var pickedKind = Unpack(_latestPickResult, out asPointer, out idA, out idB);
         switch (pickedKind)
         {
-            case TargetKind.CreatureBoardAsset:
+            case TargetKind.ShaderStateOwner:
                 // A creature id can outlive its asset by a frame, so a lookup miss is reported as
                 // None rather than as a creature.
                 if (!CreaturePresenter.TryGetAsset(idA, out creatureBoardAsset))

@@ -126,6 +126,28 @@ public sealed class PlaceableHandle : IEquatable<PlaceableHandle>, IInteractable
 		return true;
 	}
 
+	/// <summary>
+	/// Points the handle at the placeable and caches its data; a ref that the board cannot find in
+	/// a loaded zone clears the handle.
+	/// </summary>
+	public unsafe void SetValue(PlaceableRef placeableRef)
+	{
+		if (!placeableRef.IsCreated || !BoardSessionManager.Board.TryGetAssetInfo(placeableRef, out _kind, out _zone, out _zoneLocalLayoutId, out var assetId, out _lastOwner))
+		{
+			Clear();
+			return;
+		}
+
+		_placeablePtr = placeableRef.GetUnsafePtr();
+		_cachedPlaceable = placeableRef.Data;
+		_shaderStateRef = BoardSessionManager.BoardPresentation.ShaderStateManager.GetStateRefForId(placeableRef.ShaderStateId);
+		_boardAssetId = assetId;
+		_hashCode = assetId.GetHashCode();
+		_placeableDataView = default(BlobView<Bounce.TaleSpire.AssetManagement.PlaceableData>);
+		_dbEntry = null;
+		Rotation = AssetMath.DecodeAngleToQuaternion(_cachedPlaceable.Rotation);
+	}
+
 	public unsafe void Clear()
 	{
 		_placeablePtr = null;

@@ -2009,7 +2009,7 @@ public class TileBuilderBoardTool : BuildingBoardTool
                 RecordInBuildHistory(_asset.AssetId); // ## Dirty hack
             }
             bool useDropEffect = !_wasAlreadyOnBoard;
-            BoardBuilder.AddAsset(PlaceableKind.Placeable, _asset.AssetId, bottomLeftCorner, Angle, useDropEffect ? ShaderState.DropInAnimationKind.Full : ShaderState.DropInAnimationKind.None);
+            BoardBuilder.AddAsset(PlaceableKind.Tile, _asset.AssetId, bottomLeftCorner, Angle, useDropEffect ? ShaderState.DropInAnimationKind.Animate : ShaderState.DropInAnimationKind.Place);
             _prePlaceguid = _asset.AssetId;
             _prePlaceOrigin = bottomLeftCorner;
         }

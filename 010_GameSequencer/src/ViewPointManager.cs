@@ -227,7 +227,7 @@ public class ViewPointManager : SimpleSingletonBehaviour<ViewPointManager>
         float cachedShadowDist = QualitySettings.shadowDistance;
         SharedBatchRenderer.SetBatchShadowRenderingState(false);
         QualitySettings.shadowDistance = 0;
-        BoardSessionManager.Board.BoardPresentation.CullAndRenderOccludersToCubemap(
+        BoardSessionManager.BoardPresentation.CullAndRenderOccludersToCubemap(
             CaptureCamera, capturePos, VIEW_POINT_CAPTURE_RANGE,
             cubemap,
             _tilePropOccluderMaterial,

@@ -649,7 +649,7 @@ namespace DataModel
 
 					switch (placeableKind)
 					{
-						case PlaceableKind.Notice:
+						case PlaceableKind.Tile:
 						{
 							var shapeBoundSize = (float3)shapeBound.size;
 							
@@ -668,7 +668,7 @@ namespace DataModel
 							break;
 						}
 						case PlaceableKind.Prop:
-						case PlaceableKind.Annotation:
+						case PlaceableKind.Symmetric:
 						{
 							while (startIndex < endIndex)
 							{

@@ -1,4 +1,5 @@
 using Bounce.Mathematics;
+using UnityEngine;
 
 namespace DataModel
 {
@@ -16,6 +17,19 @@ namespace DataModel
         }
 
         public Placeable* GetUnsafePtr() => _ptr;
+
+        public bool IsCreated => _ptr != null;
+
+        public ref Placeable Data => ref *_ptr;
+
+        public Bounds SelectionBounds => _ptr->SelectionBounds;
+
+        public int ShaderStateId => _ptr->ShaderStateId;
+
+        /// <summary>
+        /// A script index of -1 means the placeable has no script.
+        /// </summary>
+        public bool HasScriptId => _ptr->ScriptIndex != -1;
 
         /// <summary>
         /// The zone that holds the placeable: the one its origin lies in.

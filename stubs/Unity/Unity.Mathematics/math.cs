@@ -12,6 +12,7 @@ namespace Unity.Mathematics {
         public static float2 float2(float v) => new float2(v);
         public static float3 float3(float x, float y, float z) => new float3(x, y, z);
         public static float3 float3(float v) => new float3(v);
+        public static float3 float3(int v) => new float3(v);
         public static float3 float3(float2 xy, float z) => new float3(xy, z);
         public static float3 float3(float3 v) => v;
         public static float3 float3(int3 v) => new float3(v.x, v.y, v.z);

@@ -10,6 +10,11 @@ namespace UnityEngine
         {
         }
 
+        public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera, int submeshIndex,
+            MaterialPropertyBlock properties, bool castShadows, bool receiveShadows, bool useLightProbes)
+        {
+        }
+
         public static void Blit(Texture source, RenderTexture dest) { }
 
         public static void SetRenderTarget(RenderTexture rt, int mipLevel, CubemapFace face) { }

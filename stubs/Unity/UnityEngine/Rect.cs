@@ -48,9 +48,18 @@ namespace UnityEngine
             set { m_XMin = value.x - m_Width / 2f; m_YMin = value.y - m_Height / 2f; }
         }
 
-        public Vector2 min => new Vector2(xMin, yMin);
+        /// <summary>Setting min moves the min edges and keeps the max edges.</summary>
+        public Vector2 min
+        {
+            get => new Vector2(xMin, yMin);
+            set { m_Width = xMax - value.x; m_Height = yMax - value.y; m_XMin = value.x; m_YMin = value.y; }
+        }
 
-        public Vector2 max => new Vector2(xMax, yMax);
+        public Vector2 max
+        {
+            get => new Vector2(xMax, yMax);
+            set { m_Width = value.x - m_XMin; m_Height = value.y - m_YMin; }
+        }
 
         public float xMin => m_XMin;
         public float yMin => m_YMin;
