@@ -23,6 +23,8 @@ namespace Tests017
         /// <summary>A 2 by 1 tile, half a unit high.</summary>
         public static readonly NGuid Tile = MakePlaceable(new NGuid(new uint4(17, 1, 0, 1)), PlaceableKind.Tile, new Bounds(new Vector3(1f, 0.25f, 0.5f), new Vector3(2f, 0.5f, 1f)));
         public static readonly NGuid Prop = MakePlaceable(new NGuid(new uint4(17, 2, 0, 1)), PlaceableKind.Prop, new Bounds(new Vector3(0f, 0.5f, 0f), new Vector3(0.5f, 1f, 0.5f)));
+        /// <summary>A prop whose script runs all its assets' scripts, so each placed one has a script state.</summary>
+        public static readonly NGuid ScriptedProp = MakePlaceable(new NGuid(new uint4(17, 3, 0, 1)), PlaceableKind.Prop, new Bounds(new Vector3(0f, 0.5f, 0f), new Vector3(0.5f, 1f, 0.5f)), scripted: true);
 
         public readonly TestBoardPresentation Presentation = new TestBoardPresentation();
         public readonly Board Board;
@@ -35,13 +37,19 @@ namespace Tests017
             _externalSyncManager = ExternalSyncManager.RegisterProvidersAndCreateLocked(Board, _ => { });
         }
 
-        private static NGuid MakePlaceable(NGuid id, PlaceableKind kind, Bounds colliderBounds)
+        private static NGuid MakePlaceable(NGuid id, PlaceableKind kind, Bounds colliderBounds, bool scripted = false)
         {
             using var builder = new BlobBuilder(Allocator.Temp);
             ref var placeable = ref builder.ConstructRoot<PlaceableData>();
             PlaceableData.ConstructDummyPlaceable(builder, ref placeable, id);
             placeable.Kind = kind;
             placeable.ColliderBoundsBound = colliderBounds;
+            if (scripted)
+            {
+                ref var script = ref builder.Allocate(ref placeable.StateMachineScript);
+                Spaghet.Compiler.CompileResults.ConstructRunAll(builder, ref script.Compiled);
+                builder.Allocate(ref script.Menus, 0);
+            }
             var blob = builder.CreateBlobAssetReference<PlaceableData>(Allocator.Persistent);
             AssetDb.Placeables[id] = blob.TakeView();
             return id;

@@ -121,5 +121,24 @@ namespace Tests017
             Assert.Equal(5, placed.Count);
             Assert.Equal(5, placed.Select(p => p.placeable.ShaderStateId).Distinct().Count());
         }
+    
+        [Fact]
+        public void PastedScriptedPropsGetScriptStatesOfTheirOwn()
+        {
+            Tests015.AssetFixture.Ensure();
+            using var t = new TestBoard();
+            t.Board.AddAsset(PlaceableKind.Prop, TestBoard.ScriptedProp, new float3(3.5f, 0.5f, 2.5f), 0, ShaderState.DropInAnimationKind.Place);
+            t.Step();
+            t.Board.CopyAssetsInSelection(t.Board.MakeSelection(MinMax(new float3(3, 0, 2), new float3(4, 2, 3))));
+            t.Step();
+
+            t.Board.PasteCopied(new float3(8, 0.5f, 2), 0);
+            t.Step();
+
+            var scriptIndices = t.Placed().Select(p => p.placeable.ScriptIndex).ToList();
+            Assert.Equal(2, scriptIndices.Count);
+            Assert.All(scriptIndices, i => Assert.True(i >= 0));
+            Assert.NotEqual(scriptIndices[0], scriptIndices[1]);
+        }
     }
 }
