@@ -140,5 +140,32 @@ namespace Tests017
             Assert.All(scriptIndices, i => Assert.True(i >= 0));
             Assert.NotEqual(scriptIndices[0], scriptIndices[1]);
         }
+    
+        [Fact]
+        public void APasteIntoAHideVolumeIsHiddenByIt()
+        {
+            using var t = BoardWithCopiedTileAndProp();
+            t.Board.AddHideVolume(new HideVolume(MinMax(new float3(5, -1, 0), new float3(10, 3, 4)), 1));
+            t.Step();
+
+            t.Board.PasteCopied(new float3(6, 0, 2), 0);
+            t.Step();
+
+            var ssm = t.Presentation.ShaderStateManager;
+            var placed = t.Placed();
+            Assert.All(placed.Where(p => p.placeable.WorldOrigin.x >= 6), p => Assert.Equal(1, ssm.GetShaderStateForId(p.placeable.ShaderStateId).HideVolumeState));
+            Assert.All(placed.Where(p => p.placeable.WorldOrigin.x < 6), p => Assert.Equal(0, ssm.GetShaderStateForId(p.placeable.ShaderStateId).HideVolumeState));
+        }
+
+        [Fact]
+        public void APasteWithNothingCopiedIsRefused()
+        {
+            using var t = new TestBoard();
+            t.Board.PasteCopied(new float3(6, 0, 2), 0);
+
+            Assert.Equal(BoardUpdateResult.UnhandledException, t.Board.Update(t, null));
+            Assert.Contains("Client clipboard empty", t.Board.LastException.Message);
+            Assert.Empty(t.Placed());
+        }
     }
 }
