@@ -136,7 +136,7 @@ namespace DataModel
                     // The placeable's data is reached through a raw pointer stored in its state;
                     // it must stay valid for the whole job.
                     ref var state = ref _state.ElementRef(placeable.ScriptIndex);
-                    ref var placeableData = ref UnsafeUtility.AsRef<PlaceableData>((void*)state.PlaceableData);
+                    ref var placeableData = ref UnsafeUtility.AsRef<PlaceableData>(state.PlaceableData.GetUnsafePtr());
 
                     BatchJobHelpers.CalcLocalOffsetIfIsProp(ref placeableData, out canBeProp, out localOffset);
                     BatchJobHelpers.AssetDataToRigidTransform(ref placeable, canBeProp, localOffset, out rigidTransform, out bounds);

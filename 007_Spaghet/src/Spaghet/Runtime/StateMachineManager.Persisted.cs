@@ -45,7 +45,25 @@ namespace Spaghet.Runtime
             StartCreateFromPersisted(partial, layouts, slots, placeablesDb, default).Complete();
             for (int i = 0; i < slots.Length; i++)
                 scriptIndices[i] = slots[i].ScriptIndex;
-            return partial.ToStateMachineManager();
+            var manager = partial.ToStateMachineManager();
+            SetAssetsDataViewIndices(manager._state, loadStates);
+            return manager;
+        }
+
+        /// <summary>
+        /// Each state with placeable data learns where that placeable's assets sit, from the
+        /// placeable manager's load states.
+        /// </summary>
+        static void SetAssetsDataViewIndices(NativeList<PrivateState> states, NativeHashMap<NGuid, PlaceableLoadState> loadStates)
+        {
+            if (!loadStates.IsCreated)
+                return;
+            for (int i = 0; i < states.Length; i++)
+            {
+                ref var state = ref states.ElementRef(i);
+                if (state.PlaceableData.IsCreated && loadStates.TryGetValue(state.PlaceableData.Value.Id, out var loadState))
+                    state.AssetsDataViewIndex = loadState.Index;
+            }
         }
 
         /// <summary>
@@ -66,6 +84,7 @@ namespace Spaghet.Runtime
                 states.Add(PrivateState.FromSerialized(serialized, placeableData));
             }
             serializedStates.Dispose();
+            SetAssetsDataViewIndices(states, loadStates);
             manager?.Dispose();
             manager = new StateMachineManager(zoneCoord, states, scriptIdHeads);
         }

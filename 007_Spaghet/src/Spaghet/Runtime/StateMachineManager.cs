@@ -216,6 +216,7 @@ namespace Spaghet.Runtime
             int stateLengthAfterAssignment = stateLength + placeableCount;
             for (int i = stateLength; i < stateLengthAfterAssignment; i++)
             {
+                state.ElementRef(i).AssetsDataViewIndex = assetsDataViewIndex;
                 assignedStateIndicies.Add(i);
                 stateLookup.Add(state[i].ScriptId, i);
             }

@@ -7,7 +7,7 @@ using Unity.Burst;
 namespace Spaghet.VM
 {
     /// <summary>
-    /// The running state of one script, 64 bytes: its id, the placeable data it runs for, the
+    /// The running state of one script: its id, the placeable data it runs for and where its assets sit, the
     /// local time origin, where execution stopped, and 32 bytes of private storage (_a to _d) that
     /// Private addresses index by byte offset and state messages carry.
     /// </summary>
@@ -17,6 +17,8 @@ namespace Spaghet.VM
     {
         public UniqueScriptId ScriptId;
         public BlobView<PlaceableData> PlaceableData;
+        /// <summary>Where the placeable's assets sit in the shared asset data (PlaceableManager's load state).</summary>
+        public AssetsDataView.Index AssetsDataViewIndex;
         public float LocalTimeStartTime;
         public ExecutionState ExecutionState;
 
