@@ -121,6 +121,11 @@ public class MouseManager : SimpleSingletonBehaviour<MouseManager>
 
     public static float2 ViewPortDelta => HasInstance ? Instance._viewportDelta.Delta : float2.zero;
 
+    /// <summary>
+    /// The button ids of click events: 0 left, 1 right, 2 middle.
+    /// </summary>
+    public enum MouseButtonValue { Left = 0, Right = 1, Middle = 2 }
+
     public abstract class MouseButton
     {
         protected static Mouse Mouse => Mouse.current;
@@ -467,6 +472,15 @@ public class MouseManager : SimpleSingletonBehaviour<MouseManager>
             SelectToLink,
         }
 
+        /// <summary>
+        /// Named slots: both above slot 5 (hovering over UI), a drag above a hover.
+        /// </summary>
+        public static class Priority
+        {
+            public const int Prop = 6;
+            public const int Chapters = 8;
+        }
+
         static MouseIcon[] _cursorIcons = null;
         /// <summary>
         /// Each slot holds one icon request. A caller clears its own slot and does not touch the
@@ -675,7 +689,7 @@ public class MouseManager : SimpleSingletonBehaviour<MouseManager>
         CalculatePerSecondGroundDelta();
     }
 
-    public static void ShowCursor(bool show)
+    public static void ShowCursor(bool show = true)
     {
         if (HasInstance)
             Instance._showCursor = show;
@@ -757,7 +771,7 @@ public class MouseManager : SimpleSingletonBehaviour<MouseManager>
         return HasInstance ? Instance._cursorText.text : null;
     }
 
-    public static void ShowMouseText(string text, bool show)
+    public static void ShowMouseText(string text, bool show = true)
     {
         if (HasInstance)
         {
