@@ -58,8 +58,10 @@ namespace Start
             GameObject go = UiObject("Campaigns", parent, typeof(CampaignPanel), typeof(HostOrJoin));
             var campaignPanel = go.GetComponent<CampaignPanel>();
 
-            GameObject list = UiObject("List", go.transform, typeof(UIList));
+            // The list arranges its rows (its children) itself.
+            GameObject list = UiObject("List", go.transform, typeof(UIList), typeof(UI_List));
             Set(list.GetComponent<UIList>(), "_item", rowPrefab);
+            Set(list.GetComponent<UIList>(), "_listArrenger", list.GetComponent<UI_List>());
             Set(campaignPanel, "_list", list.GetComponent<UIList>());
             Set(campaignPanel, "_loadingIcon", UiObject("Loading", go.transform, typeof(Image)));
             Set(campaignPanel, "_emptyIcon", UiObject("Empty", go.transform, typeof(Image)));

@@ -1,7 +1,10 @@
 // The Systems scene: what stays for the whole run. Steam, the server connection and the campaign and Photon sessions,
-// as singletons of one SingletonHub, in the order they are set up in (ServerScanner reads BackendManager's options).
+// as singletons of one SingletonHub, in the order they are set up in (ServerScanner reads BackendManager's options);
+// and the system message dialogs (SystemMessage finds its instance in the loaded scenes before it looks for its prefab).
 using Lansarex.TaleSpire.Runtime;
 using UnityEngine;
+using UnityEngine.UI;
+using static Start.SceneBuild;
 
 namespace Start
 {
@@ -28,6 +31,29 @@ namespace Start
             options.UseProduction = false;
             options.Server = server;
             SceneBuild.Get<BackendManager>(hub).Options = options;
+
+            SystemMessages();
+        }
+
+        static void SystemMessages()
+        {
+            GameObject go = UiObject("SystemMessage", null, typeof(Canvas), typeof(CanvasScaler), typeof(SystemMessage));
+            var messages = go.GetComponent<SystemMessage>();
+            Set(messages, "_stopAllInputObject", UiObject("StopAllInput", go.transform));
+            Set(messages, "_normalMessage", Dialog<SystemMessageNormal>(messages));
+            Set(messages, "_textFieldMessage", Dialog<SystemMessageTextField>(messages));
+            Set(messages, "_confirmDeleteField", Dialog<SystemMessageConfirmDeleteField>(messages));
+            Set(messages, "_pendingMessage", Dialog<SystemMessagePending>(messages));
+            Set(messages, "_onscreenMessage", Panel<OnScreenMessage>("OnScreenMessage", go.transform, 2));
+        }
+
+        /// <summary>A dialog panel, hidden until a message opens it.</summary>
+        static T Dialog<T>(SystemMessage messages) where T : SystemMessagePanel
+        {
+            T panel = Panel<T>(typeof(T).Name, messages.transform);
+            Set(panel, "_systemMessage", messages);
+            panel.gameObject.SetActive(false);
+            return panel;
         }
     }
 }

@@ -1,8 +1,8 @@
 // Stand-in for UnityEngine.SceneManagement.SceneManager (engine scenes): the scenes it holds, looked up by name or index.
 // Scene files are not written: the Start program registers, per scene name, a builder that creates the scene's objects
 // (PlayerLoop.RegisterSceneBuilder). LoadScene adds the scene at once, not loaded; the player loop builds it at the start
-// of the next frame, then fills the new components' null serialized references and wakes them (Awake, OnEnable), so
-// every field a builder sets is in place before any Awake. UnloadSceneAsync destroys the scene's root objects (not those
+// of the next frame, then wakes its objects (Awake, OnEnable), so every field a builder sets is in place before any
+// Awake; a field it leaves unset stays null, as in a scene (a builder may fill them: PlayerLoop.FillSerializedReferences). UnloadSceneAsync destroys the scene's root objects (not those
 // kept by DontDestroyOnLoad) at the start of the next frame and is done then. It starts with one loaded, unnamed scene.
 using System;
 using System.Collections.Generic;
@@ -148,9 +148,6 @@ namespace UnityEngine.SceneManagement
                 }
                 s_Created = null;
                 foreach (GameObject go in created) go.m_Loading = false;
-                foreach (GameObject go in created)
-                    foreach (Component c in go.m_Components.ToArray())
-                        if (c is MonoBehaviour) PlayerLoop.FillSerializedReferences(c);
                 data.Loaded = true;
                 // Objects made by Awake while the scene wakes belong to it too.
                 foreach (GameObject go in created)
