@@ -4,7 +4,8 @@
 // end it prints the texts on screen. The game reaches its server through BackendOptions.Server; when nothing answers
 // there, the server stand-in (stubs/Backend) is started in this process.
 //
-//   dotnet run --project Start [-- --frames N] [--server http://127.0.0.1:5080]
+//   dotnet run --project Start [-- --frames N] [--server http://127.0.0.1:5080] [--create-campaign NAME]
+// (--create-campaign: the player creates a campaign from the main menu, see Player.cs).
 using System;
 using System.Diagnostics;
 using System.Net.Http;
@@ -22,10 +23,12 @@ namespace Start
         {
             int frames = -1;
             string server = "http://127.0.0.1:5080";
+            Player player = null;
             for (int i = 0; i < args.Length - 1; i++)
             {
                 if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
                 else if (args[i] == "--server") server = args[i + 1].TrimEnd('/');
+                else if (args[i] == "--create-campaign") player = new Player(args[i + 1]);
             }
 
             EnsureServer(server);
@@ -37,7 +40,7 @@ namespace Start
             PlayerLoop.RegisterSceneBuilder("UI", UiScene.Build);
             SceneManager.LoadScene("Startup", LoadSceneMode.Single);
 
-            RunFrames(frames);
+            RunFrames(frames, player);
             ScreenText.Print();
             // Threads the game leaves running (sockets, watchers) end with the program.
             Environment.Exit(0);
@@ -45,13 +48,14 @@ namespace Start
         }
 
         /// <summary>Frames at 60 per second, as the engine with vertical sync would run them.</summary>
-        public static void RunFrames(int frames)
+        public static void RunFrames(int frames, Player player = null)
         {
             const double frameSeconds = 1.0 / 60.0;
             var clock = Stopwatch.StartNew();
             for (int frame = 0; !PlayerLoop.QuitRequested && (frames < 0 || frame < frames); frame++)
             {
                 PlayerLoop.RunFrame();
+                player?.Act();
                 double wait = (frame + 1) * frameSeconds - clock.Elapsed.TotalSeconds;
                 if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
             }

@@ -9,6 +9,8 @@ namespace Start
 {
     public static class ScreenText
     {
+        static string Path(Transform t) => t.parent == null ? t.name : Path(t.parent) + "/" + t.name;
+
         public static void Print()
         {
             for (int i = 0; i < SceneManager.sceneCount; i++)
@@ -18,9 +20,9 @@ namespace Start
                 foreach (GameObject root in scene.GetRootGameObjects())
                 {
                     foreach (TMP_Text text in root.GetComponentsInChildren<TMP_Text>())
-                        if (!string.IsNullOrEmpty(text.text)) Console.WriteLine($"   {text.name}: {text.text}");
+                        if (!string.IsNullOrEmpty(text.text)) Console.WriteLine($"   {Path(text.transform)}: {text.text}");
                     foreach (UnityEngine.UI.Text text in root.GetComponentsInChildren<UnityEngine.UI.Text>())
-                        if (!string.IsNullOrEmpty(text.text)) Console.WriteLine($"   {text.name}: {text.text}");
+                        if (!string.IsNullOrEmpty(text.text)) Console.WriteLine($"   {Path(text.transform)}: {text.text}");
                 }
             }
         }
