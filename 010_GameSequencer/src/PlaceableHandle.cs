@@ -287,7 +287,7 @@ public sealed class PlaceableHandle : IEquatable<PlaceableHandle>, IInteractable
 										(x, y) =>
 										{
 											Debug.Log($"{nameof(PlaceableHandle)}.{nameof(PlaceableHandle.Interact)}: Ask Script to perform action");
-											_zone.SendScriptMessage(msg);
+											_zone.SendScriptMessage(ref msg);
 										};
 				m.AddItem(
 					new MapMenu.ItemArgs

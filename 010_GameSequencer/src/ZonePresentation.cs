@@ -978,7 +978,7 @@ public class ZonePresentation : IZonePresentation
             NativeHashMap<NGuid, PlaceableLoadState> assetHandles;
             NativeList<PlaceableAssetCollider> colliders;
             NativeSharedIntArray scriptsCounter;
-            NativeParallelHashMap<UniqueScriptId, int> nghm;
+            NativeHashMap<UniqueScriptId, int> nghm;
             PlaceableManager.GetInternalPlaceableData(out assetDatas, out assetHandles, out colliders);
             smm.GetInternalState(out privateStates, out scriptsCounter, out nghm);
 
@@ -1015,7 +1015,7 @@ public class ZonePresentation : IZonePresentation
             NativeList<PlaceableAssetCollider> colliders;
             NativeList<PrivateState> privateStates;
             NativeSharedIntArray scriptsCounter;
-            NativeParallelHashMap<UniqueScriptId, int> nghm;
+            NativeHashMap<UniqueScriptId, int> nghm;
             PlaceableManager.GetInternalPlaceableData(out assetDatas, out var assetHandles, out colliders);
             smm.GetInternalState(out privateStates, out scriptsCounter, out nghm);
 

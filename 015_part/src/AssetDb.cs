@@ -21,6 +21,11 @@ public static partial class AssetDb
     public static NativeHashMap<NGuid, BlobView<PlaceableData>> Placeables = new NativeHashMap<NGuid, BlobView<PlaceableData>>(512, Allocator.Persistent);
 
     /// <summary>
+    /// The colliders of the loaded placeables' assets, which their collider index ranges point into.
+    /// </summary>
+    public static NativeList<Unity.Physics.PhysicsBlobReference<Unity.Physics.Collider>> PlaceableColliders = new NativeList<Unity.Physics.PhysicsBlobReference<Unity.Physics.Collider>>(512, Allocator.Persistent);
+
+    /// <summary>
     /// The folder the content packs live in: each pack's bundles sit under
     /// "&lt;packId&gt;/Assets/&lt;bundleId&gt;" inside it (see AssetLoaderData.Packed.GenBundleKey).
     /// </summary>

@@ -136,7 +136,7 @@ namespace DataModel
                     // The placeable's data is reached through a raw pointer stored in its state;
                     // it must stay valid for the whole job.
                     ref var state = ref _state.ElementRef(placeable.ScriptIndex);
-                    ref var placeableData = ref UnsafeUtility.AsRef<PlaceableData>((void*)state.PlaceableData);
+                    ref var placeableData = ref UnsafeUtility.AsRef<PlaceableData>(state.PlaceableData.GetUnsafePtr());
 
                     BatchJobHelpers.CalcLocalOffsetIfIsProp(ref placeableData, out canBeProp, out localOffset);
                     BatchJobHelpers.AssetDataToRigidTransform(ref placeable, canBeProp, localOffset, out rigidTransform, out bounds);
@@ -390,7 +390,7 @@ namespace DataModel
                                 for (int l = 0; l < dynamicLightsInfoCount; ++l)
                                 {
                                     var dynamicLightsInfo = dynamicLightsInfoArray[l];
-                                    dynamicLightsInfo.Deconstruct(ref infoLayoutKind, ref infoLightKind, ref infoColorIntensity, ref infoSubAssetIndex, ref infoFalloffRadius, ref infoConeAngle);
+                                    dynamicLightsInfo.Deconstruct(out infoLayoutKind, out infoLightKind, out infoColorIntensity, out infoSubAssetIndex, out infoFalloffRadius, out infoConeAngle);
                                     
                                     var lightLayoutKind = infoLayoutKind;
                                     var lightKind = infoLightKind;
@@ -508,7 +508,7 @@ namespace DataModel
             }
         }
 
-        internal static void AddCollider(Entity id, in PlaceableAssetCollider pac, float4x4 transform, NativeList<RigidBody> rigidBodies, NativeList<MotionData> motions, NativeList<MotionVelocity> velocities)
+        internal static void AddCollider(ExtId id, in PlaceableAssetCollider pac, float4x4 transform, NativeList<RigidBody> rigidBodies, NativeList<MotionData> motions, NativeList<MotionVelocity> velocities)
         {
             // The body transform drops any scale in the matrix, keeping only rotation and
             // translation.
@@ -517,9 +517,9 @@ namespace DataModel
             // #REGION RIGID BODY
             {
                 rigidBodies.Add(new RigidBody {
-                    Collider = pac.Collider,
+                    Collider = pac.DefaultCollider,
                     WorldFromBody = rigidTransform,
-                    Entity = id,
+                    ExtId = id,
                     CustomTags = byte.MaxValue,
                 });
             }

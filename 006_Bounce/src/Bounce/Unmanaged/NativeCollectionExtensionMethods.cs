@@ -566,6 +566,21 @@ namespace Bounce.Unmanaged
             return keysArray;
         }
 
+        /// <summary>
+        /// As for a NativeParallelMultiHashMap: each key once, sorted, in the first keyCount entries.
+        /// </summary>
+        [BurstCompile]
+        public static NativeArray<TKey> GetUniqueKeys<TKey, TValue>(this NativeMultiHashMap<TKey, TValue> hashMap, Allocator allocator, out int keyCount)
+            where TKey : struct, IEquatable<TKey>, IComparable<TKey>
+            where TValue : struct {
+            var keysArray= hashMap.GetKeyArray(allocator);
+            
+            keysArray.Sort();
+            var count = keysArray.Unique();
+            keyCount = count;
+            return keysArray;
+        }
+
         public static TValue GetOrDefault<TKey, TValue>(this NativeParallelHashMap<TKey, TValue> hashmap, TKey key, TValue defaultVal = default) 
             where TValue : unmanaged where TKey : unmanaged, IEquatable<TKey> {
             // TryGetValue sets val to default on a miss, so defaultVal is assigned explicitly.

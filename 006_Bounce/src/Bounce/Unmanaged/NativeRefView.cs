@@ -23,6 +23,8 @@ namespace Bounce.Unmanaged
 
         public ref T this[int index] => ref _ptr[index];
 
+        public ref T ElementRef(int index) => ref _ptr[index];
+
         public T* GetUnsafePtr() => _ptr;
 
         /// <summary>

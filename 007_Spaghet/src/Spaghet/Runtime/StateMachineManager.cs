@@ -217,6 +217,7 @@ namespace Spaghet.Runtime
             for (int i = stateLength; i < stateLengthAfterAssignment; i++)
             {
                 assignedStateIndicies.Add(i);
+                state.ElementRef(i).AssetsDataViewIndex = assetsDataViewIndex;
                 stateLookup.Add(state[i].ScriptId, i);
             }
         }

@@ -7,9 +7,9 @@ using Unity.Burst;
 namespace Spaghet.VM
 {
     /// <summary>
-    /// The running state of one script, 64 bytes: its id, the placeable data it runs for, the
-    /// local time origin, where execution stopped, and 32 bytes of private storage (_a to _d) that
-    /// Private addresses index by byte offset and state messages carry.
+    /// The running state of one script: its id, the placeable data it runs for, the local time
+    /// origin, where execution stopped, where its asset data sits, and 32 bytes of private storage
+    /// (_a to _d) that Private addresses index by byte offset and state messages carry.
     /// </summary>
     [StructLayout(LayoutKind.Sequential)]
     [BurstCompile]
@@ -19,6 +19,11 @@ namespace Spaghet.VM
         public BlobView<PlaceableData> PlaceableData;
         public float LocalTimeStartTime;
         public ExecutionState ExecutionState;
+        /// <summary>
+        /// Where the placeable's asset data sits in the loaded asset data, as given when the slot
+        /// was requested.
+        /// </summary>
+        public AssetsDataView.Index AssetsDataViewIndex;
 
         public ulong _a;
         public ulong _b;

@@ -21,7 +21,7 @@ namespace DataModel.ClientZoneJobs
     {
         private uint _dataSetIndex;
         [ReadOnly] private NativeArray<Placeable> _assets;
-        [ReadOnly] private NativeList<PlaceableLayout> _layouts;
+        [ReadOnly] private NativeArray<PlaceableLayout> _layouts;
         private NativeList<AssetSurveyEntry> _results;
         private NativeList<DynamicPlaceableRoot> _dynamicPlaceables;
         [ReadOnly] private NativeList<NGuid> _dynamicPlaceableIds;
@@ -30,7 +30,7 @@ namespace DataModel.ClientZoneJobs
         private byte _secondaryIndex;
         private bool _allowMissing;
 
-        public static SurveyAssets Create(uint dataSetIndex, NativeArray<Placeable> assets, NativeList<PlaceableLayout> layouts,
+        public static SurveyAssets Create(uint dataSetIndex, NativeArray<Placeable> assets, NativeArray<PlaceableLayout> layouts,
             NativeList<AssetSurveyEntry> results, NativeList<DynamicPlaceableRoot> dynamicPlaceables, NativeList<NGuid> dynamicPlaceableIds,
             NativeHashMap<NGuid, PlaceableLoadState> placeableInfoMap, NativeList<NGuid> missingPlaceables, byte secondaryIndex = 0, bool allowMissingLayoutCullingGroups = true)
         {

@@ -46,6 +46,11 @@ namespace Bounce.TaleSpire.AssetManagement
         public SearchStatus Status => _searchStatus;
 
         /// <summary>
+        /// Only an entry whose script was found holds a script index that can be used.
+        /// </summary>
+        public bool IsCreated => _searchStatus == SearchStatus.Success;
+
+        /// <summary>
         /// Starts Pending with script index 0, so ScriptIndex means nothing until the status is
         /// Success.
         /// </summary>
