@@ -26,6 +26,16 @@ public static partial class AssetDb
     public static NativeList<Unity.Physics.PhysicsBlobReference<Unity.Physics.Collider>> PlaceableColliders = new NativeList<Unity.Physics.PhysicsBlobReference<Unity.Physics.Collider>>(512, Allocator.Persistent);
 
     /// <summary>
+    /// The runtime table of creatures, keyed by creature asset id, beside Placeables.
+    /// </summary>
+    public static NativeHashMap<NGuid, BlobView<CreatureData>> Creatures = new NativeHashMap<NGuid, BlobView<CreatureData>>(512, Allocator.Persistent);
+
+    /// <summary>
+    /// The music and ambience tracks, keyed by track id, as Placeables holds the placeables.
+    /// </summary>
+    public static NativeHashMap<NGuid, BlobView<MusicData>> Music = new NativeHashMap<NGuid, BlobView<MusicData>>(64, Allocator.Persistent);
+
+    /// <summary>
     /// The folder the content packs live in: each pack's bundles sit under
     /// "&lt;packId&gt;/Assets/&lt;bundleId&gt;" inside it (see AssetLoaderData.Packed.GenBundleKey).
     /// </summary>
@@ -45,6 +55,11 @@ public static partial class AssetDb
     public static bool TryGetPlaceableData(NGuid id, out BlobView<PlaceableData> data)
     {
         return Placeables.TryGetValue(id, out data);
+    }
+
+    public static bool TryGetCreatureData(NGuid id, ref BlobView<CreatureData> data)
+    {
+        return Creatures.TryGetValue(id, out data);
     }
 
     /// <summary>
