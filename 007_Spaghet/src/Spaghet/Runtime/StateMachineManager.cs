@@ -216,8 +216,8 @@ namespace Spaghet.Runtime
             int stateLengthAfterAssignment = stateLength + placeableCount;
             for (int i = stateLength; i < stateLengthAfterAssignment; i++)
             {
-                assignedStateIndicies.Add(i);
                 state.ElementRef(i).AssetsDataViewIndex = assetsDataViewIndex;
+                assignedStateIndicies.Add(i);
                 stateLookup.Add(state[i].ScriptId, i);
             }
         }

@@ -7,9 +7,9 @@ using Unity.Burst;
 namespace Spaghet.VM
 {
     /// <summary>
-    /// The running state of one script: its id, the placeable data it runs for, the local time
-    /// origin, where execution stopped, where its asset data sits, and 32 bytes of private storage
-    /// (_a to _d) that Private addresses index by byte offset and state messages carry.
+    /// The running state of one script: its id, the placeable data it runs for and where its assets sit, the
+    /// local time origin, where execution stopped, and 32 bytes of private storage (_a to _d) that
+    /// Private addresses index by byte offset and state messages carry.
     /// </summary>
     [StructLayout(LayoutKind.Sequential)]
     [BurstCompile]
@@ -17,13 +17,10 @@ namespace Spaghet.VM
     {
         public UniqueScriptId ScriptId;
         public BlobView<PlaceableData> PlaceableData;
+        /// <summary>Where the placeable's assets sit in the shared asset data (PlaceableManager's load state).</summary>
+        public AssetsDataView.Index AssetsDataViewIndex;
         public float LocalTimeStartTime;
         public ExecutionState ExecutionState;
-        /// <summary>
-        /// Where the placeable's asset data sits in the loaded asset data, as given when the slot
-        /// was requested.
-        /// </summary>
-        public AssetsDataView.Index AssetsDataViewIndex;
 
         public ulong _a;
         public ulong _b;
