@@ -710,9 +710,8 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
         switch (kind)
         {
             case EntityPacking.Kind.Ids:
-                // Body kinds convert directly to target kinds, so the two enums must keep matching
-                // values.
-                return (TargetKind) bodyKind;
+                // A registered body, static or dynamic, is a global object, as UnsafeGetTarget has it.
+                return TargetKind.GlobalObject;
             case EntityPacking.Kind.Pointer:
                 return TargetKind.BoardObject;
             case EntityPacking.Kind.None:
