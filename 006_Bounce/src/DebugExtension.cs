@@ -48,4 +48,26 @@ public static class DebugExtension
             Debug.DrawLine(position + new Vector3(0f, p0.x, p0.y), position + new Vector3(0f, p1.x, p1.y), color, duration, depthTest);
         }
     }
+
+    /// <summary>
+    /// Draws a circle of debug lines at each end and four lines along the side.
+    /// </summary>
+    public static void DebugCylinder(Vector3 start, Vector3 end, Color color, float radius = 1f, float duration = 0f, bool depthTest = true)
+    {
+        var axis = (end - start).normalized;
+        var side = Vector3.Cross(axis, Mathf.Abs(axis.y) < 0.9f ? Vector3.up : Vector3.right).normalized * radius;
+        var other = Vector3.Cross(axis, side);
+        const int segments = 16;
+        for (var i = 0; i < segments; i++)
+        {
+            var a0 = i * 2f * Mathf.PI / segments;
+            var a1 = (i + 1) * 2f * Mathf.PI / segments;
+            var p0 = side * Mathf.Cos(a0) + other * Mathf.Sin(a0);
+            var p1 = side * Mathf.Cos(a1) + other * Mathf.Sin(a1);
+            Debug.DrawLine(start + p0, start + p1, color, duration, depthTest);
+            Debug.DrawLine(end + p0, end + p1, color, duration, depthTest);
+            if (i % (segments / 4) == 0)
+                Debug.DrawLine(start + p0, end + p0, color, duration, depthTest);
+        }
+    }
 }

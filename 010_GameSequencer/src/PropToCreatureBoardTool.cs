@@ -43,7 +43,7 @@ public class PropToCreatureBoardTool : BoardTool
             _lastAsset.ApplyHighlight(false);
             _lastAsset.SetValue(hitProp);
 
-            if (_lastAsset.Kind == PlaceableKind.Creature)
+            if (_lastAsset.Kind == PlaceableKind.Prop)
             {
                 MouseManager.CursorIcon.SetIcon(MouseManager.CursorIcon.MouseTypeIcon.PropToCreature, 6);
                 _lastAsset.ApplyHighlight(true);
@@ -59,7 +59,7 @@ public class PropToCreatureBoardTool : BoardTool
     {
         if (click.buttonID == 0 && click.interactionType == CameraController.ClickEventInteraction.TAP)
         {
-            if (_lastAsset.HasValue && _lastAsset.Kind == PlaceableKind.Creature)
+            if (_lastAsset.HasValue && _lastAsset.Kind == PlaceableKind.Prop)
             {
                 CreatureDataV2 creature = new CreatureDataV2(_lastAsset.BoardAssetId);
                 // The new creature gets a Z rotation of the placeable's Y angle plus 90. For
