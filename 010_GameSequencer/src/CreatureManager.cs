@@ -178,7 +178,7 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
 
     #region Ops
 
-    public void OnOp(CreatureDataOp op, MessageInfo msgInfo) => AddOrUpdate(op.Data, op.Teleport);
+    public void OnOp(CreatureDataOp op, MessageInfo msgInfo) => Change(op.Data, op.Teleport);
 
     public void OnOp(DeleteCreatureOp op, MessageInfo msgInfo)
     {
@@ -219,10 +219,17 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
         CreaturePresenter.OnCreatureAttack(op.AttackerId, op.AttackerPosition, op.VictimId, op.VictimPosition);
     }
 
-    private static void AddOrUpdate(in CreatureDataV2 data, bool teleport)
+    /// <summary>
+    /// A change made on the board; loading creatures is no change and leaves the sync state alone.
+    /// </summary>
+    private static void Change(in CreatureDataV2 data, bool teleport)
     {
         if (!data.IsUnique) SetRequiresSync(true);
+        AddOrUpdate(data, teleport);
+    }
 
+    private static void AddOrUpdate(in CreatureDataV2 data, bool teleport)
+    {
         if (_creatureIndices.TryGetValue(data.CreatureId, out int index))
         {
             CreatureDataV2 old = _creatures[index];
@@ -275,11 +282,15 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
     /// </summary>
     private static void Send(in CreatureDataV2 data, bool teleport = false)
     {
-        AddOrUpdate(data, teleport);
+        Change(data, teleport);
         _sender?.Send(new CreatureDataOp(data, teleport));
     }
 
-    private static bool TryChange(CreatureGuid creatureId, out CreatureDataV2 data)
+    #endregion
+
+    #region Creature data
+
+    public static bool TryGetCreatureData(CreatureGuid creatureId, out CreatureDataV2 data)
     {
         if (_creatureIndices.TryGetValue(creatureId, out int index))
         {
@@ -289,12 +300,6 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
         data = default;
         return false;
     }
-
-    #endregion
-
-    #region Creature data
-
-    public static bool TryGetCreatureData(CreatureGuid creatureId, out CreatureDataV2 data) => TryChange(creatureId, out data);
 
     public static bool TryGetUniqueCreatureData(UniqueCreatureGuid uniqueId, out CreatureDataV2 data)
     {
@@ -392,16 +397,16 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
 
     public static void StoreLocationData(CreatureGuid creatureId, Vector3 position, Quaternion rotation)
     {
-        if (!TryChange(creatureId, out CreatureDataV2 data)) return;
+        if (!TryGetCreatureData(creatureId, out CreatureDataV2 data)) return;
         data.Position = position;
         data.Rotation = bam3.FromEulerDegrees(rotation.eulerAngles);
-        AddOrUpdate(data, false);
+        Change(data, false);
         if (data.IsUnique && LocalClient.CanControlCreature(creatureId)) PushUniqueLocation(data);
     }
 
     public static void SetCreatureName(CreatureGuid creatureId, string name)
     {
-        if (!TryChange(creatureId, out CreatureDataV2 data)) return;
+        if (!TryGetCreatureData(creatureId, out CreatureDataV2 data)) return;
         data.Alias = name;
         Send(data);
         if (data.IsUnique) GarteTro.Api4.UpdateUniqueCreatureName(data.UniqueId.Value, name, _ => { }, LogBackendError);
@@ -409,7 +414,7 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
 
     public static void SetLink(CreatureGuid creatureId, string link)
     {
-        if (!TryChange(creatureId, out CreatureDataV2 data)) return;
+        if (!TryGetCreatureData(creatureId, out CreatureDataV2 data)) return;
         data.Link = link;
         Send(data);
         if (data.IsUnique) GarteTro.Api5.UpdateUniqueCreatureLink(data.UniqueId.Value, link, _ => { }, LogBackendError);
@@ -417,7 +422,7 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
 
     public static void SetCreatureFlyingState(CreatureGuid creatureId, bool state)
     {
-        if (!TryChange(creatureId, out CreatureDataV2 data)) return;
+        if (!TryGetCreatureData(creatureId, out CreatureDataV2 data)) return;
         data.Flying = state;
         Send(data);
         if (data.IsUnique) GarteTro.Api4.UpdateUniqueCreatureMoveState(data.UniqueId.Value, state, _ => { }, LogBackendError);
@@ -425,7 +430,7 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
 
     public static void SetCreatureTorchState(CreatureGuid creatureId, bool state)
     {
-        if (!TryChange(creatureId, out CreatureDataV2 data)) return;
+        if (!TryGetCreatureData(creatureId, out CreatureDataV2 data)) return;
         data.TorchState = state;
         Send(data);
         if (data.IsUnique) GarteTro.Api4.UpdateUniqueCreatureTorchState(data.UniqueId.Value, state, _ => { }, LogBackendError);
@@ -433,7 +438,7 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
 
     public static void SetCreatureExplicitHideState(CreatureGuid creatureId, bool state)
     {
-        if (!TryChange(creatureId, out CreatureDataV2 data)) return;
+        if (!TryGetCreatureData(creatureId, out CreatureDataV2 data)) return;
         data.ExplicitlyHidden = state;
         Send(data);
         if (data.IsUnique) GarteTro.Api4.UpdateUniqueCreatureHideState(data.UniqueId.Value, state, _ => { }, LogBackendError);
@@ -441,7 +446,7 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
 
     public static void SetCreatureScale(CreatureGuid creatureId, int morphIndex, float scale)
     {
-        if (!TryChange(creatureId, out CreatureDataV2 data)) return;
+        if (!TryGetCreatureData(creatureId, out CreatureDataV2 data)) return;
         data.SetScaleForMorph(morphIndex, scale);
         Send(data);
         if (data.IsUnique) GarteTro.Api4.UpdateUniqueCreatureScales(data.UniqueId.Value, data.PackedScales.Packed, _ => { }, LogBackendError);
@@ -449,7 +454,7 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
 
     public static void SetCreatureStatByIndex(CreatureGuid creatureId, CreatureStat stat, int index)
     {
-        if (!TryChange(creatureId, out CreatureDataV2 data)) return;
+        if (!TryGetCreatureData(creatureId, out CreatureDataV2 data)) return;
         switch (index)
         {
             case -1: data.Hp = stat; break;
@@ -469,7 +474,7 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
 
     public static void SetBaseColorIndex(CreatureGuid creatureId, CreatureColorIndex index)
     {
-        if (!TryChange(creatureId, out CreatureDataV2 data)) return;
+        if (!TryGetCreatureData(creatureId, out CreatureDataV2 data)) return;
         data.BaseColorIndex = index;
         Send(data);
         if (data.IsUnique) GarteTro.Api4.UpdateUniqueCreatureColors(ToApiColors(data), data.UniqueId.Value, _ => { }, LogBackendError);
@@ -477,7 +482,7 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
 
     public static void AddPersistentEmote(CreatureGuid creatureId, NGuid emoteId)
     {
-        if (!TryChange(creatureId, out CreatureDataV2 data) || Array.IndexOf(data.ActiveEmoteIds, emoteId) != -1) return;
+        if (!TryGetCreatureData(creatureId, out CreatureDataV2 data) || Array.IndexOf(data.ActiveEmoteIds, emoteId) != -1) return;
         var emotes = new NGuid[data.ActiveEmoteIds.Length + 1];
         data.ActiveEmoteIds.CopyTo(emotes, 0);
         emotes[emotes.Length - 1] = emoteId;
@@ -486,7 +491,7 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
 
     public static void RemovePersistentEmote(CreatureGuid creatureId, NGuid emoteId)
     {
-        if (!TryChange(creatureId, out CreatureDataV2 data) || Array.IndexOf(data.ActiveEmoteIds, emoteId) == -1) return;
+        if (!TryGetCreatureData(creatureId, out CreatureDataV2 data) || Array.IndexOf(data.ActiveEmoteIds, emoteId) == -1) return;
         SetActiveEmotes(data, Array.FindAll(data.ActiveEmoteIds, x => x != emoteId));
     }
 
@@ -497,8 +502,16 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
         if (data.IsUnique) GarteTro.Api4.UpdateUniqueCreatureActiveEmotes(emotes, data.UniqueId.Value, _ => { }, LogBackendError);
     }
 
+    /// <summary>
+    /// A GM attacks at once; a player's attack goes to the GM as a request, played when approved.
+    /// </summary>
     public static void AttackCreature(CreatureGuid attackerId, float3 attackerPosition, CreatureGuid victimId, float3 victimPosition)
     {
+        if (!LocalClient.IsInGmMode)
+        {
+            GmRequestManager.SendCreatureAttackGmRequest(attackerId, attackerPosition, victimId, victimPosition);
+            return;
+        }
         var op = new AttackCreatureOp(attackerId, attackerPosition, victimId, victimPosition);
         if (_sender != null) _sender.Send(op);
         else Instance.OnOp(op, default);
@@ -526,7 +539,7 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
     /// </summary>
     public static void MakeCreatureUnique(CreatureGuid creatureId)
     {
-        if (!TryChange(creatureId, out CreatureDataV2 data) || data.IsUnique) return;
+        if (!TryGetCreatureData(creatureId, out CreatureDataV2 data) || data.IsUnique) return;
         data.UniqueId = new UniqueCreatureGuid(creatureId.Value);
         BoardInfo boardInfo = BoardSessionManager.CurrentBoardInfo;
         var unique = new GarteTro.Api5UniqueCreature
@@ -549,13 +562,16 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
         };
         GarteTro.Api5.AddUniqueCreature(boardInfo.CampaignId.Value, unique, resp =>
         {
-            if (resp.ResCode == 0) Send(data);
+            if (resp.ResCode != 0) return;
+            Send(data);
+            // The non-unique file still holds it until it is saved again.
+            SetRequiresSync(true);
         }, LogBackendError);
     }
 
     public static void MakeCreatureNonUnique(CreatureGuid creatureId)
     {
-        if (!TryChange(creatureId, out CreatureDataV2 data) || !data.IsUnique) return;
+        if (!TryGetCreatureData(creatureId, out CreatureDataV2 data) || !data.IsUnique) return;
         UniqueCreatureGuid uniqueId = data.UniqueId;
         data.UniqueId = default;
         GarteTro.Api3.CampaignRemoveUniqueCreature(BoardSessionManager.CurrentBoardInfo.CampaignId.Value, BackendManager.SessionId, uniqueId.Value, resp =>
@@ -644,7 +660,7 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
         var op = new CreatureOwnerOp(creatureId, playerId, owns);
         Instance.OnOp(op, default);
         _sender?.Send(op);
-        if (!TryChange(creatureId, out CreatureDataV2 data) || !data.IsUnique) return;
+        if (!TryGetCreatureData(creatureId, out CreatureDataV2 data) || !data.IsUnique) return;
         NGuid campaignId = BoardSessionManager.CurrentBoardInfo.CampaignId.Value;
         if (owns) GarteTro.Api5.CampaignGiveControlOfUniqueCreature(campaignId, data.UniqueId.Value, playerId.Value, _ => { }, LogBackendError);
         else GarteTro.Api5.CampaignRemoveControlOfUniqueCreature(campaignId, data.UniqueId.Value, playerId.Value, _ => { }, LogBackendError);
