@@ -101,10 +101,11 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
     public void OnBoardSyncDeserialize(Board board, Reader reader)
     {
         ClearAll();
-        ReadCollatedAndAdd(reader);
+        // The board being read is not the session's board yet.
+        ReadCollatedAndAdd(reader, board);
     }
 
-    private static void ReadCollatedAndAdd(Reader reader)
+    private static void ReadCollatedAndAdd(Reader reader, Board board)
     {
         var data = new BList<CreatureDataV2>(64);
         var creatureToOwners = new Dictionary<CreatureGuid, HashSet<PlayerGuid>>();
@@ -112,7 +113,7 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
         CreatureSerializationV2.DeserializeCollated(reader, data, creatureToOwners, ownersToCreatures);
         foreach (CreatureDataV2 creature in data)
         {
-            AddOrUpdate(creature, false);
+            AddOrUpdate(creature, false, board);
             if (creatureToOwners.TryGetValue(creature.CreatureId, out HashSet<PlayerGuid> owners))
                 foreach (PlayerGuid owner in owners)
                     SetOwner(creature.CreatureId, owner, true);
@@ -141,7 +142,7 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
                 Debug.LogError($"CreatureManager: creature file {path} has version {version}, expected {CREATURE_FILE_VERSION}");
                 return;
             }
-            ReadCollatedAndAdd(reader);
+            ReadCollatedAndAdd(reader, BoardSessionManager.Board);
         }
         finally
         {
@@ -228,7 +229,7 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
         AddOrUpdate(data, teleport);
     }
 
-    private static void AddOrUpdate(in CreatureDataV2 data, bool teleport)
+    private static void AddOrUpdate(in CreatureDataV2 data, bool teleport, Board board = null)
     {
         if (_creatureIndices.TryGetValue(data.CreatureId, out int index))
         {
@@ -243,7 +244,7 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
         _creatures.Add(data);
 
         BoardPresentation presentation = BoardSessionManager.BoardPresentation;
-        Board board = BoardSessionManager.Board;
+        board ??= BoardSessionManager.Board;
         if (presentation != null && board != null)
         {
             var state = new ShaderState(board.GetHideStateForItemAtPosition(data.Position), board.Time, 0f,
