@@ -14,11 +14,15 @@ namespace Unity.Physics
             set => m_Header.Filter = value;
         }
 
+        public float Radius => m_Geometry.Radius;
+
         public SphereGeometry Geometry
         {
             get => m_Geometry;
             set => m_Geometry = value;
         }
+
+        public float Radius => m_Geometry.Radius;
 
         public static PhysicsBlobReference<Collider> Create(SphereGeometry geometry) => Create(geometry, CollisionFilter.Default, Material.Default);
 
