@@ -20,8 +20,6 @@ public static partial class AssetDb
 
     public static NativeHashMap<NGuid, BlobView<PlaceableData>> Placeables = new NativeHashMap<NGuid, BlobView<PlaceableData>>(512, Allocator.Persistent);
 
-    public static NativeHashMap<NGuid, BlobView<MusicData>> Music = new NativeHashMap<NGuid, BlobView<MusicData>>(64, Allocator.Persistent);
-
     /// <summary>
     /// The runtime table of creatures, keyed by creature asset id, beside Placeables.
     /// </summary>

@@ -22,8 +22,6 @@ namespace Unity.Physics
             set => m_Geometry = value;
         }
 
-        public float Radius => m_Geometry.Radius;
-
         public static PhysicsBlobReference<Collider> Create(SphereGeometry geometry) => Create(geometry, CollisionFilter.Default, Material.Default);
 
         public static PhysicsBlobReference<Collider> Create(SphereGeometry geometry, CollisionFilter filter, Material material)

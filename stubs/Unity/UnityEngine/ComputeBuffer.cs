@@ -56,12 +56,6 @@ namespace UnityEngine
             }
         }
 
-        /// <summary>The whole array, to the start of this buffer.</summary>
-        public void SetData<T>(NativeArray<T> data) where T : struct => SetData(data, 0, 0, data.Length);
-
-        /// <summary>No GPU here, so there is no native buffer: the handle is zero.</summary>
-        public IntPtr GetNativeBufferPtr() => IntPtr.Zero;
-
         public void Dispose()
         {
             m_Data = null;
