@@ -393,10 +393,93 @@ namespace BackendStandIn
         /// </summary>
         void ListBookmarks(WireWriter w)
         {
-            w.Records(_campaign?.Bookmarks, (w, b) => w
-                .String(b.Alias).Guid(b.BoardId).String(b.Description).Float(b.Height).Guid(b.Id).String(b.Link)
-                .Float(b.X).Float(b.Y).Float(b.Z));
+            w.Records(_campaign?.Bookmarks, WriteBookmark);
             w.Int(_campaign != null ? 0 : 1);
+        }
+
+        static void WriteBookmark(WireWriter w, Bookmark b) => w
+            .String(b.Alias).Guid(b.BoardId).String(b.Description).Float(b.Height).Guid(b.Id).String(b.Link)
+            .Float(b.X).Float(b.Y).Float(b.Z);
+
+        /// <summary>
+        /// Api5BookmarkSetRequest: Bookmark (an Api5Bookmark record). Response: ResCode (1 outside
+        /// a campaign). The bookmark is added or replaced by id; event Api5BookmarkWasSet (5/6): Bookmark.
+        /// </summary>
+        void SetBookmark(WireReader r, WireWriter w)
+        {
+            if (_campaign == null || !r.Present())
+            {
+                w.Int(1);
+                return;
+            }
+            var b = new Bookmark { Alias = r.String(), BoardId = r.Guid(), Description = r.String(), Height = r.Float(), Id = r.Guid(), Link = r.String(), X = r.Float(), Y = r.Float(), Z = r.Float() };
+            _campaign.Bookmarks.RemoveAll(o => o.Id == b.Id);
+            _campaign.Bookmarks.Add(b);
+            w.Int(0);
+            ToCampaign(_campaign, Event(5, 6).Record(b, WriteBookmark));
+        }
+
+        /// <summary>
+        /// Api5BookmarkUpdateNameRequest (5/7) and Api5BookmarkUpdateLinkRequest (5/9): BookmarkId,
+        /// Name or Link. Response: ResCode (1 no such bookmark). Event 5/8 or 5/10: BookmarkId, the text.
+        /// </summary>
+        void UpdateBookmark(WireReader r, WireWriter w, bool name)
+        {
+            var id = r.Guid();
+            var text = r.String();
+            var b = _campaign?.Bookmarks.Find(o => o.Id == id);
+            w.Int(b != null ? 0 : 1);
+            if (b == null)
+                return;
+            if (name)
+                b.Alias = text;
+            else
+                b.Link = text;
+            ToCampaign(_campaign, Event(5, name ? 8 : 10).Guid(id).String(text));
+        }
+
+        /// <summary>
+        /// Api3BookmarkDeleteRequest (3/80): BookmarkId. Response: ResCode (1 no such bookmark).
+        /// Event Api3BookmarkWasDeleted (3/83): BookmarkId.
+        /// </summary>
+        void DeleteBookmark(WireReader r, WireWriter w)
+        {
+            var id = r.Guid();
+            var removed = _campaign != null && _campaign.Bookmarks.RemoveAll(o => o.Id == id) > 0;
+            w.Int(removed ? 0 : 1);
+            if (removed)
+                ToCampaign(_campaign, Event(3, 83).Guid(id));
+        }
+
+        /// <summary>
+        /// Api5BookmarkGetRequest (5/17): BookmarkId. Response: Bookmark, CampaignInfo (Api5CampaignInfo
+        /// of the campaign holding it, for this user), ResCode (1 not in a campaign the user is in).
+        /// </summary>
+        void GetBookmark(WireReader r, WireWriter w)
+        {
+            var id = r.Guid();
+            foreach (var c in _store.Campaigns.Values)
+            {
+                var b = c.Bookmarks.Find(o => o.Id == id);
+                if (b == null || c.Member(_user.Id) == null)
+                    continue;
+                w.Record(b, WriteBookmark).Record(c, WriteCampaignInfo5).Int(0);
+                return;
+            }
+            w.Record<Bookmark>(null, null).Record<Campaign>(null, null).Int(1);
+        }
+
+        /// <summary>
+        /// Api5CampaignInfo, in its field order.
+        /// </summary>
+        void WriteCampaignInfo5(WireWriter w, Campaign c)
+        {
+            var m = c.Member(_user.Id);
+            w.String(c.Alias).Guid(c.Id).Bool(m.CanGm).Bool(m.CanInvite).Bool(m.CanPromote)
+             .Bool(false)                // CreatedBeforeEarlyAccess
+             .Guid(c.DefaultBoardId).String(c.Description).Bool(c.OwnerId == _user.Id)
+             .String(m.LastPlayed?.ToString("O")).Strings(new[] { c.OwnerId.ToString("D") })
+             .String(c.Region).Int(c.Version);
         }
 
         /// <summary>

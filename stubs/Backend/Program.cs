@@ -48,7 +48,8 @@
 //   sectors: 3/106 upload url, 3/107 commit (persist or additive file), 3/113 masks, 3/114 summaries
 //   creatures: 3/115 upload url and 3/116 commit of the board's creature file; 5/0 unique
 //       creatures and 3/89 legacy creatures (none: no request the client makes adds any)
-//   bookmarks: 3/127 set a board's, 5/11 list the campaign's
+//   bookmarks: 3/127 set a board's, 5/11 list the campaign's, 5/5 set one (event 5/6), 5/7 name
+//       and 5/9 link (events 5/8, 5/10), 3/80 delete (event 3/83), 5/17 get one with its campaign
 //   published boards: 3/120 publish, 3/121 list own, 3/123 enable, 3/122 delete (events 3/124,
 //       3/125 to the publisher), 3/126 import into the campaign (event 3/61)
 //   sync: 3/36 upload url, 3/37 download url; chat: 3/102 (event 3/104 to the board);

@@ -149,7 +149,12 @@ namespace BackendStandIn
                     case (4, 32): UpdateOwnAlias(r, w); break;
                     case (4, 34): UpdateCampaignAlias(r, w); break;
                     case (5, 0): ListUniqueCreatures(w); break;
+                    case (3, 80): DeleteBookmark(r, w); break;
+                    case (5, 5): SetBookmark(r, w); break;
+                    case (5, 7): UpdateBookmark(r, w, true); break;
+                    case (5, 9): UpdateBookmark(r, w, false); break;
                     case (5, 11): ListBookmarks(w); break;
+                    case (5, 17): GetBookmark(r, w); break;
                     case (5, 12): GetBoardState(r, w); break;
                     default:
                         Log($"{_user.Alias}: no answer for api {api} message {msg} (request {requestId}); the client's request times out");
