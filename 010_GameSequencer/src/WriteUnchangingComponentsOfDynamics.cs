@@ -196,7 +196,7 @@ public struct WriteUnchangingComponentsOfDynamics : IJob
 
                     // Records the first light slot and how many follow; the count is cast to a
                     // byte, so more than 255 lights would wrap.
-                    DataModel.ShaderState.SetDynamicLightState(_shaderState.ElementRef(p.ShaderStateId), (uint)lightBufferIndex, (byte)lightsLength);
+                    DataModel.ShaderState.SetDynamicLightState(ref _shaderState.ElementRef(p.ShaderStateId), (uint)lightBufferIndex, (byte)lightsLength);
 
                     // The next asset data's lights start right after these, even when this one has
                     // none.
