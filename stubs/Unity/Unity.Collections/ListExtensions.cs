@@ -12,5 +12,14 @@ namespace Unity.Collections
             list[index] = list[last];
             list.RemoveAt(last);
         }
+
+        /// <summary>Removes the first element equal to value the same way; false when there is none.</summary>
+        public static bool RemoveSwapBack<T>(this List<T> list, T value)
+        {
+            int index = list.IndexOf(value);
+            if (index < 0) return false;
+            list.RemoveAtSwapBack(index);
+            return true;
+        }
     }
 }
