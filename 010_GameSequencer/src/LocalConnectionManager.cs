@@ -149,7 +149,7 @@ public class LocalConnectionManager : SimpleSingletonBehaviour<LocalConnectionMa
             var ps = new PipeSecurity();
             ps.AddAccessRule(ar);
 
-            using (var pipeServerStream = new NamedPipeServerStream(PIPE_NAME, PipeDirection.In, 2, PipeTransmissionMode.Message, PipeOptions.None, 1024*4, 1024*4, ps))
+            using (var pipeServerStream = NamedPipeServerStreamAcl.Create(PIPE_NAME, PipeDirection.In, 2, PipeTransmissionMode.Message, PipeOptions.None, 1024*4, 1024*4, ps))
             {
                 Log("LCM: Awaiting connection");
                 pipeServerStream.WaitForConnection();
@@ -389,6 +389,12 @@ public class LocalConnectionManager : SimpleSingletonBehaviour<LocalConnectionMa
         }
 
         PublishedBoardManager.AskToAddPublishedBoardToCurrentCampaign(lansaRexGuid, boardName);
+    }
+
+    public static string MakeGotoBookmarkLink(MarkerGuid id)
+    {
+        // The id as 32 hex digits, as ProcessGoto parses it back.
+        return GOTO_BOOKMARK_PREFIX + id.Value.ToString().Replace("-", "");
     }
 
     private static void ProcessGoto(string[] urlParts)

@@ -13,10 +13,10 @@ namespace Unity.Collections
             list.RemoveAt(last);
         }
 
-        /// <summary>Removes the first element equal to value the same way; false when there is none.</summary>
-        public static bool RemoveSwapBack<T>(this List<T> list, T value)
+        /// <summary>The first element equal to item, removed as RemoveAtSwapBack does; false if none.</summary>
+        public static bool RemoveSwapBack<T>(this List<T> list, T item)
         {
-            int index = list.IndexOf(value);
+            int index = list.IndexOf(item);
             if (index < 0) return false;
             list.RemoveAtSwapBack(index);
             return true;
