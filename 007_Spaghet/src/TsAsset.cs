@@ -63,7 +63,7 @@ class TsAsset : ScriptRoot
 	[SerializeField, HideInInspector] int   _lastUnityId;
 
 	public
-	struct Packed
+	unsafe struct Packed : Spaghet.VM.IScriptResources
 	{
 		public
 		BSR.Array<NGuid> ScriptIds;
@@ -103,6 +103,13 @@ class TsAsset : ScriptRoot
 		BSR.Array<TsStaticLightInfo> StaticLightsInfo;
 		public
 		BSR.Array<DynamicLightsInfo> DynamicLightsInfo;
+
+		NativeRefView<TsAnimationClip.Packed> Spaghet.VM.IScriptResources.AnimationClips =>
+			new NativeRefView<TsAnimationClip.Packed>((TsAnimationClip.Packed*)AnimationClips.GetUnsafePtr(), AnimationClips.Length);
+		NativeRefView<TsAnimationSequenceSet.Packed> Spaghet.VM.IScriptResources.InlineCurves =>
+			new NativeRefView<TsAnimationSequenceSet.Packed>((TsAnimationSequenceSet.Packed*)InlineCurves.GetUnsafePtr(), InlineCurves.Length);
+		NativeRefView<MultiMeshSet.Packed> Spaghet.VM.IScriptResources.MeshSets =>
+			new NativeRefView<MultiMeshSet.Packed>((MultiMeshSet.Packed*)MeshSets.GetUnsafePtr(), MeshSets.Length);
 	}
 
 	public bool TryLoad(Allocator allocator, out Root<Packed> root)

@@ -52,7 +52,7 @@ public class TsAssetResources : ScriptRoot
     /// Blob layout of the pack. Field order follows the dependency rule above: scripts and meshes
     /// come before the sub-assets and colliders that refer to them.
     /// </summary>
-    public unsafe struct Packed
+    public unsafe struct Packed : Spaghet.VM.IScriptResources
     {
         public BlobArray<CompileResults.Packed> Scripts;
         public BlobArray<MultiMeshSet.Packed> MeshSets;
@@ -75,5 +75,12 @@ public class TsAssetResources : ScriptRoot
         public BlobArray<TsLightCount> DynamicLightCounts;
         public BlobArray<TsStaticLightInfo> StaticLightsInfo;
         public BlobArray<DynamicLightsInfo> DynamicLightsInfo;
+
+        Bounce.Unmanaged.NativeRefView<TsAnimationClip.Packed> Spaghet.VM.IScriptResources.AnimationClips =>
+            new Bounce.Unmanaged.NativeRefView<TsAnimationClip.Packed>((TsAnimationClip.Packed*)AnimationClips.GetUnsafePtr(), AnimationClips.Length);
+        Bounce.Unmanaged.NativeRefView<TsAnimationSequenceSet.Packed> Spaghet.VM.IScriptResources.InlineCurves =>
+            new Bounce.Unmanaged.NativeRefView<TsAnimationSequenceSet.Packed>((TsAnimationSequenceSet.Packed*)InlineCurves.GetUnsafePtr(), InlineCurves.Length);
+        Bounce.Unmanaged.NativeRefView<MultiMeshSet.Packed> Spaghet.VM.IScriptResources.MeshSets =>
+            new Bounce.Unmanaged.NativeRefView<MultiMeshSet.Packed>((MultiMeshSet.Packed*)MeshSets.GetUnsafePtr(), MeshSets.Length);
     }
 }

@@ -239,7 +239,11 @@ namespace DataModel
                                     // cleared; the state itself is passed by ref alongside it.
                                     executionState.ExecutionResultCode = 0;
 
-                                    Eval.DispatchEval(ip, executionState, ref state, ref resource.Resources, _globals, k, scriptTransforms, instructions, 0);
+                                    // The script reads the placeable's and this asset's world placement.
+                                    var assetRotation = math.mul(rigidTransform.rot, placeableAssetData.PlaceableLocalRotation);
+                                    var inputState = new ScriptInputState(rigidTransform.pos, ((Quaternion)rigidTransform.rot).eulerAngles, new float3(1f),
+                                        math.transform(rigidTransform, placeableAssetData.PlaceableLocalPosition), ((Quaternion)assetRotation).eulerAngles, placeableAssetData.PlaceableLocalScale);
+                                    Eval.DispatchEval(ip, executionState, ref state, ref resource.Resources, _globals, k, inputState, scriptTransforms, instructions, 0);
                                 }
                             }
 

@@ -824,9 +824,9 @@ namespace Spaghet.VM
 
         // --- Animation Clips ---
         [BurstCompile(CompileSynchronously = true)]
-        private static unsafe bool EvalDriveAnimationClip(ref byte* instructionReadHead, byte* stack,
-            ref PrivateState privateState, NativeArray<byte> globals, ref TsAsset.Packed resources,
-            NativeArray<ScriptTransform> outputTransforms, out ExecutionResultCode resCode)
+        private static unsafe bool EvalDriveAnimationClip<TResources>(ref byte* instructionReadHead, byte* stack,
+            ref PrivateState privateState, NativeArray<byte> globals, ref TResources resources,
+            NativeArray<ScriptTransform> outputTransforms, out ExecutionResultCode resCode) where TResources : struct, IScriptResources
         {
             var instruction = ReadAndAdvance<DriveAnimationClip>(ref instructionReadHead);
             if (!LoadFrom(instruction.Address0, stack, ref privateState, globals, out float localTime, out resCode))
@@ -874,9 +874,9 @@ namespace Spaghet.VM
         }
 
         [BurstCompile(CompileSynchronously = true)]
-        private static unsafe bool EvalSampleCurve(ref byte* instructionReadHead, byte* stack,
-            ref PrivateState privateState, NativeArray<byte> globals, ref TsAsset.Packed resources,
-            out ExecutionResultCode resCode)
+        private static unsafe bool EvalSampleCurve<TResources>(ref byte* instructionReadHead, byte* stack,
+            ref PrivateState privateState, NativeArray<byte> globals, ref TResources resources,
+            out ExecutionResultCode resCode) where TResources : struct, IScriptResources
         {
             var instruction = ReadAndAdvance<SampleCurve>(ref instructionReadHead);
             if (!LoadFrom(instruction.Address0, stack, ref privateState, globals, out float localTime, out resCode))
@@ -960,8 +960,9 @@ namespace Spaghet.VM
         }
 
         [BurstCompile(CompileSynchronously = true)]
-        private static unsafe bool EvalSetMesh(ref byte* instructionReadHead, byte* stack, ref PrivateState privateState,
-            NativeArray<byte> globals, ref TsAsset.Packed resources, NativeArray<ScriptTransform> outputTransforms, out ExecutionResultCode resCode)
+        private static unsafe bool EvalSetMesh<TResources>(ref byte* instructionReadHead, byte* stack, ref PrivateState privateState,
+            NativeArray<byte> globals, ref TResources resources, NativeArray<ScriptTransform> outputTransforms, out ExecutionResultCode resCode)
+            where TResources : struct, IScriptResources
         {
             var instruction = ReadAndAdvance<SetMesh>(ref instructionReadHead);
             if (!LoadFrom(instruction.Address0, stack, ref privateState, globals, out float index, out resCode))
@@ -1197,17 +1198,17 @@ namespace Spaghet.VM
         #endregion
 
         [BurstCompile(CompileSynchronously = true)]
-        public static unsafe ExecutionState DispatchEval(
+        public static unsafe ExecutionState DispatchEval<TResources>(
             byte* stack,
             ExecutionState previousExecutionState,
             ref PrivateState privateState,
-            ref TsAsset.Packed resources,
+            ref TResources resources,
             NativeArray<byte> globals,
             int assetIndex,
             in ScriptInputState inputState,
             NativeArray<ScriptTransform> outputTransforms,
             byte* instructionStart,
-            int resumeCode = 0)
+            int resumeCode = 0) where TResources : struct, IScriptResources
         {
             var executionResultCode = ExecutionResultCode.UnknownError;
             var instructionReadHead = instructionStart;
