@@ -1,6 +1,7 @@
-// The player's part, when the command line asks for it (--create-campaign NAME): once signed in with the campaign list
-// shown, the player creates a campaign with the main menu's own controls (its create button, the name typed into the
-// dialog that asks for it, the dialog's accept button). It acts between frames, as input comes in.
+// The player's part, when the command line asks for it: once signed in with the campaign list shown, the player
+// creates a campaign (--create-campaign NAME) with the main menu's own controls (its create button, the name typed
+// into the dialog that asks for it, the dialog's accept button), and (--join) picks the first campaign listed and
+// presses play. It acts between frames, as input comes in.
 using System;
 using TMPro;
 using UnityEngine;
@@ -9,29 +10,50 @@ namespace Start
 {
     public sealed class Player
     {
-        readonly string m_CampaignName;
+        public string CreateCampaign;
+        public bool Join;
         int m_Step;
-
-        public Player(string campaignName) => m_CampaignName = campaignName;
+        CampaignUIListItem m_Row;
 
         public void Act()
         {
-            if (m_Step == 0)
+            switch (m_Step)
             {
-                var panel = UnityEngine.Object.FindObjectOfType<CampaignPanel>();
-                if (panel == null || !BackendManager.HasConnectionToBackend) return;
-                Console.WriteLine("[Player] clicks: create campaign");
-                panel.CreateCampaign();
-                m_Step = 1;
-            }
-            else if (m_Step == 1)
-            {
-                var dialog = UnityEngine.Object.FindObjectOfType<SystemMessageTextField>();
-                if (dialog == null) return;
-                Console.WriteLine($"[Player] types \"{m_CampaignName}\" and clicks: {SceneBuild.Field<TextMeshProUGUI>(dialog, "_acceptText").text}");
-                SceneBuild.Field<TMP_InputField>(dialog, "_input").text = m_CampaignName;
-                dialog.PressAcceptBtn();
-                m_Step = 2;
+                case 0:
+                    var panel = UnityEngine.Object.FindObjectOfType<CampaignPanel>();
+                    if (panel == null || !BackendManager.HasConnectionToBackend) return;
+                    if (CreateCampaign != null)
+                    {
+                        Console.WriteLine("[Player] clicks: create campaign");
+                        panel.CreateCampaign();
+                    }
+                    m_Step = CreateCampaign != null ? 1 : 2;
+                    break;
+                case 1:
+                    var dialog = UnityEngine.Object.FindObjectOfType<SystemMessageTextField>();
+                    if (dialog == null) return;
+                    Console.WriteLine($"[Player] types \"{CreateCampaign}\" and clicks: {SceneBuild.Field<TextMeshProUGUI>(dialog, "_acceptText").text}");
+                    SceneBuild.Field<TMP_InputField>(dialog, "_input").text = CreateCampaign;
+                    dialog.PressAcceptBtn();
+                    m_Step = 2;
+                    break;
+                case 2:
+                    if (!Join) return;
+                    // A row is clicked once it has been on screen for a frame.
+                    if (m_Row == null)
+                    {
+                        m_Row = UnityEngine.Object.FindObjectOfType<CampaignUIListItem>();
+                        return;
+                    }
+                    Console.WriteLine($"[Player] clicks campaign: {m_Row.GetCampaignData().Alias}");
+                    m_Row.Click();
+                    m_Step = 3;
+                    break;
+                case 3:
+                    Console.WriteLine("[Player] clicks: play");
+                    UnityEngine.Object.FindObjectOfType<HostOrJoin>().PlayButton();
+                    m_Step = 4;
+                    break;
             }
         }
     }

@@ -4,8 +4,8 @@
 // end it prints the texts on screen. The game reaches its server through BackendOptions.Server; when nothing answers
 // there, the server stand-in (stubs/Backend) is started in this process.
 //
-//   dotnet run --project Start [-- --frames N] [--server http://127.0.0.1:5080] [--create-campaign NAME]
-// (--create-campaign: the player creates a campaign from the main menu, see Player.cs).
+//   dotnet run --project Start [-- --frames N] [--server http://127.0.0.1:5080] [--create-campaign NAME] [--join]
+// (--create-campaign, --join: the player creates a campaign, or joins the first listed, from the main menu: Player.cs).
 using System;
 using System.Diagnostics;
 using System.Net.Http;
@@ -23,12 +23,14 @@ namespace Start
         {
             int frames = -1;
             string server = "http://127.0.0.1:5080";
-            Player player = null;
-            for (int i = 0; i < args.Length - 1; i++)
+            var player = new Player();
+            for (int i = 0; i < args.Length; i++)
             {
+                if (args[i] == "--join") player.Join = true;
+                if (i == args.Length - 1) break;
                 if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
                 else if (args[i] == "--server") server = args[i + 1].TrimEnd('/');
-                else if (args[i] == "--create-campaign") player = new Player(args[i + 1]);
+                else if (args[i] == "--create-campaign") player.CreateCampaign = args[i + 1];
             }
 
             EnsureServer(server);

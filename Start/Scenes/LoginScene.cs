@@ -66,13 +66,13 @@ namespace Start
             Set(campaignPanel, "_loadingIcon", UiObject("Loading", go.transform, typeof(Image)));
             Set(campaignPanel, "_emptyIcon", UiObject("Empty", go.transform, typeof(Image)));
 
-            GameObject info = UiObject("CampaignInfo", go.transform, typeof(CampaignInfoPanel), typeof(CampaignTitle), typeof(RectTransformTweener));
-            var infoPanel = info.GetComponent<CampaignInfoPanel>();
-            Set(infoPanel, "_title", Text("Title", info.transform, ""));
-            Set(infoPanel, "_description", Text("Description", info.transform, ""));
-            Set(infoPanel, "_campaignTitle", info.GetComponent<CampaignTitle>());
+            // The selected campaign's details: texts, title, and the five marks of the player's role in it.
+            var infoPanel = Panel<CampaignInfoPanel>("CampaignInfo", go.transform);
+            var ownership = new GameObject[5];
+            for (int i = 0; i < ownership.Length; i++) ownership[i] = UiObject("Ownership" + i, infoPanel.transform);
+            Set(infoPanel, "campaignOwnershipState", ownership);
             Set(campaignPanel, "campaignInfoPanel", infoPanel);
-            Set(campaignPanel, "_campaignInfoTweener", info.GetComponent<RectTransformTweener>());
+            Set(campaignPanel, "_campaignInfoTweener", infoPanel.gameObject.AddComponent<RectTransformTweener>());
             Set(campaignPanel, "_changelogTweener", UiObject("ChangeLog", go.transform, typeof(RectTransformTweener)).GetComponent<RectTransformTweener>());
 
             var hostOrJoin = go.GetComponent<HostOrJoin>();
