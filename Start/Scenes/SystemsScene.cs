@@ -1,6 +1,7 @@
 // The Systems scene: what stays for the whole run. Steam, the server connection and the campaign and Photon sessions,
 // as singletons of one SingletonHub, in the order they are set up in (ServerScanner reads BackendManager's options);
-// and the system message dialogs (SystemMessage finds its instance in the loaded scenes before it looks for its prefab).
+// the system message dialogs (SystemMessage finds its instance in the loaded scenes before it looks for its prefab) and
+// the loading overlay.
 using Lansarex.TaleSpire.Runtime;
 using UnityEngine;
 using UnityEngine.UI;
@@ -33,6 +34,8 @@ namespace Start
             SceneBuild.Get<BackendManager>(hub).Options = options;
 
             SystemMessages();
+            // The loading overlay that scene changes run behind (it is looked for, not made, when a load starts).
+            Panel<LoadingOverlayManager>("LoadingOverlay", null);
         }
 
         static void SystemMessages()

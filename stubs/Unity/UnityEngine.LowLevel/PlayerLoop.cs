@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.LowLevel.PlayerLoop (engine core): the engine's frame loop. It keeps the scene
 // objects, scripts, coroutines, Invoke calls and pending Destroy calls, and RunFrame runs one frame:
-// time, scene loads and unloads, Start, FixedUpdate, Update, Invoke, coroutines, async continuations, LateUpdate, end-of-frame coroutines, destroys.
+// time, scene loads and unloads, Start, FixedUpdate, Update, playing timelines, Invoke, coroutines, async continuations, LateUpdate, end-of-frame coroutines, destroys.
 // The Start program and tests call RunFrame; it is not an engine API.
 using System;
 using System.Collections.Generic;
@@ -53,6 +53,15 @@ namespace UnityEngine.LowLevel
         internal static void RegisterBehaviour(MonoBehaviour behaviour) { lock (s_Lock) s_Behaviours.Add(behaviour); }
         internal static void UnregisterBehaviour(MonoBehaviour behaviour) { lock (s_Lock) s_Behaviours.Remove(behaviour); }
         internal static void RegisterCoroutine(Coroutine coroutine) { lock (s_Lock) s_Coroutines.Add(coroutine); }
+
+        static readonly List<Playables.PlayableDirector> s_Directors = new List<Playables.PlayableDirector>();
+
+        /// <summary>A director that plays: its time moves on each frame.</summary>
+        internal static void RegisterDirector(Playables.PlayableDirector director)
+        {
+            lock (s_Lock)
+                if (!s_Directors.Contains(director)) s_Directors.Add(director);
+        }
 
         /// <summary>A snapshot of the scene's live GameObjects, in creation order.</summary>
         internal static GameObject[] SceneObjects() { lock (s_Lock) return s_GameObjects.ToArray(); }
@@ -158,6 +167,10 @@ namespace UnityEngine.LowLevel
             }
 
             CallOnRunning("Update");
+            Playables.PlayableDirector[] directors;
+            lock (s_Lock) directors = s_Directors.ToArray();
+            foreach (Playables.PlayableDirector director in directors)
+                if (!director.Advance(Time.deltaTime)) lock (s_Lock) s_Directors.Remove(director);
             RunInvokes();
             StepCoroutines(false);
             // Continuations of async methods posted to the main thread.

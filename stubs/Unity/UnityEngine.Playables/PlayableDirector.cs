@@ -1,4 +1,4 @@
-// Stand-in for PlayableDirector (engine core): plays a timeline, plain; keeps its asset, bindings, time and state and sends played, paused and stopped, but plays nothing, so its time moves only when set.
+// Stand-in for PlayableDirector (engine core): plays a timeline, plain; keeps its asset, bindings, time and state and sends played, paused and stopped, but plays nothing; while it plays, the player loop moves its time on by the frame's time, up to the asset's duration, where it holds.
 using System;
 using System.Collections.Generic;
 
@@ -28,7 +28,17 @@ namespace UnityEngine.Playables
         public void Play()
         {
             m_Playing = true;
+            LowLevel.PlayerLoop.RegisterDirector(this);
             played?.Invoke(this);
+        }
+
+        /// <summary>Called by the player loop each frame while registered; false once it no longer plays.</summary>
+        internal bool Advance(float deltaTime)
+        {
+            if (!m_Playing || m_Destroyed) return false;
+            time += deltaTime;
+            if (duration > 0d && time > duration) time = duration;
+            return true;
         }
 
         public void Pause()
@@ -42,6 +52,7 @@ namespace UnityEngine.Playables
         {
             if (m_Playing) return;
             m_Playing = true;
+            LowLevel.PlayerLoop.RegisterDirector(this);
             played?.Invoke(this);
         }
 

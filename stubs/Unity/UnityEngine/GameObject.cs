@@ -258,27 +258,33 @@ namespace UnityEngine
             return null;
         }
 
-        /// <summary>OnDisable, then OnDestroy, on every component here and below; then the objects are gone.</summary>
+        /// <summary>
+        /// OnDisable, then OnDestroy, on every component here and below (this object's before its children's, all still
+        /// alive while OnDestroy runs, so a parent may still reach its children); then the objects are gone.
+        /// </summary>
         internal override void DestroyNow()
         {
             if (m_Destroyed) return;
             if (IsLive) DeactivateHierarchy();
-            DestroyTree();
+            var tree = new List<GameObject>();
+            CollectTree(tree);
+            foreach (GameObject go in tree)
+                foreach (Component c in go.m_Components.ToArray())
+                    if (!c.m_Destroyed) c.OnComponentDestroy();
+            foreach (GameObject go in tree)
+            {
+                foreach (Component c in go.m_Components) c.m_Destroyed = true;
+                go.m_Destroyed = true;
+                PlayerLoop.UnregisterGameObject(go);
+            }
             m_Transform.SetParentInternal(null);
         }
 
-        void DestroyTree()
+        void CollectTree(List<GameObject> tree)
         {
+            tree.Add(this);
             foreach (Transform child in m_Transform.m_Children.ToArray())
-                child.gameObject.DestroyTree();
-            foreach (Component c in m_Components.ToArray())
-                if (!c.m_Destroyed)
-                {
-                    c.OnComponentDestroy();
-                    c.m_Destroyed = true;
-                }
-            m_Destroyed = true;
-            PlayerLoop.UnregisterGameObject(this);
+                child.gameObject.CollectTree(tree);
         }
     }
 }
