@@ -5,13 +5,10 @@ using NetMiniZ;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
 using Unity.Jobs;
-using LogicWorks.LogicGraph;
-using LogicWorks.Extensions;
 using Bounce.ManagedCollections;
 using Unity.Mathematics;
 using Unity.Physics;
 using UnityEngine;
-using LogicWorks.CodeGeneration;
 
 /// <summary>
 /// Serialize (and compress) non-unique creatures job. 
@@ -50,8 +47,8 @@ public struct SerializeNonUniqueCreaturesJobV1 : IJob
         var writerNativeData = (NativeArray<byte>)_writer.GetInternalData();
         // Compresses the serialized bytes into _compressedData at level 8, using _compressTmp as
         // scratch space.
-        var r = MiniZ.Compress(ref writerNativeData, ref _compressedData, 8, ref _compressTmp);
-        if (r.Status != MiniZ.CompressStatus.Success)
+        var r = MiniZ.Compress(ref writerNativeData, _compressedData, 8, ref _compressTmp);
+        if (r.Status != MiniZ.CompressResult.OK)
         {
             // On failure the hash slot holds a default MD5, so readers must check the status
             // before using the hash.

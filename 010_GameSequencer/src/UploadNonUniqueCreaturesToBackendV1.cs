@@ -1,16 +1,14 @@
 using Bounce.ManagedCollections;
 using Bounce.Unmanaged;
 using GarteTro;
-using LogicWorks.ActionTraits;
-using LogicWorks.Extensions;
 using NetMiniZ;
+using static BrSerialize;
 using System;
 using System.IO;
 using System.Linq;
 using Unity.Collections;
 using Unity.Jobs;
 using UnityEngine;
-using UnityEngine.Experimental.Networking;
 
 /// <summary>
 /// Uploads nonunique creatures attached to a board to the back end. 
@@ -127,7 +125,7 @@ public class UploadNonUniqueCreaturesToBackendV1 : StateM<UploadNonUniqueCreatur
                 // and _compressedData.
                 Parent._serializeJh.Complete();
 
-                if (Parent._result[0].StatusCode == (int)MiniZ.CompressStatus.Success)
+                if (Parent._result[0].StatusCode == (int)MiniZ.CompressResult.OK)
                 {
                     Parent._hash = Parent._result[0].Md5Hash;
 
@@ -183,7 +181,7 @@ public class UploadNonUniqueCreaturesToBackendV1 : StateM<UploadNonUniqueCreatur
                 Parent._boardInfo.CampaignId.Value,
                 (resp) =>
                 {
-                    if (resp.ResCode == (int)RequestResponseCode.Success)
+                    if (resp.ResCode == (int)ResCode.Ok)
                     {
                         Parent._uploadUri = resp.Url;
                         Parent._uploadToken = resp.Token;
@@ -204,7 +202,7 @@ public class UploadNonUniqueCreaturesToBackendV1 : StateM<UploadNonUniqueCreatur
                 {
                     retries--;
                     return retries >= 0;
-                }, secTimeout: 15);
+                }, timeout: 15);
         }
     }
 
@@ -248,7 +246,7 @@ public class UploadNonUniqueCreaturesToBackendV1 : StateM<UploadNonUniqueCreatur
                 Parent._uploadToken,
                 (resp) =>
                 {
-                    if (resp.ResCode == (int)RequestResponseCode.Success)
+                    if (resp.ResCode == (int)ResCode.Ok)
                     {
                         // Success waits on the local file write, so the job finishes before the
                         // state machine reports completion.
@@ -269,7 +267,7 @@ public class UploadNonUniqueCreaturesToBackendV1 : StateM<UploadNonUniqueCreatur
                 {
                     retries--;
                     return retries >= 0;
-                }, secTimeout: 15);
+                }, timeout: 15);
         }
     }
 
