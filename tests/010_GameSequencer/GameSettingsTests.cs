@@ -1,0 +1,52 @@
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+namespace Tests010
+{
+    [Collection("010_GameSequencer")]
+    public class GameSettingsTests
+    {
+        /// <summary>
+        /// GameSettings reads its file once per run (the first setting asked for), so this test must
+        /// be the first in the process to use GameSettings.
+        /// </summary>
+        [Fact]
+        public void DisplayAndVolumeSavedAreAppliedFromTheFileAtStart()
+        {
+            File.Delete(GameSettings.SettingFilePath);
+            var (width, height, mode, vSync, volume) = (Screen.width, Screen.height, Screen.fullScreenMode, QualitySettings.vSyncCount, AudioManager.MasterVolume);
+            try
+            {
+                // The settings panel, as its Apply button saves: not yet shown, so it has read nothing.
+                var go = new GameObject("Settings");
+                go.SetActive(false);
+                var settings = go.AddComponent<GameSettings>();
+                settings.ApplyData(new GameSettings.Data { WindowMode = 1, Screen_Width = 1600, Screen_Height = 900, Screen_Refresh = 60, VSync = 0, MasterVolume = 0.3f }, true);
+                Assert.True(File.Exists(GameSettings.SettingFilePath));
+
+                // Another run starts with other values; the start path applies the saved ones.
+                Screen.SetResolution(800, 600, FullScreenMode.FullScreenWindow);
+                QualitySettings.vSyncCount = 1;
+                AudioManager.MasterVolume = 1f;
+                GameSettings.ApplySettingsFromFile();
+
+                Assert.Equal(1600, Screen.width);
+                Assert.Equal(900, Screen.height);
+                Assert.Equal(FullScreenMode.Windowed, Screen.fullScreenMode);
+                Assert.Equal(0, QualitySettings.vSyncCount);
+                Assert.Equal(0.3f, AudioManager.MasterVolume);
+
+                // A setting no file holds starts at its default and is kept from then on.
+                Assert.Equal(4, GameSettings.CustomCollection.GetSetting("TestSetting", 4, null));
+                Assert.Equal(4, GameSettings.CustomCollection.GetSettingPair("TestSetting").Value);
+            }
+            finally
+            {
+                Screen.SetResolution(width, height, mode);
+                QualitySettings.vSyncCount = vSync;
+                AudioManager.MasterVolume = volume;
+            }
+        }
+    }
+}
