@@ -21,6 +21,11 @@ public static partial class AssetDb
     public static NativeHashMap<NGuid, BlobView<PlaceableData>> Placeables = new NativeHashMap<NGuid, BlobView<PlaceableData>>(512, Allocator.Persistent);
 
     /// <summary>
+    /// The colliders of the loaded placeables' assets, which their collider index ranges point into.
+    /// </summary>
+    public static NativeList<Unity.Physics.PhysicsBlobReference<Unity.Physics.Collider>> PlaceableColliders = new NativeList<Unity.Physics.PhysicsBlobReference<Unity.Physics.Collider>>(512, Allocator.Persistent);
+
+    /// <summary>
     /// The runtime table of creatures, keyed by creature asset id, beside Placeables.
     /// </summary>
     public static NativeHashMap<NGuid, BlobView<CreatureData>> Creatures = new NativeHashMap<NGuid, BlobView<CreatureData>>(512, Allocator.Persistent);
