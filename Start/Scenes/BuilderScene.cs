@@ -33,6 +33,7 @@ namespace Start
             typeof(LineOfSightManager),
             typeof(HideVolumeManager),
             typeof(GmBlockManager),
+            typeof(MarkerManager),
             typeof(GmRequestManager),
             typeof(GmSyncUploadManager),
             typeof(SectorDownloadManager),
