@@ -1,4 +1,5 @@
 using System.IO;
+using System.Reflection;
 using UnityEngine;
 using Xunit;
 
@@ -8,9 +9,12 @@ namespace Tests010
     public class GameSettingsTests
     {
         /// <summary>
-        /// GameSettings reads its file once per run (the first setting asked for), so this test must
-        /// be the first in the process to use GameSettings.
+        /// GameSettings reads its file once per run (at the first setting asked for) and keeps what it
+        /// read; a new run starts without it.
         /// </summary>
+        private static void StartNewRun() =>
+            typeof(GameSettings).GetField("_mostRecentDataFromFile", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+
         [Fact]
         public void DisplayAndVolumeSavedAreAppliedFromTheFileAtStart()
         {
@@ -29,6 +33,7 @@ namespace Tests010
                 Screen.SetResolution(800, 600, FullScreenMode.FullScreenWindow);
                 QualitySettings.vSyncCount = 1;
                 AudioManager.MasterVolume = 1f;
+                StartNewRun();
                 GameSettings.ApplySettingsFromFile();
 
                 Assert.Equal(1600, Screen.width);
