@@ -1,4 +1,4 @@
-// Stand-in for the NativeList search extensions of Unity.Collections (NativeArrayExtensions in the package): a real linear search with Equals.
+// Stand-in for the NativeList search extensions of Unity.Collections (NativeListExtensions): a real linear search with Equals.
 using System;
 
 namespace Unity.Collections
