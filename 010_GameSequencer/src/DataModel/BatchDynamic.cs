@@ -239,7 +239,11 @@ namespace DataModel
                                     // cleared; the state itself is passed by ref alongside it.
                                     executionState.ExecutionResultCode = 0;
 
-                                    Eval.DispatchEval(ip, executionState, ref state, ref resource.Resources, _globals, k, scriptTransforms, instructions, 0);
+                                    // The script reads the placeable's and this asset's world placement.
+                                    var assetRotation = math.mul(rigidTransform.rot, placeableAssetData.PlaceableLocalRotation);
+                                    var inputState = new ScriptInputState(rigidTransform.pos, ((Quaternion)rigidTransform.rot).eulerAngles, new float3(1f),
+                                        math.transform(rigidTransform, placeableAssetData.PlaceableLocalPosition), ((Quaternion)assetRotation).eulerAngles, placeableAssetData.PlaceableLocalScale);
+                                    Eval.DispatchEval(ip, executionState, ref state, ref resource.Resources, _globals, k, inputState, scriptTransforms, instructions, 0);
                                 }
                             }
 
@@ -390,7 +394,7 @@ namespace DataModel
                                 for (int l = 0; l < dynamicLightsInfoCount; ++l)
                                 {
                                     var dynamicLightsInfo = dynamicLightsInfoArray[l];
-                                    dynamicLightsInfo.Deconstruct(ref infoLayoutKind, ref infoLightKind, ref infoColorIntensity, ref infoSubAssetIndex, ref infoFalloffRadius, ref infoConeAngle);
+                                    dynamicLightsInfo.Deconstruct(out infoLayoutKind, out infoLightKind, out infoColorIntensity, out infoSubAssetIndex, out infoFalloffRadius, out infoConeAngle);
                                     
                                     var lightLayoutKind = infoLayoutKind;
                                     var lightKind = infoLightKind;
@@ -517,7 +521,7 @@ namespace DataModel
             // #REGION RIGID BODY
             {
                 rigidBodies.Add(new RigidBody {
-                    Collider = pac.Collider,
+                    Collider = pac.DefaultCollider,
                     WorldFromBody = rigidTransform,
                     ExtId = id,
                     CustomTags = byte.MaxValue,

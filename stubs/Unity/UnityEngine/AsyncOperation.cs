@@ -1,6 +1,6 @@
-// Stand-in for UnityEngine.AsyncOperation (engine core): an operation the stand-ins finish when they
-// start it, so isDone is true from the first look; a coroutine yielding it goes on at once, and a
-// completed handler added to a finished operation runs at once.
+// Stand-in for UnityEngine.AsyncOperation (engine core): an operation of the stand-ins; the asset loads finish
+// when they start, a scene unload at the start of the next frame. A coroutine yielding it waits until it is done,
+// and a completed handler runs when it is done (at once if it already is).
 using System;
 
 namespace UnityEngine
