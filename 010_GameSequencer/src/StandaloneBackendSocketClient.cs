@@ -961,7 +961,7 @@ public class StandaloneBackendSocketClient : StateMBehaviour<StandaloneBackendSo
 
             // A null target comes from Disconnect() and ends in Disconnected. Any other target
             // reconnects.
-            if (_nextConnection == null)
+            if (_nextConnection.Info == null)
             {
                 Debug.Log("OnClosed 3");
                 SwitchState<Disconnected>();

@@ -317,7 +317,7 @@ namespace Lansarex.TaleSpire.Runtime
                     // We are connecting to a new server, we can cancel all requests with a failure and clear the broadcast messagess that happened before
                     ClearAllRequestsAndMessages();
                 }
-                if (_nextConnection == null)
+                if (_nextConnection.Info == null)
                 {
                     UnityEngine.Debug.Log($"OnClosed 3");
                     // We are disconnecting, go to the base state, don't try to reconnect

@@ -1,0 +1,164 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Net.WebSockets;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using Bounce.Unmanaged;
+using GarteTro;
+using Lansarex.TaleSpire.Runtime;
+using Unity.Collections;
+using UnityEngine;
+using UnityEngine.LowLevel;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace Tests.GameSequencer010
+{
+    public class BackendSocketClientTests
+    {
+        /// <summary>A websocket server on the loopback address that keeps the frames the client sends.</summary>
+        sealed class LoopbackServer : IDisposable
+        {
+            readonly HttpListener _listener = new HttpListener();
+            public readonly ConcurrentQueue<byte[]> Received = new ConcurrentQueue<byte[]>();
+            public readonly string Url;
+            public string Cookie;
+            System.Net.WebSockets.WebSocket _socket;
+
+            public LoopbackServer()
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+                Url = $"http://127.0.0.1:{port}";
+                _listener.Prefixes.Add(Url + "/");
+                _listener.Start();
+                Task.Run(Serve);
+            }
+
+            async Task Serve()
+            {
+                HttpListenerContext ctx = await _listener.GetContextAsync();
+                Cookie = ctx.Request.Headers["Cookie"] + " " + ctx.Request.Url.AbsolutePath;
+                _socket = (await ctx.AcceptWebSocketAsync(null)).WebSocket;
+                var buffer = new byte[4096];
+                var frame = new MemoryStream();
+                while (_socket.State == WebSocketState.Open)
+                {
+                    WebSocketReceiveResult result = await _socket.ReceiveAsync(buffer, CancellationToken.None);
+                    if (result.MessageType == WebSocketMessageType.Close) break;
+                    frame.Write(buffer, 0, result.Count);
+                    if (!result.EndOfMessage) continue;
+                    Received.Enqueue(frame.ToArray());
+                    frame.SetLength(0);
+                }
+            }
+
+            public void Send(byte[] frame) =>
+                _socket.SendAsync(frame, WebSocketMessageType.Binary, true, CancellationToken.None).Wait();
+
+            public void Dispose() => _listener.Close();
+        }
+
+        class NameListener : IBroadcastListener<Api5BookmarkNameUpdated>
+        {
+            public string Name;
+            public NGuid Id;
+            public void OnBroadcastMessage(Api5BookmarkNameUpdated msg) { Name = msg.Name; Id = msg.BookmarkId; }
+        }
+
+        static void RunFramesUntil(Func<bool> done)
+        {
+            var until = DateTime.UtcNow.AddSeconds(10);
+            while (!done())
+            {
+                Assert.True(DateTime.UtcNow < until, "timed out");
+                PlayerLoop.RunFrame();
+                Thread.Sleep(5);
+            }
+        }
+
+        static byte[] Frame(Action<NativeList<byte>> body)
+        {
+            using var data = new NativeList<byte>(64, Allocator.Persistent);
+            Wrangle.WriteHeader(data);
+            body(data);
+            return data.AsArray().ToArray();
+        }
+
+        [Fact]
+        public void RequestsRepliesAndBroadcastsTravelFramedOverTheSocket()
+        {
+            using var server = new LoopbackServer();
+            // With development settings the client first warns through the system message dialog, which its
+            // prefab wires to the panel.
+            var dialog = Object.Instantiate(Resources.Load<SystemMessageNormal>("SystemMessageNormal"));
+            typeof(SystemMessage).GetField("_normalMessage", BindingFlags.Instance | BindingFlags.NonPublic)
+                .SetValue(SystemMessage.Instance, dialog);
+            var backend = new GameObject("backend").AddComponent<BackendManager>();
+            backend.Options = ScriptableObject.CreateInstance<BackendOptions>();
+            backend.Setup();
+            new GameObject("socket").AddComponent<BackendSocketClient>().Setup();
+            BackendManager.SessionId = new NGuid("5e551011-0000-4000-8000-000000000001");
+
+            bool open = false;
+            BackendSocketClient.RequestSwitchServer(server.Url, () => open = true);
+            RunFramesUntil(() => open);
+            Assert.Equal("session=5e551011-0000-4000-8000-000000000001 /api/redeem_session", server.Cookie);
+
+            var listener = new NameListener();
+            BackendSocketClient.RegisterForBroadcast(listener);
+            var bookmark = new NGuid("0d3e5f71-8a92-4bc4-b6d7-e8f9a0b1c2d3");
+            int resCode = -1;
+            Api5.BookmarkUpdateName(bookmark, "Lighthouse", r => resCode = r.ResCode, e => throw e);
+
+            // The request goes out as header, message id and api, request id, then its fields.
+            byte[] sent = null;
+            RunFramesUntil(() =>
+            {
+                while (server.Received.TryDequeue(out var f))
+                    if (f.Length > 2 && f[1] == 7 && f[2] == 5) sent = f;
+                return sent != null;
+            });
+            int requestId;
+            unsafe
+            {
+                fixed (byte* p = sent)
+                {
+                    var view = new NativeRefView<byte>(p, sent.Length);
+                    int at = 0;
+                    Assert.True(Wrangle.EnsureHeader(view, ref at));
+                    at += 2;
+                    Wrangle.Read(view, ref at, out requestId);
+                    Wrangle.Read(view, ref at, out NGuid id);
+                    Wrangle.Read(view, ref at, out string name);
+                    Assert.Equal(bookmark, id);
+                    Assert.Equal("Lighthouse", name);
+                    Assert.Equal(sent.Length, at);
+                }
+            }
+
+            // The reply names the request by its id; a broadcast's id is negative: api 5's block of ids, message 8.
+            server.Send(Frame(d => { Wrangle.Write(d, requestId); Wrangle.Write(d, 3); }));
+            server.Send(Frame(d => { Wrangle.Write(d, -(2 * 1000 + 8)); Wrangle.Write(d, bookmark); Wrangle.Write(d, "Old Lighthouse"); }));
+            RunFramesUntil(() => resCode != -1 && listener.Name != null);
+
+            Assert.Equal(3, resCode);
+            Assert.Equal("Old Lighthouse", listener.Name);
+            Assert.Equal(bookmark, listener.Id);
+            BackendSocketClient.UnregisterFromBroadcast(listener);
+
+            // Disconnecting closes the socket and stays disconnected.
+            bool closed = false;
+            BackendSocketClient.OnClose += () => closed = true;
+            Assert.False(BackendSocketClient.Disconnect());
+            RunFramesUntil(() => closed);
+            Assert.True(BackendSocketClient.Disconnect());
+        }
+    }
+}
