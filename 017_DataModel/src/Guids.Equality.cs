@@ -1,10 +1,13 @@
-// The equality half of the id wrappers in Guids.cs: each compares and hashes only its wrapped NGuid.
+// The equality half of the id wrappers in Guids.cs: each compares and hashes only its wrapped NGuid. The ids that
+// callers turn into text (Photon user ids "<client guid>#<player guid>", board ids, save paths) write their NGuid.
 
 public partial struct PlayerGuid
 {
     public bool Equals(PlayerGuid other) => Value == other.Value;
 
     public override int GetHashCode() => Value.GetHashCode();
+
+    public override string ToString() => Value.ToString();
 }
 
 public partial struct ClientGuid
@@ -12,6 +15,8 @@ public partial struct ClientGuid
     public bool Equals(ClientGuid other) => Value == other.Value;
 
     public override int GetHashCode() => Value.GetHashCode();
+
+    public override string ToString() => Value.ToString();
 }
 
 public partial struct BoardGuid
@@ -19,6 +24,8 @@ public partial struct BoardGuid
     public bool Equals(BoardGuid other) => Value == other.Value;
 
     public override int GetHashCode() => Value.GetHashCode();
+
+    public override string ToString() => Value.ToString();
 }
 
 public partial struct CampaignGuid
@@ -26,6 +33,8 @@ public partial struct CampaignGuid
     public bool Equals(CampaignGuid other) => Value == other.Value;
 
     public override int GetHashCode() => Value.GetHashCode();
+
+    public override string ToString() => Value.ToString();
 }
 
 public partial struct CreatureGuid
