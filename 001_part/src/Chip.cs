@@ -41,7 +41,7 @@ public abstract class Chip
     /// Lays chips out left to right, starting a new row every columns chips, for example 7 chips
     /// with columns 3 give rows of 3, 3 and 1. columns must be above zero, as i % 0 throws.
     /// </summary>
-    public static void DrawChipList(IReadOnlyCollection<Chip> chips, int columns, bool drawAsButton)
+    public static void DrawChipList(IReadOnlyCollection<Chip> chips, int columns = int.MaxValue, bool drawAsButton = false)
     {
         GUILayout.BeginHorizontal();
 
@@ -256,7 +256,7 @@ public class StringChip : Chip
 
     #region Constructor
 
-    public StringChip(string text, GUIContent buttonContent, GUIContent prefix, Action<string> buttonCallback) : base(buttonContent, prefix)
+    public StringChip(string text, GUIContent buttonContent, GUIContent prefix = null, Action<string> buttonCallback = null) : base(buttonContent, prefix)
     {
         _text = text;
         _buttonCallback = buttonCallback;

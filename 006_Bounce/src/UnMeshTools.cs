@@ -73,7 +73,7 @@ public static class UnMeshTools
     /// Packs every sub-mesh data entry of a Unity mesh; the read-only mesh data is disposed when
     /// the method returns, so it must not be kept.
     /// </summary>
-    public static void PackMesh<V>(ref Builder<V> builder, ref UnMesh value, Mesh mesh, UnMesh.Compression compression) where V : unmanaged
+    public static void PackMesh<V>(this ref Builder<V> builder, ref UnMesh value, Mesh mesh, UnMesh.Compression compression) where V : unmanaged
     {
         using var dataArray = Mesh.AcquireReadOnlyMeshData(mesh);
 
@@ -94,7 +94,7 @@ public static class UnMeshTools
     /// Copies one UnMesh into another builder, keeping its compression; stream and index bytes are
     /// copied as stored and are not recompressed.
     /// </summary>
-    public static void PackMesh<V>(ref Builder<V> builder, ref UnMesh unMeshDst, ref UnMesh unMeshSrc) where V : unmanaged
+    public static void PackMesh<V>(this ref Builder<V> builder, ref UnMesh unMeshDst, ref UnMesh unMeshSrc) where V : unmanaged
     {
         builder.Pack(ref unMeshDst.Name, ref unMeshSrc.Name);
         unMeshDst.DataCompression = unMeshSrc.DataCompression;

@@ -19,7 +19,7 @@ public static class UnTexTools {
   }
     
   // Could burstify (especially with MiniZ), but few enough texture creations that a job queue on another thread does just fine
-  public static SerializeResult PackTexture<V>(ref BSR.Builder<V> builder, ref UnTex2d dstTex, Texture2D srcTex, UnTex2d.Compression compression) where V : unmanaged {
+  public static SerializeResult PackTexture<V>(this ref BSR.Builder<V> builder, ref UnTex2d dstTex, Texture2D srcTex, UnTex2d.Compression compression) where V : unmanaged {
     // A null source yields an empty texture and still reports Success.
     if (srcTex == null) {
       dstTex = default;
@@ -68,7 +68,7 @@ public static class UnTexTools {
   /// <summary>
   /// does not do copy, shares data array. Not intended to be modified, use for reading
   /// </summary>
-  public static void PackTexture<V>(ref BSR.Builder<V> builder, ref UnTex2d dstTex, ref UnTex2d srcTex) where V : unmanaged {
+  public static void PackTexture<V>(this ref BSR.Builder<V> builder, ref UnTex2d dstTex, ref UnTex2d srcTex) where V : unmanaged {
     dstTex.Size = srcTex.Size;
     dstTex.MipmapLevelCount = srcTex.MipmapLevelCount;
     dstTex.Format = srcTex.Format;

@@ -111,7 +111,7 @@ public class BulkUpdater : EditorWindow
         {
             NGuid contentFlagId = _contentFlagUiStates.Keys.ElementAt(i);
             var tuple = _contentFlagUiStates[contentFlagId];
-            tuple.state = ToolkitStyles.RadioBoolState.SetFalse;
+            tuple.state = ToolkitStyles.RadioBoolState.No;
             _contentFlagUiStates[contentFlagId] = tuple;
         }
     }
@@ -276,7 +276,7 @@ public class BulkUpdater : EditorWindow
 
     private void DataToolbox()
     {
-        if (ModIoMod.SupportedCapabilities[_selectedAssetType] == ModIoMod.TypeCapabilities.None) return;
+        if (ModIoMod.SupportedCapabilities[_selectedAssetType] == 0) return;
 
         GUILayout.BeginVertical(EditorStyles.helpBox);
 
@@ -658,7 +658,7 @@ public class BulkUpdater : EditorWindow
                         ModIoFetcher.Mods[_updateIndex]
                             .ParseContentFlags(out List<string> flagTagNames, out var maturityOptions);
                         ModIoFetcher.Mods[_updateIndex].ProfileDetails.tags = flagTagNames.ToArray();
-                        ModIoFetcher.Mods[_updateIndex].ProfileDetails.maturityOptions = maturityOptions;
+                        ModIoFetcher.Mods[_updateIndex].ProfileDetails.maturityOptions = (ModIO.MaturityOptions)maturityOptions;
                     }
 
                     if (_addNewTags)

@@ -391,7 +391,7 @@ public class CreatureEditorWindow : EditorWindow {
         tools.ThumbnailTexture = tools.PhotoBooth.TakeSelfie(tools.Stage, tools.ThumbnailTransform, new int2(128, 128));
         Texture2D photoTexture = tools.PhotoBooth.TakeSelfie(tools.Stage, tools.PhotoTransform, new int2(1280, 720));
 
-        ref var creatureMod = ref BSR.Builder<CreatureModV3>.Create(Allocator.Persistent, out Builder builder);
+        ref var creatureMod = ref BSR.Builder<CreatureModV3>.Create(Allocator.Persistent, out var builder);
 
         creatureMod.Id = tools.Id;
         creatureMod.HeadPosition = tools.HeadTarget.position;
@@ -400,7 +400,7 @@ public class CreatureEditorWindow : EditorWindow {
         creatureMod.HitPosition = tools.HitTarget.position;
         creatureMod.Height = tools.Height;
         creatureMod.EncodedDefaultScale = CreatureModV3.EncodeScale(tools.DefaultScale);
-        creatureMod.Shading = tools.UsePaint ? CreatureModV3.ShaderKind.Paintable : CreatureModV3.ShaderKind.Paintless;
+        creatureMod.Shading = tools.UsePaint ? CreatureModV3.ShaderKind.StandardWithPaint : CreatureModV3.ShaderKind.StandardNoPaint;
         builder.Pack(ref creatureMod.Name, tools.DisplayName);
         builder.Pack(ref creatureMod.Description, tools.Description);
         
@@ -435,13 +435,13 @@ public class CreatureEditorWindow : EditorWindow {
             // Compute the tangents
             combinedMesh.RecalculateTangents();
         
-            builder.PackMesh(ref builder.Allocate(ref creatureMod.Mesh), combinedMesh, UnMesh.Compression.PosTangentUV16);
+            builder.PackMesh(ref builder.Allocate(ref creatureMod.Mesh), combinedMesh, UnMesh.Compression.None);
         }
 
-        builder.PackTexture(ref builder.Allocate(ref creatureMod.AlbedoTexture), tools.AlbedoTexture, UnTex2d.Compression.EightBit);
-        builder.PackTexture(ref builder.Allocate(ref creatureMod.NormalTexture), tools.NormalTexture, UnTex2d.Compression.EightBit);
-        builder.PackTexture(ref builder.Allocate(ref creatureMod.MetallicAoRoughnessTexture), tools.MetallicGlossTexture, UnTex2d.Compression.EightBit);
-        builder.PackTexture(ref builder.Allocate(ref creatureMod.ThumbnailTexture), tools.ThumbnailTexture, UnTex2d.Compression.EightBit);
+        builder.PackTexture(ref builder.Allocate(ref creatureMod.AlbedoTexture), tools.AlbedoTexture, UnTex2d.Compression.None);
+        builder.PackTexture(ref builder.Allocate(ref creatureMod.NormalTexture), tools.NormalTexture, UnTex2d.Compression.None);
+        builder.PackTexture(ref builder.Allocate(ref creatureMod.MetallicAoRoughnessTexture), tools.MetallicGlossTexture, UnTex2d.Compression.None);
+        builder.PackTexture(ref builder.Allocate(ref creatureMod.ThumbnailTexture), tools.ThumbnailTexture, UnTex2d.Compression.None);
 
         creatureMod.ThumbnailCapturePosition = tools.ThumbnailTransform.position;
         creatureMod.ThumbnailCaptureRotation = tools.ThumbnailTransform.rotation;
@@ -470,7 +470,7 @@ public class CreatureEditorWindow : EditorWindow {
         var data = builder.CompleteRaw(Allocator.Persistent, out uint rootByte);
 
         try {
-            FileHeader fHeader = FileHeader.Create<CreatureModV3>(1, rootByte, (uint)BounceData.Format.CreatureV4);
+            FileHeader fHeader = FileHeader.Create<CreatureModV3>(1, rootByte, (uint)BounceData.Format.CreatureMod3);
         
             using FileStream stream = File.OpenWrite(path);
         
@@ -528,13 +528,13 @@ public class CreatureEditorWindow : EditorWindow {
 
     private static readonly bool SHOW_MATURITY = false;
     private static Dictionary<NGuid, (GUIContent, ToolkitStyles.RadioBoolState)> _contentFlagUiStates = new(new [] {
-        new KeyValuePair<NGuid, (GUIContent, ToolkitStyles.RadioBoolState)>(new NGuid("694bf16a-9b5f-4524-8449-40ddbe7f2fea"), (new GUIContent("Model is 2D ⓘ", "A mostly flat/2D/standee-type model"), ToolkitStyles.RadioBoolState.None)),
-        new KeyValuePair<NGuid, (GUIContent, ToolkitStyles.RadioBoolState)>(new NGuid("005f38a1-81d9-48e8-81f2-6c33a1d7536d"), (new GUIContent("Model is unpainted ⓘ", "Model has no or just one flat color"), ToolkitStyles.RadioBoolState.None)),
-        new KeyValuePair<NGuid, (GUIContent, ToolkitStyles.RadioBoolState)>(new NGuid("1e4b6a8e-e91a-44fa-b52c-959709f92831"), (new GUIContent("Created using AI"), ToolkitStyles.RadioBoolState.None)),
-        new KeyValuePair<NGuid, (GUIContent, ToolkitStyles.RadioBoolState)>(Tags.MATURE_ALCOHOL, (new GUIContent("Depicts Alcohol Use"), ToolkitStyles.RadioBoolState.None)),
-        new KeyValuePair<NGuid, (GUIContent, ToolkitStyles.RadioBoolState)>(Tags.MATURE_DRUGS, (new GUIContent("Depicts Recreational Drugs"), ToolkitStyles.RadioBoolState.None)),
-        new KeyValuePair<NGuid, (GUIContent, ToolkitStyles.RadioBoolState)>(Tags.MATURE_VIOLENCE, (new GUIContent("Depicts Violence/Gore"), ToolkitStyles.RadioBoolState.None)),
-        new KeyValuePair<NGuid, (GUIContent, ToolkitStyles.RadioBoolState)>(Tags.MATURE_NUDE, (new GUIContent("Depicts Nudity/Explicit"), ToolkitStyles.RadioBoolState.None))
+        new KeyValuePair<NGuid, (GUIContent, ToolkitStyles.RadioBoolState)>(new NGuid("694bf16a-9b5f-4524-8449-40ddbe7f2fea"), (new GUIContent("Model is 2D ⓘ", "A mostly flat/2D/standee-type model"), ToolkitStyles.RadioBoolState.Unset)),
+        new KeyValuePair<NGuid, (GUIContent, ToolkitStyles.RadioBoolState)>(new NGuid("005f38a1-81d9-48e8-81f2-6c33a1d7536d"), (new GUIContent("Model is unpainted ⓘ", "Model has no or just one flat color"), ToolkitStyles.RadioBoolState.Unset)),
+        new KeyValuePair<NGuid, (GUIContent, ToolkitStyles.RadioBoolState)>(new NGuid("1e4b6a8e-e91a-44fa-b52c-959709f92831"), (new GUIContent("Created using AI"), ToolkitStyles.RadioBoolState.Unset)),
+        new KeyValuePair<NGuid, (GUIContent, ToolkitStyles.RadioBoolState)>(Tags.MATURE_ALCOHOL, (new GUIContent("Depicts Alcohol Use"), ToolkitStyles.RadioBoolState.Unset)),
+        new KeyValuePair<NGuid, (GUIContent, ToolkitStyles.RadioBoolState)>(Tags.MATURE_DRUGS, (new GUIContent("Depicts Recreational Drugs"), ToolkitStyles.RadioBoolState.Unset)),
+        new KeyValuePair<NGuid, (GUIContent, ToolkitStyles.RadioBoolState)>(Tags.MATURE_VIOLENCE, (new GUIContent("Depicts Violence/Gore"), ToolkitStyles.RadioBoolState.Unset)),
+        new KeyValuePair<NGuid, (GUIContent, ToolkitStyles.RadioBoolState)>(Tags.MATURE_NUDE, (new GUIContent("Depicts Nudity/Explicit"), ToolkitStyles.RadioBoolState.Unset))
     });
     
     public static bool DrawContentFlagsUi(Dictionary<NGuid, (GUIContent, ToolkitStyles.RadioBoolState)> contentFlagStates, List<NGuid> contentFlags) {
@@ -554,10 +554,10 @@ public class CreatureEditorWindow : EditorWindow {
             contentFlagStates[id] = (content, state);
             // An unset flag blocks saving. A set flag is mirrored into the list, so the list holds
             // only the flags answered Yes.
-            if (state == ToolkitStyles.RadioBoolState.None) {
+            if (state == ToolkitStyles.RadioBoolState.Unset) {
                 hasMissingFlags = true;
             } else {
-                SyncContentFlag(contentFlags, id, state == ToolkitStyles.RadioBoolState.True);
+                SyncContentFlag(contentFlags, id, state == ToolkitStyles.RadioBoolState.Yes);
             }
         }
         GUILayout.EndVertical();
@@ -1351,9 +1351,9 @@ public class CreatureEditorWindow : EditorWindow {
         for (int i = 0; i < _contentFlagUiStates.Keys.Count; i++) {
             var flagId = _contentFlagUiStates.Keys.ElementAt(i);
             if (contentFlags.Contains(flagId)) {
-                _contentFlagUiStates[flagId] = (_contentFlagUiStates[flagId].Item1, ToolkitStyles.RadioBoolState.True);
+                _contentFlagUiStates[flagId] = (_contentFlagUiStates[flagId].Item1, ToolkitStyles.RadioBoolState.Yes);
             } else {
-                _contentFlagUiStates[flagId] = (_contentFlagUiStates[flagId].Item1, ToolkitStyles.RadioBoolState.False);
+                _contentFlagUiStates[flagId] = (_contentFlagUiStates[flagId].Item1, ToolkitStyles.RadioBoolState.No);
             }
         }
     }
@@ -1361,7 +1361,7 @@ public class CreatureEditorWindow : EditorWindow {
     private static void ResetContentFlagStates() {
         for (int i = 0; i < _contentFlagUiStates.Keys.Count; i++) {
             var flagId = _contentFlagUiStates.Keys.ElementAt(i);
-            _contentFlagUiStates[flagId] = (_contentFlagUiStates[flagId].Item1, ToolkitStyles.RadioBoolState.None);
+            _contentFlagUiStates[flagId] = (_contentFlagUiStates[flagId].Item1, ToolkitStyles.RadioBoolState.Unset);
         }
     }
     
@@ -1404,7 +1404,7 @@ public class CreatureEditorWindow : EditorWindow {
         // Format.CreatureV2 is rejected. SaveBoardAsset only ever writes CreatureV4, so an older
         // file becomes CreatureV4 once it is saved again.
         switch (unpacked.ThirdPartyValue) {
-            case (uint)BounceData.Format.Creature: {
+            case (uint)BounceData.Format.CreatureMod0: {
                 var data = Root<CreatureModV0>.CreateFromDataFromStream(stream, unpacked.RootByte);
                 var upgradedData = UpgradeCreatureFormat(data);
                 if (initContentFlagUi) {
@@ -1413,11 +1413,11 @@ public class CreatureEditorWindow : EditorWindow {
                 }
                 return upgradedData;
             }
-            case (uint)BounceData.Format.CreatureV2: {
+            case (uint)BounceData.Format.CreatureMod1: {
                 Debug.LogWarning($"Creature Mod format v1 is not compatible with TaleWeaver!");
                 return default;
             }
-            case (uint)BounceData.Format.CreatureV3: {
+            case (uint)BounceData.Format.CreatureMod2: {
                 var data = Root<CreatureModV2>.CreateFromDataFromStream(stream, unpacked.RootByte);
                 var upgradedData = UpgradeCreatureFormat(data);
                 if (initContentFlagUi) {
@@ -1426,7 +1426,7 @@ public class CreatureEditorWindow : EditorWindow {
                 }
                 return upgradedData;
             }
-            case (uint)BounceData.Format.CreatureV4: {
+            case (uint)BounceData.Format.CreatureMod3: {
                 var data = Root<CreatureModV3>.CreateFromDataFromStream(stream, unpacked.RootByte);
                 if (initContentFlagUi) {
                     InitializeContentFlagStates(data.GetValue().TsContentFlags.ToArray());
@@ -1445,7 +1445,7 @@ public class CreatureEditorWindow : EditorWindow {
     public static Root<CreatureModV3> UpgradeCreatureFormat(Root<CreatureModV2> oldData) {
         Debug.Log("Upgrading creature format from v2 to newest");
         ref var oldCreature = ref oldData.GetValue();
-        ref var newCreature = ref BSR.Builder<CreatureModV3>.Create(Allocator.Persistent, out Builder builder);
+        ref var newCreature = ref BSR.Builder<CreatureModV3>.Create(Allocator.Persistent, out var builder);
         
         newCreature.Id = oldCreature.Id;
         newCreature.HeadPosition = oldCreature.HeadPosition;
@@ -1486,7 +1486,7 @@ public class CreatureEditorWindow : EditorWindow {
     public static Root<CreatureModV3> UpgradeCreatureFormat(Root<CreatureModV0> oldData) {
         Debug.Log("Upgrading creature format from v0 to newest");
         ref var oldCreature = ref oldData.GetValue();
-        ref var newCreature = ref BSR.Builder<CreatureModV3>.Create(Allocator.Persistent, out Builder builder);
+        ref var newCreature = ref BSR.Builder<CreatureModV3>.Create(Allocator.Persistent, out var builder);
         
         newCreature.Id = oldCreature.Id;
         newCreature.HeadPosition = oldCreature.HeadPosition;

@@ -124,7 +124,7 @@ public class Publisher : EditorWindow
         Bounce.IO.FileUtilities.GetTempDirResult result = Bounce.IO.FileUtilities.TryGetTempDir(out string modTempDir);
         switch (result)
         {
-            case Bounce.IO.FileUtilities.GetTempDirResult.Ok:
+            case Bounce.IO.FileUtilities.GetTempDirResult.Success:
                 string modFile = Path.Combine(modTempDir, "root.tsMod");
                 try
                 {
@@ -193,7 +193,7 @@ public class Publisher : EditorWindow
         // Auto-loading from the cached remote id only happens while nothing is loaded yet, or
         // after a failed new upload. Once LoadExistingMod moves the state on, this block stops
         // running on every repaint.
-        if ((_modIoMod.CurrentState == ModIoMod.State.None ||
+        if ((_modIoMod.CurrentState == ModIoMod.State.NewMod ||
              _modIoMod.CurrentState == ModIoMod.State.FailedNewMod) &&
             RemoteIdCache.GetRemoteId(_modIoMod.LocalContentId, RemoteDestination.ModIo,
                 out string remoteIdString))
@@ -847,7 +847,7 @@ public class Publisher : EditorWindow
     /// Nothing is drawn for an empty list unless shouldShowNone is set; in that case a single
     /// "None" chip is drawn.
     /// </summary>
-    public static void DrawStringListAsChips(List<string> strings, string label, bool shouldShowNone, int columns, GUIContent prefix = null)
+    public static void DrawStringListAsChips(List<string> strings, string label = null, bool shouldShowNone = false, int columns = int.MaxValue, GUIContent prefix = null)
     {
         List<StringChip> chips = new List<StringChip>();
         for (int i = 0; i < strings.Count; ++i)

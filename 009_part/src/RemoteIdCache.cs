@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Lansarex.BouncePackage.BounceEditor.Editor;
 using Newtonsoft.Json;
 using UnityEngine;
 

@@ -1,4 +1,3 @@
-using Lansarex.BouncePackage.BounceEditor.Editor;
 using UnityEngine;
 using UnityEditor;
 

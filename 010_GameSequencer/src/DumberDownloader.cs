@@ -22,8 +22,11 @@ public static class DumberDownloader
         public bool HasCompleted { get; private set; }
         public bool CompletedSuccessfully { get; private set; }
         public string ErrorMessage;
+        public bool SizeKnown { get; private set; }
+        public long BytesDownloaded { get; private set; }
+        public long TotalByteSize { get; private set; }
 
-        public Request(string uri, string dstPath, Bounce.Unmanaged.MD5 expectedHash)
+        public Request(string uri, string dstPath, Bounce.Unmanaged.MD5 expectedHash = default)
         {
             _uri = uri;
             _dstPath = dstPath;
@@ -63,6 +66,8 @@ public static class DumberDownloader
             }
             else
             {
+                TotalByteSize = contentLength;
+                SizeKnown = true;
                 Bounce.Unmanaged.MD5 hash = default;
                 var ptr = (Bounce.Unmanaged.MD5*)&hash;
 
@@ -79,6 +84,7 @@ public static class DumberDownloader
                     {
                         var currSize = stream.Read(data, 0, CHUNK_SIZE);
                         read += currSize;
+                        BytesDownloaded = read;
                         localStream.Write(data, 0, currSize);
 
                         fixed (byte* ptr2 = data)

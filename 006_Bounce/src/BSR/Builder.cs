@@ -152,6 +152,23 @@ namespace BSR
         }
 
         /// <summary>
+        /// The blob alone in a new array; rootValueByte is where its root V is in it.
+        /// </summary>
+        public NativeArray<byte> CompleteRaw(Allocator allocator, out uint rootValueByte)
+        {
+            var list = new NativeList<byte>(Allocator.Temp);
+            try
+            {
+                CompleteRaw(list, out _, out rootValueByte);
+                return new NativeArray<byte>(list.AsArray(), allocator);
+            }
+            finally
+            {
+                list.Dispose();
+            }
+        }
+
+        /// <summary>
         /// Appends the blob to dst, each block at a 16-byte aligned position. startByte is where the
         /// blob begins in dst and rootValueByte where its root V is, both counted from the start of
         /// dst. The builder is spent afterwards.

@@ -10,5 +10,6 @@ namespace BounceData
         CreatureMod0 = 1,
         CreatureMod1 = 2,
         CreatureMod2 = 3,
+        CreatureMod3 = 4,
     }
 }

@@ -16,7 +16,18 @@ namespace UnityEditor.SceneManagement
         /// </summary>
         public static bool MarkSceneDirty(Scene scene) => true;
 
-        public static Scene NewScene(NewSceneSetup setup, NewSceneMode mode)
+        public static int loadedSceneCount => _scenes.FindAll(s => s.Loaded).Count;
+
+        /// <summary>The scene's objects go with it; removeScene makes no difference, as no scene list is kept beside the loaded ones.</summary>
+        public static bool CloseScene(Scene scene, bool removeScene)
+        {
+            SceneData data = Find(scene.m_Handle);
+            if (data == null) return false;
+            Unload(data);
+            return true;
+        }
+
+        public static Scene NewScene(NewSceneSetup setup, NewSceneMode mode = NewSceneMode.Single)
         {
             _scenes[0].Path = "";
             return GetSceneAt(0);

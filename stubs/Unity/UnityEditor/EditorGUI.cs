@@ -43,6 +43,8 @@ namespace UnityEditor
         {
         }
 
+        public static void ProgressBar(Rect position, float value, string text) => GUIDriver.Show($"ProgressBar {text}: {value:P0}");
+
         public static void LabelField(Rect position, string label, string label2) => GUIDriver.Show($"Label {label}: {label2}");
 
         public static Rect PrefixLabel(Rect totalPosition, GUIContent label)

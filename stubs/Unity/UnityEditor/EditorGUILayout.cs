@@ -107,6 +107,11 @@ namespace UnityEditor
         public static float FloatField(string label, float value, params GUILayoutOption[] options) => GUIDriver.Field("FloatField", label, value);
 
         /// <summary>The value is committed as the user finishes typing; given by GUIDriver, it is committed at once.</summary>
+        public static float Slider(string label, float value, float leftValue, float rightValue, params GUILayoutOption[] options)
+            => Mathf.Clamp(GUIDriver.Field("Slider", label, value), leftValue, rightValue);
+
+        public static int IntField(string label, int value, params GUILayoutOption[] options) => GUIDriver.Field("IntField", label, value);
+
         public static float DelayedFloatField(string label, float value, params GUILayoutOption[] options) => GUIDriver.Field("FloatField", label, value);
 
         public static int IntSlider(int value, int leftValue, int rightValue, params GUILayoutOption[] options)

@@ -12,5 +12,7 @@ namespace UnityEditor
         public static GUIStyle miniButton { get; } = "MiniButton";
         public static GUIStyle objectFieldThumb { get; } = "ObjectFieldThumb";
         public static GUIStyle wordWrappedMiniLabel { get; } = "WordWrappedMiniLabel";
+        public static GUIStyle wordWrappedLabel { get; } = "WordWrappedLabel";
+        public static GUIStyle toggle { get; } = "Toggle";
     }
 }

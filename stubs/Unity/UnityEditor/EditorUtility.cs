@@ -1,4 +1,4 @@
-// Stand-in for UnityEditor.EditorUtility (editor API): keeps which objects are dirty (until the assets are saved); file panels answer with the path they suggest, as a user accepting it; progress bars are printed.
+// Stand-in for UnityEditor.EditorUtility (editor API): keeps which objects are dirty (until the assets are saved); file panels answer with the path they suggest, as a user accepting it; progress bars and dialogs are printed (a dialog is answered with its ok); an open-file panel is closed without a file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -48,6 +48,21 @@ namespace UnityEditor
             for (Type t = source.GetType(); t != null && t != typeof(Object); t = t.BaseType)
                 foreach (FieldInfo field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                     field.SetValue(dest, field.GetValue(source));
+        }
+
+        /// <summary>Printed; answered with ok, as a user pressing it.</summary>
+        public static bool DisplayDialog(string title, string message, string ok)
+        {
+            Console.WriteLine($"[{title}] {message} ({ok})");
+            return true;
+        }
+
+        /// <summary>No file is suggested, so the panel is closed without one (empty path).</summary>
+        public static string OpenFilePanel(string title, string directory, string extension) => "";
+
+        /// <summary>Keeps the pixels as they are (nothing is compressed).</summary>
+        public static void CompressTexture(UnityEngine.Texture2D texture, UnityEngine.TextureFormat format, UnityEditor.TextureCompressionQuality quality)
+        {
         }
 
         public static void DisplayProgressBar(string title, string info, float progress) => Console.WriteLine($"[{title}] {info} ({progress:P0})");

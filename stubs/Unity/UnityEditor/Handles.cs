@@ -10,5 +10,9 @@ namespace UnityEditor
         public static void DrawLine(Vector3 p1, Vector3 p2)
         {
         }
+
+        public static void SphereHandleCap(int controlID, Vector3 position, Quaternion rotation, float size, EventType eventType)
+        {
+        }
     }
 }

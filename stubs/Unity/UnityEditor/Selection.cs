@@ -16,6 +16,13 @@ namespace UnityEditor
             set => s_Objects = value == null ? Array.Empty<Object>() : new[] { value };
         }
 
+        /// <summary>The transform of the first selected scene object; setting it selects its GameObject.</summary>
+        public static Transform activeTransform
+        {
+            get => (activeObject as GameObject)?.transform ?? activeObject as Transform;
+            set => activeObject = value == null ? null : value.gameObject;
+        }
+
         /// <summary>The transforms of the selected scene objects.</summary>
         public static Transform[] transforms => s_Objects.OfType<GameObject>().Select(go => go.transform).ToArray();
     }

@@ -14,5 +14,6 @@ namespace UnityEngine.Experimental.Rendering
         RGBA_BC7_UNorm,
         R8G8B8_SRGB,
         R32G32_SFloat,
+        R32G32B32A32_SFloat,
     }
 }

@@ -15,7 +15,11 @@ namespace UnityEngine.SceneManagement
         }
 
         /// <summary>Null for a scene not held.</summary>
-        public string name => SceneManager.Find(m_Handle)?.Name;
+        public string name
+        {
+            get => SceneManager.Find(m_Handle)?.Name;
+            set => SceneManager.Find(m_Handle).Name = value;
+        }
 
         public bool isLoaded => SceneManager.Find(m_Handle)?.Loaded ?? false;
 
@@ -29,6 +33,12 @@ namespace UnityEngine.SceneManagement
         /// <summary>
         /// The scene's live GameObjects without a parent, in creation order; none for a scene not loaded.
         /// </summary>
+        public void GetRootGameObjects(List<GameObject> rootGameObjects)
+        {
+            rootGameObjects.Clear();
+            rootGameObjects.AddRange(GetRootGameObjects());
+        }
+
         public GameObject[] GetRootGameObjects()
         {
             var roots = new List<GameObject>();

@@ -163,7 +163,7 @@ namespace UnityEngine.SceneManagement
             }
         }
 
-        static void Unload(SceneData data)
+        internal static void Unload(SceneData data)
         {
             if (!_scenes.Remove(data)) return;
             data.Loaded = false;

@@ -5,6 +5,7 @@ namespace UnityEngine
     {
         Skybox = 1,
         SolidColor = 2,
+        Color = 2,
         Depth = 3,
         Nothing = 4,
     }

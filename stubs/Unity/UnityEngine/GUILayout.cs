@@ -7,6 +7,13 @@ namespace UnityEngine
         public static GUILayoutOption Height(float height) => new GUILayoutOption("Height", height);
         public static GUILayoutOption MaxWidth(float maxWidth) => new GUILayoutOption("MaxWidth", maxWidth);
         public static GUILayoutOption ExpandWidth(bool expand) => new GUILayoutOption("ExpandWidth", expand ? 1f : 0f);
+        public static GUILayoutOption ExpandHeight(bool expand) => new GUILayoutOption("ExpandHeight", expand ? 1f : 0f);
+        public static GUILayoutOption MinWidth(float minWidth) => new GUILayoutOption("MinWidth", minWidth);
+        public static GUILayoutOption MinHeight(float minHeight) => new GUILayoutOption("MinHeight", minHeight);
+        public static GUILayoutOption MaxHeight(float maxHeight) => new GUILayoutOption("MaxHeight", maxHeight);
+
+        public static float HorizontalSlider(float value, float leftValue, float rightValue, params GUILayoutOption[] options)
+            => Mathf.Clamp(GUIDriver.Field("HorizontalSlider", null, value), leftValue, rightValue);
 
         public static void FlexibleSpace()
         {
@@ -64,5 +71,7 @@ namespace UnityEngine
 
         /// <summary>No text (null) shows and comes back as empty text.</summary>
         public static string TextField(string text, params GUILayoutOption[] options) => GUIDriver.Field("TextField", null, text ?? "");
+
+        public static string TextField(string text, GUIStyle style, params GUILayoutOption[] options) => TextField(text, options);
     }
 }

@@ -5,5 +5,8 @@ namespace UnityEngine
     {
         public static Rect GetRect(float minWidth, float maxWidth, float minHeight, float maxHeight, params GUILayoutOption[] options)
             => new Rect(0, 0, minWidth, minHeight);
+
+        /// <summary>No layout width is known, so the rect is 1 wide and as high as the aspect gives.</summary>
+        public static Rect GetAspectRect(float aspect) => new Rect(0, 0, 1, 1 / aspect);
     }
 }

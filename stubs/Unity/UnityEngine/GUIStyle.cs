@@ -10,6 +10,8 @@ namespace UnityEngine
         public RectOffset border { get; set; } = new RectOffset();
         public RectOffset margin { get; set; } = new RectOffset();
 
+        public static GUIStyle none { get; } = new GUIStyle();
+
         public GUIStyle()
         {
         }

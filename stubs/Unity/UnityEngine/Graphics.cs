@@ -5,6 +5,11 @@ namespace UnityEngine
 {
     public static class Graphics
     {
+        /// <summary>A copy on the graphics card; the stand-in keeps no pixels there, so nothing is copied.</summary>
+        public static void CopyTexture(Texture src, Texture dst)
+        {
+        }
+
         public static void DrawMesh(Mesh mesh, Matrix4x4 matrix, Material material, int layer, Camera camera = null, int submeshIndex = 0,
             ShadowCastingMode castShadows = ShadowCastingMode.On, bool receiveShadows = true)
         {

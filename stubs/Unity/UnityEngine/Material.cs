@@ -29,5 +29,6 @@ namespace UnityEngine
         public void SetColor(int nameID, Color value) => _values[nameID] = value;
         public void SetColor(string name, Color value) => SetColor(Shader.PropertyToID(name), value);
         public void SetVector(int nameID, Vector4 value) => _values[nameID] = value;
+        public void SetTexture(string name, Texture value) => _values[Shader.PropertyToID(name)] = value;
     }
 }

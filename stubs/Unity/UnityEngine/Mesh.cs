@@ -17,6 +17,10 @@ namespace UnityEngine
 
         public int subMeshCount => m_Buffers.SubMeshes.Count;
 
+        public int vertexCount => m_Buffers.VertexCount;
+
+        public MeshTopology GetTopology(int submesh) => m_Buffers.SubMeshes[submesh].topology;
+
         /// <summary>False once UploadMeshData was told to drop the CPU copy (the stand-in keeps it).</summary>
         public bool isReadable { get; private set; } = true;
 

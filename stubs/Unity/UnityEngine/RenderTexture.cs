@@ -43,7 +43,7 @@ namespace UnityEngine
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format, RenderTextureReadWrite readWrite, int antiAliasing)
             => new RenderTexture { width = width, height = height, depth = depthBuffer };
 
-        public static RenderTexture GetTemporary(int width, int height, int depthBuffer)
+        public static RenderTexture GetTemporary(int width, int height, int depthBuffer = 0)
             => new RenderTexture { width = width, height = height, depth = depthBuffer };
 
         public static RenderTexture GetTemporary(int width, int height, int depthBuffer, RenderTextureFormat format)

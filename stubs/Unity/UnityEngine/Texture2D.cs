@@ -31,9 +31,20 @@ namespace UnityEngine
             m_Readable = true;
         }
 
-        /// <summary>RGB24 is kept as 8-bit RGB.</summary>
+        public Texture2D(int width, int height, GraphicsFormat format, TextureCreationFlags flags)
+            : this(width, height, format, (flags & TextureCreationFlags.MipChain) != 0 ? -1 : 1, flags)
+        {
+        }
+
+        /// <summary>RGB24 is kept as 8-bit RGB, RGBA32 as 8-bit RGBA, RGBAFloat as 32-bit float RGBA, DXT5 as DXT5.</summary>
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain)
-            : this(width, height, GraphicsFormat.R8G8B8_SRGB, mipChain ? -1 : 1, TextureCreationFlags.None)
+            : this(width, height, textureFormat switch
+            {
+                TextureFormat.RGBA32 => GraphicsFormat.R8G8B8A8_SRGB,
+                TextureFormat.RGBAFloat => GraphicsFormat.R32G32B32A32_SFloat,
+                TextureFormat.DXT5 => GraphicsFormat.RGBA_DXT5_SRGB,
+                _ => GraphicsFormat.R8G8B8_SRGB,
+            }, mipChain ? -1 : 1, TextureCreationFlags.None)
         {
         }
 
@@ -92,6 +103,85 @@ namespace UnityEngine
             return NativeArrayUnsafeUtility.ConvertExistingDataToNativeArray<T>(m_Data, m_DataLength / System.Runtime.CompilerServices.Unsafe.SizeOf<T>(), Allocator.None);
         }
 
+        public bool isReadable => m_Readable;
+
+        /// <summary>
+        /// The pixels of the top mip level, row by row from the bottom, of an 8-bit RGB(A) or float RGBA
+        /// texture (a missing alpha reads as 1); other formats throw.
+        /// </summary>
+        public Color[] GetPixels()
+        {
+            var raw = ReadablePixels();
+            int channels = PixelChannels(out bool isFloat);
+            var colors = new Color[width * height];
+            for (int i = 0; i < colors.Length; i++)
+            {
+                var c = new float[] { 0, 0, 0, 1 };
+                for (int ch = 0; ch < channels; ch++)
+                    c[ch] = isFloat ? BitConverter.ToSingle(raw.Slice((i * 4 + ch) * 4, 4)) : raw[i * channels + ch] / 255f;
+                colors[i] = new Color(c[0], c[1], c[2], c[3]);
+            }
+            return colors;
+        }
+
+        /// <summary>Sets the pixels of the top mip level, as GetPixels gives them.</summary>
+        public void SetPixels(Color[] colors)
+        {
+            var raw = ReadablePixels();
+            int channels = PixelChannels(out bool isFloat);
+            for (int i = 0; i < width * height; i++)
+            {
+                var c = new[] { colors[i].r, colors[i].g, colors[i].b, colors[i].a };
+                for (int ch = 0; ch < channels; ch++)
+                {
+                    if (isFloat) BitConverter.TryWriteBytes(raw.Slice((i * 4 + ch) * 4, 4), c[ch]);
+                    else raw[i * channels + ch] = (byte)Math.Round(Math.Clamp(c[ch], 0f, 1f) * 255f);
+                }
+            }
+        }
+
+        Span<byte> ReadablePixels()
+        {
+            GetRawTextureData<byte>(); // throws when not readable
+            return new Span<byte>(m_Data, m_DataLength);
+        }
+
+        int PixelChannels(out bool isFloat)
+        {
+            isFloat = graphicsFormat == GraphicsFormat.R32G32B32A32_SFloat;
+            switch (graphicsFormat)
+            {
+                case GraphicsFormat.R8G8B8_SRGB: return 3;
+                case GraphicsFormat.R8G8B8A8_SRGB:
+                case GraphicsFormat.R8G8B8A8_UNorm:
+                case GraphicsFormat.R32G32B32A32_SFloat: return 4;
+                default: throw new InvalidOperationException($"Unsupported texture format {graphicsFormat} for reading or writing pixels.");
+            }
+        }
+
+        /// <summary>A PNG file of the top mip level (8-bit RGBA, rows from the top, as PNG stores them).</summary>
+        public byte[] EncodeToPNG() => Png.Encode(width, height, GetPixels());
+
+        /// <summary>
+        /// Takes the size and pixels of a PNG file (8-bit grey, RGB or RGBA, as EncodeToPNG writes)
+        /// and becomes an 8-bit RGBA texture with one mip level; false for data it can't read.
+        /// </summary>
+        public bool LoadImage(byte[] data)
+        {
+            if (!Png.TryDecode(data, out int w, out int h, out Color[] colors))
+                return false;
+            FreeData();
+            width = w;
+            height = h;
+            graphicsFormat = GraphicsFormat.R8G8B8A8_SRGB;
+            mipmapCount = 1;
+            m_DataLength = w * h * 4;
+            m_Data = (byte*)NativeMemory.AllocZeroed((nuint)Math.Max(1, m_DataLength));
+            m_Readable = true;
+            SetPixels(colors);
+            return true;
+        }
+
         /// <summary>The MD5 of the pixel data; kept from when the CPU copy was dropped.</summary>
         public Hash128 imageContentsHash => m_Data != null ? Hash128.OfBytes(new ReadOnlySpan<byte>(m_Data, m_DataLength)) : m_HashWithoutData;
 
@@ -131,6 +221,8 @@ namespace UnityEngine
                 case GraphicsFormat.R8G8B8A8_SRGB:
                 case GraphicsFormat.R8G8B8A8_UNorm:
                     return width * height * 4;
+                case GraphicsFormat.R32G32B32A32_SFloat:
+                    return width * height * 16;
                 case GraphicsFormat.RGBA_DXT1_SRGB:
                 case GraphicsFormat.RGBA_DXT1_UNorm:
                     return blocks * 8;

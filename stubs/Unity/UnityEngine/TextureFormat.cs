@@ -4,5 +4,8 @@ namespace UnityEngine
     public enum TextureFormat
     {
         RGB24 = 3,
+        RGBA32 = 4,
+        DXT5 = 12,
+        RGBAFloat = 20,
     }
 }

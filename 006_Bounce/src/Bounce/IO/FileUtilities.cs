@@ -52,5 +52,57 @@ namespace Bounce.IO
             if (Directory.Exists(path))
                 Directory.Delete(path, true);
         }
+
+        public enum GetTempDirResult
+        {
+            Success,
+            DeviceError,
+            CheckCancelled,
+            ErrorLimitExceeded,
+            ErrorEmptyMaskFilename,
+        }
+
+        private const int TEMP_DIR_ATTEMPTS = 16;
+
+        /// <summary>
+        /// Makes a new, empty folder with a random name in the system's temp folder. Gives up with
+        /// ErrorLimitExceeded when TEMP_DIR_ATTEMPTS names in a row are taken, and with DeviceError
+        /// when the folder cannot be made.
+        /// </summary>
+        public static GetTempDirResult TryGetTempDir(out string path)
+        {
+            for (int i = 0; i < TEMP_DIR_ATTEMPTS; i++)
+            {
+                path = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+                if (Directory.Exists(path) || File.Exists(path))
+                    continue;
+                try
+                {
+                    Directory.CreateDirectory(path);
+                    return GetTempDirResult.Success;
+                }
+                catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+                {
+                    path = null;
+                    return GetTempDirResult.DeviceError;
+                }
+            }
+            path = null;
+            return GetTempDirResult.ErrorLimitExceeded;
+        }
+
+        /// <summary>
+        /// Copies the files of src into dst, making dst when missing; recursive takes the
+        /// sub-folders too, and overwrite replaces files that dst has already.
+        /// </summary>
+        public static void CopyDirectory(string src, string dst, bool recursive, bool overwrite)
+        {
+            Directory.CreateDirectory(dst);
+            foreach (string file in Directory.GetFiles(src))
+                File.Copy(file, Path.Combine(dst, Path.GetFileName(file)), overwrite);
+            if (recursive)
+                foreach (string dir in Directory.GetDirectories(src))
+                    CopyDirectory(dir, Path.Combine(dst, Path.GetFileName(dir)), true, overwrite);
+        }
     }
 }

@@ -1,0 +1,10 @@
+// Stand-in for UnityEditor.PlayerSettings (editor API): plain; keeps the project's colour space.
+using UnityEngine;
+
+namespace UnityEditor
+{
+    public static class PlayerSettings
+    {
+        public static ColorSpace colorSpace { get; set; } = ColorSpace.Gamma;
+    }
+}
