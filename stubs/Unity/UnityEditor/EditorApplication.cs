@@ -1,4 +1,4 @@
-// Stand-in for UnityEditor.EditorApplication (editor API): keeps the play mode handlers, which are told when play mode is left or entered through isPlaying; runs menu items by their path; opens a project folder.
+// Stand-in for UnityEditor.EditorApplication (editor API): keeps the play mode handlers, which are told when play mode is left or entered through isPlaying; runs menu items by their path; opens a project folder; Step runs one editor tick.
 using System;
 using System.IO;
 using System.Reflection;
@@ -89,6 +89,17 @@ namespace UnityEditor
         }
 
         static string s_StartDirectory;
+
+        /// <summary>
+        /// Stand-in only: one tick of the editor, as it runs several times a second: the update callbacks,
+        /// then the Update of each open window.
+        /// </summary>
+        public static void Step()
+        {
+            update?.Invoke();
+            foreach (EditorWindow window in new System.Collections.Generic.List<EditorWindow>(EditorWindow.openWindows))
+                window.Send("Update");
+        }
 
         /// <summary>
         /// Stand-in only: what the editor does when play mode changes, i.e. tells the handlers.
