@@ -40,12 +40,30 @@ namespace UnityEditor
 
         public static T GetWindow<T>(string title, bool focus) where T : EditorWindow => (T)GetWindow(typeof(T), false, title);
 
+        /// <summary>The window GetWindow is making; its own OnEnable, asking for a window of its type, gets it.</summary>
+        static EditorWindow s_Creating;
+        static Type s_CreatingType;
+
+        public EditorWindow()
+        {
+            if (GetType() == s_CreatingType) s_Creating = this;
+        }
+
         public static EditorWindow GetWindow(Type t, bool utility, string title)
         {
-            EditorWindow window = s_Open.Find(w => w.GetType() == t);
+            EditorWindow window = s_Open.Find(w => w.GetType() == t) ?? (s_Creating != null && s_Creating.GetType() == t ? s_Creating : null);
             if (window == null)
             {
-                window = (EditorWindow)CreateInstance(t);
+                s_CreatingType = t;
+                try
+                {
+                    window = (EditorWindow)CreateInstance(t);
+                }
+                finally
+                {
+                    s_Creating = null;
+                    s_CreatingType = null;
+                }
                 window.titleContent = new GUIContent(title ?? t.Name);
                 window.Show();
             }

@@ -1,0 +1,120 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net.Http;
+using System.Threading;
+using ModIO;
+using UnityEditor;
+using UnityEngine;
+using Xunit;
+
+namespace Tests.EditorParts
+{
+    /// <summary>
+    /// The publisher, opened from the creature editor after saving, signs in to the mod.io replacement (its data in a
+    /// temp folder) and creates the mod with its file.
+    /// </summary>
+    [Collection("Editor")]
+    public class PublisherTests : IDisposable
+    {
+        private readonly EditorScope _editor = new EditorScope(true);
+        private readonly string _modIoFolder = Path.Combine(Path.GetTempPath(), "modio-" + Guid.NewGuid().ToString("N"));
+
+        public PublisherTests()
+        {
+            Environment.SetEnvironmentVariable("MODIO_DATA_DIR", _modIoFolder);
+            Assert.True(ModIOUnity.InitializeForUser("default").Succeeded());
+            SceneView.lastActiveSceneView = EditorWindow.GetWindow<SceneView>();
+            CreatureEditorTests.SetUpSceneToolsPrefab();
+        }
+
+        public void Dispose()
+        {
+            _editor.Dispose();
+            SceneView.lastActiveSceneView = null;
+            Environment.SetEnvironmentVariable("MODIO_DATA_DIR", null);
+            Directory.Delete(_modIoFolder, true);
+        }
+
+        /// <summary>The creature is saved and published; the publisher's terms are agreed to once signed out.</summary>
+        internal static Publisher OpenPublisher(string name)
+        {
+            CreatureEditorWindow creatureWindow = CreatureEditorTests.OpenWithModel(name);
+            GUIDriver.Click("SAVE");
+            creatureWindow.Repaint();
+            creatureWindow.Repaint();
+            GUIDriver.Click("PUBLISH");
+            creatureWindow.Repaint();
+            var publisher = (Publisher)EditorWindow.openWindows.Single(w => w is Publisher);
+            publisher.Repaint(); // picks its destination, mod.io
+            publisher.Repaint();
+            if (GUIDriver.Shown.Any(l => l.Contains("[I agree]")))
+            {
+                GUIDriver.Click("I agree");
+                publisher.Repaint();
+            }
+            publisher.Repaint();
+            return publisher;
+        }
+
+        /// <summary>Fills in the form: the existing-mod link left empty, then name and summary.</summary>
+        internal static void Fill(Publisher publisher, string name, string summary)
+        {
+            GUIDriver.Set("TextField", "");
+            GUIDriver.Set("TextField", name);
+            GUIDriver.Set("TextField", summary);
+            publisher.Repaint();
+        }
+
+        internal static ModProfile WaitForMod(Func<ModProfile, bool> done)
+        {
+            for (int i = 0; i < 200; i++)
+            {
+                ModProfile mod = ModIOUnityAsync.GetCurrentUserCreations(new SearchFilter()).Result.value.modProfiles.FirstOrDefault(done);
+                if (mod.id.id != 0) return mod;
+                Thread.Sleep(50);
+            }
+            throw new TimeoutException("The mod did not arrive at mod.io");
+        }
+
+        internal static byte[] ModFileBytes(ModProfile mod)
+        {
+            using var http = new HttpClient();
+            using var zip = new ZipArchive(new MemoryStream(http.GetByteArrayAsync(mod.modfile.downloadBinaryUrl).Result));
+            using var data = new MemoryStream();
+            zip.GetEntry("root.tsMod").Open().CopyTo(data);
+            return data.ToArray();
+        }
+
+        [Fact]
+        public void UploadCreatesTheModWithTheCreatureFile()
+        {
+            Publisher publisher = OpenPublisher("Cave Troll");
+            Assert.Contains(GUIDriver.Shown, l => l.Contains("CREATING NEW MOD"));
+            Fill(publisher, "Cave Troll", "A troll from the deep caves");
+            Assert.Contains(GUIDriver.Shown, l => l.Contains("Button [Upload]") && !l.Contains("disabled"));
+
+            GUIDriver.Click("Upload");
+            publisher.Repaint();
+
+            ModProfile mod = WaitForMod(m => m.modfile.downloadBinaryUrl != null);
+            Assert.Equal("Cave Troll", mod.name);
+            Assert.Equal("A troll from the deep caves", mod.summary);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(Directory.GetCurrentDirectory(), ".tsMod")), ModFileBytes(mod));
+            Assert.Equal("logo.png", mod.logoImageOriginal.filename);
+        }
+
+        [Fact]
+        public void ATooShortSummaryKeepsTheUploadButtonOff()
+        {
+            Publisher publisher = OpenPublisher("Cave Troll");
+            Fill(publisher, "Cave Troll", "Troll");
+
+            Assert.Contains(GUIDriver.Shown, l => l.Contains("Button [Upload] (disabled)"));
+            GUIDriver.Click("Upload");
+            publisher.Repaint();
+            Assert.Empty(ModIOUnityAsync.GetCurrentUserCreations(new SearchFilter()).Result.value.modProfiles);
+        }
+    }
+}
