@@ -12,6 +12,11 @@ public readonly partial struct ContentGuid
     public override int GetHashCode() => Value.Data.GetHashCode();
 
     /// <summary>
+    /// The id's text, as the string constructor reads it (e.g. the keys of 009's remote id cache).
+    /// </summary>
+    public override string ToString() => Value.ToString();
+
+    /// <summary>
     /// Orders by the id's four words, first word first.
     /// </summary>
     public int CompareTo(ContentGuid other)

@@ -83,6 +83,15 @@ public class BulkUpdater : EditorWindow
     /// is logged so one bad frame doesn't break the window. ArgumentException is logged only as a
     /// warning.
     /// </summary>
+    private void OnEnable()
+    {
+        _window = this;
+        if (!HasOpenInstances<CreatureEditorWindow>()) return;
+        _creatureWindow = GetWindow<CreatureEditorWindow>();
+        InitContentFlags();
+        _questionnaire = new TagQuestionnaire(DbContentKind.Creature);
+    }
+
     private void OnGUI()
     {
         try
