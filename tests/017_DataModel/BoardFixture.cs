@@ -79,7 +79,7 @@ namespace Tests017
         }
 
         /// <summary>
-        /// One update applies the queued local ops and sends them, the next applies the host's
+        /// One frame applies the queued local ops and sends them, the next applies the host's
         /// committed copies.
         /// </summary>
         public void Step()
@@ -87,6 +87,9 @@ namespace Tests017
             for (var i = 0; i < 2; i++)
             {
                 var result = Board.Update(this, _externalSyncManager);
+                Assert.True(result == BoardUpdateResult.Success, $"{result}: {Board.LastException}");
+                // Each frame the game materializes the board after updating it.
+                result = Board.Materialize();
                 Assert.True(result == BoardUpdateResult.Success, $"{result}: {Board.LastException}");
                 // The host's answer comes after the copy's clipboard text is made, as it does over
                 // the network; a copy is committed only once that thread is done.
