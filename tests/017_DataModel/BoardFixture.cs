@@ -28,13 +28,19 @@ namespace Tests017
 
         public readonly TestBoardPresentation Presentation = new TestBoardPresentation();
         public readonly Board Board;
+        /// <summary>Another player's board, given the same committed ops, when asked for.</summary>
+        public readonly Board Remote;
+        private readonly TestBoardPresentation _remotePresentation;
         private readonly ExternalSyncManager _externalSyncManager;
         private ulong _globalId;
 
-        public TestBoard()
+        public TestBoard(bool withRemote = false)
         {
             Board = Board.CreateTestBoard(Local, Presentation);
             _externalSyncManager = ExternalSyncManager.RegisterProvidersAndCreateLocked(Board, _ => { });
+            if (!withRemote) return;
+            _remotePresentation = new TestBoardPresentation();
+            Remote = Board.CreateTestBoard(new Client(1), _remotePresentation);
         }
 
         private static NGuid MakePlaceable(NGuid id, PlaceableKind kind, Bounds colliderBounds, bool scripted = false)
@@ -75,6 +81,7 @@ namespace Tests017
                 header.CopyTo(data, 0);
                 payload.CopyTo(data, header.Length);
                 InboundMessageQueue.Push(Board, 1, data);
+                if (Remote != null) InboundMessageQueue.Push(Remote, 1, data);
             }
         }
 
@@ -86,11 +93,8 @@ namespace Tests017
         {
             for (var i = 0; i < 2; i++)
             {
-                var result = Board.Update(this, _externalSyncManager);
-                Assert.True(result == BoardUpdateResult.Success, $"{result}: {Board.LastException}");
-                // Each frame the game materializes the board after updating it.
-                result = Board.Materialize();
-                Assert.True(result == BoardUpdateResult.Success, $"{result}: {Board.LastException}");
+                Frame(Board, _externalSyncManager);
+                if (Remote != null) Frame(Remote, null);
                 // The host's answer comes after the copy's clipboard text is made, as it does over
                 // the network; a copy is committed only once that thread is done.
                 var copied = Board.GetMostRecentCopied_LocalOnly();
@@ -98,6 +102,15 @@ namespace Tests017
                 while (copied != null && copied.String == null && wait.ElapsedMilliseconds < 5000)
                     System.Threading.Thread.Sleep(1);
             }
+        }
+
+        /// <summary>A frame of the game: the board updated, then materialized.</summary>
+        private void Frame(Board board, ExternalSyncManager syncManager)
+        {
+            var result = board.Update(this, syncManager);
+            Assert.True(result == BoardUpdateResult.Success, $"{result}: {board.LastException}");
+            result = board.Materialize();
+            Assert.True(result == BoardUpdateResult.Success, $"{result}: {board.LastException}");
         }
 
         /// <summary>The enabled committed placeables of the local client in the zones around the origin.</summary>
@@ -136,6 +149,8 @@ namespace Tests017
         {
             Board.Dispose();
             Presentation.Dispose();
+            Remote?.Dispose();
+            _remotePresentation?.Dispose();
         }
     }
 }

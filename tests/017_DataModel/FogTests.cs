@@ -71,15 +71,16 @@ namespace Tests017
         {
             using var t = BoardWithTwoZones();
 
-            // Cells x 2..5 (5.2 rounds up), y 0..1, z 3..5.
-            t.Board.AddFog(MinMax(new float3(2.5f, 0, 3), new float3(5.2f, 2, 6)));
+            // Every cell each touches: x 2..5 and then 8..9, y 0..1, z 3..5.
+            t.Board.AddFog(MinMax(new float3(2.5f, 0, 3.4f), new float3(5.2f, 1.6f, 5.5f)));
+            t.Board.AddFog(MinMax(new float3(8, 0, 3), new float3(10, 2, 6)));
             t.Step();
-            var expected = Rows(0b111100, 0, 2, 3, 6);
+            var expected = Rows(0b11_0011_1100, 0, 2, 3, 6);
             Assert.Equal(expected, FogRows(t.Board, new short3(0, 0, 0)));
 
             t.Board.RemoveFog(MinMax(new float3(3, 0, 4), new float3(4, 1, 5)));
             t.Step();
-            expected[0 + 4 * 16] = 0b110100;
+            expected[0 + 4 * 16] = 0b11_0011_0100;
             Assert.Equal(expected, FogRows(t.Board, new short3(0, 0, 0)));
         }
 

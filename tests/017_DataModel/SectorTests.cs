@@ -76,7 +76,7 @@ namespace Tests017
         {
             using var t = new TestBoard();
             t.Board.AddAssets(TestBoard.Tile, new float3(12, 0, 0), new short3(3, 1, 1), 0);
-            t.Board.AddAsset(PlaceableKind.Prop, TestBoard.Prop, new float3(8.5f, 0.5f, 2.5f), 6, ShaderState.DropInAnimationKind.Place);
+            t.Board.AddAsset(PlaceableKind.Prop, TestBoard.Prop, new float3(8.5f, 0.5f, 2.5f), 90, ShaderState.DropInAnimationKind.Place);
             t.Board.AddHideVolume(new HideVolume(MinMax(new float3(7, -1, 1), new float3(10, 3, 4)), 1));
             t.Board.AddGmBlock(new TextBlock { Id = TextId, Position = new float3(20, 0, 3), Text = "Here be dragons" });
             t.Board.AddFog(MinMax(new float3(2, 0, 3), new float3(6, 2, 6)));
