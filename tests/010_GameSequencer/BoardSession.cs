@@ -1,0 +1,112 @@
+using System;
+using System.Reflection;
+using Bounce.Singletons;
+using DataModel;
+using UnityEngine;
+using UnityEngine.LowLevel;
+using Xunit;
+using Tests017;
+using Bounce.TaleSpire.AssetManagement;
+using Unity.Mathematics;
+
+namespace Tests010
+{
+    /// <summary>
+    /// The board's side of the builder scene: its singletons on one hub, as the start makes them, and a
+    /// new board made by BoardSessionManager's own code for a new board, in a room of this machine.
+    /// </summary>
+    internal sealed class BoardSession : IDisposable
+    {
+        private readonly GameObject _hub;
+        private readonly BoardPresentation _presentation;
+
+        public BoardSession()
+        {
+            Tests015.AssetFixture.Ensure();
+            // Made inactive and woken once whole, as a scene wakes its objects once it is loaded.
+            _hub = new GameObject("Builder");
+            _hub.SetActive(false);
+            _hub.AddComponent<SingletonHub>();
+            foreach (var type in new[] { typeof(DevSettings), typeof(BouncePhysics), typeof(Bounce.Physics.StandalonePhysicsDriver), typeof(CameraController), typeof(PixelPickingManager), typeof(GlobalShaderData), typeof(CreatureManager), typeof(HideVolumeManager), typeof(GmBlockManager),
+                         typeof(DumbHostLink), typeof(BoardSyncManager), typeof(BoardBuilder) })
+            {
+                var go = new GameObject(type.Name);
+                go.transform.SetParent(_hub.transform, false);
+                PlayerLoop.FillSerializedReferences(go.AddComponent(type));
+            }
+            _hub.SetActive(true);
+            PlayerLoop.RunFrame();
+            // The board as BoardSessionManager makes a new one (its atmosphere, colours, water and north are
+            // left at their defaults: they need the content packs' databases), with the local client the
+            // master client claims.
+            var presentation = _presentation = new BoardPresentation();
+            var board = Board = new Board(CreatureManager.Instance, HideVolumeManager.Instance, GmBlockManager.Instance, GlobalShaderData.Instance, BoardSyncManager.Instance);
+            BoardSyncManager.RegisterBoard(board);
+            board.Initialize(presentation);
+            board.SetLocalClient(new Client(0));
+            // A new board has no sectors on the server: the one around the origin counts as loaded, as the
+            // sector download marks it.
+            BoardMath.BaseBoardZoneCoordToInfo(default, out var subBoard, out var sector, out _);
+            BoardSyncManager.MarkAreaLoaded(new SubBoardSectorId(subBoard, sector));
+            SetStatic("_boardPresentation", presentation);
+            SetStatic("_board", board);
+            // The host link's messages go through this machine's room, joined with the user id the
+            // connection manager gives: client and player guids.
+            PhotonNetwork.AuthValues = new AuthenticationValues { UserId = Guid.NewGuid() + "#" + Guid.NewGuid() };
+            PhotonNetwork.ConnectToRegion(CloudRegionCode.eu, "1", null);
+            PlayerLoop.RunFrame();
+            PhotonNetwork.JoinOrCreateRoom(board.GetHashCode().ToString(), new RoomOptions(), null);
+            PlayerLoop.RunFrame();
+            Assert.True(PhotonNetwork.isMasterClient);
+        }
+
+        private static void SetStatic(string field, object value) =>
+            typeof(BoardSessionManager).GetField(field, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, value);
+
+        public readonly Board Board;
+
+        /// <summary>
+        /// The board's update as BoardSessionManager runs it each frame (without materializing, which needs the
+        /// content packs): the first applies the local ops and sends them to the host, the room brings the
+        /// host's committed copies back on the next frame, the second applies them.
+        /// </summary>
+        public void Step()
+        {
+            for (var i = 0; i < 2; i++)
+            {
+                var result = Board.Update(DumbHostLink.Instance, BoardSyncManager.ExternalSyncManager);
+                Assert.True(result == BoardUpdateResult.Success, $"{result}: {Board.LastException}");
+                PlayerLoop.RunFrame();
+            }
+        }
+
+        public void Dispose()
+        {
+            PhotonNetwork.Disconnect();
+            PlayerLoop.RunFrame();
+            SetStatic("_board", null);
+            SetStatic("_boardPresentation", null);
+            Board.Dispose();
+            _presentation.Dispose();
+            UnityEngine.Object.DestroyImmediate(_hub);
+        }
+    }
+
+    [Collection("010_GameSequencer")]
+    public class BoardBuilderTests
+    {
+        [Fact]
+        public void ATileAddedThroughTheBuilderIsOnTheBoard()
+        {
+            using var s = new BoardSession();
+            BoardBuilder.AddAsset(PlaceableKind.Tile, TestBoard.Tile, new float3(2, 0, 2), 0);
+            s.Step();
+
+            // Committed by the host with its first id for a new board (reset to the board's 0, it skips 1).
+            Assert.Equal(2ul, s.Board.MostRecentGlobalId);
+            var placed = Assert.Single(TestBoard.Placed(s.Board));
+            Assert.Equal(TestBoard.Tile, placed.assetId);
+            Assert.Equal(new float3(2, 0, 2), placed.placeable.WorldOrigin);
+        }
+    }
+}
