@@ -32,6 +32,8 @@ namespace Tests.Physics
         protected PhysicsWorldFixture()
         {
             Time.fixedDeltaTime = FRAME;
+            // Time another test's physics left unsimulated would otherwise add steps to this one.
+            typeof(BouncePhysics).GetProperty("_physicsAccumulatedTime", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, 0f);
             _systems = new GameObject("Systems");
             var physics = new GameObject("BouncePhysics");
             physics.transform.SetParent(_systems.transform);

@@ -37,6 +37,8 @@ namespace Tests015
         private static T StartSingleton<T>(System.Action<T> fillPrefabFields) where T : SimpleSingletonBehaviour<T>
         {
             var go = new GameObject(typeof(T).Name);
+            // Kept across the scenes other tests open, as the program's systems are.
+            Object.DontDestroyOnLoad(go);
             var component = go.AddComponent<T>();
             fillPrefabFields?.Invoke(component);
             ISimpleSingletonBehaviour singleton = component;
