@@ -57,11 +57,11 @@ namespace Tests017
             return rows;
         }
 
-        /// <summary>A board with a tile in zones (0,0,0) and (1,0,0), so both are saved.</summary>
+        /// <summary>A board with tiles in zones (-1,0,0) and (0,0,0), so both are saved.</summary>
         private static TestBoard BoardWithTwoZones()
         {
             var t = new TestBoard();
-            t.Board.AddAssets(TestBoard.Tile, new float3(12, 0, 0), new short3(3, 1, 1), 0);
+            t.Board.AddAssets(TestBoard.Tile, new float3(-4, 0, 0), new short3(3, 1, 1), 0);
             t.Step();
             return t;
         }
@@ -89,11 +89,11 @@ namespace Tests017
         {
             using var t = BoardWithTwoZones();
 
-            t.Board.AddFog(MinMax(new float3(14, 0, 0), new float3(18, 16, 16)));
+            t.Board.AddFog(MinMax(new float3(-2, 0, 0), new float3(2, 16, 16)));
             t.Step();
 
-            Assert.Equal(Rows(0b1100_0000_0000_0000, 0, 16, 0, 16), FogRows(t.Board, new short3(0, 0, 0)));
-            Assert.Equal(Rows(0b11, 0, 16, 0, 16), FogRows(t.Board, new short3(1, 0, 0)));
+            Assert.Equal(Rows(0b1100_0000_0000_0000, 0, 16, 0, 16), FogRows(t.Board, new short3(-1, 0, 0)));
+            Assert.Equal(Rows(0b11, 0, 16, 0, 16), FogRows(t.Board, new short3(0, 0, 0)));
         }
 
         [Fact]
