@@ -1,11 +1,16 @@
-// Stand-in for UnityEngine.AnimationCurve (engine): real; keys kept in time order (added, moved and removed as the engine does), Evaluate is cubic Hermite between keys with their tangents, and the pre/post wrap modes clamp, loop or ping-pong outside them.
+// Stand-in for UnityEngine.AnimationCurve (engine): real; keys kept in time order (added, moved and removed as the engine does), Evaluate is cubic Hermite between keys with their tangents, and the pre/post wrap modes clamp, loop or ping-pong outside them. A serialized curve is never null (an unset one has no keys).
 using System;
 
 namespace UnityEngine
 {
+    [Serializable]
     public class AnimationCurve
     {
         private Keyframe[] m_Keys;
+
+        public AnimationCurve() : this(Array.Empty<Keyframe>())
+        {
+        }
 
         public AnimationCurve(params Keyframe[] keys)
         {
