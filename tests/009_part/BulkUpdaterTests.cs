@@ -37,9 +37,7 @@ namespace Tests.EditorParts
         {
             Publisher publisher = PublisherTests.OpenPublisher("Cave Troll");
             PublisherTests.Fill(publisher, "Cave Troll", "A troll from the deep caves");
-            GUIDriver.Click("Upload");
-            publisher.Repaint();
-            ModProfile uploaded = PublisherTests.WaitForMod(m => m.modfile.downloadBinaryUrl != null);
+            ModProfile uploaded = PublisherTests.UploadAndWait(publisher);
             publisher.Close();
 
             Assert.True(EditorApplication.ExecuteMenuItem("TaleSpire/Bulk Updater"));

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using Bounce.Unmanaged;
 using BSR;
+using Unity.Collections;
 using UnityEditor;
 using UnityEngine;
 using Xunit;
@@ -49,7 +50,7 @@ namespace Tests.EditorParts
         {
             foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {
-                bool serialized = field.IsPublic ? !field.IsNotSerialized : field.IsDefined(typeof(SerializeField));
+                bool serialized = field.IsPublic ? !field.IsDefined(typeof(NonSerializedAttribute)) : field.IsDefined(typeof(SerializeField));
                 if (!serialized || field.GetValue(component) != null) continue;
                 Type type = field.FieldType;
                 if (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type)) continue;
@@ -124,6 +125,68 @@ namespace Tests.EditorParts
             Assert.Equal(CreatureModV3.ShaderKind.StandardWithPaint, creature.Shading);
             Assert.Equal(5, creature.Mesh.TakeView().UnMeshToMesh(Unity.Collections.Allocator.Persistent).vertexCount);
             Assert.True(File.Exists(Path.Combine(_editor.ProjectPath, ".png")));
+        }
+
+        /// <summary>A creature file of the older format CreatureModV2 (stored as the given format): the model, a name and one content flag.</summary>
+        private static MemoryStream OlderFile(string name, NGuid flag, BounceData.Format format)
+        {
+            ref CreatureModV2 creature = ref Builder<CreatureModV2>.Create(Allocator.Persistent, out var builder);
+            Assert.True(NGuid.TryGenerateNewGuid(out NGuid id));
+            creature.Id = new ContentGuid(id);
+            creature.Height = 2;
+            creature.EncodedDefaultScale = CreatureModV3.EncodeScale(1);
+            creature.Shading = CreatureModV3.ShaderKind.StandardNoPaint;
+            builder.Pack(ref creature.Name, name);
+            builder.Pack(ref creature.TsContentFlags, new[] { flag });
+            builder.Pack(ref creature.TsTags, Array.Empty<NGuid>());
+            builder.PackMesh(ref builder.Allocate(ref creature.Mesh), Pyramid(), UnMesh.Compression.None);
+            builder.PackTexture(ref builder.Allocate(ref creature.AlbedoTexture), null, UnTex2d.Compression.None);
+            builder.PackTexture(ref builder.Allocate(ref creature.NormalTexture), null, UnTex2d.Compression.None);
+            builder.PackTexture(ref builder.Allocate(ref creature.MetallicAoRoughnessTexture), null, UnTex2d.Compression.None);
+            builder.PackTexture(ref builder.Allocate(ref creature.ThumbnailTexture), null, UnTex2d.Compression.None);
+            var data = builder.CompleteRaw(Allocator.Persistent, out uint rootByte);
+            var stream = new MemoryStream();
+            stream.WriteUnmanaged(FileHeader.Create<CreatureModV2>(1, rootByte, (uint)format));
+            stream.Write(data);
+            data.Dispose();
+            stream.Position = 0;
+            return stream;
+        }
+
+        private static CreatureEditorWindow OpenEmpty()
+        {
+            Assert.True(EditorApplication.ExecuteMenuItem("TaleSpire/Creature Modding"));
+            var window = (CreatureEditorWindow)EditorWindow.openWindows.Single(w => w is CreatureEditorWindow);
+            EditorApplication.Step();
+            return window;
+        }
+
+        [Fact]
+        public void AnOlderFormatIsUpgradedOnLoad()
+        {
+            CreatureEditorWindow window = OpenEmpty();
+            var twoD = new NGuid("694bf16a-9b5f-4524-8449-40ddbe7f2fea");
+            CreatureModSceneTools tools = window.GetTools();
+
+            CreatureEditorWindow.LoadCreatureFromStream(tools, OlderFile("Old Troll", twoD, BounceData.Format.CreatureMod2));
+
+            Assert.Equal("Old Troll", tools.DisplayName);
+            Assert.Equal(new[] { twoD }, tools.ContentFlags);
+            Assert.Empty(tools.CustomTags);
+            Assert.False(tools.UsePaint);
+            Assert.Equal(5, tools.OriginalMesh.vertexCount);
+        }
+
+        [Fact]
+        public void TheFirstVersionedFormatIsRefused()
+        {
+            CreatureEditorWindow window = OpenEmpty();
+            CreatureModSceneTools tools = window.GetTools();
+
+            CreatureEditorWindow.LoadCreatureFromStream(tools, OlderFile("Old Troll", default, BounceData.Format.CreatureMod1));
+
+            Assert.Equal("", tools.DisplayName);
+            Assert.Null(tools.OriginalMesh);
         }
     }
 }

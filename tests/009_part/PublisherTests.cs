@@ -78,6 +78,18 @@ namespace Tests.EditorParts
             throw new TimeoutException("The mod did not arrive at mod.io");
         }
 
+        /// <summary>Uploads, and waits for the upload's last step, which remembers the creature's mod id.</summary>
+        internal static ModProfile UploadAndWait(Publisher publisher)
+        {
+            GUIDriver.Click("Upload");
+            publisher.Repaint();
+            ModProfile mod = WaitForMod(m => m.modfile.downloadBinaryUrl != null);
+            var creatureWindow = (CreatureEditorWindow)EditorWindow.openWindows.Single(w => w is CreatureEditorWindow);
+            for (int i = 0; i < 100 && !RemoteIdCache.GetRemoteId(creatureWindow.GetTools().Id, Publisher.RemoteDestination.ModIo, out _); i++)
+                Thread.Sleep(50);
+            return mod;
+        }
+
         internal static byte[] ModFileBytes(ModProfile mod)
         {
             using var http = new HttpClient();
@@ -95,10 +107,7 @@ namespace Tests.EditorParts
             Fill(publisher, "Cave Troll", "A troll from the deep caves");
             Assert.Contains(GUIDriver.Shown, l => l.Contains("Button [Upload]") && !l.Contains("disabled"));
 
-            GUIDriver.Click("Upload");
-            publisher.Repaint();
-
-            ModProfile mod = WaitForMod(m => m.modfile.downloadBinaryUrl != null);
+            ModProfile mod = UploadAndWait(publisher);
             Assert.Equal("Cave Troll", mod.name);
             Assert.Equal("A troll from the deep caves", mod.summary);
             Assert.Equal(File.ReadAllBytes(Path.Combine(Directory.GetCurrentDirectory(), ".tsMod")), ModFileBytes(mod));
@@ -115,6 +124,38 @@ namespace Tests.EditorParts
             GUIDriver.Click("Upload");
             publisher.Repaint();
             Assert.Empty(ModIOUnityAsync.GetCurrentUserCreations(new SearchFilter()).Result.value.modProfiles);
+        }
+
+        [Fact]
+        public void APublishedCreatureOpensAsItsExistingMod()
+        {
+            Publisher publisher = OpenPublisher("Cave Troll");
+            Fill(publisher, "Cave Troll", "A troll from the deep caves");
+            UploadAndWait(publisher);
+            publisher.Close();
+
+            var creatureWindow = (CreatureEditorWindow)EditorWindow.openWindows.Single(w => w is CreatureEditorWindow);
+            creatureWindow.Repaint();
+            GUIDriver.Click("PUBLISH");
+            creatureWindow.Repaint();
+            publisher = (Publisher)EditorWindow.openWindows.Single(w => w is Publisher);
+            publisher.Repaint();
+            publisher.Repaint();
+            publisher.Repaint();
+            Assert.Contains(GUIDriver.Shown, l => l.Contains("UPDATING EXISTING MOD"));
+            Assert.DoesNotContain(GUIDriver.Shown, l => l.Contains("CREATING NEW MOD"));
+        }
+
+        [Fact]
+        public void TheSavedPhotoLoadsAsALogoAndAMissingFileAsNone()
+        {
+            Publisher publisher = OpenPublisher("Cave Troll");
+            string photo = Path.Combine(Directory.GetCurrentDirectory(), ".png");
+
+            Texture2D logo = Publisher.LoadImageIntoTexture(photo);
+            Assert.Equal(1280, logo.width);
+            Assert.Equal(720, logo.height);
+            Assert.Null(Publisher.LoadImageIntoTexture(Path.Combine(Directory.GetCurrentDirectory(), "missing.png")));
         }
     }
 }
