@@ -188,5 +188,32 @@ namespace Tests.EditorParts
             Assert.Equal("", tools.DisplayName);
             Assert.Null(tools.OriginalMesh);
         }
+
+        [Fact]
+        public void AOneLetterNameKeepsSaveOff()
+        {
+            OpenWithModel("T");
+
+            Assert.Contains(GUIDriver.Shown, l => l.Contains("Name must be at least 2 characters!"));
+            Assert.Contains(GUIDriver.Shown, l => l.Contains("Button [SAVE] (disabled)"));
+        }
+
+        [Fact]
+        public void SavingAgainKeepsTheFileAndItsId()
+        {
+            CreatureEditorWindow window = OpenWithModel("Cave Troll");
+            GUIDriver.Click("SAVE");
+            window.Repaint();
+            ContentGuid firstId = window.GetTools().Id;
+
+            GUIDriver.Set("TextField", "Cave Troll Chief");
+            window.Repaint();
+            GUIDriver.Click("SAVE");
+            window.Repaint();
+
+            using Root<CreatureModV3> root = Read(Path.Combine(_editor.ProjectPath, ".tsMod"), out _);
+            Assert.Equal("Cave Troll Chief", root.GetValue().Name.GetString());
+            Assert.Equal(firstId, root.GetValue().Id);
+        }
     }
 }
