@@ -23,6 +23,14 @@ namespace Tests010
         public BoardSession()
         {
             Tests015.AssetFixture.Ensure();
+            // The test placeables (TestBoard's Tile and Prop) are in the asset table and reserved with the
+            // placeable manager, as loading a pack's index does.
+            PlaceableManager.GetInternalPlaceableData(out var assetInfo, out var infoMap, out _);
+            foreach (var id in new[] { TestBoard.Tile, TestBoard.Prop })
+            {
+                if (!infoMap.ContainsKey(id))
+                    PlaceableManager.ReservePlaceable(assetInfo, infoMap, ref AssetDb.GetPlaceableData(id).Value);
+            }
             // Made inactive and woken once whole, as a scene wakes its objects once it is loaded.
             _hub = new GameObject("Builder");
             _hub.SetActive(false);
@@ -44,10 +52,15 @@ namespace Tests010
             BoardSyncManager.RegisterBoard(board);
             board.Initialize(presentation);
             board.SetLocalClient(new Client(0));
-            // A new board has no sectors on the server: the one around the origin counts as loaded, as the
-            // sector download marks it.
-            BoardMath.BaseBoardZoneCoordToInfo(default, out var subBoard, out var sector, out _);
-            BoardSyncManager.MarkAreaLoaded(new SubBoardSectorId(subBoard, sector));
+            // A new board has no sectors on the server: those around the origin count as loaded, as the
+            // sector download marks them.
+            for (short x = -1; x <= 1; x++)
+            for (short y = -1; y <= 1; y++)
+            for (short z = -1; z <= 1; z++)
+            {
+                BoardMath.BaseBoardZoneCoordToInfo(new Bounce.Mathematics.short3(x, y, z), out var subBoard, out var sector, out _);
+                BoardSyncManager.MarkAreaLoaded(new SubBoardSectorId(subBoard, sector));
+            }
             SetStatic("_boardPresentation", presentation);
             SetStatic("_board", board);
             // The host link's messages go through this machine's room, joined with the user id the
@@ -76,6 +89,11 @@ namespace Tests010
             {
                 var result = Board.Update(DumbHostLink.Instance, BoardSyncManager.ExternalSyncManager);
                 Assert.True(result == BoardUpdateResult.Success, $"{result}: {Board.LastException}");
+                // A local copy's clipboard text is made on a thread of its own before the host's answer comes.
+                var copied = Board.GetMostRecentCopied_LocalOnly();
+                var wait = System.Diagnostics.Stopwatch.StartNew();
+                while (copied != null && !copied.IsCommitted && copied.String == null && wait.ElapsedMilliseconds < 5000)
+                    System.Threading.Thread.Sleep(1);
                 PlayerLoop.RunFrame();
             }
         }
@@ -88,6 +106,9 @@ namespace Tests010
             SetStatic("_boardPresentation", null);
             Board.Dispose();
             _presentation.Dispose();
+            // The hub's own teardown first, while its singletons still stand (the stand-in's destroy marks the
+            // children gone before the parent's OnDestroy runs), then the objects.
+            UnityEngine.Object.DestroyImmediate(_hub.GetComponent<SingletonHub>());
             UnityEngine.Object.DestroyImmediate(_hub);
         }
     }

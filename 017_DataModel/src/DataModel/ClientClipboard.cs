@@ -20,7 +20,8 @@ namespace DataModel
         private readonly List<Copied> _copies = new List<Copied>();
         private readonly Dictionary<int, MemoryStream> _incomingChunks = new Dictionary<int, MemoryStream>();
         private Copied _pendingLocalStringCopy;
-        private int _nextId;
+        // From 1: the board puts a copy's text on the system clipboard only for an id above the last (from 0).
+        private int _nextId = 1;
 
         public Copied Current { get; private set; }
 
