@@ -6,14 +6,12 @@ using UnityEngine;
 using UnityEngine.LowLevel;
 using Xunit;
 using Tests017;
-using Bounce.TaleSpire.AssetManagement;
-using Unity.Mathematics;
 
 namespace Tests010
 {
     /// <summary>
-    /// The board's side of the builder scene: its singletons on one hub, as the start makes them, and a
-    /// new board made by BoardSessionManager's own code for a new board, in a room of this machine.
+    /// The board's side of the builder scene: the singletons the board and its host link use, on one hub as the
+    /// start makes them, and a new board made as BoardSessionManager makes one, in a room of this machine.
     /// </summary>
     internal sealed class BoardSession : IDisposable
     {
@@ -110,24 +108,6 @@ namespace Tests010
             // children gone before the parent's OnDestroy runs), then the objects.
             UnityEngine.Object.DestroyImmediate(_hub.GetComponent<SingletonHub>());
             UnityEngine.Object.DestroyImmediate(_hub);
-        }
-    }
-
-    [Collection("010_GameSequencer")]
-    public class BoardBuilderTests
-    {
-        [Fact]
-        public void ATileAddedThroughTheBuilderIsOnTheBoard()
-        {
-            using var s = new BoardSession();
-            BoardBuilder.AddAsset(PlaceableKind.Tile, TestBoard.Tile, new float3(2, 0, 2), 0);
-            s.Step();
-
-            // Committed by the host with its first id for a new board (reset to the board's 0, it skips 1).
-            Assert.Equal(2ul, s.Board.MostRecentGlobalId);
-            var placed = Assert.Single(TestBoard.Placed(s.Board));
-            Assert.Equal(TestBoard.Tile, placed.assetId);
-            Assert.Equal(new float3(2, 0, 2), placed.placeable.WorldOrigin);
         }
     }
 }

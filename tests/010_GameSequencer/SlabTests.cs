@@ -53,5 +53,54 @@ namespace Tests010
                 slab.Dispose();
             }
         }
+
+        [Fact]
+        public void ARotatedSlabPastesTurnedAboutItsOriginOnTheTileGrid()
+        {
+            using var s = new BoardSession();
+            BoardSessionManager.Board.PushStringToTsClipboard(TileAndProp);
+            s.Step();
+            var slab = Slab.Spawn(s.Board.GetMostRecentCopied_LocalOnly());
+            try
+            {
+                // A quarter turn (x goes to -z): the tile's corner, 1 back along x and 0.5 along z from the
+                // slab's point, comes 0.5 back along x and 1 along z; off the grid, it snaps to whole units.
+                slab.Transform.position = new Vector3(9.3f, 0.1f, 8.1f);
+                slab.Rotate90();
+                slab.Paste();
+                s.Step();
+
+                var placed = TestBoard.Placed(s.Board);
+                var tile = placed.Single(p => p.assetId == TestBoard.Tile).placeable;
+                Assert.Equal(6, tile.Rotation);
+                Assert.Equal(new float3(9, 0, 7), tile.WorldOrigin);
+                Assert.Equal(new float3(9.5f, 0.5f, 7.5f), placed.Single(p => p.assetId == TestBoard.Prop).placeable.WorldOrigin);
+            }
+            finally
+            {
+                slab.Dispose();
+            }
+        }
+
+        [Theory]
+        [InlineData("~~~H4sIAAAAAAAAAzv369xFJgYmBgYGQQYGBkYGCADRIAwSA8khi8HANIYTDArMICYALUVMp0QAAAA=~~~")] // a slab in other marks
+        [InlineData("```not base64```")]
+        [InlineData("```aGVsbG8gd29ybGQ=```")] // base64, but no gzip
+        public void TextThatIsNoSlabIsRefusedAndNothingIsPasted(string text)
+        {
+            using var s = new BoardSession();
+            Assert.Equal(PushStringToTsClipboardResult.Failure, BoardSessionManager.Board.PushStringToTsClipboard(text));
+            s.Step();
+            Assert.Null(s.Board.GetMostRecentCopied_LocalOnly());
+        }
+
+        [Fact]
+        public void ASlabOverTheSizeLimitIsRefusedAsTooLarge()
+        {
+            using var s = new BoardSession();
+            var compressed = new byte[Copied.COMPRESSED_SIZE_LIMIT + 1];
+            new System.Random(1).NextBytes(compressed);
+            Assert.Equal(PushStringToTsClipboardResult.TooLarge, BoardSessionManager.Board.PushStringToTsClipboard("```" + System.Convert.ToBase64String(compressed) + "```"));
+        }
     }
 }
