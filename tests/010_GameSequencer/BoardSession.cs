@@ -104,9 +104,6 @@ namespace Tests010
             SetStatic("_boardPresentation", null);
             Board.Dispose();
             _presentation.Dispose();
-            // The hub's own teardown first, while its singletons still stand (the stand-in's destroy marks the
-            // children gone before the parent's OnDestroy runs), then the objects.
-            UnityEngine.Object.DestroyImmediate(_hub.GetComponent<SingletonHub>());
             UnityEngine.Object.DestroyImmediate(_hub);
         }
     }
