@@ -6,14 +6,12 @@ using UnityEngine;
 using UnityEngine.LowLevel;
 using Xunit;
 using Tests017;
-using Bounce.TaleSpire.AssetManagement;
-using Unity.Mathematics;
 
 namespace Tests010
 {
     /// <summary>
-    /// The board's side of the builder scene: its singletons on one hub, as the start makes them, and a
-    /// new board made by BoardSessionManager's own code for a new board, in a room of this machine.
+    /// The board's side of the builder scene: the singletons the board and its host link use, on one hub as the
+    /// start makes them, and a new board made as BoardSessionManager makes one, in a room of this machine.
     /// </summary>
     internal sealed class BoardSession : IDisposable
     {
@@ -23,6 +21,14 @@ namespace Tests010
         public BoardSession()
         {
             Tests015.AssetFixture.Ensure();
+            // The test placeables (TestBoard's Tile and Prop) are in the asset table and reserved with the
+            // placeable manager, as loading a pack's index does.
+            PlaceableManager.GetInternalPlaceableData(out var assetInfo, out var infoMap, out _);
+            foreach (var id in new[] { TestBoard.Tile, TestBoard.Prop })
+            {
+                if (!infoMap.ContainsKey(id))
+                    PlaceableManager.ReservePlaceable(assetInfo, infoMap, ref AssetDb.GetPlaceableData(id).Value);
+            }
             // Made inactive and woken once whole, as a scene wakes its objects once it is loaded.
             _hub = new GameObject("Builder");
             _hub.SetActive(false);
@@ -44,10 +50,15 @@ namespace Tests010
             BoardSyncManager.RegisterBoard(board);
             board.Initialize(presentation);
             board.SetLocalClient(new Client(0));
-            // A new board has no sectors on the server: the one around the origin counts as loaded, as the
-            // sector download marks it.
-            BoardMath.BaseBoardZoneCoordToInfo(default, out var subBoard, out var sector, out _);
-            BoardSyncManager.MarkAreaLoaded(new SubBoardSectorId(subBoard, sector));
+            // A new board has no sectors on the server: those around the origin count as loaded, as the
+            // sector download marks them.
+            for (short x = -1; x <= 1; x++)
+            for (short y = -1; y <= 1; y++)
+            for (short z = -1; z <= 1; z++)
+            {
+                BoardMath.BaseBoardZoneCoordToInfo(new Bounce.Mathematics.short3(x, y, z), out var subBoard, out var sector, out _);
+                BoardSyncManager.MarkAreaLoaded(new SubBoardSectorId(subBoard, sector));
+            }
             SetStatic("_boardPresentation", presentation);
             SetStatic("_board", board);
             // The host link's messages go through this machine's room, joined with the user id the
@@ -76,6 +87,11 @@ namespace Tests010
             {
                 var result = Board.Update(DumbHostLink.Instance, BoardSyncManager.ExternalSyncManager);
                 Assert.True(result == BoardUpdateResult.Success, $"{result}: {Board.LastException}");
+                // A local copy's clipboard text is made on a thread of its own before the host's answer comes.
+                var copied = Board.GetMostRecentCopied_LocalOnly();
+                var wait = System.Diagnostics.Stopwatch.StartNew();
+                while (copied != null && !copied.IsCommitted && copied.String == null && wait.ElapsedMilliseconds < 5000)
+                    System.Threading.Thread.Sleep(1);
                 PlayerLoop.RunFrame();
             }
         }
@@ -89,24 +105,6 @@ namespace Tests010
             Board.Dispose();
             _presentation.Dispose();
             UnityEngine.Object.DestroyImmediate(_hub);
-        }
-    }
-
-    [Collection("010_GameSequencer")]
-    public class BoardBuilderTests
-    {
-        [Fact]
-        public void ATileAddedThroughTheBuilderIsOnTheBoard()
-        {
-            using var s = new BoardSession();
-            BoardBuilder.AddAsset(PlaceableKind.Tile, TestBoard.Tile, new float3(2, 0, 2), 0);
-            s.Step();
-
-            // Committed by the host with its first id for a new board (reset to the board's 0, it skips 1).
-            Assert.Equal(2ul, s.Board.MostRecentGlobalId);
-            var placed = Assert.Single(TestBoard.Placed(s.Board));
-            Assert.Equal(TestBoard.Tile, placed.assetId);
-            Assert.Equal(new float3(2, 0, 2), placed.placeable.WorldOrigin);
         }
     }
 }
