@@ -42,14 +42,17 @@ namespace BackendStandIn
         /// <summary>
         /// The ticket is the Steamworks stand-in's: 16 bytes as upper-case hex, "STK1", the
         /// SteamID64 and the ticket handle, both little-endian. ResCode 2 is the client's "could not
-        /// confirm ownership from steam".
+        /// confirm ownership from steam", also given when the SteamID64 is no individual account of
+        /// the public universe (universe in the top byte 1, account type in the next four bits 1), as
+        /// Steam confirms no other.
         /// </summary>
         string SigninViaSteam(string alias, string ticketHex)
         {
             byte[] ticket;
             try { ticket = Convert.FromHexString(ticketHex ?? ""); }
             catch (FormatException) { ticket = Array.Empty<byte>(); }
-            if (ticket.Length < 16 || Encoding.ASCII.GetString(ticket, 0, 4) != "STK1")
+            if (ticket.Length < 16 || Encoding.ASCII.GetString(ticket, 0, 4) != "STK1"
+                || BinaryPrimitives.ReadUInt64LittleEndian(ticket.AsSpan(4, 8)) >> 52 != 0x011)
                 return Json(new Dictionary<string, object> { ["Alias"] = alias, ["ResCode"] = 2, ["SessionId"] = "", ["UserIdNoncrit"] = "" });
 
             var steamId = BinaryPrimitives.ReadUInt64LittleEndian(ticket.AsSpan(4, 8));

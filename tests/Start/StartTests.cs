@@ -1,0 +1,64 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using Xunit;
+
+namespace Tests.Start
+{
+    /// <summary>
+    /// The start (Start/Program.cs) run as its own process, from Startup through the player loop, with the server
+    /// stand-in it starts on a free loopback port. Its output is the engine's log and, at the end, the texts on screen.
+    /// </summary>
+    public class StartTests
+    {
+        static string Run(int frames, string args, string steamUserId = null)
+        {
+            // The test runs from tests/bin/<configuration>/<framework>/; the start's build sits beside it as Start/bin/...
+            var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
+            string startDll = Path.Combine(output.Parent.Parent.Parent.Parent.FullName, "Start", "bin",
+                output.Parent.Name, output.Name, "Start.dll");
+            Assert.True(File.Exists(startDll), startDll);
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+
+            var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet",
+                $"\"{startDll}\" --frames {frames} --server http://127.0.0.1:{port} {args}")
+            {
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+            };
+            if (steamUserId != null) info.Environment["STEAM_USER_ID"] = steamUserId;
+            using var process = Process.Start(info);
+            var stderr = process.StandardError.ReadToEndAsync();
+            string stdout = process.StandardOutput.ReadToEndAsync().Result;
+            if (!process.WaitForExit(120_000)) process.Kill(true);
+            Assert.True(process.HasExited && process.ExitCode == 0, stdout + stderr.Result);
+            return stdout + stderr.Result;
+        }
+
+        [Fact]
+        public void SignsInAndListsTheCampaignCreatedFromTheMainMenu()
+        {
+            string log = Run(600, "--create-campaign \"Keep of Tests\"");
+
+            Assert.Contains("MainMenu/NameTag: Player", log);
+            Assert.Contains("MainMenu/LoggedInPanel/Campaigns/List/CampaignRow(Clone)/Name: Keep of Tests", log);
+            Assert.DoesNotContain("[Exception]", log);
+        }
+
+        [Fact]
+        public void ASteamUserTheServerCannotConfirmIsToldTheLoginFailed()
+        {
+            // SteamID64 0 is no account of Steam's, so the server refuses the ticket (ResCode 2).
+            string log = Run(300, "", "0");
+
+            Assert.Contains("Login failed. Could not authenticate Player. Could not confirm ownership from steam.", log);
+            Assert.DoesNotContain("CampaignRow", log);
+        }
+    }
+}
