@@ -157,5 +157,42 @@ namespace Tests.EditorParts
             Assert.Equal(720, logo.height);
             Assert.Null(Publisher.LoadImageIntoTexture(Path.Combine(Directory.GetCurrentDirectory(), "missing.png")));
         }
+
+        /// <summary>The bulk updater, opened beside the creature editor, renames the published mod on the mod.io replacement.</summary>
+        [Fact]
+        public void UpdatingTheSelectedModRenamesItOnModIo()
+        {
+            Publisher publisher = OpenPublisher("Cave Troll");
+            Fill(publisher, "Cave Troll", "A troll from the deep caves");
+            ModProfile uploaded = UploadAndWait(publisher);
+            publisher.Close();
+
+            Assert.True(EditorApplication.ExecuteMenuItem("TaleSpire/Bulk Updater"));
+            var updater = (BulkUpdater)EditorWindow.openWindows.Single(w => w is BulkUpdater);
+            GUIDriver.Click("");
+            GUIDriver.Click("mod.io");
+            updater.Repaint();
+            updater.Repaint();
+            Assert.Contains(GUIDriver.Shown, l => l.Trim() == "Label Cave Troll");
+
+            // all selected, then the selected mod's name typed in (after the page size and search fields)
+            GUIDriver.Click("None");
+            GUIDriver.Click("All");
+            updater.Repaint();
+            GUIDriver.Set("TextField", "50");
+            GUIDriver.Set("TextField", "");
+            GUIDriver.Set("TextField", "Cave Troll Chief");
+            updater.Repaint();
+            Assert.Contains(GUIDriver.Shown, l => l.Trim() == "Label Selected 1");
+
+            GUIDriver.Click("Update Selected Profiles");
+            updater.Repaint();
+            updater.Repaint();
+
+            ModProfile updated = WaitForMod(m => m.name == "Cave Troll Chief");
+            Assert.Equal(uploaded.id, updated.id);
+            Assert.Equal("A troll from the deep caves", updated.summary);
+            Assert.Single(ModIOUnityAsync.GetCurrentUserCreations(new SearchFilter()).Result.value.modProfiles);
+        }
     }
 }
