@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine.Resources (engine core): no assets are written, so Load gives a blank object of
-// the asked type (see BlankObjects), the same one for each path and type.
+// the asked type (see BlankObjects), the same one for each path and type; an asset whose serialized fields ship as
+// Resources/<path>.json beside the program gets them read in (JsonUtility).
 using System;
 using System.Collections.Generic;
 
@@ -31,6 +32,8 @@ namespace UnityEngine
                 if (s_Loaded.TryGetValue(key, out Object loaded) && loaded != null) return loaded;
                 string name = path.Substring(path.LastIndexOf('/') + 1);
                 loaded = BlankObjects.Create(systemTypeInstance, name, true);
+                string file = System.IO.Path.Combine(AppContext.BaseDirectory, "Resources", path + ".json");
+                if (loaded is ScriptableObject && System.IO.File.Exists(file)) JsonUtility.FromJsonOverwrite(System.IO.File.ReadAllText(file), loaded);
                 s_Loaded[key] = loaded;
                 return loaded;
             }
