@@ -2,7 +2,8 @@
 // campaign session that the builder scene is in), with physics and assets set up before the board's managers. The
 // mouse manager's object holds the event system it makes current; the camera's trigger box is a box collider. The asset
 // loader's dummy asset is a blank prefab with empty resources; the board mat has a ground, a collider and one colour;
-// the atmosphere asset lists one day cycle and one effect (the defaults).
+// the atmosphere asset lists one day cycle and one effect (the defaults). The board tool manager (not a hub singleton)
+// holds the default tool, the current one.
 using Bounce.BlobAssets;
 using Bounce.Physics;
 using Bounce.TaleSpire.AssetManagement;
@@ -75,6 +76,8 @@ namespace Start
                 new DayCycleData { Name = "Default", GUID = System.Guid.NewGuid().ToString() });
             Field<AtmosphereAsset>(Get<AtmosphereManager>(hub), "_assetReference").EffectData.Add(
                 new EffectData { Name = "Default", GUID = System.Guid.NewGuid().ToString() });
+            GameObject tools = Object("BoardToolManager", null, typeof(BoardToolManager));
+            Set(tools.GetComponent<BoardToolManager>(), "_currentBoardTool", Object("DefaultBoardTool", tools.transform, typeof(DefaultBoardTool)).GetComponent<DefaultBoardTool>());
             Set(camera, "_triggerBox", Object("TriggerBox", camera.transform, typeof(BoxCollider), typeof(CameraTriggerOccluder)).GetComponent<CameraTriggerOccluder>());
         }
 
