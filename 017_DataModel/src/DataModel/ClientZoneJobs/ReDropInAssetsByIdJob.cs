@@ -45,7 +45,7 @@ namespace DataModel.ClientZoneJobs
             for (var li = 0; li < _layouts.Length; ++li)
             {
                 var layout = _layouts[li];
-                if (!ContainsId(layout.AssetId))
+                if (!_ids.Contains(layout.AssetId))
                 {
                     assetIndex += layout.AssetCount;
                     continue;
@@ -56,18 +56,6 @@ namespace DataModel.ClientZoneJobs
                     _localShaderState[_assetData[assetIndex].ShaderStateId] = sg.Gen(assetIndex);
                 }
             }
-        }
-
-        private bool ContainsId(NGuid id)
-        {
-            for (var i = 0; i < _ids.Length; i++)
-            {
-                if (_ids[i] == id)
-                {
-                    return true;
-                }
-            }
-            return false;
         }
     }
 }
