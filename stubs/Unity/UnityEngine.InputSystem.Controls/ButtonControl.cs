@@ -1,4 +1,6 @@
-// Stand-in for ButtonControl (Input System package): a button of a stand-in device; pressed at or above the press point, and it knows the frame it was last pressed and released in.
+// Stand-in for ButtonControl (Input System package): a button of a stand-in device; pressed at or above the press point, and it knows the frame it was last pressed and released in (input given between frames belongs to the next frame).
+using UnityEngine.LowLevel;
+
 namespace UnityEngine.InputSystem.Controls
 {
     public class ButtonControl : InputControl<float>
@@ -18,8 +20,9 @@ namespace UnityEngine.InputSystem.Controls
         {
             bool was = isPressed;
             base.Set(value);
-            if (!was && isPressed) m_PressedFrame = Time.frameCount;
-            else if (was && !isPressed) m_ReleasedFrame = Time.frameCount;
+            int frame = PlayerLoop.InFrame ? Time.frameCount : Time.frameCount + 1;
+            if (!was && isPressed) m_PressedFrame = frame;
+            else if (was && !isPressed) m_ReleasedFrame = frame;
         }
     }
 }

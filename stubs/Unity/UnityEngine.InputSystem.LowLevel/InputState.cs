@@ -10,9 +10,9 @@ namespace UnityEngine.InputSystem.LowLevel
         /// <summary>Listeners that see each change before the actions (an interactive rebinding).</summary>
         internal static readonly List<System.Action<InputControl>> s_Listeners = new List<System.Action<InputControl>>();
 
-        public static void Change<TValue>(InputControl control, TValue value) where TValue : struct
+        public static void Change<TValue>(InputControl<TValue> control, TValue value) where TValue : struct
         {
-            control.SetBoxed(value);
+            control.Set(value);
             foreach (var listener in s_Listeners.ToArray())
                 listener(control);
             foreach (InputAction action in s_EnabledActions.ToArray())

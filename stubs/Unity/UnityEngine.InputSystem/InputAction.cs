@@ -1,4 +1,4 @@
-// Stand-in for InputAction (Input System package): an action bound to device controls; it fires only when a stand-in device is given input (InputState.Change). A button press starts and performs it, the release cancels it; a value action performs on each change and cancels at rest; a binding's interactions (tap, hold, multi-tap) are judged when the press is released.
+// Stand-in for InputAction (Input System package): an action bound to device controls; it fires only when a stand-in device is given input (InputState.Change). A button press starts and performs it, the release cancels it; a value action performs on each change and cancels at rest; a binding's interactions (tap, hold, multi-tap) are judged when the press is released, a press interaction performs on the press, the release or both (its behavior); an exception of a callback is logged and the action goes on.
 using System;
 using System.Collections.Generic;
 using UnityEngine.InputSystem.Interactions;
@@ -183,33 +183,53 @@ namespace UnityEngine.InputSystem
             return false;
         }
 
-        /// <summary>The interactions named by the action and its bindings, in order.</summary>
+        /// <summary>The interactions named by the action and its bindings, in order, with their parameters: "Press(behavior=1)".</summary>
         private List<string> Interactions()
         {
-            var names = new List<string>();
+            var items = new List<string>();
             void Add(string list)
             {
                 if (string.IsNullOrEmpty(list)) return;
-                foreach (string item in list.Split(',', ';'))
+                int depth = 0, from = 0;
+                for (int i = 0; i <= list.Length; i++)
                 {
-                    string n = item.Trim();
-                    int paren = n.IndexOf('(');
-                    if (paren >= 0) n = n.Substring(0, paren);
-                    if (n.Length > 0 && !names.Contains(n)) names.Add(n);
+                    if (i < list.Length && list[i] == '(') depth++;
+                    else if (i < list.Length && list[i] == ')') depth--;
+                    else if (i == list.Length || (depth == 0 && (list[i] == ',' || list[i] == ';')))
+                    {
+                        string item = list.Substring(from, i - from).Trim();
+                        if (item.Length > 0 && !items.Exists(x => Name(x) == Name(item))) items.Add(item);
+                        from = i + 1;
+                    }
                 }
             }
             Add(m_Interactions);
             foreach (InputBinding b in m_Bindings) Add(b.interactions);
-            return names;
+            return items;
+        }
+
+        /// <summary>The interaction's name in lower case, without its parameters.</summary>
+        private static string Name(string interaction)
+        {
+            int paren = interaction.IndexOf('(');
+            return (paren >= 0 ? interaction.Substring(0, paren) : interaction).Trim().ToLowerInvariant();
+        }
+
+        /// <summary>A press interaction's behavior: 0 performs on the press, 1 on the release, 2 on both.</summary>
+        private static int PressBehavior(string interaction)
+        {
+            int at = interaction.IndexOf("behavior=", StringComparison.OrdinalIgnoreCase);
+            return at >= 0 && at + 9 < interaction.Length ? interaction[at + 9] - '0' : 0;
         }
 
         private static IInputInteraction Make(string interaction)
         {
-            switch (interaction.ToLowerInvariant())
+            switch (Name(interaction))
             {
                 case "tap": return new TapInteraction();
                 case "hold": return new HoldInteraction();
                 case "multitap": return new MultiTapInteraction();
+                case "press": return new PressInteraction();
                 default: return null;
             }
         }
@@ -235,6 +255,8 @@ namespace UnityEngine.InputSystem
                 if (!inProgress && actuation >= pressPoint)
                 {
                     Fire(started, InputActionPhase.Started, Make(interactions[0]), control);
+                    if (Name(interactions[0]) == "press" && PressBehavior(interactions[0]) != 1)
+                        Fire(performed, InputActionPhase.Performed, Make(interactions[0]), control);
                 }
                 else if (inProgress && actuation < pressPoint)
                 {
@@ -243,14 +265,15 @@ namespace UnityEngine.InputSystem
                     bool tap = held <= s.defaultTapTime;
                     m_TapCount = tap && m_PressTime - m_LastTapTime <= s.multiTapDelayTime ? m_TapCount + 1 : (tap ? 1 : 0);
                     if (tap) m_LastTapTime = now;
-                    foreach (string name in interactions)
+                    foreach (string item in interactions)
                     {
-                        string n = name.ToLowerInvariant();
-                        if ((n == "tap" && tap) || (n == "multitap" && tap && m_TapCount >= 2) || (n == "hold" && held >= s.defaultHoldTime))
+                        string n = Name(item);
+                        if ((n == "tap" && tap) || (n == "multitap" && tap && m_TapCount >= 2) || (n == "hold" && held >= s.defaultHoldTime)
+                            || (n == "press" && PressBehavior(item) != 0))
                         {
                             if (n == "multitap") m_TapCount = 0;
-                            Fire(performed, InputActionPhase.Performed, Make(name), control);
-                            if (n == "hold") Fire(canceled, InputActionPhase.Canceled, Make(name), control);
+                            Fire(performed, InputActionPhase.Performed, Make(item), control);
+                            if (n == "hold") Fire(canceled, InputActionPhase.Canceled, Make(item), control);
                             m_Phase = InputActionPhase.Waiting;
                             return;
                         }
@@ -296,7 +319,20 @@ namespace UnityEngine.InputSystem
             float now = Time.realtimeSinceStartup;
             if (phase == InputActionPhase.Started) m_PressTime = now;
             m_Phase = phase;
-            callbacks?.Invoke(new CallbackContext { m_Action = this, m_Phase = phase, m_Interaction = interaction, m_Control = control, m_Duration = now - m_PressTime });
+            if (callbacks == null) return;
+            var context = new CallbackContext { m_Action = this, m_Phase = phase, m_Interaction = interaction, m_Control = control, m_Duration = now - m_PressTime };
+            // As the engine does, a callback that throws is logged and the others, and the action, go on.
+            foreach (Action<CallbackContext> callback in callbacks.GetInvocationList())
+            {
+                try
+                {
+                    callback(context);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
         }
 
         public override string ToString() => m_ActionMap != null ? m_ActionMap.name + "/" + m_Name : m_Name;

@@ -19,8 +19,6 @@ namespace UnityEngine.InputSystem
         /// <summary>How far the control is actuated: 0 at rest.</summary>
         internal abstract float Magnitude { get; }
 
-        internal abstract void SetBoxed(object value);
-
         public override string ToString() => path;
     }
 }

@@ -9,8 +9,6 @@ namespace UnityEngine.InputSystem
 
         internal override object BoxedValue => m_Value;
 
-        internal override void SetBoxed(object value) => Set((TValue)value);
-
         internal virtual void Set(TValue value) => m_Value = value;
     }
 }

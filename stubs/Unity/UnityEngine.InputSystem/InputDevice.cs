@@ -21,10 +21,6 @@ namespace UnityEngine.InputSystem
 
         internal override float Magnitude => 0f;
 
-        internal override void SetBoxed(object value)
-        {
-        }
-
         internal T Add<T>(string controlName) where T : InputControl, new()
         {
             var control = new T { m_Name = controlName, m_Device = this };

@@ -33,6 +33,9 @@ namespace UnityEngine.LowLevel
         /// <summary>True while end-of-frame coroutines run.</summary>
         internal static bool InEndOfFrame { get; private set; }
 
+        /// <summary>True while a frame runs; input given between frames belongs to the next frame.</summary>
+        internal static bool InFrame { get; private set; }
+
         /// <summary>Set by Application.Quit: the program stops running frames.</summary>
         public static bool QuitRequested { get; internal set; }
 
@@ -135,6 +138,19 @@ namespace UnityEngine.LowLevel
 
         /// <summary>Runs one frame with the given unscaled frame time in seconds.</summary>
         public static void RunFrame(float unscaledDeltaTime)
+        {
+            InFrame = true;
+            try
+            {
+                RunFrameSteps(unscaledDeltaTime);
+            }
+            finally
+            {
+                InFrame = false;
+            }
+        }
+
+        static void RunFrameSteps(float unscaledDeltaTime)
         {
             UnitySynchronizationContext.InitializeOnMainThread();
             Time.frameCount++;
