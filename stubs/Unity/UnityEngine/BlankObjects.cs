@@ -1,7 +1,9 @@
 // Stand-in helper (engine core): builds the blank objects that stand in for assets that are not written
-// (scenes, prefabs, resources), and gives a new object's null serialized engine-object fields a blank
-// object of their type, one level deep, and their null serialized stand-in classes (UnityEvent, ...) a new one; lists and arrays stay empty.
+// (scenes, prefabs, resources), and gives a new object's null serialized fields what the engine gives them:
+// engine-object fields a blank object of their type (one level deep), arrays and lists an empty one, serializable
+// classes (UnityEvent, ..., and the project's own) a new one, filled the same way.
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 
@@ -43,24 +45,44 @@ namespace UnityEngine
             return obj;
         }
 
-        /// <summary>Each serialized field of an engine-object type that is null gets a blank object of its type, and each of a serializable stand-in class (UnityEvent, LocalizedString, ...) a new one.</summary>
-        internal static void FillSerializedFields(Object target)
+        /// <summary>
+        /// Each serialized field that is null and that the engine never leaves null gets a value: an engine-object type a
+        /// blank object of its type, an array or list an empty one, a serializable stand-in class (UnityEvent,
+        /// LocalizedString, ...) a new one, and a [Serializable] class of the project's a new one (made without its
+        /// constructor when it has none without parameters), whose fields are filled the same way.
+        /// </summary>
+        internal static void FillSerializedFields(Object target) => Fill(target, 0);
+
+        /// <summary>depth: how far inside serializable classes, as deep as the engine's serializer goes.</summary>
+        static void Fill(object target, int depth)
         {
-            for (Type t = target.GetType(); t != null && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
+            for (Type t = target.GetType(); t != null && t != typeof(object) && t.Assembly != typeof(Object).Assembly; t = t.BaseType)
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
                     if (f.IsInitOnly || !ObjectCloner.IsSerialized(f)) continue;
-                    if (IsSerializableStandIn(f.FieldType))
+                    Type type = f.FieldType;
+                    object current = f.GetValue(target);
+                    if (current != null && !(current is Object o && o == null)) continue;
+                    if (IsSerializableStandIn(type))
+                        f.SetValue(target, Activator.CreateInstance(type, true));
+                    else if (typeof(Object).IsAssignableFrom(type))
                     {
-                        // A serialized UnityEvent, LocalizedString, ... is never null in the engine.
-                        if (f.GetValue(target) == null) f.SetValue(target, Activator.CreateInstance(f.FieldType, true));
-                        continue;
+                        Object blank = Create(type, f.Name, false);
+                        if (blank != null) f.SetValue(target, blank);
                     }
-                    if (!typeof(Object).IsAssignableFrom(f.FieldType)) continue;
-                    if (f.GetValue(target) is Object current && current != null) continue;
-                    Object blank = Create(f.FieldType, f.Name, false);
-                    if (blank != null) f.SetValue(target, blank);
+                    else if (type.IsArray && type.GetArrayRank() == 1)
+                        f.SetValue(target, Array.CreateInstance(type.GetElementType(), 0));
+                    else if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+                        f.SetValue(target, Activator.CreateInstance(type));
+                    else if (depth < 10 && IsProjectSerializable(type))
+                    {
+                        object value = type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                            ? Activator.CreateInstance(type, true)
+                            : RuntimeHelpers.GetUninitializedObject(type);
+                        Fill(value, depth + 1);
+                        f.SetValue(target, value);
+                    }
                 }
             }
         }
@@ -74,5 +96,11 @@ namespace UnityEngine
                     return type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null;
             return false;
         }
+
+        /// <summary>A [Serializable] class of the project's (or a plug-in's), not of .NET's own.</summary>
+        static bool IsProjectSerializable(Type type) =>
+            type.IsClass && !type.IsAbstract && !type.ContainsGenericParameters && !typeof(Delegate).IsAssignableFrom(type)
+            && type.IsDefined(typeof(SerializableAttribute), false) && type.Assembly != typeof(Object).Assembly
+            && type.Assembly != typeof(object).Assembly && !(type.Namespace ?? "").StartsWith("System");
     }
 }
