@@ -1,4 +1,4 @@
-// Stand-in for JsonUtility (Unity engine): reads JSON into an object's serialized fields (public ones and those marked [SerializeField]), as the engine does.
+// Stand-in for JsonUtility (Unity engine): reads JSON into an object's serialized fields (public ones and those marked [SerializeField]), as the engine does; a class with no constructor without parameters is made without calling one.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -27,9 +27,12 @@ namespace UnityEngine
             ReadFields(doc.RootElement, objectToOverwrite);
         }
 
+        /// <summary>A class with no constructor without parameters is made without calling one, as the engine does.</summary>
         private static object ReadObject(JsonElement element, Type type)
         {
-            object result = Activator.CreateInstance(type, true);
+            object result = type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+                ? Activator.CreateInstance(type, true)
+                : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(type);
             ReadFields(element, result);
             return result;
         }
