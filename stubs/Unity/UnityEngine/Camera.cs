@@ -1,6 +1,6 @@
 // Stand-in for UnityEngine.Camera (engine core): renders nothing; keeps its values and computes its
-// projection and view matrices and the point and ray conversions from them. The stand-in screen is
-// 1920 x 1080 pixels.
+// projection and view matrices and the point and ray conversions from them. It draws over its rect of
+// the screen (Screen.width x Screen.height) or of its target texture.
 using UnityEngine.LowLevel;
 
 namespace UnityEngine
@@ -29,11 +29,20 @@ namespace UnityEngine
         public float orthographicSize { get; set; } = 5f;
         public CameraType cameraType { get; set; } = CameraType.Game;
 
-        /// <summary>Where on the screen the camera draws, in 0..1; kept only.</summary>
+        /// <summary>Where on the screen (or target texture) the camera draws, in 0..1.</summary>
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
 
-        public int pixelWidth => 1920;
-        public int pixelHeight => 1080;
+        public int pixelWidth => Mathf.RoundToInt(PixelRect().width);
+        public int pixelHeight => Mathf.RoundToInt(PixelRect().height);
+
+        /// <summary>The rect in pixels of the target texture, or else of the screen.</summary>
+        Rect PixelRect()
+        {
+            float w = targetTexture != null ? targetTexture.width : Screen.width;
+            float h = targetTexture != null ? targetTexture.height : Screen.height;
+            Rect r = rect;
+            return new Rect(r.x * w, r.y * h, r.width * w, r.height * h);
+        }
 
         public float aspect
         {
@@ -86,11 +95,15 @@ namespace UnityEngine
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             Vector3 v = WorldToViewportPoint(position);
-            return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z);
+            Rect r = PixelRect();
+            return new Vector3(r.x + v.x * r.width, r.y + v.y * r.height, v.z);
         }
 
         public Vector3 ScreenToViewportPoint(Vector3 position)
-            => new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
+        {
+            Rect r = PixelRect();
+            return new Vector3((position.x - r.x) / r.width, (position.y - r.y) / r.height, position.z);
+        }
 
         /// <summary>From the near plane through the viewport point.</summary>
         public Ray ViewportPointToRay(Vector3 position)

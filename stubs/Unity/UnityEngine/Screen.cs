@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Screen (engine core): the window, plain; 1920 by 1080 at 60 Hz (the size the Camera stand-in draws at) until SetResolution changes what it keeps.
+// Stand-in for UnityEngine.Screen (engine core): the window, plain; 1920 by 1080 at 60 Hz until SetResolution changes what it keeps (cameras draw at its size).
 namespace UnityEngine
 {
     public static class Screen
