@@ -1,4 +1,4 @@
-// Stand-in for Playable (engine core): a handle to a node of a playable graph; keeps the node's inputs, weights and times as set, plays nothing.
+// Stand-in for Playable (engine core): a handle to a node of a playable graph; keeps the node's inputs, weights and times as set (a playing director runs the graph).
 namespace UnityEngine.Playables
 {
     public struct Playable
@@ -16,6 +16,8 @@ namespace UnityEngine.Playables
         public Playable GetInput(int inputPort) => new Playable(m_Node.m_Inputs[inputPort]);
 
         public float GetInputWeight(int inputIndex) => m_Node.m_Weights[inputIndex];
+
+        public void SetInputWeight(int inputIndex, float weight) => m_Node.m_Weights[inputIndex] = weight;
 
         public double GetTime() => m_Node?.m_Time ?? 0d;
 
