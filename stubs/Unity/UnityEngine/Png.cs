@@ -12,24 +12,23 @@ namespace UnityEngine
     {
         static readonly byte[] Signature = { 137, 80, 78, 71, 13, 10, 26, 10 };
 
-        /// <summary>colors run row by row from the bottom, as textures keep them; PNG rows run from the top.</summary>
+        /// <summary>colors run row by row from the bottom, as textures keep them; PNG rows run from the top. No colors: a blank image.</summary>
         public static byte[] Encode(int width, int height, Color[] colors)
         {
-            var raw = new byte[height * (1 + width * 4)];
-            for (int y = 0; y < height; y++)
-            {
-                int row = y * (1 + width * 4); // filter 0 (none) at raw[row]
-                for (int x = 0; x < width; x++)
-                {
-                    Color c = colors[(height - 1 - y) * width + x];
-                    float[] ch = { c.r, c.g, c.b, c.a };
-                    for (int i = 0; i < 4; i++)
-                        raw[row + 1 + x * 4 + i] = (byte)Math.Round(Math.Clamp(ch[i], 0f, 1f) * 255f);
-                }
-            }
             var idat = new MemoryStream();
+            var row = new byte[1 + width * 4]; // filter 0 (none) at row[0]
             using (var z = new ZLibStream(idat, CompressionLevel.Optimal, true))
-                z.Write(raw);
+                for (int y = 0; y < height; y++)
+                {
+                    for (int x = 0; colors != null && x < width; x++)
+                    {
+                        Color c = colors[(height - 1 - y) * width + x];
+                        float[] ch = { c.r, c.g, c.b, c.a };
+                        for (int i = 0; i < 4; i++)
+                            row[1 + x * 4 + i] = (byte)Math.Round(Math.Clamp(ch[i], 0f, 1f) * 255f);
+                    }
+                    z.Write(row);
+                }
 
             var header = new byte[13];
             BinaryPrimitives.WriteInt32BigEndian(header, width);
