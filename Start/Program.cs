@@ -33,6 +33,20 @@ namespace Start
                 else if (args[i] == "--create-campaign") player.CreateCampaign = args[i + 1];
             }
 
+            Boot(server);
+            RunFrames(frames, player);
+            ScreenText.Print();
+            // Threads the game leaves running (sockets, watchers) end with the program.
+            Environment.Exit(0);
+            return 0;
+        }
+
+        /// <summary>
+        /// The engine's part up to the first frame: the server (the stand-in started here unless one answers), the
+        /// builders of the scenes the game loads, and the first scene, Startup, loaded.
+        /// </summary>
+        public static void Boot(string server)
+        {
             EnsureServer(server);
 
             PlayerLoop.RegisterSceneBuilder("Startup", StartupScene.Build);
@@ -41,12 +55,6 @@ namespace Start
             PlayerLoop.RegisterSceneBuilder("BuilderScene", BuilderScene.Build);
             PlayerLoop.RegisterSceneBuilder("UI", UiScene.Build);
             SceneManager.LoadScene("Startup", LoadSceneMode.Single);
-
-            RunFrames(frames, player);
-            ScreenText.Print();
-            // Threads the game leaves running (sockets, watchers) end with the program.
-            Environment.Exit(0);
-            return 0;
         }
 
         /// <summary>Frames at 60 per second, as the engine with vertical sync would run them.</summary>

@@ -48,6 +48,12 @@ namespace UnityEngine.LowLevel
         /// </summary>
         public static void RegisterSceneBuilder(string sceneName, Action build) => SceneManagement.SceneManager.RegisterBuilder(sceneName, build);
 
+        /// <summary>
+        /// For the Start program: the builder that makes the prefab the code loads from Resources at that path (prefab
+        /// files are not written). What it makes is an asset, out of the scene; it is built when first loaded.
+        /// </summary>
+        public static void RegisterPrefabBuilder(string path, Func<GameObject> build) => Resources.RegisterBuilder(path, build);
+
         internal static void RegisterGameObject(GameObject go) { lock (s_Lock) s_GameObjects.Add(go); }
         internal static void UnregisterGameObject(GameObject go) { lock (s_Lock) s_GameObjects.Remove(go); }
         internal static void RegisterBehaviour(MonoBehaviour behaviour) { lock (s_Lock) s_Behaviours.Add(behaviour); }

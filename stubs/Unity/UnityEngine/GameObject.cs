@@ -33,10 +33,11 @@ namespace UnityEngine
         internal GameObject(string name, bool isAsset)
         {
             this.name = name;
-            m_IsAsset = isAsset;
+            // What a prefab builder makes is the prefab's content: an asset too.
+            m_IsAsset = isAsset || Resources.BuildingPrefab;
             m_Transform = new Transform { m_GameObject = this };
             m_Components.Add(m_Transform);
-            if (isAsset) return;
+            if (m_IsAsset) return;
             SceneManager.OnGameObjectCreated(this);
             PlayerLoop.RegisterGameObject(this);
         }
