@@ -1,7 +1,10 @@
-// The Systems scene: what stays for the whole run. Steam, the server connection and the campaign and Photon sessions,
-// as singletons of one SingletonHub, in the order they are set up in (ServerScanner reads BackendManager's options);
-// the system message dialogs (SystemMessage finds its instance in the loaded scenes before it looks for its prefab) and
-// the loading overlay.
+// The Systems scene: what stays for the whole run. Steam, the file watcher and the localization, the server connection,
+// the campaign and Photon sessions, the campaign and board upgraders, as singletons of one SingletonHub, in the order
+// they are set up in (ServerScanner reads BackendManager's options; LanguageManager watches its folder through
+// FileWatchManager); the controller manager (the key bindings; a double click moves the camera to the tile, prop or
+// board mat under the mouse); the system message dialogs (SystemMessage finds its instance in the loaded scenes before
+// it looks for its prefab), the on-screen message item with the tweener it gets, and the loading overlay.
+using JalreLor;
 using Lansarex.TaleSpire.Runtime;
 using UnityEngine;
 using UnityEngine.UI;
@@ -16,6 +19,8 @@ namespace Start
             SceneBuild.Object("SteamManager", null, typeof(SteamManager));
             GameObject hub = SceneBuild.Hub("Systems",
                 typeof(DevSettings),
+                typeof(FileWatchManager),
+                typeof(LanguageManager),
                 typeof(UnitySystemManager),
                 typeof(BackendManager),
                 typeof(BackendSocketClient),
@@ -25,6 +30,7 @@ namespace Start
                 typeof(PhotonConnectionManager),
                 typeof(CampaignSessionManager),
                 typeof(CampaignUpgrader),
+                typeof(BoardUpgrader),
                 typeof(PublishedBoardManager),
                 typeof(ChatManager));
 
@@ -32,6 +38,9 @@ namespace Start
             options.UseProduction = false;
             options.Server = server;
             SceneBuild.Get<BackendManager>(hub).Options = options;
+
+            Set(SceneBuild.Object("ControllerManager", null, typeof(ControllerManager)).GetComponent<ControllerManager>(),
+                "_moveToMask", Query("Tile", "Props", "Board Mat"));
 
             SystemMessages();
             // The loading overlay that scene changes run behind (it is looked for, not made, when a load starts).
@@ -47,7 +56,9 @@ namespace Start
             Set(messages, "_textFieldMessage", Dialog<SystemMessageTextField>(messages));
             Set(messages, "_confirmDeleteField", Dialog<SystemMessageConfirmDeleteField>(messages));
             Set(messages, "_pendingMessage", Dialog<SystemMessagePending>(messages));
-            Set(messages, "_onscreenMessage", Panel<OnScreenMessage>("OnScreenMessage", go.transform, 2));
+            var onScreen = Panel<OnScreenMessage>("OnScreenMessage", go.transform, 2);
+            Set(messages, "_onscreenMessage", onScreen);
+            Field<GUIOnScreenMessageItem>(onScreen, "_prefab").gameObject.AddComponent<RectTransformTweener>();
         }
 
         /// <summary>A dialog panel, hidden until a message opens it.</summary>
