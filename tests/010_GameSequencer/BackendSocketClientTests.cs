@@ -21,7 +21,7 @@ namespace Tests.GameSequencer010
     public class BackendSocketClientTests
     {
         /// <summary>A websocket server on the loopback address that keeps the frames the client sends.</summary>
-        sealed class LoopbackServer : IDisposable
+        internal sealed class LoopbackServer : IDisposable
         {
             readonly HttpListener _listener = new HttpListener();
             public readonly ConcurrentQueue<byte[]> Received = new ConcurrentQueue<byte[]>();

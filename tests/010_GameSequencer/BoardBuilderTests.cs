@@ -2,6 +2,10 @@ using Bounce.TaleSpire.AssetManagement;
 using Tests017;
 using Unity.Mathematics;
 using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.Controls;
+using UnityEngine.InputSystem.LowLevel;
+using UnityEngine.LowLevel;
 using Xunit;
 
 namespace Tests010
@@ -53,6 +57,55 @@ namespace Tests010
                 LocalClient.IsInGmMode = false;
                 Object.DestroyImmediate(tools.gameObject);
             }
+        }
+
+        /// <summary>
+        /// Ctrl+Z tapped on the stand-in keyboard undoes through the game's Undo action (its tap); a handler of
+        /// the key that throws is logged, as the engine logs it, and the key goes on undoing.
+        /// </summary>
+        [Fact]
+        public void CtrlZTappedUndoesEvenAfterAHandlerOfItThrew()
+        {
+            using var s = new BoardSession();
+            var tools = new GameObject("BoardToolManager").AddComponent<BoardToolManager>();
+            var controls = new GameObject("ControllerManager").AddComponent<ControllerManager>();
+            System.Action<InputAction.CallbackContext> broken = _ => throw new System.InvalidOperationException("a handler that throws");
+            try
+            {
+                LocalClient.IsInGmMode = true;
+                BoardBuilder.State.Msg<BoardBuilder.Mode.Enable>();
+                BoardBuilder.AddAsset(PlaceableKind.Tile, TestBoard.Tile, new float3(2, 0, 2), 0);
+                BoardBuilder.AddAsset(PlaceableKind.Tile, TestBoard.Tile, new float3(4, 0, 2), 0);
+                s.Step();
+                ControllerManager.ToolControls.Undo.OnPerformed += broken;
+
+                CtrlZ();
+                s.Step();
+                Assert.Single(TestBoard.Placed(s.Board));
+                CtrlZ();
+                s.Step();
+                Assert.Empty(TestBoard.Placed(s.Board));
+            }
+            finally
+            {
+                ControllerManager.ToolControls.Undo.OnPerformed -= broken;
+                BoardBuilder.State.Msg<BoardBuilder.Mode.Disable>();
+                LocalClient.IsInGmMode = false;
+                Object.DestroyImmediate(controls.gameObject);
+                Object.DestroyImmediate(tools.gameObject);
+            }
+        }
+
+        /// <summary>Ctrl held, Z pressed and released a frame later.</summary>
+        private static void CtrlZ()
+        {
+            var ctrl = (ButtonControl)Keyboard.current["leftCtrl"];
+            var z = (ButtonControl)Keyboard.current["z"];
+            InputState.Change(ctrl, 1f);
+            InputState.Change(z, 1f);
+            PlayerLoop.RunFrame();
+            InputState.Change(z, 0f);
+            InputState.Change(ctrl, 0f);
         }
     }
 }

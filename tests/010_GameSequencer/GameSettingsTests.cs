@@ -26,6 +26,8 @@ namespace Tests010
                 var go = new GameObject("Settings");
                 go.SetActive(false);
                 var settings = go.AddComponent<GameSettings>();
+                // A setting of the settings screen's own is saved with the others.
+                GameSettings.CustomCollection.GetSetting("ShowNames", 1, null);
                 settings.ApplyData(new GameSettings.Data { WindowMode = 1, Screen_Width = 1600, Screen_Height = 900, Screen_Refresh = 60, VSync = 0, MasterVolume = 0.3f }, true);
                 Assert.True(File.Exists(GameSettings.SettingFilePath));
 
