@@ -2,15 +2,20 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using GraphProcessor;
 using UnityEditor;
+using UnityEditor.Experimental.GraphView;
 using UnityEngine;
+using UnityEngine.UIElements;
 using Object = UnityEngine.Object;
 
 /// <summary>
 /// Does the editor's part for the editor parts, and no more: opens a small project, runs a menu item by
 /// its path, opens windows and draws them for a few frames, draws the inspector of a component that has
-/// a CustomEditor, and prints what each shows.
-/// Usage: EditorExample [--project DIR] [--frames N]
+/// a CustomEditor, and prints what each shows. Given steps, it does them instead, in order, as a content maker
+/// at the editor does: selects an asset, runs a menu item, clicks and types into the screen drawn last.
+/// Usage: EditorExample [--project DIR] [--frames N] [--select ASSET] [--menu PATH]... [--click LABEL] [--set LABEL=VALUE]
 /// </summary>
 public static class Program
 {
@@ -20,19 +25,28 @@ public static class Program
         string project = Path.Combine(AppContext.BaseDirectory, "run", "ExampleProject");
         if (Directory.Exists(project)) Directory.Delete(project, true);
         int frames = 3;
+        var steps = new List<(string Option, string Value)>();
         for (int i = 0; i + 1 < args.Length; i++)
         {
             if (args[i] == "--project") project = args[++i];
             else if (args[i] == "--frames") frames = int.Parse(args[++i]);
+            else if (args[i] is "--select" or "--menu" or "--click" or "--set") steps.Add((args[i], args[++i]));
         }
 
         EditorApplication.OpenProject(project);
         EditorApplication.isPlaying = false;
         Console.WriteLine("Project: " + Directory.GetCurrentDirectory());
 
-        RunMenuItem();
-        DrawWindows(frames);
-        DrawInspector();
+        if (steps.Count > 0)
+        {
+            RunSteps(steps, frames);
+        }
+        else
+        {
+            RunMenuItem();
+            DrawWindows(frames);
+            DrawInspector();
+        }
 
         EditorApplication.CloseProject();
         return 0;
@@ -99,6 +113,194 @@ public static class Program
         Console.WriteLine($"collider size: {box.Size}, dirty: {EditorUtility.IsDirty(box)}");
 
         Object.DestroyImmediate(crate);
+    }
+
+    /// <summary>
+    /// The steps in order. The screen a step brings up takes the focus and is drawn: a window it opened or
+    /// asked for (a menu item of an open window brings it back), else, when the selection changed, the
+    /// inspector. Clicks and values (one after another, as in one frame) go to the focused window and are
+    /// taken when it is drawn again; what it does not take goes on to a screen it brings up, else is dropped.
+    /// Then each open window is drawn for the frames.
+    /// </summary>
+    static void RunSteps(List<(string Option, string Value)> steps, int frames)
+    {
+        // The editor's scene view, which the creature editor turns to its stage.
+        SceneView.lastActiveSceneView = ScriptableObject.CreateInstance<SceneView>();
+        BuildSceneToolsPrefab();
+        for (int i = 0; i < steps.Count; i++)
+        {
+            (string option, string value) = steps[i];
+            EditorWindow focused = EditorWindow.focusedWindow;
+            Object selected = Selection.activeObject;
+            if (option == "--select")
+            {
+                Selection.activeObject = AssetDatabase.LoadMainAssetAtPath(value);
+                Heading($"Select \"{value}\"" + (Selection.activeObject == null ? ": no such asset" : ""));
+            }
+            else if (option == "--menu")
+            {
+                Heading($"Menu item \"{value}\"");
+                Console.WriteLine(EditorApplication.ExecuteMenuItem(value) ? "ran" : "disabled or missing");
+            }
+            else
+            {
+                if (option == "--click")
+                {
+                    GUIDriver.Click(value);
+                    s_Clicks.Add(value);
+                }
+                else
+                {
+                    int equals = value.IndexOf('=');
+                    GUIDriver.Set(value.Substring(0, equals), value.Substring(equals + 1));
+                }
+                if (i + 1 < steps.Count && steps[i + 1].Option is "--click" or "--set") continue;
+                if (focused == null) Heading("No window takes the input");
+                else Draw(focused, "Input to");
+            }
+
+            bool inspect = Selection.activeObject != null && (option == "--select" || Selection.activeObject != selected);
+            if (EditorWindow.focusedWindow == focused && inspect)
+                EditorWindow.GetWindow<Inspector>("Inspector");
+            if (EditorWindow.focusedWindow != null && (EditorWindow.focusedWindow != focused || (inspect && focused is Inspector)))
+            {
+                // A window opened from a menu item gets an editor tick first; input a window
+                // did not take goes on to the one it brought up.
+                if (option is "--select" or "--menu") EditorApplication.Step();
+                Draw(EditorWindow.focusedWindow, "Drawn");
+            }
+            GUIDriver.ClearInput();
+            s_Clicks.Clear();
+        }
+
+        for (int frame = 1; frame <= frames; frame++)
+        {
+            EditorApplication.Step();
+            foreach (EditorWindow window in EditorWindow.openWindows.ToList())
+                Draw(window, $"Frame {frame},");
+        }
+        foreach (EditorWindow window in EditorWindow.openWindows.ToList())
+            window.Close();
+    }
+
+    /// <summary>
+    /// The package's prefab the creature editor stages its creature with (not written): the scene tools with a
+    /// child object for each object they refer to (the photo booth with its camera and light among them), and
+    /// height markers 3 units up and just below the base.
+    /// </summary>
+    static void BuildSceneToolsPrefab()
+    {
+        var tools = Resources.Load<GameObject>("CreatureModSceneTools").AddComponent<CreatureModSceneTools>();
+        GiveChildren(tools);
+        tools.MaxHeightMarker.position = new Vector3(0, 3, 0);
+        tools.MinHeightMarker.position = new Vector3(0, -0.1f, 0);
+        tools.TargetInfos = new[] { tools.HeadTarget, tools.TorchTarget, tools.SpellTarget, tools.HitTarget }
+            .Select(t => new TargetInfo { Transform = t, TargetName = t.name, ButtonText = t.name, InfoText = "" }).ToArray();
+    }
+
+    static void GiveChildren(Component component)
+    {
+        foreach (FieldInfo field in component.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+        {
+            bool serialized = field.IsPublic ? !field.IsDefined(typeof(NonSerializedAttribute)) : field.IsDefined(typeof(SerializeField));
+            Type type = field.FieldType;
+            if (!serialized || field.GetValue(component) != null || (type != typeof(GameObject) && !typeof(Component).IsAssignableFrom(type))) continue;
+            var child = new GameObject(field.Name);
+            child.transform.SetParent(component.transform);
+            object value = type == typeof(GameObject) ? child : type == typeof(Transform) ? child.transform : child.AddComponent(type);
+            field.SetValue(component, value);
+            if (value is MonoBehaviour behaviour && type.Assembly != typeof(Component).Assembly)
+                GiveChildren(behaviour);
+        }
+    }
+
+    /// <summary>The labels of the buttons clicked since the last draw (a UIElements button is clicked here, when drawn).</summary>
+    static readonly List<string> s_Clicks = new List<string>();
+
+    /// <summary>Draws the window and prints what it shows: its IMGUI, and the UIElements of a graph window or inspector.</summary>
+    static void Draw(EditorWindow window, string when)
+    {
+        Heading($"{when} window \"{window.titleContent.text}{window.name}\" ({window.GetType().Name})");
+        if (!EditorWindow.openWindows.Contains(window))
+        {
+            Console.WriteLine("  (closed)");
+            return;
+        }
+        window.Repaint();
+        var lines = new List<string>(GUIDriver.Shown);
+        var buttons = new List<Button>();
+        VisualElement root = window is BaseGraphWindow graphWindow ? graphWindow.graphView : (window as Inspector)?.Root;
+        if (root != null) Describe(root, 0, lines, buttons);
+        Print(lines);
+        foreach (Button button in buttons.Where(b => s_Clicks.Contains(b.text)))
+            button.Click();
+    }
+
+    /// <summary>
+    /// The editor's inspector: the editor of the selected object (its CustomEditor; built as UIElements, its
+    /// root), or for a scene object its transform's fields and then its components' editors.
+    /// </summary>
+    sealed class Inspector : EditorWindow
+    {
+        Object _target;
+        readonly List<Editor> _editors = new List<Editor>();
+
+        public VisualElement Root { get; private set; }
+
+        void OnGUI()
+        {
+            if (Selection.activeObject != _target)
+            {
+                _target = Selection.activeObject;
+                _editors.Clear();
+                if (_target is GameObject go)
+                    _editors.AddRange(go.GetComponents<Component>().Where(c => c is not Transform).Select(Editor.CreateEditor));
+                else if (_target != null)
+                    _editors.Add(Editor.CreateEditor(_target));
+                Root = _target is GameObject ? null : _editors.FirstOrDefault()?.CreateInspectorGUI();
+            }
+            if (_target == null) return;
+            if (_target is not GameObject scene)
+            {
+                GUILayout.Label($"{AssetDatabase.GetAssetPath(_target)} ({_editors[0].GetType().Name})");
+            }
+            else
+            {
+                GUILayout.Label($"{scene.name} (GameObject)");
+                Transform t = scene.transform;
+                t.localPosition = EditorGUILayout.Vector3Field("Position", t.localPosition);
+                t.localEulerAngles = EditorGUILayout.Vector3Field("Rotation", t.localEulerAngles);
+                t.localScale = EditorGUILayout.Vector3Field("Scale", t.localScale);
+            }
+            if (Root != null) return;
+            foreach (Editor editor in _editors)
+            {
+                if (_target is GameObject) GUILayout.Label(editor.target.GetType().Name);
+                editor.OnInspectorGUI();
+            }
+        }
+    }
+
+    /// <summary>The lines a UIElements tree shows: buttons, fields, IMGUI containers, and a graph's nodes, ports and edges.</summary>
+    static void Describe(VisualElement element, int depth, List<string> lines, List<Button> buttons)
+    {
+        string indent = new string(' ', 2 * depth);
+        string line = element switch
+        {
+            BaseGraphView view => $"{view.GetType().Name} of \"{view.graph?.name}\": {view.nodeViews.Count} nodes, {view.edgeViews.Count} edges",
+            Node node => $"Node {node.title}",
+            Port port => $"Port {port.direction} {port.portName}",
+            Edge edge => $"Edge {edge.output?.portName} -> {edge.input?.portName}",
+            Button button => $"Button [{button.text}]",
+            _ => null,
+        };
+        if (element is Button b) buttons.Add(b);
+        if (element is IMGUIContainer imgui) lines.AddRange(imgui.Draw().Select(l => indent + l));
+        if (element.GetType().GetProperty("label") is { } label && element.GetType().GetProperty("value") is { } value)
+            line = $"{element.GetType().Name} {label.GetValue(element)}: {value.GetValue(element)}";
+        if (line != null) lines.Add(indent + line);
+        foreach (VisualElement child in element.Children())
+            Describe(child, line != null ? depth + 1 : depth, lines, buttons);
     }
 
     static void Write(string assetPath, string text)

@@ -1,4 +1,4 @@
-// Stand-in for AssetDatabase (editor API): the assets of the project folder on disk (the current directory, as in the editor). A file or folder under it is an asset whose GUID is kept in its .meta file; scripts load as MonoScripts and folders as DefaultAssets. Assets created here are kept in memory as loaded, their files written, and are found again by type ("t:Name") and name filters.
+// Stand-in for AssetDatabase (editor API): the assets of the project folder on disk (the current directory, as in the editor). A file or folder under it is an asset whose GUID is kept in its .meta file; scripts load as MonoScripts, Wavefront models (.obj) as their Mesh and folders as DefaultAssets. Assets created here are kept in memory as loaded, their files written, and are found again by type ("t:Name") and name filters.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -258,7 +258,36 @@ namespace UnityEditor
             return type.IsInstanceOfType(asset) ? asset : null;
         }
 
-        /// <summary>The asset at the path: one created or loaded before, else a script or folder read from disk; null otherwise.</summary>
+        /// <summary>A Wavefront model (.obj) as its mesh: the positions as written, each face a fan of triangles; normals and bounds computed.</summary>
+        static Mesh ImportModel(string[] lines)
+        {
+            var vertices = new List<Vector3>();
+            var triangles = new List<int>();
+            foreach (string line in lines)
+            {
+                string[] parts = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (parts.Length < 4) continue;
+                if (parts[0] == "v")
+                    vertices.Add(new Vector3(Number(parts[1]), Number(parts[2]), Number(parts[3])));
+                else if (parts[0] == "f")
+                    for (int i = 2; i + 1 < parts.Length; i++)
+                        triangles.AddRange(new[] { Index(parts[1]), Index(parts[i]), Index(parts[i + 1]) });
+            }
+            var mesh = new Mesh { vertices = vertices.ToArray(), triangles = triangles.ToArray() };
+            mesh.RecalculateNormals();
+            mesh.RecalculateBounds();
+            return mesh;
+
+            static float Number(string text) => float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+            // "v", "v/vt" or "v/vt/vn": the position's number, counted from 1 (or back from the last one when negative).
+            int Index(string corner)
+            {
+                int i = int.Parse(corner.Split('/')[0]);
+                return i < 0 ? vertices.Count + i : i - 1;
+            }
+        }
+
+        /// <summary>The asset at the path: one created or loaded before, else a script, model or folder read from disk; null otherwise.</summary>
         public static Object LoadMainAssetAtPath(string assetPath)
         {
             lock (s_Lock)
@@ -267,6 +296,8 @@ namespace UnityEditor
                 string full = FullPath(assetPath);
                 if (assetPath.EndsWith(".cs") && File.Exists(full))
                     asset = new MonoScript(File.ReadAllText(full));
+                else if (assetPath.EndsWith(".obj") && File.Exists(full))
+                    asset = ImportModel(File.ReadAllLines(full));
                 else if (Directory.Exists(full))
                     asset = new DefaultAsset();
                 else

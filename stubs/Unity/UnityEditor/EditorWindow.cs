@@ -1,4 +1,4 @@
-// Stand-in for UnityEditor.EditorWindow (editor API): a window of the editor; GetWindow and Show open it (its OnEnable runs on creation), Repaint runs one GUI pass of its OnGUI (what it drew is in GUIDriver.Shown), Close closes and destroys it.
+// Stand-in for UnityEditor.EditorWindow (editor API): a window of the editor; GetWindow and Show open it (its OnEnable runs on creation) and give it the focus, Repaint runs one GUI pass of its OnGUI (what it drew is in GUIDriver.Shown), Close closes and destroys it.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -12,6 +12,9 @@ namespace UnityEditor
 
         /// <summary>Stand-in only: the windows open in the editor, in the order they were opened.</summary>
         public static IReadOnlyList<EditorWindow> openWindows => s_Open;
+
+        /// <summary>The window with the keyboard focus: the one shown or asked for (GetWindow with focus) last.</summary>
+        public static EditorWindow focusedWindow { get; private set; }
 
         public GUIContent titleContent { get; set; } = new GUIContent("");
 
@@ -38,7 +41,7 @@ namespace UnityEditor
 
         public static T GetWindow<T>(string title) where T : EditorWindow => (T)GetWindow(typeof(T), false, title);
 
-        public static T GetWindow<T>(string title, bool focus) where T : EditorWindow => (T)GetWindow(typeof(T), false, title);
+        public static T GetWindow<T>(string title, bool focus) where T : EditorWindow => (T)GetWindow(typeof(T), false, title, focus);
 
         /// <summary>The window GetWindow is making; its own OnEnable, asking for a window of its type, gets it.</summary>
         static EditorWindow s_Creating;
@@ -49,7 +52,9 @@ namespace UnityEditor
             if (GetType() == s_CreatingType) s_Creating = this;
         }
 
-        public static EditorWindow GetWindow(Type t, bool utility, string title)
+        public static EditorWindow GetWindow(Type t, bool utility, string title) => GetWindow(t, utility, title, true);
+
+        public static EditorWindow GetWindow(Type t, bool utility, string title, bool focus)
         {
             EditorWindow window = s_Open.Find(w => w.GetType() == t) ?? (s_Creating != null && s_Creating.GetType() == t ? s_Creating : null);
             if (window == null)
@@ -71,12 +76,14 @@ namespace UnityEditor
             {
                 window.titleContent = new GUIContent(title);
             }
+            if (focus) focusedWindow = window;
             return window;
         }
 
         public void Show()
         {
             if (!s_Open.Contains(this)) s_Open.Add(this);
+            focusedWindow = this;
         }
 
         public void ShowUtility() => Show();
@@ -99,6 +106,7 @@ namespace UnityEditor
         public void Close()
         {
             s_Open.Remove(this);
+            if (focusedWindow == this) focusedWindow = null;
             DestroyImmediate(this);
         }
     }

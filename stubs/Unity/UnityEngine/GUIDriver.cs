@@ -133,6 +133,14 @@ namespace UnityEngine
         static T To<T>(object input)
         {
             if (input is T t) return t;
+            // Typed as text: an object field takes the project's asset at that path (as one dropped on it), a vector "x,y,z".
+            if (input is string path && typeof(Object).IsAssignableFrom(typeof(T)))
+                return (T)(object)UnityEditor.AssetDatabase.LoadAssetAtPath(path, typeof(T));
+            if (input is string xyz && typeof(T) == typeof(Vector3))
+            {
+                float[] v = Array.ConvertAll(xyz.Split(','), c => float.Parse(c, CultureInfo.InvariantCulture));
+                return (T)(object)new Vector3(v[0], v[1], v[2]);
+            }
             if (typeof(T).IsEnum)
                 return input is string s ? (T)Enum.Parse(typeof(T), s) : (T)Enum.ToObject(typeof(T), input);
             return (T)Convert.ChangeType(input, typeof(T), CultureInfo.InvariantCulture);
