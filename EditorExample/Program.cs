@@ -116,10 +116,10 @@ public static class Program
     }
 
     /// <summary>
-    /// The steps in order. The screen a step brings up takes the focus and is drawn: a window it opened or
-    /// asked for (a menu item of an open window brings it back), else, when the selection changed, the
-    /// inspector. Clicks and values (one after another, as in one frame) go to the focused window and are
-    /// taken when it is drawn again; what it does not take goes on to a screen it brings up, else is dropped.
+    /// The steps in order. The window a step brings up (gives the focus) is drawn: one it opened or asked
+    /// for (a menu item of an open window brings it back), else, when the selection changed, the inspector.
+    /// Clicks and values (one after another, as in one frame) go to the window drawn last and are taken
+    /// when it is drawn again; what it does not take goes on to a window it brings up, else is dropped.
     /// Then each open window is drawn for the frames.
     /// </summary>
     static void RunSteps(List<(string Option, string Value)> steps, int frames)
@@ -127,6 +127,7 @@ public static class Program
         // The editor's scene view, which the creature editor turns to its stage.
         SceneView.lastActiveSceneView = ScriptableObject.CreateInstance<SceneView>();
         BuildSceneToolsPrefab();
+        EditorWindow last = null;
         for (int i = 0; i < steps.Count; i++)
         {
             (string option, string value) = steps[i];
@@ -155,19 +156,21 @@ public static class Program
                     GUIDriver.Set(value.Substring(0, equals), value.Substring(equals + 1));
                 }
                 if (i + 1 < steps.Count && steps[i + 1].Option is "--click" or "--set") continue;
-                if (focused == null) Heading("No window takes the input");
-                else Draw(focused, "Input to");
+                if (last == null) Heading("No window takes the input");
+                else Draw(last, "Input to");
             }
 
             bool inspect = Selection.activeObject != null && (option == "--select" || Selection.activeObject != selected);
             if (EditorWindow.focusedWindow == focused && inspect)
                 EditorWindow.GetWindow<Inspector>("Inspector");
-            if (EditorWindow.focusedWindow != null && (EditorWindow.focusedWindow != focused || (inspect && focused is Inspector)))
+            EditorWindow brought = EditorWindow.focusedWindow;
+            if (brought != null && (brought != focused || (inspect && brought is Inspector)))
             {
                 // A window opened from a menu item gets an editor tick first; input a window
                 // did not take goes on to the one it brought up.
                 if (option is "--select" or "--menu") EditorApplication.Step();
-                Draw(EditorWindow.focusedWindow, "Drawn");
+                Draw(brought, "Drawn");
+                last = brought;
             }
             GUIDriver.ClearInput();
             s_Clicks.Clear();
