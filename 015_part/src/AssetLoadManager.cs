@@ -48,6 +48,9 @@ public class AssetLoadManager : SimpleSingletonBehaviour<AssetLoadManager>
 
 	protected override void OnSetupInternals()
 	{
+		// The packs' placeables, creatures and music are in the asset table before anything asks
+		// for them; packs read before are kept.
+		AssetDb.LoadContentPacks();
 		_injectedBlobData = new NativeList<BlobAssetReference<AssetLoaderData.Packed>>(4, Allocator.Persistent);
 		GetDummyAsset();
 	}

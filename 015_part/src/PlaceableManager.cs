@@ -73,19 +73,7 @@ public class PlaceableManager : SimpleSingletonBehaviour<PlaceableManager>
             // is processed only once, because processing rebases indices in the shared blob.
             if (!PlaceableManager.HasProcessedAsset(assetId))
             {
-                if (asset.GetComponent<TsAssetResources>() == null)
-                {
-                    Debug.LogWarning("Asset failed to load from bundle. AssetId=" + assetId);
-
-                    Debug.Log($"~ Setting up {assetId} as a dummy asset");
-                    GameObject dummyAsset = AssetLoadManager.Instance.GetDummyAsset();
-                    // If the dummy asset itself lacks TsAssetResources, swapping it in again would
-                    // fail the same way, so the load stops here with an exception.
-                    if (ReferenceEquals(dummyAsset, asset)) throw new Exception($"Recursive dummy asset failure");
-                    asset = dummyAsset;
-                }
-
-                PlaceableManager.ProcessAssetForPlaceable(assetPackId, assetId, asset);
+                PlaceableManager.ProcessAssetForPlaceable(assetPackId, assetId, AssetOrDummy(assetId, asset));
             }
 
             // Every asset id must be reported exactly once. A duplicate or unexpected id fails
@@ -315,6 +303,10 @@ public class PlaceableManager : SimpleSingletonBehaviour<PlaceableManager>
 
         if (AssetDb.TryGetPlaceableData(placeableId, out BlobView<PlaceableData> tileData))
         {
+            // A placeable the info map doesn't know yet gets its slots now, as a dummy does below,
+            // so registering it finds them.
+            if (!_placeableInfoMap.ContainsKey(placeableId)) ReservePlaceable(ref tileData.Value);
+
             Dictionary<string, BlobView<AssetLoaderData.Packed>> toLoad = new Dictionary<string, BlobView<AssetLoaderData.Packed>>();
             ref BlobArray<AssetLoaderData.Packed> tileAssets = ref tileData.Value.Assets;
             int tileAssetsLength = tileAssets.Length;
@@ -327,7 +319,7 @@ public class PlaceableManager : SimpleSingletonBehaviour<PlaceableManager>
                 {
                     if (!HasProcessedAsset(assetId))
                     {
-                        ProcessAssetForPlaceable(tileAssets[i].AssetPackId, assetId, result);
+                        ProcessAssetForPlaceable(tileAssets[i].AssetPackId, assetId, AssetOrDummy(assetId, result));
                     }
                 }
                 else
@@ -365,6 +357,25 @@ public class PlaceableManager : SimpleSingletonBehaviour<PlaceableManager>
         RegisterPlaceable(placeableId);
 
         return true;
+    }
+
+    /// <summary>
+    /// An asset whose resources can't be read (no TsAssetResources, or packed data that doesn't
+    /// load) is set up as the dummy asset.
+    /// </summary>
+    private static GameObject AssetOrDummy(string assetId, GameObject asset)
+    {
+        TsAssetResources resources = asset.GetComponent<TsAssetResources>();
+        if (resources != null && resources.TryGetData(out _)) return asset;
+
+        Debug.LogWarning("Asset failed to load from bundle. AssetId=" + assetId);
+
+        Debug.Log($"~ Setting up {assetId} as a dummy asset");
+        GameObject dummyAsset = AssetLoadManager.Instance.GetDummyAsset();
+        // If the dummy asset itself can't be read, swapping it in again would fail the same way,
+        // so the load stops here with an exception.
+        if (ReferenceEquals(dummyAsset, asset)) throw new Exception($"Recursive dummy asset failure");
+        return dummyAsset;
     }
 
     private static bool HasProcessedAsset(string fullyQualifiedAssetId)

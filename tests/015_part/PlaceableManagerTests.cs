@@ -108,6 +108,28 @@ namespace Tests015
         }
 
         [Fact]
+        public void AnAssetWhosePackedDataDoesNotLoadIsSetUpAsTheDummyAsset()
+        {
+            AssetFixture.Ensure();
+            var packId = new NGuid(new uint4(15, 13, 0, 1));
+            var dir = System.IO.Path.Combine(AssetDb.GetTaleWeaverDataDir(), packId.ToString(), "Assets");
+            System.IO.Directory.CreateDirectory(dir);
+            // A prefab holding resources without their packed data.
+            System.IO.File.WriteAllLines(System.IO.Path.Combine(dir, "props"), new[] { "crate TsAssetResources {\"_data\":{}}" });
+            var asset = AssetFixture.PackLoaderData(packId, "props", "crate", Vector3.zero);
+            var id = new NGuid(new uint4(15, 13, 0, 2));
+            AddPlaceable(id, ref asset.Value);
+
+            Assert.False(PlaceableManager.Instance.LoadPlaceablePrototype(null, id));
+            PlayerLoop.RunFrame(0.02f);
+
+            Assert.True(PlaceableManager.PlaceableIsRegistered(id));
+            Assert.True(PlaceableManager.TryGetAssetDataIndexForPlaceable(id, out var index));
+            PlaceableManager.GetInternalPlaceableData(out var assetInfo, out _, out _);
+            Assert.True(assetInfo[index.BaseIndex].IsCreated);
+        }
+
+        [Fact]
         public void APlaceableStillLoadingTellsItsSubscribersWhenItIsReady()
         {
             AssetFixture.Ensure();

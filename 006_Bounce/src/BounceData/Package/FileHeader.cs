@@ -7,7 +7,7 @@ namespace BounceData.Package
     /// gives the byte position of an IndexHeader.
     /// </summary>
     [StructLayout(LayoutKind.Explicit, Size = 12)]
-    readonly struct FileHeader
+    public readonly struct FileHeader
     {
         public const uint MAGIC_NUMBER = 0x7A1E_D1CE;
 
@@ -22,5 +22,12 @@ namespace BounceData.Package
         // offset 8
         [FieldOffset(8)]
         public readonly uint IndexHeaderByteOffset;
+
+        public FileHeader(uint fileFormatVersion, uint indexHeaderByteOffset)
+        {
+            MagicNumber = MAGIC_NUMBER;
+            FileFormatVersion = fileFormatVersion;
+            IndexHeaderByteOffset = indexHeaderByteOffset;
+        }
     }
 }

@@ -7,7 +7,7 @@ namespace BounceData.Package
     /// points onward to another index header, each header counting EntryCount entries.
     /// </summary>
     [StructLayout(LayoutKind.Explicit, Size = 16)]
-    readonly struct IndexHeader
+    public readonly struct IndexHeader
     {
         public const uint MAGIC_NUMBER = 0xD1CE_5AFE;
 
@@ -26,5 +26,13 @@ namespace BounceData.Package
         // offset 12
         [FieldOffset(12)]
         public readonly uint OffsetToNextIndex;
+
+        public IndexHeader(uint indexVersion, uint entryCount, uint offsetToNextIndex)
+        {
+            MagicNumber = MAGIC_NUMBER;
+            IndexVersion = indexVersion;
+            EntryCount = entryCount;
+            OffsetToNextIndex = offsetToNextIndex;
+        }
     }
 }
