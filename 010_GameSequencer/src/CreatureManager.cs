@@ -179,7 +179,15 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
 
     #region Ops
 
-    public void OnOp(CreatureDataOp op, MessageInfo msgInfo) => Change(op.Data, op.Teleport);
+    /// <summary>
+    /// This client's own ops were applied when sent (Send); applied again when they come back, they would undo
+    /// a later change made here, such as a move stored with StoreLocationData.
+    /// </summary>
+    public void OnOp(CreatureDataOp op, MessageInfo msgInfo)
+    {
+        if (BoardSessionManager.Board == null || !msgInfo.IsFrom(BoardSessionManager.Board.LocalClient))
+            Change(op.Data, op.Teleport);
+    }
 
     public void OnOp(DeleteCreatureOp op, MessageInfo msgInfo)
     {
@@ -279,7 +287,7 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
 
     /// <summary>
     /// Applies the change here at once and sends it, so the local view does not wait for the op
-    /// to come back; applying the same data again when it does changes nothing.
+    /// to come back; it is not applied again when it does.
     /// </summary>
     private static void Send(in CreatureDataV2 data, bool teleport = false)
     {

@@ -6,10 +6,10 @@ using Bounce.Unmanaged;
 using UnityEngine;
 
 /// <summary>
-/// The browsable index of the asset database: one entry per placeable in Placeables, carrying the
-/// name, description, group, tags and kind its blob holds, filed by kind and then by group name for
+/// The browsable index of the asset database: one entry per placeable in Placeables and per creature in
+/// Creatures, carrying the name, description, group, tags and kind its blob holds, filed by kind and then by group name for
 /// the library and search panels. Entries are made once per id and kept, so the same id always
-/// gives the same entry; the groups are rebuilt whenever Placeables has changed size.
+/// gives the same entry; the groups are rebuilt whenever Placeables or Creatures has changed size.
 /// </summary>
 public static partial class AssetDb
 {
@@ -139,10 +139,23 @@ public static partial class AssetDb
 
     private static void EnsureIndex()
     {
-        int placeableCount = Placeables.Count();
+        int placeableCount = Placeables.Count() + Creatures.Count();
         if (_allGroups != null && placeableCount == _indexedPlaceableCount)
             return;
         _indexedPlaceableCount = placeableCount;
+
+        foreach (var pair in Creatures)
+        {
+            if (_indexEntries.ContainsKey(pair.Key))
+                continue;
+            BlobView<CreatureData> view = pair.Value;
+            ref CreatureData data = ref view.Value;
+            var tags = new string[data.Tags.Length];
+            for (int i = 0; i < tags.Length; i++)
+                tags[i] = data.Tags[i].ToString();
+            ref var groupTag = ref data.GroupTag.Value;
+            _indexEntries.Add(pair.Key, new DbEntry(pair.Key, DbEntry.EntryKind.Creature, data.Name.ToString(), data.Description.ToString(), data.Group.ToString(), tags, data.IsDeprecated, groupTag.Name.GetString(), groupTag.Order));
+        }
 
         foreach (var pair in Placeables)
         {
@@ -150,13 +163,8 @@ public static partial class AssetDb
                 continue;
             BlobView<PlaceableData> view = pair.Value;
             ref PlaceableData data = ref view.Value;
-            DbEntry.EntryKind kind;
-            switch (data.Kind)
-            {
-                case PlaceableKind.Tile: kind = DbEntry.EntryKind.Tile; break;
-                case PlaceableKind.Prop: kind = DbEntry.EntryKind.Prop; break;
-                default: continue;
-            }
+            // A placeable of another kind (the dummy of an id no pack has) is filed with the props.
+            DbEntry.EntryKind kind = data.Kind == PlaceableKind.Tile ? DbEntry.EntryKind.Tile : DbEntry.EntryKind.Prop;
             var tags = new string[data.Tags.Length];
             for (int i = 0; i < tags.Length; i++)
                 tags[i] = data.Tags[i].ToString();

@@ -28,9 +28,8 @@ namespace Tests010
         public void ASlabStringPastedAndCopiedBackIsTheSameString()
         {
             using var s = new BoardSession();
-            // The text read as the builder's paste reads it; the slab comes once the board has sent it.
+            // The text read as the builder's paste (TryPaste) reads it, and the slab spawned from the clipboard at once.
             Assert.Equal(PushStringToTsClipboardResult.Success, BoardSessionManager.Board.PushStringToTsClipboard(TileAndProp));
-            s.Step();
             var slab = Slab.Spawn(s.Board.GetMostRecentCopied_LocalOnly());
             try
             {
@@ -58,8 +57,13 @@ namespace Tests010
         public void ARotatedSlabPastesTurnedAboutItsOriginOnTheTileGrid()
         {
             using var s = new BoardSession();
-            BoardSessionManager.Board.PushStringToTsClipboard(TileAndProp);
+            // A copy made on the board first: the text read after it is what the paste places.
+            BoardBuilder.AddAsset(PlaceableKind.Prop, TestBoard.Prop, new float3(-20.5f, 0, -20.5f), 0);
             s.Step();
+            BoardBuilder.CopyAssetsInSelection(BoardBuilder.MakeSelectionAtPointInTime(MinMax(new float3(-21, -0.5f, -21), new float3(-20, 2, -20))));
+            s.Step();
+            s.Step();
+            BoardSessionManager.Board.PushStringToTsClipboard(TileAndProp);
             var slab = Slab.Spawn(s.Board.GetMostRecentCopied_LocalOnly());
             try
             {
@@ -70,7 +74,7 @@ namespace Tests010
                 slab.Paste();
                 s.Step();
 
-                var placed = TestBoard.Placed(s.Board);
+                var placed = TestBoard.Placed(s.Board).Where(p => p.placeable.WorldOrigin.x > 0).ToList();
                 var tile = placed.Single(p => p.assetId == TestBoard.Tile).placeable;
                 Assert.Equal(6, tile.Rotation);
                 Assert.Equal(new float3(9, 0, 7), tile.WorldOrigin);

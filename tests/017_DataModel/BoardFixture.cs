@@ -43,7 +43,7 @@ namespace Tests017
             Remote = Board.CreateTestBoard(new Client(1), _remotePresentation);
         }
 
-        private static NGuid MakePlaceable(NGuid id, PlaceableKind kind, Bounds colliderBounds, bool scripted = false)
+        public static NGuid MakePlaceable(NGuid id, PlaceableKind kind, Bounds colliderBounds, bool scripted = false)
         {
             using var builder = new BlobBuilder(Allocator.Temp);
             ref var placeable = ref builder.ConstructRoot<PlaceableData>();

@@ -55,8 +55,9 @@ namespace DataModel
         public Copied GetMostRecentCopied_LocalOnly() => Current;
 
         /// <summary>
-        /// Reads text from the system clipboard as a copy. Valid text becomes this client's next
-        /// copy once the last chunk sent to the other clients comes back (CompleteLocalStringCopy).
+        /// Reads text from the system clipboard as a copy. Valid text is Current at once, so the paste
+        /// that follows places it; it joins this client's copies once the last chunk sent to the other
+        /// clients comes back (CompleteLocalStringCopy).
         /// </summary>
         public PushStringToTsClipboardResult MaybePushString(Board board, string clipboardString)
         {
@@ -75,7 +76,7 @@ namespace DataModel
 
             var id = _nextId++;
             _pendingLocalStringCopy?.Dispose();
-            _pendingLocalStringCopy = new Copied(board, _client, id, data, false, true);
+            _pendingLocalStringCopy = Current = new Copied(board, _client, id, data, false, true);
             board.SendPasteData(id, compressed);
             return PushStringToTsClipboardResult.Success;
         }

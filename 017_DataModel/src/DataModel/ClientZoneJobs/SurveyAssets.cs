@@ -12,9 +12,9 @@ namespace DataModel.ClientZoneJobs
     /// Summarises one asset set for the presentation: one entry per placeable id with the number
     /// of enabled pieces, the bounds around them and the range of layouts that hold them (other
     /// ids inside that range are skipped by the readers). Layouts of ids in dynamicPlaceableIds
-    /// become dynamic roots instead; ids the placeable info map does not know yet are left out and,
-    /// unless allowMissingLayoutCullingGroups is false, listed as missing once. secondaryIndex tags
-    /// which list of the set the entries describe.
+    /// become dynamic roots instead; ids the placeable info map does not hold as registered (loaded)
+    /// yet are left out and, unless allowMissingLayoutCullingGroups is false, listed as missing once.
+    /// secondaryIndex tags which list of the set the entries describe.
     /// </summary>
     [BurstCompile]
     public struct SurveyAssets : IJob
@@ -80,7 +80,7 @@ namespace DataModel.ClientZoneJobs
                     continue;
                 }
 
-                if (!_placeableInfoMap.ContainsKey(id))
+                if (!PlaceableManager.PlaceableIsRegistered(_placeableInfoMap, id))
                 {
                     if (_allowMissing && !Contains(_missingPlaceables, id))
                     {
