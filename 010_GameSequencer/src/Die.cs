@@ -193,7 +193,7 @@ public partial class Die : Photon.PunBehaviour, IBounceFixedUpdate, IBounceColli
         // Set by Destroy(true), so the caller can skip deregistration.
         if (!_suppressDeregister)
         {
-            DiceManager.DeRegisterDie(this, GroupId);
+            DiceManager.DeRegisterDie(this, RollId);
         }
     }
 

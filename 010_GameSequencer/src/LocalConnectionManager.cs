@@ -393,8 +393,9 @@ public class LocalConnectionManager : SimpleSingletonBehaviour<LocalConnectionMa
 
     public static string MakeGotoBookmarkLink(MarkerGuid id)
     {
-        // The id as 32 hex digits, as ProcessGoto parses it back.
-        return GOTO_BOOKMARK_PREFIX + id.Value.ToString().Replace("-", "");
+        // The id's four words as 8 hex digits each, as ProcessGoto parses it back (a published board's form).
+        var data = id.Value.Data;
+        return GOTO_BOOKMARK_PREFIX + $"{data.x:x8}{data.y:x8}{data.z:x8}{data.w:x8}";
     }
 
     private static void ProcessGoto(string[] urlParts)

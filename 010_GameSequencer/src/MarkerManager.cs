@@ -29,6 +29,7 @@ public class MarkerManager : SimpleSingletonBehaviour<MarkerManager>
     private static readonly Dictionary<MarkerGuid, UIInGameText.HiredText> _nameIndicators = new Dictionary<MarkerGuid, UIInGameText.HiredText>();
     private static readonly HashSet<MarkerGuid> _visibleBookmarks = new HashSet<MarkerGuid>();
     private static readonly List<MarkerGuid> _retiring = new List<MarkerGuid>();
+    private static bool _applyingRemoval;
 
     protected override void OnInstanceSetup()
     {
@@ -61,8 +62,14 @@ public class MarkerManager : SimpleSingletonBehaviour<MarkerManager>
         Api5.BookmarkSet(bookmark, resp => ReportFailure(resp.ResCode, "Could not place the marker"), Debug.LogException);
     }
 
+    /// <summary>
+    /// Not sent while ApplyFromBackendForBoard removes the GM block of a marker the backend no longer has
+    /// here: the block's removal calls back here.
+    /// </summary>
     public static void RemoveMarker(MarkerGuid id)
     {
+        if (_applyingRemoval)
+            return;
         Api3.BookmarkDelete(id.Value, resp => ReportFailure(resp.ResCode, "Could not remove the marker"), Debug.LogException);
     }
 
@@ -98,7 +105,9 @@ public class MarkerManager : SimpleSingletonBehaviour<MarkerManager>
             if (index == -1 || markers[index].BoardId != boardId)
             {
                 MarkerList.RemoveAtSwapBack(i);
+                _applyingRemoval = true;
                 gmBlocks?.OnGmBlockRemoved(id.Value);
+                _applyingRemoval = false;
             }
         }
 

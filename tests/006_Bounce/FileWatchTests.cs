@@ -1,6 +1,9 @@
 using System.Collections.Concurrent;
 using System.IO;
+using Bounce.Singletons;
+using Lansarex.FileSystem.DirectoryWatching;
 using UnityEngine;
+using UnityEngine.LowLevel;
 using Xunit;
 
 namespace Tests.Bounce006
@@ -19,6 +22,47 @@ namespace Tests.Bounce006
             while (o.Seen.TryTake(out var e, 5000))
                 if (e == (path, type)) return true;
             return false;
+        }
+
+        class RootObserver : DirectoryWatchManager.IChangeObserver
+        {
+            public readonly BlockingCollection<string> Seen = new();
+            public void OnWatchedRootContainedChange(string rootPath) => Seen.Add(rootPath);
+            public void OnFileWatchError(string rootPath, DirectoryWatchManager.WatchError e) => Seen.Add(e.ToString());
+        }
+
+        [Fact]
+        public void TheDirectoryWatcherReportsAChangeUnderAWatchedFolder()
+        {
+            var dir = Directory.CreateTempSubdirectory("dwm").FullName;
+            Directory.CreateDirectory(Path.Combine(dir, "sub"));
+            // On a singleton hub, as a scene holds the program's managers.
+            var hub = new GameObject("hub");
+            hub.SetActive(false);
+            hub.AddComponent<SingletonHub>();
+            var manager = new GameObject("dwm").AddComponent<DirectoryWatchManager>();
+            manager.transform.SetParent(hub.transform, false);
+            hub.SetActive(true);
+            var observer = new RootObserver();
+            try
+            {
+                // The watch starts on the manager's next update.
+                manager.WatchDirectory(dir, observer);
+                PlayerLoop.RunFrame();
+                File.WriteAllText(Path.Combine(dir, "sub", "new.txt"), "x");
+                string seen = null;
+                for (var frame = 0; frame < 300 && seen == null; frame++)
+                {
+                    PlayerLoop.RunFrame();
+                    observer.Seen.TryTake(out seen, 10);
+                }
+                Assert.Equal(dir, seen?.TrimEnd(Path.DirectorySeparatorChar));
+            }
+            finally
+            {
+                Object.DestroyImmediate(hub);
+                Directory.Delete(dir, true);
+            }
         }
 
         [Fact]

@@ -21,7 +21,7 @@ namespace Tests.GameSequencer010
     public class BackendSocketClientTests
     {
         /// <summary>A websocket server on the loopback address that keeps the frames the client sends.</summary>
-        sealed class LoopbackServer : IDisposable
+        internal sealed class LoopbackServer : IDisposable
         {
             readonly HttpListener _listener = new HttpListener();
             public readonly ConcurrentQueue<byte[]> Received = new ConcurrentQueue<byte[]>();
@@ -72,7 +72,7 @@ namespace Tests.GameSequencer010
             public void OnBroadcastMessage(Api5BookmarkNameUpdated msg) { Name = msg.Name; Id = msg.BookmarkId; }
         }
 
-        static void RunFramesUntil(Func<bool> done)
+        internal static void RunFramesUntil(Func<bool> done)
         {
             var until = DateTime.UtcNow.AddSeconds(10);
             while (!done())
@@ -91,24 +91,33 @@ namespace Tests.GameSequencer010
             return data.AsArray().ToArray();
         }
 
-        [Fact]
-        public void RequestsRepliesAndBroadcastsTravelFramedOverTheSocket()
+        /// <summary>The backend manager and its socket client (made once), connected to the server.</summary>
+        internal static void Connect(LoopbackServer server)
         {
-            using var server = new LoopbackServer();
-            // With development settings the client first warns through the system message dialog, which its
-            // prefab wires to the panel.
-            var dialog = Object.Instantiate(Resources.Load<SystemMessageNormal>("SystemMessageNormal"));
-            typeof(SystemMessage).GetField("_normalMessage", BindingFlags.Instance | BindingFlags.NonPublic)
-                .SetValue(SystemMessage.Instance, dialog);
-            var backend = new GameObject("backend").AddComponent<BackendManager>();
-            backend.Options = ScriptableObject.CreateInstance<BackendOptions>();
-            backend.Setup();
-            new GameObject("socket").AddComponent<BackendSocketClient>().Setup();
+            if (!BackendSocketClient.HasInstance)
+            {
+                // With development settings the client first warns through the system message dialog, which its
+                // prefab wires to the panel.
+                var dialog = Object.Instantiate(Resources.Load<SystemMessageNormal>("SystemMessageNormal"));
+                typeof(SystemMessage).GetField("_normalMessage", BindingFlags.Instance | BindingFlags.NonPublic)
+                    .SetValue(SystemMessage.Instance, dialog);
+                var backend = new GameObject("backend").AddComponent<BackendManager>();
+                backend.Options = ScriptableObject.CreateInstance<BackendOptions>();
+                backend.Setup();
+                new GameObject("socket").AddComponent<BackendSocketClient>().Setup();
+            }
             BackendManager.SessionId = new NGuid("5e551011-0000-4000-8000-000000000001");
 
             bool open = false;
             BackendSocketClient.RequestSwitchServer(server.Url, () => open = true);
             RunFramesUntil(() => open);
+        }
+
+        [Fact]
+        public void RequestsRepliesAndBroadcastsTravelFramedOverTheSocket()
+        {
+            using var server = new LoopbackServer();
+            Connect(server);
             Assert.Equal("session=5e551011-0000-4000-8000-000000000001 /api/redeem_session", server.Cookie);
 
             var listener = new NameListener();

@@ -38,7 +38,17 @@ namespace Tests010
             {
                 var go = new GameObject(type.Name);
                 go.transform.SetParent(_hub.transform, false);
-                PlayerLoop.FillSerializedReferences(go.AddComponent(type));
+                var component = go.AddComponent(type);
+                PlayerLoop.FillSerializedReferences(component);
+                // The GM blocks' prefab holds its three pieces (cinematic, atmosphere, marker), as the scene's does.
+                if (component is GmBlockManager)
+                {
+                    var prefab = (TaleSpire.GameMaster.Blocks.GMDataBlockBase)type.GetField("_prefab", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(component);
+                    var pieces = new Transform[3];
+                    for (var i = 0; i < pieces.Length; i++)
+                        (pieces[i] = new GameObject("Piece").transform).SetParent(prefab.transform, false);
+                    Tests015.AssetFixture.SetField(prefab, "_blocks", pieces);
+                }
             }
             _hub.SetActive(true);
             PlayerLoop.RunFrame();

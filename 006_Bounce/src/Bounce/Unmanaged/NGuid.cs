@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Runtime.InteropServices;
 using Unity.Mathematics;
 
@@ -139,17 +140,21 @@ namespace Bounce.Unmanaged
         }
 
         /// <summary>
-        /// The guid as 32 hex digits without dashes (its "N" text form); anything else fails and
-        /// gives the default.
+        /// The four words of Data, x first, as 8 hex digits each (the form of a published board's
+        /// address); anything else fails and gives the default.
         /// </summary>
         public static bool TryParseHexString(string str, out NGuid result)
         {
-            if (str == null || !Guid.TryParseExact(str, "N", out var guid))
-            {
-                result = default;
+            result = default;
+            if (str == null || str.Length != 32)
                 return false;
+            var words = new uint[4];
+            for (var i = 0; i < 4; i++)
+            {
+                if (!uint.TryParse(str.AsSpan(i * 8, 8), NumberStyles.AllowHexSpecifier, CultureInfo.InvariantCulture, out words[i]))
+                    return false;
             }
-            result = new NGuid(guid);
+            result = new NGuid(new uint4(words[0], words[1], words[2], words[3]));
             return true;
         }
 

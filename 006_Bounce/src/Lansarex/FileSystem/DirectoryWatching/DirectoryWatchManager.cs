@@ -1326,7 +1326,8 @@ namespace Lansarex.FileSystem.DirectoryWatching
 		
 		protected override void OnSetupInternals()
 		{
-			_implementation = new WindowsImplementation();
+			// The Windows implementation calls kernel32; elsewhere the fallback watches.
+			_implementation = RuntimeInformation.IsOSPlatform(OSPlatform.Windows) ? new WindowsImplementation() : new FallbackImplementation();
 		}
 
 
