@@ -124,7 +124,7 @@ public class MarkerManager : SimpleSingletonBehaviour<MarkerManager>
                 MarkerList.Add(marker);
                 gmBlocks?.OnGmBlockAdded(marker);
             }
-            else
+            else if (!MarkerList[index].Equals(marker))
             {
                 MarkerList[index] = marker;
                 gmBlocks?.OnGmBlockStateChanged(marker);

@@ -33,10 +33,11 @@ namespace Tests010
             // The campaign's bookmarks of this board, shown as GM blocks.
             MarkerManager.ApplyFromBackendForBoard(Markers((Deleted, new float3(1, 0, 1)), (DeletedElsewhere, new float3(5, 0, 5))));
 
-            // The GM removes one with its block's delete button; the backend's list then lacks it and the one
-            // another client removed.
+            // The GM removes one with its block's delete button; the backend's list then lacks the one another
+            // client removed, and then both.
             Assert.True(GmBlockManager.Instance.TryFindBlockBase(new float3(1, 0, 1), default, out var block));
             block.DeleteMarker();
+            MarkerManager.ApplyFromBackendForBoard(Markers((Deleted, new float3(1, 0, 1))));
             MarkerManager.ApplyFromBackendForBoard(Markers());
             for (var frame = 0; frame < 30; frame++)
             {
