@@ -305,8 +305,9 @@ namespace Unity.Physics
         internal static bool Cast(ConvexLeaf caster, float3 displacement, in ConvexLeaf target, float maxFraction,
             out float fraction, out float3 position, out float3 normal)
         {
-            float t = 0;
+            float t = 0, lastT = 0;
             float3 start = caster.World.pos;
+            Result last = default;
             for (int iter = 0; iter < 64; iter++)
             {
                 caster.World.pos = start + displacement * t;
@@ -314,10 +315,14 @@ namespace Unity.Physics
                 if (r.Distance <= CastTolerance)
                 {
                     fraction = t;
-                    position = r.PointB;
-                    normal = r.Normal;
+                    // Touching, the closest points are lost in rounding (a face's normal tips, a hair's overlap gives
+                    // a corner): the normal and contact come from the last step taken at a distance, moved to the contact.
+                    position = iter == 0 ? r.PointB : last.PointA + displacement * (t - lastT);
+                    normal = iter == 0 ? r.Normal : last.Normal;
                     return true;
                 }
+                last = r;
+                lastT = t;
                 float approach = -math.dot(displacement, r.Normal);
                 if (approach <= 1e-9f) break;
                 t += r.Distance / approach;
