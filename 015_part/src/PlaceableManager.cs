@@ -216,6 +216,10 @@ public class PlaceableManager : SimpleSingletonBehaviour<PlaceableManager>
             for (int i = 0; i < assetRendererCount; i++) assetRendererRefs[i].Dispose();
         }
         _perPackBlobReferences.Clear();
+        // The render infos are views into those blobs and the renderers are indexed from them: the next session
+        // (a board scene loaded again) processes its assets anew.
+        _assetToRenderInfoMap.Clear();
+        _assetMeshRenderers.Clear();
     }
 
     /// <summary> IMPORTANT MAIN THREAD ONLY. </summary>
