@@ -76,8 +76,7 @@ namespace Start
                 new DayCycleData { Name = "Default", GUID = System.Guid.NewGuid().ToString() });
             Field<AtmosphereAsset>(Get<AtmosphereManager>(hub), "_assetReference").EffectData.Add(
                 new EffectData { Name = "Default", GUID = System.Guid.NewGuid().ToString() });
-            GameObject tools = Object("BoardToolManager", null, typeof(BoardToolManager));
-            Set(tools.GetComponent<BoardToolManager>(), "_currentBoardTool", Object("DefaultBoardTool", tools.transform, typeof(DefaultBoardTool)).GetComponent<DefaultBoardTool>());
+            UnityEngine.Object.Instantiate(Resources.Load("_BoardToolManager"));
             Set(camera, "_triggerBox", Object("TriggerBox", camera.transform, typeof(BoxCollider), typeof(CameraTriggerOccluder)).GetComponent<CameraTriggerOccluder>());
         }
 

@@ -1,0 +1,286 @@
+// _BoardToolManager: the BoardToolManager with every board tool on a child of its own (the manager finds a tool as the
+// first component of its type under it), the default tool current and the default expander tool, and its build plane
+// (a BuildPlane with the QuadGridHandler of its grid, which fades in straight over a second). Each tool holds what its
+// code reads: its indicators (hidden until shown), the query filters of the layers their names give, the creature tools'
+// navigation capsule (a KinematicCharacterMotor on the tile, prop and board mat layers), the volumes of the selection and
+// hide volume tools, the ruler shapes (sphere, cone) and the photo mode camera and its panel. Key moves ease straight to
+// the next cell with a hop of 0.25 half way.
+using System;
+using TaleSpire.GameMaster.Blocks;
+using UnityEngine;
+using static Start.SceneBuild;
+
+namespace Start
+{
+    public static partial class ResourcePrefabs
+    {
+        static GameObject BoardTools()
+        {
+            GameObject root = Object("_BoardToolManager", null, typeof(BoardToolManager));
+            var manager = root.GetComponent<BoardToolManager>();
+            Transform t = root.transform;
+            Set(manager, "_buildPlane", BuildPlane(t));
+            Set(manager, "_moveToMask", Query("Tile", "Props", "Board Mat"));
+
+            var defaultTool = Tool<DefaultBoardTool>(t);
+            Set(defaultTool, "_GMSelectionMask", Query("In-game Gui"));
+            Set(defaultTool, "_diceQuery", Query("Dice"));
+            Set(manager, "_currentBoardTool", defaultTool);
+            Set(manager, "_expanderBoardTool", Tool<ExpanderDefaultBoardTool>(t));
+            foreach (Type type in new[]
+            {
+                typeof(DefaultCameraBoardTool), typeof(ExpandedUIBoardTool), typeof(DisableBoardTool), typeof(DefaultBuildingTool),
+                typeof(ChatInputBoardTool), typeof(AddLinkBoardTool), typeof(DragAndDropBoardTool), typeof(FloorBoardTool),
+                typeof(LibrarySamplerBoardTool), typeof(PropToCreatureBoardTool), typeof(DiceMenuBoardTool),
+                typeof(CreatureMenuBoardTool), typeof(GMBlockInteractMenuBoardTool), typeof(GMHideVolumeMenuBoardTool),
+                typeof(InteractiveGameObjectMenuBoardTool), typeof(InteractivePlaceableMenuBoardTool),
+            })
+                Object(type.Name, t, type);
+
+            var tiles = Tool<TileBuilderBoardTool>(t);
+            Set(tiles, "_tileLayerMask", Query("Tile"));
+            Set(tiles, "_pointSelectionLayerMask", Query("Tile", "Board Mat", "Props"));
+            Set(tiles, "_indicator", Object("Indicator", tiles.transform).transform);
+            Set(tiles, "_arrowIndicator", Marker("ArrowIndicator", tiles.transform));
+            Set(tiles, "_previewShader", Shader.Find("Preview"));
+
+            var props = Tool<PropPlaceBoardTool>(t);
+            Set(props, "_tileMatQueryFilter", Query("Tile", "Board Mat", "Props"));
+            Set(props, "_indicator", Marker("Indicator", props.transform).transform);
+            Set(props, "_arrowIndicator", Marker("ArrowIndicator", props.transform));
+
+            Set(Tool<PickPlacableBoardTool>(t), "_selectionMask", Query("Tile", "Props"));
+
+            var slabs = Tool<SlabBuilderBoardTool>(t);
+            Set(slabs, "_buildIndicator", Marker("BuildIndicator", slabs.transform).transform);
+            Set(slabs, "_arrowIndicator", Marker("ArrowIndicator", slabs.transform));
+            Set(slabs, "_slabCamera", Object("SlabCamera", slabs.transform, typeof(Camera)).GetComponent<Camera>());
+            Set(slabs, "_slabCamUI", Marker("SlabCameraUI", slabs.transform));
+
+            var buildPlane = Tool<BuildPlaneTool>(t);
+            Set(buildPlane, "_indicator", Marker("Indicator", buildPlane.transform));
+
+            var selection = Tool<TilesSelectionBoardTool>(t);
+            Set(selection, "_volume", Volume(selection.transform));
+            var createHideVolume = Tool<GMCreateHideVolumeBoardTool>(t);
+            Set(createHideVolume, "_volume", Volume(createHideVolume.transform));
+            Set(Tool<GMEditHideVolumeBoardTool>(t), "_gmOnlyQuery", Query("In-game Gui"));
+
+            var spawner = Tool<CreatureSpawnerBoardTool>(t);
+            Set(spawner, "_dropIndicator", Object("DropIndicator", spawner.transform).transform);
+            Set(spawner, "_tileAndMatQuery", Query("Tile", "Board Mat", "Props"));
+
+            var move = Tool<CreatureMoveBoardTool>(t);
+            Set(move, "_nav", Nav(move.transform));
+            Set(move, "_lineIcon", new Sprite { name = "Line" });
+            Set(move, "_indicator", Object("Indicator", move.transform).transform);
+            Set(move, "_startIndicator", Object("StartIndicator", move.transform).transform);
+            Set(move, "_creatureQuery", Query("Creature"));
+
+            var keyMove = Tool<CreatureKeyMoveBoardTool>(t);
+            Set(keyMove, "_moveTransition", Linear());
+            Set(keyMove, "_verticalMoveTransition", Hop(0.25f));
+            Set(keyMove, "_flyingTransition", Linear());
+            Set(keyMove, "_verticalFlyingTransition", Hop(0.25f));
+            Set(keyMove, "_nav", Nav(keyMove.transform));
+
+            var teleport = Tool<CreatureTeleportBoardTool>(t);
+            Set(teleport, "_teleportIndicator", Marker("TeleportIndicator", teleport.transform));
+            Set(teleport, "_teleportTargetIndicator", Marker("TeleportTargetIndicator", teleport.transform));
+            Set(teleport, "_ghostShader", Shader.Find("Ghost"));
+            Set(teleport, "tileQueryFilter", Query("Tile", "Board Mat", "Props"));
+
+            Set(Tool<TurnQueueEditBoardTool>(t), "_creatureMask", Query("Creature"));
+            Set(Tool<DiceBoardTool>(t), "_diceRayCastLayers", Query("Tile", "Board Mat", "Props"));
+
+            BlockPlacer<MarkerGMBlockPlacerBoardTool>(t);
+            BlockPlacer<AtmosphereGMBlockPlacerBoardTool>(t);
+            BlockPlacer<CinematicGMBlockPlacerBoardTool>(t);
+
+            var photos = Tool<PhotoModeBoardTool>(t);
+            PhotoMode photoMode = PhotoModeRig(photos.transform, out GUIPhotoMode gui);
+            Set(photos, "photoMode", photoMode);
+            Set(photos, "gui", gui);
+            var cinema = Tool<CinemaBoardTool>(t);
+            cinema.photoMode = photoMode;
+            cinema.gui = gui;
+
+            var ruler = Tool<RulerBoardTool>(t);
+            Set(ruler, "_indicatorPrefabs", new RulerIndicator[] { SphereRuler(ruler.transform), ConeRuler(ruler.transform) });
+            return root;
+        }
+
+        /// <summary>
+        /// The photo mode rig (off until photo mode begins): its camera (with the post-processing layer the panel sets)
+        /// under the grid camera's root, translator, tilt and position, and the free, cine and ortho cameras' roots and
+        /// tilts; the grid camera zooms from 4 to 40 units back (t², as the board camera), tilts 20° to 80° and widens
+        /// from 40° to 60°. Its panel is the photo mode canvas with its settings, sliders, knobs and dropdowns.
+        /// </summary>
+        static PhotoMode PhotoModeRig(Transform parent, out GUIPhotoMode gui)
+        {
+            var photoMode = Object("PhotoMode", parent, typeof(PhotoMode)).GetComponent<PhotoMode>();
+            Transform root = Object("GridCamRoot", photoMode.transform).transform;
+            Transform translator = Object("Translator", root).transform;
+            Transform tilt = Object("Tilt", translator).transform;
+            Transform position = Object("Position", tilt).transform;
+            var camera = Object("Camera", position, typeof(Camera), typeof(UnityEngine.Rendering.PostProcessing.PostProcessLayer)).GetComponent<Camera>();
+            Set(photoMode, "gridCamRoot", root);
+            Set(photoMode, "gridCamTranslator", translator);
+            Set(photoMode, "gridCamTilt", tilt);
+            Set(photoMode, "gridCamPosition", position);
+            Set(photoMode, "gridCamMouseWheelSpeedMultiplier", 1f);
+            Set(photoMode, "gridCamMinZoomPos", new Unity.Mathematics.float3(0f, 0f, -4f));
+            Set(photoMode, "gridCamMaxZoomPos", new Unity.Mathematics.float3(0f, 0f, -40f));
+            Set(photoMode, "gridCamZoomCurve", new AnimationCurve(new Keyframe(0f, 0f, 0f, 0f), new Keyframe(1f, 1f, 2f, 2f)));
+            Set(photoMode, "gridCamMinTilt", 20f);
+            Set(photoMode, "gridCamMaxTilt", 80f);
+            Set(photoMode, "gridCamMinFov", 40f);
+            Set(photoMode, "gridCamMaxFov", 60f);
+            Set(photoMode, "gridRotationSpeed", 90f);
+            Set(photoMode, "gridCircleIndicator", Object("GridCircleIndicator", photoMode.transform));
+            foreach (string cam in new[] { "free", "cine", "ortho" })
+            {
+                Transform camRoot = Object(cam + "CamRoot", photoMode.transform).transform;
+                Set(photoMode, cam + "CamRoot", camRoot);
+                Set(photoMode, cam == "free" ? "freeTilt" : cam + (cam == "cine" ? "Tilt" : "CamTilt"), Object("Tilt", camRoot).transform);
+            }
+            Set(photoMode, "freeCamSpeed", 5f);
+            Set(photoMode, "camera", camera);
+
+            gui = UiObject("PhotoModeGUI", parent, typeof(GUIPhotoMode), typeof(UnityEngine.UI.CanvasScaler)).GetComponent<GUIPhotoMode>();
+            gui.gameObject.SetActive(false);
+            Set(gui, "camera", camera);
+            Set(gui, "postLayer", camera.GetComponent<UnityEngine.Rendering.PostProcessing.PostProcessLayer>());
+            Set(gui, "photoMode", photoMode);
+            Fill(gui, 1);
+            return photoMode;
+        }
+
+        static T Tool<T>(Transform parent) where T : BoardTool => Object(typeof(T).Name, parent, typeof(T)).GetComponent<T>();
+
+        static BuildPlane BuildPlane(Transform parent)
+        {
+            var plane = Object("BuildPlane", parent, typeof(BuildPlane)).GetComponent<BuildPlane>();
+            GameObject grid = Object("Grid", plane.transform, typeof(MeshRenderer), typeof(QuadGridHandler));
+            grid.GetComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null) { name = "Grid" };
+            Set(grid.GetComponent<QuadGridHandler>(), "_fadeCurve", Linear());
+            Set(plane, "_gridHandler", grid.GetComponent<QuadGridHandler>());
+            return plane;
+        }
+
+        /// <summary>The capsule a creature tool steers (off until a move enables it).</summary>
+        static CreatureNavigationController Nav(Transform parent)
+        {
+            GameObject go = Marker("Nav", parent);
+            var capsule = go.AddComponent<BounceCapsuleCollider>();
+            var motor = go.AddComponent<KinematicCharacterController.KinematicCharacterMotor>();
+            motor.Capsule = capsule;
+            Set(motor, "_collidableLayers", Query("Tile", "Board Mat", "Props"));
+            var nav = go.AddComponent<CreatureNavigationController>();
+            Set(nav, "_motor", motor);
+            Set(nav, "_findLedgeMask", Query("Tile", "Props"));
+            return nav;
+        }
+
+        /// <summary>
+        /// A box volume a tool drags out: its TaleVolume with the volume box, a box collider on a body of the in-game GUI
+        /// layer, and the six face handles (+x, +y, +z, -x, -y, -z), in-game GUI buttons of scale 1 (1.2 hovered).
+        /// </summary>
+        static TaleVolume Volume(Transform parent)
+        {
+            GameObject go = Object("Volume", parent, typeof(TaleVolume), typeof(BounceBoxCollider), typeof(BouncePhysicsBody));
+            var volume = go.GetComponent<TaleVolume>();
+            Set(go.GetComponent<BouncePhysicsBody>(), "_target", volume);
+            Set(go.GetComponent<BouncePhysicsBody>(), "_physicsLayer", Layer("In-game Gui"));
+            Set(volume, "_volume", Object("Box", go.transform).transform);
+            Set(volume, "_boxCollider", go.GetComponent<BounceBoxCollider>());
+            var handles = new Transform[6];
+            for (int i = 0; i < handles.Length; i++)
+            {
+                var button = Object("Handle" + i, go.transform, typeof(InGameGUIButton)).GetComponent<InGameGUIButton>();
+                Set(button, "_normalScale", Vector3.one);
+                Set(button, "_hoverScale", Vector3.one * 1.2f);
+                handles[i] = button.transform;
+            }
+            Set(volume, "_gizmoQuads", handles);
+            return volume;
+        }
+
+        /// <summary>A GM block placer: its circle indicator and the block it shows where the block goes (its three
+        /// pieces: cinematic, atmosphere, marker), both hidden until the tool begins.</summary>
+        static void BlockPlacer<T>(Transform parent) where T : GMBlockPlacerBoardTool
+        {
+            T tool = Tool<T>(parent);
+            Set(tool, "_circleIndicator", Marker("CircleIndicator", tool.transform).transform);
+            GameObject block = Marker("Block", tool.transform);
+            block.AddComponent<GMDataBlockBase>();
+            var pieces = new Transform[3];
+            string[] names = { "Cinematic", "Atmosphere", "Marker" };
+            for (int i = 0; i < pieces.Length; i++) pieces[i] = Marker(names[i], block.transform).transform;
+            Set(block.GetComponent<GMDataBlockBase>(), "_blocks", pieces);
+            Set(tool, "_GMBlock", block.GetComponent<GMDataBlockBase>());
+            Set(tool, "_tileAndMatQuery", Query("Tile", "Board Mat", "Props"));
+        }
+
+        /// <summary>The sphere ruler (kept under the ruler tool's inactive prefabs): a centre and an edge handle joined
+        /// by a line, the sphere centred on the first; it grows in and spins up along straight curves.</summary>
+        static RulerIndicator SphereRuler(Transform parent)
+        {
+            GameObject go = Object("SphereRuler", SceneBuild.Prefabs(parent), typeof(SphereRulerIndicator));
+            var sphere = Marker("Sphere", go.transform).AddComponent<IndicatorSphere>();
+            Set(sphere, "innerCircle", Object("InnerCircle", sphere.transform).transform);
+            Set(sphere, "spinningCircle", Object("SpinningCircle", sphere.transform).transform);
+            Set(sphere, "animScaleCurve", Linear());
+            Set(sphere, "animSpinCurve", Linear());
+            Set(sphere, "animSecondScaleCurve", Linear());
+            Set(sphere, "_gridDecal", GridDecal(sphere.transform));
+            var ruler = go.GetComponent<SphereRulerIndicator>();
+            Set(ruler, "_sphere", sphere);
+            Set(ruler, "_handles", Handles(go.transform));
+            Set(ruler, "_lineIndicator", Line(go.transform));
+            Set(ruler, "_radiusIcon", new Sprite { name = "Radius" });
+            return ruler;
+        }
+
+        /// <summary>The cone ruler: its tip and end handles joined by a line, and the cone (its mesh made from an empty
+        /// reference mesh), which grows in along straight curves.</summary>
+        static RulerIndicator ConeRuler(Transform parent)
+        {
+            GameObject go = Object("ConeRuler", SceneBuild.Prefabs(parent), typeof(ConeRulerIndicator));
+            GameObject coneObject = Marker("Cone", go.transform);
+            coneObject.AddComponent<MeshFilter>();
+            coneObject.AddComponent<MeshRenderer>();
+            var cone = coneObject.AddComponent<IndicatorCone>();
+            Set(cone, "_sphereCapRenderer", Object("SphereCap", cone.transform, typeof(MeshRenderer)).GetComponent<MeshRenderer>());
+            Set(cone, "referenceMesh", new Mesh { name = "Cone" });
+            Set(cone, "mat", new Material((Shader)null) { name = "Cone" });
+            Set(cone, "_lenghtCurve", Linear());
+            Set(cone, "_amountCurve", Linear());
+            Set(cone, "_gridDecal", GridDecal(cone.transform));
+            var ruler = go.GetComponent<ConeRulerIndicator>();
+            Set(ruler, "_cone", cone);
+            Set(ruler, "_handles", Handles(go.transform));
+            Set(ruler, "_lineIndicator", Line(go.transform));
+            Set(ruler, "_spriteLine", new Sprite { name = "Line" });
+            Set(ruler, "_spriteAngle", new Sprite { name = "Angle" });
+            return ruler;
+        }
+
+        static Transform[] Handles(Transform parent) =>
+            new[] { Marker("Handle0", parent).transform, Marker("Handle1", parent).transform };
+
+        static LineIndicator Line(Transform parent)
+        {
+            var line = Marker("Line", parent).AddComponent<LineIndicator>();
+            Set(line, "_linePrefab", Object("LinePiece", SceneBuild.Prefabs(line.transform)).transform);
+            return line;
+        }
+
+        static Decal GridDecal(Transform parent)
+        {
+            var decal = Object("GridDecal", parent, typeof(Decal)).GetComponent<Decal>();
+            decal.m_Material = new Material((Shader)null) { name = "Grid" };
+            return decal;
+        }
+    }
+}
