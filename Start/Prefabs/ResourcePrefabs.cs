@@ -14,6 +14,20 @@ namespace Start
         public static void Register()
         {
             PlayerLoop.RegisterPrefabBuilder("_BoardToolManager", BoardTools);
+            PlayerLoop.RegisterPrefabBuilder("Character", Character);
+            PlayerLoop.RegisterPrefabBuilder("CharacterPreview", CharacterPreview);
+            PlayerLoop.RegisterPrefabBuilder("CreatureTorch", CreatureTorch);
+            PlayerLoop.RegisterPrefabBuilder("PlayerFocusPoint", PlayerFocusPoint);
+            PlayerLoop.RegisterPrefabBuilder("MovableHandle", MovableHandle);
+            PlayerLoop.RegisterPrefabBuilder("TilePreview", () => Preview<TilePreviewBoardAsset>("TilePreview"));
+            PlayerLoop.RegisterPrefabBuilder("PropPreview", () => Preview<PropPreviewBoardAsset>("PropPreview"));
+            PlayerLoop.RegisterPrefabBuilder("DiceManager/_DiceManager", DiceManager);
+            foreach (int sides in DieSides)
+                PlayerLoop.RegisterPrefabBuilder("numbered1D" + sides, () => Die(sides));
+            PlayerLoop.RegisterPrefabBuilder("_EffectManager", EffectManager);
+            PlayerLoop.RegisterPrefabBuilder("_Photobooth", Photobooth);
+            PlayerLoop.RegisterPrefabBuilder("Icons/_Icons", Icons);
+            ActionTimelines();
         }
 
         static BouncePhysicsLayer Layer(string name) =>

@@ -63,6 +63,7 @@ namespace Start
                 typeof(ZoneStatusVisualizer),
                 typeof(GlobalShaderData));
             Get<MouseManager>(hub).gameObject.AddComponent<EventSystem>();
+            ResourcePrefabs.DiceManagerValues(Get<DiceManager>(hub));
             var camera = Get<CameraController>(hub);
             Set(Get<AssetLoadManager>(hub), "_dummyAssetPrototype", DummyAsset());
             var mat = Get<BoardMatManager>(hub);
