@@ -114,7 +114,8 @@ namespace Start
         /// The photo mode rig (off until photo mode begins): its camera (with the post-processing layer the panel sets)
         /// under the grid camera's root, translator, tilt and position, and the free, cine and ortho cameras' roots and
         /// tilts; the grid camera zooms from 4 to 40 units back (t², as the board camera), tilts 20° to 80° and widens
-        /// from 40° to 60°. Its panel is the photo mode canvas with its settings, sliders, knobs and dropdowns.
+        /// from 40° to 60°. Its panel is the photo mode canvas with its settings, sliders (each with its value text), knobs
+        /// and dropdowns.
         /// </summary>
         static PhotoMode PhotoModeRig(Transform parent, out GUIPhotoMode gui)
         {
@@ -153,6 +154,14 @@ namespace Start
             Set(gui, "postLayer", camera.GetComponent<UnityEngine.Rendering.PostProcessing.PostProcessLayer>());
             Set(gui, "photoMode", photoMode);
             Fill(gui, 1);
+            // Each slider shows its value in a text under it.
+            foreach (string name in new[] { "uiFocusDistance", "uiAperture", "uiExposure", "uiFov", "uiVignette", "uiChromAbr" })
+            {
+                var slider = Field<UnityEngine.UI.Slider>(gui, name);
+                var text = UiObject("Value", slider.transform, typeof(UI_SliderText)).GetComponent<UI_SliderText>();
+                Set(text, "_slider", slider);
+                Fill(text, 0);
+            }
             return photoMode;
         }
 
