@@ -106,6 +106,24 @@ namespace Start
             return indicator;
         }
 
+        /// <summary>
+        /// The creatures' name labels the builder scene's CreaturePresenter hires: each a UI item with the name text and
+        /// the link mark (shown when the creature has a link), hired into the name layer (a canvas).
+        /// </summary>
+        public static void CreatureNames(CreaturePresenter presenter)
+        {
+            GameObject layer = UiObject("CreatureNames", presenter.transform, typeof(Canvas));
+            var label = UiObject("Name", SceneBuild.Prefabs(presenter.transform), typeof(NameAndLinkFactoryItemBehaviour)).GetComponent<NameAndLinkFactoryItemBehaviour>();
+            Set(label, "_name", UiObject("Text", label.transform, typeof(TMPro.TextMeshProUGUI)).GetComponent<TMPro.TextMeshProUGUI>());
+            Set(label, "_link", Marker("Link", label.transform));
+            var labels = new FactoryInspectorSetup<NameAndLinkFactoryItemBehaviour>();
+            Set(labels, "prefab", label);
+            Set(labels, "parent", layer.transform);
+            Set(labels, "poolParent", SceneBuild.Prefabs(presenter.transform));
+            Set(presenter, "_textFactory", labels);
+            Set(presenter, "_textLayer", layer);
+        }
+
         static GameObject CreatureTorch()
         {
             GameObject torch = Object("CreatureTorch", null, typeof(Light));

@@ -69,6 +69,7 @@ namespace Start
                 typeof(GlobalShaderData));
             Get<MouseManager>(hub).gameObject.AddComponent<EventSystem>();
             ResourcePrefabs.DiceManagerValues(Get<DiceManager>(hub));
+            ResourcePrefabs.CreatureNames(Get<CreaturePresenter>(hub));
             var camera = Get<CameraController>(hub);
             Set(Get<AssetLoadManager>(hub), "_dummyAssetPrototype", DummyAsset());
             var mat = Get<BoardMatManager>(hub);
