@@ -99,7 +99,10 @@ namespace KinematicCharacterController
                 float distance = move.magnitude;
                 Vector3 direction = move / distance;
 
-                if (!Sweep(position, direction, distance + SKIN_WIDTH, out BouncePhysics.HitInfo hit))
+                // A surface the capsule only touches, facing across or along the move (the ground under a
+                // step sideways), does not stop it.
+                if (!Sweep(position, direction, distance + SKIN_WIDTH, out BouncePhysics.HitInfo hit)
+                    || Vector3.Dot(direction, hit.normal) >= 0f)
                 {
                     position += move;
                     break;
