@@ -2,9 +2,9 @@
 // first component of its type under it), the default tool current and the default expander tool, and its build plane
 // (a BuildPlane with the QuadGridHandler of its grid, which fades in straight over a second). Each tool holds what its
 // code reads: its indicators (hidden until shown), the query filters of the layers their names give, the creature tools'
-// navigation capsule (a KinematicCharacterMotor on the tile, prop and board mat layers), the volumes of the selection and
-// hide volume tools, the ruler shapes (sphere, cone) and the photo mode camera and its panel. Key moves ease straight to
-// the next cell with a hop of 0.25 half way.
+// navigation capsule (a KinematicCharacterMotor on the tile, prop and board mat layers), the selection tool's volume,
+// the ruler shapes (sphere, cone) and the photo mode camera and its panel. Key moves ease straight to the next cell
+// with a hop of 0.25 half way.
 using System;
 using TaleSpire.GameMaster.Blocks;
 using UnityEngine;
@@ -62,8 +62,7 @@ namespace Start
 
             var selection = Tool<TilesSelectionBoardTool>(t);
             Set(selection, "_volume", Volume(selection.transform));
-            var createHideVolume = Tool<GMCreateHideVolumeBoardTool>(t);
-            Set(createHideVolume, "_volume", Volume(createHideVolume.transform));
+            Tool<GMCreateHideVolumeBoardTool>(t);
             Set(Tool<GMEditHideVolumeBoardTool>(t), "_gmOnlyQuery", Query("In-game Gui"));
 
             var spawner = Tool<CreatureSpawnerBoardTool>(t);
@@ -192,12 +191,15 @@ namespace Start
         }
 
         /// <summary>
-        /// A box volume a tool drags out: its TaleVolume with the volume box, a box collider on a body of the in-game GUI
+        /// A box volume a tool drags out (hidden until a selection is made): its TaleVolume with the volume box, a box collider on a body of the in-game GUI
         /// layer, and the six face handles (+x, +y, +z, -x, -y, -z), in-game GUI buttons of scale 1 (1.2 hovered).
         /// </summary>
         static TaleVolume Volume(Transform parent)
         {
-            GameObject go = Object("Volume", parent, typeof(TaleVolume), typeof(BounceBoxCollider), typeof(BouncePhysicsBody));
+            GameObject go = Marker("Volume", parent);
+            go.AddComponent<TaleVolume>();
+            go.AddComponent<BounceBoxCollider>();
+            go.AddComponent<BouncePhysicsBody>();
             var volume = go.GetComponent<TaleVolume>();
             Set(go.GetComponent<BouncePhysicsBody>(), "_target", volume);
             Set(go.GetComponent<BouncePhysicsBody>(), "_physicsLayer", Layer("In-game Gui"));
