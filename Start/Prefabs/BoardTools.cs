@@ -254,7 +254,7 @@ namespace Start
         }
 
         /// <summary>The cone ruler: its tip and end handles joined by a line, and the cone (its mesh made from an empty
-        /// reference mesh), which grows in along straight curves.</summary>
+        /// reference mesh, its cap's material cut to the angle), which grows in along straight curves.</summary>
         static RulerIndicator ConeRuler(Transform parent)
         {
             GameObject go = Object("ConeRuler", SceneBuild.Prefabs(parent), typeof(ConeRulerIndicator));
@@ -262,7 +262,9 @@ namespace Start
             coneObject.AddComponent<MeshFilter>();
             coneObject.AddComponent<MeshRenderer>();
             var cone = coneObject.AddComponent<IndicatorCone>();
-            Set(cone, "_sphereCapRenderer", Object("SphereCap", cone.transform, typeof(MeshRenderer)).GetComponent<MeshRenderer>());
+            var cap = Object("SphereCap", cone.transform, typeof(MeshRenderer)).GetComponent<MeshRenderer>();
+            cap.sharedMaterial = new Material((Shader)null) { name = "ConeCap" };
+            Set(cone, "_sphereCapRenderer", cap);
             Set(cone, "referenceMesh", new Mesh { name = "Cone" });
             Set(cone, "mat", new Material((Shader)null) { name = "Cone" });
             Set(cone, "_lenghtCurve", Linear());
