@@ -30,9 +30,9 @@ namespace Tests010
 
         /// <summary>
         /// In a world of its own, the start's Systems, BuilderScene and UI scenes without signing in (signing in to a
-        /// server that is not production opens the dialog whose OK quits, and Enter would press it), with the chat tool
-        /// and the GUI's chat field added; the server is a socket of this machine that keeps what it is sent, connected
-        /// once the line is typed.
+        /// server that is not production opens the dialog whose OK quits, and Enter would press it) and the start's
+        /// prefabs (the chat tool among the board tools), with the GUI's chat field added; the server is a socket of
+        /// this machine that keeps what it is sent, connected once the line is typed.
         /// </summary>
         static void Chat()
         {
@@ -40,11 +40,11 @@ namespace Tests010
             PlayerLoop.RegisterSceneBuilder("Systems", () => SystemsScene.Build(server.Url));
             PlayerLoop.RegisterSceneBuilder("BuilderScene", BuilderScene.Build);
             PlayerLoop.RegisterSceneBuilder("UI", UiScene.Build);
+            ResourcePrefabs.Register();
             SceneManager.LoadScene("Systems", LoadSceneMode.Single);
             SceneManager.LoadScene("BuilderScene", LoadSceneMode.Additive);
             SceneManager.LoadScene("UI", LoadSceneMode.Additive);
             Game.Frames(30);
-            SceneBuild.Object(nameof(ChatInputBoardTool), BoardToolManager.Instance.transform, typeof(ChatInputBoardTool));
             SceneBuild.Set(GUIManager.Instance, "chatInput", SceneBuild.Panel<UIChatInputField>("ChatInput", GUIManager.Instance.transform));
 
             // Enter opens the chat; the release of that press does not send the empty field.

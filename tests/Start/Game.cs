@@ -2,6 +2,10 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using Start;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.Controls;
+using UnityEngine.InputSystem.LowLevel;
 using UnityEngine.LowLevel;
 using Xunit;
 
@@ -29,6 +33,42 @@ namespace Tests.Start
             Player.CreateCampaign = campaign;
             Player.Join = true;
             Until(() => BoardSessionManager.InBoard, "the board's session is Active", 3600);
+        }
+
+        /// <summary>Holds a key of the stand-in keyboard (named as in binding paths: "w", "leftCtrl") down, or lets it go.</summary>
+        public static void Key(string key, bool down) => InputState.Change((ButtonControl)Keyboard.current[key], down ? 1f : 0f);
+
+        /// <summary>Presses a key and lets it go on the next frame.</summary>
+        public static void Press(string key)
+        {
+            Key(key, true);
+            Frames(1);
+            Key(key, false);
+            Frames(1);
+        }
+
+        /// <summary>Presses the left mouse button, or lets it go, for a frame.</summary>
+        public static void LeftButton(bool down)
+        {
+            InputState.Change(Mouse.current.leftButton, down ? 1f : 0f);
+            Frames(1);
+        }
+
+        /// <summary>
+        /// Moves the mouse until the game's cursor is at the screen point. The game's cursor (MouseManager) follows the
+        /// mouse's motion: a frame moves it by the mouse delta times the screen height and twice the frame time.
+        /// </summary>
+        public static void MoveMouseTo(Vector2 point)
+        {
+            for (int i = 0; i < 120 && Vector2.Distance(MouseManager.Position, point) > 1f; i++)
+            {
+                // Half the way a frame, so a longer frame than the last does not overshoot.
+                InputState.Change(Mouse.current.delta, (point - MouseManager.Position) / (Screen.height * 4 * Mathf.Max(Time.deltaTime, 1f / 60)));
+                Frames(1);
+            }
+            InputState.Change(Mouse.current.delta, Vector2.zero);
+            Frames(1);
+            Assert.True(Vector2.Distance(MouseManager.Position, point) <= 2f, "the cursor is at " + point);
         }
 
         /// <summary>Runs frames, the player acting after each.</summary>

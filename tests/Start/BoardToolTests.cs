@@ -1,0 +1,125 @@
+using System.Collections.Generic;
+using System.Linq;
+using Bounce.Unmanaged;
+using DataModel;
+using Unity.Mathematics;
+using UnityEngine;
+using Xunit;
+using static Start.SceneBuild;
+
+namespace Tests.Start
+{
+    /// <summary>
+    /// The board tools' jobs from a joined board, through the start's _BoardToolManager and creature prefabs, with
+    /// the shipped content pack's tile and creature; the player points with the mouse, taps, holds and uses keys.
+    /// </summary>
+    public class BoardToolTests
+    {
+        [Fact]
+        public void ATilePlacedByATapIsUndoneWithCtrlZ() { using var world = new GameWorld(); world.Run(typeof(BoardToolTests), nameof(Tile)); }
+
+        static void Tile()
+        {
+            Game.JoinNewCampaign("Tiles");
+            NGuid tile = First(AssetDb.DbEntry.EntryKind.Tile);
+            Vector2 centre = new Vector2(Screen.width / 2f, Screen.height / 2f);
+            Game.MoveMouseTo(centre);
+            // What the asset library's tile slot does when it is clicked.
+            TileBuilderBoardTool.SetupTileForPlacement(tile, float3.zero, 0, default, true, false, true);
+            Game.Until(() => BoardToolManager.CurrentTool is TileBuilderBoardTool, "the tile is in hand");
+            Game.Frames(10);
+
+            Game.LeftButton(true);
+            Game.LeftButton(false);
+            Game.Until(() => Placed(tile).Count == 1, "the tile is on the board");
+            Assert.True(Flat(Placed(tile)[0], Board(centre)) < 2f, "the tile lies where the mouse points");
+
+            Game.Key("leftCtrl", true);
+            Game.Press("z");
+            Game.Key("leftCtrl", false);
+            Game.Until(() => Placed(tile).Count == 0, "the undo took the tile off");
+        }
+
+        [Fact]
+        public void ACreatureSpawnedIsMovedAndItsNameShown() { using var world = new GameWorld(); world.Run(typeof(BoardToolTests), nameof(Creature)); }
+
+        static void Creature()
+        {
+            Game.JoinNewCampaign("Creatures");
+            NGuid goblin = First(AssetDb.DbEntry.EntryKind.Creature);
+            Vector2 centre = new Vector2(Screen.width / 2f, Screen.height / 2f);
+            Game.MoveMouseTo(centre);
+            // What the asset library's creature slot does when it is clicked.
+            CreatureSpawnerBoardTool.SwitchCreatureTool(new CreatureDataV2(goblin));
+            Game.Until(() => BoardToolManager.CurrentTool is CreatureSpawnerBoardTool, "the creature is in hand");
+            Game.Frames(10);
+            Game.LeftButton(true);
+            Game.LeftButton(false);
+            Game.Until(() => CreaturePresenter.AllCreatureAssets.Count == 1, "the creature is on the board");
+            CreatureBoardAsset creature = CreaturePresenter.AllCreatureAssets[0];
+            float3 placed = creature.Creature.LastPlacedPosition;
+            Assert.True(Flat(placed, Board(centre)) < 1f, "the creature stands where the mouse points");
+            Game.Press("escape");
+            Game.Until(() => BoardToolManager.CurrentTool is DefaultBoardTool, "the spawner is put away");
+
+            // The click on a creature selects it; the stand-in's pixel picking reports no creature under the mouse.
+            LocalClient.SelectedCreatureId = creature.CreatureId;
+            Game.Press("upArrow");
+            Game.Until(() => !creature.Creature.LastPlacedPosition.Equals(placed) && BoardToolManager.CurrentTool is DefaultBoardTool, "the creature has moved");
+            // One cell ahead of the camera (it looks along +z), on the creature grid.
+            float3 moved = creature.Creature.LastPlacedPosition;
+            Assert.Equal(math.round(placed.x - 0.5f) + 0.5f, moved.x, 3);
+            Assert.Equal(math.round(placed.z - 0.5f) + 1.5f, moved.z, 3);
+
+            // Its name shows over it while the overview key is held.
+            Game.Key("tab", true);
+            Game.Until(() => Shown<NameAndLinkFactoryItemBehaviour>().Any(n => n.GetComponentInChildren<TMPro.TMP_Text>().text == creature.Creature.Name), "the name is shown");
+            Assert.Equal(AssetDb.GetIndexData(goblin).Name, creature.Creature.Name);
+            Game.Key("tab", false);
+            Game.Until(() => Shown<NameAndLinkFactoryItemBehaviour>().Length == 0, "the name is hidden again");
+        }
+
+        /// <summary>The first entry of that kind in the asset library.</summary>
+        static NGuid First(AssetDb.DbEntry.EntryKind kind) =>
+            AssetDb.GetAllGroups().Single(k => k.Item1 == kind).Item2.SelectMany(g => g.Entries).First().Id;
+
+        /// <summary>Where the ray through that screen point meets the board (the board mat, tiles, props).</summary>
+        static float3 Board(Vector2 screenPoint)
+        {
+            Assert.True(BouncePhysics.Raycast(CameraController.GetCamera().ScreenPointToRay(screenPoint), out BouncePhysics.HitInfo hit, 1000f,
+                BouncePhysicsLayers.GetQueryFilterByLayerNames("Tile", "Board Mat", "Props")), "the mouse points at the board");
+            return hit.point;
+        }
+
+        /// <summary>The world origins of the placed, active assets of that id, in the zones about the origin.</summary>
+        static List<float3> Placed(NGuid assetId)
+        {
+            var result = new List<float3>();
+            var sets = new List<IAssetSet>();
+            for (short x = -2; x <= 2; x++)
+            for (short y = -1; y <= 1; y++)
+            for (short z = -2; z <= 2; z++)
+            {
+                if (!BoardSessionManager.Board.TryGetZone(x, y, z, out var zone)) continue;
+                sets.Clear();
+                zone.ProvideActiveAssetSets(sets);
+                foreach (var data in sets.OfType<ClientZoneData>())
+                {
+                    var assets = data.Placeables.ActiveAsArray();
+                    int index = 0;
+                    foreach (var layout in data.ActiveLayouts)
+                        for (int i = 0; i < layout.AssetCount; i++, index++)
+                            if (layout.AssetId == assetId && !layout.IsDisabled && !assets[index].DisabledBy.IsSet)
+                                result.Add(assets[index].WorldOrigin);
+                }
+            }
+            return result;
+        }
+
+        /// <summary>The distance across the board (up left out).</summary>
+        static float Flat(float3 a, float3 b) => Vector2.Distance(new Vector2(a.x, a.z), new Vector2(b.x, b.z));
+
+        /// <summary>The active components of the type in the loaded scenes.</summary>
+        static T[] Shown<T>() where T : Component => UnityEngine.Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
+    }
+}
