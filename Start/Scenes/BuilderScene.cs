@@ -5,7 +5,7 @@
 // asset loader's dummy asset is a blank prefab with empty resources; the board mat has a ground, one colour and a
 // collider that rays from the mouse hit; the atmosphere asset lists one day cycle and one effect (the defaults), and
 // the atmosphere's applier turns a sun light. The hide volumes and the GM blocks are hired from item prefabs into a
-// root, and pooled under a pool. The board tool manager (not a hub singleton) holds the default tool, the current one.
+// root, and pooled under a pool. The board tools are an instance of the board tool manager's prefab (Start/Prefabs).
 using Bounce.BlobAssets;
 using Bounce.Physics;
 using Bounce.TaleSpire.AssetManagement;
