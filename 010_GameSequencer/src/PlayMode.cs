@@ -22,7 +22,7 @@ public class PlayMode : SingletonStateMBehaviour<PlayMode, PlayMode.State>
     protected override void OnSetupInternals()
     {
         Noisy = false;
-        AddState<FreeRoam>(Ids.FreeRoam);
+        AddState<FreeRoam>(Ids.FreeRoam, defaultState: true);
         AddState<TurnBased>(Ids.TurnBased);
         AddState<Cutscene>(Ids.Cutscene);
     }

@@ -57,6 +57,7 @@ namespace Start
                 typeof(CreatureUploadManager),
                 typeof(CreatureTintingManager),
                 typeof(InitiativeManager),
+                typeof(PlayMode),
                 typeof(CutsceneManager),
                 typeof(AtmosphereManager),
                 typeof(ViewPointManager),

@@ -1,4 +1,4 @@
-// Stand-in for TMP_InputField (TextMeshPro package): a text entry control, plain; keeps its text, content type and focus (ActivateInputField focuses it), and calls onValueChanged when the text changes (not from SetTextWithoutNotify).
+// Stand-in for TMP_InputField (TextMeshPro package): a text entry control, plain; keeps its text, content type and focus (ActivateInputField focuses it), and calls onValueChanged when the text changes (not from SetTextWithoutNotify) and onEndEdit with the text when a focused field is deactivated (editing ends).
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -32,6 +32,13 @@ namespace TMPro
         [SerializeField] protected bool m_OnFocusSelectAll = true;
 
         public OnChangeEvent onValueChanged = new OnChangeEvent();
+
+        public SubmitEvent onEndEdit = new SubmitEvent();
+
+        [Serializable]
+        public class SubmitEvent : UnityEvent<string>
+        {
+        }
 
         public string text
         {
@@ -69,7 +76,12 @@ namespace TMPro
             Select();
         }
 
-        public void DeactivateInputField(bool clearSelection = false) => isFocused = false;
+        public void DeactivateInputField(bool clearSelection = false)
+        {
+            if (!isFocused) return;
+            isFocused = false;
+            onEndEdit.Invoke(m_Text);
+        }
 
         public void MoveTextEnd(bool shift)
         {

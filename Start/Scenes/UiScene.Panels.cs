@@ -1,0 +1,267 @@
+// The UI scene's panels (see UiScene.cs): the atmosphere settings, the initiative strip and its edit panel, the asset
+// browser with its search and the inventory, and the photo mode with its GUI and the cutscene sequencer.
+using GameSequencer;
+using GameSequencer.FileList;
+using GameSequencer.UI;
+using TMPro;
+using UnityEngine;
+using UnityEngine.Rendering.PostProcessing;
+using UnityEngine.UI;
+using static Start.SceneBuild;
+
+namespace Start
+{
+    public static partial class UiScene
+    {
+        /// <summary>
+        /// The atmosphere panel's controls: volumes, music, the time of day and sun knobs (set as they turn, sent to
+        /// the board when let go), the day cycle and effect, fog, exposure and effect amount.
+        /// </summary>
+        static void Atmosphere(UIAtmosphereSettings settings)
+        {
+            Transform t = settings.transform;
+            settings.gameObject.SetActive(false);
+            var music = Slider("MusicVolume", t, settings.SetVolume);
+            var ambient = Slider("AmbientVolume", t, settings.SetAmbientVolume);
+            Set(settings, "_musicVolumeSlider", music);
+            Set(settings, "_ambientMusicVolumeSlider", ambient);
+            Set(settings, "_musicDropDown", Dropdown<UI_MusicSelectionDropdown>("Music", t));
+            var ambientMusic = Dropdown<UI_MusicSelectionDropdown>("AmbientMusic", t);
+            Set(ambientMusic, "_type", Bounce.TaleSpire.AssetManagement.MusicData.MusicKind.Ambient);
+            Set(settings, "_ambientMusicDropDown", ambientMusic);
+            Set(settings, "_daytimeKnob", Knob("TimeOfDay", t, settings.SetDayTime, settings));
+            Set(settings, "_sunDirKnob", Knob("SunDirection", t, settings.SetSunDirection, settings));
+            Set(settings, "_skyCycleDropdown", Dropdown<UI_AtmosphereSkyDropdown>("DayCycle", t));
+            Set(settings, "_effectDropdown", Dropdown<UI_AtmosphereEffectDropdown>("Effect", t));
+            Set(settings, "_fogMultiplerSlider", Slider("Fog", t, settings.SetFogMultiplier));
+            Set(settings, "_postEffectAmountKnob", Slider("EffectAmount", t, settings.SetPostEffectWeight));
+            Set(settings, "_exposureSlider", Slider("Exposure", t, settings.SetExposure).GetComponentInChildren<UI_SliderText>());
+        }
+
+        /// <summary>The initiative strip (IInit: set up by the GUIManager, its child) with its portraits, and the edit panel of the turn-queue tool.</summary>
+        static void Initiative(Transform parent)
+        {
+            var initiative = Add<UI_InitativeManager>("Initiative", parent);
+            Transform t = initiative.transform;
+            Set(initiative, "_prefab", Prefab<UI_InitativePortraitItem>("InitiativePortrait", 1, typeof(CanvasGroup)));
+            Set(initiative, "_edtitPrefab", Prefab<UI_InitativePortraitItem>("InitiativeEditPortrait", 1, typeof(CanvasGroup)));
+            GameObject edit = UiObject("EditPanel", t);
+            Set(initiative, "_editPanel", edit);
+            Set(initiative, "_itemParent", UiObject("Queue", edit.transform).transform);
+            Set(initiative, "_editPanelHolderParent", Pool("EditPool", t));
+            GameObject normal = UiObject("NormalPanel", t);
+            Set(initiative, "_normalPanel", normal);
+            Set(initiative, "_normalItemParent", UiObject("Strip", normal.transform).transform);
+            Set(initiative, "_normalItemHolderParent", Pool("StripPool", t));
+            Fill(initiative, 0);
+        }
+
+        /// <summary>
+        /// The asset browser (categories and folders on the left, the grid of assets, the group tag strip) with its
+        /// search (tags typed in filter the assets, shown as the search folder) and the inventory panel.
+        /// </summary>
+        static void AssetBrowser(GUIManager manager, Transform parent)
+        {
+            var browser = Add<UI_AssetBrowser>("AssetBrowser", parent);
+            Transform t = browser.transform;
+            Set(browser, "catagoryList", Add<UI_List>("Folders", t));
+            var grid = Add<UI_GridList>("Grid", t);
+            Set(grid, "viewport", UiObject("Viewport", grid.transform).GetComponent<RectTransform>());
+            Set(browser, "gridList", grid);
+            Set(browser, "listItemPool", Pool("FolderPool", t));
+            Set(browser, "slotItemPool", Pool("SlotPool", t));
+            Set(browser, "listItemParent", Field<UI_List>(browser, "catagoryList").GetComponent<RectTransform>());
+            Set(browser, "slotItemParent", grid.GetComponent<RectTransform>());
+            Set(browser, "folderScroll", UiObject("FolderScroll", UiObject("FolderView", t).transform).GetComponent<RectTransform>());
+            Set(browser, "listItemPrefab", Prefab<UIListItemClickEvents>("FolderItem"));
+            Set(browser, "gridItemPrefab", Prefab<UI_AssetBrowserSlotItem>("SlotItem"));
+            Set(browser, "defaultFoldersInCategories", new[] { "" });
+
+            var strip = Add<UIGroupTagStrip>("TagStrip", t);
+            Set(strip, "rect", strip.GetComponent<RectTransform>());
+            Set(strip, "browser", browser);
+            Set(strip, "gridParent", grid.GetComponent<RectTransform>());
+            Factory(strip, "itemFactory", Prefab<UIGroupTagItem>("TagItem"), strip.transform, Pool("Pool", strip.transform));
+            Set(browser, "_tagStrip", strip);
+
+            var search = Add<AssetBrowserSearch>("Search", t);
+            Set(search, "_searchTagPrefab", Prefab<SearchTag>("SearchTag"));
+            Set(search, "_searchTagContainer", UiObject("Tags", search.transform).transform);
+            Set(search, "_searchTagPool", Pool("TagPool", search.transform));
+            var field = Add<TMP_InputField>("SearchField", search.transform);
+            field.onValueChanged.AddListener(search.TagSearchInputChange);
+            field.onEndEdit.AddListener(search.TagSearchInputEnded);
+            Set(search, "_assetSearchField", field);
+            Set(search, "_tagSuggestion", Text("Suggestion", search.transform));
+            On<AssetDb.DbGroup, bool>(search, "OnSeachGroupUpdate", browser.BrowseSearchFolder);
+            Set(browser, "_search", search);
+            var searchFolder = Add<UIListItemClickEvents>("SearchFolder", t);
+            Fill(searchFolder, 0);
+            Set(browser, "searchListItem", searchFolder);
+            Fill(browser, 0);
+            Set(manager, "assetBrowser", browser);
+
+            var inventory = Add<UI_InventoryPanel>("Inventory", parent);
+            var slot = Prefab<UI_InventorySlot>("InventorySlot");
+            Set(inventory, "_prefab", slot);
+            Set(inventory, "_iconPrefab", Prefab<UI_InventoryIcon>("InventoryIcon"));
+            Set(inventory, "_poolParent", Pool("Pool", inventory.transform));
+            Set(inventory, "_contentParent", UiObject("Slots", inventory.transform).transform);
+            Set(manager, "inventoryPanel", inventory);
+        }
+
+        /// <summary>
+        /// The photo mode: the camera rig (grid, free, ortho and cinematic roots, the camera with its post layer and
+        /// shaker), its GUI on a canvas of its own (closed until a tool opens it; a UI_SliderText under each camera
+        /// slider), the sequencer of cutscenes (its lanes, clips and file list) with its manager, and the screenshot
+        /// key. The photo and cinema tools of the board tool manager take the rig, its GUI and the sequencer.
+        /// </summary>
+        static void PhotoAndCutscenes(Transform parent)
+        {
+            var photoMode = UiObject("PhotoMode", null, typeof(PhotoMode)).GetComponent<PhotoMode>();
+            Transform p = photoMode.transform;
+            Transform gridRoot = Object("GridCamRoot", p).transform;
+            Set(photoMode, "gridCamRoot", gridRoot);
+            Set(photoMode, "gridCamTranslator", Object("Translator", gridRoot).transform);
+            Set(photoMode, "gridCamTilt", Object("Tilt", Field<Transform>(photoMode, "gridCamTranslator")).transform);
+            Set(photoMode, "gridCamPosition", Object("Position", Field<Transform>(photoMode, "gridCamTilt")).transform);
+            Transform freeRoot = Object("FreeCamRoot", p).transform;
+            Set(photoMode, "freeCamRoot", freeRoot);
+            Set(photoMode, "freeTilt", Object("Tilt", freeRoot).transform);
+            Transform cineRoot = Object("CineCamRoot", p).transform;
+            Set(photoMode, "cineCamRoot", cineRoot);
+            Set(photoMode, "cineTilt", Object("Tilt", cineRoot).transform);
+            Transform orthoRoot = Object("OrthoCamRoot", p).transform;
+            Set(photoMode, "orthoCamRoot", orthoRoot);
+            Set(photoMode, "orthoCamTilt", Object("Tilt", orthoRoot).transform);
+            GameObject cameraObject = Object("PhotoCamera", p, typeof(Camera), typeof(PostProcessLayer), typeof(TS_CameraShaker));
+            var camera = cameraObject.GetComponent<Camera>();
+            Set(photoMode, "camera", camera);
+            GameObject circle = Object("GridCircleIndicator", p, typeof(MeshRenderer));
+            Set(photoMode, "gridCircleIndicator", circle);
+
+            GameObject guiObject = UiObject("PhotoModeGUI", null, typeof(Canvas), typeof(CanvasScaler), typeof(GraphicRaycaster), typeof(GUIPhotoMode));
+            guiObject.SetActive(false);
+            var gui = guiObject.GetComponent<GUIPhotoMode>();
+            Transform g = guiObject.transform;
+            Set(gui, "camera", camera);
+            Set(gui, "postLayer", cameraObject.GetComponent<PostProcessLayer>());
+            Set(gui, "canvas", guiObject.GetComponent<Canvas>());
+            Set(gui, "graphicsRayCaster", guiObject.GetComponent<GraphicRaycaster>());
+            Set(gui, "photoMode", photoMode);
+            Set(gui, "_gridCamCircleIndicatorRenderer", circle.GetComponent<MeshRenderer>());
+            Set(gui, "volume", Object("Volume", g, typeof(PostProcessVolume)).GetComponent<PostProcessVolume>());
+            Set(gui, "uiFocusDistance", Slider("FocusDistance", g, gui.SetFocusDistance));
+            Set(gui, "uiAperture", Slider("Aperture", g, gui.SetAperture));
+            Set(gui, "uiExposure", Slider("Exposure", g, gui.SetExposure));
+            Set(gui, "uiFov", Slider("FieldOfView", g, gui.SetFieldOfView));
+            Set(gui, "uiVignette", Slider("Vignette", g, gui.SetVignette));
+            Set(gui, "uiChromAbr", Slider("ChromaticAberration", g, gui.SetChromaticAberration));
+            Set(gui, "fogMultiplerSlider", Slider("Fog", g, gui.SetFogDensity));
+            Set(gui, "postEffectAmountKnob", Slider("EffectAmount", g, gui.SetPostEffectWeight));
+            Set(gui, "daytimeKnob", Knob("TimeOfDay", g, gui.SetDayTime, null));
+            Set(gui, "sunDirKnob", Knob("SunDirection", g, gui.SetSunDirection, null));
+            Set(gui, "skyCycleDropdown", Dropdown<UI_AtmosphereSkyDropdown>("DayCycle", g));
+            Set(gui, "effectDropdown", Dropdown<UI_AtmosphereEffectDropdown>("Effect", g));
+            Set(gui, "tabsParent", UiObject("Tabs", g).transform);
+            Fill(gui, 0);
+
+            // The sequencer: lanes (a header and a clip lane each), their clips, the needle and the time, the clip
+            // inspector; its manager on it (which sets the lanes up and closes it, and takes the cinema tool's rig
+            // when there is one) with the file list, closed.
+            GameObject sequencerObject = UiObject("Sequencer", null, typeof(Canvas), typeof(CanvasScaler), typeof(UI_GameSequencer), typeof(SequencerManager));
+            var sequencer = sequencerObject.GetComponent<UI_GameSequencer>();
+            Transform s = sequencerObject.transform;
+            Set(sequencer, "canvas", sequencerObject.GetComponent<Canvas>());
+            var headers = Add<UI_List>("LaneHeaders", s);
+            var lanes = Add<UI_List>("ClipLanes", s);
+            Set(sequencer, "laneHeaderList", headers);
+            Set(sequencer, "clipLaneList", lanes);
+            var header = Prefab<UI_LaneHeader>("LaneHeader");
+            Factory(header, "factory", Prefab<UI_ChannelItem>("ChannelItem"), Field<UI_List>(header, "channelList").transform, null);
+            Factory(sequencer, "laneHeaderFactory", header, headers.transform, Pool("HeaderPool", s));
+            Factory(sequencer, "clipLaneFactory", Prefab<UI_ClipLane>("ClipLane"), lanes.transform, Pool("LanePool", s));
+            var clip = Prefab<UI_SequenceClip>("Clip");
+            var channel = Prefab<UI_ClipChannel>("ClipChannel");
+            Factory(channel, "pinFactory", Prefab<UI_ClipPin>("ChannelPin"), channel.transform, null);
+            Factory(clip, "clipChannelFactory", channel, Field<UI_List>(clip, "channelList").transform, null);
+            Factory(sequencer, "clipFactory", clip, s, Pool("ClipPool", s));
+            var inspector = Add<UI_ClipInspector>("ClipInspector", s);
+            Set(inspector, "manager", sequencer);
+            Fill(inspector, 0);
+            Set(sequencer, "clipInspector", inspector);
+            var manager = sequencerObject.GetComponent<SequencerManager>();
+            Set(sequencer, "_manager", manager);
+            Fill(sequencer, 0);
+
+            Set(manager, "ui", sequencer);
+            Set(manager, "timeScale", 1f);
+            var files = Add<FileList>("FileList", sequencerObject.transform);
+            Set(files, "list", files.gameObject.AddComponent<UI_List>());
+            Factory(files, "fileListFactory", Prefab<FileListItem>("FileItem"), files.transform, Pool("Pool", files.transform));
+            files.gameObject.SetActive(false);
+            Set(manager, "fileList", files);
+            Set(manager, "_guiPhotoMode", gui);
+            Set(manager, "_photoMode", photoMode);
+            Set(manager, "camShaker", cameraObject.GetComponent<TS_CameraShaker>());
+            manager.runCamTransform = Object("RunCam", p).transform;
+            manager.captureCamTransform = camera.transform;
+
+            UiObject("Screenshot", parent, typeof(TakeScreenshot));
+
+            foreach (Component c in new Component[] { photoMode, gui, sequencer, manager })
+                Values(c.gameObject);
+            Tools(photoMode, gui, sequencer, manager);
+        }
+
+        /// <summary>The board tool manager's photo and cinema tools take the rig, its GUI and the sequencer.</summary>
+        static void Tools(PhotoMode photoMode, GUIPhotoMode gui, UI_GameSequencer sequencer, SequencerManager manager)
+        {
+            foreach (PhotoModeBoardTool tool in BoardToolManager.Instance.GetComponentsInChildren<PhotoModeBoardTool>(true))
+            {
+                Set(tool, "photoMode", photoMode);
+                Set(tool, "gui", gui);
+            }
+            foreach (CinemaBoardTool tool in BoardToolManager.Instance.GetComponentsInChildren<CinemaBoardTool>(true))
+            {
+                tool.photoMode = photoMode;
+                tool.gui = gui;
+                tool.sequencer = sequencer;
+                tool.cameraShaker = manager.CamShaker;
+                tool.runCamTransform = manager.runCamTransform;
+                tool.captureCamTransform = manager.captureCamTransform;
+            }
+        }
+
+        // ---- controls
+
+        /// <summary>A slider calling the setter as it moves, with its value text under it.</summary>
+        static Slider Slider(string name, Transform parent, UnityEngine.Events.UnityAction<float> setter)
+        {
+            var slider = Add<Slider>(name, parent);
+            var text = Add<UI_SliderText>("ValueText", slider.transform);
+            Set(text, "_slider", slider);
+            Set(text, "text", Text("Text", text.transform));
+            slider.onValueChanged.AddListener(setter);
+            slider.onValueChanged.AddListener(text.UpdateString);
+            return slider;
+        }
+
+        /// <summary>A dial calling the setter as it turns; the atmosphere panel sends the atmosphere when it is let go.</summary>
+        static UI_DailKnob Knob(string name, Transform parent, UnityEngine.Events.UnityAction<float> setter, UIAtmosphereSettings settings)
+        {
+            var knob = Add<UI_DailKnob>(name, parent);
+            Fill(knob, 0);
+            On(knob, "OnValueChanged", setter);
+            if (settings != null) On<float>(knob, "OnValueCompleted", _ => settings.ForceNetworkUpdate());
+            return knob;
+        }
+
+        static T Dropdown<T>(string name, Transform parent) where T : Component
+        {
+            var dropdown = Add<T>(name, parent);
+            Set(dropdown, "_dropdown", dropdown.gameObject.AddComponent<TMP_Dropdown>());
+            return dropdown;
+        }
+    }
+}
