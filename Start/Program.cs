@@ -54,6 +54,7 @@ namespace Start
             PlayerLoop.RegisterSceneBuilder("Login", LoginScene.Build);
             PlayerLoop.RegisterSceneBuilder("BuilderScene", BuilderScene.Build);
             PlayerLoop.RegisterSceneBuilder("UI", UiScene.Build);
+            PlayerLoop.RegisterPrefabBuilder(SettingsPanel.Path, SettingsPanel.Build);
             SceneManager.LoadScene("Startup", LoadSceneMode.Single);
         }
 

@@ -63,7 +63,7 @@ namespace Start
         /// The serialized values of the engine's own classes (events, curves) that are still null get a new one, as
         /// the engine gives them.
         /// </summary>
-        static void Values(GameObject root)
+        internal static void Values(GameObject root)
         {
             foreach (MonoBehaviour behaviour in root.GetComponentsInChildren<MonoBehaviour>(true))
                 for (Type t = behaviour.GetType(); t != null && t.Assembly != typeof(MonoBehaviour).Assembly; t = t.BaseType)
