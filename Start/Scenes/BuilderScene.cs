@@ -62,7 +62,6 @@ namespace Start
                 typeof(CreatureUploadManager),
                 typeof(CreatureTintingManager),
                 typeof(InitiativeManager),
-                typeof(PlayMode),
                 typeof(CutsceneManager),
                 typeof(AtmosphereManager),
                 typeof(ViewPointManager),

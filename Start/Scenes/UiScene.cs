@@ -81,7 +81,7 @@ namespace Start
 
         /// <summary>
         /// The left border panels (atmosphere, building, board, tutorial) and the right ones, each container with its
-        /// content, the button group its buttons are made into and their prefab.
+        /// content, the button group its buttons are made into (a button's selection opens its panel) and their prefab.
         /// </summary>
         static void BorderPanels(GUIManager manager, Transform parent)
         {
@@ -102,7 +102,9 @@ namespace Start
             var container = go.GetComponent<UI_BorderContainer>();
             Set(container, "_contentContainer", UiObject("Content", go.transform).transform);
             Set(container, "_contentMover", UiObject("ContentMover", go.transform).GetComponent<RectTransform>());
-            Set(container, "_buttonContainer", Add<UI_SelectGroup>("Buttons", go.transform));
+            var buttons = Add<UI_SelectGroup>("Buttons", go.transform);
+            On<GameObject>(buttons, "OnSelectionChange", container.SelectPanel);
+            Set(container, "_buttonContainer", buttons);
             Set(container, "_buttonPool", UiObject("ButtonPool", go.transform).transform);
             Set(container, "_buttonPrefab", Prefab<UI_BorderContainerButton>("BorderButton"));
             return container;

@@ -2,6 +2,9 @@ using System;
 using System.Net;
 using System.Net.Sockets;
 using Start;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.Controls;
+using UnityEngine.InputSystem.LowLevel;
 using UnityEngine.LowLevel;
 using Xunit;
 
@@ -29,6 +32,18 @@ namespace Tests.Start
             Player.CreateCampaign = campaign;
             Player.Join = true;
             Until(() => BoardSessionManager.InBoard, "the board's session is Active", 3600);
+        }
+
+        /// <summary>Holds a key of the stand-in keyboard (named as in binding paths: "w", "leftCtrl") down, or lets it go.</summary>
+        public static void Key(string key, bool down) => InputState.Change((ButtonControl)Keyboard.current[key], down ? 1f : 0f);
+
+        /// <summary>Presses a key and lets it go on the next frame.</summary>
+        public static void Press(string key)
+        {
+            Key(key, true);
+            Frames(1);
+            Key(key, false);
+            Frames(1);
         }
 
         /// <summary>Runs frames, the player acting after each.</summary>

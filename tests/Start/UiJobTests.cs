@@ -1,0 +1,301 @@
+using System.IO;
+using System.Linq;
+using Bounce.Unmanaged;
+using GameChat.UI;
+using GameSequencer;
+using GameSequencer.UI;
+using TMPro;
+using Unity.Mathematics;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.Controls;
+using UnityEngine.InputSystem.LowLevel;
+using Xunit;
+using static Start.SceneBuild;
+using Object = UnityEngine.Object;
+
+namespace Tests.Start
+{
+    /// <summary>
+    /// The in-game GUI's jobs on a joined board (the start's UI scene), done as the player does them: keys, the
+    /// handlers the GUI's buttons, knobs and fields call, tool switches.
+    /// </summary>
+    public class UiJobTests
+    {
+        [Fact]
+        public void AChatLineTypedIsShownInTheChatAndAsTheSpeakersBubble() { using var world = new GameWorld(); world.Run(typeof(UiJobTests), nameof(Chat)); }
+
+        static void Chat()
+        {
+            Game.JoinNewCampaign("Chat Lines");
+            LocalClient.SelectedCreatureId = PlaceGoblin(new float3(2, 0, 2));
+
+            Game.Press("enter");
+            UIChatInputField input = GUIManager.Instance.ChatInput;
+            Game.Until(() => input.IsOpen, "the chat field is open");
+            input.Input.text = "Well met";
+            Game.Press("enter");
+
+            Game.Until(() => Shown<UIChatMessageChat>().Any(m => Text(m, "text") == "Well met"), "the line is in the chat");
+            Assert.Equal("Goblin", Text(Shown<UIChatMessageChat>().Single(), "titleText"));
+            Game.Until(() => Shown<TextBubble>().Any(b => Text(b, "_text") == "Well met"), "the goblin's bubble says the line");
+            Assert.False(input.IsOpen);
+        }
+
+        [Fact]
+        public void APlayersAttackRequestReachesTheGmAndIsApproved() { using var world = new GameWorld(); world.Run(typeof(UiJobTests), nameof(Attack)); }
+
+        /// <summary>
+        /// In one world the GM is the only client: it plays as a player (the role dropdown) to ask, and is the GM again
+        /// to answer, on the request message of its own portrait.
+        /// </summary>
+        static void Attack()
+        {
+            Game.JoinNewCampaign("Attack Request");
+            CreatureGuid attacker = PlaceGoblin(new float3(2, 0, 2)), victim = PlaceGoblin(new float3(4, 0, 2));
+
+            GUIManager.Instance.SetPlayerMode(0);
+            Game.Until(() => !LocalClient.IsInGmMode, "playing as a player");
+            // The creature menu's attack.
+            CreatureManager.AttackCreature(attacker, new float3(2, 0, 2), victim, new float3(4, 0, 2));
+            Game.Until(() => Events().Any(e => e.Contains("tries to <color=green>ATTACK</color>")), "the request is in the chat");
+
+            GUIManager.Instance.SetPlayerMode(1);
+            Game.Until(() => LocalClient.IsInGmMode, "the GM again");
+            UIEventMessage message = null;
+            Game.Until(() => (message = Shown<UIEventMessage>().FirstOrDefault()) != null, "the request is on the GM's portrait");
+            Assert.Contains("Goblin tries to <color=green>ATTACK</color> Goblin", Text(message, "_text"));
+            message.Accept();
+
+            Game.Until(() => Events().Any(e => e.Contains("allowed Goblin to attack Goblin")), "the approval is in the chat");
+            Assert.True(!GmRequestManager.Instance.TryGetRequestQueue(LocalClient.Id, out var queue) || queue.Count == 0);
+        }
+
+        [Fact]
+        public void ARolledDieIsShownInTheResultPanelAndTheChat() { using var world = new GameWorld(); world.Run(typeof(UiJobTests), nameof(Dice)); }
+
+        static void Dice()
+        {
+            Game.JoinNewCampaign("Dice Roll");
+            var d20 = Shown<UIAddDiceButton>().Single(b => Field<string>(b, "_resourceName") == "numbered1D20");
+            var roll = GameObject.Find("GUI/DiceTray/Roll").GetComponent<EventTrigger>();
+
+            // A left click on the D20 button puts one in the tray; a click on the roll button spawns it; a press and
+            // release on the board throws it.
+            Mouse(true);
+            d20.GetComponent<EventTrigger>().OnPointerDown(Pointer());
+            Mouse(false);
+            Assert.Equal("1", Text(d20, "_numberedText"));
+            Mouse(true);
+            roll.OnPointerDown(Pointer());
+            Mouse(false);
+            roll.OnPointerClick(Pointer());
+            Game.Until(() => BoardToolManager.CurrentTool is DiceBoardTool && Shown<Die>().Length == 1, "the die is out");
+            Mouse(true);
+            Game.Frames(10);
+            Mouse(false);
+
+            var result = GUIManager.DiceRollResult;
+            Game.Until(() => result.gameObject.activeSelf, "the result panel shows", 1200);
+            Assert.Equal("Rolled", Text(result, "_titleText"));
+            int rolled = int.Parse(Text(Field<UIDiceScoreItem>(result, "_singleDiceScore"), "_text"));
+            Assert.InRange(rolled, 1, 20);
+            Game.Until(() => Shown<UIChatMessageRollResult>().Any(), "the roll is in the chat");
+            var inChat = Shown<UIChatMessageRollResult>().Single();
+            Assert.Equal(rolled.ToString(), Text(Field<UIDiceScoreItem>(inChat, "singleDiceScore"), "_text"));
+        }
+
+        [Fact]
+        public void TheAtmospherePanelsTimeOfDayIsAppliedToTheBoard() { using var world = new GameWorld(); world.Run(typeof(UiJobTests), nameof(TimeOfDay)); }
+
+        static void TimeOfDay()
+        {
+            Game.JoinNewCampaign("Time Of Day");
+            // The left border's first button opens the atmosphere panel.
+            var button = Shown<UI_BorderContainerButton>().First(b => b.transform.parent.parent.name == "LeftBorder");
+            button.OnPointerClick(Pointer());
+            var panel = Object.FindObjectOfType<UIAtmosphereSettings>();
+            Assert.NotNull(panel);
+
+            // The knob is taken a quarter turn left of straight up and let go: a quarter of the day.
+            var knob = Field<UI_DailKnob>(panel, "_daytimeKnob");
+            var at = Pointer((Vector2)knob.transform.position + new Vector2(-100, 0));
+            knob.OnPointerDown(at);
+            knob.OnPointerClick(at);
+            Assert.Equal(0.25f, AtmosphereManager.GetCurrentReferenceData().TimeOfDay, 3);
+            Game.Until(() => Mathf.Abs(BoardAtmosphere().timeOfDay - 0.25f) < 0.001f, "the board's atmosphere has the time");
+        }
+
+        [Fact]
+        public void TheInitiativeQueueIsSetUpAndNextTurnAdvancesIt() { using var world = new GameWorld(); world.Run(typeof(UiJobTests), nameof(Initiative)); }
+
+        static void Initiative()
+        {
+            Game.JoinNewCampaign("Initiative");
+            CreatureGuid first = PlaceGoblin(new float3(2, 0, 2)), second = PlaceGoblin(new float3(6, 0, 2));
+
+            GUIManager.Instance.SetPlayModeTurnbased();
+            var initiative = Object.FindObjectOfType<UI_InitativeManager>();
+            Game.Until(() => initiative != null && PlayMode.Instance.CurrentState.Is<PlayMode.TurnBased>(), "initiative mode");
+            initiative.EditQueue();
+            Assert.True(BoardToolManager.CurrentTool is TurnQueueEditBoardTool);
+            Assert.True(Field<GameObject>(initiative, "_editPanel").activeSelf);
+            // The creatures are clicked in turn order.
+            ClickOn(first);
+            ClickOn(second);
+            Game.Until(() => InitiativeManager.TurnQueueEditList.Count == 2, "both are in the edited queue");
+            initiative.ApplyEdit();
+            Game.Until(() => InitiativeManager.TurnQueueList.SequenceEqual(new[] { first, second }), "the queue is set");
+
+            initiative.SwitchCreature(0);
+            Game.Until(() => InitiativeManager.CurrentTurnCreatureId == first, "the first's turn");
+            initiative.SwitchCreature(1);
+            Game.Until(() => InitiativeManager.CurrentTurnCreatureId == second, "next turn: the second's");
+            Assert.Contains(Shown<UI_InitativePortraitItem>(), p => p.CreatureId == second && p.transform.localScale.x > 1.3f);
+        }
+
+        [Fact]
+        public void TheAssetBrowsersSearchShowsTheAssetsOfATypedTag() { using var world = new GameWorld(); world.Run(typeof(UiJobTests), nameof(Search)); }
+
+        static void Search()
+        {
+            Game.JoinNewCampaign("Asset Search");
+            var browser = GUIManager.AssetBrowser;
+            Game.Until(() => Shown<UIListItemClickEvents>().Any(f => f.transform.parent.name == "Folders"), "the browser lists its folders", 600);
+
+            TMP_InputField field = Field<TMP_InputField>(Object.FindObjectOfType<AssetBrowserSearch>(), "_assetSearchField");
+            field.ActivateInputField();
+            field.text = "wal";
+            Assert.Equal("wall", Text(Object.FindObjectOfType<AssetBrowserSearch>(), "_tagSuggestion"));
+            field.DeactivateInputField();
+
+            Assert.Equal("wall", Text(Shown<SearchTag>().Single(), "_text"));
+            var shown = Shown<UI_AssetBrowserSlotItem>();
+            Assert.Single(shown);
+            Assert.True(AssetDb.TryGetIndexData(Field<NGuid>(shown[0], "_nGuid"), out var entry));
+            Assert.Equal("Stone Wall", entry.Name);
+        }
+
+        [Fact]
+        public void APhotoIsTakenAndACutsceneShotIsAddedAndPlayed() { using var world = new GameWorld(); world.Run(typeof(UiJobTests), nameof(PhotoAndCutscene)); }
+
+        static void PhotoAndCutscene()
+        {
+            Game.JoinNewCampaign("Photos");
+            string photos = Path.Combine(Application.dataPath, "Photos");
+            if (Directory.Exists(photos)) Directory.Delete(photos, true);
+
+            BoardToolManager.Instance.SwitchToTool<PhotoModeBoardTool>();
+            var gui = Object.FindObjectOfType<GUIPhotoMode>();
+            Assert.NotNull(gui);
+            gui.TakePhoto();
+            Game.Until(() => Directory.Exists(photos) && Directory.GetFiles(photos, "TS_*.png").Length == 1, "the photo is written");
+            Game.Frames(130);
+            BoardToolManager.CurrentTool.SwitchToOwnDefaultTool();
+
+            // The cinema tool opens the sequencer; the camera lane's add button adds a shot where the needle is, and P
+            // plays the cutscene from its start.
+            BoardToolManager.Instance.SwitchToTool<CinemaBoardTool>();
+            var sequencer = Object.FindObjectOfType<UI_GameSequencer>();
+            Assert.NotNull(sequencer);
+            Shown<UI_LaneHeader>().Single(h => Text(h, "title") == "Camera").AddClip();
+            GameSequenceCutscene cutscene = sequencer.SequencerManager.CutsceneData;
+            Assert.Equal(1, cutscene.cameraCurveClips.Count);
+            sequencer.UpdateClips(cutscene);
+            Assert.Single(Shown<UI_SequenceClip>());
+
+            Game.Press("p");
+            Game.Until(() => cutscene.IsPlaying && cutscene.CurrentTime > 0.5f, "the cutscene plays");
+        }
+
+        [Fact]
+        public void ASettingAndAReboundKeyAreKeptForTheNextStart()
+        {
+            using (var world = new GameWorld()) world.Run(typeof(UiJobTests), nameof(ChangeSettings));
+            using (var world = new GameWorld()) world.Run(typeof(UiJobTests), nameof(ReadSettingsBack));
+        }
+
+        static void ChangeSettings()
+        {
+            File.Delete(GameSettings.SettingFilePath);
+            File.Delete(GameSettings.KeybindingFilePath);
+            Game.JoinNewCampaign("Settings");
+
+            Object.FindObjectOfType<UI_ToggleSettings>().ToggleSettings();
+            var settings = Object.FindObjectOfType<GameSettings>();
+            Assert.NotNull(settings);
+            // The UI scale list: 1.25 times the screen's own scale.
+            float screenScale = GameSettings.UIScale;
+            var scale = Shown<UI_GetSettings>().Single(s => Field<string>(s, "settingsKey") == "SettingUIScaleV2");
+            scale.GetComponent<TMP_Dropdown>().value = 5;
+            Assert.Equal(screenScale * 1.25f, GameSettings.UIScale);
+
+            // The flash light's row: clicked, then the key it is to be.
+            var row = Shown<UIKeybinding>().Single(k => k.name == "ToggleFlashLight");
+            row.GetComponent<UIListItemClickEvents>().OnPointerClick(Pointer());
+            Game.Press("l");
+            Assert.Equal("L", Text(row, "keyNameText"));
+
+            settings.ApplyButton();
+            Assert.False(settings.gameObject.activeSelf);
+            Assert.True(File.Exists(GameSettings.KeybindingFilePath));
+        }
+
+        static void ReadSettingsBack()
+        {
+            Game.JoinNewCampaign("Settings Again");
+            Game.Frames(10);
+            Assert.Equal(5, GameSettings.GraphicsCollection.GetSettingPair("SettingUIScaleV2").Value);
+            Assert.Equal(GameSettings.UIScale, GUIManager.GetCanvas().GetComponent<UnityEngine.UI.CanvasScaler>().scaleFactor);
+            Assert.Equal("<Keyboard>/l", ControllerManager.GameInput.InGameMap.ToggleFlashLight.bindings[0].effectivePath);
+            File.Delete(GameSettings.SettingFilePath);
+            File.Delete(GameSettings.KeybindingFilePath);
+        }
+
+        // ---- helpers
+
+        /// <summary>A goblin (the content pack's creature) put on the board as the creature tool puts one; returns it once shown.</summary>
+        static CreatureGuid PlaceGoblin(float3 position)
+        {
+            NGuid goblin = AssetDb.GetGroupsByKind(AssetDb.DbEntry.EntryKind.Creature).SelectMany(g => g.Entries).Single(e => e.Name == "Goblin").Id;
+            var before = CreaturePresenter.AllCreatureAssets.Select(a => a.CreatureId).ToArray();
+            CreatureManager.CreateAndAddNewCreature(new CreatureDataV2(goblin), position, Quaternion.identity);
+            CreatureGuid placed = default;
+            Game.Until(() => (placed = CreaturePresenter.AllCreatureAssets.Select(a => a.CreatureId).FirstOrDefault(id => !before.Contains(id))) != default, "the goblin is on the board");
+            return placed;
+        }
+
+        /// <summary>A left click at the creature's place on screen.</summary>
+        static void ClickOn(CreatureGuid creature)
+        {
+            CreaturePresenter.TryGetAsset(creature, out var asset);
+            Vector3 screen = CameraController.GetCamera().WorldToScreenPoint(asset.transform.position + Vector3.up * 0.5f);
+            InputState.Change(UnityEngine.InputSystem.Mouse.current.position, new Vector2(screen.x, screen.y));
+            Game.Frames(2);
+            Mouse(true);
+            Game.Frames(2);
+            Mouse(false);
+            Game.Frames(2);
+        }
+
+        static void Mouse(bool down)
+        {
+            InputState.Change((ButtonControl)UnityEngine.InputSystem.Mouse.current.leftButton, down ? 1f : 0f);
+            Game.Frames(1);
+        }
+
+        static PointerEventData Pointer(Vector2 position = default) => new PointerEventData(EventSystem.current) { position = position };
+
+        /// <summary>The active components of the type in the loaded scenes.</summary>
+        static T[] Shown<T>() where T : Component => Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
+
+        static string Text(Component owner, string field) => Field<TMP_Text>(owner, field).text;
+
+        /// <summary>The chat's event messages (title and text).</summary>
+        static string[] Events() => Shown<UIChatMessageEvent>().Select(e => Text(e, "titleText") + ": " + Text(e, "text")).ToArray();
+
+        static global::DataModel.AtmosphereData BoardAtmosphere() =>
+            (global::DataModel.AtmosphereData)typeof(AtmosphereManager).GetField("_currentBoardAtmosphere", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+    }
+}
