@@ -123,6 +123,13 @@ namespace Start
             Set(controller, "_creatureLayer", Query("Creature"));
             Set(controller, "_tileQuery", Query("Tile"));
             Set(controller, "_explorerQuery", Query("Explorer"));
+            // The cut box (off until the camera turns it on; the photo and cinema tools turn it off): its volume's
+            // collider, put under the camera's point along the rotator.
+            var cut = Object("CutBox", controller.transform, typeof(CutVolume)).GetComponent<CutVolume>();
+            Set(cut, "_volumeCollider", Object("Volume", cut.transform, typeof(BoxCollider)).GetComponent<BoxCollider>());
+            Set(cut, "_rotator", rotator);
+            Set(cut, "_target", controller.transform);
+            Set(controller, "_occluderBox", cut);
         }
 
         static AnimationCurve EaseInOut() => new AnimationCurve(new Keyframe(0f, 0f, 0f, 0f), new Keyframe(1f, 1f, 0f, 0f));
