@@ -31,9 +31,11 @@ public class FactoryInspectorSetup<T> where T : FactoryItemBehaviour
     }
 
     /// <summary>
-    /// Without a Setup call first, the pool starts empty and items are made as they are hired.
+    /// Without a Setup call first, the pool starts empty and items are made as they are hired. Hired items are shown
+    /// unless the caller passes false, as SpawnFactory's are (the sequencer's lanes and the file list's items are
+    /// hired without it and laid out as shown).
     /// </summary>
-    public T Hire(bool setActive = false)
+    public T Hire(bool setActive = true)
     {
         if (_factory == null)
             _factory = new SpawnFactory<T>(prefab, parent, 0, false, poolParent);
