@@ -31,11 +31,14 @@ namespace Tests.Start
             Game.JoinNewCampaign("Chat Lines");
             LocalClient.SelectedCreatureId = PlaceGoblin(new float3(2, 0, 2));
 
-            Game.Press("enter");
+            // The chat button opens the field (Enter would also take the release settings message's OK, which quits);
+            // the line is typed and sent with the field's send button.
+            BoardToolManager.Instance.SwitchToTool<ChatInputBoardTool>();
             UIChatInputField input = GUIManager.Instance.ChatInput;
             Game.Until(() => input.IsOpen, "the chat field is open");
             input.Input.text = "Well met";
-            Game.Press("enter");
+            Game.Frames(2);
+            input.OnSubmitButton();
 
             Game.Until(() => Shown<UIChatMessageChat>().Any(m => Text(m, "text") == "Well met"), "the line is in the chat");
             Assert.Equal("Goblin", Text(Shown<UIChatMessageChat>().Single(), "titleText"));
