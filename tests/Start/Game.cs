@@ -46,6 +46,21 @@ namespace Tests.Start
             Frames(1);
         }
 
+        /// <summary>
+        /// Moves the mouse until the game's cursor (MouseManager.Position, bottom-up screen pixels) is at the point: the
+        /// game moves its cursor by the mouse's motion each frame, scaled by the screen height and the frame time.
+        /// </summary>
+        public static void MoveMouse(UnityEngine.Vector2 to)
+        {
+            for (int i = 0; i < 20 && UnityEngine.Vector2.Distance(MouseManager.Position, to) > 0.5f; i++)
+            {
+                InputState.Change(Mouse.current.delta, (to - MouseManager.Position) / (UnityEngine.Screen.height * 2f / 60f));
+                Frames(1);
+                InputState.Change(Mouse.current.delta, UnityEngine.Vector2.zero);
+                Frames(1);
+            }
+        }
+
         /// <summary>Runs frames, the player acting after each.</summary>
         public static void Frames(int count) => Program.RunFrames(count, Player);
 

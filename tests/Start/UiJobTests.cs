@@ -274,8 +274,7 @@ namespace Tests.Start
         {
             CreaturePresenter.TryGetAsset(creature, out var asset);
             Vector3 screen = CameraController.GetCamera().WorldToScreenPoint(asset.transform.position + Vector3.up * 0.5f);
-            InputState.Change(UnityEngine.InputSystem.Mouse.current.position, new Vector2(screen.x, screen.y));
-            Game.Frames(2);
+            Game.MoveMouse(screen);
             Mouse(true);
             Game.Frames(2);
             Mouse(false);
