@@ -269,7 +269,7 @@ namespace Tests.Start
             return placed;
         }
 
-        /// <summary>A left click at the creature's place on screen.</summary>
+        /// <summary>A left click at the creature's place on screen (a second click soon after would be a double click).</summary>
         static void ClickOn(CreatureGuid creature)
         {
             CreaturePresenter.TryGetAsset(creature, out var asset);
@@ -278,7 +278,7 @@ namespace Tests.Start
             Mouse(true);
             Game.Frames(2);
             Mouse(false);
-            Game.Frames(2);
+            Game.Frames(60);
         }
 
         static void Mouse(bool down)
