@@ -75,6 +75,7 @@ namespace Start
             Set(browser, "folderScroll", UiObject("FolderScroll", UiObject("FolderView", t).transform).GetComponent<RectTransform>());
             Set(browser, "listItemPrefab", Prefab<UIListItemClickEvents>("FolderItem"));
             Set(browser, "gridItemPrefab", Prefab<UI_AssetBrowserSlotItem>("SlotItem"));
+            // No category names a default folder: each opens on its first (the list may not be empty).
             Set(browser, "defaultFoldersInCategories", new[] { "" });
 
             var strip = Add<UIGroupTagStrip>("TagStrip", t);
