@@ -3,7 +3,7 @@
 // message stack with the factories of its sections and messages, the input field) and the speech bubbles, the dice tray
 // with its dice buttons and the roll result, the in-game texts and rulers, the initiative strip, the asset browser with
 // its search and the inventory, the GM's request messages on the clients' portraits, the world icons and tool texts, the
-// settings button; beside it the photo mode rig, its GUI and the cutscene sequencer (UiScene.Photo.cs). List-item
+// settings button; beside it the photo mode rig, its GUI and the cutscene sequencer (UiScene.Panels.cs). List-item
 // prefabs are kept under an inactive holder, out of play. Nothing is drawn; fields no code reads are left out.
 using System;
 using System.Collections.Generic;
@@ -34,6 +34,7 @@ namespace Start
             Set(manager, "_buildModeToggle", Add<Toggle>("BuildModeToggle", t));
             var role = Add<TMP_Dropdown>("RoleDropdown", t);
             role.AddOptions(new List<string> { "Player", "Game Master" });
+            role.onValueChanged.AddListener(manager.SetPlayerMode);
             Set(manager, "_roleDropdown", role);
             Set(manager, "_OverrideText", Text("OverrideText", t));
             Set(manager, "_loadingMessageText", Text("LoadingMessage", t));

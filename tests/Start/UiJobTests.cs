@@ -58,13 +58,14 @@ namespace Tests.Start
             Game.JoinNewCampaign("Attack Request");
             CreatureGuid attacker = PlaceGoblin(new float3(2, 0, 2)), victim = PlaceGoblin(new float3(4, 0, 2));
 
-            GUIManager.Instance.SetPlayerMode(0);
+            var role = Field<TMP_Dropdown>(GUIManager.Instance, "_roleDropdown");
+            role.value = 0;
             Game.Until(() => !LocalClient.IsInGmMode, "playing as a player");
             // The creature menu's attack.
             CreatureManager.AttackCreature(attacker, new float3(2, 0, 2), victim, new float3(4, 0, 2));
             Game.Until(() => Events().Any(e => e.Contains("tries to <color=green>ATTACK</color>")), "the request is in the chat");
 
-            GUIManager.Instance.SetPlayerMode(1);
+            role.value = 1;
             Game.Until(() => LocalClient.IsInGmMode, "the GM again");
             UIEventMessage message = null;
             Game.Until(() => (message = Shown<UIEventMessage>().FirstOrDefault()) != null, "the request is on the GM's portrait");
