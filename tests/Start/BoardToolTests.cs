@@ -4,13 +4,14 @@ using Bounce.Unmanaged;
 using DataModel;
 using Unity.Mathematics;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using Xunit;
 using static Start.SceneBuild;
 
 namespace Tests.Start
 {
     /// <summary>
-    /// The board tools' jobs from a joined board, through the start's _BoardToolManager and creature prefabs, with
+    /// The board tools' jobs from a joined board, through the start's _BoardToolManager, creature and dice prefabs, with
     /// the shipped content pack's tile and creature; the player points with the mouse, taps, holds and uses keys.
     /// </summary>
     public class BoardToolTests
@@ -77,6 +78,44 @@ namespace Tests.Start
             Assert.Equal(AssetDb.GetIndexData(goblin).Name, creature.Creature.Name);
             Game.Key("tab", false);
             Game.Until(() => Shown<NameAndLinkFactoryItemBehaviour>().Length == 0, "the name is hidden again");
+        }
+
+        [Fact]
+        public void DiceHeldWithTheDiceToolGatherAndThrownGiveTheirResult() { using var world = new GameWorld(); world.Run(typeof(BoardToolTests), nameof(Dice)); }
+
+        static void Dice()
+        {
+            Game.JoinNewCampaign("Dice Tool");
+            var d6 = Shown<UIAddDiceButton>().Single(b => Field<string>(b, "_resourceName") == "numbered1D6");
+            var roll = GameObject.Find("GUI/DiceTray/Roll").GetComponent<EventTrigger>();
+            for (int i = 0; i < 2; i++)
+            {
+                Game.LeftButton(true);
+                d6.GetComponent<EventTrigger>().OnPointerDown(new PointerEventData(EventSystem.current));
+                Game.LeftButton(false);
+            }
+            Game.LeftButton(true);
+            roll.OnPointerDown(new PointerEventData(EventSystem.current));
+            Game.LeftButton(false);
+            roll.OnPointerClick(new PointerEventData(EventSystem.current));
+            Game.Until(() => BoardToolManager.CurrentTool is DiceBoardTool && Shown<Die>().Length == 2, "the dice are out");
+
+            // Held, the dice gather 3 units short of the board point under the mouse, along the mouse ray.
+            Vector2 centre = new Vector2(Screen.width / 2f, Screen.height / 2f);
+            Game.MoveMouseTo(centre);
+            Ray ray = CameraController.GetCameraRay();
+            float3 gather = ray.GetPoint(math.distance(ray.origin, Board(centre)) - 3f);
+            Game.LeftButton(true);
+            Game.Until(() => Shown<Die>().All(d => math.distance(d.transform.position, gather) < 0.6f), "the dice gather under the mouse");
+            Game.LeftButton(false);
+            Game.Until(() => BoardToolManager.CurrentTool is DefaultBoardTool, "the dice are thrown");
+
+            // Two dice of one kind make a row of results, each a face of a D6.
+            var result = GUIManager.DiceRollResult;
+            Game.Until(() => result.gameObject.activeSelf, "the result shows", 1200);
+            var scores = result.GetComponentsInChildren<UIDiceScoreItem>().Where(s => s.transform.parent != null && s.transform.parent.gameObject == Field<GameObject>(result, "_multipleDice")).ToArray();
+            Assert.Equal(2, scores.Length);
+            Assert.All(scores, s => Assert.InRange(int.Parse(Field<TMPro.TMP_Text>(s, "_text").text), 1, 6));
         }
 
         /// <summary>The first entry of that kind in the asset library.</summary>
