@@ -34,6 +34,8 @@ namespace Start
             }
 
             EnsureServer(server);
+            // The Photon stand-in's rooms are the room service's, which runs with the server stand-in.
+            PhotonNetwork.PhotonServerSettings.ServerAddress = server;
 
             PlayerLoop.RegisterSceneBuilder("Startup", StartupScene.Build);
             PlayerLoop.RegisterSceneBuilder("Systems", () => SystemsScene.Build(server));

@@ -1,4 +1,4 @@
-// Stand-in for the game's server (stubs/Backend): a plain server on 127.0.0.1 that answers the client's HTTP and websocket requests and keeps users, sessions, campaigns, members, invites, boards, sectors, creature files, bookmarks and published boards in memory.
+// Stand-in for the game's server (stubs/Backend): a plain server on 127.0.0.1 that answers the client's HTTP and websocket requests and keeps users, sessions, campaigns, members, invites, boards, sectors, creature files, unique creatures, bookmarks and published boards in memory; with it runs the room service of the Photon stand-in.
 //
 // Run: dotnet run --project stubs/Backend [-- --url http://127.0.0.1:5080/]
 // The client reaches it through its own setting: BackendOptions.Server = "http://127.0.0.1:5080"
@@ -57,6 +57,9 @@
 //   Any other request is logged and left unanswered (the client's request times out and goes to
 //   its exception callback); the client calls none of the others.
 //
+// Rooms: the Photon stand-in's rooms, shared between the programs that reach this server, are a websocket at
+//   <server>/rooms (RoomService.cs).
+//
 // Files: the upload urls handed out are <server>/files/<key>; PUT stores the body (DumberUploader),
 //   GET answers it with its Content-Length (DumberDownloader). The MD5 the client gives is kept
 //   as the file's checksum.
@@ -78,6 +81,7 @@ namespace BackendStandIn
 
             var store = new Store(url);
             var http = new HttpApi(store);
+            var rooms = new RoomService();
             var listener = new HttpListener();
             listener.Prefixes.Add(url);
             listener.Start();
@@ -91,12 +95,12 @@ namespace BackendStandIn
                 HttpListenerContext ctx;
                 try { ctx = await listener.GetContextAsync(); }
                 catch (Exception) when (cts.IsCancellationRequested) { break; }
-                _ = Task.Run(() => Serve(ctx, store, http, cts.Token));
+                _ = Task.Run(() => Serve(ctx, store, http, rooms, cts.Token));
             }
             return 0;
         }
 
-        static async Task Serve(HttpListenerContext ctx, Store store, HttpApi http, CancellationToken ct)
+        static async Task Serve(HttpListenerContext ctx, Store store, HttpApi http, RoomService rooms, CancellationToken ct)
         {
             var req = ctx.Request;
             var path = req.Url.AbsolutePath;
@@ -119,6 +123,12 @@ namespace BackendStandIn
                     var wsCtx = await ctx.AcceptWebSocketAsync(null);
                     Console.WriteLine($"[ws] {user.Alias}: connected");
                     await new SocketApi(store, wsCtx.WebSocket, user).RunAsync(ct);
+                    return;
+                }
+
+                if (path == "/rooms" && req.IsWebSocketRequest)
+                {
+                    await rooms.Serve((await ctx.AcceptWebSocketAsync(null)).WebSocket, ct);
                     return;
                 }
 

@@ -1,4 +1,4 @@
-// Stand-in for DisconnectCause (PUN classic): why a connection failed. The local connection does not fail, so no cause is ever given.
+// Stand-in for DisconnectCause (PUN classic): why a connection failed: the room service could not be reached, or its connection dropped.
 public enum DisconnectCause
 {
     Exception

@@ -1,4 +1,4 @@
-// Stand-in for PhotonPlayer (PUN classic): a player of the room, with its name, user id and custom properties. Here the only player is the local one.
+// Stand-in for PhotonPlayer (PUN classic): a player of the room, with its name, user id and custom properties.
 using ExitGames.Client.Photon;
 
 public class PhotonPlayer
@@ -27,8 +27,8 @@ public class PhotonPlayer
 
     public Hashtable CustomProperties { get; } = new Hashtable();
 
-    /// <summary>Merges the properties (a null value removes the key). In a room the change is
-    /// announced with OnPhotonPlayerPropertiesChanged, as the server confirms it.</summary>
+    /// <summary>Merges the properties (a null value removes the key). In a room the local player's change goes to
+    /// the others, and is announced with OnPhotonPlayerPropertiesChanged, as the server confirms it.</summary>
     public void SetCustomProperties(Hashtable propertiesToSet)
     {
         if (propertiesToSet == null) return;
@@ -39,8 +39,10 @@ public class PhotonPlayer
             else CustomProperties[pair.Key] = pair.Value;
             changed[pair.Key] = pair.Value;
         }
-        if (PhotonNetwork.inRoom)
-            PhotonNetwork.Enqueue(() => PhotonNetwork.SendMonoMessage("OnPhotonPlayerPropertiesChanged", (object)new object[] { this, changed }));
+        if (!PhotonNetwork.inRoom) return;
+        if (IsLocal && PhotonNetwork.networkingPeer.UsesRoomService)
+            PhotonNetwork.networkingPeer.SetProperties(Protocol.Serialize(CustomProperties), Protocol.Serialize(changed));
+        PhotonNetwork.Enqueue(() => PhotonNetwork.SendMonoMessage("OnPhotonPlayerPropertiesChanged", (object)new object[] { this, changed }));
     }
 
     public override string ToString() => $"#{ID:00} '{NickName}'";

@@ -1,4 +1,4 @@
-// Stand-in for PhotonView (PUN classic): a networked object's id, owner and instantiation data, and its RPCs, delivered in this process to the [PunRPC] methods of the object's scripts, found by name.
+// Stand-in for PhotonView (PUN classic): a networked object's id, owner and instantiation data, and its RPCs, delivered to the [PunRPC] methods of the object's scripts, found by name, here and (through PhotonNetwork) in the other programs of the room.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -51,11 +51,17 @@ public class PhotonView : MonoBehaviour
 
     internal void SetOwner(PhotonPlayer newOwner) => m_Owner = newOwner;
 
-    public void TransferOwnership(PhotonPlayer newOwner) => m_Owner = newOwner;
+    /// <summary>Gives the view to the player, for the others too.</summary>
+    public void TransferOwnership(PhotonPlayer newOwner)
+    {
+        m_Owner = newOwner;
+        if (PhotonNetwork.inRoom)
+            PhotonNetwork.RaiseEvent(PhotonNetwork.ToOthers, 0, PhotonNetwork.CacheNone, viewID, new object[] { PhotonNetwork.EvOwnership, viewID, newOwner?.ID ?? 0 });
+    }
 
-    /// <summary>Calls the method on this view's object for the targets. The local player is the room's
-    /// only player: All and MasterClient run here at once, the ViaServer targets on the next dispatch
-    /// (as the server sends them back), Others reach nobody.</summary>
+    /// <summary>Calls the method on this view's object for the targets: All and MasterClient (when the local player is
+    /// master) run here at once, the ViaServer targets when the room service sends them back; the others get theirs
+    /// through the room service, and what is buffered reaches those who join later.</summary>
     public void RPC(string methodName, PhotonTargets target, params object[] parameters)
     {
         if (!PhotonNetwork.inRoom)
@@ -63,30 +69,31 @@ public class PhotonView : MonoBehaviour
             Debug.LogWarning($"RPC \"{methodName}\" is not sent: the client is not in a room.");
             return;
         }
-        var info = new PhotonMessageInfo(PhotonNetwork.player, Time.time, this);
         parameters = parameters ?? Array.Empty<object>();
-        PhotonNetwork.networkingPeer.TrafficStatsGameLevel.OperationCount++;
         switch (target)
         {
             case PhotonTargets.All:
             case PhotonTargets.AllBuffered:
+                ExecuteRpc(methodName, parameters, new PhotonMessageInfo(PhotonNetwork.player, Time.time, this));
+                Relay(methodName, parameters, PhotonNetwork.ToOthers, 0, target == PhotonTargets.AllBuffered);
+                break;
+            case PhotonTargets.Others:
+            case PhotonTargets.OthersBuffered:
+                Relay(methodName, parameters, PhotonNetwork.ToOthers, 0, target == PhotonTargets.OthersBuffered);
+                break;
             case PhotonTargets.MasterClient:
-                ExecuteRpc(methodName, parameters, info);
+                if (PhotonNetwork.isMasterClient) ExecuteRpc(methodName, parameters, new PhotonMessageInfo(PhotonNetwork.player, Time.time, this));
+                else Relay(methodName, parameters, PhotonNetwork.ToMaster, 0, false);
                 break;
             case PhotonTargets.AllViaServer:
             case PhotonTargets.AllBufferedViaServer:
-                // What goes through the server comes back as a copy.
-                object[] sent = Array.ConvertAll(parameters, p => p is Array a ? a.Clone() : p);
-                PhotonNetwork.Enqueue(() =>
-                {
-                    if (this != null) ExecuteRpc(methodName, sent, info);
-                });
+                Relay(methodName, parameters, PhotonNetwork.ToAll, 0, target == PhotonTargets.AllBufferedViaServer);
                 break;
         }
     }
 
-    /// <summary>Calls the method on this view's object for one player: run here at once when that is the
-    /// local player (the room's only one), else it reaches nobody.</summary>
+    /// <summary>Calls the method on this view's object for one player: at once when that is the local player, else
+    /// through the room service.</summary>
     public void RPC(string methodName, PhotonPlayer targetPlayer, params object[] parameters)
     {
         if (!PhotonNetwork.inRoom)
@@ -94,10 +101,16 @@ public class PhotonView : MonoBehaviour
             Debug.LogWarning($"RPC \"{methodName}\" is not sent: the client is not in a room.");
             return;
         }
-        PhotonNetwork.networkingPeer.TrafficStatsGameLevel.OperationCount++;
+        parameters = parameters ?? Array.Empty<object>();
         if (ReferenceEquals(targetPlayer, PhotonNetwork.player))
-            ExecuteRpc(methodName, parameters ?? Array.Empty<object>(), new PhotonMessageInfo(PhotonNetwork.player, Time.time, this));
+            ExecuteRpc(methodName, parameters, new PhotonMessageInfo(PhotonNetwork.player, Time.time, this));
+        else if (targetPlayer != null)
+            Relay(methodName, parameters, PhotonNetwork.ToPlayer, targetPlayer.ID, false);
     }
+
+    void Relay(string methodName, object[] parameters, byte target, int actor, bool buffered) =>
+        PhotonNetwork.RaiseEvent(target, actor, buffered ? PhotonNetwork.CacheAdd : PhotonNetwork.CacheNone, viewID,
+            new object[] { PhotonNetwork.EvRpc, viewID, methodName, parameters, (double)Time.time });
 
     internal void ExecuteRpc(string methodName, object[] parameters, PhotonMessageInfo info)
     {

@@ -1,4 +1,4 @@
-// Stand-in for RoomOptions (PUN classic): the options a room is made with; kept, the local room does not enforce them.
+// Stand-in for RoomOptions (PUN classic): the options a room is made with; kept, the rooms here do not enforce them.
 public class RoomOptions
 {
     public byte MaxPlayers;

@@ -1,4 +1,4 @@
-// Stand-in for TypedLobby (PUN classic): the lobby a room is listed in; the one local room is listed in none.
+// Stand-in for TypedLobby (PUN classic): the lobby a room is listed in; the rooms here are listed in none.
 public class TypedLobby
 {
     public string Name;
