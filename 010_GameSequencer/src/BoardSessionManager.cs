@@ -1215,7 +1215,7 @@ public class BoardSessionManager : PhotonSimpleSingletonStateMBehaviour<BoardSes
 		else
 		{
 			#region Mode
-			var mode                       = (ClientMode)((ClientMode?)props["ClientMode"] ?? ClientMode.Player);
+			var mode                       = (ClientMode)((int?)props["ClientMode"] ?? (int)ClientMode.Player);
 			ClientsModes[clientGuid]       = mode;
 			var playMode                   = ((byte?)props["PlayMode"]).GetValueOrDefault();
 			ClientsPlayModes[clientGuid]   = playMode;

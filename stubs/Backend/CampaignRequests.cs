@@ -377,17 +377,6 @@ namespace BackendStandIn
         }
 
         /// <summary>
-        /// Api5ListUniqueCreaturesRequest: no fields. Response: Creatures (Api5UniqueCreature),
-        /// ResCode. None of the requests the client makes adds a unique creature
-        /// (Api5AddUniqueCreature and CampaignMakeCreatureUnique2 are never called), so the
-        /// campaign has none.
-        /// </summary>
-        void ListUniqueCreatures(WireWriter w)
-        {
-            w.Records(_campaign == null ? null : Array.Empty<object>(), null).Int(_campaign != null ? 0 : 1);
-        }
-
-        /// <summary>
         /// Api5BookmarkListCurrentCampaignRequest: no fields. Response: Bookmarks (Api5Bookmark:
         /// Alias, BoardId, Description, Height, Id, Link, Position), ResCode.
         /// </summary>

@@ -46,8 +46,12 @@
 //       (event 3/61 for both), 3/20 delete (event 3/62), 3/24 legacy board file (none kept: ResCode 1)
 //   board state: 5/12 get; 3/108 atmosphere, 3/109 mat, 3/110 water, 3/111 north; 3/117 upgraded
 //   sectors: 3/106 upload url, 3/107 commit (persist or additive file), 3/113 masks, 3/114 summaries
-//   creatures: 3/115 upload url and 3/116 commit of the board's creature file; 5/0 unique
-//       creatures and 3/89 legacy creatures (none: no request the client makes adds any)
+//   creatures: 3/115 upload url and 3/116 commit of the board's creature file; 3/89 legacy
+//       creatures (none: no request the client makes adds any)
+//   unique creatures: 5/1 make unique (event 5/2), 5/0 list, 3/72 delete (event 3/55); updates
+//       with their events to the campaign: 4/8 location, 4/10 name, 4/12 stats, 4/14 colours,
+//       4/16 hidden, 4/18 torch, 4/20 flying, 4/24 scales, 4/30 emotes (events 4/9 ... 4/31),
+//       5/3 link (5/4), 5/13 and 5/15 control given and taken (5/14, 5/16), 3/26 off its board (4/9)
 //   bookmarks: 3/127 set a board's, 5/11 list the campaign's, 5/5 set one (event 5/6), 5/7 name
 //       and 5/9 link (events 5/8, 5/10), 3/80 delete (event 3/83), 5/17 get one with its campaign
 //   published boards: 3/120 publish, 3/121 list own, 3/123 enable, 3/122 delete (events 3/124,

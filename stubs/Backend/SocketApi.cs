@@ -149,6 +149,21 @@ namespace BackendStandIn
                     case (4, 32): UpdateOwnAlias(r, w); break;
                     case (4, 34): UpdateCampaignAlias(r, w); break;
                     case (5, 0): ListUniqueCreatures(w); break;
+                    case (5, 1): AddUniqueCreature(r, w); break;
+                    case (3, 72): RemoveUniqueCreature(r, w); break;
+                    case (3, 26):
+                    case (4, 8):
+                    case (4, 10):
+                    case (4, 12):
+                    case (4, 14):
+                    case (4, 16):
+                    case (4, 18):
+                    case (4, 20):
+                    case (4, 24):
+                    case (4, 30):
+                    case (5, 3):
+                    case (5, 13):
+                    case (5, 15): UpdateUniqueCreature(api, msg, r, w); break;
                     case (3, 80): DeleteBookmark(r, w); break;
                     case (5, 5): SetBookmark(r, w); break;
                     case (5, 7): UpdateBookmark(r, w, true); break;

@@ -121,6 +121,41 @@ namespace BackendStandIn
         }
     }
 
+    /// <summary>
+    /// A creature kept in the campaign (Api5UniqueCreature). What the server only stores is kept as
+    /// its fields' bytes: Colors (Api4CreatureColors, 20 bytes), Stats (Api4CreatureStats, 72) and
+    /// the location's position and rotation (28); null records stay null.
+    /// </summary>
+    public sealed class UniqueCreature
+    {
+        public Guid[] ActiveEmoteIds;
+        public byte ActiveMorphIndex;
+        public string Alias;
+        public byte[] Colors;
+        public Guid CreatureId;
+        public string DatetimeJoinedBoard;
+        public List<(Guid EmoteId, ushort SlotIndex)> EmoteOverrides;
+        public bool ExplicitlyHidden;
+        public bool Flying;
+        public string Inventory;
+        public string Link;
+        public Location Location;
+        public Guid[] MorphAssetIds;
+        public Guid[] Owners;
+        public long PackedScales;
+        public byte[] Stats;
+        public bool TorchState;
+    }
+
+    /// <summary>
+    /// Api4CreatureLocation: the board, then position and rotation as their bytes.
+    /// </summary>
+    public sealed class Location
+    {
+        public Guid BoardId;
+        public byte[] Pose;
+    }
+
     public sealed class Campaign
     {
         public Guid Id;
@@ -133,6 +168,7 @@ namespace BackendStandIn
         public readonly List<Member> Members = new List<Member>();
         public readonly List<Board> Boards = new List<Board>();
         public readonly List<Bookmark> Bookmarks = new List<Bookmark>();
+        public readonly List<UniqueCreature> Uniques = new List<UniqueCreature>();
         public string Inventory;
         public string[] StatNames;
         public string[] UnitNames;

@@ -20,7 +20,24 @@ namespace BackendStandIn
         public int Remaining => _data.Length - _at;
 
         public byte Byte() => _data[_at++];
+
+        /// <summary>
+        /// Raw bytes, as a fixed-size record's fields (kept whole where the server only stores them).
+        /// </summary>
+        public byte[] Bytes(int count)
+        {
+            var v = _data.AsSpan(_at, count).ToArray();
+            _at += count;
+            return v;
+        }
         public bool Bool() => Byte() == 1;
+
+        public ushort UShort()
+        {
+            var v = BitConverter.ToUInt16(_data, _at);
+            _at += 2;
+            return v;
+        }
 
         public int Int()
         {

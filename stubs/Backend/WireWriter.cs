@@ -26,7 +26,9 @@ namespace BackendStandIn
         public byte[] ToArray() => _stream.ToArray();
 
         public WireWriter Byte(byte value) { _writer.Write(value); return this; }
+        public WireWriter Bytes(byte[] value) { _writer.Write(value); return this; }
         public WireWriter Bool(bool value) { _writer.Write((byte)(value ? 1 : 0)); return this; }
+        public WireWriter UShort(ushort value) { _writer.Write(value); return this; }
         public WireWriter Int(int value) { _writer.Write(value); return this; }
         public WireWriter UInt(uint value) { _writer.Write(value); return this; }
         public WireWriter Long(long value) { _writer.Write(value); return this; }
