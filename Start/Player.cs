@@ -117,7 +117,7 @@ namespace Start
                     return;
                 }
                 CreatureGuid id = CreaturePresenter.AllCreatureAssets[0].CreatureId;
-                Console.WriteLine($"[Player] clicks creature {id}, menu: make unique");
+                Console.WriteLine($"[Player] clicks creature {id.Value}, menu: make unique");
                 CreatureManager.MakeCreatureUnique(id);
                 MakeUnique = false;
             }

@@ -123,8 +123,9 @@ namespace BackendStandIn
 
     /// <summary>
     /// A creature kept in the campaign (Api5UniqueCreature). What the server only stores is kept as
-    /// its fields' bytes: Colors (Api4CreatureColors, 20 bytes), Stats (Api4CreatureStats, 72) and
-    /// the location's position and rotation (28); null records stay null.
+    /// its fields' bytes: Colors (Api4CreatureColors, 20 bytes), Stats (Api4CreatureStats: nine
+    /// stats, each behind its presence byte, 81) and the location's position and rotation (28);
+    /// null records stay null.
     /// </summary>
     public sealed class UniqueCreature
     {

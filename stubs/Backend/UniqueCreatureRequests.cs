@@ -93,7 +93,7 @@ namespace BackendStandIn
                     break;
                 case (4, 12):
                     id = r.Guid();
-                    var stats = r.Present() ? r.Bytes(72) : null;
+                    var stats = r.Present() ? r.Bytes(81) : null;
                     apply = u => u.Stats = stats;
                     e.Guid(id).Record(stats, (w, b) => w.Bytes(b));
                     break;
@@ -174,7 +174,7 @@ namespace BackendStandIn
             (u.ExplicitlyHidden, u.Flying, u.Inventory, u.Link) = (r.Bool(), r.Bool(), r.String(), r.String());
             u.Location = ReadLocation(r);
             (u.MorphAssetIds, u.Owners, u.PackedScales) = (r.Array<Guid>(), r.Array<Guid>(), r.Long());
-            u.Stats = r.Present() ? r.Bytes(72) : null;
+            u.Stats = r.Present() ? r.Bytes(81) : null;
             u.TorchState = r.Bool();
             return u;
         }
