@@ -93,7 +93,7 @@ namespace Start
             if (CampaignSessionManager.UniqueCreaturesInfo.Count != m_UniquesSeen)
             {
                 m_UniquesSeen = CampaignSessionManager.UniqueCreaturesInfo.Count;
-                Console.WriteLine($"[Player] sees the campaign's unique creatures: {BounceMisc.Join(", ", CampaignSessionManager.UniqueCreaturesInfo, u => u.Data.UniqueId)}");
+                Console.WriteLine($"[Player] sees the campaign's unique creatures: {BounceMisc.Join(", ", CampaignSessionManager.UniqueCreaturesInfo, u => u.Data.UniqueId.Value)}");
             }
             int tiles = PresentedAssets();
             if (tiles != m_TilesSeen) Console.WriteLine($"[Player] sees {m_TilesSeen = tiles} tile(s) on the board");
