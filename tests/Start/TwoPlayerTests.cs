@@ -14,9 +14,10 @@ namespace Tests.Start
     /// A game master and a second player on one board: two start programs as child processes on one server stand-in
     /// (a child process too, so the rooms outlive either program). The game master creates a campaign, joins its board,
     /// places a creature and makes it unique, and prints an invite code; the second, signed in as another Steam user,
-    /// redeems it and joins the board; once it is there, the game master places a tile and says a line in chat.
+    /// redeems it and joins the board; once it is there, the game master places a tile and says a line in chat. Once
+    /// the second player has seen the tile, the game master's program ends.
     /// </summary>
-    public sealed class TwoPlayerRun : IDisposable
+    public sealed class TwoPlayerRun
     {
         public readonly string Server, GameMaster, Player;
 
@@ -34,17 +35,19 @@ namespace Tests.Start
             Assert.True(code != null, gm.Output);
             using var player = new Child("Start.dll", $"--frames 900 --server {server} --redeem-invite {code.Groups[1].Value}",
                 ("STEAM_USER_ID", "76561197960265730"), ("STEAM_PERSONA_NAME", "Second"));
+            player.WaitFor(new Regex(@"\[Player\] sees 1 tile"), 120);
+            GameMaster = gm.Output;
+            gm.Dispose();
             Assert.True(player.WaitForExit(180), player.Output);
-            (Server, GameMaster, Player) = (backend.Output, gm.Output, player.Output);
+            (Server, Player) = (backend.Output, player.Output);
         }
-
-        public void Dispose() { }
 
         /// <summary>A program of the start's build folder, its output kept as it comes.</summary>
         sealed class Child : IDisposable
         {
             readonly Process _process;
             readonly StringBuilder _output = new StringBuilder();
+            bool _ended;
 
             public Child(string dll, string args, params (string name, string value)[] environment)
             {
@@ -90,6 +93,8 @@ namespace Tests.Start
 
             public void Dispose()
             {
+                if (_ended) return;
+                _ended = true;
                 if (!_process.HasExited) _process.Kill(true);
                 _process.WaitForExit();
                 _process.Dispose();
@@ -116,6 +121,14 @@ namespace Tests.Start
             Assert.Contains("[Player] sees 1 tile(s) on the board", _run.Player);
             // On the second player's screen, in its chat.
             Assert.Matches(@"\n   \S.*: .*Roll for initiative", _run.Player);
+        }
+
+        [Fact]
+        public void WhenTheGameMasterLeavesTheSecondPlayerIsTheMasterClient()
+        {
+            Assert.Matches(@"\[rooms\] Player \(player 1\) left room", _run.Server);
+            Assert.Contains("PhotonCallback: OnPhotonPlayerDisconnected. IsMe=False", _run.Player);
+            Assert.Contains("PhotonCallback: OnMasterClientSwitched. IsMe=True", _run.Player);
         }
 
         [Fact]
