@@ -24,7 +24,7 @@ public static class PhotonNetwork
     static readonly object s_Lock = new object();
     static List<Action> s_Pending = new List<Action>();
     static readonly Dictionary<int, PhotonView> s_Views = new Dictionary<int, PhotonView>();
-        static int s_LastPlayerViewId;
+    static int s_LastPlayerViewId;
     static float s_NextSerializeTime;
     static GameObject s_Handler;
     static readonly Dictionary<int, PhotonPlayer> s_Players = new Dictionary<int, PhotonPlayer>();
