@@ -1,5 +1,4 @@
 using System;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Net;
@@ -15,7 +14,7 @@ namespace Tests.Start
     /// (a child process too, so the rooms outlive either program). The game master creates a campaign, joins its board,
     /// places a creature and makes it unique, and prints an invite code; the second, signed in as another Steam user,
     /// redeems it and joins the board; once it is there, the game master places a tile and says a line in chat. Once
-    /// the second player has seen the tile, the game master's program ends.
+    /// the second player has seen the tile, the game master's program (which runs until then) ends.
     /// </summary>
     public sealed class TwoPlayerRun
     {
@@ -30,7 +29,7 @@ namespace Tests.Start
 
             using var backend = new Child("Backend.dll", $"--url {server}/");
             Assert.True(backend.WaitFor(new Regex("listening"), 30) != null, backend.Output);
-            using var gm = new Child("Start.dll", $"--frames 30000 --server {server} --create-campaign \"Two Keep\" --join --make-unique --invite --place-tile --chat \"Roll for initiative\"");
+            using var gm = new Child("Start.dll", $"--server {server} --create-campaign \"Two Keep\" --join --make-unique --invite --place-tile --chat \"Roll for initiative\"");
             Match code = gm.WaitFor(new Regex(@"\[Player\] invite code: (\w+)"), 120);
             Assert.True(code != null, gm.Output);
             using var player = new Child("Start.dll", $"--frames 900 --server {server} --redeem-invite {code.Groups[1].Value}",
