@@ -36,7 +36,6 @@ namespace Start
                 typeof(BoardSessionManager),
                 typeof(BoardSyncManager),
                 typeof(GameMaster),
-                typeof(PlayMode),
                 typeof(MovableManager),
                 typeof(CreatureManager),
                 typeof(CreaturePresenter),
@@ -62,12 +61,15 @@ namespace Start
                 typeof(CreatureUploadManager),
                 typeof(CreatureTintingManager),
                 typeof(InitiativeManager),
+                typeof(PlayMode),
                 typeof(CutsceneManager),
                 typeof(AtmosphereManager),
                 typeof(ViewPointManager),
                 typeof(ZoneStatusVisualizer),
                 typeof(GlobalShaderData));
             Get<MouseManager>(hub).gameObject.AddComponent<EventSystem>();
+            ResourcePrefabs.DiceManagerValues(Get<DiceManager>(hub));
+            ResourcePrefabs.CreatureNames(Get<CreaturePresenter>(hub));
             var camera = Get<CameraController>(hub);
             Set(Get<AssetLoadManager>(hub), "_dummyAssetPrototype", DummyAsset());
             var mat = Get<BoardMatManager>(hub);
@@ -90,8 +92,7 @@ namespace Start
                 new DayCycleData { Name = "Default", GUID = System.Guid.NewGuid().ToString() });
             Field<AtmosphereAsset>(Get<AtmosphereManager>(hub), "_assetReference").EffectData.Add(
                 new EffectData { Name = "Default", GUID = System.Guid.NewGuid().ToString() });
-            GameObject tools = Object("BoardToolManager", null, typeof(BoardToolManager));
-            Set(tools.GetComponent<BoardToolManager>(), "_currentBoardTool", Object("DefaultBoardTool", tools.transform, typeof(DefaultBoardTool)).GetComponent<DefaultBoardTool>());
+            UnityEngine.Object.Instantiate(Resources.Load("_BoardToolManager"));
             Set(camera, "_triggerBox", Object("TriggerBox", camera.transform, typeof(BoxCollider), typeof(CameraTriggerOccluder)).GetComponent<CameraTriggerOccluder>());
         }
 
