@@ -64,6 +64,7 @@ namespace Start
             PlayerLoop.RegisterSceneBuilder("BuilderScene", BuilderScene.Build);
             PlayerLoop.RegisterSceneBuilder("UI", UiScene.Build);
             ResourcePrefabs.Register();
+            PlayerLoop.RegisterPrefabBuilder(SettingsPanel.Path, SettingsPanel.Build);
             SceneManager.LoadScene("Startup", LoadSceneMode.Single);
         }
 

@@ -5,7 +5,7 @@
 // asset loader's dummy asset is a blank prefab with empty resources; the board mat has a ground, one colour and a
 // collider that rays from the mouse hit; the atmosphere asset lists one day cycle and one effect (the defaults), and
 // the atmosphere's applier turns a sun light. The hide volumes and the GM blocks are hired from item prefabs into a
-// root, and pooled under a pool. The board tool manager (not a hub singleton) holds the default tool, the current one.
+// root, and pooled under a pool. The board tools are an instance of the board tool manager's prefab (Start/Prefabs).
 using Bounce.BlobAssets;
 using Bounce.Physics;
 using Bounce.TaleSpire.AssetManagement;
@@ -124,6 +124,13 @@ namespace Start
             Set(controller, "_creatureLayer", Query("Creature"));
             Set(controller, "_tileQuery", Query("Tile"));
             Set(controller, "_explorerQuery", Query("Explorer"));
+            // The cut box (off until the camera turns it on; the photo and cinema tools turn it off): its volume's
+            // collider, put under the camera's point along the rotator.
+            var cut = Object("CutBox", controller.transform, typeof(CutVolume)).GetComponent<CutVolume>();
+            Set(cut, "_volumeCollider", Object("Volume", cut.transform, typeof(BoxCollider)).GetComponent<BoxCollider>());
+            Set(cut, "_rotator", rotator);
+            Set(cut, "_target", controller.transform);
+            Set(controller, "_occluderBox", cut);
         }
 
         static AnimationCurve EaseInOut() => new AnimationCurve(new Keyframe(0f, 0f, 0f, 0f), new Keyframe(1f, 1f, 0f, 0f));
