@@ -1,4 +1,4 @@
-// Stand-in for the game's server (stubs/Backend): a plain server on 127.0.0.1 that answers the client's HTTP and websocket requests and keeps users, sessions, campaigns, members, invites, boards, sectors, creature files, bookmarks and published boards in memory.
+// Stand-in for the game's server (stubs/Backend): a plain server on 127.0.0.1 that answers the client's HTTP and websocket requests and keeps users, sessions, campaigns, members, invites, boards, sectors, creature files, unique creatures, bookmarks and published boards in memory; with it runs the room service of the Photon stand-in.
 //
 // Run: dotnet run --project stubs/Backend [-- --url http://127.0.0.1:5080/]
 // The client reaches it through its own setting: BackendOptions.Server = "http://127.0.0.1:5080"
@@ -46,8 +46,12 @@
 //       (event 3/61 for both), 3/20 delete (event 3/62), 3/24 legacy board file (none kept: ResCode 1)
 //   board state: 5/12 get; 3/108 atmosphere, 3/109 mat, 3/110 water, 3/111 north; 3/117 upgraded
 //   sectors: 3/106 upload url, 3/107 commit (persist or additive file), 3/113 masks, 3/114 summaries
-//   creatures: 3/115 upload url and 3/116 commit of the board's creature file; 5/0 unique
-//       creatures and 3/89 legacy creatures (none: no request the client makes adds any)
+//   creatures: 3/115 upload url and 3/116 commit of the board's creature file; 3/89 legacy
+//       creatures (none: no request the client makes adds any)
+//   unique creatures: 5/1 make unique (event 5/2), 5/0 list, 3/72 delete (event 3/55); updates
+//       with their events to the campaign: 4/8 location, 4/10 name, 4/12 stats, 4/14 colours,
+//       4/16 hidden, 4/18 torch, 4/20 flying, 4/24 scales, 4/30 emotes (events 4/9 ... 4/31),
+//       5/3 link (5/4), 5/13 and 5/15 control given and taken (5/14, 5/16), 3/26 off its board (4/9)
 //   bookmarks: 3/127 set a board's, 5/11 list the campaign's, 5/5 set one (event 5/6), 5/7 name
 //       and 5/9 link (events 5/8, 5/10), 3/80 delete (event 3/83), 5/17 get one with its campaign
 //   published boards: 3/120 publish, 3/121 list own, 3/123 enable, 3/122 delete (events 3/124,
@@ -56,6 +60,9 @@
 //       summon: 3/84 (event 3/85 to the campaign)
 //   Any other request is logged and left unanswered (the client's request times out and goes to
 //   its exception callback); the client calls none of the others.
+//
+// Rooms: the Photon stand-in's rooms, shared between the programs that reach this server, are a websocket at
+//   <server>/rooms (RoomService.cs).
 //
 // Files: the upload urls handed out are <server>/files/<key>; PUT stores the body (DumberUploader),
 //   GET answers it with its Content-Length (DumberDownloader). The MD5 the client gives is kept
@@ -78,6 +85,7 @@ namespace BackendStandIn
 
             var store = new Store(url);
             var http = new HttpApi(store);
+            var rooms = new RoomService();
             var listener = new HttpListener();
             listener.Prefixes.Add(url);
             listener.Start();
@@ -91,12 +99,12 @@ namespace BackendStandIn
                 HttpListenerContext ctx;
                 try { ctx = await listener.GetContextAsync(); }
                 catch (Exception) when (cts.IsCancellationRequested) { break; }
-                _ = Task.Run(() => Serve(ctx, store, http, cts.Token));
+                _ = Task.Run(() => Serve(ctx, store, http, rooms, cts.Token));
             }
             return 0;
         }
 
-        static async Task Serve(HttpListenerContext ctx, Store store, HttpApi http, CancellationToken ct)
+        static async Task Serve(HttpListenerContext ctx, Store store, HttpApi http, RoomService rooms, CancellationToken ct)
         {
             var req = ctx.Request;
             var path = req.Url.AbsolutePath;
@@ -119,6 +127,12 @@ namespace BackendStandIn
                     var wsCtx = await ctx.AcceptWebSocketAsync(null);
                     Console.WriteLine($"[ws] {user.Alias}: connected");
                     await new SocketApi(store, wsCtx.WebSocket, user).RunAsync(ct);
+                    return;
+                }
+
+                if (path == "/rooms" && req.IsWebSocketRequest)
+                {
+                    await rooms.Serve((await ctx.AcceptWebSocketAsync(null)).WebSocket, ct);
                     return;
                 }
 
