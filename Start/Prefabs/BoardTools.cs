@@ -3,7 +3,7 @@
 // (a BuildPlane with the QuadGridHandler of its grid, which fades in straight over a second). Each tool holds what its
 // code reads: its indicators (hidden until shown), the query filters of the layers their names give, the creature tools'
 // navigation capsule (a KinematicCharacterMotor on the tile, prop and board mat layers), the selection tool's volume,
-// the ruler shapes (sphere, cone). Key moves ease straight to the next cell
+// the ruler shapes (sphere, cone) and the photo mode camera and its panel. Key moves ease straight to the next cell
 // with a hop of 0.25 half way.
 using System;
 using TaleSpire.GameMaster.Blocks;
@@ -96,13 +96,72 @@ namespace Start
             BlockPlacer<AtmosphereGMBlockPlacerBoardTool>(t);
             BlockPlacer<CinematicGMBlockPlacerBoardTool>(t);
 
-            // The photo and cinema tools take the photo mode rig, its panel and the sequencer from the UI scene (UiScene.Panels).
-            Tool<PhotoModeBoardTool>(t);
-            Tool<CinemaBoardTool>(t);
+            var photos = Tool<PhotoModeBoardTool>(t);
+            PhotoMode photoMode = PhotoModeRig(photos.transform, out GUIPhotoMode gui);
+            Set(photos, "photoMode", photoMode);
+            Set(photos, "gui", gui);
+            var cinema = Tool<CinemaBoardTool>(t);
+            cinema.photoMode = photoMode;
+            cinema.gui = gui;
 
             var ruler = Tool<RulerBoardTool>(t);
             Set(ruler, "_indicatorPrefabs", new RulerIndicator[] { SphereRuler(ruler.transform), ConeRuler(ruler.transform) });
             return root;
+        }
+
+        /// <summary>
+        /// The photo mode rig (off until photo mode begins): its camera (with the post-processing layer the panel sets)
+        /// under the grid camera's root, translator, tilt and position, and the free, cine and ortho cameras' roots and
+        /// tilts; the grid camera zooms from 4 to 40 units back (t², as the board camera), tilts 20° to 80° and widens
+        /// from 40° to 60°. Its panel is the photo mode canvas with its settings, sliders (each with its value text), knobs
+        /// and dropdowns.
+        /// </summary>
+        static PhotoMode PhotoModeRig(Transform parent, out GUIPhotoMode gui)
+        {
+            var photoMode = Object("PhotoMode", parent, typeof(PhotoMode)).GetComponent<PhotoMode>();
+            Transform root = Object("GridCamRoot", photoMode.transform).transform;
+            Transform translator = Object("Translator", root).transform;
+            Transform tilt = Object("Tilt", translator).transform;
+            Transform position = Object("Position", tilt).transform;
+            var camera = Object("Camera", position, typeof(Camera), typeof(UnityEngine.Rendering.PostProcessing.PostProcessLayer)).GetComponent<Camera>();
+            Set(photoMode, "gridCamRoot", root);
+            Set(photoMode, "gridCamTranslator", translator);
+            Set(photoMode, "gridCamTilt", tilt);
+            Set(photoMode, "gridCamPosition", position);
+            Set(photoMode, "gridCamMouseWheelSpeedMultiplier", 1f);
+            Set(photoMode, "gridCamMinZoomPos", new Unity.Mathematics.float3(0f, 0f, -4f));
+            Set(photoMode, "gridCamMaxZoomPos", new Unity.Mathematics.float3(0f, 0f, -40f));
+            Set(photoMode, "gridCamZoomCurve", new AnimationCurve(new Keyframe(0f, 0f, 0f, 0f), new Keyframe(1f, 1f, 2f, 2f)));
+            Set(photoMode, "gridCamMinTilt", 20f);
+            Set(photoMode, "gridCamMaxTilt", 80f);
+            Set(photoMode, "gridCamMinFov", 40f);
+            Set(photoMode, "gridCamMaxFov", 60f);
+            Set(photoMode, "gridRotationSpeed", 90f);
+            Set(photoMode, "gridCircleIndicator", Object("GridCircleIndicator", photoMode.transform));
+            foreach (string cam in new[] { "free", "cine", "ortho" })
+            {
+                Transform camRoot = Object(cam + "CamRoot", photoMode.transform).transform;
+                Set(photoMode, cam + "CamRoot", camRoot);
+                Set(photoMode, cam == "free" ? "freeTilt" : cam + (cam == "cine" ? "Tilt" : "CamTilt"), Object("Tilt", camRoot).transform);
+            }
+            Set(photoMode, "freeCamSpeed", 5f);
+            Set(photoMode, "camera", camera);
+
+            gui = UiObject("PhotoModeGUI", parent, typeof(GUIPhotoMode), typeof(UnityEngine.UI.CanvasScaler)).GetComponent<GUIPhotoMode>();
+            gui.gameObject.SetActive(false);
+            Set(gui, "camera", camera);
+            Set(gui, "postLayer", camera.GetComponent<UnityEngine.Rendering.PostProcessing.PostProcessLayer>());
+            Set(gui, "photoMode", photoMode);
+            Fill(gui, 1);
+            // Each slider shows its value in a text under it.
+            foreach (string name in new[] { "uiFocusDistance", "uiAperture", "uiExposure", "uiFov", "uiVignette", "uiChromAbr" })
+            {
+                var slider = Field<UnityEngine.UI.Slider>(gui, name);
+                var text = UiObject("Value", slider.transform, typeof(UI_SliderText)).GetComponent<UI_SliderText>();
+                Set(text, "_slider", slider);
+                Fill(text, 0);
+            }
+            return photoMode;
         }
 
         static T Tool<T>(Transform parent) where T : BoardTool => Object(typeof(T).Name, parent, typeof(T)).GetComponent<T>();
