@@ -3,8 +3,9 @@
 // message stack with the factories of its sections and messages, the input field) and the speech bubbles, the dice tray
 // with its dice buttons and the roll result, the in-game texts and rulers, the initiative strip, the asset browser with
 // its search and the inventory, the GM's request messages on the clients' portraits, the world icons and tool texts, the
-// settings button; beside it the photo mode rig, its GUI and the cutscene sequencer (UiScene.Panels.cs). List-item
-// prefabs are kept under an inactive holder, out of play. Nothing is drawn; fields no code reads are left out.
+// settings button, the board's name (its rename button's); beside it the photo mode rig, its GUI and the cutscene
+// sequencer (UiScene.Panels.cs). List-item prefabs are kept under an inactive holder, out of play. Nothing is drawn;
+// fields no code reads are left out.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -47,6 +48,7 @@ namespace Start
             pending.gameObject.SetActive(false);
             Set(manager, "_playerRequestPending", pending);
             Add<UI_ToggleSettings>("SettingsButton", t);
+            Panel<BoardName>("BoardName", t);
 
             BorderPanels(manager, t);
             Chat(manager, t);

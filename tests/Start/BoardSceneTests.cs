@@ -13,7 +13,8 @@ namespace Tests.Start
 {
     /// <summary>
     /// Jobs on a joined board that the start's Systems and Builder scenes hold up: the camera moved by keys, the board
-    /// given back on a second join, a hide volume drawn, a ruler measured, a board name too short to take.
+    /// given back on a second join, a hide volume drawn, a ruler measured, a board renamed
+    /// (an empty name not taken).
     /// </summary>
     public class BoardSceneTests
     {
@@ -175,15 +176,14 @@ namespace Tests.Start
         }
 
         [Fact]
-        public void ABoardNameTooShortIsNotTaken() { using var world = new GameWorld(); world.Run(typeof(BoardSceneTests), nameof(RenameBoard)); }
+        public void AnEmptyBoardNameIsNotTakenAProperOneIs() { using var world = new GameWorld(); world.Run(typeof(BoardSceneTests), nameof(RenameBoard)); }
 
         static void RenameBoard()
         {
             Game.JoinNewCampaign("Board Names");
             string name = BoardSessionManager.CurrentBoardInfo.BoardName;
 
-            // The board name's rename button asks for the name; an empty one keeps the dialog open and the name, and the
-            // player cancels.
+            // The board name's rename button asks for the name; an empty one keeps the dialog open and the name.
             BoardName.Instance.RenameBoard();
             var dialog = Object.FindObjectOfType<SystemMessageTextField>();
             Assert.Equal(name, SceneBuild.Field<TMP_InputField>(dialog, "_input").text);
@@ -193,10 +193,12 @@ namespace Tests.Start
             Assert.True(dialog.isActiveAndEnabled);
             Assert.Equal(name, BoardSessionManager.CurrentBoardInfo.BoardName);
 
-            dialog.PressCancelBtn();
-            Game.Frames(30);
+            // A name long enough is taken: the board is renamed on the server and its name shown.
+            SceneBuild.Field<TMP_InputField>(dialog, "_input").text = "Crypt";
+            dialog.PressAcceptBtn();
+            Game.Until(() => BoardSessionManager.CurrentBoardInfo.BoardName == "Crypt", "the board is renamed");
             Assert.False(dialog.isActiveAndEnabled);
-            Assert.Equal(name, BoardSessionManager.CurrentBoardInfo.BoardName);
+            Assert.Equal("Crypt", SceneBuild.Field<TextMeshProUGUI>(BoardName.Instance, "_nameText").text);
         }
     }
 }
