@@ -190,32 +190,8 @@ namespace Start
             return nav;
         }
 
-        /// <summary>
-        /// A box volume a tool drags out (hidden until a selection is made): its TaleVolume with the volume box, a box collider on a body of the in-game GUI
-        /// layer, and the six face handles (+x, +y, +z, -x, -y, -z), in-game GUI buttons of scale 1 (1.2 hovered).
-        /// </summary>
-        static TaleVolume Volume(Transform parent)
-        {
-            GameObject go = Marker("Volume", parent);
-            go.AddComponent<TaleVolume>();
-            go.AddComponent<BounceBoxCollider>();
-            go.AddComponent<BouncePhysicsBody>();
-            var volume = go.GetComponent<TaleVolume>();
-            Set(go.GetComponent<BouncePhysicsBody>(), "_target", volume);
-            Set(go.GetComponent<BouncePhysicsBody>(), "_physicsLayer", Layer("In-game Gui"));
-            Set(volume, "_volume", Object("Box", go.transform).transform);
-            Set(volume, "_boxCollider", go.GetComponent<BounceBoxCollider>());
-            var handles = new Transform[6];
-            for (int i = 0; i < handles.Length; i++)
-            {
-                var button = Object("Handle" + i, go.transform, typeof(InGameGUIButton)).GetComponent<InGameGUIButton>();
-                Set(button, "_normalScale", Vector3.one);
-                Set(button, "_hoverScale", Vector3.one * 1.2f);
-                handles[i] = button.transform;
-            }
-            Set(volume, "_gizmoQuads", handles);
-            return volume;
-        }
+        /// <summary>A box volume a tool drags out (hidden until a selection is made), its body's point of interest itself.</summary>
+        static TaleVolume Volume(Transform parent) => SceneBuild.Volume(Marker("Volume", parent));
 
         /// <summary>A GM block placer: its circle indicator and the block it shows where the block goes (its three
         /// pieces: cinematic, atmosphere, marker), both hidden until the tool begins.</summary>

@@ -30,9 +30,6 @@ namespace Start
             ActionTimelines();
         }
 
-        static BouncePhysicsLayer Layer(string name) =>
-            new BouncePhysicsLayer { layerIndex = Array.IndexOf(BouncePhysicsLayers.LayerSettings.LayerNames, name) };
-
         static AudioEvent Sound(string name)
         {
             var sound = ScriptableObject.CreateInstance<AudioEvent>();

@@ -135,9 +135,6 @@ namespace Start
 
         static AnimationCurve EaseInOut() => new AnimationCurve(new Keyframe(0f, 0f, 0f, 0f), new Keyframe(1f, 1f, 0f, 0f));
 
-        static BouncePhysicsLayer Layer(string name) =>
-            new BouncePhysicsLayer { layerIndex = System.Array.IndexOf(BouncePhysicsLayers.LayerSettings.LayerNames, name) };
-
         /// <summary>
         /// A static body on the board mat layer whose point of interest is the mat (the camera's rays take a hit on it as
         /// the board): a box over the default play area (30 by 30), its top at the ground.
@@ -162,22 +159,7 @@ namespace Start
         static void HideVolumes(HideVolumeManager manager)
         {
             GameObject item = Object("HideVolumeItem", Prefabs(manager.transform), typeof(HideVolumeItem));
-            GameObject volume = Object("TaleVolume", item.transform, typeof(TaleVolume), typeof(BounceBoxCollider), typeof(BouncePhysicsBody));
-            var body = volume.GetComponent<BouncePhysicsBody>();
-            Set(body, "_target", item.GetComponent<HideVolumeItem>());
-            Set(body, "_physicsLayer", Layer("In-game Gui"));
-            var taleVolume = volume.GetComponent<TaleVolume>();
-            Set(taleVolume, "_volume", Object("Volume", volume.transform).transform);
-            Set(taleVolume, "_boxCollider", volume.GetComponent<BounceBoxCollider>());
-            var quads = new Transform[6];
-            for (int i = 0; i < quads.Length; i++)
-            {
-                var button = Object("Handle" + i, volume.transform, typeof(InGameGUIButton)).GetComponent<InGameGUIButton>();
-                Set(button, "_normalScale", Vector3.one);
-                Set(button, "_hoverScale", Vector3.one * 1.2f);
-                quads[i] = button.transform;
-            }
-            Set(taleVolume, "_gizmoQuads", quads);
+            TaleVolume taleVolume = Volume(Object("TaleVolume", item.transform), item.GetComponent<HideVolumeItem>());
             Set(item.GetComponent<HideVolumeItem>(), "_taleVolume", taleVolume);
             Set(manager, "_prefab", item.GetComponent<HideVolumeItem>());
             Set(manager, "_rootParent", Object("Root", manager.transform).transform);
