@@ -184,13 +184,17 @@ namespace Start
             Set(manager, "_pool", Object("Pool", manager.transform).transform);
         }
 
-        /// <summary>The dummy asset prefab (kept out of play): a TsAssetResources whose packed data is empty.</summary>
+        /// <summary>The dummy asset prefab (kept out of play): a TsAssetResources with one blank renderer, whose packed data is empty.</summary>
         static unsafe GameObject DummyAsset()
         {
             GameObject prefab = Object("DummyAsset");
             prefab.SetActive(false);
             var resources = prefab.AddComponent<TsAssetResources>();
-            resources.SubAssetRenderInfo = new AssetMeshRenderer[0];
+            // One renderer, as every asset has one: a blank mesh and material (the empty packed data places nothing that draws it).
+            var renderer = (AssetMeshRenderer)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(AssetMeshRenderer));
+            renderer.Mesh = new Mesh();
+            renderer.Material = new Material((Shader)null);
+            resources.SubAssetRenderInfo = new[] { renderer };
             resources.LightPrototypes = new TsLight[0];
             var writer = new MemoryBinaryWriter();
             using (var builder = new BlobBuilder(Allocator.Temp))

@@ -3,7 +3,8 @@
 // they are set up in (ServerScanner reads BackendManager's options; LanguageManager watches its folder through
 // FileWatchManager); the controller manager (the key bindings; a double click moves the camera to the tile, prop or
 // board mat under the mouse); the system message dialogs (SystemMessage finds its instance in the loaded scenes before
-// it looks for its prefab), the on-screen message item with the tweener it gets, and the loading overlay.
+// it looks for its prefab), the on-screen messages (their list holds the items alone, the free ones wait in a root of
+// their own) and the item with the tweener it gets, and the loading overlay.
 using JalreLor;
 using Lansarex.TaleSpire.Runtime;
 using UnityEngine;
@@ -59,6 +60,11 @@ namespace Start
             var onScreen = Panel<OnScreenMessage>("OnScreenMessage", go.transform, 2);
             Set(messages, "_onscreenMessage", onScreen);
             Field<GUIOnScreenMessageItem>(onScreen, "_prefab").gameObject.AddComponent<RectTransformTweener>();
+            // The free items wait out of the system messages, so one made while photo mode hides these wakes (and takes
+            // its tweener) at once.
+            Field<Transform>(onScreen, "_poolParent").SetParent(null, false);
+            // The list holds the messages alone (the oldest is its first child); the object it resizes is beside it.
+            Field<Transform>(Field<UI_List>(onScreen, "_parentList"), "resizeParent").SetParent(onScreen.transform, false);
         }
 
         /// <summary>A dialog panel, hidden until a message opens it.</summary>

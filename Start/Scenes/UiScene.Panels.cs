@@ -35,7 +35,7 @@ namespace Start
             Set(settings, "_effectDropdown", Dropdown<UI_AtmosphereEffectDropdown>("Effect", t));
             Set(settings, "_fogMultiplerSlider", Slider("Fog", t, settings.SetFogMultiplier));
             Set(settings, "_postEffectAmountKnob", Slider("EffectAmount", t, settings.SetPostEffectWeight));
-            Set(settings, "_exposureSlider", Slider("Exposure", t, settings.SetExposure).GetComponentInChildren<UI_SliderText>());
+            Set(settings, "_exposureSlider", Slider("Exposure", t, settings.SetExposure).GetComponentInChildren<UI_SliderText>(true));
         }
 
         /// <summary>The initiative strip (IInit: set up by the GUIManager, its child) with its portraits, and the edit panel of the turn-queue tool.</summary>

@@ -3,7 +3,9 @@
 // gives a blank prefab (a GameObject outside the scene), or a blank object of the asked type, of that
 // name, the same object each time. After the name a line may give one component of the prefab: its
 // type's name and its serialized fields as JSON (read in as JsonUtility reads them), e.g.
-// `door TsAssetResources {"LightPrototypes":[]}`; a name on several lines gets each line's component.
+// `door TsAssetResources {"LightPrototypes":[]}`; a name on several lines gets each line's component. JSON carries
+// no engine-object reference: the fields still null after it get blank objects, as a new component's do (in the
+// items of a list too: `"SubAssetRenderInfo":[{}]` is one renderer with a blank mesh and material).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -91,8 +93,8 @@ namespace UnityEngine
             }
             if (type == null) throw new InvalidOperationException("AssetBundle: no component type " + typeName);
             Component component = prefab.AddComponentUnactivated(type, true);
-            BlankObjects.FillSerializedFields(component);
             JsonUtility.FromJsonOverwrite(json, component);
+            BlankObjects.FillSerializedFields(component);
         }
     }
 }

@@ -1,7 +1,8 @@
 // Stand-in helper (engine core): builds the blank objects that stand in for assets that are not written
 // (scenes, prefabs, resources), and gives a new object's null serialized fields what the engine gives them:
 // engine-object fields a blank object of their type (one level deep), arrays and lists an empty one, serializable
-// classes (UnityEvent, ..., and the project's own) a new one, filled the same way.
+// classes (UnityEvent, ..., and the project's own) a new one, filled the same way, as are the project's serializable
+// items of an array or list that has some.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -49,7 +50,8 @@ namespace UnityEngine
         /// Each serialized field that is null and that the engine never leaves null gets a value: an engine-object type a
         /// blank object of its type, an array or list an empty one, a serializable stand-in class (UnityEvent,
         /// LocalizedString, ...) a new one, and a [Serializable] class of the project's a new one (made without its
-        /// constructor when it has none without parameters), whose fields are filled the same way.
+        /// constructor when it has none without parameters), whose fields are filled the same way, as are the
+        /// project's [Serializable] items of an array or list.
         /// </summary>
         internal static void FillSerializedFields(Object target) => Fill(target, 0);
 
@@ -63,6 +65,9 @@ namespace UnityEngine
                     if (f.IsInitOnly || !ObjectCloner.IsSerialized(f)) continue;
                     Type type = f.FieldType;
                     object current = f.GetValue(target);
+                    // The project's serializable items of an array or list are filled the same way.
+                    if (current is System.Collections.IList items && depth < 10 && IsProjectSerializable(type.IsArray ? type.GetElementType() : type.IsGenericType ? type.GetGenericArguments()[0] : typeof(object)))
+                        foreach (object item in items) if (item != null) Fill(item, depth + 1);
                     if (current != null && !(current is Object o && o == null)) continue;
                     if (IsSerializableStandIn(type))
                         f.SetValue(target, Activator.CreateInstance(type, true));
