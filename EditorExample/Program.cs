@@ -284,7 +284,7 @@ public static class Program
         }
     }
 
-    /// <summary>The lines a UIElements tree shows: buttons, fields, IMGUI containers, and a graph's nodes, ports and edges.</summary>
+    /// <summary>The lines a UIElements tree shows: buttons, fields, IMGUI containers, and a graph's toolbar, nodes, ports and edges.</summary>
     static void Describe(VisualElement element, int depth, List<string> lines, List<Button> buttons)
     {
         string indent = new string(' ', 2 * depth);
@@ -294,6 +294,7 @@ public static class Program
             Node node => $"Node {node.title}",
             Port port => $"Port {port.direction} {port.portName}",
             Edge edge => $"Edge {edge.output?.portName} -> {edge.input?.portName}",
+            ToolbarView toolbar => $"{toolbar.GetType().Name}, buttons: {toolbar.Buttons.Count}",
             Button button => $"Button [{button.text}]",
             _ => null,
         };

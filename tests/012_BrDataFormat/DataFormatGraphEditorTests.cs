@@ -55,6 +55,20 @@ namespace Tests.DataFormatEditor
         }
 
         [Fact]
+        public void TheGraphWindowShowsTheStateMachineViewWhoseToolbarButtonRunsTheProcessor()
+        {
+            Assert.True(EditorApplication.ExecuteMenuItem("Assets/Create/BrDataFormat/Format"));
+            var window = OpenThroughInspector((DataFormatGraph)Selection.activeObject);
+            var view = Assert.IsType<StateMachineGraphView>(window.graphView);
+            Assert.IsType<StateMachineEdgeConnectionListener>(view.connectorListener);
+            view.AddNode(BaseNode.CreateFromType<StateNode>(Vector2.zero));
+
+            // The data-format processor computes nothing; its run must not throw.
+            view.Children().OfType<StateMachineToolbarView>().Single().Buttons.Single(b => b.text == "Hello !").Click();
+            window.Close();
+        }
+
+        [Fact]
         public void TheContextMenuOffersOnlyStateMachineNodesAndCreatesTheChosenOne()
         {
             var graph = ScriptableObject.CreateInstance<DataFormatGraph>();

@@ -51,6 +51,39 @@ namespace Tests.SpaghetEditor
         }
 
         [Fact]
+        public void TheStateMachineWindowShowsItsViewWhoseToolbarButtonCompilesTheGraph()
+        {
+            Assert.True(EditorApplication.ExecuteMenuItem("Assets/Create/StateMachineScript"));
+            var window = OpenThroughInspector<StateMachineGraphWindow>(Selection.activeObject);
+            var view = Assert.IsType<StateMachineGraphView>(window.graphView);
+            Assert.IsType<StateMachineEdgeConnectionListener>(view.connectorListener);
+            var state = view.AddNode(BaseNode.CreateFromType<StateNode>(Vector2.zero)).nodeTarget;
+
+            view.Children().OfType<StateMachineToolbarView>().Single().Buttons.Single(b => b.text == "Hello !").Click();
+
+            Assert.Equal("No start nodes found. There must be one.", state.messages.Single());
+            window.Close();
+        }
+
+        [Fact]
+        public void TheRealtimeWindowShowsItsViewAndToolbarAndProcessesTheGraph()
+        {
+            Assert.True(EditorApplication.ExecuteMenuItem("Assets/Create/RealtimeScript"));
+            var graph = (RealtimeGraph)Selection.activeObject;
+            var time = BaseNode.CreateFromType<TimeNode>(Vector2.zero);
+            graph.AddNode(time);
+            var window = OpenThroughInspector<RealtimeGraphWindow>(graph);
+            var view = Assert.IsType<RealtimeGraphView>(window.graphView);
+            Assert.IsType<RealtimeEdgeConnectionListener>(view.connectorListener);
+            Assert.Equal("Save", view.Children().OfType<RealtimeToolbarView>().Single().Buttons.Single().text);
+
+            window.ProcessGraph();
+
+            Assert.Equal("No output node found", time.messages.Single());
+            window.Close();
+        }
+
+        [Fact]
         public void ARealtimeScriptMadeFromTheMenuTakesItsLiteralFromTheFloatFieldAndCompiles()
         {
             Assert.True(EditorApplication.ExecuteMenuItem("Assets/Create/RealtimeScript"));
@@ -158,8 +191,7 @@ namespace Tests.SpaghetEditor
             var window = EditorWindow.openWindows.OfType<RealtimeGraphWindow>().Last();
             window.graphView.AddNode(BaseNode.CreateFromType<TimeNode>(Vector2.zero));
 
-            var toolbar = new RealtimeToolbarView(window, window.graphView);
-            toolbar.Buttons.Single(b => b.text == "Save").Click();
+            window.graphView.Children().OfType<RealtimeToolbarView>().Single().Buttons.Single(b => b.text == "Save").Click();
             window.Close();
 
             // The script mints its id on its first save.

@@ -9,6 +9,21 @@ namespace Spaghet
     public class RealtimeGraphWindow : BaseGraphWindow
     {
         private RealtimeGraphProcessor _processor;
+
+        /// <summary>
+        /// Shows the graph in the realtime view with its toolbar, and makes the processor that
+        /// ProcessGraph runs over it.
+        /// </summary>
+        protected override void InitializeWindow(BaseGraph graph)
+        {
+            if (graphView == null)
+            {
+                graphView = new RealtimeGraphView(this);
+                graphView.Add(new RealtimeToolbarView(this, graphView));
+                rootView.Add(graphView);
+            }
+            _processor = new RealtimeGraphProcessor((RealtimeGraph) graph);
+        }
         
         public void ProcessGraph()
         {

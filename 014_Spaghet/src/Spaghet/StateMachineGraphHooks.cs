@@ -117,13 +117,21 @@ namespace Spaghet
     }
   }
 
-  /// <summary>
-  /// _processor is never assigned in the code shown, so ProcessGraph relies on it being set
-  /// elsewhere.
-  /// </summary>
   public class StateMachineGraphWindow : BaseGraphWindow
   {
     StateMachineGraphProcessor _processor;
+
+    // Show the graph in our view with our toolbar, and make the processor ProcessGraph runs
+    protected override void InitializeWindow(BaseGraph graph)
+    {
+      if (graphView == null)
+      {
+        graphView = new StateMachineGraphView(this);
+        graphView.Add(new StateMachineToolbarView(this, graphView));
+        rootView.Add(graphView);
+      }
+      _processor = new StateMachineGraphProcessor((StateMachineGraph)graph);
+    }
 
     // This is how to run your graph from a button from the window
     public void ProcessGraph()
