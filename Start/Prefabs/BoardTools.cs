@@ -3,11 +3,13 @@
 // (a BuildPlane with the QuadGridHandler of its grid, which fades in straight over a second). Each tool holds what its
 // code reads: its indicators (hidden until shown), the query filters of the layers their names give, the creature tools'
 // navigation capsule (a KinematicCharacterMotor on the tile, prop and board mat layers), the selection tool's volume,
-// the ruler shapes (sphere, cone) and the photo mode camera and its panel. Key moves ease straight to the next cell
+// the ruler shapes (sphere, cone) and the photo mode rig with its panel. Key moves ease straight to the next cell
 // with a hop of 0.25 half way.
 using System;
 using TaleSpire.GameMaster.Blocks;
 using UnityEngine;
+using UnityEngine.Rendering.PostProcessing;
+using UnityEngine.UI;
 using static Start.SceneBuild;
 
 namespace Start
@@ -96,13 +98,7 @@ namespace Start
             BlockPlacer<AtmosphereGMBlockPlacerBoardTool>(t);
             BlockPlacer<CinematicGMBlockPlacerBoardTool>(t);
 
-            var photos = Tool<PhotoModeBoardTool>(t);
-            PhotoMode photoMode = PhotoModeRig(photos.transform, out GUIPhotoMode gui);
-            Set(photos, "photoMode", photoMode);
-            Set(photos, "gui", gui);
-            var cinema = Tool<CinemaBoardTool>(t);
-            cinema.photoMode = photoMode;
-            cinema.gui = gui;
+            PhotoModeRig(Tool<PhotoModeBoardTool>(t), Tool<CinemaBoardTool>(t));
 
             var ruler = Tool<RulerBoardTool>(t);
             Set(ruler, "_indicatorPrefabs", new RulerIndicator[] { SphereRuler(ruler.transform), ConeRuler(ruler.transform) });
@@ -110,24 +106,23 @@ namespace Start
         }
 
         /// <summary>
-        /// The photo mode rig (off until photo mode begins): its camera (with the post-processing layer the panel sets)
-        /// under the grid camera's root, translator, tilt and position, and the free, cine and ortho cameras' roots and
-        /// tilts; the grid camera zooms from 4 to 40 units back (t², as the board camera), tilts 20° to 80° and widens
-        /// from 40° to 60°. Its panel is the photo mode canvas with its settings, sliders (each with its value text), knobs
-        /// and dropdowns.
+        /// The photo mode rig, on the photo tool's object, which the photo and cinema tools take (the cutscene sequencer's
+        /// manager takes it from the cinema tool; the UI scene gives the cinema tool its sequencer). PhotoMode (off until
+        /// photo mode begins): the grid camera's root, translator, tilt and position (it zooms from 4 to 40 units back,
+        /// t² as the board camera, tilts 20° to 80° and widens from 40° to 60°), the free, cine and ortho cameras' roots
+        /// and tilts, the camera with its post layer and shaker, and the run camera the cinema tool moves along a shot.
+        /// Its GUI on a canvas of its own (closed until a tool opens it): the post volume, the sliders (a UI_SliderText
+        /// under each), knobs and dropdowns, their listeners the GUI's setters, set in the prefab.
         /// </summary>
-        static PhotoMode PhotoModeRig(Transform parent, out GUIPhotoMode gui)
+        static void PhotoModeRig(PhotoModeBoardTool photos, CinemaBoardTool cinema)
         {
-            var photoMode = Object("PhotoMode", parent, typeof(PhotoMode)).GetComponent<PhotoMode>();
-            Transform root = Object("GridCamRoot", photoMode.transform).transform;
-            Transform translator = Object("Translator", root).transform;
-            Transform tilt = Object("Tilt", translator).transform;
-            Transform position = Object("Position", tilt).transform;
-            var camera = Object("Camera", position, typeof(Camera), typeof(UnityEngine.Rendering.PostProcessing.PostProcessLayer)).GetComponent<Camera>();
-            Set(photoMode, "gridCamRoot", root);
-            Set(photoMode, "gridCamTranslator", translator);
-            Set(photoMode, "gridCamTilt", tilt);
-            Set(photoMode, "gridCamPosition", position);
+            var photoMode = UiObject("PhotoMode", photos.transform, typeof(PhotoMode)).GetComponent<PhotoMode>();
+            Transform p = photoMode.transform;
+            Transform gridRoot = Object("GridCamRoot", p).transform;
+            Set(photoMode, "gridCamRoot", gridRoot);
+            Set(photoMode, "gridCamTranslator", Object("Translator", gridRoot).transform);
+            Set(photoMode, "gridCamTilt", Object("Tilt", Field<Transform>(photoMode, "gridCamTranslator")).transform);
+            Set(photoMode, "gridCamPosition", Object("Position", Field<Transform>(photoMode, "gridCamTilt")).transform);
             Set(photoMode, "gridCamMouseWheelSpeedMultiplier", 1f);
             Set(photoMode, "gridCamMinZoomPos", new Unity.Mathematics.float3(0f, 0f, -4f));
             Set(photoMode, "gridCamMaxZoomPos", new Unity.Mathematics.float3(0f, 0f, -40f));
@@ -137,31 +132,57 @@ namespace Start
             Set(photoMode, "gridCamMinFov", 40f);
             Set(photoMode, "gridCamMaxFov", 60f);
             Set(photoMode, "gridRotationSpeed", 90f);
-            Set(photoMode, "gridCircleIndicator", Object("GridCircleIndicator", photoMode.transform));
-            foreach (string cam in new[] { "free", "cine", "ortho" })
-            {
-                Transform camRoot = Object(cam + "CamRoot", photoMode.transform).transform;
-                Set(photoMode, cam + "CamRoot", camRoot);
-                Set(photoMode, cam == "free" ? "freeTilt" : cam + (cam == "cine" ? "Tilt" : "CamTilt"), Object("Tilt", camRoot).transform);
-            }
+            Transform freeRoot = Object("FreeCamRoot", p).transform;
+            Set(photoMode, "freeCamRoot", freeRoot);
+            Set(photoMode, "freeTilt", Object("Tilt", freeRoot).transform);
             Set(photoMode, "freeCamSpeed", 5f);
+            Transform cineRoot = Object("CineCamRoot", p).transform;
+            Set(photoMode, "cineCamRoot", cineRoot);
+            Set(photoMode, "cineTilt", Object("Tilt", cineRoot).transform);
+            Transform orthoRoot = Object("OrthoCamRoot", p).transform;
+            Set(photoMode, "orthoCamRoot", orthoRoot);
+            Set(photoMode, "orthoCamTilt", Object("Tilt", orthoRoot).transform);
+            GameObject cameraObject = Object("PhotoCamera", p, typeof(Camera), typeof(PostProcessLayer), typeof(TS_CameraShaker));
+            var camera = cameraObject.GetComponent<Camera>();
             Set(photoMode, "camera", camera);
+            GameObject circle = Object("GridCircleIndicator", p, typeof(MeshRenderer));
+            Set(photoMode, "gridCircleIndicator", circle);
 
-            gui = UiObject("PhotoModeGUI", parent, typeof(GUIPhotoMode), typeof(UnityEngine.UI.CanvasScaler)).GetComponent<GUIPhotoMode>();
-            gui.gameObject.SetActive(false);
+            GameObject guiObject = UiObject("PhotoModeGUI", photos.transform, typeof(Canvas), typeof(CanvasScaler), typeof(GraphicRaycaster), typeof(GUIPhotoMode));
+            guiObject.SetActive(false);
+            var gui = guiObject.GetComponent<GUIPhotoMode>();
+            Transform g = guiObject.transform;
             Set(gui, "camera", camera);
-            Set(gui, "postLayer", camera.GetComponent<UnityEngine.Rendering.PostProcessing.PostProcessLayer>());
+            Set(gui, "postLayer", cameraObject.GetComponent<PostProcessLayer>());
+            Set(gui, "canvas", guiObject.GetComponent<Canvas>());
+            Set(gui, "graphicsRayCaster", guiObject.GetComponent<GraphicRaycaster>());
             Set(gui, "photoMode", photoMode);
-            Fill(gui, 1);
-            // Each slider shows its value in a text under it.
-            foreach (string name in new[] { "uiFocusDistance", "uiAperture", "uiExposure", "uiFov", "uiVignette", "uiChromAbr" })
-            {
-                var slider = Field<UnityEngine.UI.Slider>(gui, name);
-                var text = UiObject("Value", slider.transform, typeof(UI_SliderText)).GetComponent<UI_SliderText>();
-                Set(text, "_slider", slider);
-                Fill(text, 0);
-            }
-            return photoMode;
+            Set(gui, "_gridCamCircleIndicatorRenderer", circle.GetComponent<MeshRenderer>());
+            Set(gui, "volume", Object("Volume", g, typeof(PostProcessVolume)).GetComponent<PostProcessVolume>());
+            Set(gui, "uiFocusDistance", UiScene.Slider("FocusDistance", g, gui.SetFocusDistance));
+            Set(gui, "uiAperture", UiScene.Slider("Aperture", g, gui.SetAperture));
+            Set(gui, "uiExposure", UiScene.Slider("Exposure", g, gui.SetExposure));
+            Set(gui, "uiFov", UiScene.Slider("FieldOfView", g, gui.SetFieldOfView));
+            Set(gui, "uiVignette", UiScene.Slider("Vignette", g, gui.SetVignette));
+            Set(gui, "uiChromAbr", UiScene.Slider("ChromaticAberration", g, gui.SetChromaticAberration));
+            Set(gui, "fogMultiplerSlider", UiScene.Slider("Fog", g, gui.SetFogDensity));
+            Set(gui, "postEffectAmountKnob", UiScene.Slider("EffectAmount", g, gui.SetPostEffectWeight));
+            Set(gui, "daytimeKnob", UiScene.Knob("TimeOfDay", g, gui.SetDayTime, null));
+            Set(gui, "sunDirKnob", UiScene.Knob("SunDirection", g, gui.SetSunDirection, null));
+            Set(gui, "skyCycleDropdown", UiScene.Dropdown<UI_AtmosphereSkyDropdown>("DayCycle", g));
+            Set(gui, "effectDropdown", UiScene.Dropdown<UI_AtmosphereEffectDropdown>("Effect", g));
+            Set(gui, "tabsParent", UiObject("Tabs", g).transform);
+            Fill(gui, 0);
+            UiScene.Values(photoMode.gameObject);
+            UiScene.Values(guiObject);
+
+            Set(photos, "photoMode", photoMode);
+            Set(photos, "gui", gui);
+            cinema.photoMode = photoMode;
+            cinema.gui = gui;
+            cinema.cameraShaker = cameraObject.GetComponent<TS_CameraShaker>();
+            cinema.runCamTransform = Object("RunCam", p).transform;
+            cinema.captureCamTransform = camera.transform;
         }
 
         static T Tool<T>(Transform parent) where T : BoardTool => Object(typeof(T).Name, parent, typeof(T)).GetComponent<T>();

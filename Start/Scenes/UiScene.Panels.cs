@@ -1,5 +1,5 @@
 // The UI scene's panels (see UiScene.cs): the atmosphere settings, the initiative strip and its edit panel, the asset
-// browser with its search and the inventory, and the photo mode with its GUI and the cutscene sequencer.
+// browser with its search and the inventory, and the cutscene sequencer.
 using GameSequencer;
 using GameSequencer.FileList;
 using GameSequencer.UI;
@@ -112,61 +112,12 @@ namespace Start
         }
 
         /// <summary>
-        /// The photo mode: the camera rig (grid, free, ortho and cinematic roots, the camera with its post layer and
-        /// shaker), its GUI on a canvas of its own (closed until a tool opens it; a UI_SliderText under each camera
-        /// slider), the sequencer of cutscenes (its lanes, clips and file list) with its manager, and the screenshot
-        /// key. The photo and cinema tools of the board tool manager take the rig, its GUI and the sequencer.
+        /// The sequencer of cutscenes (its lanes, clips and file list) with its manager, and the screenshot key. The
+        /// photo mode rig is the board tool manager's (Start/Prefabs/BoardTools.cs): the manager takes it from the
+        /// cinema tool when it starts (the builder scene, loaded first, holds the tool manager's instance by then).
         /// </summary>
-        static void PhotoAndCutscenes(Transform parent)
+        static void Cutscenes(Transform parent)
         {
-            var photoMode = UiObject("PhotoMode", null, typeof(PhotoMode)).GetComponent<PhotoMode>();
-            Transform p = photoMode.transform;
-            Transform gridRoot = Object("GridCamRoot", p).transform;
-            Set(photoMode, "gridCamRoot", gridRoot);
-            Set(photoMode, "gridCamTranslator", Object("Translator", gridRoot).transform);
-            Set(photoMode, "gridCamTilt", Object("Tilt", Field<Transform>(photoMode, "gridCamTranslator")).transform);
-            Set(photoMode, "gridCamPosition", Object("Position", Field<Transform>(photoMode, "gridCamTilt")).transform);
-            Transform freeRoot = Object("FreeCamRoot", p).transform;
-            Set(photoMode, "freeCamRoot", freeRoot);
-            Set(photoMode, "freeTilt", Object("Tilt", freeRoot).transform);
-            Transform cineRoot = Object("CineCamRoot", p).transform;
-            Set(photoMode, "cineCamRoot", cineRoot);
-            Set(photoMode, "cineTilt", Object("Tilt", cineRoot).transform);
-            Transform orthoRoot = Object("OrthoCamRoot", p).transform;
-            Set(photoMode, "orthoCamRoot", orthoRoot);
-            Set(photoMode, "orthoCamTilt", Object("Tilt", orthoRoot).transform);
-            GameObject cameraObject = Object("PhotoCamera", p, typeof(Camera), typeof(PostProcessLayer), typeof(TS_CameraShaker));
-            var camera = cameraObject.GetComponent<Camera>();
-            Set(photoMode, "camera", camera);
-            GameObject circle = Object("GridCircleIndicator", p, typeof(MeshRenderer));
-            Set(photoMode, "gridCircleIndicator", circle);
-
-            GameObject guiObject = UiObject("PhotoModeGUI", null, typeof(Canvas), typeof(CanvasScaler), typeof(GraphicRaycaster), typeof(GUIPhotoMode));
-            guiObject.SetActive(false);
-            var gui = guiObject.GetComponent<GUIPhotoMode>();
-            Transform g = guiObject.transform;
-            Set(gui, "camera", camera);
-            Set(gui, "postLayer", cameraObject.GetComponent<PostProcessLayer>());
-            Set(gui, "canvas", guiObject.GetComponent<Canvas>());
-            Set(gui, "graphicsRayCaster", guiObject.GetComponent<GraphicRaycaster>());
-            Set(gui, "photoMode", photoMode);
-            Set(gui, "_gridCamCircleIndicatorRenderer", circle.GetComponent<MeshRenderer>());
-            Set(gui, "volume", Object("Volume", g, typeof(PostProcessVolume)).GetComponent<PostProcessVolume>());
-            Set(gui, "uiFocusDistance", Slider("FocusDistance", g, gui.SetFocusDistance));
-            Set(gui, "uiAperture", Slider("Aperture", g, gui.SetAperture));
-            Set(gui, "uiExposure", Slider("Exposure", g, gui.SetExposure));
-            Set(gui, "uiFov", Slider("FieldOfView", g, gui.SetFieldOfView));
-            Set(gui, "uiVignette", Slider("Vignette", g, gui.SetVignette));
-            Set(gui, "uiChromAbr", Slider("ChromaticAberration", g, gui.SetChromaticAberration));
-            Set(gui, "fogMultiplerSlider", Slider("Fog", g, gui.SetFogDensity));
-            Set(gui, "postEffectAmountKnob", Slider("EffectAmount", g, gui.SetPostEffectWeight));
-            Set(gui, "daytimeKnob", Knob("TimeOfDay", g, gui.SetDayTime, null));
-            Set(gui, "sunDirKnob", Knob("SunDirection", g, gui.SetSunDirection, null));
-            Set(gui, "skyCycleDropdown", Dropdown<UI_AtmosphereSkyDropdown>("DayCycle", g));
-            Set(gui, "effectDropdown", Dropdown<UI_AtmosphereEffectDropdown>("Effect", g));
-            Set(gui, "tabsParent", UiObject("Tabs", g).transform);
-            Fill(gui, 0);
-
             // The sequencer: lanes (a header and a clip lane each), their clips, the needle and the time, the clip
             // inspector; its manager on it (which sets the lanes up and closes it, and takes the cinema tool's rig
             // when there is one) with the file list, closed.
@@ -202,42 +153,18 @@ namespace Start
             Factory(files, "fileListFactory", Prefab<FileListItem>("FileItem"), files.transform, Pool("Pool", files.transform));
             files.gameObject.SetActive(false);
             Set(manager, "fileList", files);
-            Set(manager, "_guiPhotoMode", gui);
-            Set(manager, "_photoMode", photoMode);
-            Set(manager, "camShaker", cameraObject.GetComponent<TS_CameraShaker>());
-            manager.runCamTransform = Object("RunCam", p).transform;
-            manager.captureCamTransform = camera.transform;
 
             UiObject("Screenshot", parent, typeof(TakeScreenshot));
 
-            foreach (Component c in new Component[] { photoMode, gui, sequencer, manager })
-                Values(c.gameObject);
-            Tools(photoMode, gui, sequencer, manager);
-        }
-
-        /// <summary>The board tool manager's photo and cinema tools take the rig, its GUI and the sequencer.</summary>
-        static void Tools(PhotoMode photoMode, GUIPhotoMode gui, UI_GameSequencer sequencer, SequencerManager manager)
-        {
-            foreach (PhotoModeBoardTool tool in BoardToolManager.Instance.GetComponentsInChildren<PhotoModeBoardTool>(true))
-            {
-                Set(tool, "photoMode", photoMode);
-                Set(tool, "gui", gui);
-            }
-            foreach (CinemaBoardTool tool in BoardToolManager.Instance.GetComponentsInChildren<CinemaBoardTool>(true))
-            {
-                tool.photoMode = photoMode;
-                tool.gui = gui;
-                tool.sequencer = sequencer;
-                tool.cameraShaker = manager.CamShaker;
-                tool.runCamTransform = manager.runCamTransform;
-                tool.captureCamTransform = manager.captureCamTransform;
-            }
+            Values(sequencerObject);
+            // The one link from this scene into the board tool manager's prefab: the cinema tool opens this sequencer.
+            BoardToolManager.Instance.GetComponentInChildren<CinemaBoardTool>(true).sequencer = sequencer;
         }
 
         // ---- controls
 
         /// <summary>A slider calling the setter as it moves, with its value text under it.</summary>
-        static Slider Slider(string name, Transform parent, UnityEngine.Events.UnityAction<float> setter)
+        internal static Slider Slider(string name, Transform parent, UnityEngine.Events.UnityAction<float> setter)
         {
             var slider = Add<Slider>(name, parent);
             var text = Add<UI_SliderText>("ValueText", slider.transform);
@@ -249,7 +176,7 @@ namespace Start
         }
 
         /// <summary>A dial calling the setter as it turns; the atmosphere panel sends the atmosphere when it is let go.</summary>
-        static UI_DailKnob Knob(string name, Transform parent, UnityEngine.Events.UnityAction<float> setter, UIAtmosphereSettings settings)
+        internal static UI_DailKnob Knob(string name, Transform parent, UnityEngine.Events.UnityAction<float> setter, UIAtmosphereSettings settings)
         {
             var knob = Add<UI_DailKnob>(name, parent);
             Fill(knob, 0);
@@ -258,7 +185,7 @@ namespace Start
             return knob;
         }
 
-        static T Dropdown<T>(string name, Transform parent) where T : Component
+        internal static T Dropdown<T>(string name, Transform parent) where T : Component
         {
             var dropdown = Add<T>(name, parent);
             Set(dropdown, "_dropdown", dropdown.gameObject.AddComponent<TMP_Dropdown>());

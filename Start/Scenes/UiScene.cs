@@ -3,9 +3,9 @@
 // message stack with the factories of its sections and messages, the input field) and the speech bubbles, the dice tray
 // with its dice buttons and the roll result, the in-game texts and rulers, the initiative strip, the asset browser with
 // its search and the inventory, the GM's request messages on the clients' portraits, the world icons and tool texts, the
-// settings button, the board's name (its rename button's); beside it the photo mode rig, its GUI and the cutscene
-// sequencer (UiScene.Panels.cs). List-item prefabs are kept under an inactive holder, out of play. Nothing is drawn;
-// fields no code reads are left out.
+// settings button, the board's name (its rename button's); beside it the cutscene sequencer and the screenshot key
+// (UiScene.Panels.cs). List-item prefabs are kept under an inactive holder, out of play. Nothing is drawn; fields no
+// code reads are left out.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -57,7 +57,7 @@ namespace Start
             Initiative(t);
             AssetBrowser(manager, t);
             Requests(t);
-            PhotoAndCutscenes(t);
+            Cutscenes(t);
 
             Values(gui);
         }

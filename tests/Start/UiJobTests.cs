@@ -193,6 +193,9 @@ namespace Tests.Start
             BoardToolManager.Instance.SwitchToTool<PhotoModeBoardTool>();
             var gui = Object.FindObjectOfType<GUIPhotoMode>();
             Assert.NotNull(gui);
+            // The rig is the board tool manager's prefab's: its sliders' listeners came with the copy, calling its own GUI.
+            Field<UnityEngine.UI.Slider>(gui, "uiVignette").value = 0.4f;
+            Assert.Equal(0.4f, gui.GetVignette());
             gui.TakePhoto();
             Game.Until(() => Directory.Exists(photos) && Directory.GetFiles(photos, "TS_*.png").Length == 1, "the photo is written");
             Game.Frames(130);

@@ -1,4 +1,4 @@
-// Stand-in for UnityEvent (engine core): real; Invoke calls the listeners in the order they were added.
+// Stand-in for UnityEvent (engine core): real; Invoke calls the persistent listeners, then the runtime ones in the order they were added.
 using System;
 
 namespace UnityEngine.Events
@@ -12,7 +12,7 @@ namespace UnityEngine.Events
 
         public void Invoke()
         {
-            foreach (UnityAction call in Calls)
+            foreach (UnityAction call in Calls(typeof(UnityAction)))
                 call();
         }
     }

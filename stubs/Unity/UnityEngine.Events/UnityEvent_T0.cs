@@ -1,4 +1,4 @@
-// Stand-in for UnityEvent<T0> (engine core): real; Invoke calls the listeners in the order they were added.
+// Stand-in for UnityEvent<T0> (engine core): real; Invoke calls the persistent listeners, then the runtime ones in the order they were added.
 using System;
 
 namespace UnityEngine.Events
@@ -12,7 +12,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0)
         {
-            foreach (UnityAction<T0> call in Calls)
+            foreach (UnityAction<T0> call in Calls(typeof(UnityAction<T0>)))
                 call(arg0);
         }
     }

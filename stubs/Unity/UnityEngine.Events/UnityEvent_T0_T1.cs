@@ -1,4 +1,4 @@
-// Stand-in for UnityEvent<T0, T1> (engine core): real; Invoke calls the listeners in the order they were added.
+// Stand-in for UnityEvent<T0, T1> (engine core): real; Invoke calls the persistent listeners, then the runtime ones in the order they were added.
 using System;
 
 namespace UnityEngine.Events
@@ -12,7 +12,7 @@ namespace UnityEngine.Events
 
         public void Invoke(T0 arg0, T1 arg1)
         {
-            foreach (UnityAction<T0, T1> call in Calls)
+            foreach (UnityAction<T0, T1> call in Calls(typeof(UnityAction<T0, T1>)))
                 call(arg0, arg1);
         }
     }
