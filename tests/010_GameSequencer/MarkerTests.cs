@@ -39,19 +39,21 @@ namespace Tests010
             block.DeleteMarker();
             MarkerManager.ApplyFromBackendForBoard(Markers((Deleted, new float3(1, 0, 1))));
             MarkerManager.ApplyFromBackendForBoard(Markers());
-            for (var frame = 0; frame < 30; frame++)
+            // Frames run until the delete has reached the server (however slow the machine), then a while longer,
+            // in which a second delete would arrive.
+            var deletes = 0;
+            for (int frame = 0, after = 0; after < 30 && frame < 1000; frame++)
             {
                 PlayerLoop.RunFrame();
                 Thread.Sleep(10);
-            }
-
-            var deletes = 0;
-            while (server.Received.TryDequeue(out var frame))
-            {
-                if (frame.Length > 2 && frame[1] == 80 && frame[2] == 3)
+                if (deletes > 0) after++;
+                while (server.Received.TryDequeue(out var received))
                 {
-                    deletes++;
-                    Assert.Equal(Deleted, new NGuid(frame[7..]));
+                    if (received.Length > 2 && received[1] == 80 && received[2] == 3)
+                    {
+                        deletes++;
+                        Assert.Equal(Deleted, new NGuid(received[7..]));
+                    }
                 }
             }
             Assert.Equal(1, deletes);

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using DataModel;
 using Start;
 using UnityEngine;
 using UnityEngine.InputSystem;
@@ -22,7 +23,8 @@ namespace Tests.Start
         public static string Server;
 
         /// <summary>Boots the game, signs in and, from the main menu, creates a campaign and joins its board; returns
-        /// once the board's session is Active.</summary>
+        /// once the board's session is Active and the sector at the origin is loaded (a player builds once the board
+        /// shows).</summary>
         public static void JoinNewCampaign(string campaign)
         {
             var listener = new TcpListener(IPAddress.Loopback, 0);
@@ -33,6 +35,9 @@ namespace Tests.Start
             Player.CreateCampaign = campaign;
             Player.Join = true;
             Until(() => BoardSessionManager.InBoard, "the board's session is Active", 3600);
+            BoardMath.BaseBoardZoneCoordToInfo(default, out var subBoard, out var sector, out _);
+            Until(() => BoardSyncManager.RemoveLoadedSectorsFromMask(subBoard, BoardMath.MakeSectorMaskForSingleSector(sector)).IsEmpty,
+                "the sector at the origin is loaded");
         }
 
         /// <summary>Holds a key of the stand-in keyboard (named as in binding paths: "w", "leftCtrl") down, or lets it go.</summary>
