@@ -14,8 +14,10 @@ using Object = UnityEngine.Object;
 /// Does the editor's part for the editor parts, and no more: opens a small project, runs a menu item by
 /// its path, opens windows and draws them for a few frames, draws the inspector of a component that has
 /// a CustomEditor, and prints what each shows. Given steps, it does them instead, in order, as a content maker
-/// at the editor does: selects an asset, runs a menu item, clicks and types into the screen drawn last.
-/// Usage: EditorExample [--project DIR] [--frames N] [--select ASSET] [--menu PATH]... [--click LABEL] [--set LABEL=VALUE]
+/// at the editor does: selects an asset, runs a menu item, adds a component, clicks and types into the screen drawn
+/// last, picks from a graph's right-click menu, lets a frame go by.
+/// Usage: EditorExample [--project DIR] [--frames N] [--select ASSET] [--menu PATH]... [--add COMPONENT] [--click LABEL]
+/// [--set LABEL=VALUE] [--context PATH] [--frame]
 /// </summary>
 public static class Program
 {
@@ -26,11 +28,13 @@ public static class Program
         if (Directory.Exists(project)) Directory.Delete(project, true);
         int frames = 3;
         var steps = new List<(string Option, string Value)>();
-        for (int i = 0; i + 1 < args.Length; i++)
+        for (int i = 0; i < args.Length; i++)
         {
-            if (args[i] == "--project") project = args[++i];
+            if (args[i] == "--frame") steps.Add((args[i], null));
+            else if (i + 1 == args.Length) break;
+            else if (args[i] == "--project") project = args[++i];
             else if (args[i] == "--frames") frames = int.Parse(args[++i]);
-            else if (args[i] is "--select" or "--menu" or "--click" or "--set") steps.Add((args[i], args[++i]));
+            else if (args[i] is "--select" or "--menu" or "--add" or "--click" or "--set" or "--context") steps.Add((args[i], args[++i]));
         }
 
         EditorApplication.OpenProject(project);
@@ -143,6 +147,36 @@ public static class Program
                 Heading($"Menu item \"{value}\"");
                 Console.WriteLine(EditorApplication.ExecuteMenuItem(value) ? "ran" : "disabled or missing");
             }
+            else if (option == "--add")
+            {
+                // The editor's Add Component: on the scene object selected, else on a new empty one; the object is selected.
+                Type type = TypeCache.GetTypesDerivedFrom<Component>().FirstOrDefault(t => t.Name == value || t.FullName == value);
+                var target = Selection.activeObject as GameObject;
+                if (target == null || AssetDatabase.GetAssetPath(target) != "") target = new GameObject("GameObject");
+                Heading($"Add Component \"{value}\" to \"{target.name}\"" + (type == null ? ": no such component" : ""));
+                if (type != null) target.AddComponent(type);
+                Selection.activeObject = target;
+            }
+            else if (option == "--context")
+            {
+                // The editor's right click on the graph of the window drawn last, and the menu's item at the path chosen.
+                Heading($"Right click on the graph, \"{value}\"");
+                var view = (last as BaseGraphWindow)?.graphView;
+                var menu = new DropdownMenu();
+                view?.BuildContextualMenu(new ContextualMenuPopulateEvent(menu, view, Vector2.zero));
+                var action = menu.MenuItems().OfType<DropdownMenuAction>().FirstOrDefault(a => a.name == value);
+                Console.WriteLine(view == null ? "no graph drawn last" : action == null ? "no such item" : "chosen");
+                if (view != null && action == null) Print(menu.MenuItems().OfType<DropdownMenuAction>().Select(a => a.name));
+                action?.Execute();
+                if (view != null) Draw(last, "Chosen in");
+            }
+            else if (option == "--frame")
+            {
+                // A frame goes by: an editor tick, and the window drawn last is drawn again.
+                EditorApplication.Step();
+                if (last == null) Heading("No window drawn");
+                else Draw(last, "Next frame,");
+            }
             else
             {
                 if (option == "--click")
@@ -160,7 +194,7 @@ public static class Program
                 else Draw(last, "Input to");
             }
 
-            bool inspect = Selection.activeObject != null && (option == "--select" || Selection.activeObject != selected);
+            bool inspect = Selection.activeObject != null && (option is "--select" or "--add" || Selection.activeObject != selected);
             if (EditorWindow.focusedWindow == focused && inspect)
                 EditorWindow.GetWindow<Inspector>("Inspector");
             EditorWindow brought = EditorWindow.focusedWindow;
@@ -252,7 +286,7 @@ public static class Program
 
         void OnGUI()
         {
-            if (Selection.activeObject != _target)
+            if (Selection.activeObject != _target || (_target is GameObject shown && shown.GetComponents<Component>().Length != _editors.Count + 1))
             {
                 _target = Selection.activeObject;
                 _editors.Clear();
@@ -290,7 +324,8 @@ public static class Program
         string indent = new string(' ', 2 * depth);
         string line = element switch
         {
-            BaseGraphView view => $"{view.GetType().Name} of \"{view.graph?.name}\": {view.nodeViews.Count} nodes, {view.edgeViews.Count} edges",
+            BaseGraphView view => $"{view.GetType().Name} of \"{view.graph?.name}\": {view.nodeViews.Count} nodes, {view.edgeViews.Count} edges"
+                + (view.graph != null && EditorUtility.IsDirty(view.graph) ? ", unsaved" : ""),
             Node node => $"Node {node.title}",
             Port port => $"Port {port.direction} {port.portName}",
             Edge edge => $"Edge {edge.output?.portName} -> {edge.input?.portName}",

@@ -80,7 +80,7 @@ namespace Tests.DataFormatEditor
             var actions = menu.MenuItems().OfType<DropdownMenuAction>().ToList();
             Assert.Contains(actions, a => a.name == "Create/State");
             Assert.Contains(actions, a => a.name == "Create/Start");
-            Assert.All(actions, a => Assert.StartsWith("Create/", a.name));
+            Assert.All(actions.Where(a => a.name.StartsWith("Create")), a => Assert.Matches("^Create( Node)?/(State|Start)$", a.name));
             Assert.All(view.FilterCreateNodeMenuEntries(), e => Assert.True(e.Value.IsSubclassOf(typeof(StateMachineNode))));
 
             actions.Single(a => a.name == "Create/State").Execute();

@@ -1,9 +1,11 @@
-// Stand-in for GraphProcessor.BaseGraphView (GraphProcessor plug-in, editor side): shows a graph as node and edge views; nodes added and edges connected or disconnected through it change the graph asset.
+// Stand-in for GraphProcessor.BaseGraphView (GraphProcessor plug-in, editor side): shows a graph as node and edge views; nodes added and edges connected or disconnected through it change the graph asset; its right-click menu creates nodes and saves the graph.
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEditor;
 using UnityEditor.Experimental.GraphView;
+using UnityEngine;
+using UnityEngine.UIElements;
 
 namespace GraphProcessor
 {
@@ -42,6 +44,23 @@ namespace GraphProcessor
         }
 
         protected virtual BaseEdgeConnectorListener CreateEdgeConnectorListener() => new BaseEdgeConnectorListener(this);
+
+        /// <summary>
+        /// The right-click menu: Create Node with the entries FilterCreateNodeMenuEntries offers, each by its menu path
+        /// (the plug-in's node search, as items), making the node at the click point; and Save Asset.
+        /// </summary>
+        public override void BuildContextualMenu(ContextualMenuPopulateEvent evt)
+        {
+            base.BuildContextualMenu(evt);
+            Vector2 position = (evt.currentTarget as VisualElement).ChangeCoordinatesTo(contentViewContainer, evt.localMousePosition);
+            foreach (var entry in FilterCreateNodeMenuEntries())
+                evt.menu.AppendAction("Create Node/" + entry.Key, a => AddNode(BaseNode.CreateFromType(entry.Value, position)), DropdownMenuAction.AlwaysEnabled);
+            evt.menu.AppendAction("Save Asset", a =>
+            {
+                EditorUtility.SetDirty(graph);
+                AssetDatabase.SaveAssets();
+            }, DropdownMenuAction.AlwaysEnabled);
+        }
 
         public virtual IEnumerable<KeyValuePair<string, Type>> FilterCreateNodeMenuEntries() => NodeProvider.GetNodeMenuEntries();
 

@@ -17,6 +17,9 @@ namespace UnityEditor
         public static IReadOnlyList<Type> GetTypesWithAttribute<T>() where T : Attribute
             => AllTypes().FindAll(t => t.IsDefined(typeof(T), false));
 
+        public static IReadOnlyList<Type> GetTypesDerivedFrom<T>()
+            => AllTypes().FindAll(t => t != typeof(T) && typeof(T).IsAssignableFrom(t));
+
         public static IReadOnlyList<MethodInfo> GetMethodsWithAttribute<T>() where T : Attribute
         {
             var found = new List<MethodInfo>();

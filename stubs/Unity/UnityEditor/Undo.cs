@@ -1,4 +1,4 @@
-// Stand-in for UnityEditor.Undo (editor API): plain; keeps the names of the recorded changes, undoes nothing.
+// Stand-in for UnityEditor.Undo (editor API): plain; keeps the names of the recorded changes and marks the object changed (dirty), as the editor does; undoes nothing.
 using System.Collections.Generic;
 using Object = UnityEngine.Object;
 
@@ -11,6 +11,7 @@ namespace UnityEditor
         public static void RecordObject(Object objectToUndo, string name)
         {
             lock (s_Recorded) s_Recorded.Add(name);
+            EditorUtility.SetDirty(objectToUndo);
         }
 
         public static void RegisterCompleteObjectUndo(Object objectToUndo, string name) => RecordObject(objectToUndo, name);
