@@ -1,8 +1,10 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using GraphProcessor;
 using UnityEditor;
 using UnityEditor.Experimental.GraphView;
@@ -130,6 +132,7 @@ public static class Program
     {
         // The editor's scene view, which the creature editor turns to its stage.
         SceneView.lastActiveSceneView = ScriptableObject.CreateInstance<SceneView>();
+        SynchronizationContext.SetSynchronizationContext(s_MainThread);
         BuildSceneToolsPrefab();
         EditorWindow last = null;
         for (int i = 0; i < steps.Count; i++)
@@ -173,7 +176,7 @@ public static class Program
             else if (option == "--frame")
             {
                 // A frame goes by: an editor tick, and the window drawn last is drawn again.
-                EditorApplication.Step();
+                Tick();
                 if (last == null) Heading("No window drawn");
                 else Draw(last, "Next frame,");
             }
@@ -212,12 +215,52 @@ public static class Program
 
         for (int frame = 1; frame <= frames; frame++)
         {
-            EditorApplication.Step();
+            Tick();
             foreach (EditorWindow window in EditorWindow.openWindows.ToList())
                 Draw(window, $"Frame {frame},");
         }
         foreach (EditorWindow window in EditorWindow.openWindows.ToList())
             window.Close();
+    }
+
+    static readonly MainThread s_MainThread = new MainThread();
+    static DateTime s_LastTick = DateTime.UtcNow;
+
+    /// <summary>
+    /// An editor tick, a tenth of a second after the last (the editor ticks several times a second, and the tools'
+    /// waits are in real time): the work posted to the main thread since, then EditorApplication.Step.
+    /// </summary>
+    static void Tick()
+    {
+        TimeSpan left = s_LastTick.AddMilliseconds(100) - DateTime.UtcNow;
+        if (left > TimeSpan.Zero) Thread.Sleep(left);
+        s_LastTick = DateTime.UtcNow;
+        s_MainThread.Run();
+        EditorApplication.Step();
+    }
+
+    /// <summary>The editor's main thread: the continuations of the tools' async methods are posted to it and run at its next tick.</summary>
+    sealed class MainThread : SynchronizationContext
+    {
+        readonly ConcurrentQueue<(SendOrPostCallback Callback, object State)> _posted = new ConcurrentQueue<(SendOrPostCallback, object)>();
+
+        public override void Post(SendOrPostCallback d, object state) => _posted.Enqueue((d, state));
+
+        /// <summary>Runs the work posted so far; an exception is logged, as the editor does.</summary>
+        public void Run()
+        {
+            for (int count = _posted.Count; count > 0 && _posted.TryDequeue(out var work); count--)
+            {
+                try
+                {
+                    work.Callback(work.State);
+                }
+                catch (Exception e)
+                {
+                    Debug.LogException(e);
+                }
+            }
+        }
     }
 
     /// <summary>

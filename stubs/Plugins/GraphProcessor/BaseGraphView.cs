@@ -54,7 +54,11 @@ namespace GraphProcessor
             base.BuildContextualMenu(evt);
             Vector2 position = (evt.currentTarget as VisualElement).ChangeCoordinatesTo(contentViewContainer, evt.localMousePosition);
             foreach (var entry in FilterCreateNodeMenuEntries())
-                evt.menu.AppendAction("Create Node/" + entry.Key, a => AddNode(BaseNode.CreateFromType(entry.Value, position)), DropdownMenuAction.AlwaysEnabled);
+                evt.menu.AppendAction("Create Node/" + entry.Key, a =>
+                {
+                    RegisterCompleteObjectUndo("Added " + entry.Value);
+                    AddNode(BaseNode.CreateFromType(entry.Value, position));
+                }, DropdownMenuAction.AlwaysEnabled);
             evt.menu.AppendAction("Save Asset", a =>
             {
                 EditorUtility.SetDirty(graph);
