@@ -348,7 +348,7 @@ public class ZonePresentation : IZonePresentation
                 _transformedBounds.Dispose();
                 _localHideVolumeMasks.Dispose();
             }
-            _localIdentifiersLookup = new NativeArray<PlaceableGpuIdentifier>(required, Allocator.Persistent, NativeArrayOptions.UninitializedMemory);
+            _localIdentifiersLookup = new NativeArray<PlaceableGpuIdentifier>(required, Allocator.Persistent, NativeArrayOptions.ClearMemory);
             _transformedBounds = new NativeArray<Bounds>(required, Allocator.Persistent, NativeArrayOptions.UninitializedMemory);
             _localHideVolumeMasks = new NativeArray<ushort>(required, Allocator.Persistent, NativeArrayOptions.UninitializedMemory);
         }
@@ -958,8 +958,8 @@ public class ZonePresentation : IZonePresentation
 
         public void Execute()
         {
-            // Every slot of the lookup is read, including slots beyond the current instance count
-            // left over from an earlier, larger layout.
+            // Every slot of the lookup is read; a slot beyond the current instance count holds an id
+            // left over from an earlier, larger layout, or 0 (the unset state) if never written.
             var length = _localIdentifiersLookup.Length;
             for (int i = 0; i < length; i++)
             {

@@ -36,7 +36,8 @@ namespace BackendStandIn
 
         /// <summary>
         /// Api3BoardMarkDeletedRequest: BoardId, CampaignId, SessionId. Response: ResCode (1 not a
-        /// GM of the campaign or no such board). Event Api3CampaignBoardRemoved (3/62): BoardId.
+        /// GM of the campaign or no such board). Event Api3CampaignBoardRemoved (3/62): BoardId. The
+        /// default board deleted, one of those left becomes the default.
         /// </summary>
         void MarkBoardDeleted(WireReader r, WireWriter w)
         {
@@ -48,7 +49,7 @@ namespace BackendStandIn
             if (!removed)
                 return;
             if (c.DefaultBoardId == boardId)
-                c.DefaultBoardId = Guid.Empty;
+                c.DefaultBoardId = c.Boards.Count > 0 ? c.Boards[0].Id : Guid.Empty;
             ToCampaign(c, Event(3, 62).Guid(boardId));
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for InputAction (Input System package): an action bound to device controls; it fires only when a stand-in device is given input (InputState.Change). A button press starts and performs it, the release cancels it; a value action performs on each change and cancels at rest; a binding's interactions (tap, hold, multi-tap) are judged when the press is released, a press interaction performs on the press, the release or both (its behavior); an exception of a callback is logged and the action goes on.
+// Stand-in for InputAction (Input System package): an action bound to device controls; it fires only when a stand-in device is given input (InputState.Change). A button press starts and performs it, the release cancels it; a value action performs on each change and cancels at rest; a binding's interactions (tap, hold, multi-tap) are judged when the press is released (a multi-tap driving the action stays started between its taps, canceled by a press after the tap delay), a press interaction performs on the press, the release or both (its behavior); an exception of a callback is logged and the action goes on.
 using System;
 using System.Collections.Generic;
 using UnityEngine.InputSystem.Interactions;
@@ -252,6 +252,17 @@ namespace UnityEngine.InputSystem
             if (interactions.Count > 0)
             {
                 float now = Time.realtimeSinceStartup;
+                // A multi-tap driving the action stays started between its taps; a press after the tap delay starts anew.
+                if (m_Phase == InputActionPhase.Started && Name(interactions[0]) == "multitap" && m_LastTapTime >= m_PressTime && actuation >= pressPoint)
+                {
+                    if (now - m_LastTapTime <= InputSystem.settings.multiTapDelayTime)
+                    {
+                        m_PressTime = now;
+                        return;
+                    }
+                    Fire(canceled, InputActionPhase.Canceled, Make(interactions[0]), control);
+                    inProgress = false;
+                }
                 if (!inProgress && actuation >= pressPoint)
                 {
                     Fire(started, InputActionPhase.Started, Make(interactions[0]), control);
@@ -278,6 +289,7 @@ namespace UnityEngine.InputSystem
                             return;
                         }
                     }
+                    if (tap && Name(interactions[0]) == "multitap") return;
                     Fire(canceled, InputActionPhase.Canceled, Make(interactions[0]), control);
                     m_Phase = InputActionPhase.Waiting;
                 }
