@@ -4,8 +4,9 @@
 // presses play, or (--redeem-invite CODE) types an invite code into the join field and presses redeem. On the board, a
 // game master may (--make-unique) place a creature and make it unique (the creature menu's item), and (--invite) make
 // an invite code for the campaign (as the invite panel does) and print it; once another player is on the board, it
-// places a tile (--place-tile) and says a line in chat (--chat TEXT), as the build and chat tools do. What the player
-// sees of the others' doing is printed: the campaign's unique creatures, the tiles on the board. It acts between
+// places a tile (--place-tile) and says a line in chat (--chat TEXT), as the build and chat tools do, and (--cutscene)
+// goes into cutscene mode, adds a shot in the shot panel and focuses it. What the player sees of the others' doing is
+// printed: the campaign's unique creatures, the tiles on the board, the play mode, the cutscene focus. It acts between
 // frames, as input comes in.
 using System;
 using Bounce.TaleSpire.AssetManagement;
@@ -28,11 +29,14 @@ namespace Start
         public bool Invite;
         public bool PlaceTile;
         public string Chat;
+        public bool Cutscene;
         int m_Step;
         CampaignUIListItem m_Row;
         bool m_Placed;
         int m_TilesSeen;
         int m_UniquesSeen;
+        string m_PlayModeSeen;
+        NGuid m_FocusSeen;
 
         public void Act()
         {
@@ -97,6 +101,10 @@ namespace Start
             }
             int tiles = PresentedAssets();
             if (tiles != m_TilesSeen) Console.WriteLine($"[Player] sees {m_TilesSeen = tiles} tile(s) on the board");
+            string playMode = PlayMode.Instance.CurrentState.GetType().Name;
+            if (playMode != m_PlayModeSeen) Console.WriteLine($"[Player] sees play mode {m_PlayModeSeen = playMode}");
+            if (CutsceneManager.CutsceneFocus.Guid != m_FocusSeen)
+                Console.WriteLine($"[Player] sees the cutscene focus on shot {m_FocusSeen = CutsceneManager.CutsceneFocus.Guid}, the camera in {CameraController.Instance.CurrentState}");
 
             if (MakeUnique)
             {
@@ -144,6 +152,35 @@ namespace Start
                 }
                 PlaceTile = false;
                 Chat = null;
+            }
+            if (Cutscene && BoardSessionManager.ClientDataModelIds.Count > 1) ShootCutscene();
+        }
+
+        /// <summary>
+        /// The GM's cutscene: the play mode button, the shot panel's add button once it is open, then a click on the shot
+        /// once its thumbnail shows (which focuses it for the party).
+        /// </summary>
+        void ShootCutscene()
+        {
+            if (!PlayMode.Instance.CurrentState.Is<PlayMode.Cutscene>())
+            {
+                Console.WriteLine("[Player] clicks: cutscene mode");
+                GUIManager.Instance.SetPlayModeCutscene();
+                return;
+            }
+            var panel = UnityEngine.Object.FindObjectOfType<UI_Cutscene>();
+            if (panel == null) return;
+            var shot = UnityEngine.Object.FindObjectOfType<UI_CamCacheItem>();
+            if (shot == null && CutsceneManager.Cutscenes.Count == 0)
+            {
+                Console.WriteLine("[Player] clicks in the shot panel: add shot");
+                panel.AddScreen();
+            }
+            else if (shot != null)
+            {
+                Console.WriteLine($"[Player] clicks shot {shot.Id}");
+                shot.SyncCamera();
+                Cutscene = false;
             }
         }
 

@@ -5,9 +5,10 @@
 // there, the server stand-in (stubs/Backend) is started in this process.
 //
 //   dotnet run --project Start [-- --frames N] [--server http://127.0.0.1:5080] [--create-campaign NAME] [--join]
-//       [--redeem-invite CODE] [--make-unique] [--invite] [--place-tile] [--chat TEXT]
+//       [--redeem-invite CODE] [--make-unique] [--invite] [--place-tile] [--chat TEXT] [--cutscene] [-url LINK]
 // (--create-campaign, --join: the player creates a campaign, or joins the first listed, from the main menu; the others
-// are steps of a second player and of its game master: Player.cs).
+// are steps of a second player and of its game master: Player.cs; -url, a game link, is read by the game's
+// LocalConnectionManager).
 using System;
 using System.Diagnostics;
 using System.Net.Http;
@@ -32,6 +33,7 @@ namespace Start
                 if (args[i] == "--make-unique") player.MakeUnique = true;
                 if (args[i] == "--invite") player.Invite = true;
                 if (args[i] == "--place-tile") player.PlaceTile = true;
+                if (args[i] == "--cutscene") player.Cutscene = true;
                 if (i == args.Length - 1) break;
                 if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
                 else if (args[i] == "--server") server = args[i + 1].TrimEnd('/');

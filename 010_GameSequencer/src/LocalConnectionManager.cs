@@ -5,6 +5,7 @@ using System.Globalization;
 using System.IO;
 using System.IO.Pipes;
 using System.Net;
+using System.Runtime.InteropServices;
 using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Text.RegularExpressions;
@@ -145,11 +146,15 @@ public class LocalConnectionManager : SimpleSingletonBehaviour<LocalConnectionMa
     {
         while (true)
         {
-            var ar = new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), PipeAccessRights.Write | PipeAccessRights.ReadAttributes | PipeAccessRights.Synchronize, AccessControlType.Allow);
-            var ps = new PipeSecurity();
-            ps.AddAccessRule(ar);
+            // Access rules and message pipes are Windows'; elsewhere a plain pipe (its lines read alike), one an instance
+            // of the game in the process.
+            var windows = RuntimeInformation.IsOSPlatform(OSPlatform.Windows);
+            var ar = windows ? new PipeAccessRule(new SecurityIdentifier(WellKnownSidType.WorldSid, null), PipeAccessRights.Write | PipeAccessRights.ReadAttributes | PipeAccessRights.Synchronize, AccessControlType.Allow) : null;
+            var ps = windows ? new PipeSecurity() : null;
+            ps?.AddAccessRule(ar);
 
-            using (var pipeServerStream = NamedPipeServerStreamAcl.Create(PIPE_NAME, PipeDirection.In, 2, PipeTransmissionMode.Message, PipeOptions.None, 1024*4, 1024*4, ps))
+            using (var pipeServerStream = windows ? NamedPipeServerStreamAcl.Create(PIPE_NAME, PipeDirection.In, 2, PipeTransmissionMode.Message, PipeOptions.None, 1024*4, 1024*4, ps)
+                       : new NamedPipeServerStream(PIPE_NAME, PipeDirection.In, NamedPipeServerStream.MaxAllowedServerInstances, PipeTransmissionMode.Byte))
             {
                 Log("LCM: Awaiting connection");
                 pipeServerStream.WaitForConnection();

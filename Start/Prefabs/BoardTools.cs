@@ -159,13 +159,13 @@ namespace Start
             Set(gui, "photoMode", photoMode);
             Set(gui, "_gridCamCircleIndicatorRenderer", circle.GetComponent<MeshRenderer>());
             Set(gui, "volume", Object("Volume", g, typeof(PostProcessVolume)).GetComponent<PostProcessVolume>());
-            Set(gui, "uiFocusDistance", UiScene.Slider("FocusDistance", g, gui.SetFocusDistance));
-            Set(gui, "uiAperture", UiScene.Slider("Aperture", g, gui.SetAperture));
-            Set(gui, "uiExposure", UiScene.Slider("Exposure", g, gui.SetExposure));
-            Set(gui, "uiFov", UiScene.Slider("FieldOfView", g, gui.SetFieldOfView));
+            Set(gui, "uiFocusDistance", UiScene.Slider("FocusDistance", g, gui.SetFocusDistance, 0.1f, 100f));
+            Set(gui, "uiAperture", UiScene.Slider("Aperture", g, gui.SetAperture, 0.05f, 32f));
+            Set(gui, "uiExposure", UiScene.Slider("Exposure", g, gui.SetExposure, 0f, 2f));
+            Set(gui, "uiFov", UiScene.Slider("FieldOfView", g, gui.SetFieldOfView, 1f, 179f));
             Set(gui, "uiVignette", UiScene.Slider("Vignette", g, gui.SetVignette));
             Set(gui, "uiChromAbr", UiScene.Slider("ChromaticAberration", g, gui.SetChromaticAberration));
-            Set(gui, "fogMultiplerSlider", UiScene.Slider("Fog", g, gui.SetFogDensity));
+            Set(gui, "fogMultiplerSlider", UiScene.Slider("Fog", g, gui.SetFogDensity, 0f, 2f));
             Set(gui, "postEffectAmountKnob", UiScene.Slider("EffectAmount", g, gui.SetPostEffectWeight));
             Set(gui, "daytimeKnob", UiScene.Knob("TimeOfDay", g, gui.SetDayTime, null));
             Set(gui, "sunDirKnob", UiScene.Knob("SunDirection", g, gui.SetSunDirection, null));

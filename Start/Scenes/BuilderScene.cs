@@ -3,7 +3,7 @@
 // physics and assets set up before the board's managers. The mouse manager's object holds the event system it makes
 // current; the camera's trigger box is a box collider. The camera rig is as the controller moves it (CameraRig). The
 // asset loader's dummy asset is a blank prefab with empty resources; the board mat has a ground, one colour and a
-// collider that rays from the mouse hit; the atmosphere asset lists one day cycle and one effect (the defaults), and
+// collider that rays from the mouse hit; the atmosphere asset lists two day cycles and two effects (the defaults first; fixed ids, so a board saves them), and
 // the atmosphere's applier turns a sun light. The hide volumes and the GM blocks are hired from item prefabs into a
 // root, and pooled under a pool. The board tools are an instance of the board tool manager's prefab (Start/Prefabs).
 using Bounce.BlobAssets;
@@ -23,7 +23,7 @@ using static Start.SceneBuild;
 
 namespace Start
 {
-    public static class BuilderScene
+    public static partial class BuilderScene
     {
         public static void Build()
         {
@@ -63,6 +63,7 @@ namespace Start
                 typeof(InitiativeManager),
                 typeof(PlayMode),
                 typeof(CutsceneManager),
+                typeof(PartyManager),
                 typeof(AtmosphereManager),
                 typeof(ViewPointManager),
                 typeof(ZoneStatusVisualizer),
@@ -80,6 +81,7 @@ namespace Start
             Set(mat, "_boardMaterial", new Material((Shader)null));
             Set(camera, "_boardMatt", mat);
             CameraRig(camera);
+            ScreenGrab(camera);
             var atmosphere = Get<AtmosphereManager>(hub);
             var applier = Object("AtmosphereApplier", atmosphere.transform, typeof(AtmosphereApplier)).GetComponent<AtmosphereApplier>();
             var sun = Object("Sun", applier.transform, typeof(Light)).GetComponent<Light>();
@@ -88,10 +90,12 @@ namespace Start
             Set(atmosphere, "_applier", applier);
             HideVolumes(Get<HideVolumeManager>(hub));
             GmBlocks(Get<GmBlockManager>(hub));
-            Field<AtmosphereAsset>(Get<AtmosphereManager>(hub), "_assetReference").DayCycleData.Add(
-                new DayCycleData { Name = "Default", GUID = System.Guid.NewGuid().ToString() });
-            Field<AtmosphereAsset>(Get<AtmosphereManager>(hub), "_assetReference").EffectData.Add(
-                new EffectData { Name = "Default", GUID = System.Guid.NewGuid().ToString() });
+            Field<AtmosphereAsset>(Get<AtmosphereManager>(hub), "_assetReference").DayCycleData.AddRange(new[] {
+                new DayCycleData { Name = "Default", GUID = "6f1d2c3a-0b4e-4d5f-8a61-7c2e9b0d1a01" },
+                new DayCycleData { Name = "Overcast", GUID = "6f1d2c3a-0b4e-4d5f-8a61-7c2e9b0d1a02" } });
+            Field<AtmosphereAsset>(Get<AtmosphereManager>(hub), "_assetReference").EffectData.AddRange(new[] {
+                new EffectData { Name = "Default", GUID = "6f1d2c3a-0b4e-4d5f-8a61-7c2e9b0d1e01" },
+                new EffectData { Name = "Warm", GUID = "6f1d2c3a-0b4e-4d5f-8a61-7c2e9b0d1e02" } });
             UnityEngine.Object.Instantiate(Resources.Load("_BoardToolManager"));
             Set(camera, "_triggerBox", Object("TriggerBox", camera.transform, typeof(BoxCollider), typeof(CameraTriggerOccluder)).GetComponent<CameraTriggerOccluder>());
         }

@@ -33,7 +33,8 @@ namespace Start
                 typeof(CampaignUpgrader),
                 typeof(BoardUpgrader),
                 typeof(PublishedBoardManager),
-                typeof(ChatManager));
+                typeof(ChatManager),
+                typeof(LocalConnectionManager));
 
             var options = ScriptableObject.CreateInstance<BackendOptions>();
             options.UseProduction = false;

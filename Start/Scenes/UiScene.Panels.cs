@@ -25,14 +25,14 @@ namespace Start
             var ambient = Slider("AmbientVolume", t, settings.SetAmbientVolume);
             Set(settings, "_musicVolumeSlider", music);
             Set(settings, "_ambientMusicVolumeSlider", ambient);
-            Set(settings, "_musicDropDown", Dropdown<UI_MusicSelectionDropdown>("Music", t));
-            var ambientMusic = Dropdown<UI_MusicSelectionDropdown>("AmbientMusic", t);
+            Set(settings, "_musicDropDown", Dropdown<UI_MusicSelectionDropdown>("Music", t, settings));
+            var ambientMusic = Dropdown<UI_MusicSelectionDropdown>("AmbientMusic", t, settings);
             Set(ambientMusic, "_type", Bounce.TaleSpire.AssetManagement.MusicData.MusicKind.Ambient);
             Set(settings, "_ambientMusicDropDown", ambientMusic);
             Set(settings, "_daytimeKnob", Knob("TimeOfDay", t, settings.SetDayTime, settings));
             Set(settings, "_sunDirKnob", Knob("SunDirection", t, settings.SetSunDirection, settings));
-            Set(settings, "_skyCycleDropdown", Dropdown<UI_AtmosphereSkyDropdown>("DayCycle", t));
-            Set(settings, "_effectDropdown", Dropdown<UI_AtmosphereEffectDropdown>("Effect", t));
+            Set(settings, "_skyCycleDropdown", Dropdown<UI_AtmosphereSkyDropdown>("DayCycle", t, settings));
+            Set(settings, "_effectDropdown", Dropdown<UI_AtmosphereEffectDropdown>("Effect", t, settings));
             Set(settings, "_fogMultiplerSlider", Slider("Fog", t, settings.SetFogMultiplier));
             Set(settings, "_postEffectAmountKnob", Slider("EffectAmount", t, settings.SetPostEffectWeight));
             Set(settings, "_exposureSlider", Slider("Exposure", t, settings.SetExposure).GetComponentInChildren<UI_SliderText>(true));
@@ -163,10 +163,12 @@ namespace Start
 
         // ---- controls
 
-        /// <summary>A slider calling the setter as it moves, with its value text under it.</summary>
-        internal static Slider Slider(string name, Transform parent, UnityEngine.Events.UnityAction<float> setter)
+        /// <summary>A slider over its range (0..1 unless given) calling the setter as it moves, with its value text under it.</summary>
+        internal static Slider Slider(string name, Transform parent, UnityEngine.Events.UnityAction<float> setter, float min = 0f, float max = 1f)
         {
             var slider = Add<Slider>(name, parent);
+            Set(slider, "m_MinValue", min);
+            Set(slider, "m_MaxValue", max);
             var text = Add<UI_SliderText>("ValueText", slider.transform);
             Set(text, "_slider", slider);
             Set(text, "text", Text("Text", text.transform));
@@ -185,10 +187,14 @@ namespace Start
             return knob;
         }
 
-        internal static T Dropdown<T>(string name, Transform parent) where T : Component
+        /// <summary>A dropdown of the atmosphere's lists: picking calls its SelectIndex (and, on the atmosphere panel, sends the atmosphere).</summary>
+        internal static T Dropdown<T>(string name, Transform parent, UIAtmosphereSettings settings = null) where T : Component
         {
             var dropdown = Add<T>(name, parent);
-            Set(dropdown, "_dropdown", dropdown.gameObject.AddComponent<TMP_Dropdown>());
+            var control = dropdown.gameObject.AddComponent<TMP_Dropdown>();
+            control.onValueChanged.AddListener((UnityEngine.Events.UnityAction<int>)System.Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction<int>), dropdown, "SelectIndex"));
+            if (settings != null) control.onValueChanged.AddListener(_ => settings.ForceNetworkUpdate());
+            Set(dropdown, "_dropdown", control);
             return dropdown;
         }
     }

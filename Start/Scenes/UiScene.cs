@@ -58,6 +58,7 @@ namespace Start
             AssetBrowser(manager, t);
             Requests(t);
             Cutscenes(t);
+            ShotPanel(t);
 
             Values(gui);
         }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.Camera (engine core): renders nothing; keeps its values and computes its
+// Stand-in for UnityEngine.Camera (engine core): renders nothing (Render calls its object's OnRenderImage); keeps its values and computes its
 // projection and view matrices and the point and ray conversions from them. It draws over its rect of
 // the screen (Screen.width x Screen.height) or of its target texture.
 using UnityEngine.LowLevel;
@@ -117,9 +117,14 @@ namespace UnityEngine
 
         public Ray ScreenPointToRay(Vector3 position) => ViewportPointToRay(ScreenToViewportPoint(position));
 
-        /// <summary>Renders nothing.</summary>
+        /// <summary>Renders nothing; the scripts on the camera's object get OnRenderImage, as after a render, with the
+        /// frame (a blank texture of the camera's size) and the target texture (null: the screen).</summary>
         public void Render()
         {
+            var source = new RenderTexture(pixelWidth, pixelHeight, 24);
+            foreach (MonoBehaviour script in GetComponents<MonoBehaviour>())
+                script.GetType().GetMethod("OnRenderImage", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic,
+                    null, new[] { typeof(RenderTexture), typeof(RenderTexture) }, null)?.Invoke(script, new object[] { source, targetTexture });
         }
 
         public void SetReplacementShader(Shader shader, string replacementTag) { }
