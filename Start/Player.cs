@@ -4,9 +4,10 @@
 // presses play, or (--redeem-invite CODE) types an invite code into the join field and presses redeem. On the board, a
 // game master may (--make-unique) place a creature and make it unique (the creature menu's item), and (--invite) make
 // an invite code for the campaign (as the invite panel does) and print it; once another player is on the board, it
-// places a tile (--place-tile) and says a line in chat (--chat TEXT), as the build and chat tools do. What the player
-// sees of the others' doing is printed: the campaign's unique creatures, the tiles on the board. It acts between
-// frames, as input comes in.
+// places a tile (--place-tile) and says a line in chat (--chat TEXT), as the build and chat tools do (the chat tool
+// speaks as the creature selected: the one clicked for the menu). Once done there, a player may (--leave) press Escape
+// and, in the exit menu, go back to the main menu. What the player sees of the others' doing is printed: the campaign's
+// unique creatures, the tiles on the board. It acts between frames, as input comes in.
 using System;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Unmanaged;
@@ -28,7 +29,9 @@ namespace Start
         public bool Invite;
         public bool PlaceTile;
         public string Chat;
+        public bool Leave;
         int m_Step;
+        int m_LeaveStep;
         CampaignUIListItem m_Row;
         bool m_Placed;
         int m_TilesSeen;
@@ -118,6 +121,7 @@ namespace Start
                 }
                 CreatureGuid id = CreaturePresenter.AllCreatureAssets[0].CreatureId;
                 Console.WriteLine($"[Player] clicks creature {id.Value}, menu: make unique");
+                LocalClient.SelectedCreatureId = id;
                 CreatureManager.MakeCreatureUnique(id);
                 MakeUnique = false;
             }
@@ -140,11 +144,44 @@ namespace Start
                 if (Chat != null)
                 {
                     Console.WriteLine($"[Player] says in chat: {Chat}");
-                    ChatManager.SendChatMessage(Chat, LocalPlayer.Id.Value);
+                    ChatManager.SendChatMessage(Chat, LocalClient.SelectedCreatureId == default ? LocalPlayer.Id.Value : LocalClient.SelectedCreatureId.Value);
                 }
                 PlaceTile = false;
                 Chat = null;
             }
+            if (Leave && !MakeUnique && !Invite && !PlaceTile && Chat == null) LeaveBoard();
+        }
+
+        /// <summary>Escape (down a frame, then up), the exit menu's Main Menu button once the menu is open, the dialog's Yes.</summary>
+        void LeaveBoard()
+        {
+            var key = (UnityEngine.InputSystem.Controls.ButtonControl)UnityEngine.InputSystem.Keyboard.current["escape"];
+            var menu = UnityEngine.Object.FindObjectOfType<GUIExitMenu>();
+            switch (m_LeaveStep)
+            {
+                case 0:
+                    Console.WriteLine("[Player] presses Escape");
+                    UnityEngine.InputSystem.LowLevel.InputState.Change(key, 1f);
+                    break;
+                case 1:
+                    UnityEngine.InputSystem.LowLevel.InputState.Change(key, 0f);
+                    break;
+                case 2:
+                    if (!menu.GetComponent<Canvas>().enabled) return;
+                    Console.WriteLine("[Player] sees the exit menu, clicks: Main Menu");
+                    menu.transform.Find("MainMenu").GetComponent<UnityEngine.UI.Button>().OnPointerClick(new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current));
+                    break;
+                case 3:
+                    // The menu's question (never the release settings message, whose OK quits).
+                    var dialog = UnityEngine.Object.FindObjectOfType<SystemMessageNormal>();
+                    string title = SceneBuild.Field<TextMeshProUGUI>(dialog, "_titleLabel").text;
+                    if (title != "Back to Main Menu") return;
+                    Console.WriteLine($"[Player] sees \"{title}\", clicks: {SceneBuild.Field<TextMeshProUGUI>(dialog, "_acceptText").text}");
+                    dialog.PressAcceptBtn();
+                    Leave = false;
+                    break;
+            }
+            m_LeaveStep++;
         }
 
         /// <summary>The tiles and props the board shows around its origin.</summary>

@@ -74,6 +74,8 @@ namespace Start
             Set(browser, "slotItemParent", grid.GetComponent<RectTransform>());
             Set(browser, "folderScroll", UiObject("FolderScroll", UiObject("FolderView", t).transform).GetComponent<RectTransform>());
             Set(browser, "listItemPrefab", Prefab<UIListItemClickEvents>("FolderItem"));
+            // A clicked folder stays selected: the browser opens the selected one.
+            Set(Field<UIListItemClickEvents>(browser, "listItemPrefab"), "staySelected", true);
             Set(browser, "gridItemPrefab", Prefab<UI_AssetBrowserSlotItem>("SlotItem"));
             // No category names a default folder: each opens on its first (the list may not be empty).
             Set(browser, "defaultFoldersInCategories", new[] { "" });

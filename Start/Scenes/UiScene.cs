@@ -37,11 +37,12 @@ namespace Start
             role.AddOptions(new List<string> { "Player", "Game Master" });
             role.onValueChanged.AddListener(manager.SetPlayerMode);
             Set(manager, "_roleDropdown", role);
-            Set(manager, "_OverrideText", Text("OverrideText", t));
-            Set(manager, "_loadingMessageText", Text("LoadingMessage", t));
+            Set(manager, "_OverrideText", Text("OverrideText", Shown("Override", t, "_forceShowInUIOverride")));
+            Set(manager, "_loadingMessageText", Text("LoadingMessage", Shown("Loading", t, "_onlyWhileLoading", "_outsideOfBoard", "_player", "_gm")));
             var exitMenu = Add<GUIExitMenu>("ExitMenu", t);
             Set(exitMenu, "_tweener", exitMenu.gameObject.AddComponent<RectTransformTweener>());
             Set(manager, "_exitMenu", exitMenu);
+            ExitMenu(exitMenu);
             // The GM request a player waits on: closed until a request opens it.
             var pending = Panel<UIPendingRequestPanel>("PendingRequest", t);
             pending.gameObject.AddComponent<UIPanel>();
@@ -163,6 +164,7 @@ namespace Start
             var bubble = Prefab<TextBubble>("TextBubble", 0, typeof(Image));
             var tail = Add<TextBubbleTail>("Tail", bubble.transform);
             Set(tail, "_bubble", bubble);
+            tail.gameObject.AddComponent<CanvasRenderer>();
             tail.points = new List<Vector3> { Vector3.zero, Vector3.zero, Vector3.zero, Vector3.zero };
             Set(bubble, "_tail", tail);
             Fill(bubble, 0);
