@@ -37,6 +37,8 @@ namespace Start
             role.AddOptions(new List<string> { "Player", "Game Master" });
             role.onValueChanged.AddListener(manager.SetPlayerMode);
             Set(manager, "_roleDropdown", role);
+            // The override text shows only while the GUI override is on, the loading message only while a board loads (off
+            // the board, whichever the role).
             Set(manager, "_OverrideText", Text("OverrideText", Shown("Override", t, "_forceShowInUIOverride")));
             Set(manager, "_loadingMessageText", Text("LoadingMessage", Shown("Loading", t, "_onlyWhileLoading", "_outsideOfBoard", "_player", "_gm")));
             var exitMenu = Add<GUIExitMenu>("ExitMenu", t);

@@ -89,8 +89,7 @@ namespace Tests.Start
                     return BoardSessionManager.InBoard;
                 }, "the board's session is Active", 3600);
                 Assert.True(loadingShown, "the loading message showed while loading");
-                Game.Frames(150);
-                Assert.False(LoadingText().gameObject.activeInHierarchy, "the loading message is gone once loaded");
+                Game.Until(() => !LoadingText().gameObject.activeInHierarchy, "the loading message is gone once loaded");
                 var overrideText = Field<TextMeshProUGUI>(GUIManager.Instance, "_OverrideText");
                 Assert.False(overrideText.gameObject.activeInHierarchy, "the GM sees no override text");
 
