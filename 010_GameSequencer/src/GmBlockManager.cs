@@ -187,7 +187,7 @@ public partial class GmBlockManager : SimpleSingletonBehaviour<GmBlockManager>, 
             return blockBase;
         }
 
-        var hiredObject = _factory.HireItem(false);
+        var hiredObject = _factory.HireItem();
         hiredObject.transform.SetPositionAndRotation(pos, Quaternion.identity);
         return hiredObject;
     }

@@ -61,6 +61,7 @@ namespace Start
             PlayerLoop.RegisterPrefabBuilder("ActionTimelines/Attack", AttackTimeline);
             Set(Resources.Load<ActionTimelineDatabase>("ActionTimelineDatabase"), "_actions",
                 new List<ActionTimeline> { Resources.Load<ActionTimeline>("ActionTimelines/Attack") });
+            Emotes();
         }
     }
 }

@@ -38,6 +38,7 @@ namespace Start
                 typeof(InteractiveGameObjectMenuBoardTool), typeof(InteractivePlaceableMenuBoardTool),
             })
                 Object(type.Name, t, type);
+            CreatureMenu(root.GetComponentInChildren<CreatureMenuBoardTool>());
 
             var tiles = Tool<TileBuilderBoardTool>(t);
             Set(tiles, "_tileLayerMask", Query("Tile"));

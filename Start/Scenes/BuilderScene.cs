@@ -88,6 +88,7 @@ namespace Start
             Set(atmosphere, "_applier", applier);
             HideVolumes(Get<HideVolumeManager>(hub));
             GmBlocks(Get<GmBlockManager>(hub));
+            BuilderSceneGm.Build(hub);
             Field<AtmosphereAsset>(Get<AtmosphereManager>(hub), "_assetReference").DayCycleData.Add(
                 new DayCycleData { Name = "Default", GUID = System.Guid.NewGuid().ToString() });
             Field<AtmosphereAsset>(Get<AtmosphereManager>(hub), "_assetReference").EffectData.Add(

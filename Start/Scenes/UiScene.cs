@@ -58,6 +58,7 @@ namespace Start
             AssetBrowser(manager, t);
             Requests(t);
             Cutscenes(t);
+            Menus(t);
 
             Values(gui);
         }

@@ -1,0 +1,202 @@
+using System.Linq;
+using Bounce.Unmanaged;
+using DataModel;
+using TaleSpire.GameMaster.Blocks;
+using TMPro;
+using Unity.Collections;
+using Unity.Mathematics;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.LowLevel;
+using UnityEngine.UI;
+using Xunit;
+using static Start.SceneBuild;
+using Object = UnityEngine.Object;
+
+namespace Tests.Start
+{
+    /// <summary>
+    /// The radial menus and the GM overlay on a joined board: a menu opened as a right click on a picked object opens it
+    /// (the tool switch DefaultBoardTool makes after its pick; nothing draws the pick's id pass), or by a right click
+    /// where the code finds its object by a ray (hide volumes, GM blocks); its items used through their buttons.
+    /// </summary>
+    public class MenuJobTests
+    {
+        [Fact]
+        public void ACreatureIsRenamedAndPlaysAnEmoteThroughItsMenu() { using var world = new GameWorld(); world.Run(typeof(MenuJobTests), nameof(Creature)); }
+
+        static void Creature()
+        {
+            Game.JoinNewCampaign("Creature Menu");
+            NGuid goblin = AssetDb.GetGroupsByKind(AssetDb.DbEntry.EntryKind.Creature).SelectMany(g => g.Entries).Single(e => e.Name == "Goblin").Id;
+            CreatureManager.CreateAndAddNewCreature(new CreatureDataV2(goblin), new float3(2, 0, 2), Quaternion.identity);
+            Game.Until(() => CreaturePresenter.AllCreatureAssets.Count == 1, "the goblin is on the board");
+            CreatureBoardAsset asset = CreaturePresenter.AllCreatureAssets[0];
+
+            BoardToolManager.Instance.GetTool<CreatureMenuBoardTool>().SetCreature(asset.Creature, 0.5f);
+            BoardToolManager.Instance.SwitchToTool<CreatureMenuBoardTool>();
+            Click("Emotes");
+            Click("Wave");
+            Game.Until(() => asset.Creature.GetComponentsInChildren<ActionTimeline>().Any(t => t.DisplayName == "Wave"), "the goblin waves");
+
+            Click("GM Tools");
+            Click("Rename");
+            var dialog = Object.FindObjectOfType<SystemMessageTextField>();
+            Field<TMP_InputField>(dialog, "_input").text = "Grok";
+            dialog.PressAcceptBtn();
+            Game.Until(() => asset.Creature.Name == "Grok", "the goblin is renamed");
+        }
+
+        [Fact]
+        public void TheShippedDoorIsOpenedAndClosedThroughItsMenu() { using var world = new GameWorld(); world.Run(typeof(MenuJobTests), nameof(Door)); }
+
+        static void Door()
+        {
+            Game.JoinNewCampaign("Door Menu");
+            NGuid door = AssetDb.GetGroupsByKind(AssetDb.DbEntry.EntryKind.Prop).SelectMany(g => g.Entries).Single(e => e.Name == "Wooden Door").Id;
+            // What the prop tool does when it puts the door down.
+            BoardBuilder.AddAsset(Bounce.TaleSpire.AssetManagement.PlaceableKind.Prop, door, new float3(2.5f, 0f, 2.5f), 0f);
+            Game.Until(() => DoorState(door) == 0, "the door is on the board, closed");
+
+            OpenDoorMenu(door);
+            Click("Open");
+            Game.Until(() => DoorState(door) == 1, "the door is open");
+            Game.Until(() => BoardToolManager.CurrentTool is DefaultBoardTool, "the menu closed");
+
+            OpenDoorMenu(door);
+            Click("Close");
+            Game.Until(() => DoorState(door) == 0, "the door is closed again");
+        }
+
+        static void OpenDoorMenu(NGuid door)
+        {
+            PlaceableRef placeable = Placed(door);
+            BoardToolManager.Instance.GetTool<InteractivePlaceableMenuBoardTool>().SetSelection(placeable, placeable.Data.WorldOrigin);
+            BoardToolManager.Instance.SwitchToTool<InteractivePlaceableMenuBoardTool>();
+        }
+
+        /// <summary>The placed, active asset of that id in the zone at the origin (as the pick gives it).</summary>
+        static unsafe PlaceableRef Placed(NGuid assetId)
+        {
+            var sets = new System.Collections.Generic.List<IAssetSet>();
+            if (!BoardSessionManager.Board.TryGetZone(0, 0, 0, out var zone)) return default;
+            zone.ProvideActiveAssetSets(sets);
+            foreach (var data in sets.OfType<ClientZoneData>())
+            {
+                var assets = data.Placeables.FullAsArray();
+                int index = 0;
+                foreach (var layout in data.ActiveLayouts)
+                    for (int i = 0; i < layout.AssetCount; i++, index++)
+                        if (layout.AssetId == assetId && !layout.IsDisabled)
+                            return new PlaceableRef((Placeable*)Unity.Collections.LowLevel.Unsafe.NativeArrayUnsafeUtility.GetUnsafePtr(assets) + index);
+            }
+            return default;
+        }
+
+        /// <summary>The state of the door's script (0 closed, 1 opened); -1 while no door is there.</summary>
+        static int DoorState(NGuid door)
+        {
+            PlaceableRef placeable = Placed(door);
+            if (!placeable.IsCreated || !placeable.HasScriptId) return -1;
+            BoardSessionManager.Board.TryGetZone(0, 0, 0, out var zone);
+            zone.StateMachineManager.GetInternalState(out var states, out _, out _);
+            return states[placeable.Data.ScriptIndex].ExecutionState.ExecutionStateCode;
+        }
+
+        [Fact]
+        public void AHideVolumesVisibilityIsToggledAndTheVolumeDeletedThroughItsMenu() { using var world = new GameWorld(); world.Run(typeof(MenuJobTests), nameof(HideVolume)); }
+
+        static void HideVolume()
+        {
+            Game.JoinNewCampaign("Hide Volume Menu");
+            BoardToolManager.Instance.SwitchToTool<GMCreateHideVolumeBoardTool>();
+            Vector2 from = new Vector2(Screen.width / 2f - 100f, Screen.height / 2f - 50f);
+            Vector2 to = new Vector2(Screen.width / 2f + 100f, Screen.height / 2f + 50f);
+            Game.MoveMouseTo(from);
+            Game.LeftButton(true);
+            Game.MoveMouseTo(to);
+            Game.Frames(15);
+            Game.LeftButton(false);
+            Game.MoveMouseTo(to + new Vector2(0f, 60f));
+            Game.LeftButton(true);
+            Game.LeftButton(false);
+            Game.Until(() => Object.FindObjectsOfType(typeof(HideVolumeItem)).Length == 1, "the hide volume is made");
+            var item = Object.FindObjectOfType<HideVolumeItem>();
+            NGuid id = item.HideVolume.Id;
+            byte state = item.HideVolume.State;
+            Game.Frames(2);
+
+            // A right click on it, in its editor, opens its menu.
+            RightClickAt(CameraController.GetCamera().WorldToScreenPoint(item.HideVolume.Bounds.center));
+            Game.Until(() => BoardToolManager.CurrentTool is GMHideVolumeMenuBoardTool, "its menu is open");
+            Click("Toggle Visibility");
+            Game.Until(() => BoardVolumes().Single(v => v.Id == id).State != state, "the board's volume is toggled");
+
+            Click("Delete");
+            Game.Until(() => !BoardVolumes().Any(v => v.Id == id) && Object.FindObjectsOfType(typeof(HideVolumeItem)).Length == 0, "the volume is deleted");
+        }
+
+        static global::DataModel.HideVolume[] BoardVolumes() =>
+            Field<NativeList<global::DataModel.HideVolume>>(BoardSessionManager.Board, "_hideVolumes").AsArray().ToArray();
+
+        [Fact]
+        public void TabShowsTheGmOverlayWhereAMarkerPlacedFromTheToolsBarShowsItsBlock() { using var world = new GameWorld(); world.Run(typeof(MenuJobTests), nameof(GmOverlay)); }
+
+        static void GmOverlay()
+        {
+            Game.JoinNewCampaign("GM Overlay");
+            var tools = Object.FindObjectOfType<UI_GMOverlayTools>();
+            Assert.False(tools.enabled);
+            Game.Press("tab");
+            Game.Until(() => GmOverlayManager.IsEnabled && tools.enabled, "the overlay and its tools bar show");
+            var effect = Object.FindObjectOfType<GmOverlayManager>().GetComponent<UnityEngine.Rendering.PostProcessing.PostProcessVolume>().profile.GetSetting<GMOverlayEffect>();
+            Game.Until(() => effect.blend.value >= 1f, "the overlay fades in");
+
+            // The bar's marker button; a tap on the board places the marker.
+            tools.GetComponentsInChildren<Button>().Single(b => b.name == "MarkerBlock").onClick.Invoke();
+            Game.Until(() => BoardToolManager.CurrentTool is MarkerGMBlockPlacerBoardTool, "the marker placer is picked");
+            Vector2 centre = new Vector2(Screen.width / 2f, Screen.height / 2f);
+            Game.MoveMouseTo(centre);
+            Game.LeftButton(true);
+            Game.LeftButton(false);
+            GMDataBlockBase block = null;
+            Game.Until(() => (block = Field<Transform>(GmBlockManager.Instance, "_root").GetComponentsInChildren<GMDataBlockBase>().FirstOrDefault()) != null
+                             && Field<Transform[]>(block, "_blocks")[2].gameObject.activeSelf, "the marker's block shows");
+
+            // The block's menu, by a right click on it: a marker not yet a bookmark, and delete.
+            Game.Frames(2);
+            RightClickAt(CameraController.GetCamera().WorldToScreenPoint(block.transform.position + Vector3.up * 0.9f));
+            Game.Until(() => BoardToolManager.CurrentTool is GMBlockInteractMenuBoardTool, "its menu is open");
+            Shown("Convert to bookmark");
+            Click("Delete");
+            Game.Until(() => MarkerManager.MarkerList.Length == 0 && !block.gameObject.activeSelf, "the marker is deleted");
+        }
+
+        // ---- helpers
+
+        static void RightClickAt(Vector2 screen)
+        {
+            Game.MoveMouseTo(screen);
+            InputState.Change(Mouse.current.rightButton, 1f);
+            Game.Frames(2);
+            InputState.Change(Mouse.current.rightButton, 0f);
+            Game.Frames(2);
+        }
+
+        /// <summary>The item of that title in the open menu, once it shows.</summary>
+        static MapMenuItem Shown(string title)
+        {
+            MapMenuItem item = null;
+            Game.Until(() => (item = Object.FindObjectsOfType(typeof(MapMenuItem)).Cast<MapMenuItem>()
+                .FirstOrDefault(i => Field<TMP_Text>(i, "_textMesh").text == title)) != null, "the menu shows " + title);
+            return item;
+        }
+
+        /// <summary>What the menu does when the item under the mouse is clicked.</summary>
+        static void Click(string title)
+        {
+            Shown(title).LeftClick();
+            Game.Frames(2);
+        }
+    }
+}
