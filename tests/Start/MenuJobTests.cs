@@ -188,7 +188,8 @@ namespace Tests.Start
         {
             MapMenuItem item = null;
             Game.Until(() => (item = Object.FindObjectsOfType(typeof(MapMenuItem)).Cast<MapMenuItem>()
-                .FirstOrDefault(i => Field<TMP_Text>(i, "_textMesh").text == title)) != null, "the menu shows " + title);
+                .FirstOrDefault(i => Field<TMP_Text>(i, "_textMesh").text == title)) != null,
+                "the menu shows " + title + " (it shows: " + string.Join(", ", Object.FindObjectsOfType(typeof(MapMenuItem)).Cast<MapMenuItem>().Select(i => Field<TMP_Text>(i, "_textMesh").text)) + ")");
             return item;
         }
 

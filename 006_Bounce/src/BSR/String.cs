@@ -28,6 +28,9 @@ namespace BSR
             return new string((char*)GetUnsafePtr(), 0, _chars.Length);
         }
 
+        /// <summary>The characters as a string (null for a null string), as GetString.</summary>
+        public override string ToString() => GetString();
+
         public UnsafeStringView AsUnsafeView() =>
             _chars.IsValid ? new UnsafeStringView((char*)GetUnsafePtr(), _chars.Length) : default;
 
