@@ -90,6 +90,7 @@ namespace Start
             Set(atmosphere, "_applier", applier);
             HideVolumes(Get<HideVolumeManager>(hub));
             GmBlocks(Get<GmBlockManager>(hub));
+            BuilderSceneGm.Build(hub);
             Field<AtmosphereAsset>(Get<AtmosphereManager>(hub), "_assetReference").DayCycleData.AddRange(new[] {
                 new DayCycleData { Name = "Default", GUID = "6f1d2c3a-0b4e-4d5f-8a61-7c2e9b0d1a01" },
                 new DayCycleData { Name = "Overcast", GUID = "6f1d2c3a-0b4e-4d5f-8a61-7c2e9b0d1a02" } });

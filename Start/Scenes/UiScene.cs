@@ -62,6 +62,7 @@ namespace Start
             Requests(t);
             Cutscenes(t);
             ShotPanel(t);
+            Menus(t);
 
             Values(gui);
         }
