@@ -1083,12 +1083,11 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
                 }
                 case Kind.Pointer:
                 {
-                    // Shifting left by 16 and then arithmetically right by 16 drops the marker and
-                    // kind bytes and sign-extends bit 47. For example, 0xD1FF_8000_0000_1000
-                    // becomes 0xFFFF_8000_0000_1000.
-                    long p = (long)entityVal;
-                    p = (p << 16) >> 16;
-                    dataPtr = (void*)p;
+                    // The marker and kind bytes are dropped and the 48 bits left are the pointer, as
+                    // EntityFromPointer kept them: a user-space address, whose top bits are zero also
+                    // where bit 47 is set (64-bit ARM). For example, 0xD1FF_8000_0000_1000 becomes
+                    // 0x0000_8000_0000_1000.
+                    dataPtr = (void*)(entityVal & ENTITY_POINTER_MASK);
                     id0 = 0;
                     id1 = 0;
                     break;

@@ -125,6 +125,14 @@ public static partial class AssetDb
             var colliders = builder.Allocate(ref dst.Colliders, src.Colliders.Length);
             for (int i = 0; i < colliders.Length; i++)
                 colliders[i] = src.Colliders[i];
+            // Its body: each collider a box on the layer of its kind, in PlaceableColliders where its index points.
+            var filter = BouncePhysicsLayers.GetCollisionFilterByLayerName(src.Kind == PlaceableKind.Prop ? "Props" : "Tile");
+            var material = BouncePhysics.ConvertMaterial(null, null, false);
+            int colliderBase = PlaceableColliders.Length;
+            for (int i = 0; i < colliders.Length; i++)
+                PlaceableColliders.Add(Unity.Physics.BoxCollider.Create(
+                    new Unity.Physics.BoxGeometry { Center = colliders[i].center, Orientation = quaternion.identity, Size = colliders[i].size }, filter, material));
+            dst.ColliderIndex = new PlaceableCollidersIndex(colliderBase, (byte)colliders.Length);
             dst.ColliderBoundsBound = src.ColliderBoundsBound;
             dst.TotalVisualBounds = src.TotalVisualBounds;
 
@@ -143,7 +151,6 @@ public static partial class AssetDb
             for (int i = 0; i < assetScripts.Length; i++)
                 assetScripts[i] = src.StateMachineTargetScriptIndices[i];
 
-            dst.ColliderIndex = src.ColliderIndex;
             dst.AssetCollidersIndex = src.AssetCollidersIndex;
         }
 

@@ -389,13 +389,13 @@ namespace Tests.Physics
             Assert.Equal(0x0301, id0);
             Assert.Equal(7u, id1);
 
-            // Pointers keep 48 bits, with bit 47 extended into the top.
+            // Pointers keep 48 bits: user-space addresses, bit 47 set too (as on 64-bit ARM).
             var p = BouncePhysics.EntityPacking.EntityFromPointer((void*)0x0000_1234_5678_9ABC);
             Assert.Equal(BouncePhysics.EntityPacking.Kind.Pointer, BouncePhysics.EntityPacking.Unpack(p, out ptr, out _, out _));
             Assert.Equal(0x0000_1234_5678_9ABCUL, (ulong)ptr);
-            p = BouncePhysics.EntityPacking.EntityFromPointer((void*)0xFFFF_8000_0000_1000);
+            p = BouncePhysics.EntityPacking.EntityFromPointer((void*)0x0000_FFF3_3456_2CB0);
             BouncePhysics.EntityPacking.Unpack(p, out ptr, out _, out _);
-            Assert.Equal(0xFFFF_8000_0000_1000UL, (ulong)ptr);
+            Assert.Equal(0x0000_FFF3_3456_2CB0UL, (ulong)ptr);
 
             Assert.Equal(BouncePhysics.EntityPacking.Kind.None, BouncePhysics.EntityPacking.Unpack(default, out _, out _, out _));
             Assert.Throws<ArgumentOutOfRangeException>(() => BouncePhysics.EntityPacking.Unpack(new ExtId { Value = 0xD142000000000000 }, out _, out _, out _));

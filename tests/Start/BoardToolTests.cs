@@ -116,14 +116,20 @@ namespace Tests.Start
             var scores = result.GetComponentsInChildren<UIDiceScoreItem>().Where(s => s.transform.parent != null && s.transform.parent.gameObject == Field<GameObject>(result, "_multipleDice")).ToArray();
             Assert.Equal(2, scores.Length);
             Assert.All(scores, s => Assert.InRange(int.Parse(Field<TMPro.TMP_Text>(s, "_text").text), 1, 6));
+            // Read from dice at rest on the mat (its top at 0; a 0.4 die's centre from 0.2 up, on an edge or corner
+            // at most 0.35), each result the face up.
+            var dice = Shown<Die>();
+            Assert.All(dice, d => Assert.False(d.IsRolling, "the die has stopped rolling"));
+            Assert.All(dice, d => Assert.InRange(d.transform.position.y, 0.19f, 0.36f));
+            Assert.Equal(dice.Select(d => d.HighlitIcon._value).OrderBy(v => v), scores.Select(s => int.Parse(Field<TMPro.TMP_Text>(s, "_text").text)).OrderBy(v => v));
         }
 
         /// <summary>The first entry of that kind in the asset library.</summary>
-        static NGuid First(AssetDb.DbEntry.EntryKind kind) =>
+        internal static NGuid First(AssetDb.DbEntry.EntryKind kind) =>
             AssetDb.GetAllGroups().Single(k => k.Item1 == kind).Item2.SelectMany(g => g.Entries).First().Id;
 
         /// <summary>Where the ray through that screen point meets the board (the board mat, tiles, props).</summary>
-        static float3 Board(Vector2 screenPoint)
+        internal static float3 Board(Vector2 screenPoint)
         {
             Assert.True(BouncePhysics.Raycast(CameraController.GetCamera().ScreenPointToRay(screenPoint), out BouncePhysics.HitInfo hit, 1000f,
                 BouncePhysicsLayers.GetQueryFilterByLayerNames("Tile", "Board Mat", "Props")), "the mouse points at the board");
@@ -131,7 +137,7 @@ namespace Tests.Start
         }
 
         /// <summary>The world origins of the placed, active assets of that id, in the zones about the origin.</summary>
-        static List<float3> Placed(NGuid assetId)
+        internal static List<float3> Placed(NGuid assetId)
         {
             var result = new List<float3>();
             var sets = new List<IAssetSet>();
@@ -159,6 +165,6 @@ namespace Tests.Start
         static float Flat(float3 a, float3 b) => Vector2.Distance(new Vector2(a.x, a.z), new Vector2(b.x, b.z));
 
         /// <summary>The active components of the type in the loaded scenes.</summary>
-        static T[] Shown<T>() where T : Component => UnityEngine.Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
+        internal static T[] Shown<T>() where T : Component => UnityEngine.Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Simulation (com.unity.physics): a step moves each dynamic body by its velocity, after gravity, and reports the body pairs that then touch; no contacts are solved, no damping or friction applied.
+// Stand-in for Simulation (com.unity.physics): a step moves each dynamic body by its velocity, after gravity, puts a body that has passed into a static body it collides with back out (its velocity into the surface taken away, the rest damped) and reports the body pairs that then touch.
 using System.Collections.Generic;
 using Unity.Jobs;
 using Unity.Mathematics;
@@ -49,9 +49,11 @@ namespace Unity.Physics
             for (int i = numDynamic; i < bodies.Length; i++)
                 poses[i] = bodies[i].WorldFromBody;
 
-            // Each dynamic body against every later body: the pairs touching after the move.
             var leavesA = new List<ConvexLeaf>();
             var leavesB = new List<ConvexLeaf>();
+            SolveStaticContacts(world, poses, leavesA, leavesB);
+
+            // Each dynamic body against every later body: the pairs touching after the move.
             for (int i = 0; i < numDynamic; i++)
             {
                 QueryEngine.BodyLeavesAt(bodies[i], poses[i], leavesA);
@@ -71,6 +73,62 @@ namespace Unity.Physics
                         });
                     }
                 }
+            }
+        }
+
+        /// <summary>The share of its velocity a body keeps for each step it is in contact.</summary>
+        const float ContactDamping = 0.8f;
+
+        /// <summary>
+        /// A dynamic body with mass that has passed into a static body of a layer it collides with is moved back out
+        /// along the contact normal, the velocity into the surface taken away and the rest damped. No restitution,
+        /// no friction cone, no turn from the contact: a body keeps the pose it lands in.
+        /// </summary>
+        static void SolveStaticContacts(PhysicsWorld world, RigidTransform[] poses, List<ConvexLeaf> leavesA, List<ConvexLeaf> leavesB)
+        {
+            var bodies = world.Bodies;
+            var motionDatas = world.MotionDatas;
+            var motionVelocities = world.MotionVelocities;
+            int numDynamic = world.NumDynamicBodies;
+
+            List<ConvexLeaf> staticLeaves = null;
+            var staticBounds = new List<Aabb>();
+            for (int i = 0; i < numDynamic; i++)
+            {
+                var mv = motionVelocities[i];
+                if (mv.InverseMass == 0) continue;
+                if (staticLeaves == null)
+                {
+                    staticLeaves = new List<ConvexLeaf>();
+                    for (int j = numDynamic; j < bodies.Length; j++)
+                    {
+                        QueryEngine.BodyLeavesAt(bodies[j], poses[j], leavesB);
+                        staticLeaves.AddRange(leavesB);
+                    }
+                    foreach (var leaf in staticLeaves) staticBounds.Add(leaf.Bounds());
+                }
+                var md = motionDatas[i];
+                bool touched = false;
+                QueryEngine.BodyLeavesAt(bodies[i], poses[i], leavesA);
+                for (int a = 0; a < leavesA.Count; a++)
+                for (int b = 0; b < staticLeaves.Count; b++)
+                {
+                    if (!CollisionFilter.IsCollisionEnabled(leavesA[a].Filter, staticLeaves[b].Filter)) continue;
+                    if (!leavesA[a].Bounds().Overlaps(staticBounds[b])) continue;
+                    var contact = Gjk.Distance(leavesA[a], staticLeaves[b]);
+                    if (contact.Distance >= 0) continue;
+                    // The normal points from the static body to the dynamic one.
+                    md.WorldFromMotion.pos -= contact.Normal * contact.Distance;
+                    mv.LinearVelocity -= contact.Normal * math.min(0, math.dot(mv.LinearVelocity, contact.Normal));
+                    poses[i] = math.mul(md.WorldFromMotion, math.inverse(md.BodyFromMotion));
+                    QueryEngine.BodyLeavesAt(bodies[i], poses[i], leavesA);
+                    touched = true;
+                }
+                if (!touched) continue;
+                mv.LinearVelocity *= ContactDamping;
+                mv.AngularVelocity *= ContactDamping;
+                motionVelocities[i] = mv;
+                motionDatas[i] = md;
             }
         }
 
