@@ -122,10 +122,14 @@ namespace Tests.Physics
             Assert.Equal(new[] { "start" }, log.Events);
             Assert.Same(ground, log.LastOther);
 
-            // Nothing stops the fall, so the sphere passes through and the contact ends.
+            // The ground stops the fall: the sphere rests on it (the ground's top at 0.5) while the contact lasts, and
+            // the contact ends when the sphere is lifted off.
+            Frames(30);
+            Assert.Equal(new[] { "start" }, log.Events);
+            Assert.InRange(body.transform.position.y, 0.95f, 1.01f);
+            body.transform.position = new Vector3(0, 3, 0);
             for (int i = 0; i < 60 && log.Events.Count == 1; i++) Frames(1);
             Assert.Equal(new[] { "start", "end" }, log.Events);
-            Assert.True(body.transform.position.y < -0.9f);
         }
 
         [Fact]
