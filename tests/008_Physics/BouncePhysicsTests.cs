@@ -122,10 +122,14 @@ namespace Tests.Physics
             Assert.Equal(new[] { "start" }, log.Events);
             Assert.Same(ground, log.LastOther);
 
-            // Nothing stops the fall, so the sphere passes through and the contact ends.
+            // The ground stops the fall: the sphere rests on it (the ground's top at 0.5) while the contact lasts, and
+            // the contact ends when the sphere is lifted off.
+            Frames(30);
+            Assert.Equal(new[] { "start" }, log.Events);
+            Assert.InRange(body.transform.position.y, 0.95f, 1.01f);
+            body.transform.position = new Vector3(0, 3, 0);
             for (int i = 0; i < 60 && log.Events.Count == 1; i++) Frames(1);
             Assert.Equal(new[] { "start", "end" }, log.Events);
-            Assert.True(body.transform.position.y < -0.9f);
         }
 
         [Fact]
@@ -389,13 +393,13 @@ namespace Tests.Physics
             Assert.Equal(0x0301, id0);
             Assert.Equal(7u, id1);
 
-            // Pointers keep 48 bits, with bit 47 extended into the top.
+            // Pointers keep 48 bits: user-space addresses, bit 47 set too (as on 64-bit ARM).
             var p = BouncePhysics.EntityPacking.EntityFromPointer((void*)0x0000_1234_5678_9ABC);
             Assert.Equal(BouncePhysics.EntityPacking.Kind.Pointer, BouncePhysics.EntityPacking.Unpack(p, out ptr, out _, out _));
             Assert.Equal(0x0000_1234_5678_9ABCUL, (ulong)ptr);
-            p = BouncePhysics.EntityPacking.EntityFromPointer((void*)0xFFFF_8000_0000_1000);
+            p = BouncePhysics.EntityPacking.EntityFromPointer((void*)0x0000_FFF3_3456_2CB0);
             BouncePhysics.EntityPacking.Unpack(p, out ptr, out _, out _);
-            Assert.Equal(0xFFFF_8000_0000_1000UL, (ulong)ptr);
+            Assert.Equal(0x0000_FFF3_3456_2CB0UL, (ulong)ptr);
 
             Assert.Equal(BouncePhysics.EntityPacking.Kind.None, BouncePhysics.EntityPacking.Unpack(default, out _, out _, out _));
             Assert.Throws<ArgumentOutOfRangeException>(() => BouncePhysics.EntityPacking.Unpack(new ExtId { Value = 0xD142000000000000 }, out _, out _, out _));
