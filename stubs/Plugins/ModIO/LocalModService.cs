@@ -2,7 +2,8 @@
 // with their profiles and metadata (mods/<id>/mod.json), media (mods/<id>/media/, each image's raw pixel data, as the
 // texture stand-in encodes no PNG) and files (mods/<id>/files/<file id>.zip, zipped from their folder and served by
 // LocalModFileServer). The folder is the setting MODIO_DATA_DIR from the environment, default "mod.io" under
-// Application.persistentDataPath; the signed-in user is MODIO_USER_ID (default 1) and MODIO_USERNAME (default "player").
+// Application.persistentDataPath; the signed-in user is MODIO_USER_ID (default 1) and MODIO_USERNAME (default "player"),
+// kept signed in (user.json in the folder) until signed out.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -23,7 +24,18 @@ namespace ModIO
         internal static string Folder;
 
         internal static bool Initialized => Folder != null;
-        internal static bool SignedIn;
+        /// <summary>Kept in the folder (user.json, the signed-in user), as the plug-in keeps its user between runs.</summary>
+        internal static bool SignedIn
+        {
+            get => Folder != null && File.Exists(UserFile);
+            set
+            {
+                if (value) File.WriteAllText(UserFile, JsonSerializer.Serialize(LocalUser, s_Json));
+                else File.Delete(UserFile);
+            }
+        }
+
+        static string UserFile => Path.Combine(Folder, "user.json");
         internal static ProgressHandle CurrentUploadHandle;
 
         internal static UserProfile LocalUser => new UserProfile

@@ -1,4 +1,4 @@
-// Stand-in for UnityEditor.EditorApplication (editor API): keeps the play mode handlers, which are told when play mode is left or entered through isPlaying; runs menu items by their path; opens a project folder; Step runs one editor tick.
+// Stand-in for UnityEditor.EditorApplication (editor API): keeps the play mode handlers, which are told when play mode is left or entered through isPlaying; runs menu items by their path (also the Assets/Create items of [CreateAssetMenu]); opens a project folder; Step runs one editor tick.
 using System;
 using System.IO;
 using System.Reflection;
@@ -47,7 +47,9 @@ namespace UnityEditor
                         if (attribute.validate) validate ??= method;
                         else item ??= method;
                     }
-            if (item == null || (validate != null && !(bool)validate.Invoke(null, null)))
+            if (item == null)
+                return CreateAssetMenuItem(menuItemPath);
+            if (validate != null && !(bool)validate.Invoke(null, null))
                 return false;
             try
             {
@@ -59,6 +61,22 @@ namespace UnityEditor
                 UnityEngine.Debug.LogException(e.InnerException ?? e);
             }
             return true;
+        }
+
+        /// <summary>
+        /// The Assets/Create item the editor makes for a ScriptableObject's [CreateAssetMenu] (its menuName, else its
+        /// type's name): creates the asset (its fileName, else "New " and the type's name) and selects it.
+        /// </summary>
+        static bool CreateAssetMenuItem(string menuItemPath)
+        {
+            foreach (Type type in TypeCache.GetTypesWithAttribute<UnityEngine.CreateAssetMenuAttribute>())
+            {
+                var attribute = type.GetCustomAttribute<UnityEngine.CreateAssetMenuAttribute>();
+                if ("Assets/Create/" + (attribute.menuName ?? type.Name) != menuItemPath) continue;
+                ProjectWindowUtil.CreateAsset(UnityEngine.ScriptableObject.CreateInstance(type), (attribute.fileName ?? "New " + type.Name) + ".asset");
+                return true;
+            }
+            return false;
         }
 
         /// <summary>

@@ -1,4 +1,4 @@
-// Stand-in for UnityEditor.EditorUtility (editor API): keeps which objects are dirty (until the assets are saved); file panels answer with the path they suggest, as a user accepting it; progress bars and dialogs are printed (a dialog is answered with its ok); an open-file panel is closed without a file.
+// Stand-in for UnityEditor.EditorUtility (editor API): keeps which objects are dirty (until the assets are saved); a save panel answers with the name typed into it (else the one it suggests), a folder panel with the path it suggests, as a user accepting it; progress bars and dialogs are printed (a dialog is answered with its ok); an open-file panel is closed without a file.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,8 +30,17 @@ namespace UnityEditor
         {
         }
 
+        /// <summary>
+        /// The name typed into the panel's "Save As" field (GUIDriver.Set) is saved under, else the one suggested;
+        /// printed, and answered as a user pressing Save.
+        /// </summary>
         public static string SaveFilePanel(string title, string directory, string defaultName, string extension)
-            => Path.Combine(directory, defaultName + "." + extension).Replace('\\', '/');
+        {
+            string name = UnityEngine.GUIDriver.TryTake("Save As", out object typed) ? typed.ToString() : defaultName;
+            string path = Path.Combine(directory, name + "." + extension).Replace('\\', '/');
+            Console.WriteLine($"[{title}] Save As: {name}.{extension}");
+            return path;
+        }
 
         public static string OpenFolderPanel(string title, string folder, string defaultName)
             => Path.GetFullPath(Path.Combine(folder, defaultName)).Replace('\\', '/');

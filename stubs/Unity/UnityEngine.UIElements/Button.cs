@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine.UIElements.Button (UIElements): keeps its text; Click() calls its clicked action as a press would.
+// Stand-in for UnityEngine.UIElements.Button (UIElements): keeps its text; Click() calls its clicked action as a press would (an exception of it is logged, as the event dispatcher does).
 using System;
 
 namespace UnityEngine.UIElements
@@ -16,6 +16,16 @@ namespace UnityEngine.UIElements
         }
 
         /// <summary>The user presses the button.</summary>
-        public void Click() => clicked?.Invoke();
+        public void Click()
+        {
+            try
+            {
+                clicked?.Invoke();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
+        }
     }
 }
