@@ -31,6 +31,8 @@ namespace Tests.EditorParts
 
         public void Dispose()
         {
+            // signed out of this test's mod.io folder, which keeps the sign-in
+            EditorApplication.ExecuteMenuItem("TaleSpire/ModIO/Sign Out");
             _editor.Dispose();
             SceneView.lastActiveSceneView = null;
             Environment.SetEnvironmentVariable("MODIO_DATA_DIR", null);

@@ -20,6 +20,8 @@ namespace Tests.EditorParts
 
         public void Dispose()
         {
+            // signed out of the test's mod.io folder, which keeps the sign-in
+            EditorApplication.ExecuteMenuItem("TaleSpire/ModIO/Sign Out");
             _editor.Dispose();
             SceneView.lastActiveSceneView = null;
         }
