@@ -11,14 +11,16 @@ namespace Tests.EditorExample
     /// </summary>
     public class EditorExampleStepTests
     {
-        static string Run(string args)
+        /// <summary>The example on a project folder (a new one, deleted after, unless given), with the mod.io folder given.</summary>
+        internal static string Run(string args, string project = null, string modIoFolder = null)
         {
             // The test runs from tests/bin/<configuration>/<framework>/; the example's build sits beside it as EditorExample/bin/...
             var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
             string dll = Path.Combine(output.Parent.Parent.Parent.Parent.FullName, "EditorExample", "bin",
                 output.Parent.Name, output.Name, "EditorExample.dll");
             Assert.True(File.Exists(dll), dll);
-            string project = Path.Combine(Path.GetTempPath(), "editor-example-steps-" + Guid.NewGuid().ToString("N"));
+            bool own = project == null;
+            project ??= Path.Combine(Path.GetTempPath(), "editor-example-steps-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(project);
 
             var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet",
@@ -27,11 +29,12 @@ namespace Tests.EditorExample
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,
             };
+            if (modIoFolder != null) info.Environment["MODIO_DATA_DIR"] = modIoFolder;
             using var process = Process.Start(info);
             var stderr = process.StandardError.ReadToEndAsync();
             string stdout = process.StandardOutput.ReadToEndAsync().Result;
-            if (!process.WaitForExit(60_000)) process.Kill(true);
-            Directory.Delete(project, true);
+            if (!process.WaitForExit(120_000)) process.Kill(true);
+            if (own) Directory.Delete(project, true);
             Assert.True(process.HasExited && process.ExitCode == 0, stdout + stderr.Result);
             return stdout + stderr.Result;
         }

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using JalreLor;
@@ -103,33 +102,11 @@ namespace Tests.EditorParts
                 Environment.SetEnvironmentVariable("MODIO_DATA_DIR", null);
             }
 
-            string log = RunEditorExample(modIoFolder, "--menu \"TaleSpire/Creature Modding\" --menu \"TaleSpire/Bulk Updater\" --click \"\" --click mod.io");
+            string log = Tests.EditorExample.EditorExampleStepTests.Run("--menu \"TaleSpire/Creature Modding\" --menu \"TaleSpire/Bulk Updater\" --click \"\" --click mod.io",
+                Path.Combine(_editor.ProjectPath, "Second"), modIoFolder);
 
             Assert.DoesNotContain("Not logged in!", log);
             Assert.Contains("Label Cave Troll", log);
-        }
-
-        /// <summary>The editor example (its build beside the tests' as EditorExample/bin/...) on a project of its own.</summary>
-        private string RunEditorExample(string modIoFolder, string steps)
-        {
-            var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-            string dll = Path.Combine(output.Parent.Parent.Parent.Parent.FullName, "EditorExample", "bin",
-                output.Parent.Name, output.Name, "EditorExample.dll");
-            Assert.True(File.Exists(dll), dll);
-            string project = Path.Combine(_editor.ProjectPath, "Second");
-            var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet",
-                $"\"{dll}\" --project \"{project}\" {steps}")
-            {
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-            };
-            info.Environment["MODIO_DATA_DIR"] = modIoFolder;
-            using var process = Process.Start(info);
-            var stderr = process.StandardError.ReadToEndAsync();
-            string stdout = process.StandardOutput.ReadToEndAsync().Result;
-            if (!process.WaitForExit(120_000)) process.Kill(true);
-            Assert.True(process.HasExited && process.ExitCode == 0, stdout + stderr.Result);
-            return stdout + stderr.Result;
         }
     }
 }
