@@ -197,9 +197,9 @@ public class UIInviteCodes : MonoBehaviour, UIContainerContent.IOnOpen
 
 	private void PopulateList()
 	{
-		// Returns every current row to the pool before hiring new ones. This stops rows from the
-		// previous fetch being duplicated.
-		var allItems = _contentParent.GetComponentsInChildren<UIInviteCodeListItem>();
+		// Returns every current row to the pool before hiring new ones, also while a revoke hides the
+		// list. This stops rows from the previous fetch being duplicated.
+		var allItems = _contentParent.GetComponentsInChildren<UIInviteCodeListItem>(true);
 		foreach (var item in allItems)
 		{
 			item.ForceReturnToFactory();

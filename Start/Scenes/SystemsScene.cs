@@ -44,6 +44,7 @@ namespace Start
                 "_moveToMask", Query("Tile", "Props", "Board Mat"));
 
             SystemMessages();
+            CampaignUpgradePanel.Build(hub);
             // The loading overlay that scene changes run behind (it is looked for, not made, when a load starts).
             Panel<LoadingOverlayManager>("LoadingOverlay", null);
         }

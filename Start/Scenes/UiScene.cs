@@ -51,6 +51,7 @@ namespace Start
             Panel<BoardName>("BoardName", t);
 
             BorderPanels(manager, t);
+            CampaignPanels(manager);
             Chat(manager, t);
             Dice(manager, t);
             InGameTexts(manager, t);

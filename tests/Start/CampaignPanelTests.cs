@@ -1,0 +1,124 @@
+using System.Linq;
+using TMPro;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using Xunit;
+using static Start.SceneBuild;
+using Object = UnityEngine.Object;
+
+namespace Tests.Start
+{
+    /// <summary>
+    /// The campaign's panels on a joined board (the start's UI and Systems scenes), used as the game master uses them:
+    /// the board panel's boards and published copies, the invite codes, and the campaign upgrade.
+    /// </summary>
+    public class CampaignPanelTests
+    {
+        [Fact]
+        public void ANewBoardIsMadeSetDefaultAndTheOldOneDeletedFromTheBoardsPanel() { using var world = new GameWorld(); world.Run(typeof(CampaignPanelTests), nameof(Boards)); }
+
+        static void Boards()
+        {
+            Game.JoinNewCampaign("Boards Panel");
+            BoardInfo first = BoardSessionManager.CurrentBoardInfo;
+            var panel = OpenBoardPanel();
+            Game.Until(() => Rows().Length == 1, "the board's row is listed");
+
+            panel.NewBoard();
+            Game.Until(() => BoardSessionManager.InBoard && BoardSessionManager.CurrentBoardInfo.Id != first.Id, "the new board is joined");
+            BoardGuid made = BoardSessionManager.CurrentBoardInfo.Id;
+            panel = OpenBoardPanel();
+            Game.Until(() => Rows().Length == 2, "both boards are listed");
+
+            Rows().Single(r => r.Id == made).Default();
+            Game.Until(() => Field<GameObject>(Rows().Single(r => r.Id == made), "_defaultCheckmark").activeSelf, "the new board is marked default");
+
+            Rows().Single(r => r.Id == first.Id).Delete();
+            var confirm = Object.FindObjectOfType<SystemMessageConfirmDeleteField>();
+            Field<TMP_InputField>(confirm, "_input").text = "DELETE";
+            confirm.PressAcceptBtn();
+            Game.Until(() => Rows().Length == 1, "the old board's row is gone");
+
+            // The server's list: the new board alone, and the default.
+            BoardInfo[] boards = null;
+            CampaignSessionManager.FetchBoardInfoFromServer(0, false, (_, infos) => boards = infos, null);
+            Game.Until(() => boards != null, "the server's board list");
+            Assert.Equal(made, Assert.Single(boards).Id);
+            Assert.Equal(made, CampaignSessionManager.MostRecentDefaultBoardId);
+        }
+
+        [Fact]
+        public void APublishedCopyIsImportedThroughTheBoardsPanelsField() { using var world = new GameWorld(); world.Run(typeof(CampaignPanelTests), nameof(PublishAndImport)); }
+
+        static void PublishAndImport()
+        {
+            Game.JoinNewCampaign("Published Boards");
+            var panel = OpenBoardPanel();
+            var copies = Object.FindObjectOfType<UIPublishedCopiesBoard>();
+            copies.PublishCopyOfCurrentBoard();
+            UI_GenericListCatagory group = null;
+            Game.Until(() => (group = Shown<UI_GenericListCatagory>().FirstOrDefault()) != null, "the copy's group is listed");
+            Assert.Equal("All copies 1/500", Field<TMP_Text>(copies, "boardCount").text);
+            group.ToggleExpand();
+            var copy = Assert.Single(Shown<UIPublishedCopyBoardItem>());
+            string link = Field<TMP_InputField>(copy, "input").text;
+            Assert.StartsWith(PublishedBoardManager.URI_HEADER, link);
+
+            Field<TMP_InputField>(panel, "_importBoardField").text = link;
+            panel.ImportBoard();
+            Game.Until(() => Rows().Length == 2, "the imported board is listed");
+            Assert.Equal(new[] { "Default board", "Default board" }, Rows().Select(r => Field<TMP_Text>(r, "_title").text));
+            Assert.Equal("", Field<TMP_InputField>(panel, "_importBoardField").text);
+        }
+
+        [Fact]
+        public void AnInviteCodeIsMadeAndRevokedFromTheInvitePanel() { using var world = new GameWorld(); world.Run(typeof(CampaignPanelTests), nameof(Invite)); }
+
+        static void Invite()
+        {
+            Game.JoinNewCampaign("Invites");
+            Click(Object.FindObjectOfType<GUIManager>().transform.Find("RightBorder/Content/InvitePanel"));
+            var invites = Object.FindObjectOfType<UIInviteCodes>();
+            Game.Until(() => Field<GameObject>(invites, "_emptyText").activeSelf && !Field<GameObject>(invites, "_loadingIcon").activeSelf, "the panel shows no code");
+
+            invites.GenerateInviteCode();
+            UIInviteCodeListItem row = null;
+            Game.Until(() => (row = Shown<UIInviteCodeListItem>().SingleOrDefault()) != null, "the code is listed");
+            string code = Field<TMP_InputField>(row, "_input").text;
+            Assert.Equal(GUIUtility.systemCopyBuffer, code);
+            Assert.StartsWith("47h ", Field<TMP_Text>(row, "_time").text);
+
+            row.Invalidate();
+            Game.Until(() => Shown<UIInviteCodeListItem>().Length == 0 && Field<GameObject>(invites, "_emptyText").activeSelf, "the code is gone");
+            // The server no longer takes it.
+            string refused = null;
+            CampaignSessionManager.RedeemInvite(code, _ => refused = "", e => refused = e);
+            Game.Until(() => refused != null, "the redeem is answered");
+            Assert.NotEqual("", refused);
+        }
+
+        /// <summary>The board panel opened by its button on the left border (the button's place is the panel's).</summary>
+        static UIGmBoardsPanel OpenBoardPanel()
+        {
+            Click(Object.FindObjectOfType<GUIManager>().transform.Find("LeftBorder/Content/BoardPanel"));
+            var panel = Object.FindObjectOfType<UIGmBoardsPanel>();
+            Assert.NotNull(panel);
+            return panel;
+        }
+
+        /// <summary>Clicks the border button of the panel (a border container's button opens the panel in its place).</summary>
+        static void Click(Transform panel)
+        {
+            Transform border = panel.parent.parent;
+            Game.Until(() => Shown<UI_BorderContainerButton>().Any(b => b.transform.parent.parent == border), "the border's buttons");
+            Shown<UI_BorderContainerButton>().First(b => b.transform.parent.parent == border && b.transform.GetSiblingIndex() == panel.GetSiblingIndex())
+                .OnPointerClick(Pointer());
+        }
+
+        static UIGmBoardPanelBoardItem[] Rows() => Shown<UIGmBoardPanelBoardItem>();
+
+        static PointerEventData Pointer() => new PointerEventData(EventSystem.current);
+
+        static T[] Shown<T>() where T : Component => Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
+    }
+}
