@@ -57,8 +57,6 @@ namespace Start
                 typeof(GmRequestManager),
                 typeof(GmSyncUploadManager),
                 typeof(SectorDownloadManager),
-                typeof(SectorUploadManager),
-                typeof(CreatureUploadManager),
                 typeof(CreatureTintingManager),
                 typeof(InitiativeManager),
                 typeof(PlayMode),

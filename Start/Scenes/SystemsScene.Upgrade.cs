@@ -1,7 +1,8 @@
-// The Systems scene's campaign upgrade panel (see SystemsScene.cs): the UIChimeraUpgrade that CampaignUpgrader shows
-// while it upgrades a campaign, on a canvas of its own: its processing panel (the progress text, the count of boards
-// done, a row a board: name, spinner and check mark, hired from its prefab into the panel), the upgrade panel and its
-// canvas group.
+// The Systems scene's campaign upgrade (see SystemsScene.cs): the UIChimeraUpgrade that CampaignUpgrader shows while it
+// upgrades a campaign from the main menu, on a canvas of its own: its processing panel (the progress text, the count of
+// boards done, a row a board: name, spinner and check mark, hired from its prefab into the panel), the upgrade panel and
+// its canvas group; and, last in the Systems hub, the sector and creature upload managers, whose updates carry the
+// uploads of a board's upgrade at the main menu as they do those of a board being played.
 using UnityEngine;
 using UnityEngine.UI;
 using static Start.SceneBuild;
@@ -12,6 +13,9 @@ namespace Start
     {
         public static void Build(GameObject hub)
         {
+            Object(nameof(SectorUploadManager), hub.transform, typeof(SectorUploadManager));
+            Object(nameof(CreatureUploadManager), hub.transform, typeof(CreatureUploadManager));
+
             GameObject canvas = UiObject("CampaignUpgrade", null, typeof(Canvas), typeof(CanvasScaler));
             var ui = UiObject("ChimeraUpgrade", canvas.transform, typeof(UIChimeraUpgrade)).GetComponent<UIChimeraUpgrade>();
             var processing = UiObject("Processing", ui.transform, typeof(ProcessItemsPanel)).GetComponent<ProcessItemsPanel>();

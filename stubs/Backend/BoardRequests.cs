@@ -54,15 +54,15 @@ namespace BackendStandIn
 
         /// <summary>
         /// Api3BoardGetInfoRequest: BoardId, CampaignId, SessionId. Response: BoardUrl, ResCode.
-        /// The url is that of a board file from before early access; boards made here have none, so
-        /// the answer is always ResCode 1.
+        /// The url is that of the board's file from before early access (ResCode 1 for a board
+        /// without one).
         /// </summary>
         void BoardGetInfo(WireReader r, WireWriter w)
         {
+            var file = FindBoard(r.Guid())?.OldFormatFile;
             r.Guid();
             r.Guid();
-            r.Guid();
-            w.String(null).Int(1);
+            w.String(file == null ? null : _store.FilesUrl + file.Key).Int(file == null ? 1 : 0);
         }
 
         /// <summary>

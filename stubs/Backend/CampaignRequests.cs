@@ -336,8 +336,9 @@ namespace BackendStandIn
 
         /// <summary>
         /// Api3RollbackEarlyAccessCampaignUpgradeRequest: CampaignId. Response: ResCode. The
-        /// campaign goes back to version 0. Event Api3CampaignDowngradedFromEarlyAccess (3/129):
-        /// CampaignId, to the members.
+        /// campaign and its boards go back to version 0, each board to its file from before early
+        /// access (one made from the board when it has none). Event
+        /// Api3CampaignDowngradedFromEarlyAccess (3/129): CampaignId, to the members.
         /// </summary>
         void RollbackUpgrade(WireReader r, WireWriter w)
         {
@@ -346,6 +347,14 @@ namespace BackendStandIn
             if (ok)
             {
                 c.Version = 0;
+                foreach (var b in c.Boards)
+                {
+                    b.Version = 0;
+                    if (b.OldFormatFile != null)
+                        continue;
+                    b.OldFormatFile = new FileRef { Key = Guid.NewGuid().ToString("N") };
+                    _store.Files[b.OldFormatFile.Key] = b.OldFormat();
+                }
                 ToMembers(c, Event(3, 129).Guid(c.Id));
             }
             w.Int(ok ? 0 : 1);

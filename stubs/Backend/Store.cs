@@ -102,6 +102,11 @@ namespace BackendStandIn
         public Water Water;
         public long MostRecentGlobalId;
         public FileRef Creatures;
+        /// <summary>
+        /// The board file from before early access (Api3BoardGetInfo's url), which the client's board
+        /// upgrade reads a version 0 board from; null for a board that never had the older format.
+        /// </summary>
+        public FileRef OldFormatFile;
         public readonly Dictionary<uint, Sector> Sectors = new Dictionary<uint, Sector>();
 
         /// <summary>
@@ -118,6 +123,28 @@ namespace BackendStandIn
             foreach (var s in Sectors)
                 b.Sectors.Add(s.Key, new Sector { Persist = s.Value.Persist, Additive = s.Value.Additive });
             return b;
+        }
+
+        /// <summary>
+        /// The board in the file format from before early access (board format 4, gzipped), as the
+        /// client's legacy loader reads it: the check code, format, most recent id and history length,
+        /// then no zones, hide volumes or GM blocks (the sectors are kept only in the newer format),
+        /// the atmosphere, mat colour, water and north.
+        /// </summary>
+        public byte[] OldFormat()
+        {
+            var a = Atmosphere ?? new Atmosphere();
+            var water = Water ?? a.Water ?? new Water();
+            var w = new WireWriter().UInt(0xD1CEFACEU).UInt(4).ULong((ulong)MostRecentGlobalId).Int(0)
+                .Int(0).Int(0).Int(0).Int(0).Int(0).Int(0)
+                .Guid(a.Music).Float(a.MusicVolume).Guid(a.AmbientMusic).Float(a.AmbientVolume).Guid(a.DayCycle)
+                .Float(a.TimeOfDay).Float(a.SunDirection).Guid(a.PostEffect).Float(a.PostEffectAmount)
+                .Float(a.FogMultiplier).Int(water.Kind).Float(water.Depth).Float(water.FogFactor).Float(a.Exposure)
+                .Byte(BoardMatColorIndex).Int(water.Kind).Float(water.Depth).Float(water.FogFactor).Float(North);
+            var file = new System.IO.MemoryStream();
+            using (var zip = new System.IO.Compression.GZipStream(file, System.IO.Compression.CompressionMode.Compress))
+                zip.Write(w.ToArray());
+            return file.ToArray();
         }
     }
 

@@ -1,4 +1,7 @@
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using Start;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -95,6 +98,48 @@ namespace Tests.Start
             CampaignSessionManager.RedeemInvite(code, _ => refused = "", e => refused = e);
             Game.Until(() => refused != null, "the redeem is answered");
             Assert.NotEqual("", refused);
+        }
+
+        [Fact]
+        public void ACampaignDowngradedFromItsInfoPanelIsUpgradedAgainWithItsBoards() { using var world = new GameWorld(); world.Run(typeof(CampaignPanelTests), nameof(Upgrade)); }
+
+        /// <summary>
+        /// At the main menu, the owner's campaign taken back to the older version with the info panel's downgrade (the
+        /// server keeps its boards as they were before early access), then upgraded with its upgrade button.
+        /// </summary>
+        static void Upgrade()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string server = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Program.Boot(server);
+            Game.Player.CreateCampaign = "Old Keep";
+            CampaignUIListItem row = null;
+            Game.Until(() => (row = Object.FindObjectOfType<CampaignUIListItem>()) != null, "the campaign is listed", 1200);
+            Game.Frames(1);
+            row.Click();
+            Game.Until(() => CampaignSessionManager.InCampaign, "the campaign is selected");
+            var info = Object.FindObjectOfType<CampaignInfoPanel>();
+            var states = Field<GameObject[]>(info, "campaignOwnershipState");
+
+            info.DowngradeSelectedCampaign();
+            var confirm = Object.FindObjectOfType<SystemMessageConfirmDeleteField>();
+            Field<TMP_InputField>(confirm, "_input").text = "DOWNGRADE";
+            confirm.PressAcceptBtn();
+            Game.Until(() => states[1].activeSelf, "the panel shows the owner's campaign as too old");
+
+            info.UpgradeCampaign();
+            var progress = Field<TMP_Text>(Object.FindObjectOfType<ProcessItemsPanel>(), "processingText");
+            Game.Until(() => progress.text == "Campaign Upgrade Complete", "the upgrade is complete", 1800);
+            Assert.Equal(BoardUpgrader.UpgradeState.Succeeded, BoardUpgrader.LastState);
+            Assert.Contains("1/1", Field<TMP_Text>(Object.FindObjectOfType<ProcessItemsPanel>(), "itemsProcessedText").text);
+            Game.Until(() => states[0].activeSelf, "the panel shows the owner's campaign as current");
+
+            BoardInfo[] boards = null;
+            CampaignSessionManager.FetchBoardInfoFromServer(0, false, (_, infos) => boards = infos, null);
+            Game.Until(() => boards != null, "the server's board list");
+            Assert.NotEqual(0, Assert.Single(boards).Version);
         }
 
         /// <summary>The board panel opened by its button on the left border (the button's place is the panel's).</summary>
