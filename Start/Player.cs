@@ -3,7 +3,8 @@
 // into the dialog that asks for it, the dialog's accept button), and (--join) picks the first campaign listed and
 // presses play, or (--redeem-invite CODE) types an invite code into the join field and presses redeem. On the board, a
 // game master may (--make-unique) place a creature and make it unique (the creature menu's item), and (--invite) make
-// an invite code for the campaign (as the invite panel does) and print it; once another player is on the board, it
+// an invite code for the campaign with the invite panel and print it (Player.Panels.cs, with the other panels' steps);
+// once another player is on the board, it
 // places a tile (--place-tile) and says a line in chat (--chat TEXT), as the build and chat tools do. What the player
 // sees of the others' doing is printed: the campaign's unique creatures, the tiles on the board. It acts between
 // frames, as input comes in.
@@ -19,7 +20,7 @@ using UnityEngine;
 
 namespace Start
 {
-    public sealed class Player
+    public sealed partial class Player
     {
         public string CreateCampaign;
         public bool Join;
@@ -66,6 +67,7 @@ namespace Start
                         m_Step = 4;
                         return;
                     }
+                    if (Upgrade) UpgradeCampaign();
                     if (!Join) return;
                     // A row is clicked once it has been on screen for a frame.
                     if (m_Row == null)
@@ -121,13 +123,8 @@ namespace Start
                 CreatureManager.MakeCreatureUnique(id);
                 MakeUnique = false;
             }
-            if (Invite)
-            {
-                Invite = false;
-                Api3.CampaignCreateInvite(CampaignSessionManager.Id.Value, BackendManager.SessionId,
-                    resp => Console.WriteLine(resp.ResCode == 0 ? $"[Player] invite code: {resp.Invite}" : $"[Player] no invite code: ResCode {resp.ResCode}"),
-                    e => Console.WriteLine("[Player] no invite code: " + e.Message));
-            }
+            if (Invite) InvitePanel();
+            if (Boards) BoardsPanel();
             // Another player is on the board once it has its id in the board's data.
             if ((PlaceTile || Chat != null) && BoardSessionManager.ClientDataModelIds.Count > 1)
             {

@@ -5,7 +5,7 @@
 // there, the server stand-in (stubs/Backend) is started in this process.
 //
 //   dotnet run --project Start [-- --frames N] [--server http://127.0.0.1:5080] [--create-campaign NAME] [--join]
-//       [--redeem-invite CODE] [--make-unique] [--invite] [--place-tile] [--chat TEXT]
+//       [--redeem-invite CODE] [--make-unique] [--invite] [--place-tile] [--chat TEXT] [--boards] [--revoke-invite] [--upgrade]
 // (--create-campaign, --join: the player creates a campaign, or joins the first listed, from the main menu; the others
 // are steps of a second player and of its game master: Player.cs).
 using System;
@@ -32,6 +32,9 @@ namespace Start
                 if (args[i] == "--make-unique") player.MakeUnique = true;
                 if (args[i] == "--invite") player.Invite = true;
                 if (args[i] == "--place-tile") player.PlaceTile = true;
+                if (args[i] == "--boards") player.Boards = true;
+                if (args[i] == "--revoke-invite") player.RevokeInvite = player.Invite = true;
+                if (args[i] == "--upgrade") player.Upgrade = true;
                 if (i == args.Length - 1) break;
                 if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
                 else if (args[i] == "--server") server = args[i + 1].TrimEnd('/');
