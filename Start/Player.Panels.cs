@@ -32,8 +32,7 @@ namespace Start
             {
                 case 0:
                     m_FirstBoard = BoardSessionManager.CurrentBoardInfo.Id;
-                    OpenBoardPanel();
-                    m_BoardsStep++;
+                    if (OpenBoardPanel()) m_BoardsStep++;
                     break;
                 case 1:
                     if (rows.Length != 1) return;
@@ -44,8 +43,7 @@ namespace Start
                     break;
                 case 2:
                     if (!BoardSessionManager.InBoard || BoardSessionManager.CurrentBoardInfo.Id == m_FirstBoard) return;
-                    OpenBoardPanel();
-                    m_BoardsStep++;
+                    if (OpenBoardPanel()) m_BoardsStep++;
                     break;
                 case 3:
                     if (rows.Length != 2) return;
@@ -92,17 +90,24 @@ namespace Start
             }
         }
 
-        static void OpenBoardPanel()
+        static bool OpenBoardPanel()
         {
+            if (!ClickBorderButton(SceneBuild.Field<UIContainerContent>(GUIManager.Instance, "_BoardPanel").transform)) return false;
             Console.WriteLine("[Player] clicks: the board panel's button");
-            ClickBorderButton(SceneBuild.Field<UIContainerContent>(GUIManager.Instance, "_BoardPanel").transform);
+            return true;
         }
 
-        /// <summary>Clicks the border button in the panel's place (a border container's button opens its panel).</summary>
-        static void ClickBorderButton(Transform panel) =>
-            Shown<UI_BorderContainerButton>()
-                .First(b => b.transform.parent.parent == panel.parent.parent && b.transform.GetSiblingIndex() == panel.GetSiblingIndex())
-                .OnPointerClick(new PointerEventData(EventSystem.current));
+        /// <summary>
+        /// Clicks the border button in the panel's place (a border container's button opens its panel), once the border
+        /// shows its buttons.
+        /// </summary>
+        static bool ClickBorderButton(Transform panel)
+        {
+            var button = Shown<UI_BorderContainerButton>()
+                .FirstOrDefault(b => b.transform.parent.parent == panel.parent.parent && b.transform.GetSiblingIndex() == panel.GetSiblingIndex());
+            button?.OnPointerClick(new PointerEventData(EventSystem.current));
+            return button != null;
+        }
 
         static T[] Shown<T>() where T : Component => UnityEngine.Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
 
@@ -120,8 +125,8 @@ namespace Start
             {
                 if (!invites.gameObject.activeInHierarchy)
                 {
+                    if (!ClickBorderButton(invites.transform.parent)) return;
                     Console.WriteLine("[Player] clicks: the invite panel's button, then: generate");
-                    ClickBorderButton(invites.transform.parent);
                     invites.GenerateInviteCode();
                     return;
                 }

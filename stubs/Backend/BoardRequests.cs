@@ -24,7 +24,7 @@ namespace BackendStandIn
         /// Api3CampaignBoardsSummariesRequest: CampaignId, SessionId. Response: Boards
         /// (Api3BoardSummary: Alias, BoardGuid, Checksum, Description, FileName, Version),
         /// DefaultBoardId, Reason, Success. Checksum and FileName name a board file from before
-        /// early access, which boards made here don't have.
+        /// early access; left empty (the client takes that file's url from BoardGetInfo).
         /// </summary>
         void BoardsSummaries(WireReader r, WireWriter w)
         {

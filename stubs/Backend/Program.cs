@@ -43,7 +43,8 @@
 //   settings: 3/94 get, 3/86 stat names (event 3/87), 3/95 length units (event 3/96),
 //       3/34 and 3/35 GM inventory
 //   boards: 3/17 list with default, 3/3 set default, 3/100 add and subscribe, 3/101 rename
-//       (event 3/61 for both), 3/20 delete (event 3/62), 3/24 legacy board file (none kept: ResCode 1)
+//       (event 3/61 for both), 3/20 delete (event 3/62), 3/24 the board's file from
+//       before early access (kept for a board its campaign's rollback took back: ResCode 1 for others)
 //   board state: 5/12 get; 3/108 atmosphere, 3/109 mat, 3/110 water, 3/111 north; 3/117 upgraded
 //   sectors: 3/106 upload url, 3/107 commit (persist or additive file), 3/113 masks, 3/114 summaries
 //   creatures: 3/115 upload url and 3/116 commit of the board's creature file; 3/89 legacy
