@@ -1,7 +1,7 @@
 // The player's use of the campaign's panels (see Player.cs), when the command line asks for it: the game master on the
 // board (--boards) opens the board panel, presses New Board, sets the new board default from its row and deletes the
-// first (typing DELETE), then publishes a copy of the board from the published copies and imports it through the
-// import field; (--invite) opens the invite panel, makes a code and prints it, and (--revoke-invite) revokes it. At the
+// first (typing DELETE), then publishes a copy of the board from the published copies, imports it through the
+// import field and joins it from its row; (--invite) opens the invite panel, makes a code and prints it, and (--revoke-invite) revokes it. At the
 // main menu (--upgrade) the owner selects the first campaign, downgrades it with the campaign info panel (typing
 // DOWNGRADE) and upgrades it again with its upgrade button. What the panels then show is printed.
 using System;
@@ -85,6 +85,15 @@ namespace Start
                 case 7:
                     if (rows.Length != 2) return;
                     PrintRows(rows);
+                    var imported = rows.First(r => r.Id != BoardSessionManager.CurrentBoardInfo.Id);
+                    m_FirstBoard = imported.Id;
+                    Console.WriteLine($"[Player] clicks: Join on {Title(imported)}");
+                    imported.Join();
+                    m_BoardsStep++;
+                    break;
+                case 8:
+                    if (!BoardSessionManager.InBoard || BoardSessionManager.CurrentBoardInfo.Id != m_FirstBoard) return;
+                    Console.WriteLine($"[Player] is on the imported board: {BoardSessionManager.CurrentBoardInfo.BoardName}");
                     Boards = false;
                     break;
             }

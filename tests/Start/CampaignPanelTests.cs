@@ -51,7 +51,7 @@ namespace Tests.Start
         }
 
         [Fact]
-        public void APublishedCopyIsImportedThroughTheBoardsPanelsField() { using var world = new GameWorld(); world.Run(typeof(CampaignPanelTests), nameof(PublishAndImport)); }
+        public void APublishedCopyIsImportedThroughTheBoardsPanelsFieldAndJoinedFromItsRow() { using var world = new GameWorld(); world.Run(typeof(CampaignPanelTests), nameof(PublishAndImport)); }
 
         static void PublishAndImport()
         {
@@ -72,6 +72,11 @@ namespace Tests.Start
             Game.Until(() => Rows().Length == 2, "the imported board is listed");
             Assert.Equal(new[] { "Default board", "Default board" }, Rows().Select(r => Field<TMP_Text>(r, "_title").text));
             Assert.Equal("", Field<TMP_InputField>(panel, "_importBoardField").text);
+
+            // The imported board joined from its row.
+            BoardGuid first = BoardSessionManager.CurrentBoardInfo.Id, imported = Rows().Single(r => r.Id != first).Id;
+            Rows().Single(r => r.Id == imported).Join();
+            Game.Until(() => BoardSessionManager.InBoard && BoardSessionManager.CurrentBoardInfo.Id == imported, "the imported board is joined");
         }
 
         [Fact]
