@@ -12,8 +12,8 @@ using Object = UnityEngine.Object;
 namespace Tests.Start
 {
     /// <summary>
-    /// Board jobs that faults once stopped: a hide volume drawn on a board that holds a tile, two clicks far apart with
-    /// the ruler, the campaign joined again after its default board is deleted.
+    /// Board jobs that faults once stopped: a hide volume drawn on a board that holds a tile, the campaign joined again
+    /// after its default board is deleted (two quick ruler clicks far apart: BoardSceneTests' ruler).
     /// </summary>
     public class BoardFaultTests
     {
@@ -28,51 +28,13 @@ namespace Tests.Start
             BoardBuilder.AddAsset(PlaceableKind.Tile, floor, new float3(2, 0, 2), 0);
             Game.Until(() => BoardSessionManager.Board.TryGetZone(0, 0, 0, out var zone) && Sets(zone).Any(d => d.ActiveLayouts.Any(l => l.AssetId == floor)), "the tile is on the board");
 
-            // The GM overlay's hide volume button; press, drag and let go (its floor), and a click (its height).
-            BoardToolManager.Instance.SwitchToTool<GMCreateHideVolumeBoardTool>();
-            Vector2 from = new Vector2(Screen.width / 2f - 100f, Screen.height / 2f - 50f);
-            Vector2 to = new Vector2(Screen.width / 2f + 100f, Screen.height / 2f + 50f);
-            Game.MoveMouseTo(from);
-            Game.LeftButton(true);
-            Game.MoveMouseTo(to);
-            Game.Frames(15);
-            Game.LeftButton(false);
-            Game.MoveMouseTo(to + new Vector2(0f, 60f));
-            Game.LeftButton(true);
-            Game.LeftButton(false);
+            BoardSceneTests.DrawHideVolume();
             Game.Until(() => Object.FindObjectsOfType(typeof(HideVolumeItem)).Length == 1, "the hide volume is shown");
 
             // The board's update takes the volume in (the zones' hide masks) and the GM is still on the board.
             Game.Frames(60);
             Assert.True(BoardSessionManager.InBoard, "the GM is on the board");
             Assert.Equal(board, BoardSessionManager.CurrentBoardInfo.Id);
-        }
-
-        [Fact]
-        public void TwoQuickRulerClicksFarApartAreNoDoubleClick() { using var world = new GameWorld(); world.Run(typeof(BoardFaultTests), nameof(TwoRulerClicks)); }
-
-        static void TwoRulerClicks()
-        {
-            Game.JoinNewCampaign("Quick Rulers");
-            // The rulers button, a click at one point of the board and, well within the double click's delay, a click
-            // at another far from it.
-            Object.FindObjectOfType<UI_Rulers>().EnableRulers(true);
-            Vector2 from = new Vector2(Screen.width / 2f - 150f, Screen.height / 2f);
-            Vector2 to = new Vector2(Screen.width / 2f + 150f, Screen.height / 2f + 80f);
-            Game.MoveMouseTo(from);
-            Vector3 camera = CameraController.Position;
-            float first = Time.realtimeSinceStartup;
-            Game.LeftButton(true);
-            Game.LeftButton(false);
-            Game.MoveMouseTo(to);
-            Game.LeftButton(true);
-            Game.LeftButton(false);
-            Assert.True(Time.realtimeSinceStartup - first < UnityEngine.InputSystem.InputSystem.settings.multiTapDelayTime, "the clicks came quickly");
-
-            // The ruler measures between them, and the camera stays where it was (a double click would send it there).
-            Game.Until(() => Object.FindObjectsOfType(typeof(UIIngameTextItem)).Cast<UIIngameTextItem>().Any(t => !string.IsNullOrEmpty(t.GetComponentInChildren<TMP_Text>(true).text)), "the ruler shows its length");
-            Game.Frames(90);
-            Assert.Equal(camera, CameraController.Position);
         }
 
         [Fact]

@@ -103,13 +103,9 @@ namespace Tests.Start
             return count;
         }
 
-        [Fact]
-        public void AHideVolumeIsDrawnAndAdded() { using var world = new GameWorld(); world.Run(typeof(BoardSceneTests), nameof(AddHideVolume)); }
-
-        static void AddHideVolume()
+        /// <summary>The GM overlay's hide volume button; then press, drag and let go (its floor), and a click (its height).</summary>
+        internal static (Vector2 from, Vector2 to) DrawHideVolume()
         {
-            Game.JoinNewCampaign("Hide Volumes");
-            // The GM overlay's hide volume button; then press, drag and let go (its floor), and a click (its height).
             BoardToolManager.Instance.SwitchToTool<GMCreateHideVolumeBoardTool>();
             Vector2 from = new Vector2(Screen.width / 2f - 100f, Screen.height / 2f - 50f);
             Vector2 to = new Vector2(Screen.width / 2f + 100f, Screen.height / 2f + 50f);
@@ -121,6 +117,16 @@ namespace Tests.Start
             Game.MoveMouseTo(to + new Vector2(0f, 60f));
             Game.LeftButton(true);
             Game.LeftButton(false);
+            return (from, to);
+        }
+
+        [Fact]
+        public void AHideVolumeIsDrawnAndAdded() { using var world = new GameWorld(); world.Run(typeof(BoardSceneTests), nameof(AddHideVolume)); }
+
+        static void AddHideVolume()
+        {
+            Game.JoinNewCampaign("Hide Volumes");
+            (Vector2 from, Vector2 to) = DrawHideVolume();
             Game.Until(() => BoardToolManager.CurrentTool is GMEditHideVolumeBoardTool, "the volume is made and handed to its editor");
 
             // The board holds it and the manager shows it, from the first point to the second.
@@ -152,11 +158,14 @@ namespace Tests.Start
             Vector2 from = new Vector2(Screen.width / 2f - 100f, Screen.height / 2f);
             Vector2 to = new Vector2(Screen.width / 2f + 150f, Screen.height / 2f + 80f);
             Game.MoveMouseTo(from);
+            Vector3 camera = CameraController.Position;
+            float first = Time.realtimeSinceStartup;
             Game.LeftButton(true);
             Game.LeftButton(false);
             Game.MoveMouseTo(to);
             Game.LeftButton(true);
             Game.LeftButton(false);
+            Assert.True(Time.realtimeSinceStartup - first < UnityEngine.InputSystem.InputSystem.settings.multiTapDelayTime, "the clicks came quickly");
             Game.Frames(2);
 
             // Its label shows the distance between them in the campaign's distance unit.
@@ -166,6 +175,9 @@ namespace Tests.Start
             float expected = Vector3.Distance(Board(from), Board(to)) * unit.NumberPerTile;
             Assert.EndsWith(" " + unit.Name, label);
             Assert.True(Mathf.Abs(float.Parse(label.Split(' ')[0], System.Globalization.CultureInfo.InvariantCulture) - expected) < 0.25f * unit.NumberPerTile, $"{label}, {expected}");
+            // Two clicks far apart are no double click, which would send the camera to the second.
+            Game.Frames(90);
+            Assert.Equal(camera, CameraController.Position);
         }
 
         /// <summary>Where the ray through that screen point meets the board.</summary>

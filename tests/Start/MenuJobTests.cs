@@ -109,17 +109,7 @@ namespace Tests.Start
         static void HideVolume()
         {
             Game.JoinNewCampaign("Hide Volume Menu");
-            BoardToolManager.Instance.SwitchToTool<GMCreateHideVolumeBoardTool>();
-            Vector2 from = new Vector2(Screen.width / 2f - 100f, Screen.height / 2f - 50f);
-            Vector2 to = new Vector2(Screen.width / 2f + 100f, Screen.height / 2f + 50f);
-            Game.MoveMouseTo(from);
-            Game.LeftButton(true);
-            Game.MoveMouseTo(to);
-            Game.Frames(15);
-            Game.LeftButton(false);
-            Game.MoveMouseTo(to + new Vector2(0f, 60f));
-            Game.LeftButton(true);
-            Game.LeftButton(false);
+            BoardSceneTests.DrawHideVolume();
             Game.Until(() => Object.FindObjectsOfType(typeof(HideVolumeItem)).Length == 1, "the hide volume is made");
             var item = Object.FindObjectOfType<HideVolumeItem>();
             NGuid id = item.HideVolume.Id;

@@ -1,17 +1,14 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.IO.Pipes;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Text.RegularExpressions;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Xunit;
 using static Start.SceneBuild;
+using static Tests.Start.TwoPlayerRun;
 using Object = UnityEngine.Object;
 
 namespace Tests.Start
@@ -89,71 +86,6 @@ namespace Tests.Start
             // The link's dice in the dice tray, ready to roll.
             Assert.Contains("GUI/DiceTray/UrlTray/UrlDie(Clone)/_sidesText: d20", game.Output);
             Assert.Contains("GUI/DiceTray/UrlTray/Total(Clone): 3", game.Output);
-        }
-
-        static string FreeServer()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            string server = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return server;
-        }
-
-        /// <summary>A program of the start's build folder, its output kept as it comes.</summary>
-        sealed class Child : IDisposable
-        {
-            readonly Process _process;
-            readonly StringBuilder _output = new StringBuilder();
-
-            public Child(string dll, string args, params (string name, string value)[] environment)
-            {
-                var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet",
-                    $"\"{Path.Combine(GameWorld.StartFolder, dll)}\" {args}")
-                {
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true,
-                };
-                foreach (var (name, value) in environment) info.Environment[name] = value;
-                _process = new Process { StartInfo = info };
-                _process.OutputDataReceived += (_, e) => Add(e.Data);
-                _process.ErrorDataReceived += (_, e) => Add(e.Data);
-                _process.Start();
-                _process.BeginOutputReadLine();
-                _process.BeginErrorReadLine();
-            }
-
-            void Add(string line)
-            {
-                if (line == null) return;
-                lock (_output) _output.AppendLine(line);
-            }
-
-            public string Output
-            {
-                get { lock (_output) return _output.ToString(); }
-            }
-
-            public Match WaitFor(Regex line, int seconds)
-            {
-                for (var clock = Stopwatch.StartNew(); clock.Elapsed.TotalSeconds < seconds && !_process.HasExited; System.Threading.Thread.Sleep(100))
-                    if (line.Match(Output) is { Success: true } match) return match;
-                return line.Match(Output) is { Success: true } last ? last : null;
-            }
-
-            public bool WaitForExit(int seconds)
-            {
-                if (!_process.WaitForExit(seconds * 1000)) return false;
-                _process.WaitForExit();
-                return _process.ExitCode == 0;
-            }
-
-            public void Dispose()
-            {
-                if (!_process.HasExited) _process.Kill(true);
-                _process.WaitForExit();
-                _process.Dispose();
-            }
         }
     }
 }

@@ -22,10 +22,7 @@ namespace Tests.Start
 
         public TwoPlayerRun()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            string server = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            string server = FreeServer();
 
             using var backend = new Child("Backend.dll", $"--url {server}/");
             Assert.True(backend.WaitFor(new Regex("listening"), 30) != null, backend.Output);
@@ -41,8 +38,18 @@ namespace Tests.Start
             (Server, Player) = (backend.Output, player.Output);
         }
 
+        /// <summary>The address of a loopback port free now, for a server stand-in of the test's own.</summary>
+        internal static string FreeServer()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string server = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return server;
+        }
+
         /// <summary>A program of the start's build folder, its output kept as it comes.</summary>
-        sealed class Child : IDisposable
+        internal sealed class Child : IDisposable
         {
             readonly Process _process;
             readonly StringBuilder _output = new StringBuilder();
