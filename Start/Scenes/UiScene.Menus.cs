@@ -34,6 +34,13 @@ namespace Start
             Set(menu, "_prefab", MenuItem<MapMenuItem>("MapMenuItem"));
             // The stat item's current and max inputs and its colour (one a stat; HP, stat -1, has none).
             var stat = MenuItem<MapMenuStatItem>("MapMenuStatItem");
+            // Each input's field hands its text to the input when editing ends, and the input its value to the stat's setter.
+            foreach ((string field, UnityEngine.Events.UnityAction<float> setter) in new (string, UnityEngine.Events.UnityAction<float>)[] { ("current", stat.UpdateCurrent), ("maxNumber", stat.UpdateMax) })
+            {
+                var number = Field<UINumberInput>(stat, field);
+                On<string>(Field<TMP_InputField>(number, "input"), "onEndEdit", number.OnEndEdit);
+                On<float>(number, "OnSetFinalValue", setter);
+            }
             Set(stat, "_statColors", new Color[0]);
             Set(menu, "_statPrefab", stat);
             // The menus' items wait in the manager's pools, out of the menus (a menu is filled while it is hidden).

@@ -23,7 +23,7 @@ namespace Tests.Start
     public class MenuJobTests
     {
         [Fact]
-        public void ACreatureIsRenamedAndPlaysAnEmoteThroughItsMenu() { using var world = new GameWorld(); world.Run(typeof(MenuJobTests), nameof(Creature)); }
+        public void ACreatureIsRenamedPlaysAnEmoteAndHasItsHpSetThroughItsMenu() { using var world = new GameWorld(); world.Run(typeof(MenuJobTests), nameof(Creature)); }
 
         static void Creature()
         {
@@ -38,6 +38,13 @@ namespace Tests.Start
             Click("Emotes");
             Click("Wave");
             Game.Until(() => asset.Creature.GetComponentsInChildren<ActionTimeline>().Any(t => t.DisplayName == "Wave"), "the goblin waves");
+
+            // The HP item's current value typed into its field, editing ended (the field let go).
+            var hp = Field<TMP_InputField>(Field<UINumberInput>((MapMenuStatItem)Shown("HP"), "current"), "input");
+            hp.ActivateInputField();
+            hp.text = "7";
+            hp.DeactivateInputField();
+            Game.Until(() => CreatureManager.TryGetCreatureData(asset.Creature.CreatureId, out var data) && data.StatByIndex(-1).Value == 7f, "the goblin's HP is 7");
 
             Click("GM Tools");
             Click("Rename");

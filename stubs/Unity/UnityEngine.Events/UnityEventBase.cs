@@ -1,6 +1,6 @@
 // Stand-in for UnityEventBase (engine core): base of the UnityEvents; a serialized one is never null (BlankObjects gives each a new event).
-// A listener added while a prefab's builder runs (Resources.BuildingPrefab) is set in the prefab, so it is persistent, as
-// the engine keeps those of a prefab file: its target object and method name in the serialized list, which Instantiate
+// A listener added while a prefab's or a scene's builder runs (Resources.BuildingPrefab, SceneManager.BuildingScene) is
+// set in the prefab or scene, so it is persistent, as the engine keeps those of a prefab or scene file: its target object and method name in the serialized list, which Instantiate
 // copies with the target pointed at the copy's own object (ObjectCloner); only a method of an engine object can be one
 // (a lambda can't), others stay runtime listeners. Persistent listeners are called first, then the runtime ones.
 using System;
@@ -25,7 +25,7 @@ namespace UnityEngine.Events
 
         internal void Add(Delegate call)
         {
-            if (Resources.BuildingPrefab && call.Target is Object target && !call.Method.IsStatic && !call.Method.Name.StartsWith("<") && call.GetInvocationList().Length == 1)
+            if ((Resources.BuildingPrefab || SceneManagement.SceneManager.BuildingScene) && call.Target is Object target && !call.Method.IsStatic && !call.Method.Name.StartsWith("<") && call.GetInvocationList().Length == 1)
                 m_PersistentCalls.Add(new PersistentCall { m_Target = target, m_MethodName = call.Method.Name });
             else m_Calls.Add(call);
         }

@@ -30,6 +30,9 @@ namespace UnityEngine.SceneManagement
         static SceneData s_Loading;
         static List<GameObject> s_Created;
 
+        /// <summary>True while a scene's builder runs: what it sets is the scene's, as a scene file holds it.</summary>
+        internal static bool BuildingScene => s_Created != null;
+
         internal static void RegisterBuilder(string sceneName, Action build) => s_Builders[sceneName] = build;
 
         internal static int DontDestroyOnLoadHandle => s_DontDestroyOnLoad.Handle;
