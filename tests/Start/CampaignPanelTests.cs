@@ -40,6 +40,9 @@ namespace Tests.Start
             var confirm = Object.FindObjectOfType<SystemMessageConfirmDeleteField>();
             Field<TMP_InputField>(confirm, "_input").text = "DELETE";
             confirm.PressAcceptBtn();
+            Game.Until(() => CampaignSessionManager.MostRecentBoardList.Count == 1, "the board is deleted");
+            // The panel lists what is left (opened again where the delete's dialog closed it).
+            if (Object.FindObjectOfType<UIGmBoardsPanel>() == null) OpenBoardPanel();
             Game.Until(() => Rows().Length == 1, "the old board's row is gone");
 
             // The server's list: the new board alone, and the default.
@@ -151,8 +154,8 @@ namespace Tests.Start
         static UIGmBoardsPanel OpenBoardPanel()
         {
             Click(Object.FindObjectOfType<GUIManager>().transform.Find("LeftBorder/Content/BoardPanel"));
-            var panel = Object.FindObjectOfType<UIGmBoardsPanel>();
-            Assert.NotNull(panel);
+            UIGmBoardsPanel panel = null;
+            Game.Until(() => (panel = Object.FindObjectOfType<UIGmBoardsPanel>()) != null, "the board panel is open");
             return panel;
         }
 
