@@ -59,9 +59,7 @@ namespace Start
                     var first = rows.Single(r => r.Id == m_FirstBoard);
                     Console.WriteLine($"[Player] clicks: Delete on {Title(first)}, types \"DELETE\" and clicks: OK");
                     first.Delete();
-                    var confirm = UnityEngine.Object.FindObjectOfType<SystemMessageConfirmDeleteField>();
-                    SceneBuild.Field<TMP_InputField>(confirm, "_input").text = "DELETE";
-                    confirm.PressAcceptBtn();
+                    ConfirmTyped("DELETE");
                     m_BoardsStep++;
                     break;
                 case 5:
@@ -116,6 +114,14 @@ namespace Start
                 .FirstOrDefault(b => b.transform.parent.parent == panel.parent.parent && b.transform.GetSiblingIndex() == panel.GetSiblingIndex());
             button?.OnPointerClick(new PointerEventData(EventSystem.current));
             return button != null;
+        }
+
+        /// <summary>Types the word into the dialog that asks for it as its confirmation, and presses its accept button.</summary>
+        public static void ConfirmTyped(string word)
+        {
+            var confirm = UnityEngine.Object.FindObjectOfType<SystemMessageConfirmDeleteField>();
+            SceneBuild.Field<TMP_InputField>(confirm, "_input").text = word;
+            confirm.PressAcceptBtn();
         }
 
         static T[] Shown<T>() where T : Component => UnityEngine.Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
@@ -176,9 +182,7 @@ namespace Start
                     if (!CampaignSessionManager.InCampaign) return;
                     Console.WriteLine("[Player] clicks: downgrade, types \"DOWNGRADE\" and clicks: OK");
                     info.DowngradeSelectedCampaign();
-                    var confirm = UnityEngine.Object.FindObjectOfType<SystemMessageConfirmDeleteField>();
-                    SceneBuild.Field<TMP_InputField>(confirm, "_input").text = "DOWNGRADE";
-                    confirm.PressAcceptBtn();
+                    ConfirmTyped("DOWNGRADE");
                     m_UpgradeStep++;
                     break;
                 case 2:

@@ -65,13 +65,12 @@ namespace Start
         /// </summary>
         static void GmTools(Transform parent)
         {
-            GameObject go = UiObject("GMOverlayTools", parent, typeof(GUIDisplayItem), typeof(RectTransformTweener), typeof(RectTransformTweenerCaller), typeof(UI_GMOverlayTools));
+            GameObject go = DisplayItem("GMOverlayTools", parent,
+                "_gm", "_explorer", "_turnbased", "_cutscene", "_buildingMode", "_notBuildingMode", "_unexpanded", "_expanded", "_gmOverlay");
             var item = go.GetComponent<GUIDisplayItem>();
-            foreach (string show in new[] { "_gm", "_explorer", "_turnbased", "_cutscene", "_buildingMode", "_notBuildingMode", "_unexpanded", "_expanded", "_gmOverlay" })
-                Set(item, show, true);
             Set(item, "_outsideGMOverlay", false);
             Set(item, "_tweener", go.GetComponent<RectTransformTweener>());
-            var tools = go.GetComponent<UI_GMOverlayTools>();
+            var tools = go.AddComponent<UI_GMOverlayTools>();
             On<bool>(go.GetComponent<RectTransformTweenerCaller>(), "OnShowChange", shown => tools.enabled = shown);
 
             var group = Add<UI_SwitchButtonGroup>("Tools", go.transform);

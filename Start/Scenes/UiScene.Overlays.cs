@@ -33,12 +33,20 @@ namespace Start
         /// </summary>
         static Transform Shown(string name, Transform parent, params string[] flags)
         {
-            GameObject go = UiObject(name, parent, typeof(GUIDisplayItem), typeof(RectTransformTweener), typeof(RectTransformTweenerCaller));
-            foreach (string flag in flags) Set(go.GetComponent<GUIDisplayItem>(), flag, true);
+            GameObject go = DisplayItem(name, parent, flags);
             GameObject content = UiObject("Content", go.transform);
             content.SetActive(false);
             On<bool>(go.GetComponent<RectTransformTweenerCaller>(), "OnShowChange", content.SetActive);
             return content.transform;
+        }
+
+        /// <summary>A display item of the GUIManager with the given flags of GUIDisplayItem set, its tweener and the
+        /// tweener's caller, which tells when it shows.</summary>
+        static GameObject DisplayItem(string name, Transform parent, params string[] flags)
+        {
+            GameObject go = UiObject(name, parent, typeof(GUIDisplayItem), typeof(RectTransformTweener), typeof(RectTransformTweenerCaller));
+            foreach (string flag in flags) Set(go.GetComponent<GUIDisplayItem>(), flag, true);
+            return go;
         }
     }
 }

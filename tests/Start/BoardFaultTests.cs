@@ -49,9 +49,7 @@ namespace Tests.Start
             Game.Until(() => BoardSessionManager.InBoard && !BoardSessionManager.CurrentBoardInfo.Id.Equals(first.Id), "the new board's session is Active");
             var second = BoardSessionManager.CurrentBoardInfo.Id;
             CampaignSessionManager.DeleteBoard(first);
-            var dialog = Object.FindObjectOfType<SystemMessageConfirmDeleteField>();
-            SceneBuild.Field<TMP_InputField>(dialog, "_input").text = "DELETE";
-            dialog.PressAcceptBtn();
+            Player.ConfirmTyped("DELETE");
             Game.Until(() => CampaignSessionManager.MostRecentBoardList.Count == 1, "the board is deleted");
 
             // Back to the main menu (the exit menu's Yes), the campaign clicked and played: its remaining board is joined.

@@ -22,13 +22,7 @@ namespace Tests.Start
         static void Tile()
         {
             Game.JoinNewCampaign("Tiles");
-            NGuid tile = First(AssetDb.DbEntry.EntryKind.Tile);
-            Vector2 centre = new Vector2(Screen.width / 2f, Screen.height / 2f);
-            Game.MoveMouseTo(centre);
-            // What the asset library's tile slot does when it is clicked.
-            TileBuilderBoardTool.SetupTileForPlacement(tile, float3.zero, 0, default, true, false, true);
-            Game.Until(() => BoardToolManager.CurrentTool is TileBuilderBoardTool, "the tile is in hand");
-            Game.Frames(10);
+            (NGuid tile, Vector2 centre) = TileInHand();
 
             Game.LeftButton(true);
             Game.LeftButton(false);
@@ -39,6 +33,19 @@ namespace Tests.Start
             Game.Press("z");
             Game.Key("leftCtrl", false);
             Game.Until(() => Placed(tile).Count == 0, "the undo took the tile off");
+        }
+
+        /// <summary>The first tile of the content picked (what the asset library's tile slot does when it is clicked), the
+        /// mouse at the middle of the screen.</summary>
+        internal static (NGuid tile, Vector2 centre) TileInHand()
+        {
+            NGuid tile = First(AssetDb.DbEntry.EntryKind.Tile);
+            Vector2 centre = new Vector2(Screen.width / 2f, Screen.height / 2f);
+            Game.MoveMouseTo(centre);
+            TileBuilderBoardTool.SetupTileForPlacement(tile, float3.zero, 0, default, true, false, true);
+            Game.Until(() => BoardToolManager.CurrentTool is TileBuilderBoardTool, "the tile is in hand");
+            Game.Frames(10);
+            return (tile, centre);
         }
 
         [Fact]

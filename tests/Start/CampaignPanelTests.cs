@@ -1,6 +1,4 @@
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using Start;
 using TMPro;
 using UnityEngine;
@@ -37,9 +35,7 @@ namespace Tests.Start
             Game.Until(() => Field<GameObject>(Rows().Single(r => r.Id == made), "_defaultCheckmark").activeSelf, "the new board is marked default");
 
             Rows().Single(r => r.Id == first.Id).Delete();
-            var confirm = Object.FindObjectOfType<SystemMessageConfirmDeleteField>();
-            Field<TMP_InputField>(confirm, "_input").text = "DELETE";
-            confirm.PressAcceptBtn();
+            Player.ConfirmTyped("DELETE");
             Game.Until(() => CampaignSessionManager.MostRecentBoardList.Count == 1, "the board is deleted");
             // The panel lists what is left (opened again where the delete's dialog closed it).
             if (Object.FindObjectOfType<UIGmBoardsPanel>() == null) OpenBoardPanel();
@@ -117,11 +113,7 @@ namespace Tests.Start
         /// </summary>
         static void Upgrade()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            string server = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            Program.Boot(server);
+            Program.Boot(GameWorld.FreeServer());
             Game.Player.CreateCampaign = "Old Keep";
             CampaignUIListItem row = null;
             Game.Until(() => (row = Object.FindObjectOfType<CampaignUIListItem>()) != null, "the campaign is listed", 1200);
@@ -132,9 +124,7 @@ namespace Tests.Start
             var states = Field<GameObject[]>(info, "campaignOwnershipState");
 
             info.DowngradeSelectedCampaign();
-            var confirm = Object.FindObjectOfType<SystemMessageConfirmDeleteField>();
-            Field<TMP_InputField>(confirm, "_input").text = "DOWNGRADE";
-            confirm.PressAcceptBtn();
+            Player.ConfirmTyped("DOWNGRADE");
             Game.Until(() => states[1].activeSelf, "the panel shows the owner's campaign as too old");
 
             info.UpgradeCampaign();

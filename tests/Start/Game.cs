@@ -1,6 +1,4 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
 using DataModel;
 using Start;
 using UnityEngine;
@@ -27,11 +25,7 @@ namespace Tests.Start
         /// shows).</summary>
         public static void JoinNewCampaign(string campaign)
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            Server = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            Program.Boot(Server);
+            Program.Boot(Server = GameWorld.FreeServer());
             Player.CreateCampaign = campaign;
             Player.Join = true;
             Until(() => BoardSessionManager.InBoard, "the board's session is Active", 3600);

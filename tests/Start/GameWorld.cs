@@ -56,6 +56,16 @@ namespace Tests.Start
             _thread.Start();
         }
 
+        /// <summary>The address of a loopback port free now, for a server stand-in of the test's own.</summary>
+        public static string FreeServer()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            string server = "http://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return server;
+        }
+
         /// <summary>Runs the scenario (a static method without arguments of that class) in the world, on its thread,
         /// and throws what it threw.</summary>
         public void Run(Type type, string scenario)

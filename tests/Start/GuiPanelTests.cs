@@ -80,7 +80,7 @@ namespace Tests.Start
             {
                 Game.Player.CreateCampaign = "Shown Texts";
                 // Joining is watched frame by frame.
-                Program.Boot(Game.Server = "http://127.0.0.1:" + FreePort());
+                Program.Boot(Game.Server = GameWorld.FreeServer());
                 Game.Player.Join = true;
                 Game.Until(() =>
                 {
@@ -112,15 +112,6 @@ namespace Tests.Start
         }
 
         static TextMeshProUGUI LoadingText() => GUIManager.HasInstance ? Field<TextMeshProUGUI>(GUIManager.Instance, "_loadingMessageText") : null;
-
-        static int FreePort()
-        {
-            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
-        }
 
         /// <summary>A goblin placed as the creature tool places it, once it is on the board.</summary>
         static CreatureGuid Spawn(float3 position)

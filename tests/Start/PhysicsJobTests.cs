@@ -19,12 +19,7 @@ namespace Tests.Start
         static void TileOnTile()
         {
             Game.JoinNewCampaign("Tile On Tile");
-            NGuid tile = First(AssetDb.DbEntry.EntryKind.Tile);
-            Vector2 centre = new Vector2(Screen.width / 2f, Screen.height / 2f);
-            Game.MoveMouseTo(centre);
-            TileBuilderBoardTool.SetupTileForPlacement(tile, float3.zero, 0, default, true, false, true);
-            Game.Until(() => BoardToolManager.CurrentTool is TileBuilderBoardTool, "the tile is in hand");
-            Game.Frames(10);
+            (NGuid tile, Vector2 centre) = TileInHand();
             Game.LeftButton(true);
             Game.LeftButton(false);
             Game.Until(() => Placed(tile).Count == 1, "the first tile is on the board");

@@ -50,7 +50,7 @@ namespace Tests.Start
         [Fact]
         public void ASecondPlayerFollowsTheGmIntoACutsceneAndTheShotAddedInTheShotPanelIsFocused()
         {
-            string server = FreeServer();
+            string server = GameWorld.FreeServer();
             using var backend = new Child("Backend.dll", $"--url {server}/");
             Assert.True(backend.WaitFor(new Regex("listening"), 30) != null, backend.Output);
             using var gm = new Child("Start.dll", $"--server {server} --create-campaign \"Shot Keep\" --join --invite --cutscene");
@@ -71,7 +71,7 @@ namespace Tests.Start
         [Fact]
         public void ADiceLinkReachesTheRunningGameOnItsCommandLineAndThroughItsPipe()
         {
-            string server = FreeServer();
+            string server = GameWorld.FreeServer();
             using var game = new Child("Start.dll", $"--frames 1200 --server {server} --create-campaign Links --join -url talespire://dice/2d6");
             Assert.True(game.WaitFor(new Regex("Switching from SettingUp to Active"), 120) != null, game.Output);
             // Read at the main menu, once signed in: a dice link rolls on a board alone, so this one is let go.

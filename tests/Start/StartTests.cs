@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using Xunit;
 
 namespace Tests.Start
@@ -21,13 +19,8 @@ namespace Tests.Start
                 output.Parent.Name, output.Name, "Start.dll");
             Assert.True(File.Exists(startDll), startDll);
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-
             var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet",
-                $"\"{startDll}\" --frames {frames} --server http://127.0.0.1:{port} {args}")
+                $"\"{startDll}\" --frames {frames} --server {GameWorld.FreeServer()} {args}")
             {
                 RedirectStandardOutput = true,
                 RedirectStandardError = true,

@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
@@ -22,7 +20,7 @@ namespace Tests.Start
 
         public TwoPlayerRun()
         {
-            string server = FreeServer();
+            string server = GameWorld.FreeServer();
 
             using var backend = new Child("Backend.dll", $"--url {server}/");
             Assert.True(backend.WaitFor(new Regex("listening"), 30) != null, backend.Output);
@@ -36,16 +34,6 @@ namespace Tests.Start
             gm.Dispose();
             Assert.True(player.WaitForExit(180), player.Output);
             (Server, Player) = (backend.Output, player.Output);
-        }
-
-        /// <summary>The address of a loopback port free now, for a server stand-in of the test's own.</summary>
-        internal static string FreeServer()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            string server = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return server;
         }
 
         /// <summary>A program of the start's build folder, its output kept as it comes.</summary>
