@@ -140,12 +140,17 @@ namespace Tests.Start
             Assert.NotEqual(0, Assert.Single(boards).Version);
         }
 
-        /// <summary>The board panel opened by its button on the left border (the button's place is the panel's).</summary>
+        /// <summary>The board panel opened by its button on the left border (the button's place is the panel's); clicked
+        /// again where the border closed it as it made its buttons anew (a change of the GM status, as a board is joined).</summary>
         static UIGmBoardsPanel OpenBoardPanel()
         {
-            Click(Object.FindObjectOfType<GUIManager>().transform.Find("LeftBorder/Content/BoardPanel"));
             UIGmBoardsPanel panel = null;
-            Game.Until(() => (panel = Object.FindObjectOfType<UIGmBoardsPanel>()) != null, "the board panel is open");
+            for (int click = 0; click < 5 && panel == null; click++)
+            {
+                Click(Object.FindObjectOfType<GUIManager>().transform.Find("LeftBorder/Content/BoardPanel"));
+                for (int frame = 0; frame < 120 && (panel = Object.FindObjectOfType<UIGmBoardsPanel>()) == null; frame++) Game.Frames(1);
+            }
+            Assert.True(panel != null, "the board panel is open");
             return panel;
         }
 
