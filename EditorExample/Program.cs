@@ -40,6 +40,7 @@ public static class Program
         }
 
         EditorApplication.OpenProject(project);
+        LoadPlugins();
         EditorApplication.isPlaying = false;
         Console.WriteLine("Project: " + Directory.GetCurrentDirectory());
 
@@ -56,6 +57,29 @@ public static class Program
 
         EditorApplication.CloseProject();
         return 0;
+    }
+
+    /// <summary>
+    /// The project's plug-in assemblies, loaded as the editor loads them when it opens the project: each .dll under
+    /// Assets/ or Packages/ with its .meta beside it, from its file (its Location); a native one is not loaded.
+    /// </summary>
+    static void LoadPlugins()
+    {
+        foreach (string folder in new[] { "Assets", "Packages" })
+        {
+            if (!Directory.Exists(folder)) continue;
+            foreach (string dll in Directory.GetFiles(Path.GetFullPath(folder), "*.dll", SearchOption.AllDirectories))
+            {
+                if (!File.Exists(dll + ".meta")) continue;
+                try
+                {
+                    Assembly.LoadFrom(dll);
+                }
+                catch (BadImageFormatException)
+                {
+                }
+            }
+        }
     }
 
     /// <summary>A script in the project is selected and the menu item writes an inspector editor for it.</summary>
