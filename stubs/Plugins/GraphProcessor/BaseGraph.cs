@@ -1,5 +1,7 @@
 // Stand-in for GraphProcessor.BaseGraph (GraphProcessor plug-in): an asset holding nodes and the edges between their
 // ports; adding, connecting and loading keep each node's ports and its compute order (dependency order) up to date.
+// The nodes are serialized by reference (each with its own type); when the graph is enabled (made, or loaded from
+// its asset) it binds its nodes and edges.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -10,9 +12,11 @@ namespace GraphProcessor
     [Serializable]
     public class BaseGraph : ScriptableObject
     {
-        public List<BaseNode> nodes = new List<BaseNode>();
+        [SerializeReference] public List<BaseNode> nodes = new List<BaseNode>();
 
         [SerializeField] public List<SerializableEdge> edges = new List<SerializableEdge>();
+
+        protected virtual void OnEnable() => Deserialize();
 
         public BaseNode AddNode(BaseNode node)
         {

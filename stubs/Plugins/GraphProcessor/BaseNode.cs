@@ -78,9 +78,10 @@ namespace GraphProcessor
             messageTypes.Clear();
         }
 
+        /// <summary>A null identifier and an empty one (as a saved edge reads it back) are the same.</summary>
         public NodePort GetPort(string fieldName, string identifier)
         {
-            return inputPorts.Concat(outputPorts).FirstOrDefault(p => p.fieldName == fieldName && p.portData.identifier == identifier);
+            return inputPorts.Concat(outputPorts).FirstOrDefault(p => p.fieldName == fieldName && (p.portData.identifier ?? "") == (identifier ?? ""));
         }
 
         internal void Initialize(BaseGraph owner)

@@ -1,4 +1,4 @@
-// Stand-in for AssetDatabase (editor API): the assets of the project folder on disk (the current directory, as in the editor). A file or folder under it is an asset whose GUID is kept in its .meta file; scripts load as MonoScripts, Wavefront models (.obj) as their Mesh and folders as DefaultAssets. Assets created here are kept in memory as loaded, their files written, and are found again by type ("t:Name") and name filters.
+// Stand-in for AssetDatabase (editor API): the assets of the project folder on disk (the current directory, as in the editor). A file or folder under it is an asset whose GUID is kept in its .meta file; scripts load as MonoScripts, Wavefront models (.obj) as their Mesh, ScriptableObjects (.asset) as their type with their serialized fields (JSON, under the header) and folders as DefaultAssets. Assets created here are kept in memory as loaded, their files written (again when saved dirty), and are found again by type ("t:Name") and name filters.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -38,9 +38,30 @@ namespace UnityEditor
                 Register(asset, path);
                 string full = FullPath(path);
                 Directory.CreateDirectory(Path.GetDirectoryName(full));
-                File.WriteAllText(full, $"%YAML 1.1\n--- !u!114\n{asset.GetType().Name}:\n  m_Name: {asset.name}\n  m_Script: {{fileID: 11500000, guid: {ScriptGuid(asset.GetType())}, type: 3}}\n");
+                Write(asset, path);
                 AssetPathToGUID(path);
             }
+        }
+
+        /// <summary>The header names the type and its script; a ScriptableObject's serialized fields follow as JSON (m_Data).</summary>
+        static void Write(Object asset, string path)
+        {
+            string data = asset is ScriptableObject ? $"  m_Data: {JsonUtility.ToJson(asset)}\n" : "";
+            File.WriteAllText(FullPath(path), $"%YAML 1.1\n--- !u!114\n{asset.GetType().Name}:\n  m_Name: {asset.name}\n  m_Script: {{fileID: 11500000, guid: {ScriptGuid(asset.GetType())}, type: 3}}\n{data}");
+        }
+
+        /// <summary>The ScriptableObject of the type the header names, its fields read from m_Data, then woken (Awake, OnEnable) as the engine does; null for another file.</summary>
+        static Object ReadAsset(string[] lines)
+        {
+            string typeName = lines.Length > 2 ? lines[2].TrimEnd(':') : "";
+            string data = lines.FirstOrDefault(l => l.StartsWith("  m_Data: "));
+            Type type = TypeCache.AllTypes().FirstOrDefault(t => t.Name == typeName && typeof(ScriptableObject).IsAssignableFrom(t) && !t.IsAbstract);
+            if (type == null || data == null) return null;
+            var asset = (ScriptableObject)Activator.CreateInstance(type, true);
+            JsonUtility.FromJsonOverwrite(data.Substring("  m_Data: ".Length), asset);
+            asset.Send("Awake");
+            asset.Send("OnEnable");
+            return asset;
         }
 
         /// <summary>The object becomes a sub-asset of the asset at the path: it is found at that path, the main asset stays.</summary>
@@ -133,8 +154,14 @@ namespace UnityEditor
             }
         }
 
-        /// <summary>Writes the assets marked dirty: they are no longer dirty.</summary>
-        public static void SaveAssets() => EditorUtility.ClearDirty();
+        /// <summary>Writes the .asset files of the assets marked dirty (a dirty sub-asset's main asset): they are no longer dirty.</summary>
+        public static void SaveAssets()
+        {
+            lock (s_Lock)
+                foreach (Object dirty in EditorUtility.ClearDirty())
+                    if (s_PathByAsset.TryGetValue(dirty, out string path) && s_AssetsByPath.TryGetValue(path, out Object asset) && path.EndsWith(".asset"))
+                        Write(asset, path);
+        }
 
         /// <summary>
         /// GUIDs of the assets matching every term of the filter: "t:Type" matches the asset's type or a
@@ -287,7 +314,7 @@ namespace UnityEditor
             }
         }
 
-        /// <summary>The asset at the path: one created or loaded before, else a script, model or folder read from disk; null otherwise.</summary>
+        /// <summary>The asset at the path: one created or loaded before, else a script, model, ScriptableObject or folder read from disk; null otherwise.</summary>
         public static Object LoadMainAssetAtPath(string assetPath)
         {
             lock (s_Lock)
@@ -298,9 +325,11 @@ namespace UnityEditor
                     asset = new MonoScript(File.ReadAllText(full));
                 else if (assetPath.EndsWith(".obj") && File.Exists(full))
                     asset = ImportModel(File.ReadAllLines(full));
+                else if (assetPath.EndsWith(".asset") && File.Exists(full))
+                    asset = ReadAsset(File.ReadAllLines(full));
                 else if (Directory.Exists(full))
                     asset = new DefaultAsset();
-                else
+                if (asset == null)
                     return null;
                 asset.name = Path.GetFileNameWithoutExtension(assetPath);
                 Register(asset, assetPath);

@@ -21,9 +21,16 @@ namespace UnityEditor
             lock (s_Dirty) return s_Dirty.Contains(target);
         }
 
-        internal static void ClearDirty()
+        /// <summary>The objects that were dirty; none is any longer.</summary>
+        internal static Object[] ClearDirty()
         {
-            lock (s_Dirty) s_Dirty.Clear();
+            lock (s_Dirty)
+            {
+                var dirty = new Object[s_Dirty.Count];
+                s_Dirty.CopyTo(dirty);
+                s_Dirty.Clear();
+                return dirty;
+            }
         }
 
         public static void FocusProjectWindow()

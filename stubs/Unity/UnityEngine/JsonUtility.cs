@@ -42,7 +42,7 @@ namespace UnityEngine
             foreach (var field in SerializedFields(result.GetType()))
             {
                 if (element.TryGetProperty(field.Name, out var value))
-                    field.SetValue(result, ReadValue(value, field.FieldType));
+                    field.SetValue(result, ReadValue(value, field.FieldType, field.IsDefined(typeof(SerializeReference), false)));
             }
         }
 
@@ -52,7 +52,8 @@ namespace UnityEngine
             {
                 foreach (var field in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (field.IsDefined(typeof(NonSerializedAttribute), false) || field.IsInitOnly)
+                    // A field of an interface type is not serialized unless by reference, as in the engine.
+                    if (field.IsDefined(typeof(NonSerializedAttribute), false) || field.IsInitOnly || field.FieldType.IsInterface && !field.IsDefined(typeof(SerializeReference), false))
                         continue;
                     if (field.IsPublic || field.IsDefined(typeof(SerializeField), true))
                         yield return field;
@@ -60,7 +61,8 @@ namespace UnityEngine
             }
         }
 
-        private static object ReadValue(JsonElement element, Type type)
+        /// <summary>An object of a [SerializeReference] field is read into the type written with it ("$type"); null when that type is gone.</summary>
+        private static object ReadValue(JsonElement element, Type type, bool reference = false)
         {
             if (element.ValueKind == JsonValueKind.Null)
                 return type.IsValueType ? Activator.CreateInstance(type) : null;
@@ -82,7 +84,7 @@ namespace UnityEngine
                 var array = Array.CreateInstance(elementType, element.GetArrayLength());
                 int i = 0;
                 foreach (var item in element.EnumerateArray())
-                    array.SetValue(ReadValue(item, elementType), i++);
+                    array.SetValue(ReadValue(item, elementType, reference), i++);
                 return array;
             }
 
@@ -90,14 +92,16 @@ namespace UnityEngine
             {
                 var list = (IList)Activator.CreateInstance(type);
                 foreach (var item in element.EnumerateArray())
-                    list.Add(ReadValue(item, type.GetGenericArguments()[0]));
+                    list.Add(ReadValue(item, type.GetGenericArguments()[0], reference));
                 return list;
             }
 
+            if (reference && element.TryGetProperty("$type", out var typeName) && (type = Type.GetType(typeName.GetString())) == null)
+                return null;
             return ReadObject(element, type);
         }
 
-        /// <summary>Writes the object's serialized fields (public ones and those marked [SerializeField]) as JSON, as the engine does: enums as numbers, arrays and lists as arrays, nested objects inline.</summary>
+        /// <summary>Writes the object's serialized fields (public ones and those marked [SerializeField]) as JSON, as the engine does: enums as numbers, arrays and lists as arrays, nested objects inline (those of a [SerializeReference] field with their type, "$type", first).</summary>
         public static string ToJson(object obj) => ToJson(obj, false);
 
         public static string ToJson(object obj, bool prettyPrint)
@@ -111,18 +115,20 @@ namespace UnityEngine
             return System.Text.Encoding.UTF8.GetString(stream.ToArray());
         }
 
-        private static void WriteObject(Utf8JsonWriter writer, object obj)
+        private static void WriteObject(Utf8JsonWriter writer, object obj, bool reference = false)
         {
             writer.WriteStartObject();
+            if (reference)
+                writer.WriteString("$type", obj.GetType().FullName + ", " + obj.GetType().Assembly.GetName().Name);
             foreach (var field in SerializedFields(obj.GetType()))
             {
                 writer.WritePropertyName(field.Name);
-                WriteValue(writer, field.GetValue(obj), field.FieldType);
+                WriteValue(writer, field.GetValue(obj), field.FieldType, field.IsDefined(typeof(SerializeReference), false));
             }
             writer.WriteEndObject();
         }
 
-        private static void WriteValue(Utf8JsonWriter writer, object value, Type type)
+        private static void WriteValue(Utf8JsonWriter writer, object value, Type type, bool reference = false)
         {
             if (type == typeof(string))
                 writer.WriteStringValue((string)value ?? "");
@@ -142,16 +148,18 @@ namespace UnityEngine
                 writer.WriteStartArray();
                 if (value != null)
                     foreach (var item in (IList)value)
-                        WriteValue(writer, item, elementType);
+                        WriteValue(writer, item, elementType, reference);
                 writer.WriteEndArray();
             }
+            else if (value == null && reference)
+                writer.WriteNullValue();
             else if (value == null)
             {
                 writer.WriteStartObject();
                 writer.WriteEndObject();
             }
             else
-                WriteObject(writer, value);
+                WriteObject(writer, value, reference);
         }
     }
 }
