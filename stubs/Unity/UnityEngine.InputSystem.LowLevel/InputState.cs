@@ -1,4 +1,4 @@
-// Stand-in for InputState (Input System package): gives a stand-in control its input; the enabled actions bound to it respond at once, and a rebinding in progress sees it.
+// Stand-in for InputState (Input System package): gives a stand-in control its input; the actions enabled as it comes and bound to it respond at once (one a rebinding turns back on waits for the next press), and a rebinding in progress sees it.
 using System.Collections.Generic;
 
 namespace UnityEngine.InputSystem.LowLevel
@@ -13,9 +13,10 @@ namespace UnityEngine.InputSystem.LowLevel
         public static void Change<TValue>(InputControl<TValue> control, TValue value) where TValue : struct
         {
             control.Set(value);
+            InputAction[] enabled = s_EnabledActions.ToArray();
             foreach (var listener in s_Listeners.ToArray())
                 listener(control);
-            foreach (InputAction action in s_EnabledActions.ToArray())
+            foreach (InputAction action in enabled)
                 if (action.IsBoundTo(control))
                     action.Process(control);
         }
