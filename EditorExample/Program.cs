@@ -209,7 +209,8 @@ public static class Program
                 Draw(brought, "Drawn");
                 last = brought;
             }
-            GUIDriver.ClearInput();
+            // A save panel's name typed in and not taken is there for the panel the next step opens.
+            GUIDriver.ClearInput(option is "--click" or "--set" ? "Save As" : null);
             s_Clicks.Clear();
         }
 

@@ -28,8 +28,12 @@ namespace UnityEngine
             queue.Enqueue(value);
         }
 
-        /// <summary>Input queued and not yet taken by a control is dropped.</summary>
-        public static void ClearInput() => s_Input.Clear();
+        /// <summary>Input queued and not yet taken by a control is dropped, but for the label kept (if one is given).</summary>
+        public static void ClearInput(string keep = null)
+        {
+            foreach (string label in new List<string>(s_Input.Keys))
+                if (label != keep) s_Input.Remove(label);
+        }
 
         /// <summary>Runs one GUI pass (as the editor does for a window or an inspector) and returns what it drew; menu choices run after the pass.</summary>
         public static List<string> Pass(Action onGUI)
