@@ -145,7 +145,8 @@ namespace Start
                     invites.GenerateInviteCode();
                     return;
                 }
-                m_Code = UnityEngine.Object.FindObjectOfType<UIInviteCodeListItem>();
+                // The code made is the one the panel copied to the clipboard; older codes may be listed before it.
+                m_Code = Shown<UIInviteCodeListItem>().FirstOrDefault(r => SceneBuild.Field<TMP_InputField>(r, "_input").text == GUIUtility.systemCopyBuffer);
                 if (m_Code == null) return;
                 Console.WriteLine($"[Player] invite code: {SceneBuild.Field<TMP_InputField>(m_Code, "_input").text}");
                 if (RevokeInvite)

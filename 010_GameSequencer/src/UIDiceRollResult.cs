@@ -251,7 +251,7 @@ public class UIDiceRollResult : MonoBehaviour
         }
 
         {
-            UIDiceTotalItem spawnedItem = _totalTextFactory.HireItem(false);
+            UIDiceTotalItem spawnedItem = _totalTextFactory.HireItem();
             spawnedItem.SetResult(total);
             spawnedItem.transform.SetAsLastSibling();
             count += 1;
