@@ -92,6 +92,9 @@ namespace UnityEngine
                     return map.TryGetValue(o, out Object mapped) ? mapped : o;
                 case string _:
                     return value;
+                // A curve is copied whole, its keys and wrap modes, as the engine serializes it.
+                case AnimationCurve curve:
+                    return new AnimationCurve(curve.keys) { preWrapMode = curve.preWrapMode, postWrapMode = curve.postWrapMode };
                 case Array array when depth < 8:
                 {
                     var copy = (Array)array.Clone();
