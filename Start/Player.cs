@@ -1,15 +1,16 @@
 // The player's part, when the command line asks for it: once signed in with the campaign list shown, the player
 // creates a campaign (--create-campaign NAME) with the main menu's own controls (its create button, the name typed
 // into the dialog that asks for it, the dialog's accept button), and (--join) picks the first campaign listed and
-// presses play, or (--redeem-invite CODE) types an invite code into the join field and presses redeem. On the board, a
-// game master may (--make-unique) place a creature and make it unique (the creature menu's item), and (--invite) make
-// an invite code for the campaign with the invite panel and print it (Player.Panels.cs, with the other panels' steps);
-// once another player is on the board, it places a tile (--place-tile) and says a line in chat (--chat TEXT), as the
-// build and chat tools do (the chat tool
+// presses play (after the campaign's upgrade with --upgrade, Player.Panels.cs), or (--redeem-invite CODE) types an
+// invite code into the join field and presses redeem. On the board, a game master may (--make-unique) place a
+// creature and make it unique (the creature menu's item), (--place-creature) place one (Player.Creature.cs), and
+// (--invite) make an invite code for the campaign with the invite panel and print it (Player.Panels.cs, with the
+// other panels' steps); once another player is on the board, it places a tile (--place-tile) and says a line in
+// chat (--chat TEXT), as the build and chat tools do (the chat tool
 // speaks as the creature selected: the one clicked for the menu), and (--cutscene) goes into cutscene mode, adds a shot
 // in the shot panel and focuses it. Once done there, a player may (--leave) press Escape and, in the exit menu, go back
 // to the main menu. What the player sees of the others' doing is printed: the campaign's unique creatures, the tiles on
-// the board, the play mode, the cutscene focus. It acts between frames, as input comes in.
+// the board, the play mode, the cutscene focus, the creatures on the board. It acts between frames, as input comes in.
 using System;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Unmanaged;
@@ -75,7 +76,8 @@ namespace Start
                         return;
                     }
                     if (Upgrade) UpgradeCampaign();
-                    if (!Join) return;
+                    // A board is joined once the campaign's upgrade is done.
+                    if (!Join || Upgrade) return;
                     // A row is clicked once it has been on screen for a frame.
                     if (m_Row == null)
                     {
@@ -155,6 +157,7 @@ namespace Start
                 Chat = null;
             }
             if (Cutscene && BoardSessionManager.ClientDataModelIds.Count > 1) ShootCutscene();
+            Creatures();
             if (Leave && !Cutscene && !MakeUnique && !Invite && !PlaceTile && Chat == null) LeaveBoard();
         }
 

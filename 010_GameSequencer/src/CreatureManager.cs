@@ -121,6 +121,32 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
         CreatureOwnershipChanged?.Invoke();
     }
 
+    /// <summary>
+    /// The layout SerializeNonUniqueCreaturesJobV0 writes: the owner table, each creature's owner indices back to
+    /// back, then each creature (CreatureDataV0) with its owner count.
+    /// </summary>
+    private static void ReadCollatedV0AndAdd(Reader reader, Board board)
+    {
+        reader.ReadCollection(out PlayerGuid[] ownerLookup);
+        reader.ReadCollection(out byte[] owners);
+        reader.Read(out ushort count);
+        int ownerAt = 0;
+        for (int i = 0; i < count; i++)
+        {
+            CreatureDataV0.DeserializeNonUniqueAndAdvance(reader, out CreatureDataV0 c);
+            reader.Read(out byte ownerCount);
+            AddOrUpdate(new CreatureDataV2(new[] { c.BoardAssetId }, 0, c.CreatureId, c.Position, c.Rotation,
+                new CreatureDataV2.ScalesPack(c.ScaleEncoded), c.Alias, new CreatureColorIndex(c.TintIndex0),
+                new CreatureColorIndex(c.TintIndex1), new CreatureColorIndex(c.TintIndex2), new CreatureColorIndex(c.TintIndex3),
+                new CreatureColorIndex(c.TintIndex4), new CreatureColorIndex(c.TintIndex5), default, default, c.Color,
+                c.Hp, c.Stat0, c.Stat1, c.Stat2, c.Stat3, default, default, default, default,
+                c.TorchState, default, c.ExplicitlyHidden, c.Flying, null, null, null), false, board);
+            for (int j = 0; j < ownerCount; j++)
+                SetOwner(c.CreatureId, ownerLookup[owners[ownerAt++]], true);
+        }
+        CreatureOwnershipChanged?.Invoke();
+    }
+
     public static void SerializeHeader(Writer writer)
     {
         writer.Write(CREATURE_FILE_VERSION);
@@ -139,7 +165,9 @@ public class CreatureManager : SimpleSingletonBehaviour<CreatureManager>, ICreat
             reader.Read(out ushort version);
             if (version != CREATURE_FILE_VERSION)
             {
-                Debug.LogError($"CreatureManager: creature file {path} has version {version}, expected {CREATURE_FILE_VERSION}");
+                // The board upgrader's file (SerializeNonUniqueCreaturesJobV0) has no version: it starts with its owner table.
+                reader.Reset(decompressed, 0);
+                ReadCollatedV0AndAdd(reader, BoardSessionManager.Board);
                 return;
             }
             ReadCollatedAndAdd(reader, BoardSessionManager.Board);

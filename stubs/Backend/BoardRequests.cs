@@ -68,13 +68,13 @@ namespace BackendStandIn
 
         /// <summary>
         /// Api3BoardListLegacyNonuniqueCreaturesRequest: BoardId. Response: Creatures
-        /// (Api3NonUniqueCreature), ResCode. These are a pre-early-access board's creatures; boards
-        /// made here keep theirs in the uploaded creature file, so the list is empty.
+        /// (Api3NonUniqueCreature), ResCode. These are a pre-early-access board's creatures: those a
+        /// rollback took from its creature file (none for a board never taken back).
         /// </summary>
         void LegacyCreatures(WireReader r, WireWriter w)
         {
             var b = FindBoard(r.Guid());
-            w.Records(b == null ? null : Array.Empty<object>(), null).Int(b != null ? 0 : 1);
+            w.Records(b == null ? null : (IReadOnlyList<LegacyCreature>)b.LegacyCreatures ?? Array.Empty<LegacyCreature>(), LegacyCreature.Write).Int(b != null ? 0 : 1);
         }
 
         /// <summary>

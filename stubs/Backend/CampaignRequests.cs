@@ -337,7 +337,8 @@ namespace BackendStandIn
         /// <summary>
         /// Api3RollbackEarlyAccessCampaignUpgradeRequest: CampaignId. Response: ResCode. The
         /// campaign and its boards go back to version 0, each board to its file from before early
-        /// access (one made from the board when it has none). Event
+        /// access (one made from the board when it has none, its creature file's creatures its
+        /// creatures from then). Event
         /// Api3CampaignDowngradedFromEarlyAccess (3/129): CampaignId, to the members.
         /// </summary>
         void RollbackUpgrade(WireReader r, WireWriter w)
@@ -354,6 +355,7 @@ namespace BackendStandIn
                         continue;
                     b.OldFormatFile = new FileRef { Key = Guid.NewGuid().ToString("N") };
                     _store.Files[b.OldFormatFile.Key] = b.OldFormat();
+                    b.LegacyCreatures = b.Creatures == null ? null : LegacyCreature.ReadFile(_store.Files[b.Creatures.Key]);
                 }
                 ToMembers(c, Event(3, 129).Guid(c.Id));
             }

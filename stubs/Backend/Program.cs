@@ -48,7 +48,7 @@
 //   board state: 5/12 get; 3/108 atmosphere, 3/109 mat, 3/110 water, 3/111 north; 3/117 upgraded
 //   sectors: 3/106 upload url, 3/107 commit (persist or additive file), 3/113 masks, 3/114 summaries
 //   creatures: 3/115 upload url and 3/116 commit of the board's creature file; 3/89 legacy
-//       creatures (none: no request the client makes adds any)
+//       creatures (those of the creature file when a rollback took the board back)
 //   unique creatures: 5/1 make unique (event 5/2), 5/0 list, 3/72 delete (event 3/55); updates
 //       with their events to the campaign: 4/8 location, 4/10 name, 4/12 stats, 4/14 colours,
 //       4/16 hidden, 4/18 torch, 4/20 flying, 4/24 scales, 4/30 emotes (events 4/9 ... 4/31),

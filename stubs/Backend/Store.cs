@@ -107,6 +107,11 @@ namespace BackendStandIn
         /// upgrade reads a version 0 board from; null for a board that never had the older format.
         /// </summary>
         public FileRef OldFormatFile;
+        /// <summary>
+        /// The non-unique creatures from before early access (Api3BoardListLegacyNonuniqueCreatures): those of the
+        /// creature file when a rollback took the board back; null for a board that never had the older format.
+        /// </summary>
+        public List<LegacyCreature> LegacyCreatures;
         public readonly Dictionary<uint, Sector> Sectors = new Dictionary<uint, Sector>();
 
         /// <summary>
