@@ -95,7 +95,7 @@ namespace Tests.Start
             Game.JoinNewCampaign("Dice Tool");
             var d6 = Shown<UIAddDiceButton>().Single(b => Field<string>(b, "_resourceName") == "numbered1D6");
             var roll = GameObject.Find("GUI/DiceTray/Roll").GetComponent<EventTrigger>();
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < 3; i++)
             {
                 Game.LeftButton(true);
                 d6.GetComponent<EventTrigger>().OnPointerDown(new PointerEventData(EventSystem.current));
@@ -105,7 +105,7 @@ namespace Tests.Start
             roll.OnPointerDown(new PointerEventData(EventSystem.current));
             Game.LeftButton(false);
             roll.OnPointerClick(new PointerEventData(EventSystem.current));
-            Game.Until(() => BoardToolManager.CurrentTool is DiceBoardTool && Shown<Die>().Length == 2, "the dice are out");
+            Game.Until(() => BoardToolManager.CurrentTool is DiceBoardTool && Shown<Die>().Length == 3, "the dice are out");
 
             // Held, the dice gather 3 units short of the board point under the mouse, along the mouse ray.
             Vector2 centre = new Vector2(Screen.width / 2f, Screen.height / 2f);
@@ -117,11 +117,15 @@ namespace Tests.Start
             Game.LeftButton(false);
             Game.Until(() => BoardToolManager.CurrentTool is DefaultBoardTool, "the dice are thrown");
 
-            // Two dice of one kind make a row of results, each a face of a D6.
+            // Three dice of one kind make a row of results, each a face of a D6, and their total:
+            // "a + b + c = total" (the blanks padding the row show nothing).
             var result = GUIManager.DiceRollResult;
             Game.Until(() => result.gameObject.activeSelf, "the result shows", 1200);
             var scores = result.GetComponentsInChildren<UIDiceScoreItem>().Where(s => s.transform.parent != null && s.transform.parent.gameObject == Field<GameObject>(result, "_multipleDice")).ToArray();
-            Assert.Equal(2, scores.Length);
+            Assert.Equal(3, scores.Length);
+            string[] shown = Field<GameObject>(result, "_multipleDice").GetComponentsInChildren<TMPro.TMP_Text>().Select(t => t.text).Where(t => t != "").ToArray();
+            Assert.Equal(new[] { "+", "+", "=" }, new[] { shown[1], shown[3], shown[5] });
+            Assert.Equal((int.Parse(shown[0]) + int.Parse(shown[2]) + int.Parse(shown[4])).ToString(), shown[6]);
             Assert.All(scores, s => Assert.InRange(int.Parse(Field<TMPro.TMP_Text>(s, "_text").text), 1, 6));
             // Read from dice at rest on the mat (its top at 0; a 0.4 die's centre from 0.2 up, on an edge or corner
             // at most 0.35), each result the face up.
