@@ -1,4 +1,4 @@
-// Stand-in for TMP_InputField (TextMeshPro package): a text entry control, plain; keeps its text, content type and focus (ActivateInputField focuses it), and calls onValueChanged when the text changes (not from SetTextWithoutNotify) and onEndEdit with the text when a focused field is deactivated (editing ends).
+// Stand-in for TMP_InputField (TextMeshPro package): a text entry control, plain; keeps its text, content type and focus (ActivateInputField focuses it; turned off, it lets go of it), and calls onValueChanged when the text changes (not from SetTextWithoutNotify) and onEndEdit with the text when a focused field is deactivated (editing ends).
 using System;
 using UnityEngine;
 using UnityEngine.Events;
@@ -82,6 +82,8 @@ namespace TMPro
             isFocused = false;
             onEndEdit.Invoke(m_Text);
         }
+
+        void OnDisable() => DeactivateInputField();
 
         public void MoveTextEnd(bool shift)
         {
