@@ -155,7 +155,7 @@ namespace Start
                 Chat = null;
             }
             if (Cutscene && BoardSessionManager.ClientDataModelIds.Count > 1) ShootCutscene();
-            if (Leave && !Cutscene && !MakeUnique && !Invite && !PlaceTile && Chat == null) LeaveBoard();
+            if (Leave && !Cutscene && !MakeUnique && !Invite && !Boards && !PlaceTile && Chat == null) LeaveBoard();
         }
 
         /// <summary>
