@@ -158,7 +158,7 @@ namespace Start
             }
             if (Cutscene && BoardSessionManager.ClientDataModelIds.Count > 1) ShootCutscene();
             Creatures();
-            if (Leave && !Cutscene && !MakeUnique && !Invite && !PlaceTile && Chat == null) LeaveBoard();
+            if (Leave && !Cutscene && !MakeUnique && !Invite && !Boards && !PlaceTile && Chat == null) LeaveBoard();
         }
 
         /// <summary>
