@@ -18,25 +18,27 @@ namespace Tests.Start
     /// <summary>
     /// The radial menus and the GM overlay on a joined board: a menu opened as a right click on a picked object opens it
     /// (the tool switch DefaultBoardTool makes after its pick; nothing draws the pick's id pass), or by a right click
-    /// where the code finds its object by a ray (hide volumes, GM blocks); its items used through their buttons.
+    /// where the code finds its object by a ray (hide volumes, GM blocks); its items used through their buttons, or with
+    /// the mouse moved onto them and pressed (the menu's own hover and click).
     /// </summary>
     public class MenuJobTests
     {
         [Fact]
-        public void ACreatureIsRenamedPlaysAnEmoteAndHasItsHpSetThroughItsMenu() { using var world = new GameWorld(); world.Run(typeof(MenuJobTests), nameof(Creature)); }
+        public void ACreatureIsRenamedPlaysAnEmotePressedWithTheMouseAndHasItsHpSetThroughItsMenu() { using var world = new GameWorld(); world.Run(typeof(MenuJobTests), nameof(Creature)); }
 
         static void Creature()
         {
             Game.JoinNewCampaign("Creature Menu");
             NGuid goblin = AssetDb.GetGroupsByKind(AssetDb.DbEntry.EntryKind.Creature).SelectMany(g => g.Entries).Single(e => e.Name == "Goblin").Id;
-            CreatureManager.CreateAndAddNewCreature(new CreatureDataV2(goblin), new float3(2, 0, 2), Quaternion.identity);
+            // (The goblin stands low on the screen so that the emotes, opened upward from the menu, are on it.)
+            CreatureManager.CreateAndAddNewCreature(new CreatureDataV2(goblin), new float3(2, 0, -2), Quaternion.identity);
             Game.Until(() => CreaturePresenter.AllCreatureAssets.Count == 1, "the goblin is on the board");
             CreatureBoardAsset asset = CreaturePresenter.AllCreatureAssets[0];
 
             BoardToolManager.Instance.GetTool<CreatureMenuBoardTool>().SetCreature(asset.Creature, 0.5f);
             BoardToolManager.Instance.SwitchToTool<CreatureMenuBoardTool>();
-            Click("Emotes");
-            Click("Wave");
+            PressOn("Emotes");
+            PressOn("Wave");
             Game.Until(() => asset.Creature.GetComponentsInChildren<ActionTimeline>().Any(t => t.DisplayName == "Wave"), "the goblin waves");
 
             // The HP item's current value typed into its field, editing ended (the field let go).
@@ -51,7 +53,15 @@ namespace Tests.Start
             var dialog = Object.FindObjectOfType<SystemMessageTextField>();
             Field<TMP_InputField>(dialog, "_input").text = "Grok";
             dialog.PressAcceptBtn();
-            Game.Until(() => asset.Creature.Name == "Grok", "the goblin is renamed");
+            Game.Until(() => asset.Creature.Name == "Grok" && BoardToolManager.CurrentTool is DefaultBoardTool, "the goblin is renamed, the menu closed");
+
+            // The dialog's field let go of its focus as it closed: a frame later, Escape reaches the board's keys and
+            // opens the exit menu.
+            Game.Frames(1);
+            var menu = Object.FindObjectOfType<GUIExitMenu>();
+            Assert.False(menu.GetComponent<Canvas>().enabled);
+            Game.Press("escape");
+            Game.Until(() => menu.GetComponent<Canvas>().enabled, "the exit menu is open");
         }
 
         [Fact]
@@ -188,6 +198,18 @@ namespace Tests.Start
                 .FirstOrDefault(i => Field<TMP_Text>(i, "_textMesh").text == title)) != null,
                 "the menu shows " + title + " (it shows: " + string.Join(", ", Object.FindObjectsOfType(typeof(MapMenuItem)).Cast<MapMenuItem>().Select(i => Field<TMP_Text>(i, "_textMesh").text)) + ")");
             return item;
+        }
+
+        /// <summary>The mouse moved to where the item of that title is drawn (the UI canvas is in screen points), once it
+        /// has come out, and the left button pressed and let go there.</summary>
+        static void PressOn(string title)
+        {
+            MapMenuItem item = Shown(title);
+            Game.Frames(60);
+            Game.MoveMouseTo(item.transform.position);
+            Game.LeftButton(true);
+            Game.LeftButton(false);
+            Game.Frames(2);
         }
 
         /// <summary>What the menu does when the item under the mouse is clicked.</summary>
