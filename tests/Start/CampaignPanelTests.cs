@@ -1,8 +1,11 @@
 using System.Linq;
+using Bounce.Unmanaged;
 using Start;
 using TMPro;
+using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
 using Xunit;
 using static Start.SceneBuild;
 using Object = UnityEngine.Object;
@@ -105,20 +108,25 @@ namespace Tests.Start
         }
 
         [Fact]
-        public void ACampaignDowngradedFromItsInfoPanelIsUpgradedAgainWithItsBoards() { using var world = new GameWorld(); world.Run(typeof(CampaignPanelTests), nameof(Upgrade)); }
+        public void ACampaignDowngradedFromItsInfoPanelIsUpgradedAgainWithItsBoardsAndCreatures() { using var world = new GameWorld(); world.Run(typeof(CampaignPanelTests), nameof(Upgrade)); }
 
         /// <summary>
-        /// At the main menu, the owner's campaign taken back to the older version with the info panel's downgrade (the
-        /// server keeps its boards as they were before early access), then upgraded with its upgrade button.
+        /// The game master places a goblin and leaves for the main menu; there the owner's campaign is taken back to the
+        /// older version with the info panel's downgrade (the server keeps its boards, and the board's creatures in the
+        /// older list the upgrade fetches, as they were before early access), upgraded with its upgrade button, and its
+        /// board joined again.
         /// </summary>
         static void Upgrade()
         {
-            Program.Boot(GameWorld.FreeServer());
-            Game.Player.CreateCampaign = "Old Keep";
-            CampaignUIListItem row = null;
-            Game.Until(() => (row = Object.FindObjectOfType<CampaignUIListItem>()) != null, "the campaign is listed", 1200);
+            Game.JoinNewCampaign("Old Keep");
+            NGuid goblin = AssetDb.GetGroupsByKind(AssetDb.DbEntry.EntryKind.Creature).SelectMany(g => g.Entries).Single(e => e.Name == "Goblin").Id;
+            CreatureManager.CreateAndAddNewCreature(new CreatureDataV2(goblin), new float3(2, 0, 2), Quaternion.identity);
+            CreatureGuid placed = default;
+            Game.Until(() => (placed = CreaturePresenter.AllCreatureAssets.Select(a => a.CreatureId).FirstOrDefault()) != default, "the goblin is on the board");
+            Game.Player.Leave = true;
+            Game.Until(() => Object.FindObjectOfType<CampaignUIListItem>() != null && !SceneManager.GetSceneByName("UI").IsValid(), "back at the main menu", 1200);
             Game.Frames(1);
-            row.Click();
+            Object.FindObjectOfType<CampaignUIListItem>().Click();
             Game.Until(() => CampaignSessionManager.InCampaign, "the campaign is selected");
             var info = Object.FindObjectOfType<CampaignInfoPanel>();
             var states = Field<GameObject[]>(info, "campaignOwnershipState");
@@ -138,6 +146,13 @@ namespace Tests.Start
             CampaignSessionManager.FetchBoardInfoFromServer(0, false, (_, infos) => boards = infos, null);
             Game.Until(() => boards != null, "the server's board list");
             Assert.NotEqual(0, Assert.Single(boards).Version);
+
+            Object.FindObjectOfType<HostOrJoin>().PlayButton();
+            Game.Until(() => BoardSessionManager.InBoard, "the board is joined again", 3600);
+            Game.Until(() => CreaturePresenter.AllCreatureAssets.Any(a => a.CreatureId == placed), "the goblin is on the board after the join");
+            CreatureManager.TryGetCreatureData(placed, out var data);
+            Assert.Equal(goblin, data.BoardAssetIds.Single());
+            Assert.True(math.distance(data.Position, new float3(2, 0, 2)) < 1f, "the goblin stands where it was placed");
         }
 
         /// <summary>The board panel opened by its button on the left border (the button's place is the panel's); clicked
