@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -23,20 +22,14 @@ namespace Tests.EditorExample
             project ??= Path.Combine(Path.GetTempPath(), "editor-example-steps-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(project);
 
-            var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet",
-                $"\"{dll}\" --project \"{project}\" {args}")
+            try
             {
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-            };
-            if (modIoFolder != null) info.Environment["MODIO_DATA_DIR"] = modIoFolder;
-            using var process = Process.Start(info);
-            var stderr = process.StandardError.ReadToEndAsync();
-            string stdout = process.StandardOutput.ReadToEndAsync().Result;
-            if (!process.WaitForExit(120_000)) process.Kill(true);
-            if (own) Directory.Delete(project, true);
-            Assert.True(process.HasExited && process.ExitCode == 0, stdout + stderr.Result);
-            return stdout + stderr.Result;
+                return DotnetRun.Run($"\"{dll}\" --project \"{project}\" {args}", ("MODIO_DATA_DIR", modIoFolder));
+            }
+            finally
+            {
+                if (own) Directory.Delete(project, true);
+            }
         }
 
         [Fact]

@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Tests.EditorExample;
 using Xunit;
@@ -36,19 +35,7 @@ namespace Tests.EditorParts
                     "<Project Sdk=\"Microsoft.NET.Sdk\">\n  <PropertyGroup>\n    <TargetFramework>net10.0</TargetFramework>\n  </PropertyGroup>\n  <ItemGroup>\n"
                     + $"    <Reference Include=\"UnityEngine\" HintPath=\"{typeof(UnityEngine.MonoBehaviour).Assembly.Location}\" Private=\"false\" />\n"
                     + "  </ItemGroup>\n</Project>\n");
-                var build = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet",
-                    $"build \"{library}\" -o \"{Path.Combine(library, "out")}\" -nologo -nodeReuse:false -p:UseSharedCompilation=false")
-                {
-                    RedirectStandardOutput = true,
-                    RedirectStandardError = true,
-                };
-                using (var process = Process.Start(build))
-                {
-                    var stderr = process.StandardError.ReadToEndAsync();
-                    string stdout = process.StandardOutput.ReadToEnd();
-                    process.WaitForExit();
-                    Assert.True(process.ExitCode == 0, stdout + stderr.Result);
-                }
+                DotnetRun.Run($"build \"{library}\" -o \"{Path.Combine(library, "out")}\" -nologo -nodeReuse:false -p:UseSharedCompilation=false");
                 File.Copy(Path.Combine(library, "out", "Lansarex.Props.dll"), Path.Combine(project, "Assets", "Plugins", "Lansarex.Props.dll"));
                 File.WriteAllText(Path.Combine(project, "Assets", "Plugins", "Lansarex.Props.dll.meta"), "fileFormatVersion: 2\nguid: fedcba9876543210fedcba9876543210\n");
 

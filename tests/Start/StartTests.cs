@@ -1,5 +1,3 @@
-using System;
-using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -13,25 +11,9 @@ namespace Tests.Start
     {
         static string Run(int frames, string args, string steamUserId = null)
         {
-            // The test runs from tests/bin/<configuration>/<framework>/; the start's build sits beside it as Start/bin/...
-            var output = new DirectoryInfo(AppContext.BaseDirectory.TrimEnd(Path.DirectorySeparatorChar));
-            string startDll = Path.Combine(output.Parent.Parent.Parent.Parent.FullName, "Start", "bin",
-                output.Parent.Name, output.Name, "Start.dll");
+            string startDll = Path.Combine(GameWorld.StartFolder, "Start.dll");
             Assert.True(File.Exists(startDll), startDll);
-
-            var info = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet",
-                $"\"{startDll}\" --frames {frames} --server {GameWorld.FreeServer()} {args}")
-            {
-                RedirectStandardOutput = true,
-                RedirectStandardError = true,
-            };
-            if (steamUserId != null) info.Environment["STEAM_USER_ID"] = steamUserId;
-            using var process = Process.Start(info);
-            var stderr = process.StandardError.ReadToEndAsync();
-            string stdout = process.StandardOutput.ReadToEndAsync().Result;
-            if (!process.WaitForExit(120_000)) process.Kill(true);
-            Assert.True(process.HasExited && process.ExitCode == 0, stdout + stderr.Result);
-            return stdout + stderr.Result;
+            return DotnetRun.Run($"\"{startDll}\" --frames {frames} --server {GameWorld.FreeServer()} {args}", ("STEAM_USER_ID", steamUserId));
         }
 
         [Fact]
