@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Tests.EditorParts
 {
-    /// <summary>A save panel opened by a menu item of the editor example takes the name typed in before the step.</summary>
+    /// <summary>A save panel opened by a menu item of the editor example takes the name typed in before the step (typed with its extension, it is not added twice).</summary>
     public class SavePanelNameTests
     {
         [Fact]
@@ -15,12 +15,13 @@ namespace Tests.EditorParts
             try
             {
                 Tests.EditorExample.EditorExampleStepTests.Run(
-                    "--select Assets/Editor --set \"Save As=TileBrowser\" --menu \"Assets/Editor/Create Editor Window at location\" --frames 0", project);
+                    "--select Assets/Editor --set \"Save As=TileBrowser.cs\" --menu \"Assets/Editor/Create Editor Window at location\" --frames 0", project);
 
                 string script = Path.Combine(project, "Assets", "Editor", "TileBrowser.cs");
                 Assert.True(File.Exists(script));
                 Assert.Contains("public class TileBrowser : BounceEditorWindow", File.ReadAllText(script));
                 Assert.False(File.Exists(Path.Combine(project, "Assets", "Editor", "EditorWindowName.cs")));
+                Assert.False(File.Exists(script + ".cs"));
             }
             finally
             {

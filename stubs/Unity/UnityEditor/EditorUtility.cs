@@ -39,13 +39,15 @@ namespace UnityEditor
 
         /// <summary>
         /// The name typed into the panel's "Save As" field (GUIDriver.Set) is saved under, else the one suggested;
-        /// printed, and answered as a user pressing Save.
+        /// printed, and answered as a user pressing Save. As the editor's panel, it adds the extension where the name lacks it.
         /// </summary>
         public static string SaveFilePanel(string title, string directory, string defaultName, string extension)
         {
             string name = UnityEngine.GUIDriver.TryTake("Save As", out object typed) ? typed.ToString() : defaultName;
-            string path = Path.Combine(directory, name + "." + extension).Replace('\\', '/');
-            Console.WriteLine($"[{title}] Save As: {name}.{extension}");
+            if (!name.EndsWith("." + extension, StringComparison.OrdinalIgnoreCase))
+                name += "." + extension;
+            string path = Path.Combine(directory, name).Replace('\\', '/');
+            Console.WriteLine($"[{title}] Save As: {name}");
             return path;
         }
 
