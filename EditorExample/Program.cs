@@ -17,11 +17,11 @@ using Object = UnityEngine.Object;
 /// its path, opens windows and draws them for a few frames, draws the inspector of a component that has
 /// a CustomEditor, and prints what each shows. Given steps, it does them instead, in order, as a content maker
 /// at the editor does: selects an asset, runs a menu item, adds a component, clicks and types into the screen drawn
-/// last, picks from a graph's right-click menu, lets a frame go by.
+/// last, picks from a graph's right-click menu, drags an edge between two of its ports, lets a frame go by.
 /// Usage: EditorExample [--project DIR] [--frames N] [--select ASSET] [--menu PATH]... [--add COMPONENT] [--click LABEL]
-/// [--set LABEL=VALUE] [--context PATH] [--frame]
+/// [--set LABEL=VALUE] [--context PATH] [--drag OUT->IN] [--frame]
 /// </summary>
-public static class Program
+public static partial class Program
 {
     public static int Main(string[] args)
     {
@@ -36,7 +36,7 @@ public static class Program
             else if (i + 1 == args.Length) break;
             else if (args[i] == "--project") project = args[++i];
             else if (args[i] == "--frames") frames = int.Parse(args[++i]);
-            else if (args[i] is "--select" or "--menu" or "--add" or "--click" or "--set" or "--context") steps.Add((args[i], args[++i]));
+            else if (args[i] is "--select" or "--menu" or "--add" or "--click" or "--set" or "--context" or "--drag") steps.Add((args[i], args[++i]));
         }
 
         EditorApplication.OpenProject(project);
@@ -196,6 +196,10 @@ public static class Program
                 if (view != null && action == null) Print(menu.MenuItems().OfType<DropdownMenuAction>().Select(a => a.name));
                 action?.Execute();
                 if (view != null) Draw(last, "Chosen in");
+            }
+            else if (option == "--drag")
+            {
+                Drag(last as BaseGraphWindow, value);
             }
             else if (option == "--frame")
             {
@@ -406,6 +410,8 @@ public static class Program
         if (element.GetType().GetProperty("label") is { } label && element.GetType().GetProperty("value") is { } value)
             line = $"{element.GetType().Name} {label.GetValue(element)}: {value.GetValue(element)}";
         if (line != null) lines.Add(indent + line);
+        if (element is BaseNodeView nodeView)
+            lines.AddRange(nodeView.nodeTarget.messages.Select((m, i) => $"{indent}  {nodeView.nodeTarget.messageTypes[i]}: {m}"));
         foreach (VisualElement child in element.Children())
             Describe(child, line != null ? depth + 1 : depth, lines, buttons);
     }

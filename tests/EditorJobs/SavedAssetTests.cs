@@ -9,16 +9,19 @@ namespace Tests.EditorParts
     public class SavedAssetTests
     {
         [Fact]
-        public void AGraphSavedInOneRunOpensWithItsNodesInTheNext()
+        public void AGraphSavedInOneRunOpensWithItsNodesAndEdgesInTheNext()
         {
             string project = Path.Combine(Path.GetTempPath(), "saved-asset-" + Guid.NewGuid().ToString("N"));
             try
             {
-                EditorExampleStepTests.Run("--menu Assets/Create/StateMachineScript --click \"Open graph\" --context Create/State --context \"Save Asset\" --frames 0", project);
+                EditorExampleStepTests.Run("--menu Assets/Create/StateMachineScript --click \"Open graph\" --context Create/Start --context Create/State --drag \"On Start->In\" --context \"Save Asset\" --frames 0", project);
                 string log = EditorExampleStepTests.Run("--select Assets/StateMachineScript.asset --click \"Open graph\" --frames 1", project);
 
                 Assert.Contains("== Select \"Assets/StateMachineScript.asset\"\n", log);
-                Assert.Contains("StateMachineGraphView of \"StateMachineScript\": 1 nodes, 0 edges\n    Node State[]\n      Port Input In", log.Substring(log.IndexOf("== Frame 1")));
+                string frame = log.Substring(log.IndexOf("== Frame 1"));
+                Assert.Contains("StateMachineGraphView of \"StateMachineScript\": 2 nodes, 1 edges\n    Node Starting State\n      Port Output On Start\n    Node State[]\n      Port Input In", frame);
+                Assert.Contains("    Edge On Start -> In\n", frame);
+                Assert.DoesNotContain("Warning", frame);
             }
             finally
             {
