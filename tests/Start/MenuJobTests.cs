@@ -28,10 +28,12 @@ namespace Tests.Start
 
         static void Creature()
         {
+            // A first start: the game sizes its window from its default settings, written anew.
+            System.IO.File.Delete(GameSettings.SettingFilePath);
             Game.JoinNewCampaign("Creature Menu");
             NGuid goblin = AssetDb.GetGroupsByKind(AssetDb.DbEntry.EntryKind.Creature).SelectMany(g => g.Entries).Single(e => e.Name == "Goblin").Id;
-            // (The goblin stands low on the screen so that the emotes, opened upward from the menu, are on it.)
-            CreatureManager.CreateAndAddNewCreature(new CreatureDataV2(goblin), new float3(2, 0, -2), Quaternion.identity);
+            // The goblin stands high in the view: the emotes, opened upward from its menu, come out near the top of the screen.
+            CreatureManager.CreateAndAddNewCreature(new CreatureDataV2(goblin), new float3(2, 0, 5), Quaternion.identity);
             Game.Until(() => CreaturePresenter.AllCreatureAssets.Count == 1, "the goblin is on the board");
             CreatureBoardAsset asset = CreaturePresenter.AllCreatureAssets[0];
 

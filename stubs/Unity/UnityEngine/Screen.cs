@@ -1,18 +1,22 @@
-// Stand-in for UnityEngine.Screen (engine core): the window, plain; 1920 by 1080 at 60 Hz until SetResolution changes what it keeps (cameras draw at its size).
+// Stand-in for UnityEngine.Screen (engine core): the display, 1920 by 1080 at 60 Hz, and the window on it, plain; the
+// window is the display's size until SetResolution changes what it keeps (cameras draw at its size).
 namespace UnityEngine
 {
     public static class Screen
     {
-        private static Resolution s_Current = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+        private static readonly Resolution s_Display = new Resolution { width = 1920, height = 1080, refreshRate = 60 };
+
+        private static Resolution s_Current = s_Display;
 
         public static int width => s_Current.width;
 
         public static int height => s_Current.height;
 
-        public static Resolution currentResolution => s_Current;
+        /// <summary>The display's resolution, whatever the window's size.</summary>
+        public static Resolution currentResolution => s_Display;
 
-        /// <summary>The one resolution the stand-in screen offers: the current one.</summary>
-        public static Resolution[] resolutions => new[] { s_Current };
+        /// <summary>The one resolution the stand-in display offers.</summary>
+        public static Resolution[] resolutions => new[] { s_Display };
 
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
 
