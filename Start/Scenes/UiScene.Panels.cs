@@ -122,7 +122,7 @@ namespace Start
         {
             // The sequencer: lanes (a header and a clip lane each), their clips, the needle and the time, the clip
             // inspector; its manager on it (which sets the lanes up and closes it, and takes the cinema tool's rig
-            // when there is one) with the file list, closed.
+            // when there is one) with the file list, closed once it and its items have woken.
             GameObject sequencerObject = UiObject("Sequencer", null, typeof(Canvas), typeof(CanvasScaler), typeof(UI_GameSequencer), typeof(SequencerManager));
             var sequencer = sequencerObject.GetComponent<UI_GameSequencer>();
             Transform s = sequencerObject.transform;
@@ -153,7 +153,7 @@ namespace Start
             var files = Add<FileList>("FileList", sequencerObject.transform);
             Set(files, "list", files.gameObject.AddComponent<UI_List>());
             Factory(files, "fileListFactory", Prefab<FileListItem>("FileItem"), files.transform, Pool("Pool", files.transform));
-            files.gameObject.SetActive(false);
+            files.gameObject.AddComponent<ClosedOnceAwake>();
             Set(manager, "fileList", files);
 
             UiObject("Screenshot", parent, typeof(TakeScreenshot));

@@ -182,13 +182,14 @@ namespace Tests.Start
         }
 
         [Fact]
-        public void APhotoIsTakenAndACutsceneShotIsAddedAndPlayed() { using var world = new GameWorld(); world.Run(typeof(UiJobTests), nameof(PhotoAndCutscene)); }
+        public void APhotoIsTakenAndACutsceneShotIsAddedPlayedSavedAndOpened() { using var world = new GameWorld(); world.Run(typeof(UiJobTests), nameof(PhotoAndCutscene)); }
 
         static void PhotoAndCutscene()
         {
             Game.JoinNewCampaign("Photos");
             string photos = Path.Combine(Application.dataPath, "Photos");
             if (Directory.Exists(photos)) Directory.Delete(photos, true);
+            if (Directory.Exists(SequencerManager.GetSaveFolder())) Directory.Delete(SequencerManager.GetSaveFolder(), true);
 
             BoardToolManager.Instance.SwitchToTool<PhotoModeBoardTool>();
             var gui = Object.FindObjectOfType<GUIPhotoMode>();
@@ -214,6 +215,29 @@ namespace Tests.Start
 
             Game.Press("p");
             Game.Until(() => cutscene.IsPlaying && cutscene.CurrentTime > 0.5f, "the cutscene plays");
+
+            // Stopped, a second shot added where the needle is, the sequence saved under the name typed into the save
+            // dialog (which leaves the tool), then, the tool opened again, opened from the file list (the file picked):
+            // its shots' camera keys are back, the list closed.
+            Game.Press("p");
+            Shown<UI_LaneHeader>().Single(h => Text(h, "title") == "Camera").AddClip();
+            sequencer.SequencerManager.Save();
+            var dialog = Object.FindObjectOfType<SystemMessageTextField>();
+            Field<TMP_InputField>(dialog, "_input").text = "Two Shots";
+            dialog.PressAcceptBtn();
+            BoardToolManager.Instance.SwitchToTool<CinemaBoardTool>();
+            sequencer.SequencerManager.OpenFiles();
+            Shown<GameSequencer.FileList.FileListItem>().Single(i => Text(i, "text") == "Two Shots").OnPointerClick(Pointer());
+            GameSequenceCutscene opened = sequencer.SequencerManager.CutsceneData;
+            Assert.NotSame(cutscene, opened);
+            Assert.Equal(2, opened.cameraCurveClips.Count);
+            for (int i = 0; i < 2; i++)
+            {
+                Keyframe key = Assert.Single(opened.cameraCurveClips.clips[i].GetKeysForViewing.curve.keys);
+                Assert.Equal(cutscene.cameraCurveClips.clips[i].GetKeysForViewing.curve.keys[0], key);
+            }
+            Assert.False(Field<GameSequencer.FileList.FileList>(sequencer.SequencerManager, "fileList").gameObject.activeSelf);
+            Assert.Empty(Shown<GameSequencer.FileList.FileListItem>());
         }
 
         [Fact]

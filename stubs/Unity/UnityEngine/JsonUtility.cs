@@ -1,4 +1,4 @@
-// Stand-in for JsonUtility (Unity engine): reads JSON into an object's serialized fields (public ones and those marked [SerializeField]), as the engine does; a class with no constructor without parameters is made without calling one.
+// Stand-in for JsonUtility (Unity engine): reads JSON into an object's serialized fields (public ones and those marked [SerializeField]), as the engine does; a class with no constructor without parameters is made without calling one, an object a field already holds is read into, and a curve is written and read as its keys and wrap modes.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -41,8 +41,16 @@ namespace UnityEngine
         {
             foreach (var field in SerializedFields(result.GetType()))
             {
-                if (element.TryGetProperty(field.Name, out var value))
-                    field.SetValue(result, ReadValue(value, field.FieldType, field.IsDefined(typeof(SerializeReference), false)));
+                if (!element.TryGetProperty(field.Name, out var value))
+                    continue;
+                bool reference = field.IsDefined(typeof(SerializeReference), false);
+                // An object the field holds already (its owner's constructor made it) is read into, as the engine does:
+                // what its constructor set and the JSON does not name is kept.
+                object current = field.GetValue(result);
+                if (value.ValueKind == JsonValueKind.Object && !reference && current != null && current.GetType() == field.FieldType && !field.FieldType.IsValueType && field.FieldType != typeof(AnimationCurve))
+                    ReadFields(value, current);
+                else
+                    field.SetValue(result, ReadValue(value, field.FieldType, reference));
             }
         }
 
@@ -78,6 +86,8 @@ namespace UnityEngine
                     return Convert.ChangeType(element.GetDouble(), type);
                 return Convert.ChangeType(element.GetDecimal(), type);
             }
+            if (type == typeof(AnimationCurve))
+                return ReadCurve(element);
             if (type.IsArray)
             {
                 var elementType = type.GetElementType();
@@ -101,7 +111,7 @@ namespace UnityEngine
             return ReadObject(element, type);
         }
 
-        /// <summary>Writes the object's serialized fields (public ones and those marked [SerializeField]) as JSON, as the engine does: enums as numbers, arrays and lists as arrays, nested objects inline (those of a [SerializeReference] field with their type, "$type", first).</summary>
+        /// <summary>Writes the object's serialized fields (public ones and those marked [SerializeField]) as JSON, as the engine does: enums as numbers, arrays and lists as arrays, a curve as its keys and wrap modes, nested objects inline (those of a [SerializeReference] field with their type, "$type", first).</summary>
         public static string ToJson(object obj) => ToJson(obj, false);
 
         public static string ToJson(object obj, bool prettyPrint)
@@ -151,6 +161,8 @@ namespace UnityEngine
                         WriteValue(writer, item, elementType, reference);
                 writer.WriteEndArray();
             }
+            else if (type == typeof(AnimationCurve))
+                WriteCurve(writer, (AnimationCurve)value ?? new AnimationCurve());
             else if (value == null && reference)
                 writer.WriteNullValue();
             else if (value == null)
@@ -161,5 +173,49 @@ namespace UnityEngine
             else
                 WriteObject(writer, value, reference);
         }
+
+        /// <summary>
+        /// A curve as the engine writes one: its keys (time, value, slopes, weighted mode, weights) and its wrap modes
+        /// as the engine keeps them (0 ping-pong, 1 loop, 2 clamp). The stand-in's keys are all unweighted (mode 0).
+        /// </summary>
+        private static void WriteCurve(Utf8JsonWriter writer, AnimationCurve curve)
+        {
+            writer.WriteStartObject();
+            writer.WriteString("serializedVersion", "2");
+            writer.WriteStartArray("m_Curve");
+            foreach (var key in curve.keys)
+            {
+                writer.WriteStartObject();
+                writer.WriteString("serializedVersion", "3");
+                writer.WriteNumber("time", key.time);
+                writer.WriteNumber("value", key.value);
+                writer.WriteNumber("inSlope", key.inTangent);
+                writer.WriteNumber("outSlope", key.outTangent);
+                writer.WriteNumber("weightedMode", 0);
+                writer.WriteNumber("inWeight", key.inWeight);
+                writer.WriteNumber("outWeight", key.outWeight);
+                writer.WriteEndObject();
+            }
+            writer.WriteEndArray();
+            writer.WriteNumber("m_PreInfinity", WrapModeIndex(curve.preWrapMode));
+            writer.WriteNumber("m_PostInfinity", WrapModeIndex(curve.postWrapMode));
+            writer.WriteEndObject();
+        }
+
+        private static int WrapModeIndex(WrapMode mode) => mode == WrapMode.PingPong ? 0 : mode == WrapMode.Loop ? 1 : 2;
+
+        private static WrapMode WrapModeOf(JsonElement element, string name) =>
+            !element.TryGetProperty(name, out var mode) ? WrapMode.ClampForever : mode.GetInt32() switch { 0 => WrapMode.PingPong, 1 => WrapMode.Loop, _ => WrapMode.ClampForever };
+
+        private static AnimationCurve ReadCurve(JsonElement element)
+        {
+            var keys = new List<Keyframe>();
+            if (element.TryGetProperty("m_Curve", out var curve))
+                foreach (var key in curve.EnumerateArray())
+                    keys.Add(new Keyframe(Number(key, "time"), Number(key, "value"), Number(key, "inSlope"), Number(key, "outSlope"), Number(key, "inWeight"), Number(key, "outWeight")));
+            return new AnimationCurve(keys.ToArray()) { preWrapMode = WrapModeOf(element, "m_PreInfinity"), postWrapMode = WrapModeOf(element, "m_PostInfinity") };
+        }
+
+        private static float Number(JsonElement element, string name) => element.TryGetProperty(name, out var value) ? value.GetSingle() : 0f;
     }
 }
