@@ -158,6 +158,7 @@ namespace Start
             }
             if (Cutscene && BoardSessionManager.ClientDataModelIds.Count > 1) ShootCutscene();
             Creatures();
+            PlaceBookmark();
             if (Leave && !Cutscene && !MakeUnique && !Invite && !Boards && !PlaceTile && Chat == null) LeaveBoard();
         }
 

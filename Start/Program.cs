@@ -6,7 +6,7 @@
 //
 //   dotnet run --project Start [-- --frames N] [--server http://127.0.0.1:5080] [--create-campaign NAME] [--join]
 //       [--redeem-invite CODE] [--make-unique] [--invite] [--place-tile] [--chat TEXT] [--cutscene] [--leave]
-//       [--boards] [--revoke-invite] [--upgrade] [--place-creature] [-url LINK]
+//       [--boards] [--revoke-invite] [--upgrade] [--place-creature] [--bookmark NAME] [-url LINK]
 // (--create-campaign, --join: the player creates a campaign, or joins the first listed, from the main menu; --leave:
 // it leaves the board through the exit menu; the others are steps of a second player and of its game master:
 // Player.cs; -url, a game link, is read by the game's LocalConnectionManager).
@@ -46,6 +46,7 @@ namespace Start
                 else if (args[i] == "--create-campaign") player.CreateCampaign = args[i + 1];
                 else if (args[i] == "--redeem-invite") player.RedeemInvite = args[i + 1];
                 else if (args[i] == "--chat") player.Chat = args[i + 1];
+                else if (args[i] == "--bookmark") player.Bookmark = args[i + 1];
             }
 
             Boot(server);
@@ -58,7 +59,7 @@ namespace Start
 
         /// <summary>
         /// The engine's part up to the first frame: the server (the stand-in started here unless one answers), the
-        /// builders of the scenes the game loads, and the first scene, Startup, loaded.
+        /// builders of the scenes the game loads, the render pipeline, and the first scene, Startup, loaded.
         /// </summary>
         public static void Boot(string server)
         {
@@ -73,6 +74,7 @@ namespace Start
             PlayerLoop.RegisterSceneBuilder("UI", UiScene.Build);
             ResourcePrefabs.Register();
             PlayerLoop.RegisterPrefabBuilder(SettingsPanel.Path, SettingsPanel.Build);
+            PlayerLoop.RegisterRenderPipeline(RenderPipeline.Render);
             SceneManager.LoadScene("Startup", LoadSceneMode.Single);
         }
 

@@ -147,7 +147,7 @@ namespace Tests.Start
             Field<NativeList<global::DataModel.HideVolume>>(BoardSessionManager.Board, "_hideVolumes").AsArray().ToArray();
 
         [Fact]
-        public void TabShowsTheGmOverlayWhereAMarkerPlacedFromTheToolsBarShowsItsBlock() { using var world = new GameWorld(); world.Run(typeof(MenuJobTests), nameof(GmOverlay)); }
+        public void TabShowsTheGmOverlayWhereAMarkerPlacedFromTheToolsBarShowsItsBlockAndTheNameItIsGivenOverTheBoard() { using var world = new GameWorld(); world.Run(typeof(MenuJobTests), nameof(GmOverlay)); }
 
         static void GmOverlay()
         {
@@ -170,11 +170,22 @@ namespace Tests.Start
             Game.Until(() => (block = Field<Transform>(GmBlockManager.Instance, "_root").GetComponentsInChildren<GMDataBlockBase>().FirstOrDefault()) != null
                              && Field<Transform[]>(block, "_blocks")[2].gameObject.activeSelf, "the marker's block shows");
 
-            // The block's menu, by a right click on it: a marker not yet a bookmark, and delete.
+            // The block's menu, by a right click on it: a marker not yet a bookmark, given a name it becomes one, whose
+            // name shows over the board where the camera sees it; then delete.
             Game.Frames(2);
-            RightClickAt(CameraController.GetCamera().WorldToScreenPoint(block.transform.position + Vector3.up * 0.9f));
+            Vector2 onBlock = CameraController.GetCamera().WorldToScreenPoint(block.transform.position + Vector3.up * 0.9f);
+            RightClickAt(onBlock);
             Game.Until(() => BoardToolManager.CurrentTool is GMBlockInteractMenuBoardTool, "its menu is open");
-            Shown("Convert to bookmark");
+            Click("Convert to bookmark");
+            var dialog = Object.FindObjectOfType<SystemMessageTextField>();
+            Field<TMP_InputField>(dialog, "_input").text = "Harbour";
+            dialog.PressAcceptBtn();
+            Game.Until(() => Object.FindObjectsOfType(typeof(UIIngameTextItem)).Cast<UIIngameTextItem>()
+                .Any(t => t.gameObject.activeInHierarchy && Field<TextMeshProUGUI>(t, "text").text == "Harbour"), "the bookmark's name shows over the board");
+            // A second on (a right click within the multi-tap delay of the last would be a double tap), its menu again.
+            Game.Frames(60);
+            RightClickAt(onBlock);
+            Game.Until(() => BoardToolManager.CurrentTool is GMBlockInteractMenuBoardTool, "its menu is open again");
             Click("Delete");
             Game.Until(() => MarkerManager.MarkerList.Length == 0 && !block.gameObject.activeSelf, "the marker is deleted");
         }

@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.LowLevel.PlayerLoop (engine core): the engine's frame loop. It keeps the scene
 // objects, scripts, coroutines, Invoke calls and pending Destroy calls, and RunFrame runs one frame:
-// time, scene loads and unloads, Start, FixedUpdate, Update, playing timelines, Invoke, coroutines, async continuations, LateUpdate, end-of-frame coroutines, destroys.
+// time, scene loads and unloads, Start, FixedUpdate, Update, playing timelines, Invoke, coroutines, async continuations, LateUpdate,
+// the render pipeline the Start program gives, end-of-frame coroutines, destroys.
 // The Start program and tests call RunFrame; it is not an engine API.
 using System;
 using System.Collections.Generic;
@@ -56,6 +57,14 @@ namespace UnityEngine.LowLevel
         /// files are not written). What it makes is an asset, out of the scene; it is built when first loaded.
         /// </summary>
         public static void RegisterPrefabBuilder(string path, Func<GameObject> build) => Resources.RegisterBuilder(path, build);
+
+        static Action s_RenderPipeline;
+
+        /// <summary>
+        /// For the Start program: the game's render pipeline (not in the parts), run each frame after LateUpdate and
+        /// before the end-of-frame coroutines, where the engine renders. What the GPU would draw stays with the renderer stand-in.
+        /// </summary>
+        public static void RegisterRenderPipeline(Action render) => s_RenderPipeline = render;
 
         internal static void RegisterGameObject(GameObject go) { lock (s_Lock) s_GameObjects.Add(go); }
         internal static void UnregisterGameObject(GameObject go) { lock (s_Lock) s_GameObjects.Remove(go); }
@@ -198,6 +207,14 @@ namespace UnityEngine.LowLevel
             // Continuations of async methods posted to the main thread.
             UnitySynchronizationContext.ExecuteTasks();
             CallOnRunning("LateUpdate");
+            try
+            {
+                s_RenderPipeline?.Invoke();
+            }
+            catch (Exception e)
+            {
+                Debug.LogException(e);
+            }
 
             InEndOfFrame = true;
             try
