@@ -124,6 +124,14 @@ namespace Start
             confirm.PressAcceptBtn();
         }
 
+        /// <summary>Types the text into the dialog that asks for one (a name), and presses its accept button.</summary>
+        public static void SubmitTyped(string text)
+        {
+            var dialog = UnityEngine.Object.FindObjectOfType<SystemMessageTextField>();
+            SceneBuild.Field<TMP_InputField>(dialog, "_input").text = text;
+            dialog.PressAcceptBtn();
+        }
+
         static T[] Shown<T>() where T : Component => UnityEngine.Object.FindObjectsOfType(typeof(T)).Cast<T>().ToArray();
 
         static string Title(UIGmBoardPanelBoardItem row) => SceneBuild.Field<TMP_Text>(row, "_title").text;

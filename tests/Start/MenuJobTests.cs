@@ -1,6 +1,7 @@
 using System.Linq;
 using Bounce.Unmanaged;
 using DataModel;
+using Start;
 using TaleSpire.GameMaster.Blocks;
 using TMPro;
 using Unity.Collections;
@@ -52,9 +53,7 @@ namespace Tests.Start
 
             Click("GM Tools");
             Click("Rename");
-            var dialog = Object.FindObjectOfType<SystemMessageTextField>();
-            Field<TMP_InputField>(dialog, "_input").text = "Grok";
-            dialog.PressAcceptBtn();
+            Player.SubmitTyped("Grok");
             Game.Until(() => asset.Creature.Name == "Grok" && BoardToolManager.CurrentTool is DefaultBoardTool, "the goblin is renamed, the menu closed");
 
             // The dialog's field let go of its focus as it closed: a frame later, Escape reaches the board's keys and
@@ -179,9 +178,7 @@ namespace Tests.Start
             RightClickAt(onBlock);
             Game.Until(() => BoardToolManager.CurrentTool is GMBlockInteractMenuBoardTool, "its menu is open");
             Click("Convert to bookmark");
-            var dialog = Object.FindObjectOfType<SystemMessageTextField>();
-            Field<TMP_InputField>(dialog, "_input").text = "Harbour";
-            dialog.PressAcceptBtn();
+            Player.SubmitTyped("Harbour");
             Game.Until(() => Object.FindObjectsOfType(typeof(UIIngameTextItem)).Cast<UIIngameTextItem>()
                 .Any(t => t.gameObject.activeInHierarchy && Field<TextMeshProUGUI>(t, "text").text == "Harbour"), "the bookmark's name shows over the board");
             // A second on (a right click within the multi-tap delay of the last would be a double tap), its menu again.

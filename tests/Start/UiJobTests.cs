@@ -4,6 +4,7 @@ using Bounce.Unmanaged;
 using GameChat.UI;
 using GameSequencer;
 using GameSequencer.UI;
+using Start;
 using TMPro;
 using Unity.Mathematics;
 using UnityEngine;
@@ -222,9 +223,7 @@ namespace Tests.Start
             Game.Press("p");
             Shown<UI_LaneHeader>().Single(h => Text(h, "title") == "Camera").AddClip();
             sequencer.SequencerManager.Save();
-            var dialog = Object.FindObjectOfType<SystemMessageTextField>();
-            Field<TMP_InputField>(dialog, "_input").text = "Two Shots";
-            dialog.PressAcceptBtn();
+            Player.SubmitTyped("Two Shots");
             BoardToolManager.Instance.SwitchToTool<CinemaBoardTool>();
             sequencer.SequencerManager.OpenFiles();
             Shown<GameSequencer.FileList.FileListItem>().Single(i => Text(i, "text") == "Two Shots").OnPointerClick(Pointer());
