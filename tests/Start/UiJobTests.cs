@@ -240,7 +240,7 @@ namespace Tests.Start
         }
 
         [Fact]
-        public void ASettingAndAReboundKeyAreKeptForTheNextStart()
+        public void ASettingAReboundKeyAndAWindowSizeAreKeptForTheNextStart()
         {
             using (var world = new GameWorld()) world.Run(typeof(UiJobTests), nameof(ChangeSettings));
             using (var world = new GameWorld()) world.Run(typeof(UiJobTests), nameof(ReadSettingsBack));
@@ -270,6 +270,16 @@ namespace Tests.Start
             settings.ApplyButton();
             Assert.False(settings.gameObject.activeSelf);
             Assert.True(File.Exists(GameSettings.KeybindingFilePath));
+
+            // Opened again, another of the display's sizes picked; Apply asks to keep it, and Keep is pressed.
+            Object.FindObjectOfType<UI_ToggleSettings>().ToggleSettings();
+            var resolution = Field<TMP_Dropdown>(settings, "_resolutionDropDown");
+            resolution.value = resolution.options.FindIndex(o => o.text == "1600 x 900");
+            settings.ApplyButton();
+            var prompt = Object.FindObjectOfType<SystemMessageNormal>();
+            Assert.Equal("Apply Display Settings", Text(prompt, "_titleLabel"));
+            Assert.Equal("Keep", Text(prompt, "_acceptText"));
+            prompt.PressAcceptBtn();
         }
 
         static void ReadSettingsBack()
@@ -279,6 +289,7 @@ namespace Tests.Start
             Assert.Equal(5, GameSettings.GraphicsCollection.GetSettingPair("SettingUIScaleV2").Value);
             Assert.Equal(GameSettings.UIScale, GUIManager.GetCanvas().GetComponent<UnityEngine.UI.CanvasScaler>().scaleFactor);
             Assert.Equal("<Keyboard>/l", ControllerManager.GameInput.InGameMap.ToggleFlashLight.bindings[0].effectivePath);
+            Assert.Equal((1600, 900), (Screen.width, Screen.height));
             File.Delete(GameSettings.SettingFilePath);
             File.Delete(GameSettings.KeybindingFilePath);
         }

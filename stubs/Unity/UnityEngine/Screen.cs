@@ -1,5 +1,6 @@
-// Stand-in for UnityEngine.Screen (engine core): the display, 1920 by 1080 at 60 Hz, and the window on it, plain; the
-// window is the display's size until SetResolution changes what it keeps (cameras draw at its size).
+// Stand-in for UnityEngine.Screen (engine core): the display, 1920 by 1080 at 60 Hz, offering a few common sizes up to
+// its own, and the window on it, plain; the window is the display's size until SetResolution changes what it keeps
+// (cameras draw at its size).
 namespace UnityEngine
 {
     public static class Screen
@@ -15,8 +16,13 @@ namespace UnityEngine
         /// <summary>The display's resolution, whatever the window's size.</summary>
         public static Resolution currentResolution => s_Display;
 
-        /// <summary>The one resolution the stand-in display offers.</summary>
-        public static Resolution[] resolutions => new[] { s_Display };
+        /// <summary>The modes the display offers, smallest first, up to its own.</summary>
+        public static Resolution[] resolutions => new[]
+        {
+            new Resolution { width = 1280, height = 720, refreshRate = 60 },
+            new Resolution { width = 1600, height = 900, refreshRate = 60 },
+            s_Display,
+        };
 
         public static FullScreenMode fullScreenMode { get; set; } = FullScreenMode.FullScreenWindow;
 
