@@ -21,17 +21,20 @@ public static partial class Program
             Console.WriteLine("no graph drawn last");
             return;
         }
-        PortView output = FindPort(view, from, Direction.Output), input = FindPort(view, to, Direction.Input);
+        PortView output = FindPort(view, from, Direction.Output), input = FindPort(view, to, Direction.Input, output?.owner);
         Console.WriteLine(output == null ? $"no output port \"{from}\"" : input == null ? $"no input port \"{to}\"" : "dropped");
         if (output != null && input != null)
             view.connectorListener.OnDrop(view, new EdgeView { output = output, input = input });
         Draw(window, "Dropped in");
     }
 
-    /// <summary>The first port of that direction, by its name or its node's title and its name ("NODE TITLE:PORT").</summary>
-    static PortView FindPort(BaseGraphView view, string name, Direction direction)
+    /// <summary>
+    /// The first port of that direction, by its name or its node's title and its name ("NODE TITLE:PORT"), on a node other
+    /// than the one given (as the editor's edge connector offers only ports of another node).
+    /// </summary>
+    static PortView FindPort(BaseGraphView view, string name, Direction direction, BaseNodeView other = null)
     {
-        return view.nodeViews.SelectMany(n => n.inputPortViews.Concat(n.outputPortViews).Select(p => (Node: n, Port: p)))
+        return view.nodeViews.Where(n => n != other).SelectMany(n => n.inputPortViews.Concat(n.outputPortViews).Select(p => (Node: n, Port: p)))
             .FirstOrDefault(x => x.Port.direction == direction && (x.Port.portName == name || $"{x.Node.title}:{x.Port.portName}" == name)).Port;
     }
 }

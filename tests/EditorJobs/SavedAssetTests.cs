@@ -14,7 +14,10 @@ namespace Tests.EditorParts
             string project = Path.Combine(Path.GetTempPath(), "saved-asset-" + Guid.NewGuid().ToString("N"));
             try
             {
-                EditorExampleStepTests.Run("--menu Assets/Create/StateMachineScript --click \"Open graph\" --context Create/Start --context Create/State --drag \"On Start->In\" --context \"Save Asset\" --frames 0", project);
+                string first = EditorExampleStepTests.Run("--menu Assets/Create/StateMachineScript --click \"Open graph\" --context Create/Start --context Create/State --drag \"On Start->In\" --context \"Save Asset\" " +
+                    "--menu Assets/Create/RealtimeScript --click \"Open graph\" --context \"Create Node/Add\" --context \"Create Node/Multiply\" --drag \"Out->In 0\" --frames 0", project);
+                // A port name two nodes share joins one node to another, not to itself: Multiply's In 0 is taken (a spare In 1 shows), Add's is not.
+                Assert.Contains("    Node Add\n      Port Input In 0\n      Port Output Out\n    Node Multiply\n      Port Input In 0\n      Port Input In 1\n      Port Output Out\n    Edge Out -> In 0\n", first);
                 string log = EditorExampleStepTests.Run("--select Assets/StateMachineScript.asset --click \"Open graph\" --frames 1", project);
 
                 Assert.Contains("== Select \"Assets/StateMachineScript.asset\"\n", log);
