@@ -497,13 +497,7 @@ public class UI_BorderContainer : MonoBehaviour, IHandleGUIDisplay
                 _owner._states.SwitchState(State.Close);
                 return;
             }
-            // A new request after the swap restarts the slide-in rather than recording the page.
-            if (_hasSwitched)
-            {
-                _hasSwitched = false;
-                _time = 0;
-                return;
-            }
+            // A page asked for during the slide-in is switched to once it ends (Update).
             _nextPanel = panel;
         }
 

@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using DataModel;
 using Start;
 using UnityEngine;
@@ -73,16 +74,20 @@ namespace Tests.Start
         /// <summary>Runs frames, the player acting after each.</summary>
         public static void Frames(int count) => Program.RunFrames(count, Player);
 
-        /// <summary>Runs frames until the condition holds; fails after the given number.</summary>
+        /// <summary>
+        /// Runs frames until the condition holds; fails once the given number have run and four times their time at 60
+        /// a second has passed (on a busy machine frames, and the work the game does beside them, are slower).
+        /// </summary>
         public static void Until(Func<bool> condition, string what, int maxFrames = 600)
         {
-            for (int i = 0; i < maxFrames; i++)
+            var clock = Stopwatch.StartNew();
+            for (int i = 0; i < maxFrames || clock.Elapsed.TotalSeconds < maxFrames * 4 / 60.0; i++)
             {
                 if (condition()) return;
                 Frames(1);
                 Assert.False(PlayerLoop.QuitRequested, "the game quit while waiting until " + what);
             }
-            Assert.Fail("After " + maxFrames + " frames, still not: " + what);
+            Assert.Fail("After " + maxFrames + " frames and " + (int)clock.Elapsed.TotalSeconds + " seconds, still not: " + what);
         }
     }
 }

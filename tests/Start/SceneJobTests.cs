@@ -29,7 +29,8 @@ namespace Tests.Start
             // The left border's first button opens the atmosphere panel.
             Object.FindObjectsOfType(typeof(UI_BorderContainerButton)).Cast<UI_BorderContainerButton>()
                 .First(b => b.transform.parent.parent.name == "LeftBorder").OnPointerClick(new PointerEventData(EventSystem.current));
-            var panel = Object.FindObjectOfType<UIAtmosphereSettings>();
+            UIAtmosphereSettings panel = null;
+            Game.Until(() => (panel = Object.FindObjectOfType<UIAtmosphereSettings>()) != null, "the atmosphere panel is open");
 
             var music = Field<TMP_Dropdown>(Field<UI_MusicSelectionDropdown>(panel, "_musicDropDown"), "_dropdown");
             Assert.True(music.options.Count > 1, "the content's music is listed");

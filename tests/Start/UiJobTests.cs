@@ -120,8 +120,8 @@ namespace Tests.Start
             // The left border's first button opens the atmosphere panel.
             var button = Shown<UI_BorderContainerButton>().First(b => b.transform.parent.parent.name == "LeftBorder");
             button.OnPointerClick(Pointer());
-            var panel = Object.FindObjectOfType<UIAtmosphereSettings>();
-            Assert.NotNull(panel);
+            UIAtmosphereSettings panel = null;
+            Game.Until(() => (panel = Object.FindObjectOfType<UIAtmosphereSettings>()) != null, "the atmosphere panel is open");
 
             // The knob is taken a quarter turn left of straight up and let go: a quarter of the day.
             var knob = Field<UI_DailKnob>(panel, "_daytimeKnob");
