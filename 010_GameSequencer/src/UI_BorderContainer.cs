@@ -497,8 +497,14 @@ public class UI_BorderContainer : MonoBehaviour, IHandleGUIDisplay
                 _owner._states.SwitchState(State.Close);
                 return;
             }
-            // A page asked for during the slide-in is switched to once it ends (Update).
+            // A new request after the swap restarts the slide, which then switches to the page asked for.
             _nextPanel = panel;
+            if (_hasSwitched)
+            {
+                _hasSwitched = false;
+                _time = 0;
+                return;
+            }
         }
 
         private void Switch()
