@@ -139,7 +139,9 @@ public class BoardToolManager : SingletonBehaviour<BoardToolManager>
             }
 
             BouncePhysics.HitInfo hit;
-            if (CameraController.Raycast.GetRayPoint(out hit, InGameGuiQueryFilter))
+            // The nearest body of the in-game GUI layer, as the GM's right click finds a block: GetRayPoint takes only
+            // the board's pickables it sees drawn (tiles, props, creatures), which a GUI body is not.
+            if (CameraController.Raycast.FindFirstPhysicalObject(InGameGuiQueryFilter, out hit))
             {
                 BouncePhysicsBody go;
                 if (hit.TryGetTargetAsGameObject(out go))

@@ -189,7 +189,99 @@ namespace Tests.Start
             Game.Until(() => MarkerManager.MarkerList.Length == 0 && !block.gameObject.activeSelf, "the marker is deleted");
         }
 
+        [Fact]
+        public void AGmBlocksAtmosphereAndCinematicPiecesClickedWithTheOverlayOnOpenTheirOwnMenus() { using var world = new GameWorld(); world.Run(typeof(MenuJobTests), nameof(GmBlockPieces)); }
+
+        static void GmBlockPieces()
+        {
+            Game.JoinNewCampaign("GM Block Pieces");
+            var tools = Object.FindObjectOfType<UI_GMOverlayTools>();
+            Game.Press("tab");
+            Game.Until(() => GmOverlayManager.IsEnabled && tools.enabled, "the overlay and its tools bar show");
+
+            // An atmosphere block placed at the centre takes the board's atmosphere; the board's time of day is then
+            // set by the atmosphere panel's knob (a quarter of the day) and sent to the board.
+            Vector2 centre = new Vector2(Screen.width / 2f, Screen.height / 2f);
+            GMDataBlockBase block = PlaceBlock(tools, "AtmosphereBlock", centre);
+            Transform[] pieces = Field<Transform[]>(block, "_blocks");
+            float own = block.AtmosphereBlock.Data.timeOfDay;
+            var knob = Field<UI_DailKnob>(Object.FindObjectOfType<UIAtmosphereSettings>(), "_daytimeKnob");
+            var at = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = (Vector2)knob.transform.position + new Vector2(-100, 0) };
+            knob.OnPointerDown(at);
+            knob.OnPointerClick(at);
+            Game.Until(() => Mathf.Abs(BoardAtmosphere().timeOfDay - 0.25f) < 0.001f && Mathf.Abs(own - 0.25f) > 0.01f, "the board's atmosphere has the knob's time");
+
+            // A cinematic block placed there too joins the block, under the atmosphere, and opens its cutscenes, closed again.
+            PlaceBlock(tools, "CinematicBlock", centre);
+            Game.Until(() => pieces[0].gameObject.activeSelf && CutsceneManager.GmBlock == block.CinematicBlock, "the cinematic's piece shows and its cutscenes are open");
+            Object.FindObjectOfType<UI_Cutscene>().Close();
+            Assert.Null(CutsceneManager.GmBlock);
+
+            // The atmosphere's piece right-clicked: its menu's Apply sets the board's atmosphere to the block's.
+            RightClickOn(pieces[1]);
+            Click("Apply");
+            Game.Until(() => Mathf.Abs(BoardAtmosphere().timeOfDay - own) < 0.001f, "the board's atmosphere is the block's");
+            CloseMenu();
+
+            // The cinematic's piece right-clicked: its menu's Open opens the block's cutscenes.
+            RightClickOn(pieces[0]);
+            Click("Open");
+            Game.Until(() => CutsceneManager.GmBlock == block.CinematicBlock, "the block's cutscenes are open");
+            Object.FindObjectOfType<UI_Cutscene>().Close();
+            CloseMenu();
+
+            // The atmosphere's piece right-clicked again: its menu's Delete removes the atmosphere and its piece, the cinematic stays.
+            RightClickOn(pieces[1]);
+            Click("Delete");
+            Game.Until(() => block.AtmosphereBlock == null && !pieces[1].gameObject.activeSelf, "the atmosphere and its piece are gone");
+            Assert.True(pieces[0].gameObject.activeSelf && block.CinematicBlock != null);
+        }
+
         // ---- helpers
+
+        /// <summary>The tools bar's button of that block picked and the left button tapped on the board at the point (a
+        /// second after the last press, so it is no second tap of it): the block there.</summary>
+        static GMDataBlockBase PlaceBlock(UI_GMOverlayTools tools, string button, Vector2 point)
+        {
+            Game.Frames(60);
+            tools.GetComponentsInChildren<Button>().Single(b => b.name == button).onClick.Invoke();
+            Game.Until(() => BoardToolManager.CurrentTool is GMBlockPlacerBoardTool, "the block placer is picked");
+            Game.MoveMouseTo(point);
+            Game.LeftButton(true);
+            Game.LeftButton(false);
+            GMDataBlockBase block = null;
+            Game.Until(() => !(BoardToolManager.CurrentTool is GMBlockPlacerBoardTool)
+                             && (block = Field<Transform>(GmBlockManager.Instance, "_root").GetComponentsInChildren<GMDataBlockBase>().FirstOrDefault()) != null, "the block is placed");
+            return block;
+        }
+
+        /// <summary>The mouse moved onto the shown piece, once it stands still on the screen (risen into place, the
+        /// camera come to rest), and the right button pressed and let go there, a second after the last press; its menu
+        /// opens.</summary>
+        static void RightClickOn(Transform piece)
+        {
+            Game.Frames(60);
+            Vector2 at = default, last = default;
+            // The middle of its face toward the camera (the camera looks down on the stack: a higher piece may cover
+            // the middle of a lower one).
+            Camera camera = CameraController.GetCamera();
+            Vector3 face() => piece.position + Vector3.up * 0.26f - Vector3.ProjectOnPlane(camera.transform.forward, Vector3.up).normalized * 0.35f;
+            Game.Until(() => { last = at; at = camera.WorldToScreenPoint(face()); return Vector2.Distance(at, last) < 0.01f; },
+                "the piece stands still on the screen");
+            RightClickAt(at);
+            Game.Until(() => BoardToolManager.CurrentTool is GMBlockInteractMenuBoardTool, "its menu is open");
+        }
+
+        /// <summary>The open menu closed by a right click, a second after the last press.</summary>
+        static void CloseMenu()
+        {
+            Game.Frames(60);
+            RightClickAt(MouseManager.Position);
+            Game.Until(() => BoardToolManager.CurrentTool is DefaultBoardTool, "the menu is closed");
+        }
+
+        static global::DataModel.AtmosphereData BoardAtmosphere() =>
+            (global::DataModel.AtmosphereData)typeof(AtmosphereManager).GetField("_currentBoardAtmosphere", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
 
         static void RightClickAt(Vector2 screen)
         {
