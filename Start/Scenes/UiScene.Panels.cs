@@ -15,7 +15,8 @@ namespace Start
     {
         /// <summary>
         /// The atmosphere panel's controls: volumes, music, the time of day and sun knobs (set as they turn, sent to
-        /// the board when let go), the day cycle and effect, fog, exposure and effect amount.
+        /// the board when let go), the day cycle and effect, fog, exposure and effect amount; while a GM block's atmosphere
+        /// is edited, the buttons that apply or cancel the edit and go to the block.
         /// </summary>
         static void Atmosphere(UIAtmosphereSettings settings)
         {
@@ -36,6 +37,11 @@ namespace Start
             Set(settings, "_fogMultiplerSlider", Slider("Fog", t, settings.SetFogMultiplier));
             Set(settings, "_postEffectAmountKnob", Slider("EffectAmount", t, settings.SetPostEffectWeight));
             Set(settings, "_exposureSlider", Slider("Exposure", t, settings.SetExposure).GetComponentInChildren<UI_SliderText>(true));
+            GameObject editing = UiObject("Editing", t);
+            Add<Button>("ApplyEdits", editing.transform).onClick.AddListener(settings.ApplyEdits);
+            Add<Button>("CancelEdits", editing.transform).onClick.AddListener(settings.CancelEdits);
+            Add<Button>("GoToBlock", editing.transform).onClick.AddListener(settings.GoToGMBlock);
+            On<bool>(settings, "OnEditChange", editing.SetActive);
         }
 
         /// <summary>The initiative strip (IInit: set up by the GUIManager, its child) with its portraits, and the edit panel of the turn-queue tool.</summary>

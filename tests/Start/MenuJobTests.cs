@@ -223,6 +223,21 @@ namespace Tests.Start
             Game.Until(() => Mathf.Abs(BoardAtmosphere().timeOfDay - own) < 0.001f, "the board's atmosphere is the block's");
             CloseMenu();
 
+            // Its menu's Edit opens the panel on the block's atmosphere: the knob turned to three quarters of the day (to
+            // its right) and the panel's Apply Edits keep it in the block; the atmosphere from before the edit is back.
+            RightClickOn(pieces[1]);
+            Click("Edit");
+            var panel = Object.FindObjectOfType<UIAtmosphereSettings>();
+            var apply = panel.GetComponentsInChildren<Button>().Single(b => b.name == "ApplyEdits");
+            Game.Until(() => apply.gameObject.activeInHierarchy, "the panel shows its edit's buttons");
+            CloseMenu();
+            at.position = (Vector2)knob.transform.position + new Vector2(100, 0);
+            knob.OnPointerDown(at);
+            knob.OnPointerClick(at);
+            apply.onClick.Invoke();
+            Game.Until(() => Mathf.Abs(block.AtmosphereBlock.Data.timeOfDay - 0.75f) < 0.001f && !apply.gameObject.activeInHierarchy, "the block keeps the edit");
+            Assert.Equal(own, AtmosphereManager.GetCurrentReferenceData().TimeOfDay, 3);
+
             // The cinematic's piece right-clicked: its menu's Open opens the block's cutscenes.
             RightClickOn(pieces[0]);
             Click("Open");
