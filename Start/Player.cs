@@ -8,7 +8,8 @@
 // other panels' steps); once another player is on the board, it places a tile (--place-tile) and says a line in
 // chat (--chat TEXT), as the build and chat tools do (the chat tool
 // speaks as the creature selected: the one clicked for the menu), and (--cutscene) goes into cutscene mode, adds a shot
-// in the shot panel and focuses it, then saves a sequence of two shots and opens it (Player.Sequence.cs). Once done
+// in the shot panel and focuses it, then saves a sequence of two shots and opens it (Player.Sequence.cs); a player
+// may (--window-size WxH) pick that window size in the settings panel and keep it (Player.WindowSize.cs). Once done
 // there, a player may (--leave) press Escape and, in the exit menu, go back to the main menu. What the player sees of
 // the others' doing is printed: the campaign's unique creatures, the tiles on the board, the play mode, the cutscene
 // focus, the creatures on the board. It acts between frames, as input comes in.
@@ -160,7 +161,8 @@ namespace Start
             if (Cutscene && BoardSessionManager.ClientDataModelIds.Count > 1) ShootCutscene();
             Creatures();
             PlaceBookmark();
-            if (Leave && !Cutscene && !MakeUnique && !Invite && !Boards && !PlaceTile && Chat == null) LeaveBoard();
+            if (WindowSize != null) ChangeWindowSize();
+            if (Leave && WindowSize == null && !Cutscene && !MakeUnique && !Invite && !Boards && !PlaceTile && Chat == null) LeaveBoard();
         }
 
         /// <summary>

@@ -6,7 +6,8 @@
 //
 //   dotnet run --project Start [-- --frames N] [--server http://127.0.0.1:5080] [--create-campaign NAME] [--join]
 //       [--redeem-invite CODE] [--make-unique] [--invite] [--place-tile] [--chat TEXT] [--cutscene] [--leave]
-//       [--boards] [--revoke-invite] [--upgrade] [--place-creature] [--bookmark NAME] [-url LINK]
+//       [--boards] [--revoke-invite] [--upgrade] [--place-creature] [--bookmark NAME] [--window-size WxH]
+//       [-url LINK]
 // (--create-campaign, --join: the player creates a campaign, or joins the first listed, from the main menu; --leave:
 // it leaves the board through the exit menu; the others are steps of a second player and of its game master:
 // Player.cs; -url, a game link, is read by the game's LocalConnectionManager).
@@ -47,6 +48,7 @@ namespace Start
                 else if (args[i] == "--redeem-invite") player.RedeemInvite = args[i + 1];
                 else if (args[i] == "--chat") player.Chat = args[i + 1];
                 else if (args[i] == "--bookmark") player.Bookmark = args[i + 1];
+                else if (args[i] == "--window-size") player.WindowSize = args[i + 1];
             }
 
             Boot(server);
