@@ -11,7 +11,8 @@
 // in the shot panel and focuses it, then saves a sequence of two shots and opens it (Player.Sequence.cs). Once done
 // there, a player may (--leave) press Escape and, in the exit menu, go back to the main menu. What the player sees of
 // the others' doing is printed: the campaign's unique creatures, the tiles on the board, the play mode, the cutscene
-// focus, the creatures on the board. It acts between frames, as input comes in.
+// focus, the creatures on the board. A GM may (--atmosphere-block) place an atmosphere block and apply it from its
+// piece's menu (Player.AtmosphereBlock.cs). It acts between frames, as input comes in.
 using System;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Unmanaged;
@@ -160,7 +161,8 @@ namespace Start
             if (Cutscene && BoardSessionManager.ClientDataModelIds.Count > 1) ShootCutscene();
             Creatures();
             PlaceBookmark();
-            if (Leave && !Cutscene && !MakeUnique && !Invite && !Boards && !PlaceTile && Chat == null) LeaveBoard();
+            if (AtmosphereBlock) PlaceAtmosphereBlock();
+            if (Leave && !AtmosphereBlock && !Cutscene && !MakeUnique && !Invite && !Boards && !PlaceTile && Chat == null) LeaveBoard();
         }
 
         /// <summary>

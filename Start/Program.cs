@@ -6,7 +6,8 @@
 //
 //   dotnet run --project Start [-- --frames N] [--server http://127.0.0.1:5080] [--create-campaign NAME] [--join]
 //       [--redeem-invite CODE] [--make-unique] [--invite] [--place-tile] [--chat TEXT] [--cutscene] [--leave]
-//       [--boards] [--revoke-invite] [--upgrade] [--place-creature] [--bookmark NAME] [-url LINK]
+//       [--boards] [--revoke-invite] [--upgrade] [--place-creature] [--bookmark NAME] [--atmosphere-block]
+//       [-url LINK]
 // (--create-campaign, --join: the player creates a campaign, or joins the first listed, from the main menu; --leave:
 // it leaves the board through the exit menu; the others are steps of a second player and of its game master:
 // Player.cs; -url, a game link, is read by the game's LocalConnectionManager).
@@ -40,6 +41,7 @@ namespace Start
                 if (args[i] == "--revoke-invite") player.RevokeInvite = player.Invite = true;
                 if (args[i] == "--upgrade") player.Upgrade = true;
                 if (args[i] == "--place-creature") player.PlaceCreature = true;
+                if (args[i] == "--atmosphere-block") player.AtmosphereBlock = true;
                 if (i == args.Length - 1) break;
                 if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
                 else if (args[i] == "--server") server = args[i + 1].TrimEnd('/');

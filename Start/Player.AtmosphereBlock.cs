@@ -1,0 +1,106 @@
+// The game master's atmosphere block (see Player.cs), when the command line asks for it (--atmosphere-block): on the
+// board, Tab (the GM overlay and its tools bar show), the tools bar's atmosphere block button, a left tap at the screen's
+// centre (the block placer places the block there, with the board's atmosphere), then, once the block's atmosphere piece
+// stands still on the screen, a right tap on it; the player prints the menu that opens and clicks its Apply, closes the
+// menu with another right tap and prints the board's time of day and the block's. Each press comes a second after the
+// last, so that none is a second tap of it.
+using System;
+using System.Linq;
+using TaleSpire.GameMaster.Blocks;
+using TMPro;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.Controls;
+using UnityEngine.InputSystem.LowLevel;
+
+namespace Start
+{
+    public sealed partial class Player
+    {
+        public bool AtmosphereBlock;
+        int m_AtmosphereStep;
+        int m_PressedAt;
+        GMDataBlockBase m_Block;
+        Vector2 m_PieceAt;
+
+        void PlaceAtmosphereBlock()
+        {
+            var tab = (ButtonControl)Keyboard.current["tab"];
+            var tools = UnityEngine.Object.FindObjectOfType<UI_GMOverlayTools>();
+            var items = UnityEngine.Object.FindObjectsOfType(typeof(MapMenuItem)).Cast<MapMenuItem>().ToArray();
+            string Title(MapMenuItem item) => SceneBuild.Field<TMP_Text>(item, "_textMesh").text;
+            // A key or button let go on the next frame (1, 4; the right button on the second, 7, 10); any other step a
+            // second after the last.
+            if (m_AtmosphereStep % 3 != 1 && Time.frameCount - m_PressedAt < 60) return;
+            switch (m_AtmosphereStep)
+            {
+                case 0:
+                    Console.WriteLine("[Player] presses Tab");
+                    InputState.Change(tab, 1f);
+                    break;
+                case 1:
+                    InputState.Change(tab, 0f);
+                    break;
+                case 2:
+                    if (!GmOverlayManager.IsEnabled || !tools.enabled) return;
+                    Console.WriteLine("[Player] sees the GM overlay, clicks the tools bar's: AtmosphereBlock");
+                    tools.GetComponentsInChildren<UnityEngine.UI.Button>().Single(b => b.name == "AtmosphereBlock").onClick.Invoke();
+                    break;
+                case 3:
+                    if (!(BoardToolManager.CurrentTool is GMBlockPlacerBoardTool) || !MouseAt(new Vector2(Screen.width / 2f, Screen.height / 2f))) return;
+                    Console.WriteLine("[Player] taps the left button at the screen's centre");
+                    InputState.Change(Mouse.current.leftButton, 1f);
+                    break;
+                case 4:
+                    InputState.Change(Mouse.current.leftButton, 0f);
+                    break;
+                case 5:
+                    m_Block = SceneBuild.Field<Transform>(GmBlockManager.Instance, "_root").GetComponentsInChildren<GMDataBlockBase>().FirstOrDefault();
+                    if (BoardToolManager.CurrentTool is GMBlockPlacerBoardTool || m_Block == null) return;
+                    break;
+                case 6:
+                    // The middle of the atmosphere piece's face toward the camera, once it stands still on the screen.
+                    Camera camera = CameraController.GetCamera();
+                    Transform piece = SceneBuild.Field<Transform[]>(m_Block, "_blocks")[1];
+                    Vector2 last = m_PieceAt;
+                    m_PieceAt = camera.WorldToScreenPoint(piece.position + Vector3.up * 0.26f - Vector3.ProjectOnPlane(camera.transform.forward, Vector3.up).normalized * 0.35f);
+                    if (Vector2.Distance(m_PieceAt, last) >= 0.01f || !MouseAt(m_PieceAt)) return;
+                    InputState.Change(Mouse.current.rightButton, 1f);
+                    break;
+                case 7:
+                case 10:
+                    if (Time.frameCount - m_PressedAt < 2) return;
+                    InputState.Change(Mouse.current.rightButton, 0f);
+                    break;
+                case 8:
+                    if (items.Length == 0) return;
+                    Console.WriteLine($"[Player] right-clicks the block's atmosphere piece, menu: {string.Join(", ", items.Select(Title))}");
+                    MapMenuItem apply = items.FirstOrDefault(item => Title(item) == "Apply");
+                    if (apply == null) break;
+                    Console.WriteLine("[Player] clicks: Apply");
+                    apply.LeftClick();
+                    break;
+                case 9:
+                    Console.WriteLine("[Player] right-clicks to close the menu");
+                    InputState.Change(Mouse.current.rightButton, 1f);
+                    break;
+                case 11:
+                    if (!(BoardToolManager.CurrentTool is DefaultBoardTool)) return;
+                    Console.WriteLine($"[Player] sees the board's time of day {AtmosphereManager.GetCurrentReferenceData().TimeOfDay} (the block's: {m_Block.AtmosphereBlock.Data.timeOfDay})");
+                    AtmosphereBlock = false;
+                    break;
+            }
+            m_PressedAt = Time.frameCount;
+            m_AtmosphereStep++;
+        }
+
+        /// <summary>The mouse moved half the way to the screen point a frame (the game's cursor follows its motion), till
+        /// the cursor is there.</summary>
+        static bool MouseAt(Vector2 point)
+        {
+            bool there = Vector2.Distance(MouseManager.Position, point) <= 1f;
+            InputState.Change(Mouse.current.delta, there ? Vector2.zero : (point - MouseManager.Position) / (Screen.height * 4 * Mathf.Max(Time.deltaTime, 1f / 60)));
+            return there;
+        }
+    }
+}
