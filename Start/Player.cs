@@ -12,7 +12,8 @@
 // may (--window-size WxH) pick that window size in the settings panel and keep it (Player.WindowSize.cs). Once done
 // there, a player may (--leave) press Escape and, in the exit menu, go back to the main menu. What the player sees of
 // the others' doing is printed: the campaign's unique creatures, the tiles on the board, the play mode, the cutscene
-// focus, the creatures on the board. It acts between frames, as input comes in.
+// focus, the creatures on the board. A GM may (--atmosphere-block) place an atmosphere block and apply it from its
+// piece's menu (Player.AtmosphereBlock.cs). It acts between frames, as input comes in.
 using System;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Unmanaged;
@@ -162,7 +163,8 @@ namespace Start
             Creatures();
             PlaceBookmark();
             if (WindowSize != null) ChangeWindowSize();
-            if (Leave && WindowSize == null && !Cutscene && !MakeUnique && !Invite && !Boards && !PlaceTile && Chat == null) LeaveBoard();
+            if (AtmosphereBlock) PlaceAtmosphereBlock();
+            if (Leave && WindowSize == null && !AtmosphereBlock && !Cutscene && !MakeUnique && !Invite && !Boards && !PlaceTile && Chat == null) LeaveBoard();
         }
 
         /// <summary>
