@@ -59,11 +59,9 @@ namespace Start
                     if (BoardToolManager.CurrentTool is GMBlockPlacerBoardTool || m_Block == null) return;
                     break;
                 case 6:
-                    // The middle of the atmosphere piece's face toward the camera, once it stands still on the screen.
-                    Camera camera = CameraController.GetCamera();
-                    Transform piece = SceneBuild.Field<Transform[]>(m_Block, "_blocks")[1];
+                    // The atmosphere piece, once it stands still on the screen.
                     Vector2 last = m_PieceAt;
-                    m_PieceAt = camera.WorldToScreenPoint(piece.position + Vector3.up * 0.26f - Vector3.ProjectOnPlane(camera.transform.forward, Vector3.up).normalized * 0.35f);
+                    m_PieceAt = OnScreen(SceneBuild.Field<Transform[]>(m_Block, "_blocks")[1]);
                     if (Vector2.Distance(m_PieceAt, last) >= 0.01f || !MouseAt(m_PieceAt)) return;
                     InputState.Change(Mouse.current.rightButton, 1f);
                     break;
@@ -92,6 +90,14 @@ namespace Start
             }
             m_PressedAt = Time.frameCount;
             m_AtmosphereStep++;
+        }
+
+        /// <summary>Where a GM block's piece is on the screen: the middle of its face toward the camera (the camera looks
+        /// down on the stack: a higher piece may cover the middle of a lower one).</summary>
+        public static Vector2 OnScreen(Transform piece)
+        {
+            Camera camera = CameraController.GetCamera();
+            return camera.WorldToScreenPoint(piece.position + Vector3.up * 0.26f - Vector3.ProjectOnPlane(camera.transform.forward, Vector3.up).normalized * 0.35f);
         }
 
         /// <summary>The mouse moved half the way to the screen point a frame (the game's cursor follows its motion), till

@@ -27,8 +27,7 @@ namespace Start
             sequencer.SequencerManager.Save();
             var dialog = UnityEngine.Object.FindObjectOfType<SystemMessageTextField>();
             Console.WriteLine("[Player] types \"Two Shots\" and clicks: " + SceneBuild.Field<TextMeshProUGUI>(dialog, "_acceptText").text);
-            SceneBuild.Field<TMP_InputField>(dialog, "_input").text = "Two Shots";
-            dialog.PressAcceptBtn();
+            SubmitTyped("Two Shots");
             Console.WriteLine("[Player] clicks: cinema tool, open");
             BoardToolManager.Instance.SwitchToTool<CinemaBoardTool>();
             sequencer.SequencerManager.OpenFiles();

@@ -64,8 +64,7 @@ namespace Start
                     var dialog = UnityEngine.Object.FindObjectOfType<SystemMessageTextField>();
                     if (dialog == null) return;
                     Console.WriteLine($"[Player] types \"{CreateCampaign}\" and clicks: {SceneBuild.Field<TextMeshProUGUI>(dialog, "_acceptText").text}");
-                    SceneBuild.Field<TMP_InputField>(dialog, "_input").text = CreateCampaign;
-                    dialog.PressAcceptBtn();
+                    SubmitTyped(CreateCampaign);
                     m_Step = 2;
                     break;
                 case 2:

@@ -277,11 +277,7 @@ namespace Tests.Start
         {
             Game.Frames(60);
             Vector2 at = default, last = default;
-            // The middle of its face toward the camera (the camera looks down on the stack: a higher piece may cover
-            // the middle of a lower one).
-            Camera camera = CameraController.GetCamera();
-            Vector3 face() => piece.position + Vector3.up * 0.26f - Vector3.ProjectOnPlane(camera.transform.forward, Vector3.up).normalized * 0.35f;
-            Game.Until(() => { last = at; at = camera.WorldToScreenPoint(face()); return Vector2.Distance(at, last) < 0.01f; },
+            Game.Until(() => { last = at; at = Player.OnScreen(piece); return Vector2.Distance(at, last) < 0.01f; },
                 "the piece stands still on the screen");
             RightClickAt(at);
             Game.Until(() => BoardToolManager.CurrentTool is GMBlockInteractMenuBoardTool, "its menu is open");
