@@ -62,7 +62,8 @@ namespace GraphProcessor
 
         /// <summary>
         /// After loading: gives every node its ports again and binds each edge to the ports its GUIDs and field names
-        /// name; an edge whose node or port is missing is dropped.
+        /// name. Once edges are bound the nodes list their ports again, which may give ports the edges still unbound
+        /// need; an edge whose node or port is missing then is dropped.
         /// </summary>
         public void Deserialize()
         {
@@ -70,23 +71,25 @@ namespace GraphProcessor
             foreach (var node in nodes)
                 node.Initialize(this);
 
-            foreach (var edge in edges.ToList())
-            {
-                var input = nodes.FirstOrDefault(n => n.GUID == edge.inputNodeGUID)?.GetPort(edge.inputFieldName, edge.inputPortIdentifier);
-                var output = nodes.FirstOrDefault(n => n.GUID == edge.outputNodeGUID)?.GetPort(edge.outputFieldName, edge.outputPortIdentifier);
-                if (input == null || output == null)
-                {
-                    edges.Remove(edge);
-                    continue;
-                }
-                edge.Bind(input, output);
-                input.Add(edge);
-                output.Add(edge);
-            }
-
-            foreach (var node in nodes)
-                node.UpdateAllPorts();
+            var unbound = edges.ToList();
+            while (unbound.RemoveAll(Bind) > 0)
+                foreach (var node in nodes)
+                    node.UpdateAllPorts();
+            foreach (var edge in unbound)
+                edges.Remove(edge);
             UpdateComputeOrder();
+        }
+
+        bool Bind(SerializableEdge edge)
+        {
+            var input = nodes.FirstOrDefault(n => n.GUID == edge.inputNodeGUID)?.GetPort(edge.inputFieldName, edge.inputPortIdentifier);
+            var output = nodes.FirstOrDefault(n => n.GUID == edge.outputNodeGUID)?.GetPort(edge.outputFieldName, edge.outputPortIdentifier);
+            if (input == null || output == null)
+                return false;
+            edge.Bind(input, output);
+            input.Add(edge);
+            output.Add(edge);
+            return true;
         }
 
         /// <summary>
