@@ -15,8 +15,8 @@ namespace Start
     {
         /// <summary>
         /// The atmosphere panel's controls: volumes, music, the time of day and sun knobs (set as they turn, sent to
-        /// the board when let go), the day cycle and effect, fog, exposure and effect amount; while a GM block's atmosphere
-        /// is edited, the buttons that apply or cancel the edit and go to the block.
+        /// the board when let go, unless an edit is on), the day cycle and effect, fog, exposure and effect amount;
+        /// while a GM block's atmosphere is edited, the buttons that apply or cancel the edit and go to the block.
         /// </summary>
         static void Atmosphere(UIAtmosphereSettings settings)
         {
@@ -185,23 +185,23 @@ namespace Start
             return slider;
         }
 
-        /// <summary>A dial calling the setter as it turns; the atmosphere panel sends the atmosphere when it is let go.</summary>
+        /// <summary>A dial calling the setter as it turns; the atmosphere panel sends the atmosphere when it is let go (not while an edit is on).</summary>
         internal static UI_DailKnob Knob(string name, Transform parent, UnityEngine.Events.UnityAction<float> setter, UIAtmosphereSettings settings)
         {
             var knob = Add<UI_DailKnob>(name, parent);
             Fill(knob, 0);
             On(knob, "OnValueChanged", setter);
-            if (settings != null) On<float>(knob, "OnValueCompleted", _ => settings.ForceNetworkUpdate());
+            if (settings != null) On(knob, "OnValueCompleted", SendUnlessEditing<float>(settings));
             return knob;
         }
 
-        /// <summary>A dropdown of the atmosphere's lists: picking calls its SelectIndex (and, on the atmosphere panel, sends the atmosphere).</summary>
+        /// <summary>A dropdown of the atmosphere's lists: picking calls its SelectIndex (and, on the atmosphere panel, sends the atmosphere unless an edit is on).</summary>
         internal static T Dropdown<T>(string name, Transform parent, UIAtmosphereSettings settings = null) where T : Component
         {
             var dropdown = Add<T>(name, parent);
             var control = dropdown.gameObject.AddComponent<TMP_Dropdown>();
             control.onValueChanged.AddListener((UnityEngine.Events.UnityAction<int>)System.Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction<int>), dropdown, "SelectIndex"));
-            if (settings != null) control.onValueChanged.AddListener(_ => settings.ForceNetworkUpdate());
+            if (settings != null) control.onValueChanged.AddListener(SendUnlessEditing<int>(settings));
             Set(dropdown, "_dropdown", control);
             return dropdown;
         }

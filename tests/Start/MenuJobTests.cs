@@ -199,13 +199,16 @@ namespace Tests.Start
             Game.Press("tab");
             Game.Until(() => GmOverlayManager.IsEnabled && tools.enabled, "the overlay and its tools bar show");
 
-            // An atmosphere block placed at the centre takes the board's atmosphere; the board's time of day is then
-            // set by the atmosphere panel's knob (a quarter of the day) and sent to the board.
+            // An atmosphere block placed at the centre takes the board's atmosphere, and the edit the placer starts is
+            // cancelled on the atmosphere panel; the board's time of day is then set by the panel's knob (a quarter of
+            // the day) and sent to the board.
             Vector2 centre = new Vector2(Screen.width / 2f, Screen.height / 2f);
             GMDataBlockBase block = PlaceBlock(tools, "AtmosphereBlock", centre);
             Transform[] pieces = Field<Transform[]>(block, "_blocks");
             float own = block.AtmosphereBlock.Data.timeOfDay;
-            var knob = Field<UI_DailKnob>(Object.FindObjectOfType<UIAtmosphereSettings>(), "_daytimeKnob");
+            var panel = Object.FindObjectOfType<UIAtmosphereSettings>();
+            panel.GetComponentsInChildren<Button>().Single(b => b.name == "CancelEdits").onClick.Invoke();
+            var knob = Field<UI_DailKnob>(panel, "_daytimeKnob");
             var at = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = (Vector2)knob.transform.position + new Vector2(-100, 0) };
             knob.OnPointerDown(at);
             knob.OnPointerClick(at);
@@ -224,10 +227,10 @@ namespace Tests.Start
             CloseMenu();
 
             // Its menu's Edit opens the panel on the block's atmosphere: the knob turned to three quarters of the day (to
-            // its right) and the panel's Apply Edits keep it in the block; the atmosphere from before the edit is back.
+            // its right) and the panel's Apply Edits keep it in the block; the atmosphere from before the edit is back, and
+            // the board's (the one the other players get) is still that one: the edit is the GM's preview, never sent.
             RightClickOn(pieces[1]);
             Click("Edit");
-            var panel = Object.FindObjectOfType<UIAtmosphereSettings>();
             var apply = panel.GetComponentsInChildren<Button>().Single(b => b.name == "ApplyEdits");
             Game.Until(() => apply.gameObject.activeInHierarchy, "the panel shows its edit's buttons");
             CloseMenu();
@@ -237,6 +240,8 @@ namespace Tests.Start
             apply.onClick.Invoke();
             Game.Until(() => Mathf.Abs(block.AtmosphereBlock.Data.timeOfDay - 0.75f) < 0.001f && !apply.gameObject.activeInHierarchy, "the block keeps the edit");
             Assert.Equal(own, AtmosphereManager.GetCurrentReferenceData().TimeOfDay, 3);
+            Game.Frames(60);
+            Assert.Equal(own, BoardAtmosphere().timeOfDay, 3);
 
             // The cinematic's piece right-clicked: its menu's Open opens the block's cutscenes.
             RightClickOn(pieces[0]);
