@@ -191,7 +191,7 @@ namespace Start
             var knob = Add<UI_DailKnob>(name, parent);
             Fill(knob, 0);
             On(knob, "OnValueChanged", setter);
-            if (settings != null) On(knob, "OnValueCompleted", SendUnlessEditing<float>(settings));
+            if (settings != null) On<float>(knob, "OnValueCompleted", _ => { if (!AtmosphereManager.IsEditing) settings.ForceNetworkUpdate(); });
             return knob;
         }
 
@@ -201,7 +201,7 @@ namespace Start
             var dropdown = Add<T>(name, parent);
             var control = dropdown.gameObject.AddComponent<TMP_Dropdown>();
             control.onValueChanged.AddListener((UnityEngine.Events.UnityAction<int>)System.Delegate.CreateDelegate(typeof(UnityEngine.Events.UnityAction<int>), dropdown, "SelectIndex"));
-            if (settings != null) control.onValueChanged.AddListener(SendUnlessEditing<int>(settings));
+            if (settings != null) control.onValueChanged.AddListener(_ => { if (!AtmosphereManager.IsEditing) settings.ForceNetworkUpdate(); });
             Set(dropdown, "_dropdown", control);
             return dropdown;
         }
