@@ -1,6 +1,7 @@
 // The window's size (see Player.cs), when the command line asks for it (--window-size WxH): on the board, the player
-// clicks the settings button, prints the sizes the resolution list offers, picks the one asked for and clicks Apply;
-// once the display settings prompt shows, it clicks Keep, then prints the window's size and the one the settings file holds.
+// clicks the settings button, prints the sizes the resolution list offers, picks the one asked for and clicks Apply (one
+// the list doesn't offer: it prints that, and changes nothing); once the display settings prompt shows, it clicks Keep,
+// then prints the window's size and the one the settings file holds.
 using System;
 using System.IO;
 using System.Linq;
@@ -26,8 +27,17 @@ namespace Start
                 case 1:
                     var list = SceneBuild.Field<TMP_Dropdown>(settings, "_resolutionDropDown");
                     string size = WindowSize.Replace("x", " x ");
-                    Console.WriteLine($"[Player] opens the settings, sizes offered: {string.Join(", ", list.options.Select(o => o.text))}; picks {size}, clicks: Apply");
-                    list.value = list.options.FindIndex(o => o.text == size);
+                    string offered = $"[Player] opens the settings, sizes offered: {string.Join(", ", list.options.Select(o => o.text))}";
+                    int index = list.options.FindIndex(o => o.text == size);
+                    if (index < 0)
+                    {
+                        // A size the list doesn't offer: nothing is picked or applied, and the step ends here.
+                        Console.WriteLine($"{offered}; {size} is not among them");
+                        WindowSize = null;
+                        return;
+                    }
+                    Console.WriteLine($"{offered}; picks {size}, clicks: Apply");
+                    list.value = index;
                     settings.ApplyButton();
                     break;
                 case 2:
