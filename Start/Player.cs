@@ -13,7 +13,8 @@
 // there, a player may (--leave) press Escape and, in the exit menu, go back to the main menu. What the player sees of
 // the others' doing is printed: the campaign's unique creatures, the tiles on the board, the play mode, the cutscene
 // focus, the creatures on the board. A GM may (--atmosphere-block) place an atmosphere block and apply it from its
-// piece's menu (Player.AtmosphereBlock.cs). It acts between frames, as input comes in.
+// piece's menu (Player.AtmosphereBlock.cs), and (--border) open and close the atmosphere page with its left border
+// button and play as a player (Player.Border.cs). It acts between frames, as input comes in.
 using System;
 using Bounce.TaleSpire.AssetManagement;
 using Bounce.Unmanaged;
@@ -163,7 +164,8 @@ namespace Start
             PlaceBookmark();
             if (WindowSize != null) ChangeWindowSize();
             if (AtmosphereBlock) PlaceAtmosphereBlock();
-            if (Leave && WindowSize == null && !AtmosphereBlock && !Cutscene && !MakeUnique && !Invite && !Boards && !PlaceTile && Chat == null) LeaveBoard();
+            if (Border) LeftBorder();
+            if (Leave && WindowSize == null && !AtmosphereBlock && !Border && !Cutscene && !MakeUnique && !Invite && !Boards && !PlaceTile && Chat == null) LeaveBoard();
         }
 
         /// <summary>

@@ -7,7 +7,7 @@
 //   dotnet run --project Start [-- --frames N] [--server http://127.0.0.1:5080] [--create-campaign NAME] [--join]
 //       [--redeem-invite CODE] [--make-unique] [--invite] [--place-tile] [--chat TEXT] [--cutscene] [--leave]
 //       [--boards] [--revoke-invite] [--upgrade] [--place-creature] [--bookmark NAME] [--window-size WxH]
-//       [--atmosphere-block] [-url LINK]
+//       [--atmosphere-block] [--border] [-url LINK]
 // (--create-campaign, --join: the player creates a campaign, or joins the first listed, from the main menu; --leave:
 // it leaves the board through the exit menu; the others are steps of a second player and of its game master:
 // Player.cs; -url, a game link, is read by the game's LocalConnectionManager).
@@ -42,6 +42,7 @@ namespace Start
                 if (args[i] == "--upgrade") player.Upgrade = true;
                 if (args[i] == "--place-creature") player.PlaceCreature = true;
                 if (args[i] == "--atmosphere-block") player.AtmosphereBlock = true;
+                if (args[i] == "--border") player.Border = true;
                 if (i == args.Length - 1) break;
                 if (args[i] == "--frames") frames = int.Parse(args[i + 1]);
                 else if (args[i] == "--server") server = args[i + 1].TrimEnd('/');

@@ -107,7 +107,7 @@ public class UI_BorderContainer : MonoBehaviour, IHandleGUIDisplay
 
             if (newIndex < childCount)
             {
-                _buttonContainer.SelectIndex(newIndex);
+                _buttonContainer.SelectIndex(newIndex, false);
                 _states.GetState().SelectPanel(_contentContainer.GetChild(newIndex).GetComponent<UIContainerContent>());
                 return;
             }
@@ -126,7 +126,7 @@ public class UI_BorderContainer : MonoBehaviour, IHandleGUIDisplay
         if (index < _contentContainer.childCount)
         {
             _states.GetState().SelectPanel(_contentContainer.GetChild(index).GetComponent<UIContainerContent>());
-            _buttonContainer.SelectIndex(index);
+            _buttonContainer.SelectIndex(index, false);
             return;
         }
 
@@ -193,7 +193,7 @@ public class UI_BorderContainer : MonoBehaviour, IHandleGUIDisplay
         SelectPanel((GameObject)null);
         _buttonContainer.gameObject.SetActive(false);
 
-        UI_BorderContainerButton[] buttons = _buttonContainer.GetComponentsInChildren<UI_BorderContainerButton>();
+        UI_BorderContainerButton[] buttons = _buttonContainer.GetComponentsInChildren<UI_BorderContainerButton>(true);
 
         foreach (var button in buttons)
         {

@@ -112,10 +112,12 @@ namespace Start
             Set(container, "_contentContainer", UiObject("Content", go.transform).transform);
             Set(container, "_contentMover", UiObject("ContentMover", go.transform).GetComponent<RectTransform>());
             var buttons = Add<UI_SelectGroup>("Buttons", go.transform);
+            Set(buttons, "allowDeselection", true);
             On<GameObject>(buttons, "OnSelectionChange", container.SelectPanel);
             Set(container, "_buttonContainer", buttons);
             Set(container, "_buttonPool", UiObject("ButtonPool", go.transform).transform);
             Set(container, "_buttonPrefab", Prefab<UI_BorderContainerButton>("BorderButton"));
+            Set(container, "_transitionCurve", new AnimationCurve(new Keyframe(0f, 0f, 0f, 0f), new Keyframe(1f, 1f, 0f, 0f)));
             return container;
         }
 

@@ -28,7 +28,7 @@ namespace Tests.Start
             Game.JoinNewCampaign("Atmosphere Choices");
             // The left border's first button opens the atmosphere panel.
             Object.FindObjectsOfType(typeof(UI_BorderContainerButton)).Cast<UI_BorderContainerButton>()
-                .First(b => b.transform.parent.parent.name == "LeftBorder").OnPointerClick(new PointerEventData(EventSystem.current));
+                .First(b => b.transform.parent.parent.name == "LeftBorder" && b.transform.GetSiblingIndex() == 0).OnPointerClick(new PointerEventData(EventSystem.current));
             UIAtmosphereSettings panel = null;
             Game.Until(() => (panel = Object.FindObjectOfType<UIAtmosphereSettings>()) != null, "the atmosphere panel is open");
 

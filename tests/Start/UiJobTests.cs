@@ -118,7 +118,7 @@ namespace Tests.Start
         {
             Game.JoinNewCampaign("Time Of Day");
             // The left border's first button opens the atmosphere panel.
-            var button = Shown<UI_BorderContainerButton>().First(b => b.transform.parent.parent.name == "LeftBorder");
+            var button = Shown<UI_BorderContainerButton>().First(b => b.transform.parent.parent.name == "LeftBorder" && b.transform.GetSiblingIndex() == 0);
             button.OnPointerClick(Pointer());
             UIAtmosphereSettings panel = null;
             Game.Until(() => (panel = Object.FindObjectOfType<UIAtmosphereSettings>()) != null, "the atmosphere panel is open");
@@ -130,6 +130,37 @@ namespace Tests.Start
             knob.OnPointerClick(at);
             Assert.Equal(0.25f, AtmosphereManager.GetCurrentReferenceData().TimeOfDay, 3);
             Game.Until(() => Mathf.Abs(BoardAtmosphere().timeOfDay - 0.25f) < 0.001f, "the board's atmosphere has the time");
+        }
+
+        [Fact]
+        public void TheLeftBorderHasAButtonPerPageOfTheRoleWhichOpensAndClosesItsPage() { using var world = new GameWorld(); world.Run(typeof(UiJobTests), nameof(Border)); }
+
+        /// <summary>
+        /// The GM on the board: one left border button per GM page; the atmosphere page's button slides the border open
+        /// on its page, a second click closes it; after F5 (play as a player) no page the GM alone sees has a button.
+        /// </summary>
+        static void Border()
+        {
+            Game.JoinNewCampaign("Border");
+            var border = Field<UI_BorderContainer>(GUIManager.Instance, "_leftBornerContainer");
+            UIContainerContent[] pages = Field<Transform>(border, "_contentContainer").GetComponentsInChildren<UIContainerContent>(true);
+            UI_BorderContainerButton[] Buttons() => Shown<UI_BorderContainerButton>().Where(b => b.transform.parent.parent == border.transform).ToArray();
+            Game.Frames(10);
+            Assert.Equal(pages.Count(p => p.GMVisable), Buttons().Length);
+
+            var atmosphere = Field<UIContainerContent>(GUIManager.Instance, "_AtmospherePanel");
+            var button = Buttons().Single(b => b.transform.GetSiblingIndex() == atmosphere.transform.GetSiblingIndex());
+            var width = Field<RectTransform>(border, "_contentMover");
+            button.OnPointerClick(Pointer());
+            Game.Until(() => atmosphere.gameObject.activeSelf && width.sizeDelta.x == 400f, "the border is open on the atmosphere page");
+            button.OnPointerClick(Pointer());
+            Game.Until(() => !atmosphere.gameObject.activeSelf && width.sizeDelta.x == 0f, "the border is closed");
+            Assert.False(button.Selected);
+
+            Game.Press("f5");
+            Game.Until(() => !LocalClient.IsInGmMode, "playing as a player");
+            Game.Frames(10);
+            Assert.Equal(pages.Count(p => p.PlayerVisable), Buttons().Length);
         }
 
         [Fact]
