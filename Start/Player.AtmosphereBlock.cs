@@ -2,7 +2,9 @@
 // board, Tab (the GM overlay and its tools bar show), the tools bar's atmosphere block button, a left tap at the screen's
 // centre (the block placer places the block there, with the board's atmosphere), then, once the block's atmosphere piece
 // stands still on the screen, a right tap on it; the player prints the menu that opens and clicks its Apply, closes the
-// menu with another right tap and prints the board's time of day and the block's. Each press comes a second after the
+// menu with another right tap and prints the board's time of day and the block's; then right-taps the piece again,
+// clicks Edit, closes the menu, turns the atmosphere panel's time of day knob and clicks Apply Edits, and prints the time
+// of day it sees, the block's and the board's (the one the other players get). Each press comes a second after the
 // last, so that none is a second tap of it.
 using System;
 using System.Linq;
@@ -29,6 +31,7 @@ namespace Start
             var tools = UnityEngine.Object.FindObjectOfType<UI_GMOverlayTools>();
             var items = UnityEngine.Object.FindObjectsOfType(typeof(MapMenuItem)).Cast<MapMenuItem>().ToArray();
             string Title(MapMenuItem item) => SceneBuild.Field<TMP_Text>(item, "_textMesh").text;
+            MapMenuItem Item(string title) => items.FirstOrDefault(item => Title(item) == title);
             // A key or button let go on the next frame (1, 4; the right button on the second, 7, 10); any other step a
             // second after the last.
             if (m_AtmosphereStep % 3 != 1 && Time.frameCount - m_PressedAt < 60) return;
@@ -67,30 +70,62 @@ namespace Start
                     break;
                 case 7:
                 case 10:
+                case 13:
+                case 16:
                     if (Time.frameCount - m_PressedAt < 2) return;
                     InputState.Change(Mouse.current.rightButton, 0f);
                     break;
                 case 8:
                     if (items.Length == 0) return;
                     Console.WriteLine($"[Player] right-clicks the block's atmosphere piece, menu: {string.Join(", ", items.Select(Title))}");
-                    MapMenuItem apply = items.FirstOrDefault(item => Title(item) == "Apply");
-                    if (apply == null) break;
+                    if (Item("Apply") == null) break;
                     Console.WriteLine("[Player] clicks: Apply");
-                    apply.LeftClick();
+                    Item("Apply").LeftClick();
                     break;
                 case 9:
+                case 15:
                     Console.WriteLine("[Player] right-clicks to close the menu");
                     InputState.Change(Mouse.current.rightButton, 1f);
                     break;
                 case 11:
                     if (!(BoardToolManager.CurrentTool is DefaultBoardTool)) return;
                     Console.WriteLine($"[Player] sees the board's time of day {AtmosphereManager.GetCurrentReferenceData().TimeOfDay} (the block's: {m_Block.AtmosphereBlock.Data.timeOfDay})");
+                    break;
+                case 12:
+                    if (!MouseAt(m_PieceAt)) return;
+                    InputState.Change(Mouse.current.rightButton, 1f);
+                    break;
+                case 14:
+                    if (Item("Edit") == null) return;
+                    Console.WriteLine("[Player] right-clicks the block's atmosphere piece again, clicks: Edit");
+                    Item("Edit").LeftClick();
+                    break;
+                case 17:
+                    if (Panel == null || !ApplyEdits.gameObject.activeInHierarchy) return;
+                    // The panel's time of day knob pressed to its right: three quarters of the day.
+                    var knob = SceneBuild.Field<UI_DailKnob>(Panel, "_daytimeKnob");
+                    var at = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = (Vector2)knob.transform.position + new Vector2(100, 0) };
+                    knob.OnPointerDown(at);
+                    knob.OnPointerClick(at);
+                    Console.WriteLine($"[Player] sees the panel's edit buttons, turns the time of day knob to {AtmosphereManager.GetCurrentReferenceData().TimeOfDay}");
+                    break;
+                case 18:
+                    Console.WriteLine("[Player] clicks: Apply Edits");
+                    ApplyEdits.onClick.Invoke();
+                    break;
+                case 19:
+                    if (Time.frameCount - m_PressedAt < 60) return;
+                    var board = (DataModel.AtmosphereData)typeof(AtmosphereManager).GetField("_currentBoardAtmosphere", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+                    Console.WriteLine($"[Player] sees the time of day {AtmosphereManager.GetCurrentReferenceData().TimeOfDay} (the block's: {m_Block.AtmosphereBlock.Data.timeOfDay}; the board's, which the players get: {board.timeOfDay})");
                     AtmosphereBlock = false;
                     break;
             }
             m_PressedAt = Time.frameCount;
             m_AtmosphereStep++;
         }
+
+        static UIAtmosphereSettings Panel => UnityEngine.Object.FindObjectOfType<UIAtmosphereSettings>();
+        static UnityEngine.UI.Button ApplyEdits => Panel.GetComponentsInChildren<UnityEngine.UI.Button>(true).Single(b => b.name == "ApplyEdits");
 
         /// <summary>Where a GM block's piece is on the screen: the middle of its face toward the camera (the camera looks
         /// down on the stack: a higher piece may cover the middle of a lower one).</summary>
