@@ -103,10 +103,7 @@ namespace Start
                 case 17:
                     if (Panel == null || !ApplyEdits.gameObject.activeInHierarchy) return;
                     // The panel's time of day knob pressed to its right: three quarters of the day.
-                    var knob = SceneBuild.Field<UI_DailKnob>(Panel, "_daytimeKnob");
-                    var at = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = (Vector2)knob.transform.position + new Vector2(100, 0) };
-                    knob.OnPointerDown(at);
-                    knob.OnPointerClick(at);
+                    PressKnob(SceneBuild.Field<UI_DailKnob>(Panel, "_daytimeKnob"), 100);
                     Console.WriteLine($"[Player] sees the panel's edit buttons, turns the time of day knob to {AtmosphereManager.GetCurrentReferenceData().TimeOfDay}");
                     break;
                 case 18:
@@ -115,8 +112,7 @@ namespace Start
                     break;
                 case 19:
                     if (Time.frameCount - m_PressedAt < 60) return;
-                    var board = (DataModel.AtmosphereData)typeof(AtmosphereManager).GetField("_currentBoardAtmosphere", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
-                    Console.WriteLine($"[Player] sees the time of day {AtmosphereManager.GetCurrentReferenceData().TimeOfDay} (the block's: {m_Block.AtmosphereBlock.Data.timeOfDay}; the board's, which the players get: {board.timeOfDay})");
+                    Console.WriteLine($"[Player] sees the time of day {AtmosphereManager.GetCurrentReferenceData().TimeOfDay} (the block's: {m_Block.AtmosphereBlock.Data.timeOfDay}; the board's, which the players get: {BoardAtmosphere().timeOfDay})");
                     AtmosphereBlock = false;
                     break;
             }
@@ -126,6 +122,18 @@ namespace Start
 
         static UIAtmosphereSettings Panel => UnityEngine.Object.FindObjectOfType<UIAtmosphereSettings>();
         static UnityEngine.UI.Button ApplyEdits => Panel.GetComponentsInChildren<UnityEngine.UI.Button>(true).Single(b => b.name == "ApplyEdits");
+
+        /// <summary>A dial taken and let go that far to the right of its centre (to the left where negative).</summary>
+        public static void PressKnob(UI_DailKnob knob, float right)
+        {
+            var at = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = (Vector2)knob.transform.position + new Vector2(right, 0) };
+            knob.OnPointerDown(at);
+            knob.OnPointerClick(at);
+        }
+
+        /// <summary>The board's atmosphere as this client last had it from the board: the one every player gets.</summary>
+        public static DataModel.AtmosphereData BoardAtmosphere() =>
+            (DataModel.AtmosphereData)typeof(AtmosphereManager).GetField("_currentBoardAtmosphere", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
 
         /// <summary>Where a GM block's piece is on the screen: the middle of its face toward the camera (the camera looks
         /// down on the stack: a higher piece may cover the middle of a lower one).</summary>

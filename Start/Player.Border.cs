@@ -18,12 +18,12 @@ namespace Start
 
         void LeftBorder()
         {
+            if (m_BorderAt == 0) m_BorderAt = Time.frameCount;
+            if (Time.frameCount - m_BorderAt < 60) return;
             var border = SceneBuild.Field<UI_BorderContainer>(GUIManager.Instance, "_leftBornerContainer");
             var atmosphere = SceneBuild.Field<UIContainerContent>(GUIManager.Instance, "_AtmospherePanel");
             UI_BorderContainerButton[] buttons = Shown<UI_BorderContainerButton>().Where(b => b.transform.parent.parent == border.transform)
                 .OrderBy(b => b.transform.GetSiblingIndex()).ToArray();
-            if (m_BorderAt == 0) m_BorderAt = Time.frameCount;
-            if (Time.frameCount - m_BorderAt < 60) return;
             switch (m_BorderStep)
             {
                 case 0:
@@ -40,7 +40,7 @@ namespace Start
                 case 2:
                 case 4:
                     var shown = SceneBuild.Field<Transform>(border, "_contentContainer").GetComponentsInChildren<UIContainerContent>().FirstOrDefault();
-                    var button = buttons.FirstOrDefault(b => b.transform.GetSiblingIndex() == atmosphere.transform.GetSiblingIndex());
+                    var button = BorderButton(atmosphere.transform);
                     Console.WriteLine($"[Player] sees the left border on: {(shown == null ? "no page" : shown.PanelName)}, "
                         + $"width {SceneBuild.Field<RectTransform>(border, "_contentMover").sizeDelta.x}, its button {(button != null && button.Selected ? "selected" : "not selected")}");
                     if (m_BorderStep < 4) break;

@@ -110,11 +110,14 @@ namespace Start
         /// </summary>
         static bool ClickBorderButton(Transform panel)
         {
-            var button = Shown<UI_BorderContainerButton>()
-                .FirstOrDefault(b => b.transform.parent.parent == panel.parent.parent && b.transform.GetSiblingIndex() == panel.GetSiblingIndex());
+            var button = BorderButton(panel);
             button?.OnPointerClick(new PointerEventData(EventSystem.current));
             return button != null;
         }
+
+        /// <summary>The border button shown in the panel's place, if any.</summary>
+        static UI_BorderContainerButton BorderButton(Transform panel) => Shown<UI_BorderContainerButton>()
+            .FirstOrDefault(b => b.transform.parent.parent == panel.parent.parent && b.transform.GetSiblingIndex() == panel.GetSiblingIndex());
 
         /// <summary>Types the word into the dialog that asks for it as its confirmation, and presses its accept button.</summary>
         public static void ConfirmTyped(string word)

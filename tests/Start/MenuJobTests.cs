@@ -209,10 +209,8 @@ namespace Tests.Start
             var panel = Object.FindObjectOfType<UIAtmosphereSettings>();
             panel.GetComponentsInChildren<Button>().Single(b => b.name == "CancelEdits").onClick.Invoke();
             var knob = Field<UI_DailKnob>(panel, "_daytimeKnob");
-            var at = new UnityEngine.EventSystems.PointerEventData(UnityEngine.EventSystems.EventSystem.current) { position = (Vector2)knob.transform.position + new Vector2(-100, 0) };
-            knob.OnPointerDown(at);
-            knob.OnPointerClick(at);
-            Game.Until(() => Mathf.Abs(BoardAtmosphere().timeOfDay - 0.25f) < 0.001f && Mathf.Abs(own - 0.25f) > 0.01f, "the board's atmosphere has the knob's time");
+            Player.PressKnob(knob, -100);
+            Game.Until(() => Mathf.Abs(Player.BoardAtmosphere().timeOfDay - 0.25f) < 0.001f && Mathf.Abs(own - 0.25f) > 0.01f, "the board's atmosphere has the knob's time");
 
             // A cinematic block placed there too joins the block, under the atmosphere, and opens its cutscenes, closed again.
             PlaceBlock(tools, "CinematicBlock", centre);
@@ -223,7 +221,7 @@ namespace Tests.Start
             // The atmosphere's piece right-clicked: its menu's Apply sets the board's atmosphere to the block's.
             RightClickOn(pieces[1]);
             Click("Apply");
-            Game.Until(() => Mathf.Abs(BoardAtmosphere().timeOfDay - own) < 0.001f, "the board's atmosphere is the block's");
+            Game.Until(() => Mathf.Abs(Player.BoardAtmosphere().timeOfDay - own) < 0.001f, "the board's atmosphere is the block's");
             CloseMenu();
 
             // Its menu's Edit opens the panel on the block's atmosphere: the knob turned to three quarters of the day (to
@@ -234,14 +232,12 @@ namespace Tests.Start
             var apply = panel.GetComponentsInChildren<Button>().Single(b => b.name == "ApplyEdits");
             Game.Until(() => apply.gameObject.activeInHierarchy, "the panel shows its edit's buttons");
             CloseMenu();
-            at.position = (Vector2)knob.transform.position + new Vector2(100, 0);
-            knob.OnPointerDown(at);
-            knob.OnPointerClick(at);
+            Player.PressKnob(knob, 100);
             apply.onClick.Invoke();
             Game.Until(() => Mathf.Abs(block.AtmosphereBlock.Data.timeOfDay - 0.75f) < 0.001f && !apply.gameObject.activeInHierarchy, "the block keeps the edit");
             Assert.Equal(own, AtmosphereManager.GetCurrentReferenceData().TimeOfDay, 3);
             Game.Frames(60);
-            Assert.Equal(own, BoardAtmosphere().timeOfDay, 3);
+            Assert.Equal(own, Player.BoardAtmosphere().timeOfDay, 3);
 
             // The cinematic's piece right-clicked: its menu's Open opens the block's cutscenes.
             RightClickOn(pieces[0]);
@@ -295,9 +291,6 @@ namespace Tests.Start
             RightClickAt(MouseManager.Position);
             Game.Until(() => BoardToolManager.CurrentTool is DefaultBoardTool, "the menu is closed");
         }
-
-        static global::DataModel.AtmosphereData BoardAtmosphere() =>
-            (global::DataModel.AtmosphereData)typeof(AtmosphereManager).GetField("_currentBoardAtmosphere", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
 
         static void RightClickAt(Vector2 screen)
         {

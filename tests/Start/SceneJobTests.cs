@@ -3,6 +3,7 @@ using System.IO;
 using System.IO.Pipes;
 using System.Linq;
 using System.Text.RegularExpressions;
+using Start;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -42,11 +43,8 @@ namespace Tests.Start
             Assert.Equal(new[] { "Default", "Overcast" }, sky.options.Select(o => o.text));
             sky.value = 1;
             var overcast = AtmosphereManager.DayCycleDatabase.GetAtIndex(1).nGUID;
-            Game.Until(() => BoardAtmosphere().dayCycle == overcast, "the board's atmosphere has the second sky");
+            Game.Until(() => Player.BoardAtmosphere().dayCycle == overcast, "the board's atmosphere has the second sky");
         }
-
-        static global::DataModel.AtmosphereData BoardAtmosphere() =>
-            (global::DataModel.AtmosphereData)typeof(AtmosphereManager).GetField("_currentBoardAtmosphere", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
 
         [Fact]
         public void ASecondPlayerFollowsTheGmIntoACutsceneAndTheShotAddedInTheShotPanelIsFocused()

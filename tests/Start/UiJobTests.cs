@@ -125,11 +125,9 @@ namespace Tests.Start
 
             // The knob is taken a quarter turn left of straight up and let go: a quarter of the day.
             var knob = Field<UI_DailKnob>(panel, "_daytimeKnob");
-            var at = Pointer((Vector2)knob.transform.position + new Vector2(-100, 0));
-            knob.OnPointerDown(at);
-            knob.OnPointerClick(at);
+            Player.PressKnob(knob, -100);
             Assert.Equal(0.25f, AtmosphereManager.GetCurrentReferenceData().TimeOfDay, 3);
-            Game.Until(() => Mathf.Abs(BoardAtmosphere().timeOfDay - 0.25f) < 0.001f, "the board's atmosphere has the time");
+            Game.Until(() => Mathf.Abs(Player.BoardAtmosphere().timeOfDay - 0.25f) < 0.001f, "the board's atmosphere has the time");
         }
 
         [Fact]
@@ -365,8 +363,5 @@ namespace Tests.Start
 
         /// <summary>The chat's event messages (title and text).</summary>
         static string[] Events() => Shown<UIChatMessageEvent>().Select(e => Text(e, "titleText") + ": " + Text(e, "text")).ToArray();
-
-        static global::DataModel.AtmosphereData BoardAtmosphere() =>
-            (global::DataModel.AtmosphereData)typeof(AtmosphereManager).GetField("_currentBoardAtmosphere", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
     }
 }
