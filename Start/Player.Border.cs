@@ -1,5 +1,6 @@
-// The left border's buttons (see Player.cs), when the command line asks for it (--border): on the board, a second
-// after joining, the player prints the left border's buttons (the page each opens), clicks the atmosphere page's
+// The left border's buttons (see Player.cs), when the command line asks for it (--border): on the board, two and a
+// half seconds after joining (past the GUI's loading state, at least two seconds, whose end opens the tutorial page on
+// a GM's first visit), the player prints the left border's buttons (the page each opens), clicks the atmosphere page's
 // button and prints the page the border shows, its width and whether the button is drawn selected; clicks the same
 // button again and prints them again; then picks Player in the role dropdown and prints the role and the border's
 // buttons. Each step comes a second after the last.
@@ -19,7 +20,7 @@ namespace Start
         void LeftBorder()
         {
             if (m_BorderAt == 0) m_BorderAt = Time.frameCount;
-            if (Time.frameCount - m_BorderAt < 60) return;
+            if (Time.frameCount - m_BorderAt < (m_BorderStep == 0 ? 150 : 60)) return;
             var border = SceneBuild.Field<UI_BorderContainer>(GUIManager.Instance, "_leftBornerContainer");
             var atmosphere = SceneBuild.Field<UIContainerContent>(GUIManager.Instance, "_AtmospherePanel");
             UI_BorderContainerButton[] buttons = Shown<UI_BorderContainerButton>().Where(b => b.transform.parent.parent == border.transform)

@@ -134,21 +134,24 @@ namespace Tests.Start
         public void TheLeftBorderHasAButtonPerPageOfTheRoleWhichOpensAndClosesItsPage() { using var world = new GameWorld(); world.Run(typeof(UiJobTests), nameof(Border)); }
 
         /// <summary>
-        /// The GM on the board: one left border button per GM page; the atmosphere page's button slides the border open
-        /// on its page, a second click closes it; after F5 (play as a player) no page the GM alone sees has a button.
+        /// The GM on the board: one left border button per GM page; a first visit opens the tutorial page; the atmosphere
+        /// page's button switches the border to its page, a second click closes it; after F5 (play as a player) no page
+        /// the GM alone sees has a button.
         /// </summary>
         static void Border()
         {
             Game.JoinNewCampaign("Border");
             var border = Field<UI_BorderContainer>(GUIManager.Instance, "_leftBornerContainer");
             UIContainerContent[] pages = Field<Transform>(border, "_contentContainer").GetComponentsInChildren<UIContainerContent>(true);
+            var width = Field<RectTransform>(border, "_contentMover");
             UI_BorderContainerButton[] Buttons() => Shown<UI_BorderContainerButton>().Where(b => b.transform.parent.parent == border.transform).ToArray();
-            Game.Frames(10);
+            // A GM's first visit to the campaign opens the tutorial page once the loading screen's time has passed.
+            var tutorial = Field<UIContainerContent>(GUIManager.Instance, "_TutorialPanel");
+            Game.Until(() => tutorial.gameObject.activeSelf && width.sizeDelta.x == 400f, "the first visit opens the tutorial page");
             Assert.Equal(pages.Count(p => p.GMVisable), Buttons().Length);
 
             var atmosphere = Field<UIContainerContent>(GUIManager.Instance, "_AtmospherePanel");
             var button = Buttons().Single(b => b.transform.GetSiblingIndex() == atmosphere.transform.GetSiblingIndex());
-            var width = Field<RectTransform>(border, "_contentMover");
             button.OnPointerClick(Pointer());
             Game.Until(() => atmosphere.gameObject.activeSelf && width.sizeDelta.x == 400f, "the border is open on the atmosphere page");
             button.OnPointerClick(Pointer());
