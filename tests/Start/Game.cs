@@ -22,8 +22,9 @@ namespace Tests.Start
         public static string Server;
 
         /// <summary>Boots the game, signs in and, from the main menu, creates a campaign and joins its board; returns
-        /// once the board's session is Active and the sector at the origin is loaded (a player builds once the board
-        /// shows).</summary>
+        /// once the board's session is Active, the sector at the origin is loaded (a player builds once the board
+        /// shows) and the GUI's loading state (at least two seconds) has ended, which on a GM's first visit opens the
+        /// tutorial page and the asset browser.</summary>
         public static void JoinNewCampaign(string campaign)
         {
             Program.Boot(Server = GameWorld.FreeServer());
@@ -33,6 +34,8 @@ namespace Tests.Start
             BoardMath.BaseBoardZoneCoordToInfo(default, out var subBoard, out var sector, out _);
             Until(() => BoardSyncManager.RemoveLoadedSectorsFromMask(subBoard, BoardMath.MakeSectorMaskForSingleSector(sector)).IsEmpty,
                 "the sector at the origin is loaded");
+            Until(() => SceneBuild.Field<UIContainerContent>(GUIManager.Instance, "_TutorialPanel").gameObject.activeSelf,
+                "the first visit opens the tutorial page");
         }
 
         /// <summary>Holds a key of the stand-in keyboard (named as in binding paths: "w", "leftCtrl") down, or lets it go.</summary>

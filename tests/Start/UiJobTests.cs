@@ -145,9 +145,8 @@ namespace Tests.Start
             UIContainerContent[] pages = Field<Transform>(border, "_contentContainer").GetComponentsInChildren<UIContainerContent>(true);
             var width = Field<RectTransform>(border, "_contentMover");
             UI_BorderContainerButton[] Buttons() => Shown<UI_BorderContainerButton>().Where(b => b.transform.parent.parent == border.transform).ToArray();
-            // A GM's first visit to the campaign opens the tutorial page once the loading screen's time has passed.
-            var tutorial = Field<UIContainerContent>(GUIManager.Instance, "_TutorialPanel");
-            Game.Until(() => tutorial.gameObject.activeSelf && width.sizeDelta.x == 400f, "the first visit opens the tutorial page");
+            // A GM's first visit to the campaign opens the tutorial page (the join waits for it).
+            Game.Until(() => width.sizeDelta.x == 400f, "the border is open on the tutorial page");
             Assert.Equal(pages.Count(p => p.GMVisable), Buttons().Length);
 
             var atmosphere = Field<UIContainerContent>(GUIManager.Instance, "_AtmospherePanel");
