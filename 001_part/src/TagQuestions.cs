@@ -207,7 +207,7 @@ public class TagQuestions
                     "Is your creature an object that has been magically enchanted to move.",
                     description: "Like a floating armor or sword",
                     options: new Option[] {
-                        new RadioOption( new NGuid("f21f412e-8f65-4550-ae5a-6f5eef1df6e6"), "Yes", tags: new NGuid[] { TAG_ENCHANTED } ),
+                        new RadioOption( new NGuid("f21f412e-8f65-4550-ae5a-6f5eef1df6e6"), "Yes", tags: new NGuid[] { TAG_ENCHANTED }, showFollowup: new NGuid[] { Q_ENCHANTED_FOLLOWUP } ),
                         new RadioOption( new NGuid("7e865a0e-145c-4a26-92c0-e5daa2ed19f5"), "No" )
                     }
                 )},
