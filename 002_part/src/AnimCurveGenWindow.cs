@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using UnityEditor;
 using UnityEngine;
@@ -25,7 +26,7 @@ public class AnimCurveGenWindow : EditorWindow {
       foreach (Keyframe item in _animCurve.keys) {
         // Writes the arguments in the order time, value, inTangent, outTangent, matching
         // Keyframe's four-float constructor.
-        textArea.AppendLine("   new Keyframe(" + item.time.ToString() + "f, " + item.value.ToString() + "f, " + item.inTangent.ToString() + "f, " + item.outTangent.ToString() + "f),");
+        textArea.AppendLine("   new Keyframe(" + item.time.ToString(CultureInfo.InvariantCulture) + "f, " + item.value.ToString(CultureInfo.InvariantCulture) + "f, " + item.inTangent.ToString(CultureInfo.InvariantCulture) + "f, " + item.outTangent.ToString(CultureInfo.InvariantCulture) + "f),");
       }
       textArea.Remove(textArea.Length - 2, 1);
       textArea.Append("});");
