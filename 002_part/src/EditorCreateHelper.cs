@@ -31,7 +31,7 @@ public class EditorCreateHelper : Editor
 
     /// <summary>
     /// Validation function: the menu entry is enabled only when the selected asset's path contains
-    /// ".cs" and does not contain "editor", ignoring case.
+    /// ".cs" and does not contain "editor", ignoring case, and an asmdef lies above it.
     /// </summary>
     [MenuItem("Assets/Editor/Create Inspector Editor for Selected",true)]
     private static bool CheckIfAssetIsScriptFile()
@@ -39,7 +39,7 @@ public class EditorCreateHelper : Editor
         if (Selection.activeObject != null)
         {
             var path = AssetDatabase.GetAssetPath(Selection.activeObject);
-            if (path.ToLower().Contains(".cs")&&!path.ToLower().Contains("editor"))
+            if (path.ToLower().Contains(".cs")&&!path.ToLower().Contains("editor")&&SearchUpwardForAsmdef(path)!=null)
             {
                 return true;
             }
@@ -78,7 +78,7 @@ public class EditorCreateHelper : Editor
             var selectedFolder = Directory.GetParent(path)?.FullName;
             var asmDef = SearchUpwardForAsmdef(path);
 
-            var asmDefScriptFolder = Directory.GetParent(asmDef)?.FullName; 
+            var asmDefScriptFolder = asmDef == null ? null : Directory.GetParent(asmDef)?.FullName; 
             if (asmDef != null)
             {
                 var asmFolder = Path.GetFileName(asmDefScriptFolder); 
@@ -241,7 +241,7 @@ public class EditorCreateHelper : Editor
         if (Selection.activeObject != null)
         {
             var path = AssetDatabase.GetAssetPath(Selection.activeObject);
-            if (path.ToLower().Contains(".cs") && !path.ToLower().Contains("editor"))
+            if (path.ToLower().Contains(".cs") && !path.ToLower().Contains("editor") && SearchUpwardForAsmdef(path) != null)
             {
                 return true;
             }
