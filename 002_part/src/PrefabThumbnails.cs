@@ -47,6 +47,8 @@ public class PrefabThumbnails
                 EditorUtility.CopySerialized(CreateTexture(prefab, posOffset, rotDegreesOffset),
                     coll.GetPreviewFor(guid));
                 coll.GetPreviewFor(guid).Compress(true);
+                EditorUtility.SetDirty(coll.GetPreviewFor(guid));
+                AssetDatabase.SaveAssets();
             }
 
             return coll.GetPreviewFor(guid);
@@ -150,9 +152,14 @@ public class PrefabThumbnails
         var coll = AssetDatabase.LoadAssetAtPath($"{path}{collectionFileName}",
                 typeof(PrefabThumbnailCollection)) as
             PrefabThumbnailCollection;
-        if (coll != null) coll.Clear();
+        if (coll != null)
+        {
+            coll.Clear();
+            EditorUtility.SetDirty(coll);
+        }
 
         AssetDatabase.DeleteAsset(path + dataFileName);
+        AssetDatabase.SaveAssets();
     }
 
     public static void DrawPrefabPreviewGUILayout(GameObject prefab, int size)
