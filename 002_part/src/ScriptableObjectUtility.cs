@@ -33,7 +33,7 @@ public static class ScriptableObjectUtility
         {
             // A path with an extension points to a file, so its file name is removed to leave the
             // folder.
-            path = path.Replace(Path.GetFileName(AssetDatabase.GetAssetPath(Selection.activeObject)), "");
+            path = path.Substring(0, path.Length - Path.GetFileName(path).Length);
         }
 
         string assetPathAndName = "";
