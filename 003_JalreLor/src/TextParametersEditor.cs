@@ -90,6 +90,7 @@ class TextParametersEditor : Editor
         if (m_beans is { isArray: true })
         {
             var arraySize = 0;
+            var beansStart = m_beans.Copy();
             m_beans.Next(true);
             m_beans.Next(true);
             arraySize = m_beans.intValue;
@@ -113,6 +114,7 @@ class TextParametersEditor : Editor
             {
                 EditorGUILayout.LabelField(index + " = " + listEt[index]);
             }
+            m_beans = beansStart;
             
         }
         EditorGUILayout.Space();

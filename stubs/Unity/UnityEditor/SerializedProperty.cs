@@ -82,6 +82,9 @@ namespace UnityEditor
             return true;
         }
 
+        /// <summary>A property at the same place, which moves on its own.</summary>
+        public SerializedProperty Copy() => (SerializedProperty)MemberwiseClone();
+
         SerializedProperty WalkParent() => m_Kind switch
         {
             Kind.Field => m_Parent,
