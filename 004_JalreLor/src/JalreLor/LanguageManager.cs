@@ -399,8 +399,8 @@ namespace JalreLor
 				localFileInfos
 			);
 
-			// WriteAllText overwrites an existing file, so a new name is tried only when the write
-			// throws. The names tried are the short code, then _0 up to _999 appended, for 1001
+			// The write fails when the file already exists, so a new name is tried whenever the
+			// write throws. The names tried are the short code, then _0 up to _999 appended, for 1001
 			// attempts before giving up.
 			string baseName = languageDesignator.ShortCode;
 			const int TRIES_LIMIT = 1000;
@@ -411,7 +411,11 @@ namespace JalreLor
 				string path = Path.Combine(LocalTranslationsDirPath, name + "." + TRANSLATION_FILE_EXT);
 				try
 				{
-					File.WriteAllText(path, fileString);
+					using (var stream = new FileStream(path, FileMode.CreateNew))
+					using (var writer = new StreamWriter(stream))
+					{
+						writer.Write(fileString);
+					}
 					if (isInstancePresent)
 					{
 						// Makes the next Update rescan the user folder so the new file appears in
@@ -507,6 +511,10 @@ namespace JalreLor
 			var dstLanguageDesignator = dstFileInfo.TranslationHeader.Language;
 			var mergedEntries = new Dictionary<NGuid, string>();
 			var translatables = GetTranslatables();
+			if (translatables == null)
+			{
+				return MergeResult.LoadFailed;
+			}
 			foreach (var translatable in translatables.Entries)
 			{
 				if (dstEntries.TryGetValue(translatable.Id, out string existingTranslation)
@@ -794,7 +802,8 @@ namespace JalreLor
 
 		public static Translatables EditorFindAllTranslatables()
 		{
-			if (Application.isPlaying)
+			// Build scenes replace the open ones, so their changes are saved first; a cancel finds nothing.
+			if (Application.isPlaying || !EditorSceneManager.SaveCurrentModifiedScenesIfUserWantsTo())
 			{
 				return null;
 			}
@@ -1046,7 +1055,12 @@ namespace JalreLor
 				var info = _lastLocalTranslationFileInfos[ind];
 				BList<TranslationFileParser.ParseError> errors = new BList<TranslationFileParser.ParseError>(10);
 				LoadLanguageFile(info, errors, null, dummyEntries, null);
-				_entries = LoadLanguage(_currentLanguage, mgr._lastBuiltInTranslationFileInfos, mgr._lastLocalTranslationFileInfos, null, null);
+				var languageEntries = LoadLanguage(_currentLanguage, mgr._lastBuiltInTranslationFileInfos, mgr._lastLocalTranslationFileInfos, null, null);
+				foreach (var pair in languageEntries)
+				{
+					dummyEntries.TryAdd(pair.Key, pair.Value);
+				}
+				_entries = dummyEntries;
 			}
 
 			AskAllActiveUiToRefresh();

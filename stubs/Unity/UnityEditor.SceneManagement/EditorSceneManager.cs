@@ -16,6 +16,9 @@ namespace UnityEditor.SceneManagement
         /// </summary>
         public static bool MarkSceneDirty(Scene scene) => true;
 
+        /// <summary>Scene files are not written, so no scene holds changes to save or to ask about: true, go on.</summary>
+        public static bool SaveCurrentModifiedScenesIfUserWantsTo() => true;
+
         public static int loadedSceneCount => _scenes.FindAll(s => s.Loaded).Count;
 
         /// <summary>The scene's objects go with it; removeScene makes no difference, as no scene list is kept beside the loaded ones.</summary>
