@@ -93,6 +93,10 @@ namespace JalreLor
                         options = _fallbackOptions;
                     }
                 }
+                else
+                {
+                    options = _fallbackOptions;
+                }
             }
         }
 
