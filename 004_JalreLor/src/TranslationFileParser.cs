@@ -369,6 +369,10 @@ parameters:
 
   static void ParseSection(ReadOnlySpan<char> src, BList<ParseError> errors, out TranslationSection section) {
     ParseSectionHeader(src, errors, out var header, out var rest);
+    if (header == null) {
+      section = null;
+      return;
+    }
     ParseSectionBody(rest, errors, out var body);
 
     section = new TranslationSection(header, body);
@@ -447,7 +451,11 @@ parameters:
                 blockKind = BlockKind.Translation;
               } else {
                 errors.Add(new ParseError("Malformed translation pattern: '" + line.ToString() + "'"));
+                textStartIndex = -1;
               }
+            } else {
+              errors.Add(new ParseError("Unknown section heading: '" + line.ToString() + "'"));
+              textStartIndex = -1;
             }
           }
         }
