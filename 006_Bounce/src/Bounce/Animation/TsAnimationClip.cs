@@ -36,6 +36,7 @@ namespace Bounce.Animation
                 if (target == null) continue;
 
                 var (animKind, channelId) = GetAnimInfoPair(bind.propertyName);
+                if (animKind == TsAnimationKind.Unknown) continue;
 
                 // Channels of the same target and kind share one sequence set, so the x, y and z
                 // curves of a property end up together.
