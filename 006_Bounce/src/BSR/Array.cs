@@ -30,8 +30,14 @@ namespace BSR
         /// <summary>
         /// A NativeArray over the items in place (no copy); it must not outlive the blob.
         /// </summary>
-        public NativeArray<T> AsTempArray() =>
-            NativeArrayUnsafeUtility.ConvertExistingDataToNativeArray<T>(ItemsPtr, _length, Allocator.None);
+        public NativeArray<T> AsTempArray()
+        {
+            var ret = NativeArrayUnsafeUtility.ConvertExistingDataToNativeArray<T>(ItemsPtr, _length, Allocator.None);
+#if ENABLE_UNITY_COLLECTIONS_CHECKS
+            NativeArrayUnsafeUtility.SetAtomicSafetyHandle(ref ret, AtomicSafetyHandle.GetTempMemoryHandle());
+#endif
+            return ret;
+        }
 
         /// <summary>
         /// A managed copy of the items.

@@ -44,7 +44,11 @@ namespace Bounce.BlobAssets
 		/// </summary>
 		public static unsafe NativeArray<T> AsTempArray<T>(this ref BlobArray<T> bArr) where T : unmanaged
 		{
-			return Unity.Collections.LowLevel.Unsafe.NativeArrayUnsafeUtility.ConvertExistingDataToNativeArray<T>(bArr.GetUnsafePtr(), bArr.Length, Unity.Collections.Allocator.None);
+			var ret = Unity.Collections.LowLevel.Unsafe.NativeArrayUnsafeUtility.ConvertExistingDataToNativeArray<T>(bArr.GetUnsafePtr(), bArr.Length, Unity.Collections.Allocator.None);
+#if ENABLE_UNITY_COLLECTIONS_CHECKS
+			Unity.Collections.LowLevel.Unsafe.NativeArrayUnsafeUtility.SetAtomicSafetyHandle(ref ret, Unity.Collections.LowLevel.Unsafe.AtomicSafetyHandle.GetTempMemoryHandle());
+#endif
+			return ret;
 		}
 	}
 }
