@@ -44,12 +44,12 @@ namespace Bounce.Mathematics
 
         /// <summary>
         /// The angle is shifted by 180, wrapped, then shifted back. For example, 190° gives 370 mod
-        /// 360 = 10, and 10 - 180 = -170°. Because fmod keeps the dividend's sign, this wrap holds
-        /// for inputs of -180 and above.
+        /// 360 = 10, and 10 - 180 = -170°. Because fmod keeps the dividend's sign, 360 is added and
+        /// the result wrapped again, so inputs below -180 wrap as well.
         /// </summary>
-        public static bam FromDegrees(float degrees) => FromDegrees_0_360(math.fmod(degrees + 180, 360f));
+        public static bam FromDegrees(float degrees) => FromDegrees_0_360(math.fmod(math.fmod(degrees + 180, 360f) + 360f, 360f));
 
-        public static bam FromRadians(float degrees) => FromRadians_0_2PI(math.fmod(degrees + PI, PI2));
+        public static bam FromRadians(float degrees) => FromRadians_0_2PI(math.fmod(math.fmod(degrees + PI, PI2) + PI2, PI2));
 
         public static bam FromDegrees_0_360(float degAng) => FromDegrees_n180_180(degAng - 180f);
 
@@ -104,7 +104,7 @@ namespace Bounce.Mathematics
         public static unsafe explicit operator ushort(bam a)
         {
             // The same bits are reinterpreted, so -1 becomes 65535 and -32768 becomes 32768.
-            return *(ushort*) (&a._encoded);
+            return unchecked((ushort) a._encoded);
         }
 
         public override string ToString() => $"bam(deg={ToDegrees()})";
