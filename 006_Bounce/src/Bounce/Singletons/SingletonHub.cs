@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
+#if UNITY_EDITOR
 using UnityEditor;
+#endif
 using UnityEngine;
 
 namespace Bounce.Singletons
@@ -14,8 +16,10 @@ namespace Bounce.Singletons
         {
             // Removing first keeps the handler registered only once, even if Awake runs more than
             // once.
+#if UNITY_EDITOR
             EditorApplication.playModeStateChanged -= OnPlayModeStateChanged;
             EditorApplication.playModeStateChanged += OnPlayModeStateChanged;
+#endif
             
             transform.position = Vector3.zero;
             // Every child must carry at least one singleton. A bare child throws here, before any
@@ -107,10 +111,13 @@ namespace Bounce.Singletons
                 // With the list empty, the Unity OnDestroy that follows Destroy calls DeInit on
                 // nothing.
                 _found.Clear();
+#if UNITY_EDITOR
                 EditorApplication.playModeStateChanged -= OnPlayModeStateChanged;
+#endif
             }
         }
 
+#if UNITY_EDITOR
         private void OnPlayModeStateChanged(PlayModeStateChange stateChange)
         {
             if (stateChange == PlayModeStateChange.ExitingPlayMode)
@@ -121,5 +128,6 @@ namespace Bounce.Singletons
                 Destroy(gameObject);
             }
         }
+#endif
     }
 }
