@@ -240,6 +240,13 @@ namespace Bounce.Unmanaged
             fixed (char* src = str)
             {
                 int byteCount = System.Text.Encoding.UTF8.GetByteCount(src, strLength);
+                while (byteCount > maxLength)
+                {
+                    strLength--;
+                    if (strLength > 0 && char.IsHighSurrogate(src[strLength - 1]))
+                        strLength--;
+                    byteCount = System.Text.Encoding.UTF8.GetByteCount(src, strLength);
+                }
                 if (byteCount >= SMALL_COLLECTION_NULL_TOKEN)
                     throw new System.Exception("String too long to use with SerializeAndAppend.\nThe max string size allowed is 255b. Byte length = " + byteCount);
                 SerializeUnmanagedAndAppend(dst, (byte)byteCount);
@@ -1084,15 +1091,25 @@ namespace Bounce.Unmanaged
             if (size > 1024)
             {
                 var nativeStorage = new NativeReference<T>(Allocator.Temp, NativeArrayOptions.UninitializedMemory);
-                stream.Read(new System.Span<byte>(NativeReferenceUnsafeUtility.GetUnsafePtr(nativeStorage), size));
+                ReadAll(stream, new System.Span<byte>(NativeReferenceUnsafeUtility.GetUnsafePtr(nativeStorage), size));
                 value = nativeStorage.Value;
             }
             else
             {
                 //valid only in this scope
                 byte* ptr = stackalloc byte[size];
-                stream.Read(new System.Span<byte>(ptr, size));
+                ReadAll(stream, new System.Span<byte>(ptr, size));
                 value = *((T*)ptr);
+            }
+        }
+        private static void ReadAll(System.IO.Stream stream, System.Span<byte> buffer)
+        {
+            while (buffer.Length > 0)
+            {
+                int read = stream.Read(buffer);
+                if (read <= 0)
+                    throw new System.IO.EndOfStreamException();
+                buffer = buffer.Slice(read);
             }
         }
         public static void SerializeAndAppendManagedDictOfStrings<K>(NativeList<byte> dst, System.Collections.Generic.Dictionary<K, string> dict)
