@@ -68,18 +68,24 @@ public class FileWatchManager : SimpleSingletonBehaviour<FileWatchManager> {
     }
 
     public void Register(IChangeObserver changeObserver) {
-      _observers.Add(changeObserver);
+      lock (_observers) {
+        _observers.Add(changeObserver);
+      }
     }
 
     /// <summary>
     /// returns whether there are no more observers
     /// </summary>
     public bool Unregister(IChangeObserver changeObserver) {
-      _observers.Remove(changeObserver);
+      bool empty;
+      lock (_observers) {
+        _observers.Remove(changeObserver);
+        empty = _observers.Count == 0;
+      }
 
       // Reaching zero observers disposes the system watcher; the caller must then drop this
       // watcher, as it cannot be restarted.
-      if (_observers.Count == 0) {
+      if (empty) {
         Stop();
         return true;
       }
@@ -88,7 +94,9 @@ public class FileWatchManager : SimpleSingletonBehaviour<FileWatchManager> {
     }
 
     public void Stop() {
-      _observers.Clear();
+      lock (_observers) {
+        _observers.Clear();
+      }
       if (_systemWatcher != null) {
         _systemWatcher.Dispose();
         _systemWatcher = null;
@@ -100,8 +108,9 @@ public class FileWatchManager : SimpleSingletonBehaviour<FileWatchManager> {
     /// the main thread.
     /// </summary>
     private void OnChange(object sender, FileSystemEventArgs e) {
+      var observers = SnapshotObservers();
       if (_mode == Mode.File) {
-        foreach (var obs in _observers) {
+        foreach (var obs in observers) {
           obs.OnWatchedFileChange(_path, e.ChangeType);
         }
       }
@@ -124,7 +133,7 @@ public class FileWatchManager : SimpleSingletonBehaviour<FileWatchManager> {
           foreach (var (path, info) in _currScan) {
             if (_prevScan.TryGetValue(path, out var prevInfo)) {
               if (!info.Equals(prevInfo)) {
-                foreach (var obs in _observers) {
+                foreach (var obs in observers) {
                   obs.OnWatchedFileChange(path, WatcherChangeTypes.Changed);
                 }
               }
@@ -134,7 +143,7 @@ public class FileWatchManager : SimpleSingletonBehaviour<FileWatchManager> {
             }
             else {
               // added
-              foreach (var obs in _observers) {
+              foreach (var obs in observers) {
                 obs.OnWatchedFileChange(path, WatcherChangeTypes.Created);
               }
             }
@@ -142,7 +151,7 @@ public class FileWatchManager : SimpleSingletonBehaviour<FileWatchManager> {
 
           // all files left in the prev were deleted
           foreach (var (at, _) in _prevScan) {
-            foreach (var obs in _observers) {
+            foreach (var obs in observers) {
               obs.OnWatchedFileChange(at, WatcherChangeTypes.Deleted);
             }
           }
@@ -189,8 +198,14 @@ public class FileWatchManager : SimpleSingletonBehaviour<FileWatchManager> {
     }
 
     private void OnWatcherError(object sender, ErrorEventArgs e) {
-      foreach (var observer in _observers) {
+      foreach (var observer in SnapshotObservers()) {
         observer.OnFileWatchError(_path, _mode, e);
+      }
+    }
+
+    private List<IChangeObserver> SnapshotObservers() {
+      lock (_observers) {
+        return new List<IChangeObserver>(_observers);
       }
     }
 
