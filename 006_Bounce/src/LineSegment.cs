@@ -74,6 +74,13 @@ public readonly struct LineSegment
         float u;
         float sDenominator, v, tDenominator;
 
+        // A zero-length segment1 is a single point, so measure segment0 against that point.
+        if (c <= float.Epsilon)
+        {
+            t_c = 0.0f;
+            return segment0.DistanceSquared(segment1.Origin, out s_c);
+        }
+
         // Parallel or degenerate case: fix s at 0 and solve t alone against segment1.
         if (math.abs(denominator) <= float.Epsilon)
         {
