@@ -4,6 +4,8 @@
 internal static class PicoHashInitializer
 {
     [UnityEngine.RuntimeInitializeOnLoadMethodAttribute(UnityEngine.RuntimeInitializeLoadType.AfterAssembliesLoaded)]
+#if UNITY_EDITOR
     [UnityEditor.InitializeOnLoadMethodAttribute]
+#endif
     static void Initialize() => PicoHash.MD5.m.Initialize();
 }
