@@ -606,12 +606,16 @@ namespace Bounce.TaleSpire.AssetManagement
                 }
                 else
                 {
-                    // Script arrays are given one entry per state, but each script found takes its
-                    // own slot. With more scripts than states, scriptIndex goes beyond these
-                    // arrays.
+                    // The lookup has one entry per state; the id and index arrays have one slot
+                    // for each script found, and at least one per state.
+                    int totalScriptCount = 0;
+                    for (int i = 0; i < states.Length; i++)
+                        if (stateToAssetScriptMap.TryGetValue(states[i], out var stateScripts) && stateScripts != null)
+                            totalScriptCount += stateScripts.Count;
                     var assetScriptSets = builder.Allocate(ref placeable.StateToScriptsLookup, states.Length);
-                    var pendingStateMachineTargetIdsPacked = builder.Allocate(ref placeable.PendingStateMachineTargetScriptIds, states.Length);
-                    var stateMachineTargetScriptIndicesPacked = builder.Allocate(ref placeable.StateMachineTargetScriptIndices, states.Length);
+                    var slotCount = math.max(states.Length, totalScriptCount);
+                    var pendingStateMachineTargetIdsPacked = builder.Allocate(ref placeable.PendingStateMachineTargetScriptIds, slotCount);
+                    var stateMachineTargetScriptIndicesPacked = builder.Allocate(ref placeable.StateMachineTargetScriptIndices, slotCount);
 
                     ushort scriptIndex = 0;
                     for (int i = 0; i < states.Length; i++)
