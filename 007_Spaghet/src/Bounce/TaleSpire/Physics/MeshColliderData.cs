@@ -32,10 +32,10 @@ namespace Bounce.TaleSpire.Physics
             if (!collider.convex)
             {
                 var Triangles = collider.sharedMesh.triangles;
-                var TriangleCount = vertices.Length;
+                var TriangleCount = Triangles.Length / 3;
                 var packedTriangles = builder.Allocate(ref root.Triangles, TriangleCount);
-                for (int i = 0; i < verticesCount; i += 3)
-                    packedTriangles[i] = new int3(Triangles[i], Triangles[i + 1], Triangles[i + 2]);
+                for (int i = 0; i < TriangleCount * 3; i += 3)
+                    packedTriangles[i / 3] = new int3(Triangles[i], Triangles[i + 1], Triangles[i + 2]);
             }
         }
     }
