@@ -89,6 +89,8 @@ public static class DumberUploader
 
 		private void GetWebContent()
 		{
+			try
+			{
 			var webRequest = WebRequest.Create(_uri);
 			if (webRequest is HttpWebRequest httpWebRequest)
 			{
@@ -127,6 +129,14 @@ public static class DumberUploader
 				RequestSucceeded = false;
 				ReadResponseSucceeded = false;
 				ErrorMessage = $"Created request was not a valid HttpWebRequest: {webRequest}";
+				HasCompleted = true;
+			}
+			}
+			catch (Exception exception)
+			{
+				RequestSucceeded = false;
+				ReadResponseSucceeded = false;
+				ErrorMessage = $"ReqErr:{exception.Message}\n{exception.StackTrace}";
 				HasCompleted = true;
 			}
 		}
