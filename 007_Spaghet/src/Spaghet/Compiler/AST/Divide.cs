@@ -24,7 +24,7 @@ namespace Spaghet.Compiler.AST
 			});
 
 			// Int and Int3 inputs use the float division IR types.
-			var type = TypeHelpers.CommonType(inputs, x => x.Item1.Type);
+			var type = TypeHelpers.CommonFloatType(inputs, x => x.Item1.Type);
 
 			var castedInputs = TypeHelpers.Cast(inputs, type);
 			
