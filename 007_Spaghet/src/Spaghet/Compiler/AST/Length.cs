@@ -23,8 +23,8 @@ namespace Spaghet.Compiler.AST
             int refCount = Output.Count;
             var input = Input?.GenIR(visitedNodes);
 
-            // The switch is on the node's own output type, not on the input IR's type.
-            switch (GetOutputType())
+            // The switch is on the input node's type, not on this node's own output type.
+            switch (Input.Item1.GetOutputType())
             {
                 case SpaghetType.Int:
                     return input.Cast(SpaghetType.Float).Item1;
