@@ -74,7 +74,7 @@ namespace Spaghet.Compiler.AST
 		internal SpaghetType GetOutputType(Visited<T> visitedNodes)
 		{
 			BDebug.AssertHard(!visitedNodes.PushNode(this), "Cycle found in graph");
-			var ot = GetOutputTypeImpl(new Visited<T>());
+			var ot = GetOutputTypeImpl(visitedNodes);
 			visitedNodes.DropNode();
 			return ot;
 		}
