@@ -17,9 +17,9 @@ namespace Spaghet.Compiler.AST
         public float Max;
 
         /// <summary>
-        /// The reported type follows the input, but the IR always works on a float input.
+        /// The reported type is float, matching the IR, which always works on a float input.
         /// </summary>
-        protected override SpaghetType GetOutputTypeImpl(Visited<T> visitedNodes) => Input.Item1.GetOutputType(visitedNodes);
+        protected override SpaghetType GetOutputTypeImpl(Visited<T> visitedNodes) => SpaghetType.Float;
         protected override IR GenIRImpl(Visited<T> visitedNodes)
         {
             int refCount = Output.Count;
