@@ -193,9 +193,9 @@ namespace Spaghet.Compiler
                 return (Status.Failed, null, null, null );
             }
             
-            var menus = nodeInfo.MapArray(x => x.Item2.menu);
+            var menus = nodeInfo.MapArray(x => x.Value.menu);
             // A node with no start actions gets the defaults, which reset local time.
-            var startActions = nodeInfo.MapArray(x => x.Item2.startActions ?? new StartStateActions());
+            var startActions = nodeInfo.MapArray(x => x.Value.startActions ?? new StartStateActions());
 
             var nextOpIndex = 0;
             // build the op indices
