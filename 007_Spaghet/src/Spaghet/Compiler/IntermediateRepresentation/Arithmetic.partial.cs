@@ -51,7 +51,7 @@ namespace Spaghet.Compiler.IntermediateRepresentation
     }
 
     /// <summary>
-    /// Int3 variant. Its two results each take a V32 slot.
+    /// Int3 variant. Its two results each take a V128 slot.
     /// </summary>
     public class MinMaxInt3 : IR
     {
@@ -67,8 +67,8 @@ namespace Spaghet.Compiler.IntermediateRepresentation
 
             // Adding order fixes the index: this slot becomes Destinations[0] and the next one
             // Destinations[1].
-            addresses.Add(stackAllocator.GetSlot(SizeCode.V32)); // Result 0
-            addresses.Add(stackAllocator.GetSlot(SizeCode.V32)); // Result 1
+            addresses.Add(stackAllocator.GetSlot(SizeCode.V128)); // Result 0
+            addresses.Add(stackAllocator.GetSlot(SizeCode.V128)); // Result 1
         }
 
         // prettier-ignore
