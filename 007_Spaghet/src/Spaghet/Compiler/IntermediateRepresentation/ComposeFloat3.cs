@@ -41,9 +41,9 @@ namespace Spaghet.Compiler.IntermediateRepresentation
         public List<Tuple<IR, int>> Inputs;
 
         /// <summary>
-        /// Type reports Float3 although the packed components come from int inputs.
+        /// Type reports Int3, as the packed components come from int inputs.
         /// </summary>
-        public override SpaghetType Type => SpaghetType.Float3;
+        public override SpaghetType Type => SpaghetType.Int3;
 
         internal override void SetupStorageImpl(StackSlotAllocator stackAllocator, List<Address> addresses)
         {
