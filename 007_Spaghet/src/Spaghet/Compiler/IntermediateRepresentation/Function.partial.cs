@@ -347,7 +347,7 @@ namespace Spaghet.Compiler.IntermediateRepresentation
             Max.Item1.Compile(output);
             Input.Item1.Compile(output);
             // The operand order is Min, Max, Input, then the destination.
-            output.Write(Ops.ClampFloat3.Op(Min.Item1.Destinations[Min.Item2], Max.Item1.Destinations[Max.Item2], Input.Item1.Destinations[Input.Item2], Destinations[0]));
+            output.Write(Ops.ClampFloat.Op(Min.Item1.Destinations[Min.Item2], Max.Item1.Destinations[Max.Item2], Input.Item1.Destinations[Input.Item2], Destinations[0]));
         }
     }
 
@@ -437,7 +437,7 @@ namespace Spaghet.Compiler.IntermediateRepresentation
             Input.Item1.Compile(output);
             // Operands go in the order input range min, input range max, output range min, output
             // range max, value, destination.
-            output.Write(Ops.RemapFloat3.Op(InputRangeMin.Item1.Destinations[InputRangeMin.Item2], InputRangeMax.Item1.Destinations[InputRangeMax.Item2], OutputRangeMin.Item1.Destinations[OutputRangeMin.Item2], OutputRangeMax.Item1.Destinations[OutputRangeMax.Item2], Input.Item1.Destinations[Input.Item2], Destinations[0]));
+            output.Write(Ops.RemapFloat.Op(InputRangeMin.Item1.Destinations[InputRangeMin.Item2], InputRangeMax.Item1.Destinations[InputRangeMax.Item2], OutputRangeMin.Item1.Destinations[OutputRangeMin.Item2], OutputRangeMax.Item1.Destinations[OutputRangeMax.Item2], Input.Item1.Destinations[Input.Item2], Destinations[0]));
         }
     }
 
