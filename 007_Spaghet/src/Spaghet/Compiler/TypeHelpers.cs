@@ -209,7 +209,7 @@ namespace Spaghet.Compiler
                                 }, 0 ); 
                         case SpaghetType.Float3:
                             return Tuple.Create(
-                                (IR) new IntToInt3
+                                (IR) new FloatToFloat3
                                 {
                                     Input = Tuple.Create(
                                         (IR)new IntToFloat{Input = node, RefCount = 1}, 0 ),
