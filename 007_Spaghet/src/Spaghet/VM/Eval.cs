@@ -310,7 +310,7 @@ namespace Spaghet.VM
                 var address = ReadAndAdvance<Address>(ref instructionReadHead);
                 if (!LoadFrom(address, stack, ref privateState, globals, out int operand, out resCode))
                     return false;
-                value -= operand;
+                value = i == 0 ? operand : value - operand;
             }
 
             return StoreTo(instruction.Destination, stack, ref privateState, globals, ref value, out resCode);
@@ -328,7 +328,7 @@ namespace Spaghet.VM
                 var address = ReadAndAdvance<Address>(ref instructionReadHead);
                 if (!LoadFrom(address, stack, ref privateState, globals, out float operand, out resCode))
                     return false;
-                value -= operand;
+                value = i == 0 ? operand : value - operand;
             }
 
             return StoreTo(instruction.Destination, stack, ref privateState, globals, ref value, out resCode);
@@ -346,7 +346,7 @@ namespace Spaghet.VM
                 var address = ReadAndAdvance<Address>(ref instructionReadHead);
                 if (!LoadFrom(address, stack, ref privateState, globals, out int3 operand, out resCode))
                     return false;
-                value -= operand;
+                value = i == 0 ? operand : value - operand;
             }
 
             return StoreTo(instruction.Destination, stack, ref privateState, globals, ref value, out resCode);
@@ -364,7 +364,7 @@ namespace Spaghet.VM
                 var address = ReadAndAdvance<Address>(ref instructionReadHead);
                 if (!LoadFrom(address, stack, ref privateState, globals, out float3 operand, out resCode))
                     return false;
-                value -= operand;
+                value = i == 0 ? operand : value - operand;
             }
 
             return StoreTo(instruction.Destination, stack, ref privateState, globals, ref value, out resCode);
@@ -454,7 +454,7 @@ namespace Spaghet.VM
                 var address = ReadAndAdvance<Address>(ref instructionReadHead);
                 if (!LoadFrom(address, stack, ref privateState, globals, out float operand, out resCode))
                     return false;
-                value /= operand;
+                value = i == 0 ? operand : value / operand;
             }
 
             return StoreTo(instruction.Destination, stack, ref privateState, globals, ref value, out resCode);
@@ -472,7 +472,7 @@ namespace Spaghet.VM
                 var address = ReadAndAdvance<Address>(ref instructionReadHead);
                 if (!LoadFrom(address, stack, ref privateState, globals, out float3 operand, out resCode))
                     return false;
-                value /= operand;
+                value = i == 0 ? operand : value / operand;
             }
 
             return StoreTo(instruction.Destination, stack, ref privateState, globals, ref value, out resCode);
@@ -904,7 +904,7 @@ namespace Spaghet.VM
                         posInSeq = math.frac(posInSeq);
                         break;
                     case TsWrapMode.PingPong:
-                        var evenOrOdd = posInSeq % 2;
+                        var evenOrOdd = (int)math.floor(posInSeq) % 2;
                         var loc = math.frac(posInSeq);
                         posInSeq = evenOrOdd == 0 ? loc : 1.0f - loc;
                         break;
@@ -920,11 +920,11 @@ namespace Spaghet.VM
                         posInSeq = 0.0f;
                         break;
                     case TsWrapMode.Loop:
-                        posInSeq = 1.0f - math.modf(posInSeq, out var _);
+                        posInSeq = 1.0f + math.modf(posInSeq, out var _);
                         break;
                     case TsWrapMode.PingPong:
                         var fracAbs = math.abs(posInSeq);
-                        var evenOrOdd = fracAbs % 2;
+                        var evenOrOdd = (int)math.floor(fracAbs) % 2;
                         var loc = math.frac(posInSeq);
                         posInSeq = evenOrOdd == 0 ? 1.0f - loc : loc;
                         break;
@@ -1154,9 +1154,9 @@ namespace Spaghet.VM
             float2 seed2 = SeedCommon(id, updateMode, seed, assetIndex);
             float3 random = math.float3
             (
-                StatelessRand(seed + 1.0f),
-                StatelessRand(seed + 2.0f),
-                StatelessRand(seed + 3.0f)
+                StatelessRand(seed2 + 1.0f),
+                StatelessRand(seed2 + 2.0f),
+                StatelessRand(seed2 + 3.0f)
             );
             return min + (max - min) * random;
         }
