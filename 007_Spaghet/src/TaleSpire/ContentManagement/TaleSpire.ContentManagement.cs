@@ -99,8 +99,8 @@ namespace TaleSpire.ContentManagement
         }
 
         /// <summary>
-        /// Any span of exactly 32 characters yields Success. Characters are not checked against the
-        /// alphabet, so the Invalid result is never returned here.
+        /// Any span of exactly 32 characters below code 128 yields Success. Characters are not checked
+        /// against the alphabet, so Invalid is returned only for a character code of 128 or more.
         /// </summary>
         static ParseResult TryParseImpl(ReadOnlySpan<char> src, out ContentRef res)
         {
@@ -109,6 +109,15 @@ namespace TaleSpire.ContentManagement
             {
                 res = default;
                 return ParseResult.InvalidLength;
+            }
+
+            foreach (char c in src)
+            {
+                if (c >= 128)
+                {
+                    res = default;
+                    return ParseResult.Invalid;
+                }
             }
 
             // The decoder fills all 20 bytes, so the kind field also comes from the text rather
@@ -122,7 +131,8 @@ namespace TaleSpire.ContentManagement
         /// <summary> Encodes the ID as a path-safe <see cref="string"/>.<br/> </summary>
         public string ToFragmentString() => Base32.Encode(this);
         /// <summary>
-        /// Returns false only for a length other than 32. The parameter is called hex, but the text
+        /// Returns false only for a length other than 32 or a character code of 128 or more. The
+        /// parameter is called hex, but the text
         /// is base-32.
         /// </summary>
         public static bool TryParse(ReadOnlySpan<char> hex, out ContentRef res) => TryParseImpl(hex, out res) == ParseResult.Success;
