@@ -164,7 +164,7 @@ class TsAsset : ScriptRoot
 		{
 			
 			var childCount = transform.childCount;
-			for (int i = 0; i < childCount; ++i)
+			for (int i = childCount - 1; i >= 0; --i)
 			{
 				var child = transform.GetChild(i);
 				// Light root children are removed before gathering, so they are never taken as
@@ -505,13 +505,13 @@ class TsAsset : ScriptRoot
 					case ScriptOutput.OutputKind.SetMesh:
 					case ScriptOutput.OutputKind.SetPosition:
 					case ScriptOutput.OutputKind.SetRotation:
+					case ScriptOutput.OutputKind.SetLightIntensity:
 						var transformId = new NGuid(output.TargetId);
-						// Gives -1 when no dynamic sub-asset has this id. Animation and light
-						// outputs keep the index set while gathering.
+						// Gives -1 when no dynamic sub-asset has this id. Animation outputs keep
+						// the index set while gathering.
 						output.PrimaryResourceIndex = dynamicSubAssets.FindIndex(x => x.Id == transformId);
 						break;
 					case ScriptOutput.OutputKind.Animation:
-					case ScriptOutput.OutputKind.SetLightIntensity:
 						break;
 					default:
 						throw new Exception("Unknown OutputKind");
@@ -605,6 +605,7 @@ class TsAsset : ScriptRoot
 
 		var staticLightInfoList = new List<TsStaticLightInfo>();
 		var dynamicLightInfoList = new List<DynamicLightsInfo>();
+		var pendingDynamicLights = new List<(int prototypeIndex, TsLight.LightKind lightKind, TsLight.ColorAndIntensity color, Transform transform, float lightRange, float lightSpotAngle)>();
 
 		foreach (var (transform, rendererIndex) in allPotentialSubAssets)
 		{
@@ -630,9 +631,8 @@ class TsAsset : ScriptRoot
 				var (prototypeIndex, color, lightKind, lightRange, lightSpotAngle) = ProcessLights(light, prototypes, dynamicLightStateDict);
 				if (light != null)
 				{
-					// The light is keyed to the index this sub-asset will take before the sort;
-					// the sort below can reorder the list after that.
-					dynamicLightInfoList.Add(new DynamicLightsInfo(prototypeIndex, lightKind, color, subAssetDynamicList.Count, lightRange, lightSpotAngle));
+					// The light is keyed to this sub-asset's index once the sort below is done.
+					pendingDynamicLights.Add((prototypeIndex, lightKind, color, transform, lightRange, lightSpotAngle));
 				}
 
 
@@ -682,6 +682,11 @@ class TsAsset : ScriptRoot
 		// Dynamic sub-assets are ordered by parent so parents come before children. Every index
 		// into this array (script outputs, clips, colliders) must be taken after this sort.
 		subAssetDynamicList.Sort((x, y) => SubAsset.SortByParent(x.Transform, y.Transform));
+
+		foreach (var p in pendingDynamicLights)
+		{
+			dynamicLightInfoList.Add(new DynamicLightsInfo(p.prototypeIndex, p.lightKind, p.color, subAssetDynamicList.FindIndex(x => x.Transform == p.transform), p.lightRange, p.lightSpotAngle));
+		}
 
 		// NOTE: THIS IS VERY IMPORTANT to not have wrong anims when loading
 		var validateList = subAssetDynamicList.MapArray(x => x.RendererIndex).FilterList(x => x != -1);
