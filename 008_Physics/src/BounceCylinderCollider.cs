@@ -127,7 +127,7 @@ public class BounceCylinderCollider : BounceCollider
         return new CylinderGeometry
         {
             Center = center,
-            Orientation = math.mul(cylinderOrientation, orientation),
+            Orientation = math.mul(orientation, cylinderOrientation),
             Height = extentY,
             Radius = radius,
             BevelRadius = BevelRadius,
