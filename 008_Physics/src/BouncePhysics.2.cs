@@ -252,7 +252,7 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics> {
 		if (colliderA->CalculateDistance(distanceInput, out hit)) {
 			// The surface normal and the distance are negated, so an overlap of 0.1 returns a
 			// distance of 0.1 and a direction along the push-out.
-			direction         = -hit.SurfaceNormal;
+			direction         = math.rotate(rtA.rot, -hit.SurfaceNormal);
 			distance          = -hit.Distance;
 			// The original filters are restored on both paths.
 			colliderA->Filter = markedA;
