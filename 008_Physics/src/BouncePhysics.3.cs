@@ -230,18 +230,22 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
             float maxDistanceToCheck, out HitInfo closestHit, out RigidBody rigidBodyHit, ref PhysicsWorld physicsWorld) where T : IBounceCollider
     {
         ref var physicsCollider = ref UnsafeUtility.AsRef<Collider>(collider.GetUnsafePtr());
-        var input = new ColliderDistanceInput
+        var colliderTransform = new RigidTransform(rotation, position);
+        var input = new PointDistanceInput
         {
-            Collider = (Collider*)collider.GetUnsafePtr(),
-            Transform = new RigidTransform(rotation, position),
-            MaxDistance = maxDistanceToCheck
+            Position = math.transform(math.inverse(colliderTransform), point),
+            MaxDistance = maxDistanceToCheck,
+            // A layer need not collide with itself, so the point meets every layer.
+            Filter = CollisionFilter.Default
         };
 
-        if (physicsCollider.CalculateDistance(input, out var physicsHit))
+        if (physicsCollider.CalculateDistance(input, out DistanceHit physicsHit))
         {
-            closestHit = new HitInfo(physicsHit.Position, physicsHit.Fraction, physicsHit.SurfaceNormal,
+            closestHit = new HitInfo(math.transform(colliderTransform, physicsHit.Position), physicsHit.Fraction,
+                math.rotate(rotation, physicsHit.SurfaceNormal),
                 physicsHit.ExtId, physicsHit.RigidBodyIndex, physicsHit.ColliderKey);
-            rigidBodyHit = physicsWorld.Bodies[physicsHit.RigidBodyIndex];
+            rigidBodyHit = physicsHit.RigidBodyIndex >= 0 && physicsHit.RigidBodyIndex < physicsWorld.Bodies.Length
+                ? physicsWorld.Bodies[physicsHit.RigidBodyIndex] : default;
             return true;
         }
 
@@ -369,7 +373,7 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
         cylinderCollider.Filter = filter;
         cylinderCollider.Geometry = new CylinderGeometry()
         {
-            Center = vexMiddle,
+            Center = float3.zero,
             BevelRadius = 0f,
             Height = math.distance(vertex0, vertex1),
             Orientation = CalcCylinderGeomOrientation(vertex1 - vertex0),

@@ -30,5 +30,9 @@ namespace Unity.Physics
         /// </summary>
         public bool CalculateDistance(ColliderDistanceInput input, out DistanceHit closestHit)
             => QueryEngine.ColliderDistance(Ptr, RigidTransform.identity, input, out closestHit);
+
+        /// <summary>Closest point of this collider to input.Position (in this collider's space), if within input.MaxDistance.</summary>
+        public bool CalculateDistance(PointDistanceInput input, out DistanceHit closestHit)
+            => QueryEngine.PointDistance(Ptr, input, out closestHit);
     }
 }

@@ -306,13 +306,26 @@ namespace Unity.Physics
         {
             var casters = new List<ConvexLeaf>();
             GatherLeaves(input.Collider, input.Transform, casters);
+            return Distance(target, targetTransform, casters, input.MaxDistance, out closestHit);
+        }
+
+        /// <summary>Distance query of a point, in the collider's space, to the collider.</summary>
+        internal static bool PointDistance(Collider* target, PointDistanceInput input, out DistanceHit closestHit)
+        {
+            var point = ConvexLeaf.Point(input.Position);
+            point.Filter = input.Filter;
+            return Distance(target, RigidTransform.identity, new List<ConvexLeaf> { point }, input.MaxDistance, out closestHit);
+        }
+
+        static bool Distance(Collider* target, RigidTransform targetTransform, List<ConvexLeaf> casters, float maxDistance, out DistanceHit closestHit)
+        {
             var leaves = new List<ConvexLeaf>();
             GatherLeaves(target, targetTransform, leaves);
             closestHit = default;
             bool found = false;
             foreach (var leaf in leaves)
             {
-                if (!Closest(casters, leaf, input.MaxDistance, out var r)) continue;
+                if (!Closest(casters, leaf, maxDistance, out var r)) continue;
                 if (found && r.Distance >= closestHit.Fraction) continue;
                 found = true;
                 closestHit = new DistanceHit
