@@ -307,8 +307,8 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
     {
         switch (combine)
         {
-            // Unity Physics has no arithmetic average, so Average maps to the geometric mean.
-            case PhysicMaterialCombine.Average: return Material.CombinePolicy.GeometricMean;
+            // Average maps to the arithmetic mean.
+            case PhysicMaterialCombine.Average: return Material.CombinePolicy.ArithmeticMean;
             case PhysicMaterialCombine.Maximum: return Material.CombinePolicy.Maximum;
             case PhysicMaterialCombine.Minimum: return Material.CombinePolicy.Minimum;
             // Multiply has no matching policy; it falls back to the geometric mean with a warning
@@ -567,10 +567,11 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
            out var colliders);
 
         var index = (int) id;
-        // All parallel lists use swap-back removal at the same index, so the last body moves into
-        // the freed slot in every list alike.
+        // The parallel lists use swap-back removal at the same index, so the last body moves into
+        // the freed slot in every list alike. Versions stay per slot; the freed slot's version is
+        // bumped so older handles to it no longer match.
         list.RemoveAtSwapBack(index);
-        versions.RemoveAtSwapBack(index);
+        versions[index]++;
         colliders.RemoveAtSwapBack(index);
         if ((RegisteredBodyKind) (byte)extendedKind == RegisteredBodyKind.Dynamic)
         {
@@ -584,10 +585,13 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
         if (index < list.Count)
         {
             var pickable = list[index];
+            // The slot it left is bumped too, so its old handle no longer matches.
+            versions[list.Count]++;
 
-            // The moved body takes the removed body's kind, version byte and index; its handle is
-            // rebuilt from these, so its version is the one that slot held.
-            var newEntity = EntityPacking.EntityFromIds(extendedKind, id);
+            // The moved body takes the removed body's kind and index with the slot's current
+            // version; its handle is rebuilt from these.
+            var newEntity = EntityPacking.EntityFromIds(
+                VersionedBodyKind(versions[index], (RegisteredBodyKind) (byte)extendedKind), id);
             if (pickable.TryGetRigidBodyIdForFrame(_lastFrameDynamicsWereWritten, out var pickableRigidBodyIndex))
             {
                 var bodies = _physicsWorld.DynamicBodies;
