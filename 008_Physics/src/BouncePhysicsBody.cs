@@ -541,10 +541,10 @@ public class BouncePhysicsBody : MonoBehaviour {
             case 1: {
                     var singleCollider = gatheredColliders[0].Item1;
                     var requiresConstructionConstructJob = MakeCollider(singleCollider, _colliders, 0, out conversionJh);
-                    // The root is set by a job only when the single collider is built
-                    // asynchronously and is active. Otherwise it is copied at once, even if the
+                    // The root is set by a job whenever the single collider is built
+                    // asynchronously. Otherwise it is copied at once, even if the
                     // collider is inactive.
-                    if (requiresConstructionConstructJob && singleCollider.isActiveAndEnabled) {
+                    if (requiresConstructionConstructJob) {
                         conversionJh = SetRoot.Create(_rootCollider, _colliders).Schedule(conversionJh);
                     } else {
                         _rootCollider[0] = _colliders[0];
@@ -612,21 +612,25 @@ public class BouncePhysicsBody : MonoBehaviour {
         switch (col) {
             case BounceBoxCollider box: {
                     _colliders[index].Collider.GetAsBox().Value.Geometry = box.ToGeometry();
+                    _colliders[index].Collider.GetAsBox().Value.Filter = (CollisionFilter)_physicsLayer;
                     rebuildJh = dependsOn;
                     return false;
                 }
             case BounceCapsuleCollider capsule: {
                     _colliders[index].Collider.GetAsCapsule().Value.Geometry = capsule.ToGeometry();
+                    _colliders[index].Collider.GetAsCapsule().Value.Filter = (CollisionFilter)_physicsLayer;
                     rebuildJh = dependsOn;
                     return false;
                 }
             case BounceCylinderCollider cyl: {
                     _colliders[index].Collider.GetAsCylinder().Value.Geometry = cyl.ToGeometry();
+                    _colliders[index].Collider.GetAsCylinder().Value.Filter = (CollisionFilter)_physicsLayer;
                     rebuildJh = dependsOn;
                     return false;
                 }
             case BounceSphereCollider sphere: {
                     _colliders[index].Collider.GetAsSphere().Value.Geometry = sphere.ToGeometry();
+                    _colliders[index].Collider.GetAsSphere().Value.Filter = (CollisionFilter)_physicsLayer;
                     rebuildJh = dependsOn;
                     return false;
                 }
