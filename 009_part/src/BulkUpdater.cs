@@ -218,6 +218,7 @@ public class BulkUpdater : EditorWindow
             obj =>
             {
                 _selectedSortOption = (int)obj;
+                ModIoFetcher.SetSortOption(_selectedSortOption);
             });
 
         GUILayout.Space(10f);
@@ -1065,12 +1066,11 @@ public class BulkUpdater : EditorWindow
                     Mods.Add(new ModIoMod(profile, _window));
                     Selection.Add(false);
                 }
-
-                // On failure the state stays Loading while _dirty is cleared, so nothing else is
-                // fetched after a failed request.
-                _currentState = State.Idle;
             }
 
+            // On failure the list stays empty and _dirty is cleared, so the next fetch waits for
+            // another dirtying action.
+            _currentState = State.Idle;
             _dirty = false;
         }
     }
