@@ -472,7 +472,7 @@ public class CreatureEditorWindow : EditorWindow {
         try {
             FileHeader fHeader = FileHeader.Create<CreatureModV3>(1, rootByte, (uint)BounceData.Format.CreatureMod3);
         
-            using FileStream stream = File.OpenWrite(path);
+            using FileStream stream = File.Create(path);
         
             stream.WriteUnmanaged(ref fHeader);
             stream.Write(data);
