@@ -145,12 +145,15 @@ public class ModIoMod{
 			//Ignore category tags that we set
 			if(tag == "Creature" ||
 			   tag == "Symbiote" ||
-			   tag == "Slab") {
+			   tag == "Slab" ||
+			   tag == "Tile" ||
+			   tag == "Prop" ||
+			   tag == "AssetPack") {
 					continue;
 			}
 
-			// Every tag other than the three category names must be a Base32-encoded GUID. Any
-			// other value, such as "Tile" or "Prop", makes FromBase32String fail and the exception
+			// Every tag other than the category names must be a Base32-encoded GUID. Any
+			// other value makes FromBase32String fail and the exception
 			// propagates to the caller.
 			var flag = new NGuid(Base32.FromBase32String(tag));
 
@@ -926,7 +929,7 @@ public class ModIoMod{
 			// The remembered names are forced to a ".png" extension. This assumes the service
 			// stores gallery images as PNG, and they are later used to delete these images.
 			CurrentGalleryFileNames = new List<string>(ProfileDetails.imagesNames.Select(name => Path.GetFileNameWithoutExtension(name) + ".png"));
-		} else {
+		} else if(deleteOld) {
 			CurrentGalleryFileNames?.Clear();
 		}
 
@@ -961,7 +964,7 @@ public class ModIoMod{
 
 		UploadProgressMessage = "Uploading New Media...";
 		window.Repaint();
-		if(!await AddMedia(window, false)){
+		if(!await AddMedia(window, false, ShouldUpdateMedia)){
 			CurrentUploadState = UploadState.Failed;
 			UploadProgressMessage = "Failed to update gallery media";
 			return;
@@ -1065,6 +1068,7 @@ public class ModIoMod{
 			Debug.LogError("Failed to upload kvps in update process!");
 			return false;
 		}
+		CurrentKvp = new List<KeyValuePair<string, string>>(Kvp);
 
 		return true;
 	}
