@@ -307,7 +307,7 @@ public class Publisher : EditorWindow
                         Application.OpenURL(_modIoMod.ModUrl);
                     if (ToolkitStyles.Button("Refresh", GUILayout.ExpandWidth(false)))
                     {
-                        _modIoMod.LoadExistingMod(_modIoMod.ProfileDetails.modId ?? new ModId(0), ModIoUser.User.Value.userId)
+                        _modIoMod.LoadExistingMod(_modIoMod.ProfileDetails.modId ?? new ModId(0), ModIoUser.User?.userId ?? 0)
                             .ContinueWith(t =>
                                 {
                                     Debug.LogError(t.Exception);
