@@ -61,9 +61,12 @@ public static class RemoteIdCache
 
     public static void AddOrUpdateRelation(ContentGuid contentGuid, Publisher.RemoteDestination uploadDestination, string remoteId)
     {
-        // Allows relations to be recorded even if Init was never called, but a later Init would
-        // then skip loading the file.
-        _uploadRelations ??= new();
+        // Allows relations to be recorded even if Init was never called; the stored file is loaded
+        // first so earlier entries are kept.
+        if (_uploadRelations == null)
+        {
+            LoadCache();
+        }
         // First try creates the item's entry, second adds the destination to an existing entry;
         // only when both exist is the ID overwritten.
         if (!_uploadRelations.TryAdd(contentGuid, new() { { uploadDestination, remoteId } })
