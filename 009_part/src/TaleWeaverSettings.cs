@@ -334,11 +334,13 @@ public class TaleWeaverSettings : EditorWindow
         File.WriteAllText(SETTINGS_PATH, settingsStr);
     }
 
+    [MenuItem(ROOT_MENU_PATH + "Publisher Settings/Default Destination/None")]
     static void SetDefaultModeNone()
     {
         UpdateDefaultExportMode(Publisher.RemoteDestination.None);
     }
 
+    [MenuItem(ROOT_MENU_PATH + "Publisher Settings/Default Destination/mod.io")]
     static void SetDefaultModeModIo()
     {
         UpdateDefaultExportMode(Publisher.RemoteDestination.ModIo);
