@@ -21,7 +21,7 @@ public static class BackendUtils
 
     public static string DateTimeToServerTimeString(DateTime dateTime)
     {
-        // Produces a text form such as "Monday, 05 March 2024 14:07".
-        return dateTime.ToString("dddd, dd MMMM yyyy HH:mm");
+        // Produces a round-trip text form such as "2024-03-05T14:07:09.0000000Z".
+        return dateTime.ToString("o", CultureInfo.InvariantCulture);
     }
 }
