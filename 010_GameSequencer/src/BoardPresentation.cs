@@ -380,6 +380,7 @@ public class BoardPresentation : DataModel.IBoardPresentation, IDisposable
             {
                 Debug.LogWarning($"Caught Update Error: {e}");
                 hasErrors = true;
+                ++idx;
             }
         }
 
