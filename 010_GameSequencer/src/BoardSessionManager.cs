@@ -707,6 +707,7 @@ public class BoardSessionManager : PhotonSimpleSingletonStateMBehaviour<BoardSes
 			BackendSocketClient.SetBoardSubscription(default, false);
 			if (todo == null)
 			{
+				_onComplete = null;
 				PhotonConnectionManager.ShutDownForLeavingScene();
 			}
 			else
