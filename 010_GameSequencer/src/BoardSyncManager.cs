@@ -105,6 +105,8 @@ public class BoardSyncManager : PhotonSimpleSingletonBehaviour<BoardSyncManager>
 		// set up.
 		_onSetupExternalSyncProviders = null;
 		
+		BoardSessionManager.OnCurrentBoardChanged -= OnCurrentBoardChanged;
+		
 		_perSubBoardMasksIndicatingWhatSectorsExistOnBackend.Dispose();
 		_perSubBoardMasksIndicatingWhichSectorsAreLoaded.Dispose();
 		_perSubBoardMasksOfSectorsWithUnclaimedPlaceableChanges.Dispose();
