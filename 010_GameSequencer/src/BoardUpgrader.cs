@@ -309,7 +309,10 @@ public class BoardUpgrader : SingletonStateMBehaviour<BoardUpgrader> {
             SetUiText("Preparing for upload");
             // The upload steps run only after the subscription to this board succeeds. A failure
             // to subscribe ends the upgrade.
-            BackendSocketClient.SetBoardSubscription(CurrentBoardInfo.Id, true, 3, OnSuccess, OnFailure);
+            var tpRef = StateChangeCount;
+            BackendSocketClient.SetBoardSubscription(CurrentBoardInfo.Id, true, 3,
+                () => { if (tpRef == StateChangeCount) OnSuccess(); },
+                () => { if (tpRef == StateChangeCount) OnFailure(); });
         }
 
         void OnSuccess() {
@@ -331,7 +334,7 @@ public class BoardUpgrader : SingletonStateMBehaviour<BoardUpgrader> {
             SetUiText("Pushing markers");
             // With no markers there is nothing to send, so the bookmark request is skipped.
             if (_markers.Count == 0) {
-                SwitchState<PushingNav>();
+                SwitchState<PushingWater>();
                 return;
             }
             PushToBackend();
@@ -371,7 +374,7 @@ public class BoardUpgrader : SingletonStateMBehaviour<BoardUpgrader> {
                     // Markers are the only pushed state whose failure ends the upgrade. A non-zero
                     // code or an error goes to inactive.
                     if (resp.ResCode == 0) {
-                        SwitchState<PushingNav>();
+                        SwitchState<PushingWater>();
                     }
                     else {
                         Msg<SwitchToInactive>();
