@@ -222,6 +222,11 @@ public class BoardToolManager : SingletonBehaviour<BoardToolManager>
         base.Awake();
     }
 
+    protected override void OnInstanceDestroy()
+    {
+        PhotonConnectionManager.OnStateChange -= PhotonConnectionManager_OnStateChange;
+    }
+
     public void Start()
     {
         // Removing before adding keeps repeated Start calls from doubling the handlers.

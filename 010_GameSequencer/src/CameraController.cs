@@ -1323,6 +1323,8 @@ public class CameraController : SimpleSingletonBehaviour<CameraController>
         
         ControllerManager.ToolControls.BtnGotoBoardCenter.OnButtonDown -= BtnGotoBoardCenterOnOnButtonDown;
         
+        PhotonConnectionManager.OnStateChange -= PhotonConnectionManager_OnStateChange;
+        
         _creaturesInAreaHits.Dispose();
         _creaturesInAreaBodies.Dispose();
 
