@@ -95,15 +95,19 @@ public class CampaignPanel : MonoBehaviour, IBroadcastListener<Api4CampaignAlias
 
     public void UpdateList()
     {
-        // The list stays hidden until the fetch succeeds. The failure callback does nothing, so a
-        // failed fetch leaves it hidden.
+        // The list stays hidden until the fetch succeeds. The failure callback ends the loading
+        // state and shows the list again.
         _list.gameObject.SetActive(false);
         Campaigns.GetAllCampaigns(campaigns =>
         {
             _mostRecentCampaignList.Clear();
             _mostRecentCampaignList.AddRange(campaigns);
             UpdateListUI();
-        }, () => { });
+        }, () =>
+        {
+            _loadingIcon.SetActive(false);
+            _list.gameObject.SetActive(true);
+        });
     }
 
     private void UpdateListUI()
@@ -188,8 +192,7 @@ public class CampaignPanel : MonoBehaviour, IBroadcastListener<Api4CampaignAlias
         while (attemptsRemaining >= 0)
         {
             // This resumes as soon as the region search either succeeds or reports failure.
-            // Nothing in this loop restarts the search, so each retry only waits again on the same
-            // flags.
+            // Each retry restarts the search before waiting again.
             yield return new WaitUntil(() => Regions.BestPhotonRegion != null || Regions.FindBestPhotonRegionFailed);
             if (Regions.BestPhotonRegion == null)
             {
@@ -202,6 +205,7 @@ public class CampaignPanel : MonoBehaviour, IBroadcastListener<Api4CampaignAlias
                 }
 
                 attemptsRemaining--;
+                Regions.StartSearchForBestRegion();
             }
             else
             {
@@ -230,6 +234,7 @@ public class CampaignPanel : MonoBehaviour, IBroadcastListener<Api4CampaignAlias
             }, (e) =>
             {
                 WebLink.OnException(e);
+                UpdateList();
             }, we =>
             {
                 retries--;
