@@ -734,6 +734,8 @@ public class CampaignSessionManager : PhotonSimpleSingletonStateMBehaviour<Campa
         int retries = 3;
 
         GarteTro.Api3.CampaignListMembers(campaignId.Value, BackendManager.SessionId, response => {
+            if(Id != campaignId)
+                return;
             if(response.Success)
             {
                 ApplyRights(response.Members);
