@@ -41,9 +41,8 @@ public static class Campaigns
             },
             exception =>
             {
-                // A transport exception goes to WebLink.OnFailure instead of onFailure, so the
-                // caller's failure callback is not invoked on this path.
-                WebLink.OnFailure("Could not delete campaign. Backend failure");
+                // A transport exception is reported to the caller through onFailure.
+                onFailure("Could not delete campaign. Backend failure");
             }, (we) =>
             {
                 retries--;
