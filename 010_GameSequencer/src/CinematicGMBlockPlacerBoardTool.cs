@@ -34,10 +34,13 @@ public class CinematicGMBlockPlacerBoardTool : GMBlockPlacerBoardTool
 			{
 				_GMBlock.CinematicBlock.Cutscenes.Add(CutsceneManager.Cutscenes[i]);
 			}
-			CutsceneManager.Cutscenes.Clear();
 		}
 		if (block.TryAddingCinematic(_GMBlock.CinematicBlock))
 		{
+			if (_copyCutscenesIntoBlock)
+			{
+				CutsceneManager.Cutscenes.Clear();
+			}
 			CutsceneManager.OpenGMBlock(_GMBlock.CinematicBlock);
 		}
 	}
