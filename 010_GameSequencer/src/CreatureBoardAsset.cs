@@ -289,6 +289,9 @@ public partial class CreatureBoardAsset : MovableBoardAsset, IAssetContainer, IG
         
         InitCommon(creatureData, baseRadius, height, defaultScale, headPos, torchPos, spellPos, hitPos, untransformedBaseCylinderBounds, untransformedCreatureCylinderBounds, shaderRef,  assetIndex, bounds);
 
+        // The base and every placeable part are counted. The counter must be set before any Init,
+        // in case a loader reports back right away.
+        _assetsStillToLoad = numAssets + 1;
         _baseLoader.Init(this, _baseLoader.transform.parent, CreatureManager.GetAssetLoaderDataForDefaultCreatureBase());
 
         _creatureLoaders = new AssetLoader[numAssets];
@@ -298,9 +301,8 @@ public partial class CreatureBoardAsset : MovableBoardAsset, IAssetContainer, IG
             _creatureLoaders[i] = new GameObject("AssetLoader").AddComponent<AssetLoader>();
         }
 
-        // The counter is set from the number of placeable parts. Each part's callback decrements
-        // it once.
-        _assetsStillToLoad = numAssets;
+        // The counter was set above from the number of placeable parts plus the base. Each
+        // callback decrements it once.
         for (int i = 0; i < numAssets; i++)
         {
             _creatureLoaders[i].Init(this, _creatureRoot, placeableData.Assets.TakeView(i));
