@@ -47,7 +47,7 @@ public static class CreatureDataFromPlaceableHelpers
 
         {
             // - ModelCylinderBounds -
-            modelCylinderBounds = new CreatureCylinderBounds(modelBoundOffset, height, math.length(xz));
+            modelCylinderBounds = new CreatureCylinderBounds(modelBoundOffset, height, math.length(xz) / (2f * defaultScale));
         }
 
         // - BaseCylinderBounds -
