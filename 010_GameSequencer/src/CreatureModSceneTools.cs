@@ -550,10 +550,12 @@ public class CreatureModSceneTools : MonoBehaviour
             parentObject = new GameObject(parentObjName);
         }
         
-        // A shallow clone, so meshes, textures, materials and the questionnaire lists stay shared
+        // A shallow clone, so meshes, textures, materials and the questionnaire answers stay shared
         // with the live object. Only the lists and transforms below are duplicated.
         var tools = (CreatureModSceneTools)this.MemberwiseClone();
         tools.ContentFlags = new List<NGuid>(this.ContentFlags);
+        tools.QuestionnaireManualTags = new List<NGuid>(this.QuestionnaireManualTags);
+        tools.QuestionnaireExcludedTags = new List<NGuid>(this.QuestionnaireExcludedTags);
         tools.Tags = new List<NGuid>(this.Tags);
         tools.CustomTags = new List<CustomTag>(this.CustomTags);
         tools.WipCreatureParent = CopyTransform(parentObject, WipCreatureParent.GetChild(0));
