@@ -288,7 +288,10 @@ public class CreaturePresenter : PhotonSimpleSingletonBehaviour<CreaturePresente
         {
             short3 newZoneCoord = BoardMath.PosToZoneCoord(creatureData.Position);
             if (newZoneCoord != oldZoneCoord)
+            {
+                _pendingCreatures[creatureData.CreatureId] = newZoneCoord;
                 _zoneToCreatures.Add(newZoneCoord, creatureData.CreatureId);
+            }
         }
     }
 
@@ -332,8 +335,9 @@ public class CreaturePresenter : PhotonSimpleSingletonBehaviour<CreaturePresente
             }
             
             _creatureAssetsMap.Remove(creatureId);
-            _pendingCreatures.Remove(creatureId);
         }
+
+        _pendingCreatures.Remove(creatureId);
     }
 
     private static int FindIndexOfAsset(in CreatureGuid creatureId)
@@ -385,6 +389,7 @@ public class CreaturePresenter : PhotonSimpleSingletonBehaviour<CreaturePresente
     public static void TeleportAndFaceCreature(CreatureBoardAsset asset, float3 position, float3 lookAt)
     {
         asset.Pickup();
+        asset.JumpTo(position);
         asset.JumpRotationTowards(lookAt);
         asset.Drop(position, position.y);
         asset.ForceFixRotation();
@@ -523,6 +528,7 @@ public class CreaturePresenter : PhotonSimpleSingletonBehaviour<CreaturePresente
             {
                 NameAndLinkFactoryItemBehaviour name = _creatureNameTransforms[staleIndex].GetComponent<NameAndLinkFactoryItemBehaviour>();
                 name.ForceReturnToFactory();
+                _creatureNameTransforms[staleIndex] = null;
                 // Resetting the stored position clears the slot's old position.
                 _creatureNamePositions[staleIndex] = float3.zero;
                 _nameIndicatorHoles.Add(staleIndex);
