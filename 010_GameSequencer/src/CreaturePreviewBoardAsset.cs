@@ -161,12 +161,15 @@ public class CreaturePreviewBoardAsset : MovableBoardAsset, IAssetContainer
             headPos: boardAssetHeadPos,
             scale: creatureData.GetScaleForMorph(0));
 
+        // The count is set before the base loader starts, in case a loader reports back right away.
+        int numAssets = placeableData.Assets.Length;
+        _assetsStillToLoad = numAssets + 1; // All model assets plus the base.
+
         // Load base.
         _baseLoader.Init(this, _baseLoader.transform.parent, CreatureManager.GetAssetLoaderDataForDefaultCreatureBase());
 
         // Loaders are created in a first pass and started in a second, so every slot of
         // _creatureLoaders exists before any Init call runs.
-        int numAssets = placeableData.Assets.Length;
         _creatureLoaders = new AssetLoader[numAssets];
         for (int i=0; i<numAssets; ++i)
         {
@@ -175,7 +178,6 @@ public class CreaturePreviewBoardAsset : MovableBoardAsset, IAssetContainer
         }
 
         // start loading stuff :)
-        _assetsStillToLoad = numAssets;
         for (int i=0; i<numAssets; ++i)
         {
             _creatureLoaders[i].Init(this, _creatureLoaderRoot, placeableData.Assets.TakeView(i));
