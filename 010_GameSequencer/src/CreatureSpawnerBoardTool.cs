@@ -68,13 +68,14 @@ public class CreatureSpawnerBoardTool : BuildingBoardTool
     //-------------------------------------------------------------------------
     private void Awake()
     {
-        // Only the four states registered here exist; switching to Slide or Snap finds no
-        // registered state.
+        // Slide and Snap have no dedicated behaviour and are registered as Move states.
         _dropIndicator.gameObject.SetActive(false);
         _stateMachine.AddState(State.States.Initialize, new InitializeState(this));
         _stateMachine.AddState(State.States.Move, new MoveState(this));
         _stateMachine.AddState(State.States.Rotate, new RotateState(this));
         _stateMachine.AddState(State.States.Vertical, new VerticalState(this));
+        _stateMachine.AddState(State.States.Slide, new MoveState(this));
+        _stateMachine.AddState(State.States.Snap, new MoveState(this));
     }
 
     //-------------------------------------------------------------------------
@@ -230,7 +231,7 @@ public class CreatureSpawnerBoardTool : BuildingBoardTool
         // A flying creature keeps the height set in the Vertical state instead of the ground
         // height.
         if (_pickupObject.IsFlying)
-            newPos.y = _flyingHeight;
+            newPos.y = Mathf.Max(newPos.y, _flyingHeight);
 
         CreatureManager.CreateAndAddNewCreature(_pickupObject.CreatureData, newPos,
             _pickupObject.Rotator.localRotation,
