@@ -355,7 +355,7 @@ namespace DataModel
                                     // Only the mesh the script selected keeps a valid matrix;
                                     // every other mesh in the set is marked with NaN. Without a
                                     // script choice, all are marked.
-                                    var scriptedMeshSetIndex = scriptTransforms[meshSetSubAssetIndex].MeshSet
+                                    var scriptedMeshSetIndex = isCreated && scriptTransforms[meshSetSubAssetIndex].MeshSet
                                         ? scriptTransforms[meshSetSubAssetIndex].MeshIndex
                                         : -1;
 
@@ -498,11 +498,11 @@ namespace DataModel
                             }
 
                             // The remaining colliders are paired with mesh collider entries,
-                            // indexed again from zero.
-                            staticBoxColliderLength = staticColliders.Length - staticBoxColliderLength;
-                            for (int l = 0; l < staticBoxColliderLength; ++l)
+                            // starting after the box colliders.
+                            var staticMeshColliderLength = staticColliders.Length - staticBoxColliderLength;
+                            for (int l = 0; l < staticMeshColliderLength; ++l)
                             {
-                                ref var staticCollider = ref staticColliders.ElementReadOnlyRef(l);
+                                ref var staticCollider = ref staticColliders.ElementReadOnlyRef(staticBoxColliderLength + l);
                                 var instanceTransform = intermediateMatrices[dynamicMeshColliders[l].SubAssetIndex];
                                 AddCollider(rootEntity, in staticCollider, instanceTransform, _rigidBodies, _motions, _velocities);
                             }
