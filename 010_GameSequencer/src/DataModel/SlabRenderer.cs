@@ -501,6 +501,7 @@ namespace DataModel
 					var batchCount = batchInfo.UnityBatchLength;
 					TsBatchInfo.CalcBatchedIndex(task.BatchDstIndex, out var tsBatchStartIndex, out var tsBatchSubdivisionStartIndex);
 					int tsAssetsRemainingToCopy = task.Count;
+					int srcOffset = task.Offset;
 
 					for (int i = tsBatchStartIndex; i < batchCount; i++)
 					{
@@ -509,9 +510,10 @@ namespace DataModel
 						// The first batch starts at its sub index inside a 500-instance batch.
 						// Later batches start at 0, so each batch takes at most what still fits.
 						var count = math.min(tsAssetsRemainingToCopy, 500 - tsBatchSubdivisionStartIndex);
-						NativeArray <Matrix4x4>.Copy(dynamicOutputs, task.Offset, batchDst, tsBatchSubdivisionStartIndex, count);
+						NativeArray <Matrix4x4>.Copy(dynamicOutputs, srcOffset, batchDst, tsBatchSubdivisionStartIndex, count);
 						tsBatchSubdivisionStartIndex = 0;
 						tsAssetsRemainingToCopy -= count;
+						srcOffset += count;
 					}
 				}
 			}
