@@ -171,8 +171,6 @@ public class DefaultBuildingTool : BuildingBoardTool
             return;
         }
 
-        base.CallUpdate();
-
         if (btn_selectionModifier)
         {
             MouseManager.CursorIcon.SetIcon(MouseManager.CursorIcon.MouseTypeIcon.Selection);
