@@ -512,8 +512,8 @@ public class DiceManager : PhotonSimpleSingletonBehaviour<DiceManager>
 			if (!Instance.diceRollDictionary.TryGetValue(rollId, out DiceRoll diceRoll))
 			{
 				// A die arriving before its roll is known creates a remote-style roll with no
-				// descriptor, marked local only if this client owns the die.
-				diceRoll = new DiceRoll(die.photonView.isMine, rollId, gmOnly, default);
+				// descriptor, so it only tracks dice and never sends results.
+				diceRoll = new DiceRoll(false, rollId, gmOnly, default);
 				Instance.diceRollDictionary.Add(rollId, diceRoll);
 			}
 
