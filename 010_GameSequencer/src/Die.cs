@@ -181,6 +181,8 @@ public partial class Die : Photon.PunBehaviour, IBounceFixedUpdate, IBounceColli
         _physicsBody.MaxAngularVelocity = 18f;
         _mpb = new MaterialPropertyBlock();
         _pickKey = PixelPickingManager.RegisterRendererForPicking(dieRenderer, this, _mpb);
+        _lastTimeMotionWasAboveThreshold = Time.time;
+        _stopTransform = new RigidTransform(_transform.rotation, _transform.position);
         // Cleared so the first MoveTowards of a hold can add its spin impulse.
         _hasAddedHoldImpulse = false;
     }
