@@ -51,6 +51,7 @@ public class DragAndDropBoardTool : BoardTool
         base.End();
         _isDragging = false;
 
+        _dragObject.transform.SetParent(_parent, false);
         _dragObject.transform.localPosition = Vector3.zero;
         _dragObject.GetComponent<CanvasGroup>().blocksRaycasts = true;
     }
