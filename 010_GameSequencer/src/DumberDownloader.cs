@@ -53,7 +53,19 @@ public static class DumberDownloader
 
         private unsafe void ResponseCallback(System.IAsyncResult responseAsyncResult)
         {
-            using var response = _request.EndGetResponse(responseAsyncResult) as HttpWebResponse;
+            HttpWebResponse response;
+            try
+            {
+                response = _request.EndGetResponse(responseAsyncResult) as HttpWebResponse;
+            }
+            catch (System.Exception ex)
+            {
+                CompletedSuccessfully = false;
+                ErrorMessage = "DLErr: " + ex.Message;
+                HasCompleted = true;
+                return;
+            }
+            using var responseScope = response;
 
             var contentLength = response.ContentLength;
 
@@ -83,6 +95,8 @@ public static class DumberDownloader
                     do
                     {
                         var currSize = stream.Read(data, 0, CHUNK_SIZE);
+                        if (currSize == 0 && read < contentLength)
+                            throw new IOException("Connection closed before all content was received.");
                         read += currSize;
                         BytesDownloaded = read;
                         localStream.Write(data, 0, currSize);
