@@ -78,7 +78,8 @@ public class FakeBatchRendererGroup : IDisposable
     public void RemoveBatch(int batchId)
     {
         // The last batch moves into the removed slot, so its ID changes to batchId. The removed
-        // batch's matrices are not disposed here.
+        // batch's matrices are disposed here.
+        _batches[batchId].Dispose();
         _batches.RemoveAtSwapBack(batchId);
     }
 
