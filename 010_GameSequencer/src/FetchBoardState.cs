@@ -151,11 +151,11 @@ internal class FetchBoardState : StateM<FetchBoardState>
               boardState.BoardMatColorIndex,
               waterState,
               boardState.North);
-            // A blank URL means the board has no non-unique creature file. Success then comes
-            // without waiting for unique creatures or markers.
+            // A blank URL means the board has no non-unique creature file. The fetch then goes
+            // straight to waiting for unique creatures and markers.
             if (string.IsNullOrWhiteSpace(boardState.Url))
             {
-              SwitchState<Succeeded>();
+              SwitchState<AwaitingCampaignState>();
             }
             else
             {
