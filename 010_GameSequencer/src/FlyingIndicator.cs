@@ -71,6 +71,10 @@ public class FlyingIndicator : MonoBehaviour
         } else {
             DataModel.ShaderStateRef.ApplyUnsetIdToMaterialPropertyBlock(_block);
         }
+        for (int i = 0; i < _blockRenderers.Length; i++)
+        {
+            _blockRenderers[i].SetPropertyBlock(_block);
+        }
     }
 
     public void EnableIndicators()
@@ -194,7 +198,7 @@ public class FlyingIndicator : MonoBehaviour
         gameObject.SetActive(hidePlaneHeight > 0.02f && !_hiddenExplicitly);
         if (shouldShow != IsShowing)
         {
-            gameObject.SetActive(shouldShow && !_hiddenExplicitly);
+            gameObject.SetActive(shouldShow && hidePlaneHeight > 0.02f && !_hiddenExplicitly);
         }
     }
 
