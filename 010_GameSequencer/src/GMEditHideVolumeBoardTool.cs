@@ -90,8 +90,15 @@ public class GMEditHideVolumeBoardTool : BoardTool
 
 	public override void End()
 	{
-		// Ends live edit when leaving, though the selection field is not cleared here.
-		HideVolumeManager.ReturnLiveHideVolume();
+		// Ends live edit when leaving and clears the selection.
+		if (_selectedObject != null)
+		{
+			Deselect();
+		}
+		else
+		{
+			HideVolumeManager.ReturnLiveHideVolume();
+		}
 		HideVolumeManager.SetVolumeVisbility(visible: false);
 		base.End();
 	}
