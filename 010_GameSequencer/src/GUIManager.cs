@@ -632,6 +632,7 @@ public class GUIManager : SingletonBehaviour<GUIManager>
         if (BoardSessionManager.HasInstance)
             BoardSessionManager.OnStateChange -= OnBoardSessionManagerStateChange;
 
+        BoardSessionManager.OnLocalClientModeChange -= LocalClientModeChanged;
         PlayMode.OnStateChange -= PlayMode_OnStateChange;
         BoardBuilder.OnBuildModeToggle -= OnBuildModeToggle;
     }
