@@ -309,7 +309,7 @@ public class GUIPhotoMode : MonoBehaviour
                 break;
             
             case PhotoMode.CameraControlStyle.OrthoCam:
-                ToggleDepthOfField(false);
+                _depthOfField.enabled.Override(false);
                 dofUIOccluder.gameObject.SetActive(true);
                 fovUIOccluder.SetActive(true);
                 ToggleTempFog(false);
