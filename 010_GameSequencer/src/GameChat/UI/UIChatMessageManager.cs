@@ -59,6 +59,12 @@ namespace GameChat.UI
             }
         }
 
+        private void OnDisable()
+        {
+            // Disabling stops the pending coroutine, so allow the next enable to queue again.
+            _pushContentAtEndOfFrame = false;
+        }
+
         public void AddEventMessage(string title, string message, IChatFocusable focus = null)
         {
             _messagelist.Add(new EventMessageReference{Title = title, Event = message, Focus = focus});
