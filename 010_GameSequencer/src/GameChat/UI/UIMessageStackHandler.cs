@@ -22,7 +22,7 @@ namespace GameChat.UI
         private int _latestMessageIndex;
         private int _topMessageShownIndex;
         /// <summary>
-        /// On the first fill or after a long gap, only about this many newest messages are built;
+        /// On the first fill, only about this many newest messages are built;
         /// older ones load while scrolling up.
         /// </summary>
         private int _showAmount = 22;
@@ -49,7 +49,10 @@ namespace GameChat.UI
             if (list.Count == 0) return;
 
             // Starts from the last built index, so each update only builds new messages.
-            for (int i = Mathf.Max(_latestMessageIndex, list.Count - 1 - _showAmount); i < list.Count; i++)
+            int startIndex = _activeSectionsList.Count > 0
+                ? _latestMessageIndex
+                : Mathf.Max(_latestMessageIndex, list.Count - 1 - _showAmount);
+            for (int i = startIndex; i < list.Count; i++)
             {
                 _latestMessageIndex = i;
                 if (_activeSection == null || _activeSection.HasReachedCapacity)
