@@ -240,13 +240,13 @@ namespace GameSequencer
 
         public void SlideKeys(float slideAmount)
         {
-            // Keys are read back by index each step; a move that reorders keys can make later
-            // iterations touch a key twice or skip one.
-            for (int i = 0; i < curve.keys.Length; i++)
+            // All keys are shifted in a copy and written back together, so their order is kept.
+            var keys = curve.keys;
+            for (int i = 0; i < keys.Length; i++)
             {
-                var time = curve.keys[i].time;
-                ChangeTime(i, time + slideAmount);
+                keys[i].time += slideAmount;
             }
+            curve.keys = keys;
         }
 
         /// <summary>
@@ -254,11 +254,12 @@ namespace GameSequencer
         /// </summary>
         public void ScaleKeys(float scaleAmount)
         {
-            for (int i = 0; i < curve.keys.Length; i++)
+            var keys = curve.keys;
+            for (int i = 0; i < keys.Length; i++)
             {
-                var time = curve.keys[i].time;
-                ChangeTime(i, time * scaleAmount);
+                keys[i].time *= scaleAmount;
             }
+            curve.keys = keys;
         }
 
         public float GetTimeAtIndex(int index)
