@@ -125,6 +125,7 @@ namespace GameSequencer.UI
         private void OnDisable()
         {
             _clip = null;
+            _selection = Selection.None;
             MouseManager.CursorIcon.ClearIconAtPriority(8);
         }
 
