@@ -260,9 +260,9 @@ namespace GarteTro
 			Wrangle.Write(data, DefaultBoardAlias, 150);
 			Wrangle.Write(data, DefaultBoardDescription, 400);
 			Wrangle.Write(data, DefaultBoardGuid);
-			// Description is written here with 10 as its argument, while the other description
-			// fields in this file use 400.
-			Wrangle.Write(data, Description, 10);
+			// Description is written here with 400 as its argument, as are the other description
+			// fields in this file.
+			Wrangle.Write(data, Description, 400);
 			Wrangle.Write(data, IsOwner);
 			Wrangle.Write(data, LastPlayed);
 			Wrangle.Write(data, Owners);
