@@ -27,10 +27,11 @@ public class GmOverlayEffect : MonoBehaviour
 	{
 		if (_cam != null)
 		{
-			// The buffer is added at AfterEverything but removed at _event (AfterGBuffer); removal
+			// The buffer is added and removed at AfterEverything; removal
 			// only matches when both events are the same.
-			_cam.RemoveCommandBuffer(_event, _bccommand);
-			_cam.RemoveCommandBuffer(_event, _speccommand);
+			_cam.RemoveCommandBuffer(CameraEvent.AfterEverything, _bccommand);
+			if (_speccommand != null)
+				_cam.RemoveCommandBuffer(_event, _speccommand);
 		}
 
 		_cam = null;
