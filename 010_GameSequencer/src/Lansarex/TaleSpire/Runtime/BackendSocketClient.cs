@@ -451,6 +451,10 @@ namespace Lansarex.TaleSpire.Runtime
             {
                 // ignored
             }
+            if (overrideExceptionSkippingRetry == null && _requestsById.TryGetValue(request.Id, out var live) && live == request)
+            {
+                RemoveRequest(request);
+            }
         }
 
         /// <summary>
