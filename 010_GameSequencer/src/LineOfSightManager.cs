@@ -219,12 +219,16 @@ public class LineOfSightManager : SimpleSingletonBehaviour<LineOfSightManager>
 
     private void OnCurrentBoardChanged()
     {
-        // Only on unloading. Any view maps still in the queue are dropped without releasing their
-        // references. An in-flight readback is forgotten, but _currentViewMap is kept and is still
+        // Only on unloading. Any view maps still in the queue have their references released and
+        // are dropped. An in-flight readback is forgotten, but _currentViewMap is kept and is still
         // released by UpdateProcess.
         if (BoardSessionManager.Board == null)
         {
             _currentAsyncReadback = default;
+            for (int i = _pendingIndex; i < _pendingVisibilityUpdates.Count; i++)
+            {
+                _pendingVisibilityUpdates[i].Item2?.ReleaseReference();
+            }
             _pendingVisibilityUpdates.Clear();
             _pendingIndex = 0;
         }
@@ -337,8 +341,10 @@ public class LineOfSightManager : SimpleSingletonBehaviour<LineOfSightManager>
                     "Ok");
             }
             Debug.LogError(ex.ToString());
+            QualitySettings.shadowDistance = cachedShadowDist;
+            SharedBatchRenderer.SetBatchShadowRenderingState(true);
             // The reference taken at request time is released here, because UpdateProcess will
-            // never see this view map. Note that shadow settings are not restored on this path.
+            // never see this view map. Shadow settings are restored above on this path.
             _currentViewMap.ReleaseReference();
             _currentViewMap = null;
             _currentAsyncReadback = default;
@@ -425,6 +431,8 @@ public class LineOfSightManager : SimpleSingletonBehaviour<LineOfSightManager>
             return item;
         }
 
-        return new LineOfSightResult();
+        var created = new LineOfSightResult();
+        created.Reset(globalCreaturePositionState);
+        return created;
     }
 }
