@@ -77,6 +77,8 @@ public class LoadingOverlayManager : SingletonBehaviour<LoadingOverlayManager> {
 	}
 
 	private void EnableLoadingScreen() {
+		_hasLoaded = false;
+		_director.time = 0;
 		_stateMachine.SwitchState(States.STARTED);
 	}
 
