@@ -27,7 +27,8 @@ public class MouseTextOnHover : MonoBehaviour, IPointerEnterHandler, IPointerExi
 	private void OnDisable() {
 		// Only clears the mouse text if it is still ours, so another control's hover text is not
 		// wiped.
-		if(MouseManager.GetMouseText() == mouseHoverText)
+		string shownText = inputAction != null ? mouseHoverText + " <color=grey>[" + inputAction.action.GetBindingDisplayString(0, InputBinding.DisplayStringOptions.DontIncludeInteractions) + "]</color>" : mouseHoverText;
+		if(MouseManager.GetMouseText() == shownText)
 			MouseManager.ShowMouseText(mouseHoverText, false);
 	}
 
