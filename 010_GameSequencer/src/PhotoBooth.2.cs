@@ -91,6 +91,9 @@ public class PhotoBooth : MonoBehaviour
 
         RenderTexture.active = priorTarget;
 
+        _camera.targetTexture = null;
+        RenderTexture.ReleaseTemporary(rt);
+
         _camera.gameObject.SetActive(false);
 
         return tex;
