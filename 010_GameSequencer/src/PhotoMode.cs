@@ -300,6 +300,7 @@ public class PhotoMode : MonoBehaviour
 
             _owner.gridCamPosition.transform.localPosition = Vector3.Lerp(MinZoom, MaxZoom, ZoomCurve.Evaluate(state.Zoom));
             _zoomLerpValue = state.Zoom;
+            _targetZoomLerpValue = state.Zoom;
             _owner.gridCamPosition.transform.LookAt(Translator.position + Vector3.up * 0.5f);
         }
 
@@ -623,7 +624,7 @@ public class PhotoMode : MonoBehaviour
             offset *= Time.deltaTime * 6;
 
             _target = (offset + z) * MoveSpeedMultiplier;
-            Root.Translate(_target);
+            Root.Translate(_target, Space.World);
 
             Camera.transform.SetPositionAndRotation(Tilt.position, Tilt.rotation);
             _owner.OnCamHeightChange?.Invoke(Root.position.y);
@@ -636,7 +637,7 @@ public class PhotoMode : MonoBehaviour
 
     private MouseManager.GroundDelta _groundDelta = new MouseManager.GroundDelta();
 
-    private bool _firstTimeOpening;
+    private bool _firstTimeOpening = true;
 
     
 
