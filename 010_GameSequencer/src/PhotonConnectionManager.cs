@@ -547,7 +547,7 @@ public class PhotonConnectionManager : PhotonSimpleSingletonStateMBehaviour<Phot
         /// a LeaveRoom during a join is finished in the PhotonConnected handler instead.
         /// </summary>
         private void On(LeftRoom msg) {
-            if (_switchedDuringJoin) {
+            if (_switchedDuringJoin && _requestedRoom != BoardGuid.Empty) {
                 _switchedDuringJoin = false;
                 Start();
             }
@@ -629,12 +629,12 @@ public class PhotonConnectionManager : PhotonSimpleSingletonStateMBehaviour<Phot
         }
 
         /// <summary>
-        /// This field is never reset in Begin, so a value set on an earlier visit carries over to
-        /// the next one.
+        /// This field is reset in Begin, so each visit starts without a pending leave.
         /// </summary>
         private bool _leave;
 
         public override void Begin() {
+            _leave = false;
             SystemMessage.DisplayInfoText("Retrying connection to realtime backend", 2.5f);
             ConnectToPhoton();
         }
@@ -665,6 +665,7 @@ public class PhotonConnectionManager : PhotonSimpleSingletonStateMBehaviour<Phot
         }
 
         private void On(LeaveRoom msg) {
+            _requestedRoom = BoardGuid.Empty;
             _leave = true;
         }
     }
@@ -783,6 +784,10 @@ public class PhotonConnectionManager : PhotonSimpleSingletonStateMBehaviour<Phot
         }
 
         private void On(PhotonConnected msg) {
+            if (_requestedRoom == BoardGuid.Empty) {
+                SwitchState<Connected>();
+                return;
+            }
             // A fresh join after this state gets 10 attempts instead of the usual 3.
             _remainingRoomJoinRetries = RECONNECT_RETRY_COUNT;
             SwitchState<JoiningRoom>();
