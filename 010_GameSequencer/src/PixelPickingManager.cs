@@ -228,6 +228,12 @@ public class PixelPickingManager : SimpleSingletonBehaviour<PixelPickingManager>
     private static void OnCurrentBoardChanged()
     {
         _latestPickResult = 0;
+        // The readback in flight and the stored result still hold ids from the previous board.
+        _skipFrame = Time.frameCount + 1;
+        if (_resultIds.IsCreated)
+        {
+            _resultIds[0] = 0;
+        }
 
         // Registered renderers are cleared only when no board remains. Switching between boards
         // keeps them.
