@@ -163,11 +163,11 @@ public sealed class PlaceableHandle : IEquatable<PlaceableHandle>, IInteractable
 
 	public unsafe bool TryGetPlaceableRef(out PlaceableRef placeableRef)
 	{
-		// With no pointer this returns true and a default ref, not false.
+		// With no pointer this returns false and a default ref.
 		if (_placeablePtr == null)
 		{
 			placeableRef = default(PlaceableRef);
-			return true;
+			return false;
 		}
 
 		return _zone.TryGetPlaceableRef(_lastOwner, _zoneLocalLayoutId, _shaderStateRef.Id, out placeableRef);
