@@ -117,8 +117,10 @@ public class PropPreviewBoardAsset : MonoBehaviour, IAssetContainer
 
             t.SetPositionAndRotation(p, r);
 
-            PlacementCollider = gameObject.AddComponent<BoxCollider>();
-            PlacementCollider.bounds.SetMinMax(_renderBounds.min, _renderBounds.max);
+            var boxCollider = gameObject.AddComponent<BoxCollider>();
+            boxCollider.center = _renderBounds.center;
+            boxCollider.size = _renderBounds.size;
+            PlacementCollider = boxCollider;
 
             // Layer 2 is Unity's built-in Ignore Raycast layer, applied to every child and the
             // root.
