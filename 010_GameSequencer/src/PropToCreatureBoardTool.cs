@@ -62,10 +62,10 @@ public class PropToCreatureBoardTool : BoardTool
             if (_lastAsset.HasValue && _lastAsset.Kind == PlaceableKind.Prop)
             {
                 CreatureDataV2 creature = new CreatureDataV2(_lastAsset.BoardAssetId);
-                // The new creature gets a Z rotation of the placeable's Y angle plus 90. For
-                // example, a yaw of 30 gives Euler(0, 0, 120).
+                // The new creature gets a Y rotation of the placeable's Y angle plus 90. For
+                // example, a yaw of 30 gives Euler(0, 120, 0).
                 Vector3 currentRotation = _lastAsset.Rotation.eulerAngles;
-                Quaternion changedRotation = Quaternion.Euler(new Vector3(0, 0, currentRotation.y + 90));
+                Quaternion changedRotation = Quaternion.Euler(new Vector3(0, currentRotation.y + 90, 0));
 
                 // The creature is created and recorded in build history before the placeable is
                 // deleted, because the delete uses the handle's data.
