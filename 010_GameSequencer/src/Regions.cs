@@ -7,12 +7,14 @@ public static class Regions
 	public static bool FindBestPhotonRegionFailed;
 
     /// <summary>
-    /// Once set, never cleared here, so any later search also ends at its next abort check.
+    /// Once set, a running search ends at its next abort check; a new search clears it.
     /// </summary>
     private static bool _bestRegionSearchAborted;
     
     public static void StartSearchForBestRegion()
     {
+        _bestRegionSearchAborted = false;
+        FindBestPhotonRegionFailed = false;
         BackendManager.Instance.StartCoroutine(FindBestPhotonRegion());
     }
 
@@ -51,7 +53,8 @@ public static class Regions
 		PhotonNetwork.networkingPeer.ConnectToNameServer();
 
 		// wait for initial connection to name server
-		yield return new WaitUntil(() => PhotonNetwork.networkingPeer.State == ClientState.ConnectedToNameServer);
+		yield return new WaitUntil(() => PhotonNetwork.networkingPeer.State == ClientState.ConnectedToNameServer ||
+			PhotonNetwork.networkingPeer.State == ClientState.Disconnected || _bestRegionSearchAborted);
 
         // An abort during the name-server connect leaves the failure flag set and drops the
         // connection.
@@ -79,9 +82,8 @@ public static class Regions
 			Debug.Log("Waiting for AvailableRegions. State: " + PhotonNetwork.connectionStateDetailed + " Server: " + PhotonNetwork.Server + " PhotonNetwork.networkingPeer.AvailableRegions " + (PhotonNetwork.networkingPeer.AvailableRegions != null));
 
 			// wait 0.25 seconds and then check again
-			FindBestPhotonRegionFailed = true;
-			// Polls every 0.25 seconds; the failure flag stays set while regions are still
-			// unknown.
+			// Polls every 0.25 seconds; the failure flag, cleared when the search started, stays
+			// clear while regions are still unknown.
 			yield return new WaitForSeconds(0.25f);
             if(_bestRegionSearchAborted)
             {
@@ -135,7 +137,7 @@ public static class Regions
 			yield return new WaitForSeconds(0.1f);
 		}
 
-		// Success leaves the failure flag as it was set during polling; only the result field
+		// Success leaves the failure flag as it was cleared at the start; only the result field
 		// marks the found region.
 		BestPhotonRegion = pingManager.BestRegion;
 	}
