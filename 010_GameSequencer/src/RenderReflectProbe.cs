@@ -44,7 +44,7 @@ public class RenderReflectProbe : MonoBehaviour
         Render(CubemapFace.NegativeY, Vector3.down, Vector3.forward);
         Render(CubemapFace.NegativeZ, Vector3.back, Vector3.up);
         Render(CubemapFace.PositiveX, Vector3.right, Vector3.up);
-        Render(CubemapFace.PositiveY, Vector3.up, Vector3.down);
+        Render(CubemapFace.PositiveY, Vector3.up, Vector3.back);
         Render(CubemapFace.PositiveZ, Vector3.forward, Vector3.up);
     }
 
