@@ -68,6 +68,11 @@ public class UIDiceTray : MonoBehaviour
         _gmSpawnTray.SetActive(isInGmMode);
     }
 
+    private void OnDestroy()
+    {
+        LocalClient.OnIsGmStatusChange -= Instance_OnGMStatusChange;
+    }
+
     /// <summary>
     /// Replaces whatever the tray shows with the roll read from a link; the stored descriptor is
     /// what Spawn later rolls.
