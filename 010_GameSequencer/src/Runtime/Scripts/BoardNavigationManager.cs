@@ -34,6 +34,8 @@ namespace Runtime.Scripts {
             // Clears outside subscribers when the instance goes, because the event is static and
             // would otherwise keep them alive into the next instance.
             OnNorthChanged = null;
+            BoardSyncManager.OnSetupExternalSyncProviders -= OnBoardSetup;
+            BoardSessionManager.OnCurrentBoardChanged -= OnBoardChanged;
         }
         
         /// <summary>
