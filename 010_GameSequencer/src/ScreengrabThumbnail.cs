@@ -100,8 +100,8 @@ public class ScreengrabThumbnail : MonoBehaviour
         // Texture2D read back below.
         if ( ( UnityEngine.Object )this._rt == ( UnityEngine.Object )null )
             this._rt = new RenderTexture( 150, 100, 0 );
-        // Ordinary frames without a pending callback pass through without capture.
-        if ( this._currentItem?.CallBack == null )
+        // Ordinary frames without a pending item pass through without capture.
+        if ( this._currentItem == null )
             return;
         Graphics.Blit( ( Texture )source, this._rt );
         Texture2D p1 = new Texture2D(150, 100, TextureFormat.RGB24, false, false);
