@@ -47,7 +47,7 @@ public class SearchTagDisplay : FactoryItemBehaviour
 
         // The rendered values *should* be what we hit.
         // this will catch what we need, as it includes margins and such.
-        lastRecordedWidth = _text.GetRenderedValues(ignoreInactive:false).x + 8.0f;
+        lastRecordedWidth = _text.GetRenderedValues(false).x + 8.0f;
 
         size.x = lastRecordedWidth;
         Rect.sizeDelta = size;
