@@ -302,6 +302,7 @@ public class SectorDownloadManager : SimpleSingletonBehaviour<SectorDownloadMana
 
         BoardMath.BaseBoardZoneCoordToInfo(minZoneCoord, out SubBoardId minSubBoardId, out SectorId minSectorId, out SubSectorId _);
         BoardMath.BaseBoardZoneCoordToInfo(maxZoneCoord, out SubBoardId maxSubBoardId, out SectorId maxSectorId, out _);
+        _forceFocusPointsUpdate = true;
 
         for(int i = 0; i < count; i++)
         {
@@ -665,10 +666,15 @@ public class SectorDownloadManager : SimpleSingletonBehaviour<SectorDownloadMana
 
         var reqSectorMasksArr = reqSectorMasks.ToArray();
         var reqSubBoardIdsArr = reqSubBoardIds.ToArray();
+        var boardId = _boardInfo.Id;
         int retries = 3;
         Api3.GetSubBoardSectorSummaries0(reqSectorMasksArr, reqSubBoardIdsArr,
             resp =>
             {
+                // The response is dropped if the board changed while the request was in flight.
+                if(boardId != _boardInfo.Id)
+                    return;
+
                 if(resp.ResCode == 0)
                 {
                     Api3SectorSummary0[] summaries = resp.Summaries;
