@@ -148,6 +148,7 @@ public class SectorSerializer : IDisposable, IZoneCollator
 
             // Do an overwrite, new input is authoritative. Dispose the container
             // We will always be in sync after receiving a new round of scripting updates
+            _serializeHandle.Complete();
             foreach (var (qScriptId, stateMessage) in messages)
             {
                 var lQSid = qScriptId;
