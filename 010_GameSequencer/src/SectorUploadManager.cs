@@ -311,7 +311,7 @@ public class SectorUploadManager : Bounce.Singletons.SimpleSingletonBehaviour<Se
         
         public void DisposeForCancel()
         {
-            SectorSerializer.Dispose();
+            SectorSerializer?.Dispose();
         }
     }
     
