@@ -93,7 +93,7 @@ public class SlabBuilderBoardTool : BoardTool
 
         public virtual void VerticalButton(bool value)
         {
-            if (value)
+            if (value && Slab != null)
             {
                 _owner._stateMachine.SwitchState(States.Vertical);
             }
@@ -109,7 +109,7 @@ public class SlabBuilderBoardTool : BoardTool
 
         public virtual void SlideButton(bool value)
         {
-            if (value)
+            if (value && Slab != null)
             {
                 _owner._stateMachine.SwitchState(States.Slide);
             }
