@@ -290,6 +290,7 @@ public class SphereRulerIndicator : RulerIndicator
     {
         CancelModifierSubscriptions();
         _hiredText?.Retire();
+        _hiredText = null;
         _sphere.SetEnabled(false);
         _lineIndicator.gameObject.SetActive(false);
     }
