@@ -27,6 +27,11 @@ public class SpringMovementTest : MonoBehaviour
 
     private float magnitude;
 
+    void Start()
+    {
+        prevPos = transform.position;
+    }
+
     void Update()
     {
     }
