@@ -2,12 +2,13 @@ using UnityEngine;
 using UnityEngine.Playables;
 
 /// <summary>
-/// Turns the creature's rotator toward its target creature once per graph run, capturing the start
-/// state on the first frame.
+/// Turns the creature's rotator toward its target creature once per clip, capturing the start
+/// state on the clip's first active frame.
 /// </summary>
 public class TL_RotateToMixerBehaviour : PlayableBehaviour
 {
     bool m_FirstFrameHappened;
+    int _activeInput = -1;
     Quaternion _startRotation;
     Creature _creatureTarget;
     float _angle;
@@ -23,19 +24,22 @@ public class TL_RotateToMixerBehaviour : PlayableBehaviour
         for (int i = 0; i < inputCount; i++)
         {
             float inputWeight = playable.GetInputWeight(i);
+            if (inputWeight <= 0f)
+                continue;
             ScriptPlayable<TL_RotateToBehaviour> inputPlayable = (ScriptPlayable<TL_RotateToBehaviour>)playable.GetInput(i);
             TL_RotateToBehaviour input = inputPlayable.GetBehaviour();
             // Normalised clip time, 0 at start to 1 at the end; a 2 second clip at 0.5 s gives
             // 0.25.
             var t = Mathf.InverseLerp(0, (float)inputPlayable.GetDuration(), (float)inputPlayable.GetTime());
 
-            // Start rotation, height and angle are taken once and shared by every input until
-            // OnGraphStop resets them.
-            if (!m_FirstFrameHappened)
+            // Start rotation, height and angle are taken once when an input becomes active and kept
+            // until another input becomes active or OnGraphStop resets them.
+            if (!m_FirstFrameHappened || _activeInput != i)
             {
                 _startRotation = input.Target.rotation;
                 _startHeight = input.Target.localPosition.z;
                 m_FirstFrameHappened = true;
+                _activeInput = i;
 
                 if (CreaturePresenter.TryGetAsset(input.Creature.TargetCreature, out var asset))
                 {
@@ -82,6 +86,7 @@ public class TL_RotateToMixerBehaviour : PlayableBehaviour
     public override void OnGraphStop(Playable playable)
     {
         m_FirstFrameHappened = false;
+        _activeInput = -1;
         _creatureTarget = null;
         _angle = 0f;
     }
