@@ -235,6 +235,7 @@ namespace TaleSpire
             if (currentPlayableIndex >= inputCount)
             {
                 currentPlayableIndex = -1;
+                JumpToState = -1;
             }
             
             
