@@ -79,7 +79,7 @@ public class TilesSelectionBoardTool : BoardTool
     private void OnCopyCalled(InputAction.CallbackContext obj)
     {
         // Only taps count, so holding the key does not fire the action again.
-        if (obj.interaction is TapInteraction)
+        if (obj.interaction is TapInteraction && _states.CurrentState != State.Idle)
         {
             Debug.Log("Copy keyboard input was successful");
             _states.GetState().OnCopy();
@@ -97,7 +97,7 @@ public class TilesSelectionBoardTool : BoardTool
     
     private void OnCutCalled(InputAction.CallbackContext obj)
     {
-        if (obj.interaction is TapInteraction)
+        if (obj.interaction is TapInteraction && _states.CurrentState != State.Idle)
         {
             Debug.Log("Cut keyboard input was successful");
             _states.GetState().OnCut();
@@ -106,14 +106,14 @@ public class TilesSelectionBoardTool : BoardTool
 
     private void OnDeleteCalled(InputAction.CallbackContext obj)
     {
-        if (obj.interaction is TapInteraction)
+        if (obj.interaction is TapInteraction && _states.CurrentState != State.Idle)
         {
             _states.GetState().OnDelete();
         }
     }
     private void OnAddFogCalled(InputAction.CallbackContext obj)
     {
-        if (obj.interaction is TapInteraction)
+        if (obj.interaction is TapInteraction && _states.CurrentState != State.Idle)
         {
             _states.GetState().OnAddFog();
         }
@@ -121,7 +121,7 @@ public class TilesSelectionBoardTool : BoardTool
     
     private void OnRemoveFogCalled(InputAction.CallbackContext obj)
     {
-        if (obj.interaction is TapInteraction)
+        if (obj.interaction is TapInteraction && _states.CurrentState != State.Idle)
         {
             _states.GetState().OnRemoveFog();
         }
