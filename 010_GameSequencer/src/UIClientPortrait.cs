@@ -54,6 +54,7 @@ public class UIClientPortrait : FactoryItemBehaviour
         {
             // A zero duration snaps the ring back to the normal color, so a reused portrait never
             // keeps its old highlight.
+            _selected = false;
             _highLightRingImage.CrossFadeColor(_highLightRingNormalColor, 0, true, false);
         }
     }
