@@ -27,17 +27,7 @@ public class UIClientsPanel : MonoBehaviour
 
     private void Start()
     {
-        // Removing first keeps exactly one subscription when Start runs after OnEnable has already
-        // rebuilt the list.
-        BoardSessionManager.OnClientListChange -= OnClientListChange;
-        BoardSessionManager.OnClientListChange += OnClientListChange;
-
-        BoardSessionManager.OnClientSelectedCreatureChange -= OnClientSelectedCreatureChange;
-        BoardSessionManager.OnClientSelectedCreatureChange += OnClientSelectedCreatureChange;
-
-        CampaignSessionManager.OnCampaignUniquesChanged -= OnClientListChange;
-        CampaignSessionManager.OnCampaignUniquesChanged += OnClientListChange;
-
+        // The list handlers are added in OnEnable, which also runs again after every OnDisable.
         PartyManager.OnPartyGmSet -= OnPartyGmSet;
         PartyManager.OnPartyGmSet += OnPartyGmSet;
 
@@ -47,6 +37,16 @@ public class UIClientsPanel : MonoBehaviour
 
     private void OnEnable()
     {
+        // Removing first keeps exactly one subscription each.
+        BoardSessionManager.OnClientListChange -= OnClientListChange;
+        BoardSessionManager.OnClientListChange += OnClientListChange;
+
+        BoardSessionManager.OnClientSelectedCreatureChange -= OnClientSelectedCreatureChange;
+        BoardSessionManager.OnClientSelectedCreatureChange += OnClientSelectedCreatureChange;
+
+        CampaignSessionManager.OnCampaignUniquesChanged -= OnClientListChange;
+        CampaignSessionManager.OnCampaignUniquesChanged += OnClientListChange;
+
         UpdateList();
     }
 
