@@ -35,7 +35,7 @@ public class UIHotKey : MonoBehaviour
 		// setup is tried here directly.
 		if (!_initialEnable && _inputAction == null)
 		{
-			InputSetup();
+			StartCoroutine(Start());
 			return;
 		}
 		_initialEnable = false;
