@@ -150,7 +150,12 @@ public class UIInviteCodes : MonoBehaviour, UIContainerContent.IOnOpen
 						OnFail();
 						break;
 				}
-			}, (e) => WebLink.OnException(e), (we) => --retries >= 0);
+			}, (e) =>
+			{
+				WebLink.OnException(e);
+				onFailed(e.Message);
+				OnFail();
+			}, (we) => --retries >= 0);
 	}
 	
 	public void PopulateCodes(Action onSuccess, Action<string> onFailure)
