@@ -69,6 +69,12 @@ public class UIList : MonoBehaviour
 	    // Includes inactive children so rows that are already hidden still go back to the factory.
 	    var children = GetComponentsInChildren<UIListItem>(true);
 
+	    if (_selected != null)
+	    {
+		    _selected.Deselect();
+		    _selected = null;
+	    }
+
 	    foreach (var child in children)
 	    {
 		    child.ForceReturnToFactory();
