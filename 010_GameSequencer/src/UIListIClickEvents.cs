@@ -184,15 +184,15 @@ public class UIListIClickEvents : UIBehaviour, IPointerEnterHandler, IPointerExi
             return;
         }
         
-        // Only rows that both stay selected and allow deselect toggle; any other click clears
-        // selection.
+        // Only rows that both stay selected and allow deselect toggle; any other click requests
+        // selection, which only rows that stay selected keep.
         if (canDeselect && staySelected)
         {
             SetSelectValue(!Selected);
         }
         else
         {
-            SetSelectValue(false);
+            SetSelectValue(true);
         }
 
         if (staySelected)
