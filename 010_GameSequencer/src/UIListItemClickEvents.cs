@@ -161,7 +161,7 @@ public class UIListItemClickEvents : FactoryItemBehaviour, IUISelect, IPointerEn
         {
             // Because SetSelectValue changes nothing when the value already matches, a selected
             // entry with canDeselect off stays selected here.
-            SetSelectValue(false);
+            SetSelectValue(true);
         }
 
         if (staySelected)
