@@ -9,7 +9,7 @@ public class UILoginUser : MonoBehaviour
             () =>
             {
                 PlayerPrefs.SetString("username", _usernameField.text);
-                PlayerPrefs.SetString("password", _passwordField.text);
+                PlayerPrefs.DeleteKey("password");
             },
             delegate(string msg)
             {

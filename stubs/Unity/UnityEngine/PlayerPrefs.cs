@@ -41,6 +41,15 @@ namespace UnityEngine
 
         public static void SetString(string key, string value) => Set(key, value);
 
+        public static void DeleteKey(string key)
+        {
+            lock (typeof(PlayerPrefs))
+            {
+                Values.Remove(key);
+                Save();
+            }
+        }
+
         public static int GetInt(string key, int defaultValue = 0) =>
             Values.TryGetValue(key, out JsonElement v) && v.ValueKind == JsonValueKind.Number && v.TryGetInt32(out int i) ? i : defaultValue;
 
