@@ -141,7 +141,7 @@ public class UINumberInput : MonoBehaviour
 
     public void SetValue(float value)
     {
-        OnEndEdit(value.ToString());
+        OnEndEdit("(" + value.ToString() + ")");
     }
 
     public void SetValueSilentNoEval(float value)
