@@ -48,6 +48,11 @@ public class UIPanel : MonoBehaviour
 		// value.
 		_openPosition = gameObject.GetComponent<RectTransform>().anchoredPosition;
 		_cGroup = GetComponent<CanvasGroup>();
+		if (_isOpen)
+		{
+			_timeValue = _transitionTime;
+			_lerpValue = 1;
+		}
 		
 		switch (_transition)
 		{
