@@ -36,6 +36,7 @@ public class UIPlayerPortaits : FactoryItemBehaviour
             // A zero duration resets the ring color instantly when a pooled portrait is shown
             // again.
             _highLightRingImage.CrossFadeColor(_highLightRingNormalColor, 0, true, false);
+            _selected = false;
         }
     }
 
