@@ -34,6 +34,7 @@ public class UIPublishedCopyBoardItem : FactoryItemBehaviour
         input.SetTextWithoutNotify(shareLink);
         // The share link starts masked. OnToggleCodeHide switches it back and forth.
         input.contentType = TMP_InputField.ContentType.Password;
+        input.ForceLabelUpdate();
         // Silent, so setting up the initial state does not send OnPublishChanged back to the
         // manager.
         TogglePublish(isPublished, true);
