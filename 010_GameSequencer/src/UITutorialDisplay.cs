@@ -174,11 +174,11 @@ public class UITutorialDisplay : MonoBehaviour
 
     private void OnDisable()
     {
-        ClearAllVideos();
+        ClearAllVideos(false);
     }
     private void Cleanup()
     {
-        ClearAllVideos();
+        ClearAllVideos(true);
         _titleLocalizedString = null;
         _contentLocalizedString = null;
         _tutorialAsset = null;
@@ -190,17 +190,20 @@ public class UITutorialDisplay : MonoBehaviour
 
     /// <summary>
     /// Unloads every bundle together with its loaded assets, then forgets the loaders, so the next
-    /// request reloads from disk. Runs on disable, so closing the panel drops all videos.
+    /// request reloads from disk. Runs on disable, so closing the panel drops all videos; a bundle
+    /// still loading is kept for the next open and dropped at destroy.
     /// </summary>
-    private void ClearAllVideos()
+    private void ClearAllVideos(bool evenLoading)
     {
-        for (int i = 0; i < _loaders.Count; i++)
+        for (int i = _loaders.Count - 1; i >= 0; i--)
         {
-            _loaders.List[i].Clear();
+            var loader = _loaders.List[i];
+            if (evenLoading || !loader.IsLoading)
+            {
+                loader.Clear();
+                _loaders.Remove(loader.Name);
+            }
         }
-        
-        _loaders.Clear();
-
     }
 
     /// <summary>
@@ -264,10 +267,12 @@ public class UITutorialDisplay : MonoBehaviour
 
         public string Name { get; }
         public bool IsFinished { get; private set; }
+        public bool IsLoading { get; private set; } = true;
 
         public VideoClip Video { get; private set; }
 
         private string _videoName;
+        private bool _cleared;
 
         public VideoLoader(string bundleName, Action<VideoLoader> OnLoadedCallback)
         {
@@ -285,6 +290,14 @@ public class UITutorialDisplay : MonoBehaviour
         private void BundleRequestOncompleted(AsyncOperation obj)
         {
             _bundle = _bundleRequest.assetBundle;
+            if (_cleared)
+            {
+                if (_bundle != null)
+                {
+                    _bundle.Unload(true);
+                }
+                return;
+            }
 
             var fileNames = _bundle != null ? _bundle.GetAllAssetNames() : new string[0];
             Debug.Log($"Found asset {fileNames.Length} names ");
@@ -300,12 +313,14 @@ public class UITutorialDisplay : MonoBehaviour
             }
             else
             {
+                IsLoading = false;
                 Debug.Log("Failed to Load Asset bundle " + Name);
             }
         }
 
         private void AssetLoadRequestOncompleted(AsyncOperation obj)
         {
+            IsLoading = false;
             if (_assetLoadRequest.asset != null)
             {
                 Video = _assetLoadRequest.asset as VideoClip;
@@ -316,6 +331,8 @@ public class UITutorialDisplay : MonoBehaviour
 
         public void Clear()
         {
+            _cleared = true;
+            OnLoaded = null;
             if (_bundle != null)
             {
                 _bundle.Unload(true);
