@@ -104,9 +104,9 @@ public class UITutorialPanel : MonoBehaviour
 
         if (obj.Selected)
         {
-            // Decodes the id: 205 * 0.01 rounds to category 2, leaving item 5. Ids under 100 are
-            // forced to category 0, since rounding would turn 50 to 99 into category 1.
-            int catSelectID = Mathf.RoundToInt(obj.CallbackID * 0.01f);
+            // Decodes the id: 205 / 100 gives category 2, leaving item 5. Ids under 100 are
+            // category 0.
+            int catSelectID = obj.CallbackID / 100;
             int itemSelectedID = Mathf.RoundToInt(obj.CallbackID - catSelectID * 100);
             if (obj.CallbackID < 100)
             {
@@ -140,7 +140,7 @@ public class UITutorialPanel : MonoBehaviour
         for (int i = 0; i < _clickEvents.Count; i++)
         {
             var evnt = _clickEvents[i];
-            int catSelectID = Mathf.RoundToInt(evnt.CallbackID * 0.01f);
+            int catSelectID = evnt.CallbackID / 100;
             int itemSelectedID = Mathf.RoundToInt(evnt.CallbackID - catSelectID * 100);
             if (evnt.CallbackID < 100)
             {
