@@ -193,8 +193,10 @@ public class UI_AssetBrowser : MonoBehaviour, IHandleGUIDisplay {
 		GameSettings.OnUIScaleChange -= UIScaleChange;
 
 		// Favourites are written on disable, so changes made this session persist only once the
-		// panel is disabled.
-		SaveFavouritesToPlayerPrefs();
+		// panel is disabled; stored favourites that were never loaded are not overwritten.
+		if (_favouritesLoaded || string.IsNullOrEmpty(PlayerPrefs.GetString("LibraryFavourites"))) {
+			SaveFavouritesToPlayerPrefs();
+		}
 	}
 
 	private float _browserHeight = 310f;
