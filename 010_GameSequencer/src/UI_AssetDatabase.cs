@@ -118,9 +118,15 @@ public class UI_AssetDatabase : MonoBehaviour, ISearchTagOwner
             prefab.SetOptionalName(kstr);
             go.transform.SetParent(UI_Rootfolders, false);
         }
-        // The first group is opened even if its kind is not in the folder names; an empty group
-        // array would throw here.
-        SwitchRootFolders(allGroups[0].Item1);
+        // The first group whose kind is in the folder names is opened.
+        for (int i = 0; i < allGroups.Length; ++i)
+        {
+            if (Array.IndexOf(_folderNames, allGroups[i].Item1) != -1)
+            {
+                SwitchRootFolders(allGroups[i].Item1);
+                break;
+            }
+        }
     }
     
     public void SwitchRootFolders(GameObject go)
