@@ -108,11 +108,12 @@ public class UI_CampaignPlayerItem : UIListItem
 
     public void RemovePlayer()
     {
+        var userGuid = _member.UserGuid;
         SystemMessage.SendSystemMessage("Remove Player", 
             $"Remove {_member.Name} from the campaign?", "Yes", 
             () =>
             {
-                CampaignSessionManager.RemovePlayer(_member.UserGuid);
+                CampaignSessionManager.RemovePlayer(userGuid);
             }, 
             "No", null);
     }
