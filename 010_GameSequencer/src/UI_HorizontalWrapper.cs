@@ -50,13 +50,13 @@ class UI_HorizontalWrapper : UIMonoBehaviour , IUIContainerLayoutUpdate
                     lineCounter++;
                     heightCounter -= heightSpace + _heightSpace;
                     xPos = 0;
+                    heightSpace = 0;
                 }
 
                 pos.x = xPos;
                 pos.y = heightCounter;
                 xPos += size.x + _widthSpace;
-                // heightSpace keeps the tallest child seen so far and is never reset per row, so
-                // one tall item spaces out all later rows.
+                // heightSpace keeps the tallest child seen in the current row and is reset on wrap.
                 heightSpace = Mathf.Max(heightSpace, size.y);
                 rt.anchoredPosition = pos;
                 childCount += 1;
