@@ -62,14 +62,24 @@ public class UI_InventorySlot : FactoryItemBehaviour, IDropHandler
     }
 
     /// <summary>
-    /// Replaces the reference without clearing the icon's former slot, which keeps pointing at it.
+    /// Replaces the reference and clears it from any other slot that still points at the icon.
     /// </summary>
     public void PushContent(UI_InventoryIcon icon)
     {
+        ReleaseFromOtherSlots(icon);
         _icon = icon;
         _icon.SetSlot(this);
         _icon.transform.SetParent(_container, false);
         _icon.transform.localPosition = Vector3.zero;
+    }
+
+    private void ReleaseFromOtherSlots(UI_InventoryIcon icon)
+    {
+        foreach (var slot in FindObjectsOfType<UI_InventorySlot>())
+        {
+            if (slot != this && slot._icon == icon)
+                slot._icon = null;
+        }
     }
     
     public void OnDrop(PointerEventData eventData)
@@ -81,7 +91,8 @@ public class UI_InventorySlot : FactoryItemBehaviour, IDropHandler
         var icon = eventData.pointerDrag.GetComponent<UI_InventoryIcon>();
         if (icon != null)
         {
-            anim.SetTrigger("Pressed");
+            if (anim != null)
+                anim.SetTrigger("Pressed");
             PushContent(icon);
         }
     }

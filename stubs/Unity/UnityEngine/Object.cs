@@ -84,6 +84,8 @@ namespace UnityEngine
             return found.Length > 0 ? found[0] : null;
         }
 
+        public static T[] FindObjectsOfType<T>() where T : Object => (T[])FindObjectsOfType(typeof(T));
+
         /// <summary>Scene objects of the type (GameObjects or components), as an array of that type.</summary>
         public static Object[] FindObjectsOfType(Type type, bool includeInactive = false)
         {
