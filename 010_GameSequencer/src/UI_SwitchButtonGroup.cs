@@ -25,7 +25,7 @@ public class UI_SwitchButtonGroup : MonoBehaviour
 				this.ColorNthAsSelected(-1);
 				return;
 			}
-			this.ColorNthAsSelected(this._selectedButton.transform.GetSiblingIndex());
+			this.ColorNthAsSelected(this._buttons.IndexOf(this._selectedButton));
 		}
 	}
 
