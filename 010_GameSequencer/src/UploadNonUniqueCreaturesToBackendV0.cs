@@ -34,6 +34,7 @@ public class UploadNonUniqueCreaturesToBackendV0 : StateM<UploadNonUniqueCreatur
     private NativeList<byte> _compressedData;
     private NativeArray<CompressStatusAndMd5HashPair> _result;
     private Bounce.Unmanaged.MD5 _hash;
+    private bool _serialized;
 
     private float _delay;
     
@@ -93,6 +94,8 @@ public class UploadNonUniqueCreaturesToBackendV0 : StateM<UploadNonUniqueCreatur
 
     public void Dispose()
     {
+        _serializeJh.Complete();
+        _writeJh.Complete();
         _collatedCreatureData.Dispose();
         _compressedData.Dispose();
         _result.Dispose();
@@ -126,6 +129,7 @@ public class UploadNonUniqueCreaturesToBackendV0 : StateM<UploadNonUniqueCreatur
                 if (Parent._result[0].StatusCode == 0)
                 {
                     Parent._hash = Parent._result[0].Md5Hash;
+                    Parent._serialized = true;
 
                     // Setup the write job and schedule it so it starts while we go off to talk to the network.
                     var creatureDir = CreatureManager.EnsureAndGetCreaturesDir(Parent._boardInfo);
@@ -155,8 +159,8 @@ public class UploadNonUniqueCreaturesToBackendV0 : StateM<UploadNonUniqueCreatur
 
         public override void Begin()
         {
-            // A retry starts at the upload address request rather than serializing again, reusing
-            // the compressed data and hash from the first pass.
+            // A retry after a finished serialize starts at the upload address request rather than
+            // serializing again, reusing the compressed data and hash from the first pass.
             _deadline = Time.time + Parent._delay;
         }
 
@@ -164,7 +168,10 @@ public class UploadNonUniqueCreaturesToBackendV0 : StateM<UploadNonUniqueCreatur
         {
             if (Time.time > _deadline)
             {
-                SwitchState<RequestingUploadUrl>();
+                if (Parent._serialized)
+                    SwitchState<RequestingUploadUrl>();
+                else
+                    SwitchState<WaitOnSerialize>();
             }
         }
     }
