@@ -30,6 +30,7 @@ public class UploadNonUniqueCreaturesToBackendV1 : StateM<UploadNonUniqueCreatur
     private JobHandle _writeJh;
     private NativeList<byte> _compressedData;
     private NativeArray<CompressStatusAndMd5HashPair> _result;
+    private bool _serialized;
 
     // this is the md5 has of the compressed data
     private MD5 _hash;
@@ -96,6 +97,8 @@ public class UploadNonUniqueCreaturesToBackendV1 : StateM<UploadNonUniqueCreatur
     {
         // _collatedCreatureData is disposed here, so this must not run while the serialize job
         // could still read it.
+        _serializeJh.Complete();
+        _writeJh.Complete();
         _collatedCreatureData.Dispose();
         _compressedData.Dispose();
         _result.Dispose();
@@ -128,6 +131,7 @@ public class UploadNonUniqueCreaturesToBackendV1 : StateM<UploadNonUniqueCreatur
                 if (Parent._result[0].StatusCode == (int)MiniZ.CompressResult.OK)
                 {
                     Parent._hash = Parent._result[0].Md5Hash;
+                    Parent._serialized = true;
 
                     string creaturePath = CreatureManager.EnsureAndGetCreaturesDir(Parent._boardInfo);
                     // The file write is scheduled after the serialize job and runs while the
@@ -153,8 +157,8 @@ public class UploadNonUniqueCreaturesToBackendV1 : StateM<UploadNonUniqueCreatur
 
         public override void Begin()
         {
-            // A restart skips serialization and reuses the hash and compressed data from the first
-            // run.
+            // A restart after successful serialization reuses the hash and compressed data from the
+            // first run.
             _deadline = Time.time + Parent._delay;
         }
 
@@ -162,7 +166,10 @@ public class UploadNonUniqueCreaturesToBackendV1 : StateM<UploadNonUniqueCreatur
         {
             if (Time.time > _deadline)
             {
-                SwitchState<RequestingUploadUrl>();
+                if (Parent._serialized)
+                    SwitchState<RequestingUploadUrl>();
+                else
+                    SwitchState<WaitOnSerialize>();
             }
         }
     }
