@@ -16,6 +16,7 @@ public class UploadNonUniqueCreaturesToBackendV2 : StateM<UploadNonUniqueCreatur
 	NativeList<byte> _compressedData;
 	NativeArray<CompressStatusAndMd5HashPair> _result;
 	MD5 _hash;
+	bool _serialized;
 	float _delay = 0.0f;
 	string _uploadUri;
 	string _uploadToken;
@@ -75,6 +76,8 @@ public class UploadNonUniqueCreaturesToBackendV2 : StateM<UploadNonUniqueCreatur
 
 	public void Dispose()
 	{
+		_serializeJh.Complete();
+		_writeJh.Complete();
 		_collatedCreatureData.Dispose();
 		_compressedData.Dispose();
 		_result.Dispose();
@@ -101,6 +104,7 @@ public class UploadNonUniqueCreaturesToBackendV2 : StateM<UploadNonUniqueCreatur
 				if (Parent._result[0].StatusCode == 0)
 				{
 					Parent._hash = Parent._result[0].Md5Hash;
+					Parent._serialized = true;
 					string dir = CreatureManager.EnsureAndGetCreaturesDir(Parent._boardInfo);
 					// Chained after the serialize job. The local write runs while the upload
 					// proceeds, and it reads _compressedData, so that list must stay alive until
@@ -125,8 +129,8 @@ public class UploadNonUniqueCreaturesToBackendV2 : StateM<UploadNonUniqueCreatur
 		float _deadline;
 		public override void Begin()
 		{
-			// A retry skips serialization and reuses the compressed data and hash from the first
-			// run.
+			// A retry reuses the compressed data and hash from the first run once serialization
+			// has succeeded; otherwise it waits on serialization again.
 			_deadline = Time.time + Parent._delay;
 		}
 
@@ -134,7 +138,14 @@ public class UploadNonUniqueCreaturesToBackendV2 : StateM<UploadNonUniqueCreatur
 		{
 			if (Time.time > _deadline)
 			{
-				SwitchState<RequestingUploadUrl>();
+				if (Parent._serialized)
+				{
+					SwitchState<RequestingUploadUrl>();
+				}
+				else
+				{
+					SwitchState<WaitOnSerialize>();
+				}
 			}
 		}
 	}
