@@ -18,6 +18,7 @@ public class UploadSectorToBackend : StateM<UploadSectorToBackend>
     private int _fullRetriesRemaining = _maxRetries;
     private readonly SectorSerializer _sectorSectorSerializer;
     private float _delay;
+    private bool _serializeCompleted;
     private string _uploadUri;
     private string _uploadToken;
     private System.Action _onSuccess;
@@ -63,6 +64,11 @@ public class UploadSectorToBackend : StateM<UploadSectorToBackend>
 
         if (_fullRetriesRemaining == 0)
         {
+            if (CurrentStateIs<Failed>())
+            {
+                _onFailure?.Invoke();
+            }
+
             return false;
         }
 
@@ -103,6 +109,7 @@ public class UploadSectorToBackend : StateM<UploadSectorToBackend>
                 // Complete is called before CompletedSuccessfully is read, so the job result is
                 // finalized before it is checked.
                 Parent._sectorSectorSerializer.Complete();
+                Parent._serializeCompleted = true;
 
                 if(Parent._sectorSectorSerializer.CompletedSuccessfully)
                 {
@@ -133,11 +140,25 @@ public class UploadSectorToBackend : StateM<UploadSectorToBackend>
 
         public override void Update()
         {
-            // A restart goes straight to requesting a new URL. The serialized data and its hash
-            // from the first run are reused, not rebuilt.
+            // A restart goes straight to requesting a new URL when serialization succeeded. The
+            // serialized data and its hash from the first run are reused, not rebuilt; one that
+            // timed out is waited on again.
             if (Time.time > _deadline)
             {
-                SwitchState<RequestingUploadUrl>();
+                if (!Parent._serializeCompleted)
+                {
+                    SwitchState<WaitOnSerialize>();
+                }
+
+                else if (Parent._sectorSectorSerializer.CompletedSuccessfully)
+                {
+                    SwitchState<RequestingUploadUrl>();
+                }
+
+                else
+                {
+                    SwitchState<Failed>();
+                }
             }
         }
     }
