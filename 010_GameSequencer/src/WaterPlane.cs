@@ -83,7 +83,8 @@ public class WaterPlane : MonoBehaviour
         // shown; the builder material does not receive it.
         if (!_isCurrentlyInBuildDisplay)
         {
-            _waterRenderer.material.SetFloat(_timeValue, CurHeight * 0.1f);
+            _waterMaterialWobble += Time.deltaTime * 0.1f;
+            _waterRenderer.material.SetFloat(_timeValue, _waterMaterialWobble);
         }
 
         // Published as a global shader value every frame so other shaders can read the current
