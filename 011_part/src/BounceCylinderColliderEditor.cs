@@ -15,10 +15,10 @@ public class BounceCylinderColliderEditor : BounceColliderEditor<BounceCylinderC
 
         if (InspectedObject.BevelRadius != bevelRadius || InspectedObject.Radius != radius || InspectedObject.Height != height)
         {
-            // Bevel is capped at half the smaller of height and radius; the cap uses the previous
-            // height and radius because the new ones are assigned only afterwards. Example: height
+            // Bevel is capped at half the smaller of height and radius; the cap uses the newly
+            // entered height and radius. Example: height
             // 2, radius 1 caps bevel at 0.5.
-            InspectedObject.BevelRadius = math.min(bevelRadius, math.min(InspectedObject.Height, InspectedObject.Radius) * .5f);
+            InspectedObject.BevelRadius = math.min(bevelRadius, math.min(height, radius) * .5f);
         }
 
         InspectedObject.Height = height;
