@@ -28,10 +28,9 @@ public class BouncePhysicsLayersEditor : BounceInspectorEditor<BouncePhysicsLaye
 {
     public override void OnInspectorGUI()
     {
-        // Pads the layer arrays to 30 entries; the returned array is not assigned back, so shorter
-        // arrays stay as they are.
-        EnsureCorrectLength(InspectedObject.LayerNames);
-        EnsureCorrectLength(InspectedObject.LayerInteractions);
+        // Pads the layer arrays to 30 entries; the returned array is assigned back to the asset.
+        InspectedObject.LayerNames = EnsureCorrectLength(InspectedObject.LayerNames);
+        InspectedObject.LayerInteractions = EnsureCorrectLength(InspectedObject.LayerInteractions);
 
         var layerNames = InspectedObject.LayerNames;
         var interactions = InspectedObject.LayerInteractions;
