@@ -10,6 +10,8 @@ public class SerializableCollisionQueryFilterDrawer : PropertyDrawer
     /// </summary>
     private bool _valSet;
     private int _newVal;
+    private string _newValPath;
+    private string _drawingPath;
 
     public override void OnGUI(Rect position, SerializedProperty property, GUIContent label)
     {
@@ -20,11 +22,12 @@ public class SerializableCollisionQueryFilterDrawer : PropertyDrawer
         var current = collidesWith.longValue;
 
         // The mask is truncated to int; only the 30 layer bits are edited.
+        _drawingPath = property.propertyPath;
         MakeLayerMenuButton(position, label, (int)current);
 
         // Applies a pending menu selection to the property, then clears it so it is written only
         // once.
-        if (_valSet)
+        if (_valSet && _newValPath == property.propertyPath)
         {
             _valSet = false;
             collidesWith.longValue = _newVal;
@@ -52,7 +55,7 @@ public class SerializableCollisionQueryFilterDrawer : PropertyDrawer
 
                 // Captures the mask as it was when opened; the callback toggles one bit on that
                 // snapshot.
-                popup.AddItem(new GUIContent(name), ((1 << j) & interaction) != 0, OnPointSelected, (interaction, j));
+                popup.AddItem(new GUIContent(name), ((1 << j) & interaction) != 0, OnPointSelected, (interaction, j, _drawingPath));
             }
 
             popup.ShowAsContext();
@@ -61,7 +64,8 @@ public class SerializableCollisionQueryFilterDrawer : PropertyDrawer
 
     private void OnPointSelected(object tpref)
     {
-        var (curVal, changeInd) = ((int, int))tpref;
+        var (curVal, changeInd, path) = ((int, int, string))tpref;
+        _newValPath = path;
         var changeVal = 1 << changeInd;
 
         // Flips the chosen layer's bit in the captured mask.
