@@ -21,6 +21,8 @@ namespace BrDataFormat
         {
             nodeTarget.onAfterEdgeConnected += OnStructuralChange;
             nodeTarget.onAfterEdgeDisconnected += OnStructuralChange;
+            RegisterCallback<AttachToPanelEvent>(OnAttachedToPanel);
+            RegisterCallback<DetachFromPanelEvent>(OnDetachedFromPanel);
 
             // The node's controls are drawn with IMGUI inside a UIElements container, and
             // OnGuiUpdate runs on every repaint.
@@ -33,6 +35,20 @@ namespace BrDataFormat
         private void OnStructuralChange(SerializableEdge e)
         {
             ForceUpdatePorts();
+        }
+
+        private void OnAttachedToPanel(AttachToPanelEvent e)
+        {
+            nodeTarget.onAfterEdgeConnected -= OnStructuralChange;
+            nodeTarget.onAfterEdgeDisconnected -= OnStructuralChange;
+            nodeTarget.onAfterEdgeConnected += OnStructuralChange;
+            nodeTarget.onAfterEdgeDisconnected += OnStructuralChange;
+        }
+
+        private void OnDetachedFromPanel(DetachFromPanelEvent e)
+        {
+            nodeTarget.onAfterEdgeConnected -= OnStructuralChange;
+            nodeTarget.onAfterEdgeDisconnected -= OnStructuralChange;
         }
 
         #endregion

@@ -10,8 +10,7 @@ namespace Spaghet
         {
             // Connecting or disconnecting an edge can change the node's port types, so the ports
             // are rebuilt on every structural change.
-            nodeTarget.onAfterEdgeConnected += OnStructuralChange;
-            nodeTarget.onAfterEdgeDisconnected += OnStructuralChange;
+            this.FollowEdgeChanges(OnStructuralChange);
         }
 
         private void OnStructuralChange(SerializableEdge e) => ForceUpdatePorts();

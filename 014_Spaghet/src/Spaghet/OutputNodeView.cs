@@ -34,8 +34,7 @@ namespace Spaghet
     public override void Enable()
     {
       // OnAfterEdgeConnected
-      nodeTarget.onAfterEdgeConnected += OnStructuralChange;
-      nodeTarget.onAfterEdgeDisconnected += OnStructuralChange;
+      this.FollowEdgeChanges(OnStructuralChange);
 
       _imguiContainer = new UnityEngine.UIElements.IMGUIContainer(OnGuiUpdate);
       controlsContainer.Add(_imguiContainer);

@@ -1,4 +1,6 @@
+using System;
 using GraphProcessor;
+using UnityEngine.UIElements;
 
 namespace Spaghet
 {
@@ -9,5 +11,30 @@ namespace Spaghet
     /// dereference it without checking.
     /// </summary>
     protected RealtimeGraphContext _context => (owner?.graph as RealtimeGraph)?.Context;
+  }
+
+  static class NodeViewEdgeEvents
+  {
+    /// <summary>
+    /// Hands each edge connected to or disconnected from the view's node to onChange while the view
+    /// is shown; a view taken off its panel lets go of the node and takes it again when shown again.
+    /// </summary>
+    public static void FollowEdgeChanges(this BaseNodeView view, Action<SerializableEdge> onChange)
+    {
+      void Unsubscribe()
+      {
+        view.nodeTarget.onAfterEdgeConnected -= onChange;
+        view.nodeTarget.onAfterEdgeDisconnected -= onChange;
+      }
+      view.nodeTarget.onAfterEdgeConnected += onChange;
+      view.nodeTarget.onAfterEdgeDisconnected += onChange;
+      view.RegisterCallback<DetachFromPanelEvent>(e => Unsubscribe());
+      view.RegisterCallback<AttachToPanelEvent>(e =>
+      {
+        Unsubscribe();
+        view.nodeTarget.onAfterEdgeConnected += onChange;
+        view.nodeTarget.onAfterEdgeDisconnected += onChange;
+      });
+    }
   }
 }

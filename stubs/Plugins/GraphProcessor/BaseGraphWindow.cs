@@ -10,7 +10,7 @@ namespace GraphProcessor
 
         public BaseGraphView graphView;
 
-        protected VisualElement rootView = new VisualElement();
+        protected VisualElement rootView => rootVisualElement;
 
         public void InitializeGraph(BaseGraph graph)
         {

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using UnityEngine.UIElements;
 
 namespace UnityEditor
 {
@@ -17,6 +18,11 @@ namespace UnityEditor
         public static EditorWindow focusedWindow { get; private set; }
 
         public GUIContent titleContent { get; set; } = new GUIContent("");
+
+        VisualElement m_Root;
+
+        /// <summary>The root of the window's UIElements tree, shown in the window's panel.</summary>
+        public VisualElement rootVisualElement => m_Root ??= new EditorPanel(new VisualElement()).visualTree;
 
         public Rect position { get; set; } = new Rect(0, 0, 640, 480);
 
