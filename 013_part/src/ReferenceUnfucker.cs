@@ -61,7 +61,7 @@ public static class ReferenceUnfucker
     [MenuItem("Assets/Script Ids/Apply")]
     private static void FixAllBouncePackageReferences()
     {
-        var paths = PackageInfo.GetAllRegisteredPackages().Where(x => x.name.Contains("com.lansarex")).Select(x => x.assetPath).ToList();
+        var paths = PackageInfo.GetAllRegisteredPackages().Where(x => x.name.Contains("com.lansarex")).Select(x => x.resolvedPath).ToList();
         // The project's Assets folder is searched too, since scenes and prefabs there may point at
         // package scripts.
         paths.Add(UnityEngine.Application.dataPath);

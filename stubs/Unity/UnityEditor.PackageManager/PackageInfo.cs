@@ -12,6 +12,9 @@ namespace UnityEditor.PackageManager
         /// <summary>"Packages/" and the package name, as asset paths in the package start.</summary>
         public string assetPath => "Packages/" + name;
 
+        /// <summary>The package's folder on disk.</summary>
+        public string resolvedPath { get; private set; }
+
         public static PackageInfo[] GetAllRegisteredPackages()
         {
             var packages = new List<PackageInfo>();
@@ -23,7 +26,7 @@ namespace UnityEditor.PackageManager
                 if (!File.Exists(manifest)) continue;
                 Match match = Regex.Match(File.ReadAllText(manifest), "\"name\"\\s*:\\s*\"([^\"]*)\"");
                 if (match.Success)
-                    packages.Add(new PackageInfo { name = match.Groups[1].Value });
+                    packages.Add(new PackageInfo { name = match.Groups[1].Value, resolvedPath = folder });
             }
             return packages.ToArray();
         }
