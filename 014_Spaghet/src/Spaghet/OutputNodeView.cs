@@ -276,11 +276,11 @@ namespace Spaghet
           else
           {
             var anim = animators[newIdx];
-            // The cast assumes the controller is an editor AnimatorController; an override
-            // controller or missing controller would throw here.
-            var runtimeAnimatorController = (AnimatorController)anim.runtimeAnimatorController;
-            var animationClips = runtimeAnimatorController.animationClips;
-            var names = runtimeAnimatorController.animationClips.MapArray(x => x.name);
+            // Any runtime controller, override controllers included, supplies the clip list; a
+            // missing controller yields no clips.
+            var runtimeAnimatorController = anim.runtimeAnimatorController;
+            var animationClips = runtimeAnimatorController != null ? runtimeAnimatorController.animationClips : Array.Empty<AnimationClip>();
+            var names = animationClips.MapArray(x => x.name);
             // Clips are matched by name, so a renamed clip shows as unselected while the old name
             // stays stored.
             var clipIndex = names.IndexOf(data.ClipName);
