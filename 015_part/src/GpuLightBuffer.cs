@@ -55,10 +55,12 @@ public class GpuLightBuffer
     public void UploadLightSets(Bounce.ManagedCollections.BList<PlaceableLightManager.LightSet> lightSets)
     {
         var sets = lightSets.GetBufferUnsafe(out int setsCount);
+        var bufferBeforeUpload = _buffer;
         for (int i = 0; i < setsCount; ++i)
         {
             sets[i].UploadGpuLightData(this);
         }
+        if (ReferenceEquals(bufferBeforeUpload, _buffer)) MustReUploadAll = false;
     }
 
     static ComputeBuffer MakeBuf(int size) => new ComputeBuffer(size, _elemSize, ComputeBufferType.Structured);
