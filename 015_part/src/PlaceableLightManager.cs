@@ -126,7 +126,8 @@ public class PlaceableLightManager : SimpleSingletonBehaviour<PlaceableLightMana
     }
 
     public static void UpdateLights(Camera cam) {
-        // Send the gpu light data onto the gpu immediately.
+        // Send the gpu light data onto the gpu immediately, once last frame's dynamic jobs are done.
+        JobHandle.CombineDependencies(_currentFrameDynamicLightJobs).Complete();
         UploadGpuLightData();
         
         var lightSetBufParams = _lightSets.GetBufferUnsafe(out int lightSetLen);
@@ -545,7 +546,7 @@ public class PlaceableLightManager : SimpleSingletonBehaviour<PlaceableLightMana
                     buf.SetGlobalTexture("_LightTexture0", cookie);
                     for (int i = layout.StartIndex; i < count; i++) {
                         ref readonly var data = ref lightDataArr.ElementReadOnlyRef(dataIndex);
-                        var mat = InsideSpotlight(in camRt, in data, spotAngle)
+                        var mat = !InsideSpotlight(in camRt, in data, spotAngle)
                                       ? _outsideLightVolumeMaterial
                                       : _insideLightVolumeMaterial;
                         DrawLight(buf, _spotlightMesh, in data, mat);
