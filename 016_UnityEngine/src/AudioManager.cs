@@ -225,9 +225,9 @@ public class AudioManager: SingletonBehaviour<AudioManager> {
 
     AudioEventPlayingRobot HireRobot()
     {
-        // Reads _availableRobots directly, so if Robots has not been touched yet the stack is
-        // empty and null is returned.
-        if (_availableRobots.Count > 0)
+        // Touches Robots first so the pool is built before _availableRobots is read; null is
+        // returned when no robot is free.
+        if (Robots.Count > 0 && _availableRobots.Count > 0)
             return _availableRobots.Pop();
 
         return null;
@@ -236,6 +236,8 @@ public class AudioManager: SingletonBehaviour<AudioManager> {
     void Start()
     {
         SetMasterVolumeInMixer(_masterVolume);
+        SetVolumeInMixer(_musicVolume, "MusicVolume");
+        SetVolumeInMixer(_sfxVolume, "SfxVolume");
     }
 
     void SetMasterVolumeInMixer(float value)
