@@ -42,6 +42,7 @@ namespace Tests.Bounce006
             var sum = a + bam.FromDegrees(20);
             Assert.Equal(-170f, sum.ToDegrees(), 1);
             Assert.Equal(bam.FromDegrees(-90), bam.FromDegrees(270));
+            Assert.Equal(bam.FromDegrees(90), bam.FromDegrees(-270));
             Assert.Equal(math.PI / 2, bam.FromRadians(math.PI / 2).ToRadians(), 3);
             var b3 = bam3.FromEulerDegrees(new float3(90, 190, -45)) + bam3.FromEulerDegrees(new float3(0, 0, 45));
             var e = b3.ToEulerDegrees();
