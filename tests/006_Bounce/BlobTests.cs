@@ -1,3 +1,4 @@
+using Bounce.Animation;
 using Bounce.BlobAssets;
 using Unity.Collections;
 using Unity.Entities;
@@ -68,6 +69,22 @@ namespace Tests.Bounce006
             Assert.False(asset.TryGetBlobAssetReference<int>(out var other));
             Assert.False(other.IsCreated);
             Assert.False(AssetHolding(new byte[0]).TryGetBlobAssetReference<Root>(out _));
+        }
+
+        [Fact]
+        public void AClipWithAQuaternionWCurvePacksItsPositionCurve()
+        {
+            var root = new UnityEngine.GameObject("Root");
+            new UnityEngine.GameObject("Door").transform.SetParent(root.transform);
+            var clip = new UnityEngine.AnimationClip();
+            var curve = new UnityEngine.AnimationCurve(new UnityEngine.Keyframe(0, 0), new UnityEngine.Keyframe(1, 2));
+            foreach (var property in new[] { "m_LocalPosition.x", "m_LocalRotation.w" })
+                UnityEditor.AnimationUtility.SetEditorCurve(clip, new UnityEditor.EditorCurveBinding { path = "Door", type = typeof(UnityEngine.Transform), propertyName = property }, curve);
+
+            ref var packed = ref BSR.Builder<TsAnimationClip.Packed>.Create(Allocator.Temp, out var builder);
+            new TsAnimationClip(root.transform, clip).Pack(ref builder, ref packed, null);
+            Assert.Equal(1, packed.SequenceSets.Length);
+            UnityEngine.Object.DestroyImmediate(root);
         }
     }
 }
