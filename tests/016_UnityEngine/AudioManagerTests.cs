@@ -56,5 +56,22 @@ namespace Tests016
             Assert.Empty(Playing(manager));
             Assert.Equal(40, manager.AvailableRobotsAmount);
         }
+
+        [Fact]
+        public void EventPlayedBeforeTheFirstFrameIsNotDropped()
+        {
+            if (AudioManager.HasInstance)
+                Object.DestroyImmediate(AudioManager.Instance.gameObject);
+            AudioManager manager = AudioManager.Instance;
+            try
+            {
+                AudioManager.Play(MakeEvent(new AudioClip(), 0.05f, 0.5f));
+                Assert.Equal(39, manager.AvailableRobotsAmount);
+            }
+            finally
+            {
+                Object.DestroyImmediate(manager.gameObject);
+            }
+        }
     }
 }
