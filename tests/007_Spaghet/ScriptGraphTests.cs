@@ -1,7 +1,10 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using GraphProcessor;
 using Spaghet;
 using Spaghet.Compiler;
+using Spaghet.Compiler.AST;
 using Spaghet.VM;
 using Unity.Collections;
 using Unity.Collections.LowLevel.Unsafe;
@@ -64,6 +67,26 @@ namespace Tests.Spaghet
             Assert.True(first.LightIntensitySet);
             Assert.Equal(3f, first.LightIntensity);
             Assert.Equal(8f, second.LightIntensity);
+        }
+
+        [Fact]
+        public void SubtractAndDivideStartFromTheirFirstInput()
+        {
+            float Lamp(Func<List<Tuple<AstNode<object>, int>>, List<AstNode<object>>, AstNode<object>> make)
+            {
+                var output = new Output<object>();
+                var five = new Float<object> { Value = 5f, Output = new List<AstNode<object>>() };
+                var two = new Float<object> { Value = 2f, Output = new List<AstNode<object>>() };
+                var op = make(new() { Tuple.Create((AstNode<object>)five, 0), Tuple.Create((AstNode<object>)two, 0) }, new() { output });
+                five.Output.Add(op);
+                two.Output.Add(op);
+                output.Ins.Add(Tuple.Create(op, 0));
+                output.OutputBehaviours.Add(new ScriptOutput { Kind = ScriptOutput.OutputKind.SetLightIntensity, PrimaryResourceIndex = 0 });
+                return RunFrame(Compiler.CompileTree(output.GenIR()), 0f).LightIntensity;
+            }
+
+            Assert.Equal(3f, Lamp((ins, uses) => new Subtract<object> { Ins = ins, Output = uses }));
+            Assert.Equal(2.5f, Lamp((ins, uses) => new Divide<object> { Ins = ins, Output = uses }));
         }
     }
 }
