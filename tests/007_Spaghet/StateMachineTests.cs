@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using BrDataFormat;
 using Bounce.Mathematics;
 using Bounce.TaleSpire.AssetManagement;
@@ -10,6 +11,7 @@ using Spaghet.Compiler;
 using Spaghet.Runtime;
 using Spaghet.VM;
 using Unity.Collections;
+using Unity.Collections.LowLevel.Unsafe;
 using Unity.Entities;
 using UnityEngine;
 using Xunit;
@@ -194,6 +196,21 @@ namespace Tests.Spaghet
             Assert.Null(compiled);
             Assert.Null(menus);
             Assert.Contains("No start nodes found. There must be one.", only.messages);
+        }
+
+        [Fact]
+        public unsafe void AStateMayRunMoreAssetScriptsThanTheGraphHasStates()
+        {
+            var graph = DoorGraph();
+            var opened = graph.nodes.OfType<StateNode>().Single(n => n.StateName == "Opened");
+            var scripts = new List<PendingAssetScriptId> { new(0, default), new(1, default), new(2, default) };
+            ref var placeable = ref BSR.Builder<PlaceableDataV0>.Create(Allocator.Temp, out var builder);
+            PlaceableDataV0.Construct(ref builder, ref placeable, ContentAddressTests.ContentId, "Door", ContentAddressTests.Address(), PlaceableKind.Prop, 0,
+                default, default, new Bounds[0], new Vector3[0], new ContentLoaderData[0], graph, new() { [opened] = scripts }, null, new(), false);
+
+            using var blob = builder.CompleteRaw(Allocator.Temp, out uint root);
+            ref var packed = ref UnsafeUtility.AsRef<PlaceableDataV0>((byte*)blob.GetUnsafePtr() + root);
+            Assert.Equal(new byte[] { 0, 1, 2 }, packed.StateMachineTargetScriptIndices.ToArray().Select(s => s.AssetIndex));
         }
     }
 }
