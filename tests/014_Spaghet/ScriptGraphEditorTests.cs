@@ -153,6 +153,21 @@ namespace Tests.SpaghetEditor
         }
 
         [Fact]
+        public void RebuildDropsTheLightRootWhereverItSits()
+        {
+            var go = new GameObject("Chest");
+            var asset = go.AddComponent<TsAsset>();
+            asset.Scripts = new System.Collections.Generic.List<TsAssetScript>();
+            new GameObject("~LightRoot~").transform.SetParent(go.transform);
+            new GameObject("Lid").transform.SetParent(go.transform);
+
+            asset.Rebuild();
+
+            Assert.Equal("Lid", go.transform.GetChild(0).name);
+            Assert.Equal(1, go.transform.childCount);
+        }
+
+        [Fact]
         public void TheOutputNodeViewAddsAScriptOutputAndItsPort()
         {
             var root = new GameObject("Chest");
