@@ -113,6 +113,17 @@ namespace Tests.SpaghetEditor
         }
 
         [Fact]
+        public void AFloat3FieldTypedIntoGoesToTheNodesLiteral()
+        {
+            var view = new RealtimeGraphView(null);
+            view.Initialize(RealtimeGraph.SpawnTmp(null));
+            var nodeView = view.AddNode(BaseNode.CreateFromType<Float3Node>(Vector2.zero));
+            nodeView.controlsContainer.Children().OfType<FloatField>().ElementAt(1).value = 2f;
+
+            Assert.Equal(new Unity.Mathematics.float3(0f, 2f, 0f), ((Float3Node)nodeView.nodeTarget).literal);
+        }
+
+        [Fact]
         public void TheIntFieldOnlyRecordsAnUndoStepAndLeavesTheNode()
         {
             var graph = RealtimeGraph.SpawnTmp(null);
