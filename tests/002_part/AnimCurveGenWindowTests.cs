@@ -30,6 +30,26 @@ namespace Tests.EditorParts
         }
 
         [Fact]
+        public void TheSourceKeepsItsDecimalPointUnderACommaLocale()
+        {
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                AnimCurveGenWindow.Init();
+                var window = EditorWindow.openWindows.Single();
+                GUIDriver.Set("CurveField", new AnimationCurve(new Keyframe(0.5f, 2.5f, 0f, 0f)));
+                window.Repaint();
+                window.Repaint();
+                Assert.Contains(GUIDriver.Shown, l => l.Contains("new Keyframe(0.5f, 2.5f, 0f, 0f)"));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void GetWindowGivesTheOpenWindowAgain()
         {
             AnimCurveGenWindow.Init();
