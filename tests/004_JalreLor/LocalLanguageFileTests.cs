@@ -92,6 +92,17 @@ namespace Tests.JalreLor
         }
 
         [Fact]
+        public void ANewFileForALanguageThatHasOneLeavesItAsItIs()
+        {
+            string path = _scope.WriteLocal("fi.txt", FileText("fi", (_hello.Id, "Hello", "Hei")));
+            string created = LanguageManager.CreateNewLocalLanguageFileReturningPath(Lang("fi"), "Ann");
+            _scope.Track(created);
+
+            Assert.Equal(Path.Combine(LanguageManager.LocalTranslationsDirPath, "fi_0.txt"), created);
+            Assert.Equal("Hei", Read(path).TranslationSections[0].Body.Translation.Text);
+        }
+
+        [Fact]
         public void MergeTakesTextsAndAuthorsOfTheSourceLanguage()
         {
             _scope.WriteLocal("de-AT-source.txt", FileText("de-AT", (_goodbye.Id, "Goodbye", "Servus")));
