@@ -186,6 +186,20 @@ namespace Tests.JalreLor
         }
 
         [Fact]
+        public void AnOverrideFileGivesItsTexts()
+        {
+            using var scope = new LanguageTestScope();
+            var id = NewId();
+            string path = scope.WriteLocal("da-DK.txt", FileText("da-DK", (id, "Yes", "Ja")));
+            scope.StartManager();
+            RunFramesUntil(() => Knows(Lang("da-DK")));
+
+            scope.Manager.RequestOverrideLanguage(path);
+            Assert.True(LanguageManager.TryGetTranslationFor(id, out var text));
+            Assert.Equal("Ja", text);
+        }
+
+        [Fact]
         public void DropdownTakesATranslationWithOneLinePerOption()
         {
             using var scope = new LanguageTestScope();
