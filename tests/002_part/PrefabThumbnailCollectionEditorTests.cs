@@ -35,5 +35,19 @@ namespace Tests.EditorParts
             Assert.False(collection.HasPrefab("a"));
             Assert.Contains("Label Prefab Previews Catched: 0", GUIDriver.Pass(editor.OnInspectorGUI));
         }
+
+        [Fact]
+        public void DeletingAllThumbnailsEmptiesTheStoredCollection()
+        {
+            var collection = ScriptableObject.CreateInstance<PrefabThumbnailCollection>();
+            AssetDatabase.CreateAsset(collection, "Assets/BounceEditorData/Editor/prefabThumbnail_collection.asset");
+            collection.Add("a", null);
+            EditorUtility.SetDirty(collection);
+            AssetDatabase.SaveAssets();
+
+            PrefabThumbnails.DeleteAllAssets();
+
+            Assert.DoesNotContain("\"a\"", System.IO.File.ReadAllText(_editor.Full("Assets/BounceEditorData/Editor/prefabThumbnail_collection.asset")));
+        }
     }
 }
