@@ -113,7 +113,7 @@ namespace Start
             var inventory = Add<UI_InventoryPanel>("Inventory", parent);
             var slot = Prefab<UI_InventorySlot>("InventorySlot");
             Set(inventory, "_prefab", slot);
-            Set(inventory, "_iconPrefab", Prefab<UI_InventoryIcon>("InventoryIcon"));
+            Set(inventory, "_iconPrefab", Prefab<UI_InventoryIcon>("InventoryIcon", 1, typeof(Image)));
             Set(inventory, "_poolParent", Pool("Pool", inventory.transform));
             Set(inventory, "_contentParent", UiObject("Slots", inventory.transform).transform);
             Set(manager, "inventoryPanel", inventory);

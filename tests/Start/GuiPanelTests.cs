@@ -111,6 +111,28 @@ namespace Tests.Start
             Assert.DoesNotContain("[Exception]", log.ToString());
         }
 
+        [Fact]
+        public void AnIconDraggedToAnotherInventorySlotIsSavedInThatSlotAlone() { using var world = new GameWorld(); world.Run(typeof(GuiPanelTests), nameof(InventoryDrag)); }
+
+        static void InventoryDrag()
+        {
+            Game.JoinNewCampaign("Inventory");
+            var inventory = Object.FindObjectOfType<UI_InventoryPanel>();
+            var slots = Field<Transform>(inventory, "_contentParent").GetComponentsInChildren<UI_InventorySlot>();
+            NGuid goblin = AssetDb.GetGroupsByKind(AssetDb.DbEntry.EntryKind.Creature).SelectMany(g => g.Entries).Single(e => e.Name == "Goblin").Id;
+            var icon = inventory.HireIcon(goblin);
+            slots[0].PushContent(icon);
+
+            // Dragged from the first slot and dropped on the second.
+            var drag = new PointerEventData(EventSystem.current) { pointerDrag = icon.gameObject };
+            icon.OnBeginDrag(drag);
+            slots[1].OnDrop(drag);
+            icon.OnEndDrag(drag);
+            inventory.SaveData();
+            var saved = JsonUtility.FromJson<UI_InventoryPanel.InventoryPanelData>(PlayerPrefs.GetString("inventory_" + BackendManager.TSUserID + CampaignSessionManager.Id));
+            Assert.Equal(1, Assert.Single(saved.entries).location);
+        }
+
         static TextMeshProUGUI LoadingText() => GUIManager.HasInstance ? Field<TextMeshProUGUI>(GUIManager.Instance, "_loadingMessageText") : null;
 
         /// <summary>A goblin placed as the creature tool places it, once it is on the board.</summary>
