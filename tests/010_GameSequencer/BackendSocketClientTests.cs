@@ -169,5 +169,23 @@ namespace Tests.GameSequencer010
             RunFramesUntil(() => closed);
             Assert.True(BackendSocketClient.Disconnect());
         }
+
+        /// <summary>A board file the server answers with 404: the download ends as failed, so the fetch waiting on it goes on.</summary>
+        [Fact]
+        public void ADownloadTheServerRefusesEndsAsFailed()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string url = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}/";
+            probe.Stop();
+            using var http = new HttpListener();
+            http.Prefixes.Add(url);
+            http.Start();
+            Task.Run(async () => { var ctx = await http.GetContextAsync(); ctx.Response.StatusCode = 404; ctx.Response.Close(); });
+
+            var request = DumberDownloader.S3(url + "board", Path.GetTempFileName());
+            Assert.True(SpinWait.SpinUntil(() => request.HasCompleted, 10000), "the download ends");
+            Assert.False(request.CompletedSuccessfully);
+        }
     }
 }
