@@ -48,6 +48,29 @@ namespace Tests.Start
         }
 
         [Fact]
+        public void MessagesThatCameWhileTheChatWasHiddenAreAllShownWhenItOpens() { using var world = new GameWorld(); world.Run(typeof(UiJobTests), nameof(HiddenChat)); }
+
+        /// <summary>
+        /// A message shown, then 30 (more than the 22 newest a first fill builds): the chat is hidden in the frame of
+        /// the first, before it is shown.
+        /// </summary>
+        static void HiddenChat()
+        {
+            Game.JoinNewCampaign("Hidden Chat");
+            var chat = GUIManager.Instance.Chat;
+            chat.AddEventMessage("Note", "first");
+            Game.Until(() => Events().Contains("Note: first"), "the first message is in the chat");
+            for (int i = 0; i < 30; i++)
+            {
+                chat.AddEventMessage("Note", "n" + i);
+                chat.gameObject.SetActive(false);
+            }
+            chat.gameObject.SetActive(true);
+            Game.Until(() => Events().Contains("Note: n29"), "the last message is in the chat");
+            Assert.All(Enumerable.Range(0, 30), i => Assert.Contains("Note: n" + i, Events()));
+        }
+
+        [Fact]
         public void APlayersAttackRequestReachesTheGmAndIsApproved() { using var world = new GameWorld(); world.Run(typeof(UiJobTests), nameof(Attack)); }
 
         /// <summary>
