@@ -201,6 +201,12 @@ namespace Tests.Physics
             Assert.Equal(4.25f, results[0].distance, 2);
             results.Dispose();
 
+            // A cylinder whose middle is off the origin is cast from that middle.
+            var hits = new NativeArray<BouncePhysics.HitInfo>(4, Allocator.Temp);
+            Assert.Equal(1, BouncePhysics.CylinderCastNonAlloc(new float3(1, -1, 0), new float3(1, 1, 0), 0.5f, x, hits, 10f, filter));
+            Assert.Equal(3f, hits[0].distance, 2);
+            hits.Dispose();
+
             Assert.False(BouncePhysics.SphereCast(float3.zero, 0.5f, -x, out _, 10f, filter));
             Assert.False(BouncePhysics.BoxCast(float3.zero, new float3(0, 1, 1), x, out _, quaternion.identity, 10f, filter));
         }
