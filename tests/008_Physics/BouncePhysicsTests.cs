@@ -307,6 +307,12 @@ namespace Tests.Physics
             Assert.Equal(0.2f, distance, 3);
             Assert.Equal(-1f, direction.x, 3);
             Assert.False(BouncePhysics.ComputePenetration(a, c, out _, out _));
+
+            // A turned a quarter about y: the push-out is still along world x.
+            a.transform.rotation = Quaternion.Euler(0, 90, 0);
+            Assert.True(BouncePhysics.ComputePenetration(a, b, out direction, out distance));
+            Assert.Equal(0.2f, distance, 3);
+            Assert.Equal(-1f, direction.x, 3);
         }
     }
 
