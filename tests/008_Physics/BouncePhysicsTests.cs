@@ -314,6 +314,18 @@ namespace Tests.Physics
             Assert.Equal(0.2f, distance, 3);
             Assert.Equal(-1f, direction.x, 3);
         }
+
+        [Fact]
+        public void ReplacedLayerTakesEffect()
+        {
+            var box = Box(new Vector3(3, 0, 0), Vector3.one, layer: 1);
+            Frames(1);
+            box.ReplacePhysicsLayer(Layer(2));
+            Frames(1);
+
+            Assert.False(BouncePhysics.Raycast(float3.zero, new float3(1, 0, 0), out _, 10f, BouncePhysicsLayers.GetQueryFilterByLayerIndices(1)));
+            Assert.True(BouncePhysics.Raycast(float3.zero, new float3(1, 0, 0), out _, 10f, BouncePhysicsLayers.GetQueryFilterByLayerIndices(2)));
+        }
     }
 
     public class Floater : MonoBehaviour, IBounceFixedUpdate
