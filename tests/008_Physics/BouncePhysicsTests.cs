@@ -341,9 +341,44 @@ namespace Tests.Physics
         }
     }
 
+    public class Pusher : MonoBehaviour, IBounceFixedUpdate<Pusher, float3>
+    {
+        public BouncePhysics.MainThreadDataHandle<float3> Handle;
+
+        public void OnRegisterFixedUpdate(ref BouncePhysics.FixedUpdateCreator fixedUpdateCreator)
+            => fixedUpdateCreator.Register(default(BouncePhysics.FixedUpdateDataAccessor<Pusher, float3>), Push, out Handle);
+
+        static void Push(ref BouncePhysics.FixedUpdateState state) { }
+    }
+
     [Collection("008_Physics")]
     public class BouncePhysicsOwnershipTests : PhysicsWorldFixture
     {
+        [Fact]
+        public void DataHandlesOfARemovedBodyNoLongerWrite()
+        {
+            Pusher MakePusher()
+            {
+                var go = new GameObject("Pusher");
+                go.AddComponent<BounceSphereCollider>();
+                go.AddComponent<Rigidbody>();
+                var pusher = go.AddComponent<Pusher>();
+                Spawn(go, 1, false, pusher);
+                return pusher;
+            }
+            var first = MakePusher();
+            var last = MakePusher();
+            Frames(1);
+            Assert.True(first.Handle.TrySetData(new float3(1, 0, 0)));
+
+            Object.Destroy(first.gameObject);
+            Frames(1);
+
+            // The last body took the freed slot; neither old handle reaches its data.
+            Assert.False(first.Handle.TrySetData(new float3(1, 0, 0)));
+            Assert.False(last.Handle.TrySetData(new float3(1, 0, 0)));
+        }
+
         [Fact]
         public void FixedUpdateFunctionOfTheTargetRunsEachStep()
         {
