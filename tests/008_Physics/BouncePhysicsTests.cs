@@ -435,6 +435,8 @@ namespace Tests.Physics
             Assert.Equal(Unity.Physics.Material.CombinePolicy.Maximum, m.FrictionCombinePolicy);
             Assert.Equal(Unity.Physics.Material.CombinePolicy.GeometricMean, m.RestitutionCombinePolicy);
             Assert.Equal(CollisionResponsePolicy.CollideRaiseCollisionEvents, m.CollisionResponse);
+            legacy.frictionCombine = PhysicMaterialCombine.Average;
+            Assert.Equal(Unity.Physics.Material.CombinePolicy.ArithmeticMean, BouncePhysics.ConvertMaterial(legacy, null, true).FrictionCombinePolicy);
 
             var d = BouncePhysics.ConvertMaterial(null, null, false);
             Assert.Equal(BouncePhysics.DefaultMaterial.dynamicFriction, d.Friction);
