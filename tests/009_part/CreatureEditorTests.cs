@@ -205,15 +205,29 @@ namespace Tests.EditorParts
             GUIDriver.Click("SAVE");
             window.Repaint();
             ContentGuid firstId = window.GetTools().Id;
+            string path = Path.Combine(_editor.ProjectPath, ".tsMod");
+            long firstLength = new FileInfo(path).Length;
 
             GUIDriver.Set("TextField", "Cave Troll Chief");
             window.Repaint();
             GUIDriver.Click("SAVE");
             window.Repaint();
 
-            using Root<CreatureModV3> root = Read(Path.Combine(_editor.ProjectPath, ".tsMod"), out _);
-            Assert.Equal("Cave Troll Chief", root.GetValue().Name.GetString());
-            Assert.Equal(firstId, root.GetValue().Id);
+            using (Root<CreatureModV3> root = Read(path, out _))
+            {
+                Assert.Equal("Cave Troll Chief", root.GetValue().Name.GetString());
+                Assert.Equal(firstId, root.GetValue().Id);
+            }
+
+            // Saved over a longer file, the file keeps nothing of it.
+            foreach (string name in new[] { "Cave Troll Chief of the Deep Caves Beyond the Northern Mountains", "Cave Troll" })
+            {
+                GUIDriver.Set("TextField", name);
+                window.Repaint();
+                GUIDriver.Click("SAVE");
+                window.Repaint();
+            }
+            Assert.Equal(firstLength, new FileInfo(path).Length);
         }
     }
 }
