@@ -70,6 +70,11 @@ namespace Tests.PhysicsEditor
             GUIDriver.Pass(editor.OnInspectorGUI);
             Assert.Equal(0.25f, cylinder.BevelRadius);
 
+            // A lower height typed in caps the bevel at once.
+            GUIDriver.Set("Height", 0.2f);
+            GUIDriver.Pass(editor.OnInspectorGUI);
+            Assert.Equal(0.1f, cylinder.BevelRadius, 5);
+
             GUIDriver.Set("IntSlider", 100);
             GUIDriver.Pass(editor.OnInspectorGUI);
             Assert.Equal(32, cylinder.SideCount);
