@@ -227,5 +227,19 @@ namespace Tests.PhysicsEditor
             Assert.Equal(1 << 2, layers.LayerInteractions[0]);
             Object.DestroyImmediate(layers);
         }
+
+        [Fact]
+        public void TheLayersInspectorPadsShortLayerListsToThirty()
+        {
+            var layers = ScriptableObject.CreateInstance<BouncePhysicsLayers>();
+            layers.LayerNames = new[] { "Ground" };
+            layers.LayerInteractions = new[] { 1 };
+            GUIDriver.Pass(Editor.CreateEditor(layers).OnInspectorGUI);
+
+            Assert.Equal(30, layers.LayerNames.Length);
+            Assert.Equal("Ground", layers.LayerNames[0]);
+            Assert.Equal(30, layers.LayerInteractions.Length);
+            Object.DestroyImmediate(layers);
+        }
     }
 }
