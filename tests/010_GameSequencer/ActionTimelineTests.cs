@@ -67,6 +67,37 @@ namespace Tests010
             }
         }
 
+        /// <summary>
+        /// A creature's emote sent to a state it lacks (a persistent emote's JumpToState(1), its timeline of one state):
+        /// the jump is dropped and the emote plays from its first state, whose HOLD holds it at that state's end.
+        /// </summary>
+        [Fact]
+        public void AJumpToAStateTheEmoteLacksIsDroppedAndItsHoldHolds()
+        {
+            var emote = new GameObject("Emote");
+            emote.SetActive(false);
+            var director = emote.AddComponent<PlayableDirector>();
+            var action = emote.AddComponent<ActionTimeline>();
+            try
+            {
+                var timeline = ScriptableObject.CreateInstance<TimelineAsset>();
+                Track<TimelineStateTrack>(timeline, Clip(0, 0.5, State(TimelineStateBehaviour.StateBehaviour.HOLD)), Clip(0.5, 0.5, State(TimelineStateBehaviour.StateBehaviour.NONE)));
+                director.playableAsset = timeline;
+                emote.SetActive(true);
+                action.Setup(null);
+
+                action.JumpToState(2);
+                for (int i = 0; i < 8; i++)
+                    PlayerLoop.RunFrame(0.1f);
+
+                Assert.Equal(0.5, director.time);
+            }
+            finally
+            {
+                Object.DestroyImmediate(emote);
+            }
+        }
+
         private static TimelineStateClip State(TimelineStateBehaviour.StateBehaviour behaviour)
         {
             var state = ScriptableObject.CreateInstance<TimelineStateClip>();
