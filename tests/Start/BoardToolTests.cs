@@ -5,6 +5,8 @@ using DataModel;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.EventSystems;
+using UnityEngine.InputSystem;
+using UnityEngine.InputSystem.LowLevel;
 using Xunit;
 using static Start.SceneBuild;
 
@@ -47,6 +49,45 @@ namespace Tests.Start
             Game.Frames(10);
             return (tile, centre);
         }
+
+        [Fact]
+        public void DeleteWithTheSelectionToolTakenAgainAfterACancelledBoxLeavesTheTiles() { using var world = new GameWorld(); world.Run(typeof(BoardToolTests), nameof(CancelledSelection)); }
+
+        static void CancelledSelection()
+        {
+            Game.JoinNewCampaign("Selection");
+            (NGuid tile, Vector2 centre) = TileInHand();
+            Game.LeftButton(true);
+            Game.LeftButton(false);
+            Game.Until(() => Placed(tile).Count == 1, "the tile is on the board");
+
+            // A box drawn over the tile with the selection tool (dragged across it, raised, clicked), then right-clicked
+            // away, which puts the tool away; the tool is taken again and the delete key pressed with no box drawn.
+            BoardToolManager.Instance.SwitchToTool<TilesSelectionBoardTool>();
+            Game.Until(() => SelectionState() == "Idle", "the selection tool is in hand");
+            Game.MoveMouseTo(centre + new Vector2(-80, -80));
+            Game.LeftButton(true);
+            Game.MoveMouseTo(centre + new Vector2(80, 80));
+            Game.Frames(20);
+            Game.LeftButton(false);
+            Game.MoveMouseTo(centre + new Vector2(80, 160));
+            Game.LeftButton(true);
+            Game.LeftButton(false);
+            Game.Until(() => SelectionState() == "Selected", "the box is selected");
+            InputState.Change(Mouse.current.rightButton, 1f);
+            Game.Frames(1);
+            InputState.Change(Mouse.current.rightButton, 0f);
+            Game.Until(() => BoardToolManager.CurrentTool is DefaultBuildingTool, "the selection tool is put away");
+            BoardToolManager.Instance.SwitchToTool<TilesSelectionBoardTool>();
+            Game.Until(() => SelectionState() == "Idle", "the selection tool is in hand again");
+
+            Game.Press("delete");
+            Game.Frames(30);
+            Assert.Single(Placed(tile));
+        }
+
+        static string SelectionState() => BoardToolManager.CurrentTool is TilesSelectionBoardTool tool
+            ? Field<object>(tool, "_states").GetType().GetProperty("CurrentState").GetValue(Field<object>(tool, "_states")).ToString() : null;
 
         [Fact]
         public void ACreatureSpawnedIsMovedAndItsNameShown() { using var world = new GameWorld(); world.Run(typeof(BoardToolTests), nameof(Creature)); }
