@@ -126,8 +126,10 @@ public class PlaceableLightManager : SimpleSingletonBehaviour<PlaceableLightMana
     }
 
     public static void UpdateLights(Camera cam) {
-        // Send the gpu light data onto the gpu immediately, once last frame's dynamic jobs are done.
+        // Wait for last frame's jobs to complete and kill the jobs.
         JobHandle.CombineDependencies(_currentFrameDynamicLightJobs).Complete();
+        _currentFrameDynamicLightJobs.Clear();
+        // Send the gpu light data, which those jobs wrote, onto the gpu immediately.
         UploadGpuLightData();
         
         var lightSetBufParams = _lightSets.GetBufferUnsafe(out int lightSetLen);
@@ -164,9 +166,6 @@ public class PlaceableLightManager : SimpleSingletonBehaviour<PlaceableLightMana
     }
 
     private static void UpdateDynamicLights(in RigidTransform camRt, float camNearClipPlane, LightSet[] lightSetsBuf, int lightSetsLen) {
-        // Wait for last frame's jobs to complete and kill the jobs.
-        JobHandle.CombineDependencies(_currentFrameDynamicLightJobs).Complete();
-        _currentFrameDynamicLightJobs.Clear();
         // Cleanup last frame's command buffers.
         _dynamicLightCommandBuffer.Clear();
         // Rebuild lights per type.
@@ -401,7 +400,7 @@ public class PlaceableLightManager : SimpleSingletonBehaviour<PlaceableLightMana
         }
 
         public static void InformOfDynamicsUpdate(JobHandle dynamicUpdateJobHandle) {
-            // The handles are completed at the start of the next UpdateDynamicLights.
+            // The handles are completed at the start of the next UpdateLights.
             _currentFrameDynamicLightJobs.Add(dynamicUpdateJobHandle);
         }
 
