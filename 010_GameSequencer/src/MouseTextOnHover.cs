@@ -27,17 +27,20 @@ public class MouseTextOnHover : MonoBehaviour, IPointerEnterHandler, IPointerExi
 	private void OnDisable() {
 		// Only clears the mouse text if it is still ours, so another control's hover text is not
 		// wiped.
-		string shownText = inputAction != null ? mouseHoverText + " <color=grey>[" + inputAction.action.GetBindingDisplayString(0, InputBinding.DisplayStringOptions.DontIncludeInteractions) + "]</color>" : mouseHoverText;
-		if(MouseManager.GetMouseText() == shownText)
+		if(MouseManager.GetMouseText() == ShownText())
 			MouseManager.ShowMouseText(mouseHoverText, false);
 	}
 
+	/// <summary>
+	/// The hover text with the first binding's display string appended in grey, so the hint follows
+	/// any rebinding.
+	/// </summary>
+	private string ShownText() => inputAction != null
+		? mouseHoverText + " <color=grey>[" + inputAction.action.GetBindingDisplayString(0, InputBinding.DisplayStringOptions.DontIncludeInteractions) + "]</color>"
+		: mouseHoverText;
+
 	public void OnPointerEnter(PointerEventData eventData) {
-		// Appends the first binding's display string in grey, so the hint follows any rebinding.
-		if(inputAction != null)
-			MouseManager.ShowMouseText(mouseHoverText + " <color=grey>[" + inputAction.action.GetBindingDisplayString(0, InputBinding.DisplayStringOptions.DontIncludeInteractions) + "]</color>");
-		else
-			MouseManager.ShowMouseText(mouseHoverText);
+		MouseManager.ShowMouseText(ShownText());
 		if(collection != null)
 			UI_HelpBar.DisplayHelpCollection(collection);
 	}
