@@ -26,15 +26,16 @@ namespace Spaghet
         view.nodeTarget.onAfterEdgeConnected -= onChange;
         view.nodeTarget.onAfterEdgeDisconnected -= onChange;
       }
-      view.nodeTarget.onAfterEdgeConnected += onChange;
-      view.nodeTarget.onAfterEdgeDisconnected += onChange;
-      view.RegisterCallback<DetachFromPanelEvent>(e => Unsubscribe());
-      view.RegisterCallback<AttachToPanelEvent>(e =>
+      // Unsubscribing first keeps one subscription when the view is attached after this call.
+      void Subscribe()
       {
         Unsubscribe();
         view.nodeTarget.onAfterEdgeConnected += onChange;
         view.nodeTarget.onAfterEdgeDisconnected += onChange;
-      });
+      }
+      Subscribe();
+      view.RegisterCallback<DetachFromPanelEvent>(e => Unsubscribe());
+      view.RegisterCallback<AttachToPanelEvent>(e => Subscribe());
     }
   }
 }
