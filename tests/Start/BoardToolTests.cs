@@ -5,8 +5,6 @@ using DataModel;
 using Unity.Mathematics;
 using UnityEngine;
 using UnityEngine.EventSystems;
-using UnityEngine.InputSystem;
-using UnityEngine.InputSystem.LowLevel;
 using Xunit;
 using static Start.SceneBuild;
 
@@ -74,9 +72,7 @@ namespace Tests.Start
             Game.LeftButton(true);
             Game.LeftButton(false);
             Game.Until(() => SelectionState() == "Selected", "the box is selected");
-            InputState.Change(Mouse.current.rightButton, 1f);
-            Game.Frames(1);
-            InputState.Change(Mouse.current.rightButton, 0f);
+            Game.RightClickAt(MouseManager.Position);
             Game.Until(() => BoardToolManager.CurrentTool is DefaultBuildingTool, "the selection tool is put away");
             BoardToolManager.Instance.SwitchToTool<TilesSelectionBoardTool>();
             Game.Until(() => SelectionState() == "Idle", "the selection tool is in hand again");

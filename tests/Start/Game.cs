@@ -57,6 +57,16 @@ namespace Tests.Start
             Frames(1);
         }
 
+        /// <summary>A right click at the screen point: the button is held for two frames, then let go for two.</summary>
+        public static void RightClickAt(Vector2 screen)
+        {
+            MoveMouseTo(screen);
+            InputState.Change(Mouse.current.rightButton, 1f);
+            Frames(2);
+            InputState.Change(Mouse.current.rightButton, 0f);
+            Frames(2);
+        }
+
         /// <summary>
         /// Moves the mouse until the game's cursor is at the screen point. The game's cursor (MouseManager) follows the
         /// mouse's motion: a frame moves it by the mouse delta times the screen height and twice the frame time.

@@ -135,7 +135,7 @@ namespace Tests.Start
             Game.Frames(2);
 
             // A right click on it, in its editor, opens its menu.
-            RightClickAt(CameraController.GetCamera().WorldToScreenPoint(item.HideVolume.Bounds.center));
+            Game.RightClickAt(CameraController.GetCamera().WorldToScreenPoint(item.HideVolume.Bounds.center));
             Game.Until(() => BoardToolManager.CurrentTool is GMHideVolumeMenuBoardTool, "its menu is open");
             Click("Toggle Visibility");
             Game.Until(() => BoardVolumes().Single(v => v.Id == id).State != state, "the board's volume is toggled");
@@ -175,7 +175,7 @@ namespace Tests.Start
             // name shows over the board where the camera sees it; then delete.
             Game.Frames(2);
             Vector2 onBlock = CameraController.GetCamera().WorldToScreenPoint(block.transform.position + Vector3.up * 0.9f);
-            RightClickAt(onBlock);
+            Game.RightClickAt(onBlock);
             Game.Until(() => BoardToolManager.CurrentTool is GMBlockInteractMenuBoardTool, "its menu is open");
             Click("Convert to bookmark");
             Player.SubmitTyped("Harbour");
@@ -183,7 +183,7 @@ namespace Tests.Start
                 .Any(t => t.gameObject.activeInHierarchy && Field<TextMeshProUGUI>(t, "text").text == "Harbour"), "the bookmark's name shows over the board");
             // A second on (a right click within the multi-tap delay of the last would be a double tap), its menu again.
             Game.Frames(60);
-            RightClickAt(onBlock);
+            Game.RightClickAt(onBlock);
             Game.Until(() => BoardToolManager.CurrentTool is GMBlockInteractMenuBoardTool, "its menu is open again");
             Click("Delete");
             Game.Until(() => MarkerManager.MarkerList.Length == 0 && !block.gameObject.activeSelf, "the marker is deleted");
@@ -280,7 +280,7 @@ namespace Tests.Start
             Vector2 at = default, last = default;
             Game.Until(() => { last = at; at = Player.OnScreen(piece); return Vector2.Distance(at, last) < 0.01f; },
                 "the piece stands still on the screen");
-            RightClickAt(at);
+            Game.RightClickAt(at);
             Game.Until(() => BoardToolManager.CurrentTool is GMBlockInteractMenuBoardTool, "its menu is open");
         }
 
@@ -288,17 +288,8 @@ namespace Tests.Start
         static void CloseMenu()
         {
             Game.Frames(60);
-            RightClickAt(MouseManager.Position);
+            Game.RightClickAt(MouseManager.Position);
             Game.Until(() => BoardToolManager.CurrentTool is DefaultBoardTool, "the menu is closed");
-        }
-
-        static void RightClickAt(Vector2 screen)
-        {
-            Game.MoveMouseTo(screen);
-            InputState.Change(Mouse.current.rightButton, 1f);
-            Game.Frames(2);
-            InputState.Change(Mouse.current.rightButton, 0f);
-            Game.Frames(2);
         }
 
         /// <summary>The item of that title in the open menu, once it shows.</summary>
