@@ -14,11 +14,13 @@ public class DebugGUI : SingletonBehaviour<DebugGUI>
     }
 
     /// <summary>
-    /// Popping drains the stack, so each message is drawn once, newest first.
+    /// The stack is drained after Repaint, so each message is drawn once, newest first.
     /// </summary>
     private void OnGUI()
     {
-        while (_stringStack.Count > 0)
-            GUILayout.TextArea(_stringStack.Pop());
+        foreach (var message in _stringStack)
+            GUILayout.TextArea(message);
+        if (Event.current.type == EventType.Repaint)
+            _stringStack.Clear();
     }
 }
