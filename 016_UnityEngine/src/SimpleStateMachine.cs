@@ -27,6 +27,7 @@ public class SimpleStateMachine<T,TEnum> where T : SimpleState where TEnum:struc
     
     private T _currentState;
     private TEnum _currentStateName;
+    private bool _started;
     public void AddState(TEnum stateEnum, T simpleState)
     {
         if (_stateLookup.ContainsKey(stateEnum))
@@ -51,13 +52,17 @@ public class SimpleStateMachine<T,TEnum> where T : SimpleState where TEnum:struc
             return;
         }
 
-        // The first switch only begins the state already named current; toState is ignored on this
-        // call.
-        if (_currentState == null)
+        // AddState binds the current state without Begin, so a first switch to it begins it; a
+        // first switch to another state switches as below.
+        if (!_started)
         {
-            _currentState = _stateLookup[_currentStateName];
-            _currentState.Begin();
-            return;
+            _started = true;
+            if (EqualityComparer<TEnum>.Default.Equals(_currentStateName, toState))
+            {
+                _currentState = _stateLookup[_currentStateName];
+                _currentState.Begin();
+                return;
+            }
         }
 
         // Switching to the state already current is a no-op, so End and Begin are not re-run.
