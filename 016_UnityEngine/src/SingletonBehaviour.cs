@@ -99,9 +99,8 @@ public class SingletonBehaviour<T> : MonoBehaviour, ISingletonBehaviour where T 
 
     protected virtual void OnDestroy()
     {
-        // Only the instance field is checked, so destroying any duplicate also clears the instance
-        // and calls OnInstanceDestroy on it.
-        if (HasInstance)
+        // Only the object held as the instance clears the instance field and calls OnInstanceDestroy.
+        if (HasInstance && _instance == this)
         {
             OnInstanceDestroy();
             _instance = null;
