@@ -98,10 +98,11 @@ public abstract class SingletonStateMBehaviour<StateMKind, StateKind> : StateMBe
 
     public void ClearInstance()
     {
-        // Clears the static OnStateChange subscribers so they do not carry over to the next
+        // Clears the static event subscribers so they do not carry over to the next
         // instance.
         _instance = null;
         OnStateChange = null;
+        OnStateWillTransition = null;
     }
 
     internal override void DuringChangeInternal(StateKind oldState, StateKind newState)
