@@ -136,6 +136,7 @@ public class SplittableLinkedList<T> : IEnumerable<T>
         if (l == null)
         {
             // The first node of an empty list takes stored index 0.
+            _indexOffset = 0;
             Last = new Node(0, value, Last, null);
         }
         else
@@ -176,19 +177,20 @@ public class SplittableLinkedList<T> : IEnumerable<T>
     }
 
     /// <summary>
-    /// The offset rises before the empty check, so a list started by AddFirst has offset 1 with a
-    /// node stored at 0.
+    /// The offset rises for each node added in front of existing ones, so a list started by
+    /// AddFirst has offset 0 with a node stored at 0.
     /// </summary>
     public Node AddFirst(T value)
     {
         var f = First;
-        _indexOffset++;
         if (f == null)
         {
+            _indexOffset = 0;
             First = new Node(0, value, null, First);
         }
         else
         {
+            _indexOffset++;
             var newIndex = f._offsetIndex - 1;
             First = new Node(newIndex, value, null, First);
             f.Previous = First;
@@ -282,7 +284,8 @@ public class SplittableLinkedList<T> : IEnumerable<T>
             _indexOffset = 0 - node._offsetIndex
         };
 
-        // When the split starts at the head, this list ends up empty, but its offset is not reset.
+        // When the split starts at the head, this list ends up empty; its offset is reset by the
+        // next AddLast or AddFirst.
         if(First == node)
         {
             First = null;
@@ -302,8 +305,8 @@ public class SplittableLinkedList<T> : IEnumerable<T>
     }
 
     /// <summary>
-    /// Copies node through the end, then drops them by moving Last back; the dropped nodes stay
-    /// linked from the new Last.
+    /// Copies node through the end, then drops them by moving Last back and unlinking them from
+    /// the new Last.
     /// </summary>
     public T[] PopFrom(Node node)
     {
@@ -321,9 +324,11 @@ public class SplittableLinkedList<T> : IEnumerable<T>
         }
         BDebug.AssertHard(iPos == startCount);
         
-        if (Last == First)
+        if (node == First)
             First = node.Previous;
         Last = node.Previous;
+        if (Last != null)
+            Last.Next = null;
 
         return rtn;
     }
