@@ -350,9 +350,7 @@ public abstract class StateMBehaviour<StateMKind, StateKind> : MonoBehaviour
   }
 
   protected bool SwitchState(byte id) {
-    // Throws before any check when there is no current state, because CurrentStateID dereferences
-    // CurrentState.
-    if (CurrentStateID == id) { return false; }
+    if (CurrentState != null && CurrentStateID == id) { return false; }
     if (!_stateIdLookup.TryGetValue(id, out var state)) {
       throw new System.Exception("StateMachine does not contain this state");
     }
@@ -362,7 +360,7 @@ public abstract class StateMBehaviour<StateMKind, StateKind> : MonoBehaviour
 
   protected bool SwitchState<T, Y>(Y arg) where T : IBaseState<Y>, StateKind {
     var type = typeof(T);
-    if (CurrentState.Type == type) { return false; }
+    if (CurrentState != null && CurrentState.Type == type) { return false; }
     if (!_stateLookup.TryGetValue(type, out var state)) {
       throw new System.Exception("StateMachine does not contain this state");
     }
@@ -372,7 +370,7 @@ public abstract class StateMBehaviour<StateMKind, StateKind> : MonoBehaviour
 
   protected bool SwitchState<T>() where T : StateKind {
     var type = typeof(T);
-    if (CurrentState.Type == type) { return false; }
+    if (CurrentState != null && CurrentState.Type == type) { return false; }
     if (!_stateLookup.TryGetValue(type, out var state)) {
       throw new System.Exception("StateMachine does not contain this state");
     }
