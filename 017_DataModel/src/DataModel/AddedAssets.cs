@@ -130,9 +130,8 @@ namespace DataModel
 
             var job = DisableMatchingAssetsJob<DeleteIntersectingLayoutPredicate, DeleteIntersectingDeletePredicate>.Create( UncommittedTransforms, UncommittedLayouts,
                 disabledId, layoutPred, deletePred );
-            // Scheduled without dependsOn. The caller's handle is only combined afterwards, so
-            // this job may run before that prior work finishes.
-            var subRegistryHandle = job.Schedule();
+            // Scheduled after dependsOn, so this job waits for that prior work to finish.
+            var subRegistryHandle = job.Schedule( dependsOn );
 
             return JobHandle.CombineDependencies( subRegistryHandle, dependsOn );
         }
@@ -160,9 +159,8 @@ namespace DataModel
         #region Animation
         public JobHandle DropIn( float time, NativeArray<ShaderState> shaderState )
         {
-            // UncommittedLayouts is read before IsCreated is checked, so the layout list must be
-            // valid even when the transforms list is not.
-            var layoutCount = UncommittedLayouts.Length;
+            // An uncreated layout list is treated as empty.
+            var layoutCount = UncommittedLayouts.IsCreated ? UncommittedLayouts.Length : 0;
             if (!UncommittedTransforms.IsCreated || layoutCount == 0)
                 return default;
 
