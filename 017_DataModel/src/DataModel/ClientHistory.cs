@@ -281,9 +281,9 @@ namespace DataModel
             }
 
             
-            // The first element added back after tailNode is the new uncommitted head, or null if
-            // none were kept.
-            _firstUncommittedNode = tailNode?.Next;
+            // The first element added back after tailNode (or first in the list, when no committed
+            // element is left) is the new uncommitted head, or null if none were kept.
+            _firstUncommittedNode = tailNode != null ? tailNode.Next : _elements.First;
             if (zonesToInvalidate.Count > 0)
             {
                 var handles = default(JobHandle);
