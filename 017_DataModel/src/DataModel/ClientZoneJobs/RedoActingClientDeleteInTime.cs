@@ -128,7 +128,7 @@ namespace DataModel.ClientZoneJobs
                 
                 // The active length shrinks by the removed count. The tail past it is then moved
                 // down behind it.
-                Transforms.ActiveLength = destinationTransformIndex;
+                Transforms.ActiveLength -= sourceTransformIndex - destinationTransformIndex;
                 AssetHelperTasks.CopyRemaining(Transforms, sourceTransformIndex, destinationTransformIndex);
                 
                 FollowOnScanner.AssertValid(ActiveLayouts);
