@@ -118,10 +118,11 @@ namespace DataModel.ClientZoneJobs
                 ref PlaceableLayout layout = ref _layouts.ElementReadOnlyRef(l);
                 ushort count = layout.AssetCount;
                     
-                if (!_placeablesWithLights.ContainsKey(layout.AssetId))
+                if (layout.IsDisabled || !_placeablesWithLights.ContainsKey(layout.AssetId))
                 {
-                    // The index is still moved past pieces with no lights so that later layouts
-                    // stay aligned.
+                    // The index is still moved past pieces with no lights, or of a disabled
+                    // layout (which the survey sizing the buffers leaves out), so that later
+                    // layouts stay aligned.
                     index += count;
                 }
                 else
@@ -139,38 +140,45 @@ namespace DataModel.ClientZoneJobs
 
                         // Compute info we need
                         int nTotalLights = 0;
-                        // Lights per piece are the sum over all sub-assets of the placeable.
-                        // Sub-assets with 2 and 3 lights give 5.
+                        // Lights per piece are the sum over all sub-assets of the placeable, counting
+                        // lights that have a local layout entry. Sub-assets with 2 and 3 lights give 5.
                         for (int i = 0; i < assetData.Length; i++)
                         {
                             PlaceableLocalAssetData item = assetData[i];
-                            nTotalLights += item.Resources.StaticLightsInfo.Length;
+                            ref BlobArray<TsStaticLightInfo> infos = ref item.Resources.StaticLightsInfo;
+                            for (int s = 0; s < infos.Length; s++)
+                            {
+                                if (IndexOfLightLayout(_localLightLayouts, infos[s].LightPrototypeIndex) != -1)
+                                    nTotalLights++;
+                            }
                         }
 
-                        // GPU lights are interleaved by piece: piece k's lights start at k times
-                        // the stride past the layout's base.
+                        // GPU lights are interleaved by enabled piece: the k-th one's lights start
+                        // at k times the stride past the layout's base.
                         int gpuStride = nTotalLights;
 
                         int layoutStart = index;
                         int layoutEnd = layoutStart + count;
                         
+                        int gpuLightsAlreadyWritten = gpuLights;
                         {
-                            int gpuLightsAlreadyWritten = gpuLights;
                             for (int i = layoutStart; i < layoutEnd; i++)
                             {
                                 ref var item = ref _placeables.ElementReadOnlyRef(i);
+                                // Disabled pieces get no block, as the survey that sizes the
+                                // buffers counts enabled pieces only.
+                                if (item.DisabledBy.IsSet) continue;
                                 
                                 // Each piece records its first GPU light and its light count. The
                                 // count is cast to a byte, so more than 255 lights per piece wrap.
                                 ShaderState.SetStaticLightState(ref _shaderState.ElementRef(item.ShaderStateId), (uint)(_staticLightGpuSection.Index + gpuLightsAlreadyWritten), (byte)nTotalLights);
-                                // The first piece starts at the base, the second at base + stride,
-                                // and so on. Disabled pieces still get a block.
+                                // The first enabled piece starts at the base, the next at base +
+                                // stride, and so on.
                                 gpuLightsAlreadyWritten += gpuStride;
                             }
                         }
                         
                         // Process all assetdata blobs, looking for ones with nonzero lights
-                        int copied = 0;
                         int gpuLightsWrittenForLayout = 0;
                         // For each assetData - all will index the same placeable
                         for (int ad = 0; ad < assetData.Length; ad++)
@@ -217,8 +225,8 @@ namespace DataModel.ClientZoneJobs
                                 for (int t = layoutStart; t < layoutEnd; t++)
                                 {
                                     ref var d = ref _placeables.ElementReadOnlyRef(t);
-                                    // Disabled pieces are skipped, but gpuCount is not advanced
-                                    // for them, so later pieces take their slots.
+                                    // Disabled pieces are skipped; they have no block, so gpuCount
+                                    // stays for the next piece.
                                     if (d.DisabledBy.IsSet) continue;
                                     
                                     var layoutEuler = AssetMath.DecodeAngleToQuaternion(d.Rotation);
@@ -246,8 +254,6 @@ namespace DataModel.ClientZoneJobs
                                     
                                     startOffset++;
                                     startOffsetCount = startOffsetCount + 1;
-                                    
-                                    copied++;
                                     gpuCount += gpuStride;
                                 }
 
@@ -263,10 +269,10 @@ namespace DataModel.ClientZoneJobs
                         }
 
                         index += count;
-                        // The total moves on by the lights actually copied, while the shader-state
-                        // offsets above assumed the full stride for every piece.
-                        gpuLights += copied;
+                        // The total moves on past the blocks given to the enabled pieces above.
+                        gpuLights = gpuLightsAlreadyWritten;
                     }
+                    else index += count;
                 }
             }
         }
