@@ -290,9 +290,9 @@ namespace DataModel
                         {
                             hasTiles = true;
                             var size = colliderBounds.size;
-                            // Only the first layout of grid-aligned tiles is used, and its first
+                            // Only the first non-empty layout of grid-aligned tiles is used, and its first
                             // asset becomes the placement origin, so layout order matters.
-                            if (indexOfGridAlignedTileToAcceptAsTruePlacementOrigin == -1 && IntSizedXZ(size))
+                            if (indexOfGridAlignedTileToAcceptAsTruePlacementOrigin == -1 && layout.AssetCount > 0 && IntSizedXZ(size))
                             {
                                 indexOfGridAlignedTileToAcceptAsTruePlacementOrigin = assetIdx;
                             }
