@@ -295,9 +295,8 @@ namespace DataModel
 			{
 				for (var i = 0; i < freed; i++)
 				{
-					// Reused slots are generated with their position i in the popped list, while
-					// fresh slots use their own id.
-					localShaderState[poppedIdsTmp[i]] = stateGenerator.Gen(i);
+					// Reused slots are generated with their own id, as fresh slots are.
+					localShaderState[poppedIdsTmp[i]] = stateGenerator.Gen(poppedIdsTmp[i]);
 				}
 			}
 			else
