@@ -299,12 +299,22 @@ namespace DataModel
 
         /// <summary>
         /// Recomputes what the selection deletes on the authoritative board, replacing any subsets
-        /// that were loaded or predicted. The old Assets in the cleared lists are not disposed
-        /// here.
+        /// that were loaded or predicted. The old Assets are disposed before the lists are
+        /// cleared.
         /// </summary>
         public override JobHandle CommitAction(Board board, Client client, HistoryIds ids)
         {
             Selection selection = Op.Selection;
+
+            for (int i = 0; i < IntersectedZones.Count; i++)
+            {
+                IntersectedZones[i].Assets?.Dispose();
+            }
+
+            for (int i = 0; i < EnclosedZones.Count; i++)
+            {
+                EnclosedZones[i].Assets?.Dispose();
+            }
 
             IntersectedZones.Clear();
             EnclosedZones.Clear();
