@@ -285,9 +285,8 @@ namespace DataModel
         }
 
         /// <summary>
-        /// The two jobs touch separate lists, so each one runs independently and is only combined
-        /// with dependsOn, not scheduled after it. The create predicate's flag differs between the
-        /// sides.
+        /// Each job is scheduled after dependsOn, since earlier work may still use the same lists.
+        /// The create predicate's flag differs between the sides.
         /// </summary>
         public JobHandle DisableIntersectingSelection(Selection selection, uint disabledId, JobHandle dependsOn)
         {
@@ -296,8 +295,7 @@ namespace DataModel
             if (ActingClientsTransforms.IsCreated)
             {
                 var createPredicate = new ClientZoneJobs.DeleteIntersectingLayoutPredicate(selection.PointInTime, false);
-                // The job is scheduled with no dependency, so it can overlap work that dependsOn
-                // still covers.
+                // The job waits on dependsOn, so it cannot overlap work that still uses these lists.
                 dependsOn = JobHandle.CombineDependencies(
                     ClientZoneJobs
                         .DisableMatchingAssetsJob<ClientZoneJobs.DeleteIntersectingLayoutPredicate, ClientZoneJobs.DeleteIntersectingDeletePredicate>.Create(
@@ -306,7 +304,7 @@ namespace DataModel
                             disabledId,
                             createPredicate,
                             deletionPredicate)
-                        .Schedule(), dependsOn);
+                        .Schedule(dependsOn), dependsOn);
             }
 
             if (OtherClientsTransforms.IsCreated)
@@ -320,7 +318,7 @@ namespace DataModel
                             disabledId,
                             createPredicate,
                             deletionPredicate)
-                        .Schedule(), dependsOn);
+                        .Schedule(dependsOn), dependsOn);
             }
             return dependsOn;
         }
@@ -487,25 +485,31 @@ namespace DataModel
 
         public bool TryGetLayout(uint layoutId, out PlaceableLayout layout)
         {
-            // Unlike the pointer lookup, this loops over both lists without checking IsCreated.
+            // Like the pointer lookup, unallocated lists are skipped.
             // The first layout with a matching local id wins, and the acting side is checked
             // first.
-            foreach (var k in ActingClientsAssetToLayoutMapping)
+            if (ActingClientsAssetToLayoutMapping.IsCreated)
             {
-                if (k.CzaLocalUniqueId != layoutId)
-                    continue;
+                foreach (var k in ActingClientsAssetToLayoutMapping)
+                {
+                    if (k.CzaLocalUniqueId != layoutId)
+                        continue;
 
-                layout = k;
-                return true;
+                    layout = k;
+                    return true;
+                }
             }
             
-            foreach (var k in OtherClientsLayouts)
+            if (OtherClientsLayouts.IsCreated)
             {
-                if (k.CzaLocalUniqueId != layoutId)
-                    continue;
+                foreach (var k in OtherClientsLayouts)
+                {
+                    if (k.CzaLocalUniqueId != layoutId)
+                        continue;
 
-                layout = k;
-                return true;
+                    layout = k;
+                    return true;
+                }
             }
 
             layout = default;
