@@ -120,7 +120,7 @@ namespace DataModel
             for (int j = 0; j < size; j++)
             {
                 OpHandlerBase[] handlers = _syncDataProviders[j].Item3;
-                int len = handlers.Length;
+                int len = handlers == null ? 0 : handlers.Length;
                 
                 for( int i = 0; i < len; i++)
                 {
