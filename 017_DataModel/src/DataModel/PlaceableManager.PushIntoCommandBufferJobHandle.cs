@@ -57,8 +57,8 @@ namespace DataModel
 				else
 				{
 					var mArr = _tmpBatchArrays[m].AsManagedArray;
-					var arrLen = mArr.Length;
-					// This path draws one mesh per element of the whole managed array, not per
+					var arrLen = _totals[m];
+					// This path draws one mesh per filled element of the managed array, up to
 					// totals[m].
 					for (int i = 0; i < arrLen; i++)
 					{
