@@ -144,13 +144,14 @@ namespace DataModel
 
 			/// <summary>
 			/// The managed list is pinned through a GCHandle so the job struct can reach it; the
-			/// handle is never freed here.
+			/// handle is freed once Execute has taken the list.
 			/// </summary>
 			public static SerializeExtension0Job Create(Writer writer, List<Zone.CollatedZoneData> zoneData) => new SerializeExtension0Job { _writer = writer, _gcHandle = GCHandle.Alloc (zoneData) };
 
 			public void Execute()
 			{
 				var list = (List<Zone.CollatedZoneData>)_gcHandle.Target;
+				_gcHandle.Free();
 				var zoneCount = list.Count;
 
 				SerializeExtensionHeader0AndAppend (_writer);
