@@ -133,7 +133,7 @@ namespace LegacyDataModel.Beta
         }
 
         public override bool Equals(object other) => other is AtmosphereDataV2 && Equals((AtmosphereDataV2)other);
-        public bool Equals(AtmosphereDataV2 other) => music == other.music && musicVolume == other.musicVolume && ambientMusic == other.ambientMusic && ambientVolume == other.ambientVolume && dayCycle == other.dayCycle && timeOfDay == other.timeOfDay && sunDirection == other.sunDirection && posteffect == other.posteffect && postEffectAmount == other.postEffectAmount && fogMultiplier == other.fogMultiplier && waterKind == other.waterKind && waterDepth == other.waterDepth && waterFogFactor == other.waterFogFactor;
+        public bool Equals(AtmosphereDataV2 other) => music == other.music && musicVolume == other.musicVolume && ambientMusic == other.ambientMusic && ambientVolume == other.ambientVolume && dayCycle == other.dayCycle && timeOfDay == other.timeOfDay && sunDirection == other.sunDirection && posteffect == other.posteffect && postEffectAmount == other.postEffectAmount && fogMultiplier == other.fogMultiplier && waterKind == other.waterKind && waterDepth == other.waterDepth && waterFogFactor == other.waterFogFactor && exposure == other.exposure;
         public override int GetHashCode() => Bounce.Unmanaged.HashCode.Combine(music, musicVolume, ambientMusic, ambientVolume, dayCycle, timeOfDay, sunDirection, posteffect, postEffectAmount, fogMultiplier);
         public static bool operator ==(AtmosphereDataV2 lhs, AtmosphereDataV2 rhs) => lhs.Equals(rhs);
         public static bool operator !=(AtmosphereDataV2 lhs, AtmosphereDataV2 rhs) => !lhs.Equals(rhs);
