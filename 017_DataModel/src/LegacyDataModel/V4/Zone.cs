@@ -43,7 +43,7 @@ namespace LegacyDataModel.V4
 
         /// <summary>
         /// InactiveSet stays null unless initData is true or it is filled by deserialization, and
-        /// Dispose calls it without a null check.
+        /// Dispose skips it when null.
         /// </summary>
         public Zone(short3 coord, NativeIdGeneratorInt64 layoutIdGenerator = default, StateMachineManager? stateMachineManager = null, bool initData = false)
         {
@@ -76,7 +76,7 @@ namespace LegacyDataModel.V4
                 }
             }
             
-            InactiveSet.Dispose();
+            InactiveSet?.Dispose();
             InactiveSet = null;
             LocalHideVolumes.Dispose();
             InactiveSet = null;
