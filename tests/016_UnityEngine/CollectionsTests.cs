@@ -195,6 +195,33 @@ namespace Tests016
         }
 
         [Fact]
+        public void PopFromLeavesOnlyTheNodesBeforeIt()
+        {
+            var l = Make(1, 2, 3, 4, 5);
+            l.PopFrom(l.FindNode(x => x == 3));
+            Assert.Equal(new[] { 1, 2 }, l.ToArray());
+
+            Assert.Equal(new[] { 1, 2 }, l.PopFrom(l.First));
+            Assert.Equal(0, l.Count);
+            Assert.Empty(l);
+        }
+
+        [Fact]
+        public void AnEmptiedListCountsFromZeroAgain()
+        {
+            var l = new SplittableLinkedList<int>();
+            l.AddFirst(1);
+            Assert.Equal(new[] { 1 }, l.ToArray());
+
+            var m = Make(1, 2);
+            m.RemoveFirst();
+            m.RemoveFirst();
+            var node = m.AddLast(3);
+            Assert.Equal(0, m.NodeIndex(node));
+            Assert.Equal(new[] { 3 }, m.ToArray());
+        }
+
+        [Fact]
         public void FindMapAndEnumerate()
         {
             var l = Make(1, 2, 3);
