@@ -58,6 +58,19 @@ namespace Tests017
         }
 
         [Fact]
+        public void AnActionKeptByAFlushForItsOwnHostIsStillCommitted()
+        {
+            using var t = new TestBoard();
+            t.Board.AddAsset(PlaceableKind.Prop, TestBoard.Prop, new float3(3.5f, 0.5f, 2.5f), 0, ShaderState.DropInAnimationKind.Place);
+            // Applied and sent to the host, its commit not yet back: the whole history is uncommitted.
+            Assert.Equal(BoardUpdateResult.Success, t.Board.Update(t, null));
+
+            Assert.Equal(0, t.Board.FlushMessagesForOldDestination(t.HostClientGuid));
+            t.Step();
+            Assert.Single(t.Placed());
+        }
+
+        [Fact]
         public void ABoardSerializedForSyncReadsBackWithTheSamePlaceables()
         {
             using var t = new TestBoard();
