@@ -1,7 +1,11 @@
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using Bounce.Mathematics;
 using Bounce.TaleSpire.AssetManagement;
+using Bounce.Unmanaged;
 using DataModel;
+using Unity.Collections;
 using Unity.Mathematics;
 using UnityEngine;
 using Xunit;
@@ -30,6 +34,27 @@ namespace Tests017
             t.Board.CopyAssetsInSelection(t.Board.MakeSelection(MinMax(new float3(1.5f, -0.5f, 1.5f), new float3(4.5f, 2, 3.5f))));
             t.Step();
             return t;
+        }
+
+        /// <summary>
+        /// Slab text, as the clipboard carries it, of the given layouts and the asset records they own.
+        /// </summary>
+        private static string SlabText(Copied.Layout[] layouts, PlaceableCopyDataV2[] assets)
+        {
+            var data = new NativeList<byte>(0, Allocator.Temp);
+            Copied.SerializeAndAppendHeader(data);
+            data.SerializeUnmanagedAndAppend((ushort)layouts.Length);
+            data.SerializeUnmanagedAndAppend((ushort)0);
+            foreach (var layout in layouts)
+                data.SerializeUnmanagedAndAppend(layout);
+            foreach (var asset in assets)
+                data.SerializeUnmanagedAndAppend(asset);
+            data.SerializeUnmanagedAndAppend((ushort)0);
+            var compressed = new MemoryStream();
+            using (var gzip = new GZipStream(compressed, CompressionLevel.Optimal, true))
+                gzip.Write(data.AsArray().ToArray());
+            data.Dispose();
+            return "```" + System.Convert.ToBase64String(compressed.ToArray()) + "```";
         }
 
         private static Placeable Single(TestBoard t, Unity.Mathematics.float3 notAt, Bounce.Unmanaged.NGuid assetId)
@@ -155,6 +180,19 @@ namespace Tests017
             var placed = t.Placed();
             Assert.All(placed.Where(p => p.placeable.WorldOrigin.x >= 6), p => Assert.Equal(1, ssm.GetShaderStateForId(p.placeable.ShaderStateId).HideVolumeState));
             Assert.All(placed.Where(p => p.placeable.WorldOrigin.x < 6), p => Assert.Equal(0, ssm.GetShaderStateForId(p.placeable.ShaderStateId).HideVolumeState));
+        }
+
+        [Fact]
+        public void ASlabEndingInATileLayoutWithNoAssetsTakesItsFirstAssetAsOrigin()
+        {
+            using var t = BoardWithCopiedTileAndProp();
+            var copied = t.Board.GetMostRecentCopied_LocalOnly();
+            var prop = copied.Assets[copied.Layouts[0].AssetId == TestBoard.Prop ? 0 : 1];
+            // The prop's layout, then one of the grid-aligned tile that holds none.
+            var text = SlabText(new[] { new Copied.Layout(TestBoard.Prop, 1), new Copied.Layout(TestBoard.Tile, 0) }, new[] { prop });
+
+            Assert.Equal(PushStringToTsClipboardResult.Success, t.Board.PushStringToTsClipboard(text));
+            Assert.Equal(prop.Origin, t.Board.GetMostRecentCopied_LocalOnly().RoughBoundsInfo.Origin);
         }
 
         [Fact]
