@@ -71,6 +71,29 @@ namespace Tests017
         }
 
         [Fact]
+        public void RedoingADeleteOfAnEnclosedZoneKeepsWhatWasPlacedAfterTheSelection()
+        {
+            using var t = new TestBoard();
+            t.Board.AddAsset(PlaceableKind.Tile, TestBoard.Tile, new float3(2, 0, 2), 0, ShaderState.DropInAnimationKind.Place);
+            t.Step();
+            // Zone (0,0,0) lies inside the selection's three zones along each axis, so it is
+            // deleted in time: only what was placed before the selection goes.
+            var selection = t.Board.MakeSelection(MinMax(new float3(-1, -1, -1), new float3(17, 17, 17)));
+            t.Board.AddAsset(PlaceableKind.Tile, TestBoard.Tile, new float3(6, 0, 2), 0, ShaderState.DropInAnimationKind.Place);
+            t.Step();
+
+            t.Board.DeleteAssetsInSelection(selection);
+            t.Step();
+            t.Board.Undo();
+            t.Step();
+            Assert.Equal(2, t.Placed().Count);
+
+            t.Board.Redo();
+            t.Step();
+            Assert.Equal(new[] { new float3(6, 0, 2) }, t.Placed().Select(p => p.placeable.WorldOrigin));
+        }
+
+        [Fact]
         public void ABoardSerializedForSyncReadsBackWithTheSamePlaceables()
         {
             using var t = new TestBoard();
