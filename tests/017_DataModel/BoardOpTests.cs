@@ -94,6 +94,21 @@ namespace Tests017
         }
 
         [Fact]
+        public void ALayoutLookupOnADeletedSetWithOnlyTheActingSideFindsNothingElse()
+        {
+            // As a zone makes it when only the acting client's pieces are deleted.
+            using var deleted = new DeletedSubsetOfAssets
+            {
+                ActingClientsTransforms = new Bounce.Unmanaged.NativeGreedyList<Placeable>(1, Unity.Collections.Allocator.Persistent),
+                ActingClientsAssetToLayoutMapping = new Unity.Collections.NativeList<PlaceableLayout>(1, Unity.Collections.Allocator.Persistent),
+            };
+            deleted.ActingClientsAssetToLayoutMapping.Add(new PlaceableLayout(7, 7, TestBoard.Tile, PlaceableKind.Tile, default, 0));
+
+            Assert.True(deleted.TryGetLayout(7, out _));
+            Assert.False(deleted.TryGetLayout(8, out _));
+        }
+
+        [Fact]
         public void ABoardSerializedForSyncReadsBackWithTheSamePlaceables()
         {
             using var t = new TestBoard();
