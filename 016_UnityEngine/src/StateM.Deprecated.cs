@@ -294,7 +294,7 @@ public class StateM<StateMKind, StateKind>
 
   protected bool SwitchState(byte id) {
     // Switching to the current state is a no-op that returns false. No End or Begin runs.
-    if (CurrentStateID == id) { return false; }
+    if (CurrentState != null && CurrentStateID == id) { return false; }
     if (!_stateIdLookup.TryGetValue(id, out var state)) {
       throw new System.Exception("StateMachine does not contain this state");
     }
@@ -308,7 +308,7 @@ public class StateM<StateMKind, StateKind>
   /// </summary>
   bool SwitchState<T, Y>(Y arg) where T : IBaseState<Y>, StateKind {
     var type = typeof(T);
-    if (CurrentState.Type == type) { return false; }
+    if (CurrentState != null && CurrentState.Type == type) { return false; }
     if (!_stateLookup.TryGetValue(type, out var state)) {
       throw new System.Exception("StateMachine does not contain this state");
     }
@@ -318,7 +318,7 @@ public class StateM<StateMKind, StateKind>
 
   bool SwitchState<T>() where T : StateKind {
     var type = typeof(T);
-    if (CurrentState.Type == type) { return false; }
+    if (CurrentState != null && CurrentState.Type == type) { return false; }
     if (!_stateLookup.TryGetValue(type, out var state)) {
       throw new System.Exception("StateMachine does not contain this state");
     }
