@@ -188,6 +188,21 @@ namespace Tests016
         }
 
         [Fact]
+        public void FirstSwitchToTheInitialStateBeginsIt()
+        {
+            var machine = new SimpleStateMachine<Light.ModeState, Light.Mode>();
+            var off = new Light.ModeState("off", () => { });
+            machine.AddState(Light.Mode.Off, off);
+            machine.AddState(Light.Mode.On, new Light.ModeState("on", () => { }));
+
+            machine.SwitchState(Light.Mode.Off);
+            machine.SwitchState(Light.Mode.Off);
+
+            Assert.Equal(1, off.Begins);
+            Assert.Equal(0, off.Ends);
+        }
+
+        [Fact]
         public void StateWithoutHandlerThrows()
         {
             var state = new SimpleState("empty");
