@@ -44,6 +44,23 @@ namespace Tests016
         }
     }
 
+    public class Dimmer : StateMBehaviour<Dimmer>
+    {
+        public readonly List<string> Log = new List<string>();
+
+        protected override void OnInit()
+        {
+            AddState<Low>();
+        }
+
+        public void TurnOn() { SwitchState<Low>(); }
+
+        public class Low : State
+        {
+            public override void Begin() { Parent.Log.Add("low"); }
+        }
+    }
+
     public class Keeper : SingletonStateMBehaviour<Keeper>
     {
         public class Wake : Message { }
@@ -104,6 +121,18 @@ namespace Tests016
             PlayerLoop.RunFrame(0f);
             Assert.Equal(new[] { "dark", "lit", "lit.update" }, lamp.Log);
             UnityEngine.Object.DestroyImmediate(lamp.gameObject);
+        }
+
+        [Fact]
+        public void MachineWithoutDefaultStateEntersItsFirstState()
+        {
+            Dimmer dimmer = new GameObject("dimmer").AddComponent<Dimmer>();
+            Assert.Null(dimmer.CurrentState);
+
+            dimmer.TurnOn();
+
+            Assert.True(dimmer.CurrentStateIs<Dimmer.Low>());
+            Assert.Equal(new[] { "low" }, dimmer.Log);
         }
 
         [Fact]
