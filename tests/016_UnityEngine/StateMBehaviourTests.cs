@@ -161,8 +161,9 @@ namespace Tests016
             Keeper keeper = child.AddComponent<Keeper>();
             hub.AddComponent<SingletonHub>();
 
-            Keeper.State changedTo = null;
+            Keeper.State changedTo = null, willTo = null;
             Keeper.OnStateChange += s => changedTo = s;
+            Keeper.OnStateWillTransition += (f, t) => willTo = t;
 
             hub.SetActive(true);
 
@@ -185,14 +186,16 @@ namespace Tests016
             Assert.False(Keeper.HasInstance);
             Assert.Null(Keeper.InstanceOrNull);
 
-            // ClearInstance also dropped the old listeners of the static change event.
+            // ClearInstance also dropped the old listeners of the static transition and change events.
             changedTo = null;
+            willTo = null;
             Keeper next = new GameObject("next keeper").AddComponent<Keeper>();
             next.Setup();
             next.Msg<Keeper.Wake>();
             Assert.Same(next, Keeper.Instance);
             Assert.True(next.CurrentStateIs<Keeper.Up>());
             Assert.Null(changedTo);
+            Assert.Null(willTo);
             next.ClearInstance();
         }
     }
