@@ -46,6 +46,8 @@ namespace Tests016
             PlayerLoop.RunFrame(0f);
 
             Assert.True(second == null);
+            // The destroyed duplicate leaves the kept instance in place.
+            Assert.True(Beacon.HasInstance);
             Assert.Same(first, Beacon.Instance);
         }
 
