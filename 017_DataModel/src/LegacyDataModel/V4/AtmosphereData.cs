@@ -57,20 +57,19 @@ namespace LegacyDataModel.V4
 
         
         /// <summary>
-        /// Every field except exposure takes part in equality, so two values that differ only in
-        /// exposure compare equal.
+        /// Every field takes part in equality, exposure included.
         /// </summary>
         public bool Equals(AtmosphereData other)
         {
             return music == other.music && musicVolume == other.musicVolume && ambientMusic == other.ambientMusic &&
                    ambientVolume == other.ambientVolume && dayCycle == other.dayCycle && timeOfDay == other.timeOfDay &&
                    sunDirection == other.sunDirection && posteffect == other.posteffect &&
-                   postEffectAmount == other.postEffectAmount && fogMultiplier == other.fogMultiplier && waterKind == other.waterKind && waterDepth == other.waterDepth && waterFogFactor == other.waterFogFactor;
+                   postEffectAmount == other.postEffectAmount && fogMultiplier == other.fogMultiplier && waterKind == other.waterKind && waterDepth == other.waterDepth && waterFogFactor == other.waterFogFactor && exposure == other.exposure;
         }
         
         /// <summary>
         /// The hash uses a subset of the fields that Equals compares, so equal values always hash
-        /// alike; values differing only in water fields collide.
+        /// alike; values differing only in water fields or exposure collide.
         /// </summary>
         public override int GetHashCode()
         {
