@@ -2,6 +2,7 @@ using System.Linq;
 using Bounce.Mathematics;
 using Bounce.TaleSpire.AssetManagement;
 using DataModel;
+using Unity.Collections;
 using Unity.Mathematics;
 using UnityEngine;
 using Xunit;
@@ -133,6 +134,30 @@ namespace Tests017
             {
                 copy.Dispose();
             }
+        }
+
+        /// <summary>A provider that only takes part in board sync: it writes and reads one number.</summary>
+        private sealed class SyncOnlyProvider : IExternalSyncDataProvider
+        {
+            public int Value;
+            public void OnBoardSyncSerialize(Writer writer) => writer.Write(Value);
+            public void OnBoardSyncDeserialize(Board board, Reader reader) => reader.Read(out Value);
+        }
+
+        [Fact]
+        public void AProviderRegisteredWithoutOpsTakesPartInBoardSync()
+        {
+            using var t = new TestBoard();
+            var sent = new SyncOnlyProvider { Value = 7 };
+            var manager = ExternalSyncManager.RegisterProvidersAndCreateLocked(t.Board, m => m.RegisterAsSyncDataProvider(sent));
+            using var data = new NativeList<byte>(16, Allocator.Persistent);
+            manager.OnSyncSerializeExternal(new Writer(data));
+
+            var received = new SyncOnlyProvider();
+            var reader = new Reader();
+            reader.Reset(data.AsArray(), 0);
+            ExternalSyncManager.RegisterProvidersAndCreateLocked(t.Board, m => m.RegisterAsSyncDataProvider(received)).OnSyncDeserializeExternal(t.Board, reader);
+            Assert.Equal(7, received.Value);
         }
     }
 }
