@@ -1,11 +1,7 @@
-using System.IO;
-using System.IO.Compression;
 using System.Linq;
 using Bounce.Mathematics;
 using Bounce.TaleSpire.AssetManagement;
-using Bounce.Unmanaged;
 using DataModel;
-using Unity.Collections;
 using Unity.Mathematics;
 using UnityEngine;
 using Xunit;
@@ -37,25 +33,10 @@ namespace Tests017
         }
 
         /// <summary>
-        /// Slab text, as the clipboard carries it, of the given layouts and the asset records they own.
+        /// A slab as the clipboard carries it, of two layouts: TestBoard's Prop with one asset, at (1.5,0.5,0.5), then
+        /// TestBoard's grid-aligned Tile with none.
         /// </summary>
-        private static string SlabText(Copied.Layout[] layouts, PlaceableCopyDataV2[] assets)
-        {
-            var data = new NativeList<byte>(0, Allocator.Temp);
-            Copied.SerializeAndAppendHeader(data);
-            data.SerializeUnmanagedAndAppend((ushort)layouts.Length);
-            data.SerializeUnmanagedAndAppend((ushort)0);
-            foreach (var layout in layouts)
-                data.SerializeUnmanagedAndAppend(layout);
-            foreach (var asset in assets)
-                data.SerializeUnmanagedAndAppend(asset);
-            data.SerializeUnmanagedAndAppend((ushort)0);
-            var compressed = new MemoryStream();
-            using (var gzip = new GZipStream(compressed, CompressionLevel.Optimal, true))
-                gzip.Write(data.AsArray().ToArray());
-            data.Dispose();
-            return "```" + System.Convert.ToBase64String(compressed.ToArray()) + "```";
-        }
+        private const string PropThenEmptyTileLayout = "```H4sIAAAAAAAAAzv369xFJgYmBgYGQQYGMA0CjFAMEgPRMDEQmMZwgkGBGcQEAFBBtUw8AAAA```";
 
         private static Placeable Single(TestBoard t, Unity.Mathematics.float3 notAt, Bounce.Unmanaged.NGuid assetId)
         {
@@ -185,14 +166,9 @@ namespace Tests017
         [Fact]
         public void ASlabEndingInATileLayoutWithNoAssetsTakesItsFirstAssetAsOrigin()
         {
-            using var t = BoardWithCopiedTileAndProp();
-            var copied = t.Board.GetMostRecentCopied_LocalOnly();
-            var prop = copied.Assets[copied.Layouts[0].AssetId == TestBoard.Prop ? 0 : 1];
-            // The prop's layout, then one of the grid-aligned tile that holds none.
-            var text = SlabText(new[] { new Copied.Layout(TestBoard.Prop, 1), new Copied.Layout(TestBoard.Tile, 0) }, new[] { prop });
-
-            Assert.Equal(PushStringToTsClipboardResult.Success, t.Board.PushStringToTsClipboard(text));
-            Assert.Equal(prop.Origin, t.Board.GetMostRecentCopied_LocalOnly().RoughBoundsInfo.Origin);
+            using var t = new TestBoard();
+            Assert.Equal(PushStringToTsClipboardResult.Success, t.Board.PushStringToTsClipboard(PropThenEmptyTileLayout));
+            Assert.Equal(new float3(1.5f, 0.5f, 0.5f), t.Board.GetMostRecentCopied_LocalOnly().RoughBoundsInfo.Origin);
         }
 
         [Fact]
