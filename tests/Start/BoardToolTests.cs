@@ -22,11 +22,7 @@ namespace Tests.Start
         static void Tile()
         {
             Game.JoinNewCampaign("Tiles");
-            (NGuid tile, Vector2 centre) = TileInHand();
-
-            Game.LeftButton(true);
-            Game.LeftButton(false);
-            Game.Until(() => Placed(tile).Count == 1, "the tile is on the board");
+            (NGuid tile, Vector2 centre) = TilePlacedByATap();
             Assert.True(Flat(Placed(tile)[0], Board(centre)) < 2f, "the tile lies where the mouse points");
 
             Game.Key("leftCtrl", true);
@@ -48,16 +44,23 @@ namespace Tests.Start
             return (tile, centre);
         }
 
+        /// <summary>The tile in hand (TileInHand) placed with a tap of the left button.</summary>
+        internal static (NGuid tile, Vector2 centre) TilePlacedByATap()
+        {
+            (NGuid tile, Vector2 centre) = TileInHand();
+            Game.LeftButton(true);
+            Game.LeftButton(false);
+            Game.Until(() => Placed(tile).Count == 1, "the tile is on the board");
+            return (tile, centre);
+        }
+
         [Fact]
         public void DeleteWithTheSelectionToolTakenAgainAfterACancelledBoxLeavesTheTiles() { using var world = new GameWorld(); world.Run(typeof(BoardToolTests), nameof(CancelledSelection)); }
 
         static void CancelledSelection()
         {
             Game.JoinNewCampaign("Selection");
-            (NGuid tile, Vector2 centre) = TileInHand();
-            Game.LeftButton(true);
-            Game.LeftButton(false);
-            Game.Until(() => Placed(tile).Count == 1, "the tile is on the board");
+            (NGuid tile, Vector2 centre) = TilePlacedByATap();
 
             // A box drawn over the tile with the selection tool (dragged across it, raised, clicked), then right-clicked
             // away, which puts the tool away; the tool is taken again and the delete key pressed with no box drawn.

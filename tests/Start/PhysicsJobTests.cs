@@ -19,10 +19,7 @@ namespace Tests.Start
         static void TileOnTile()
         {
             Game.JoinNewCampaign("Tile On Tile");
-            (NGuid tile, Vector2 centre) = TileInHand();
-            Game.LeftButton(true);
-            Game.LeftButton(false);
-            Game.Until(() => Placed(tile).Count == 1, "the first tile is on the board");
+            (NGuid tile, Vector2 centre) = TilePlacedByATap();
             // The mouse ray over the tile meets its top (the floor is 0.25 thick), not the mat under it.
             Game.Until(() => math.abs(Board(centre).y - 0.25f) < 0.01f, "the ray meets the tile");
 
