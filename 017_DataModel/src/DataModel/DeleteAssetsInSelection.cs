@@ -306,16 +306,7 @@ namespace DataModel
         {
             Selection selection = Op.Selection;
 
-            for (int i = 0; i < IntersectedZones.Count; i++)
-            {
-                IntersectedZones[i].Assets?.Dispose();
-            }
-
-            for (int i = 0; i < EnclosedZones.Count; i++)
-            {
-                EnclosedZones[i].Assets?.Dispose();
-            }
-
+            DisposeDeletedSubsets();
             IntersectedZones.Clear();
             EnclosedZones.Clear();
             
@@ -436,6 +427,11 @@ namespace DataModel
         /// exactly once.
         /// </summary>
         protected override void Dispose(Client client)
+        {
+            DisposeDeletedSubsets();
+        }
+
+        private void DisposeDeletedSubsets()
         {
             for (int i = 0; i < IntersectedZones.Count; i++)
             {
