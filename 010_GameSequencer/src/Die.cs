@@ -519,7 +519,7 @@ public partial class Die : Photon.PunBehaviour, IBounceFixedUpdate, IBounceColli
         if (otherBody != null && otherBody.POI is Die) { AudioManager.Play(_hitDice, transform.position, 1f, 0f); }
         else
         {
-            float3 impactVelocity = (float3)thisBody.LinearVelocity;
+            float3 impactVelocity = thisBody.LinearVelocity;
             if (otherBody != null) { impactVelocity -= otherBody.LinearVelocity; }
             // Pitch rises with squared relative speed. A speed of 3 gives (9 + 2) / 34 ≈ 0.32.
             // Speeds above about 5.7 give 1, and rest gives about 0.06.

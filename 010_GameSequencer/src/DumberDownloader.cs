@@ -81,7 +81,7 @@ public static class DumberDownloader
                 TotalByteSize = contentLength;
                 SizeKnown = true;
                 Bounce.Unmanaged.MD5 hash = default;
-                var ptr = (Bounce.Unmanaged.MD5*)&hash;
+                var ptr = &hash;
 
                 PicoHash.MD5.Context ctx = PicoHash.MD5.Context.Create();
 

@@ -300,12 +300,12 @@ public class GUIManager : SingletonBehaviour<GUIManager>
     /// </summary>
     public void CloseLeftBorderPanels()
     {
-        _leftBornerContainer.SelectPanel((GameObject)null);
+        _leftBornerContainer.SelectPanel(null);
     }
 
     public void CloseRightBorderPanels()
     {
-        _rightBornerContainer.SelectPanel((GameObject)null);
+        _rightBornerContainer.SelectPanel(null);
     }
 
     public enum BorderPanels

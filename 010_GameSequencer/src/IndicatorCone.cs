@@ -95,7 +95,7 @@ public class IndicatorCone : MonoBehaviour
         {
             for (var i = 0; i < reference.verts.Length; i++)
             {
-                var vert = (Vector3) reference.verts[i];
+                var vert = reference.verts[i];
                 
                 //Blue
                 if (reference.color[i].b > 0.5f)

@@ -787,7 +787,7 @@ public class Indicators : SingletonBehaviour<Indicators>
             }
             Shader.SetGlobalVector("GridWorldFade", _pos);
             _timeout += Time.deltaTime;
-            float width = (float)_LINES;
+            float width = _LINES;
 
             int nr = 0;
             int i = -_LINES;

@@ -237,7 +237,7 @@ public class ZoneGpuState : System.IDisposable
                 // counts 64-slot workgroups while workgroupOffset counts written items. It stays 0
                 // until a batch leaves a partial group.
                 uint id = ssboOffset - workgroupOffset;
-                _cullingWorkgroupData.Add(new((uint)CULL_WORKGROUP_SIZE, id, (uint)meshRendererIndex));
+                _cullingWorkgroupData.Add(new(CULL_WORKGROUP_SIZE, id, (uint)meshRendererIndex));
                 ssboOffset += CULL_WORKGROUP_SIZE;
                 workgroupOffset += CULL_WORKGROUP_SIZE;
             }

@@ -255,8 +255,8 @@ public abstract class MovableBoardAsset : MonoBehaviour
         // Sets CorrectHeight too, so a remote lerp doesn't pull the piece back toward the old
         // height.
         transform.position = pos;
-        TargetHeight = (float) pos.y;
-        CorrectHeight = (float) pos.y;
+        TargetHeight = pos.y;
+        CorrectHeight = pos.y;
     }
 
     /// <summary>

@@ -247,7 +247,7 @@ public sealed class PlaceableHandle : IEquatable<PlaceableHandle>, IInteractable
 			}
 			
 			_zone.StateMachineManager.GetInternalState(out var privPlaceables, out _, out _);
-			ref var priv = ref privPlaceables.ElementReadOnlyRef((int) scriptIndex);
+			ref var priv = ref privPlaceables.ElementReadOnlyRef(scriptIndex);
 			var currentStateId = priv.ExecutionState.ExecutionStateCode;
 			var menus = assetBlobSafePtrRef.Value.StateMachineScript.Value.Menus.TakeView();
 			// Stops when the script's current state has no menu.

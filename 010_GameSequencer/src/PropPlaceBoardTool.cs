@@ -532,7 +532,7 @@ public class PropPlaceBoardTool : BuildingBoardTool
 			if (CameraController.Raycast.GetRayPoint(out var hitInfo, _owner._tileMatQueryFilter))
 			{
 				var normal = hitInfo.normal;
-				var pointHit = (float3)hitInfo.point;
+				var pointHit = hitInfo.point;
 				var horizontal = new Vector3(hitInfo.normal.x, 0, hitInfo.normal.z).normalized;
 				// With a build plane in use, a surface below that plane is ignored and the plane
 				// point is used instead, facing straight up.
@@ -901,7 +901,7 @@ public class PropPlaceBoardTool : BuildingBoardTool
 			if (CameraController.Raycast.GetRayPoint(out var hitInfo, _owner._tileMatQueryFilter))
 			{
 				var normal = hitInfo.normal;
-				var pointHit = (float3)hitInfo.point;
+				var pointHit = hitInfo.point;
 				if (BuildPlane.IsInUse)
 				{
 					if (pointHit.y < cursorProjection.y)
