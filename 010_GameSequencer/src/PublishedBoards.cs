@@ -255,7 +255,6 @@ static class Api3PublishedBoardSummaryExtensions
 		var nameBase64Encoded = PublishedBoardManager.EncodeName(summary.Name);
 		NGuid BoardId = summary.Id;
 		var idString = $"{BoardId.Data.x:x8}{BoardId.Data.y:x8}{BoardId.Data.z:x8}{BoardId.Data.w:x8}";
-		var uri = $"{PublishedBoardManager.URI_HEADER}{nameBase64Encoded}/{idString}";
-		return uri;
+		return $"{PublishedBoardManager.URI_HEADER}{nameBase64Encoded}/{idString}";
 	}
 }
