@@ -58,7 +58,7 @@ class TextParametersEditor : Editor
     private bool _autoApply;
 
     protected SerializedProperty m_StyleSheetAssetProp;
-    SerializedProperty m_beans;
+    SerializedProperty m_StyleListProp;
     private void OnEnable()
     {
         m_FontStyleProp = serializedObject.FindProperty("Default.m_fontStyle");
@@ -75,7 +75,7 @@ class TextParametersEditor : Editor
 
         m_StyleSheetAssetProp = serializedObject.FindProperty("Default.m_StyleSheet");
 
-        m_beans = m_StyleSheetAssetProp.FindPropertyRelative("m_StyleList");
+        m_StyleListProp = m_StyleSheetAssetProp.FindPropertyRelative("m_StyleList");
         
        
     }
@@ -87,15 +87,15 @@ class TextParametersEditor : Editor
     public override void OnInspectorGUI()
     {
         serializedObject.Update();
-        if (m_beans is { isArray: true })
+        if (m_StyleListProp is { isArray: true })
         {
             var arraySize = 0;
-            var beansStart = m_beans.Copy();
-            m_beans.Next(true);
-            m_beans.Next(true);
-            arraySize = m_beans.intValue;
+            var styleListStart = m_StyleListProp.Copy();
+            m_StyleListProp.Next(true);
+            m_StyleListProp.Next(true);
+            arraySize = m_StyleListProp.intValue;
 
-            m_beans.Next(true);
+            m_StyleListProp.Next(true);
 
             
             var listEt = new List<int>(arraySize);
@@ -105,16 +105,16 @@ class TextParametersEditor : Editor
                  pos < arraySize;
                  pos++)
             {
-                listEt.Add(m_beans.intValue);
+                listEt.Add(m_StyleListProp.intValue);
                 if (pos < i)
-                    m_beans.Next(false);
+                    m_StyleListProp.Next(false);
             }
             
             for (var index = 0; index < listEt.Count; index++)
             {
                 EditorGUILayout.LabelField(index + " = " + listEt[index]);
             }
-            m_beans = beansStart;
+            m_StyleListProp = styleListStart;
             
         }
         EditorGUILayout.Space();
