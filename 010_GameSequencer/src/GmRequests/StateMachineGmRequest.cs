@@ -86,19 +86,19 @@ namespace GmRequests
                 {
                     var currCreature = creAsset;
 
-                    CreatureBoardAsset boardAssetregAssetId = null;
-                    if (!CreaturePresenter.TryGetAsset(currCreature.CreatureId, out boardAssetregAssetId))
+                    CreatureBoardAsset creatureBoardAsset = null;
+                    if (!CreaturePresenter.TryGetAsset(currCreature.CreatureId, out creatureBoardAsset))
                     {
                         return;
                     }
 
-                    if (boardAssetregAssetId == null)
+                    if (creatureBoardAsset == null)
                     {
                         continue;
                     }
 
-                    var yToAdd = boardAssetregAssetId.CreatureBounds == default ? 0 : boardAssetregAssetId.CreatureBounds.size.y / 2;
-                    if (CanvasInputSystem.DefaultInputSystem.RayCast(boardAssetregAssetId.transform.position + new Vector3(0, yToAdd, 0), out float3? worldPos, out RaycastHit? raycastHit))
+                    var yToAdd = creatureBoardAsset.CreatureBounds == default ? 0 : creatureBoardAsset.CreatureBounds.size.y / 2;
+                    if (CanvasInputSystem.DefaultInputSystem.RayCast(creatureBoardAsset.transform.position + new Vector3(0, yToAdd, 0), out float3? worldPos, out RaycastHit? raycastHit))
                     {
                         _proposedMessage.WorldPoint = worldPos.Value;
                         _proposedMessage.Normal = raycastHit.Value.normal;
