@@ -158,9 +158,9 @@ namespace GameChat.UI
         {
             if (messageRef is UIChatMessageManager.EventMessageReference eventRef)
             {
-                UIChatMessageEvent eventFac = chatEventFactory.Hire(false);
-                eventFac.Setup(eventRef, parent, sharedPool);
-                return eventFac;
+                UIChatMessageEvent chatEvent = chatEventFactory.Hire(false);
+                chatEvent.Setup(eventRef, parent, sharedPool);
+                return chatEvent;
             }
             if (messageRef is UIChatMessageManager.DiceResultsReference diceRef)
             {
