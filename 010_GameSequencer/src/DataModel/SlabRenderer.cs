@@ -433,12 +433,12 @@ namespace DataModel
 			// This runs after GetTsBatch has added every batch, so it covers all Unity batches for
 			// this rebuild.
 			var newBatchesLen = _unityBatchIdToTsBatchIndexLookup.Length;
-			var bida = new NativeArray<IntPtr>(newBatchesLen, Allocator.TempJob);
+			var matrixOutputPtrs = new NativeArray<IntPtr>(newBatchesLen, Allocator.TempJob);
 	
 			for (int unityBatchId = 0; unityBatchId < newBatchesLen; unityBatchId++)
 			{
 				var matrixBatch = _batchRendererGroup.GetBatchMatrices(unityBatchId);
-				bida[unityBatchId] = (IntPtr)matrixBatch.GetUnsafePtr();
+				matrixOutputPtrs[unityBatchId] = (IntPtr)matrixBatch.GetUnsafePtr();
 			}
 			
 			using var taskConsolidater = new NativeList <JobHandle>(meshCount, Allocator.Temp);
@@ -460,7 +460,7 @@ namespace DataModel
 					jobDescription.OutputStartOffset,
 					_tsBatches,
 					jobDescription.TsBatchInfoIndex,
-					bida,
+					matrixOutputPtrs,
 					jobDescription.Identifiers,
 					jobDescription.Bounds,
 					jobDescription.VolumeMasks).Schedule(handle2);
@@ -473,7 +473,7 @@ namespace DataModel
 			identifiers.Dispose(allTasks);
 			bounds.Dispose(allTasks);
 			volumeMasks.Dispose(allTasks);
-			bida.Dispose(allTasks);
+			matrixOutputPtrs.Dispose(allTasks);
 			allTasks.Complete();
 			var dynamicOutputVec4s = new NativeArray <float4x4>(runningTotalIndex, Allocator.TempJob);
 			// Sorting keeps the dynamic batch infos in the order that BatchDynamicAsStatic expects
