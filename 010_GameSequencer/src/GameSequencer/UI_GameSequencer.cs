@@ -221,7 +221,7 @@ namespace GameSequencer
 
             // The needle follows the cutscene time every frame, so changes made by scrubbing or
             // playback appear without a separate refresh.
-            _needle.SetTime((float)_manager.CutsceneData.CurrentTime);
+            _needle.SetTime(_manager.CutsceneData.CurrentTime);
             
             if (Input.GetKeyDown(KeyCode.Delete))
                 DeleteSelected();
