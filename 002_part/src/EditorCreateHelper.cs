@@ -88,8 +88,7 @@ public class EditorCreateHelper : Editor
                 var subFolder = selectedFolder.Substring(Mathf.Min(selectedFolder.Length,asmDefScriptFolder.Length+1));
                 if(asmFolder=="Runtime")
                     asmDefScriptFolder = Directory.GetParent(asmDefScriptFolder)?.FullName;
-                var localEditorFolder = Path.Combine(asmDefScriptFolder, "Editors", subFolder);
-                return localEditorFolder;
+                return Path.Combine(asmDefScriptFolder, "Editors", subFolder);
             }
         }
       
