@@ -160,11 +160,11 @@ namespace GmRequests
 
         public static void DeserializeAndAdvance(global::BrSerialize.Reader reader, out CreatureAttackGmRequest req)
         {
-            reader.Read<ClientGuid>(out var value);
-            reader.Read<CreatureAttackRequestOp>(out var value2);
+            reader.Read<ClientGuid>(out var fromClient);
+            reader.Read<CreatureAttackRequestOp>(out var op);
             // When a board is loaded, the constructor runs LateInitialize, which posts the chat
             // message again.
-            req = new CreatureAttackGmRequest(value2, value);
+            req = new CreatureAttackGmRequest(op, fromClient);
         }
     }
 }

@@ -107,10 +107,10 @@ namespace GmRequests
                 // name.
                 _creatureId = default(CreatureGuid);
             }
-            ref MenuEntry.Packed value2 = ref _requestSpec.Value;
+            ref MenuEntry.Packed spec = ref _requestSpec.Value;
             _boardId = BoardSessionManager.CurrentBoardInfo.Id;
-            _titleText = ReplaceSpecialTokens(value2.RequestTitle.ToString());
-            _bodyText = ReplaceSpecialTokens(value2.RequestMessage.ToString());
+            _titleText = ReplaceSpecialTokens(spec.RequestTitle.ToString());
+            _bodyText = ReplaceSpecialTokens(spec.RequestMessage.ToString());
             // The sender sees the same text as the game master.
             PendingText = BodyText;
             IsDirty = true;
@@ -162,13 +162,13 @@ namespace GmRequests
 
         public static void DeserializeAndAdvance(Reader reader, out StateMachineGmRequest req)
         {
-            reader.Read<StateMachineGmRequestOp>(out var value);
-            reader.Read<ClientGuid>(out var value2);
+            reader.Read<StateMachineGmRequestOp>(out var op);
+            reader.Read<ClientGuid>(out var fromClient);
             // Both values are read before the spec lookup, so the reader stays aligned even when
             // the lookup fails and req is null.
-            if (GmRequestManager.TryGetRequestSpec(value.AssetId, value.GmRequestSpecIndex, out var result))
+            if (GmRequestManager.TryGetRequestSpec(op.AssetId, op.GmRequestSpecIndex, out var requestSpec))
             {
-                req = new StateMachineGmRequest(value, value2, result);
+                req = new StateMachineGmRequest(op, fromClient, requestSpec);
             }
             else
             {
