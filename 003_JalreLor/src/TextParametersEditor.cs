@@ -137,7 +137,7 @@ class TextParametersEditor : Editor
         }
     }
     
-    private void Horse()
+    private void DrawTextStyle()
     {
         Rect controlRect = new Rect();
         
