@@ -145,8 +145,8 @@ namespace GmRequests
             }
             else
             {
-                string message2 = global::PhotonNetwork.player.NickName + " denied the request for " + AttackerName + " to attack " + VictimName;
-                global::SingletonBehaviour<global::GUIManager>.Instance.Chat.AddEventMessage(_titleText, message2, _focus);
+                string message = global::PhotonNetwork.player.NickName + " denied the request for " + AttackerName + " to attack " + VictimName;
+                global::SingletonBehaviour<global::GUIManager>.Instance.Chat.AddEventMessage(_titleText, message, _focus);
             }
         }
 
