@@ -129,7 +129,7 @@ namespace Runtime.Scripts {
             if (BoardSessionManager.OurClientIsPrincipleGm) {
                 int retries = 3;
                 GarteTro.Api3.UpdateBoardNavState0(op.North, response => {
-                    if (response.ResCode == 0) {
+                    if (response.ResCode == GarteTro.ResCode.Ok) {
                         Debug.Log($"~UpdateBoardNavState0: Success");
                     } else {
                         Debug.LogWarning($"~TODO: UpdateBoardNavState0: ResCode={response.ResCode}");

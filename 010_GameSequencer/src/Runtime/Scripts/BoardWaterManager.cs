@@ -135,7 +135,7 @@ namespace Runtime.Scripts {
                 int retries = 3;
                 // Only kind, depth and fog factor are copied into the backend request.
                 GarteTro.Api3.UpdateBoardWaterState0(new GarteTro.Api3WaterState0 { WaterKind = waterState.WaterKind, WaterDepth = waterState.WaterDepth, WaterFogFactor = waterState.WaterFogFactor }, response => {
-                    if (response.ResCode == 0) {
+                    if (response.ResCode == GarteTro.ResCode.Ok) {
                         Debug.Log($"~UpdateBoardWaterState0: Success");
                     } else {
                         Debug.LogWarning($"~TODO: UpdateBoardWaterState0: ResCode={response.ResCode}");
