@@ -321,7 +321,7 @@ public class AtmosphereManager : SimpleSingletonBehaviour<AtmosphereManager>, IE
     {
         // The same database entry goes to the applier and to the reference data, so what is shown
         // and what is reported agree.
-        _applier.SetNextADayCycleDataData(DayCycleDatabase.GetAtIndex(index));
+        _applier.SetNextDayCycleData(DayCycleDatabase.GetAtIndex(index));
         _referenceData.DayCycle = DayCycleDatabase.GetAtIndex(index);
         RequestProbeUpdates();
     }
@@ -521,7 +521,7 @@ public class AtmosphereManager : SimpleSingletonBehaviour<AtmosphereManager>, IE
         // it.
         if (_transferRefData.DayCycle != null)
         {
-            _applier.SetNextADayCycleDataData(_transferRefData.DayCycle);
+            _applier.SetNextDayCycleData(_transferRefData.DayCycle);
             _referenceData.DayCycle = _transferRefData.DayCycle;
         }
 

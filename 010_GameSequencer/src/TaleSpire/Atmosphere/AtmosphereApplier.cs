@@ -26,7 +26,7 @@ public class AtmosphereApplier : MonoBehaviour
     /// <summary>
     /// The day cycle shown now becomes the one blended from; the first one is shown at once.
     /// </summary>
-    public void SetNextADayCycleDataData(DayCycleData data)
+    public void SetNextDayCycleData(DayCycleData data)
     {
         _previous = _next ?? data;
         _next = data;
