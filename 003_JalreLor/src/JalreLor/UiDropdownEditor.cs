@@ -54,7 +54,7 @@ namespace JalreLor
 
 			// The cast selects the Object overload; the result is null when there are no prefab
 			// modifications, which skips the check.
-			var mods = PrefabUtility.GetPropertyModifications((Object)Inspected);
+			var mods = PrefabUtility.GetPropertyModifications(Inspected);
 			if (mods != null)
 			{
 				if (Inspected.ShouldBeLocalized)

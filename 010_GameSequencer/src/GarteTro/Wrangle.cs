@@ -684,7 +684,7 @@ namespace GarteTro
             // bytes needs a view of at least 46.
             BDebug.AssertHard(byteOffset + numBytes <= src.Length, "Trying to read past end of array");
             arrOfThings = new T[arrayLength];
-            var srcPtr = (byte*)src.GetUnsafePtr() + byteOffset;
+            var srcPtr = src.GetUnsafePtr() + byteOffset;
             fixed (T* dstPtr = arrOfThings)
             {
                 UnsafeUtility.MemCpy(dstPtr, srcPtr, numBytes);
@@ -701,7 +701,7 @@ namespace GarteTro
         {
             var packetSize = sizeof(T);
             BDebug.AssertHard(byteOffset + packetSize <= src.Length, "Trying to read past end of array");
-            var srcPtr = (byte*)src.GetUnsafePtr() + byteOffset;
+            var srcPtr = src.GetUnsafePtr() + byteOffset;
             thing = *(T*)srcPtr;
             byteOffset += packetSize;
         }
@@ -719,7 +719,7 @@ namespace GarteTro
                 return;
             }
             BDebug.AssertHard(byteOffset + numCharBytes <= src.Length, "Trying to read past end of array");
-            var srcPtr = (byte*)src.GetUnsafePtr() + byteOffset;
+            var srcPtr = src.GetUnsafePtr() + byteOffset;
             str = System.Text.Encoding.UTF8.GetString(srcPtr, numCharBytes);
             byteOffset += numCharBytes;
         }
