@@ -203,9 +203,9 @@ namespace DataModel
                             if (isCreated)
                             {
                                 var resource = resources[currentScriptIndex.AssetIndex];
-                                ref var resources1 = ref resource.Resources;
-                                dynamicBoxColliders = resources1.DynamicBoxColliders.TakeView();
-                                dynamicMeshColliders = resources1.DynamicMeshColliders.TakeView();
+                                ref var assetResources = ref resource.Resources;
+                                dynamicBoxColliders = assetResources.DynamicBoxColliders.TakeView();
+                                dynamicMeshColliders = assetResources.DynamicMeshColliders.TakeView();
                                 // The size test uses the matrix list, which is only grown after
                                 // the script runs, so the transform list is grown here to at least
                                 // the sub-asset count before the clear loop.
@@ -220,9 +220,9 @@ namespace DataModel
                                     scriptTransforms[l] = _scriptTransformClearValue;
                                 }
 
-                                if (currentScriptIndex.ScriptIndex < resources1.Scripts.Length)
+                                if (currentScriptIndex.ScriptIndex < assetResources.Scripts.Length)
                                 {
-                                    var scriptResultsView = resources1.Scripts.TakeView(currentScriptIndex.ScriptIndex);
+                                    var scriptResultsView = assetResources.Scripts.TakeView(currentScriptIndex.ScriptIndex);
                                     var instructions = (byte*)scriptResultsView.Value.Instructions.GetUnsafePtr();
                                     var stackSize = scriptResultsView.Value.StackSize;
                                     // The work area only grows; a smaller stack reuses the
