@@ -58,13 +58,13 @@ public class BounceBoxCollider : BounceCollider
     /// </summary>
     public static ColliderConvertResult TryConvertFrom(UnityEngine.BoxCollider boxCol, bool destroyOriginal, out BounceCollider col)
     {
-        var dotnt = boxCol.gameObject.AddComponent<BounceBoxCollider>();
-        dotnt.Center = boxCol.center;
-        dotnt.Size = boxCol.size;
-        dotnt.SharedMaterial = boxCol.sharedMaterial;
+        var converted = boxCol.gameObject.AddComponent<BounceBoxCollider>();
+        converted.Center = boxCol.center;
+        converted.Size = boxCol.size;
+        converted.SharedMaterial = boxCol.sharedMaterial;
 
         HandleOriginal(boxCol, destroyOriginal);
-        col = dotnt;
+        col = converted;
 
         return ColliderConvertResult.Success;
     }

@@ -102,17 +102,17 @@ public class BounceCapsuleCollider : BounceCollider
 
     public static ColliderConvertResult TryConvertFrom(UnityEngine.CapsuleCollider capCol, bool destroyOriginal, out BounceCollider col)
     {
-        var dotnt = capCol.gameObject.AddComponent<BounceCapsuleCollider>();
+        var converted = capCol.gameObject.AddComponent<BounceCapsuleCollider>();
         // The height is set before the radius so that the radius gets clamped against the imported
         // height.
-        dotnt.Direction = (CapsuleDirection)capCol.direction;
-        dotnt.Height = capCol.height;
-        dotnt.Radius = capCol.radius;
-        dotnt.Center = capCol.center;
-        dotnt.SharedMaterial = capCol.sharedMaterial;
+        converted.Direction = (CapsuleDirection)capCol.direction;
+        converted.Height = capCol.height;
+        converted.Radius = capCol.radius;
+        converted.Center = capCol.center;
+        converted.SharedMaterial = capCol.sharedMaterial;
 
         HandleOriginal(capCol, destroyOriginal);
-        col = dotnt;
+        col = converted;
 
         return ColliderConvertResult.Success;
     }

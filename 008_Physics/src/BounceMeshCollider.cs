@@ -57,13 +57,13 @@ public class BounceMeshCollider : BounceCollider
             }
         }
 
-        var dotnt = meshCol.gameObject.AddComponent<BounceMeshCollider>();
-        dotnt.Convex = meshCol.convex;
-        dotnt.Mesh = meshCol.sharedMesh;
-        dotnt.SharedMaterial = meshCol.sharedMaterial;
+        var converted = meshCol.gameObject.AddComponent<BounceMeshCollider>();
+        converted.Convex = meshCol.convex;
+        converted.Mesh = meshCol.sharedMesh;
+        converted.SharedMaterial = meshCol.sharedMaterial;
 
         HandleOriginal(meshCol, destroyOriginal);
-        col = dotnt;
+        col = converted;
 
         return ColliderConvertResult.Success;
     }

@@ -55,13 +55,13 @@ public class BounceSphereCollider : BounceCollider
     /// </summary>
     public static ColliderConvertResult TryConvertFrom(UnityEngine.SphereCollider sphereCol, bool destroyOriginal, out BounceCollider col)
     {
-        var dotnt = sphereCol.gameObject.AddComponent<BounceSphereCollider>();
-        dotnt.Center = sphereCol.center;
-        dotnt.Radius = sphereCol.radius;
-        dotnt.SharedMaterial = sphereCol.sharedMaterial;
+        var converted = sphereCol.gameObject.AddComponent<BounceSphereCollider>();
+        converted.Center = sphereCol.center;
+        converted.Radius = sphereCol.radius;
+        converted.SharedMaterial = sphereCol.sharedMaterial;
 
         HandleOriginal(sphereCol, destroyOriginal);
-        col = dotnt;
+        col = converted;
 
         return ColliderConvertResult.Success;
     }
