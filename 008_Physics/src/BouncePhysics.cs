@@ -471,9 +471,9 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
                 fixedUpdateImpl.OnRegisterFixedUpdate(ref fixedUpdateCreator);
                 if (fixedUpdateCreator.Taken)
                 {
-                    var raf = fixedUpdateCreator.FixedUpdateInfo;
+                    var fixedUpdateInfo = fixedUpdateCreator.FixedUpdateInfo;
 
-                    var updateDel = raf.UpdateFunction;
+                    var updateDel = fixedUpdateInfo.UpdateFunction;
                     // Compiled function pointers are cached per delegate so the same update
                     // function is Burst-compiled only once.
                     if (!_compiledUpdateFuncs.TryGetValue(updateDel, out var fn))
@@ -483,12 +483,12 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
                     }
                     fnPtr = (IntPtr) fn.Value;
 
-                    if (raf.DataSize > 0)
+                    if (fixedUpdateInfo.DataSize > 0)
                     {
                         // Per-body data is 16-byte aligned and zeroed, so the update function
                         // always starts from zeroed state.
-                        dataPtr = (IntPtr) UnsafeUtility.Malloc(raf.DataSize, 16, Allocator.Persistent);
-                        UnsafeUtility.MemSet(dataPtr.ToPointer(), 0, raf.DataSize);
+                        dataPtr = (IntPtr) UnsafeUtility.Malloc(fixedUpdateInfo.DataSize, 16, Allocator.Persistent);
+                        UnsafeUtility.MemSet(dataPtr.ToPointer(), 0, fixedUpdateInfo.DataSize);
                     }
                 }
                 else
