@@ -70,9 +70,9 @@ internal struct StaticBatchInfo
     public StaticBatchId BatchId;
     public bool StaticLightsUpdated;
 
-    public StaticBatchInfo(Bounds foo, StaticBatchId batchId)
+    public StaticBatchInfo(Bounds influenceBounds, StaticBatchId batchId)
     {
-        InfluenceBounds = foo;
+        InfluenceBounds = influenceBounds;
         BatchId = batchId;
         StaticLightsUpdated = false;
     }
