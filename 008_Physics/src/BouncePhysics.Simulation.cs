@@ -79,7 +79,7 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
 
     [BurstDiscard]
     public static int OverlapBoxNonAlloc(Bounds bounds, NativeList<BoxOverlapInfo> results, CollisionFilter filter) =>
-        OverlapBoxNonAlloc((float3)bounds.center, (float3)bounds.extents, results, filter);
+        OverlapBoxNonAlloc(bounds.center, bounds.extents, results, filter);
 
     [BurstDiscard]
     public static int OverlapBoxNonAlloc(float3 center, float3 halfSize, NativeList<BoxOverlapInfo> results,
@@ -168,9 +168,9 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
     ) =>
         SphereCastNonAlloc(
             _mainThreadQuerySphere,
-            (float3)ray.origin,
+            ray.origin,
             radius,
-            (float3)ray.direction,
+            ray.direction,
             results,
             distance,
             ignoreHitsWithinRadiusOfOrigin,
@@ -254,7 +254,7 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
 
     [BurstDiscard]
     public static int OverlapBoxNonAlloc(Bounds bounds, NativeArray<BoxOverlapInfo> results, CollisionFilter filter) =>
-        OverlapBoxNonAlloc((float3)bounds.center, (float3)bounds.extents, results, filter,ref _physicsWorld);
+        OverlapBoxNonAlloc(bounds.center, bounds.extents, results, filter,ref _physicsWorld);
 
     [BurstDiscard]
     public static int OverlapSphereNonAlloc(float3 position, float radius, NativeArray<HitInfo> hits,
@@ -284,8 +284,8 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
         CollisionFilter filter
     ) =>
         RaycastNonAlloc(
-            (float3)ray.origin,
-            (float3)ray.direction,
+            ray.origin,
+            ray.direction,
             results,
             distance,
             filter
@@ -325,7 +325,7 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
         void* filterPointer
     )
     {
-        return RaycastNonAlloc((float3)ray.origin, (float3)ray.direction, results, distance, filter, filterPointer, ref _physicsWorld);
+        return RaycastNonAlloc(ray.origin, ray.direction, results, distance, filter, filterPointer, ref _physicsWorld);
     }
 
     [BurstDiscard]
@@ -337,8 +337,8 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
         CollisionFilter filter
     ) =>
         RaycastNonAlloc(
-            (float3)ray.origin,
-            (float3)ray.direction,
+            ray.origin,
+            ray.direction,
             hits,
             hitBodies,
             distance,

@@ -407,7 +407,7 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
 
         // The length is read before any growth so the copy loop below covers exactly the
         // transforms already registered.
-        var oldLen = (int) _dynamicTransforms.length;
+        var oldLen = _dynamicTransforms.length;
         // TransformAccessArray does not grow in place here; a full array is replaced by a larger
         // one and every existing transform copied across in order, so transform index i still
         // matches registry index i.

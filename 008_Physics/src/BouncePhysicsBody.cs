@@ -569,22 +569,22 @@ public class BouncePhysicsBody : MonoBehaviour {
         switch (collider) {
             case BounceBoxCollider box:
                 var geom = box.ToGeometry();
-                colliders[index] = new BounceColliderInfo(Unity.Physics.BoxCollider.Create(geom, (CollisionFilter)_physicsLayer, BouncePhysics.ConvertMaterial(collider.SharedMaterial, collider, ReceivesOnCollisionEvents)));
+                colliders[index] = new BounceColliderInfo(Unity.Physics.BoxCollider.Create(geom, _physicsLayer, BouncePhysics.ConvertMaterial(collider.SharedMaterial, collider, ReceivesOnCollisionEvents)));
 
                 return false;
             case BounceCapsuleCollider capsule: {
                     var geom2 = capsule.ToGeometry();
-                    colliders[index] = new BounceColliderInfo(Unity.Physics.CapsuleCollider.Create(geom2, (CollisionFilter)_physicsLayer, BouncePhysics.ConvertMaterial(collider.SharedMaterial, collider, ReceivesOnCollisionEvents)));
+                    colliders[index] = new BounceColliderInfo(Unity.Physics.CapsuleCollider.Create(geom2, _physicsLayer, BouncePhysics.ConvertMaterial(collider.SharedMaterial, collider, ReceivesOnCollisionEvents)));
                     return false;
                 }
             case BounceCylinderCollider cyl: {
                     var geom2 = cyl.ToGeometry();
-                    colliders[index] = new BounceColliderInfo(CylinderCollider.Create(geom2, (CollisionFilter)_physicsLayer, BouncePhysics.ConvertMaterial(collider.SharedMaterial, collider, ReceivesOnCollisionEvents)));
+                    colliders[index] = new BounceColliderInfo(CylinderCollider.Create(geom2, _physicsLayer, BouncePhysics.ConvertMaterial(collider.SharedMaterial, collider, ReceivesOnCollisionEvents)));
                     return false;
                 }
             case BounceSphereCollider sphere: {
                     var geom2 = sphere.ToGeometry();
-                    colliders[index] = new BounceColliderInfo(SphereCollider.Create(geom2, (CollisionFilter)_physicsLayer, BouncePhysics.ConvertMaterial(collider.SharedMaterial, collider, ReceivesOnCollisionEvents)));
+                    colliders[index] = new BounceColliderInfo(SphereCollider.Create(geom2, _physicsLayer, BouncePhysics.ConvertMaterial(collider.SharedMaterial, collider, ReceivesOnCollisionEvents)));
                     return false;
                 }
             case BounceMeshCollider mesh: {
@@ -592,7 +592,7 @@ public class BouncePhysicsBody : MonoBehaviour {
                     // Mesh colliders are built, or fetched from the cache, by a job that writes
                     // into _colliders at the given index. Until that job completes, the slot is
                     // not valid.
-                    jobHandle = BouncePhysics.DispatchMakeOrAcquireMeshColliderJob(_useMeshColliderCache, mesh, (CollisionFilter)_physicsLayer, mat, _colliders, index, default);
+                    jobHandle = BouncePhysics.DispatchMakeOrAcquireMeshColliderJob(_useMeshColliderCache, mesh, _physicsLayer, mat, _colliders, index, default);
                     return true;
                 }
 
@@ -612,31 +612,31 @@ public class BouncePhysicsBody : MonoBehaviour {
         switch (col) {
             case BounceBoxCollider box: {
                     _colliders[index].Collider.GetAsBox().Value.Geometry = box.ToGeometry();
-                    _colliders[index].Collider.GetAsBox().Value.Filter = (CollisionFilter)_physicsLayer;
+                    _colliders[index].Collider.GetAsBox().Value.Filter = _physicsLayer;
                     rebuildJh = dependsOn;
                     return false;
                 }
             case BounceCapsuleCollider capsule: {
                     _colliders[index].Collider.GetAsCapsule().Value.Geometry = capsule.ToGeometry();
-                    _colliders[index].Collider.GetAsCapsule().Value.Filter = (CollisionFilter)_physicsLayer;
+                    _colliders[index].Collider.GetAsCapsule().Value.Filter = _physicsLayer;
                     rebuildJh = dependsOn;
                     return false;
                 }
             case BounceCylinderCollider cyl: {
                     _colliders[index].Collider.GetAsCylinder().Value.Geometry = cyl.ToGeometry();
-                    _colliders[index].Collider.GetAsCylinder().Value.Filter = (CollisionFilter)_physicsLayer;
+                    _colliders[index].Collider.GetAsCylinder().Value.Filter = _physicsLayer;
                     rebuildJh = dependsOn;
                     return false;
                 }
             case BounceSphereCollider sphere: {
                     _colliders[index].Collider.GetAsSphere().Value.Geometry = sphere.ToGeometry();
-                    _colliders[index].Collider.GetAsSphere().Value.Filter = (CollisionFilter)_physicsLayer;
+                    _colliders[index].Collider.GetAsSphere().Value.Filter = _physicsLayer;
                     rebuildJh = dependsOn;
                     return false;
                 }
             case BounceMeshCollider mesh: {
                     mat = BouncePhysics.ConvertMaterial(col.SharedMaterial, col, ReceivesOnCollisionEvents);
-                    rebuildJh = BouncePhysics.DispatchMakeOrAcquireMeshColliderJob(_useMeshColliderCache, mesh, (CollisionFilter)_physicsLayer, mat, _colliders, index, dependsOn);
+                    rebuildJh = BouncePhysics.DispatchMakeOrAcquireMeshColliderJob(_useMeshColliderCache, mesh, _physicsLayer, mat, _colliders, index, dependsOn);
                     return true;
                 }
 
