@@ -21,11 +21,11 @@ public abstract class BounceColliderEditor<T> : BounceInspectorEditor<T> where T
     }
     protected float4x4 TransformFromBody(BouncePhysicsBody body)
     {
-        var selfT = ((Component)InspectedObject).transform;
-        var bodyT = ((Component)body).transform;
+        var selfT = InspectedObject.transform;
+        var bodyT = body.transform;
 
         var geometryTransform = float4x4.TRS(selfT.localPosition, selfT.localRotation, selfT.localScale);
-        return WalkTransform(in bodyT, ((Component)InspectedObject).transform, geometryTransform);
+        return WalkTransform(in bodyT, InspectedObject.transform, geometryTransform);
     }
     /// <summary>
     /// Multiplies local TRS matrices upward from the collider to the body, excluding the body's own
@@ -56,9 +56,9 @@ public abstract class BounceColliderEditor<T> : BounceInspectorEditor<T> where T
             return false;
         }
 
-        var geometryTransform = BouncePhysicsBody.GetCompoundFromChild(((Component)InspectedObject).transform, ((Component)body).transform);
+        var geometryTransform = BouncePhysicsBody.GetCompoundFromChild(InspectedObject.transform, body.transform);
 
-        var localToWorld = (float4x4)((Component)body).transform.localToWorldMatrix;
+        var localToWorld = (float4x4)body.transform.localToWorldMatrix;
         // The body's world matrix is reduced to a rigid transform (rotation and translation), so
         // body scale does not reach the gizmo.
         var rTransform = Unity.Physics.Math.DecomposeRigidBodyTransform(ref localToWorld);

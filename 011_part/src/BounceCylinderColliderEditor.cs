@@ -35,7 +35,7 @@ public class BounceCylinderColliderEditor : BounceColliderEditor<BounceCylinderC
         {
             var geometry = InspectedObject.ToGeometry();
 
-            BouncePhysics.DebugDrawHelpers.DrawGeometry(geometry, (Matrix4x4)transform, Color.green);
+            BouncePhysics.DebugDrawHelpers.DrawGeometry(geometry, transform, Color.green);
         }
     }
 }

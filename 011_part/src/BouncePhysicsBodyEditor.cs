@@ -56,7 +56,7 @@ public class BouncePhysicsBodyEditor : UnityEditor.Editor
 
         GUI.enabled = true;
         EditorGUILayout.Vector3Field("Center of mass", InspectedObject.CenterOfMass);
-        EditorGUILayout.Vector4Field("Inertia Orientation (quaternion)", (Vector4)InspectedObject.InertiaOrientation.value);
+        EditorGUILayout.Vector4Field("Inertia Orientation (quaternion)", InspectedObject.InertiaOrientation.value);
 
         var useExplicitInertia = EditorGUILayout.Toggle("Set Inertia Explicitly", InspectedObject.UseExplicitInertia);
 
@@ -75,7 +75,7 @@ public class BouncePhysicsBodyEditor : UnityEditor.Editor
                 }
             }
 
-            var value = EditorGUILayout.Vector3Field("Inertia", (Vector3)InspectedObject.ExplicitInertia);
+            var value = EditorGUILayout.Vector3Field("Inertia", InspectedObject.ExplicitInertia);
             InspectedObject.ExplicitInertia = value;
 
             try

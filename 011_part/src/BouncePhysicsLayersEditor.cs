@@ -155,7 +155,7 @@ public class BounceBoxColliderEditor : BounceColliderEditor<BounceBoxCollider>
             var geometry = InspectedObject.ToGeometry();
 
             var handle = BouncePhysics.DebugDrawHelpers.Handle.Create();
-            BouncePhysics.DebugDrawHelpers.DrawGeometry(ref handle, geometry, (Matrix4x4)transform, Color.green);
+            BouncePhysics.DebugDrawHelpers.DrawGeometry(ref handle, geometry, transform, Color.green);
         }
     }
 }
@@ -179,7 +179,7 @@ public class BounceCapsuleColliderEditor : BounceColliderEditor<BounceCapsuleCol
         {
             var geometry = InspectedObject.ToGeometry();
 
-            BouncePhysics.DebugDrawHelpers.DrawGeometry(geometry, (Matrix4x4)transform, Color.green);
+            BouncePhysics.DebugDrawHelpers.DrawGeometry(geometry, transform, Color.green);
         }
     }
 }

@@ -20,7 +20,7 @@ public class BounceSphereColliderEditor : BounceColliderEditor<BounceSphereColli
             var geometry = InspectedObject.ToGeometry();
 
             // Gizmo is drawn in green at the collider's placement within its parent body.
-            BouncePhysics.DebugDrawHelpers.DrawGeometry(geometry, (Matrix4x4)transform, Color.green);
+            BouncePhysics.DebugDrawHelpers.DrawGeometry(geometry, transform, Color.green);
         }
     }
 }
