@@ -1058,7 +1058,7 @@ public class BulkUpdater : EditorWindow
             {
                 // Ceiling division. Example: 101 results at page size 50 gives (101+49)/50 = 3
                 // pages.
-                PageCount = (int)(pageResult.value.totalSearchResultsFound + _filter.GetPageSize() - 1) / (int)_filter.GetPageSize();
+                PageCount = (int)(pageResult.value.totalSearchResultsFound + _filter.GetPageSize() - 1) / _filter.GetPageSize();
 
                 foreach (ModProfile profile in pageResult.value.modProfiles)
                 {

@@ -561,8 +561,8 @@ public class PlaceableLightManager : SimpleSingletonBehaviour<PlaceableLightMana
             // Each light sets its own globals right before its DrawMesh, so the draws must stay in
             // this order.
             buf.SetGlobalMatrix("unity_WorldToLight", lightData.WorldToLocal);
-            buf.SetGlobalVector("_LightColor", (Vector4)lightData.ProcessedColorAndIntensity);
-            buf.SetGlobalVector("_LightPos", (Vector4)lightData.ProcessedPosAndRange);
+            buf.SetGlobalVector("_LightColor", lightData.ProcessedColorAndIntensity);
+            buf.SetGlobalVector("_LightPos", lightData.ProcessedPosAndRange);
             buf.DrawMesh(mesh, lightData.LocalToWorld, material);
         }
 
