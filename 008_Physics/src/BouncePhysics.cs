@@ -441,8 +441,7 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
         if (bodies.Count > versions.Length)
         {
             newVersion = 0;
-            byte zerobyte = 0;
-            versions.Add(zerobyte);
+            versions.Add(0);
             Bounce.BDebug.Assert(versions.Length == bodies.Count,
                 "Assumed that registered could only be at most 1 element longer than version. This was incorrect r={0} v={1}",
                 bodies.Count, versions.Length);

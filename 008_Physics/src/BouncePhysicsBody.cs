@@ -436,8 +436,7 @@ public class BouncePhysicsBody : MonoBehaviour {
     /// 3) becomes a uniform 3.
     /// </summary>
     static float4x4 GetTransformWithScaleForcedToBeUniform(Transform transform) {
-        float4x4 totalMatrix = float4x4.TRS(transform.localPosition, transform.localRotation, math.cmax(transform.localScale));
-        return totalMatrix;
+        return float4x4.TRS(transform.localPosition, transform.localRotation, math.cmax(transform.localScale));
     }
 
     static void AddBounceColliders(Transform transform, List<(BounceCollider, float4x4)> colliders, float4x4 transformFromBody) {
@@ -484,8 +483,7 @@ public class BouncePhysicsBody : MonoBehaviour {
         var myList = new List<(BounceCollider, float4x4)>();
         WalkForConvertableColliders(transform, myList, _autoConversionFilter, float4x4.identity);
         if (GetComponent<Rigidbody>()) {
-            var temp = ConvertRigidBody(false, default);
-            temp.Complete();
+            ConvertRigidBody(false, default).Complete();
         }
     }
 
@@ -797,8 +795,7 @@ public class BouncePhysicsBody : MonoBehaviour {
             shapeToWorld = Math.DecomposeRigidBodyTransform(ref m);
         }
 
-        var compoundFromChild = math.mul(math.inverse(bodyToWorld), shapeToWorld);
-        return compoundFromChild;
+        return math.mul(math.inverse(bodyToWorld), shapeToWorld);
     }
 
     #region job structs
