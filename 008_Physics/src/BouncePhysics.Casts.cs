@@ -39,7 +39,7 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics> {
 		// example, a scale of 1.23456 rounds to 1235 before it is multiplied by
 		// MESH_CACHE_SCALE_ACCURACY. Scales that differ by less than 0.0005 per axis produce the
 		// same key.
-		float3        roundScale = math.round(meshScale * 1000) * MESH_CACHE_SCALE_ACCURACY; // to 3 decimal places
+		float3        roundScale = math.round(meshScale * MESH_CACHE_SCALE_ACCURACY_ONE_OVER) * MESH_CACHE_SCALE_ACCURACY; // to 3 decimal places
 		int           newColliderId     = -1;
 
 		// Every job scheduled here reads or writes _cachedMeshColliders, so it has to wait for any

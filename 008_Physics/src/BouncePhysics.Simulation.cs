@@ -492,7 +492,7 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
 
             // Frame time plus the remainder carried from the last call, capped at one second so a
             // long stall cannot queue an unbounded backlog of steps.
-            var simulationCount = math.min(1f, _physicsAccumulatedTime + timestep);
+            var simulationCount = math.min(LONGEST_CATCHUP_TIME, _physicsAccumulatedTime + timestep);
 
             var fixedUpdateDelta = Time.fixedDeltaTime;
 
@@ -511,7 +511,7 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
             // total is 0.055, so two steps run and 0.015 is carried into the next call. Any time
             // still left after six steps is also carried, but the total was already capped at one
             // second above.
-            while (simulationCount >= fixedUpdateDelta && substepIndex < 6)
+            while (simulationCount >= fixedUpdateDelta && substepIndex < MAX_STEPS_PER_FRAME)
             {
                 /*  Copy user physics properties to BodyState */
                 if (substepIndex != 0 && _registeredDynamic.Count != 0)

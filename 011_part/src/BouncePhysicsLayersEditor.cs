@@ -36,7 +36,7 @@ public class BouncePhysicsLayersEditor : BounceInspectorEditor<BouncePhysicsLaye
         var interactions = InspectedObject.LayerInteractions;
         // Thirty layers, one row each: an editable name and a button listing which layers this one
         // interacts with.
-        for (var i = 0; i < 30; i++)
+        for (var i = 0; i < BouncePhysicsLayers.USER_DEFINED_LAYER_COUNT; i++)
         {
             GUILayout.BeginHorizontal();
 
@@ -55,7 +55,7 @@ public class BouncePhysicsLayersEditor : BounceInspectorEditor<BouncePhysicsLaye
             {
                 var popup = new GenericMenu();
 
-                for (int j = 0; j < 30; j++)
+                for (int j = 0; j < BouncePhysicsLayers.USER_DEFINED_LAYER_COUNT; j++)
                 {
                     var name = TreatName(layerNames[j], j);
 
@@ -100,12 +100,12 @@ public class BouncePhysicsLayersEditor : BounceInspectorEditor<BouncePhysicsLaye
 
     private static T[] EnsureCorrectLength<T>(T[] arr)
     {
-        if (arr.Length < 30)
+        if (arr.Length < BouncePhysicsLayers.USER_DEFINED_LAYER_COUNT)
         {
             var cache = arr;
-            arr = new T[30];
+            arr = new T[BouncePhysicsLayers.USER_DEFINED_LAYER_COUNT];
 
-            Array.Copy(cache, 0, arr, 0, math.min(cache.Length, 30));
+            Array.Copy(cache, 0, arr, 0, math.min(cache.Length, BouncePhysicsLayers.USER_DEFINED_LAYER_COUNT));
         }
 
         return arr;

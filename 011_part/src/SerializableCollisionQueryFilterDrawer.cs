@@ -49,7 +49,7 @@ public class SerializableCollisionQueryFilterDrawer : PropertyDrawer
         {
             var popup = new GenericMenu();
 
-            for (int j = 0; j < 30; j++)
+            for (int j = 0; j < BouncePhysicsLayers.USER_DEFINED_LAYER_COUNT; j++)
             {
                 var name = BouncePhysicsLayersEditor.TreatName(layerNames[j], j);
 
