@@ -547,8 +547,8 @@ public class PlaceableManager : SimpleSingletonBehaviour<PlaceableManager>
         int subAssetLength = 0;
         for (int i = 0; i < subAssets.Length; i++)
         {
-            PlaceableLocalAssetData nistm = default;
-            placeableAssetInfo.Add(ref nistm);
+            PlaceableLocalAssetData emptySlot = default;
+            placeableAssetInfo.Add(ref emptySlot);
             subAssetLength++;
         }
 
@@ -559,17 +559,17 @@ public class PlaceableManager : SimpleSingletonBehaviour<PlaceableManager>
     {
         // The placeable must already be reserved, and its reserved count must match the asset
         // list.
-        PlaceableLoadState nistm = _placeableInfoMap[tileId];
-        BDebug.AssertHard(nistm.Index.Count != 0, "Registered placeable with no assets");
+        PlaceableLoadState loadState = _placeableInfoMap[tileId];
+        BDebug.AssertHard(loadState.Index.Count != 0, "Registered placeable with no assets");
 
         BlobView<PlaceableData> data = AssetDb.GetPlaceableData(tileId);
         ref BlobArray<AssetLoaderData.Packed> subAssets = ref data.Value.Assets;
-        BDebug.AssertHard(subAssets.Length == nistm.Index.Count, "Mismatch in reserved and actual asset count");
-        _placeableInfoMap[tileId] = nistm.ToRegistered();
+        BDebug.AssertHard(subAssets.Length == loadState.Index.Count, "Mismatch in reserved and actual asset count");
+        _placeableInfoMap[tileId] = loadState.ToRegistered();
 
         // Slots are filled in asset order from the reserved base. An asset with no processed
         // render info keeps its zeroed slot, and only a warning is logged.
-        int dex = nistm.Index.BaseIndex;
+        int dex = loadState.Index.BaseIndex;
         for (int i = 0; i < subAssets.Length; i++)
         {
             ref AssetLoaderData.Packed assetLoaderData = ref subAssets[i];
@@ -594,7 +594,7 @@ public class PlaceableManager : SimpleSingletonBehaviour<PlaceableManager>
         // returns.
         NativeList<float3> tempVerts = new NativeList<float3>(0, Allocator.TempJob);
         JobHandle jobHandle = BuildAssetColliders.Create(data,
-                                                         nistm.Index,
+                                                         loadState.Index,
                                                          _tileCollisionFilter,
                                                          _propCollisionFilter,
                                                          _placeablesAssetInfo,
