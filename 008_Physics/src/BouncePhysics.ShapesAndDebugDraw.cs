@@ -949,20 +949,20 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
                 float radius)
             {
                 Vector3 vector = from.normalized * radius;
-                int num = dest.Length;
+                int pointCount = dest.Length;
                 // The step between points is angle / (count - 1), so the last point lands exactly
                 // on the full angle. For example, 180 degrees over 60 points gives about 3.05
                 // degrees per step.
-                float num2 =
+                float angleStep =
                     angle /
-                    (float)(num - 1);
-                float num3 = 0f;
-                for (int i = 0; i < num; i++, num3 += num2)
+                    (float)(pointCount - 1);
+                float pointAngle = 0f;
+                for (int i = 0; i < pointCount; i++, pointAngle += angleStep)
                 {
                     dest[i] =
                         center +
                         Quaternion.AngleAxis(
-                            num3,
+                            pointAngle,
                             normal) *
                         vector;
                 }
