@@ -15,7 +15,7 @@ public struct SerializableCollisionQueryFilter
    /// </summary>
    public static implicit operator CollisionFilter(SerializableCollisionQueryFilter val) => new CollisionFilter
    {
-      BelongsTo = 1u << 31,
+      BelongsTo = BouncePhysicsLayers.QUERY_LAYER_ID,
       CollidesWith = val.CollidesWith,
       GroupIndex = 0
    };
