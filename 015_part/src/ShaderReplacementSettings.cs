@@ -21,19 +21,19 @@ public class ShaderReplacementSettings : ScriptableObject
     public List<Shader> ReplacementIndirectShaders = new List<Shader>();
     public List<Shader> ReplacementStandardShaders = new List<Shader>();
 
-    const string _layerSettingsFile = "ShaderReplacementSettings";
-    private static ShaderReplacementSettings _layerSettings;
+    const string _replacementSettingsFile = "ShaderReplacementSettings";
+    private static ShaderReplacementSettings _replacementSettings;
     public static ShaderReplacementSettings ReplacementSettings
     {
         get
         {
-            if (_layerSettings == null)
+            if (_replacementSettings == null)
             {
                 // Works on a clone of the bundled resource, so runtime edits never touch the
                 // asset; throws if the resource is missing.
-                _layerSettings = Instantiate((ShaderReplacementSettings)Resources.Load(_layerSettingsFile, typeof(ShaderReplacementSettings)));
+                _replacementSettings = Instantiate((ShaderReplacementSettings)Resources.Load(_replacementSettingsFile, typeof(ShaderReplacementSettings)));
             }
-            return _layerSettings;
+            return _replacementSettings;
         }
     }
 }
