@@ -207,7 +207,7 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics> {
 		if (pA == null) throw new Exception("ComputePenetration: colliderA pointer is null");
 		if (pB == null) throw new Exception("ComputePenetration: colliderB pointer is null");
 
-		return ComputePenetration((Collider*)pA, rtA, (Collider*)pB, rtB, out direction, out distance);
+		return ComputePenetration(pA, rtA, pB, rtB, out direction, out distance);
 
 	}
 

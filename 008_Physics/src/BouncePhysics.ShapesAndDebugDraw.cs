@@ -955,7 +955,7 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
                 // degrees per step.
                 float angleStep =
                     angle /
-                    (float)(pointCount - 1);
+                    (pointCount - 1);
                 float pointAngle = 0f;
                 for (int i = 0; i < pointCount; i++, pointAngle += angleStep)
                 {
@@ -1026,7 +1026,7 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
         {
             // Layout: id1 takes bits 0-31 and id0 takes bits 32-47. For example, id0 = 5 and id1 =
             // 7 pack to 0xD101000500000007.
-            ulong tmp = (ulong)id1;
+            ulong tmp = id1;
             tmp |= ((ulong)id0) << 32;
             // The mask changes nothing for a ushort and a uint, but it keeps the packed ids inside
             // the 48-bit payload, the same as pointers.

@@ -480,7 +480,7 @@ public partial class BouncePhysics : SimpleSingletonBehaviour<BouncePhysics>
                         fn = BurstCompiler.CompileFunctionPointer(updateDel);
                         _compiledUpdateFuncs.Add(updateDel, fn);
                     }
-                    fnPtr = (IntPtr) fn.Value;
+                    fnPtr = fn.Value;
 
                     if (fixedUpdateInfo.DataSize > 0)
                     {
