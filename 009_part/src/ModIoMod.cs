@@ -123,7 +123,7 @@ public class ModIoMod{
 		NewGalleryFiles = new List<string>();
 
 		ProfileDetails.modId = profile.id;
-		ProfileDetails.communityOptions = (ModIO.CommunityOptions)profile.communityOptions;
+		ProfileDetails.communityOptions = profile.communityOptions;
 
 		//If we're using ModIO tools to edit an existing mod, we want to inherit the category tags if it has them
 		AssetType = GetModTypeFromModIoTags(profile);
@@ -436,7 +436,7 @@ public class ModIoMod{
 		ProfileDetails.homepage_url = profile.homePageUrl;
 		ProfileDetails.maturityOptions = profile.maturityOptions;
 		ProfileDetails.tags = profile.tags;
-		ProfileDetails.communityOptions = (ModIO.CommunityOptions)profile.communityOptions;
+		ProfileDetails.communityOptions = profile.communityOptions;
 
 		ModUrl = profile.profilePageUrl;
 		CurrentModFileUrl = profile.modfile.downloadBinaryUrl;

@@ -40,7 +40,7 @@ public class Publisher : EditorWindow
             {
                 // Loaded lazily and reloaded whenever the cached reference compares equal to null,
                 // which also covers a skin asset Unity has unloaded.
-                _skin = Resources.Load<GUISkin>("Skin/TaleweaverSkin") as GUISkin;
+                _skin = Resources.Load<GUISkin>("Skin/TaleweaverSkin");
             }
 
             return _skin;

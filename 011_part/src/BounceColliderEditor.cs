@@ -14,7 +14,7 @@ public abstract class BounceColliderEditor<T> : BounceInspectorEditor<T> where T
     {
         // In play mode, transform changes reach the collider only when this button marks it dirty.
         if (Application.isPlaying && GUILayout.Button("Apply transforms to collider"))
-            (InspectedObject as BounceCollider).EditorOnly_MarkDirty();
+            InspectedObject.EditorOnly_MarkDirty();
 
         this._showInScene = EditorGUILayout.Toggle("Show gizmo", _showInScene);
         base.OnInspectorGUI();
