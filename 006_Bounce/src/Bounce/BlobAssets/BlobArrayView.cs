@@ -29,7 +29,7 @@ namespace Bounce.BlobAssets
 		/// The address is computed as _ptr + SizeOf&lt;T&gt;() * index. For example, with a 12-byte
 		/// T, index 3 is 36 bytes in.
 		/// </summary>
-		public unsafe BlobView<T> TakeView(int index) => new BlobView<T>((void*)((byte*)_ptr + (UnsafeUtility.SizeOf<T>() * index)));
+		public unsafe BlobView<T> TakeView(int index) => new BlobView<T>((byte*)_ptr + (UnsafeUtility.SizeOf<T>() * index));
 
 		public unsafe void* GetUnsafePtr() => _ptr;
 

@@ -42,8 +42,8 @@ namespace Bounce.Mathematics
 
             // This counts the set bits of the smeared value. 0x1F has 5, so the result is 64 - 5 =
             // 59, and zero gives 64.
-            x -= (x >> 1) & (ulong)0x5555555555555555;
-            x = ((x >> 2) & (ulong)0x3333333333333333) + (x & (ulong)0x3333333333333333);
+            x -= (x >> 1) & 0x5555555555555555;
+            x = ((x >> 2) & 0x3333333333333333) + (x & 0x3333333333333333);
             x = (((x >> 4) + x) & 0x0f0f0f0f0f0f0f0f);
             x += x >> 8;
             x += x >> 16;

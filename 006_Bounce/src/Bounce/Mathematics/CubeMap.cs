@@ -21,7 +21,7 @@ namespace Bounce.Mathematics
             // face.
             var positive = pos > 0;
             var axis = isX ? 0 : isY ? 1 : isZ ? 2 : 0;
-            return positive[axis] ? (int) indexes[axis] : (int) indexes[axis] | 1;
+            return positive[axis] ? indexes[axis] : indexes[axis] | 1;
         }
     }
 }

@@ -419,7 +419,7 @@ namespace Bounce.Mathematics {
 
         public static bool TryToInt16(uint src, out short dst) {
             // A uint is never negative, so only the upper bound of 32767 needs checking.
-            if ((uint)(src - 0) <= ((uint)short.MaxValue - 0)) {
+            if ((src - 0) <= ((uint)short.MaxValue - 0)) {
                 dst = (short)src;
                 return true;
             }

@@ -234,7 +234,7 @@ namespace Bounce.Mathematics
         /// <param name="v">Value to convert to float3.</param>
         /// <returns>float3 result of the componentwise conversion.</returns>
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static implicit operator float3(byte3 v) => float3((float)v.x, (float)v.y, (float)v.z);
+        public static implicit operator float3(byte3 v) => float3(v.x, v.y, v.z);
 
         /// <summary>
         /// Converts an byte3 vector to a int3 vector by componentwise conversion.

@@ -44,7 +44,7 @@ namespace Bounce.Singletons
             // existing instance.
             if (_instance == null)
             {
-                _instance = (T) transform.GetComponent<T>();
+                _instance = transform.GetComponent<T>();
             }
         }
 

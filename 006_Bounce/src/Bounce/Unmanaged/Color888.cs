@@ -40,7 +40,7 @@ namespace Bounce.Unmanaged
 		public int ToInt()
 		{
 			// Packs as 0x00BBGGRR; for example R=1, G=2, B=3 gives 0x030201.
-			return (int) R | (G << 8) | (B << 16);
+			return R | (G << 8) | (B << 16);
 		}
 
 		public static Color888 FromInt(int packed)

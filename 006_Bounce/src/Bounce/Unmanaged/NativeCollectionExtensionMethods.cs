@@ -223,14 +223,14 @@ namespace Bounce.Unmanaged
         /// This means that changes to the data held by the NativeArray are visible through the stream.
         /// </summary>
         public static unsafe UnmanagedMemoryStream AsUnmanagedReadStream<T>(this NativeArray<T> arr) where T : unmanaged =>
-            new ((byte*)arr.GetUnsafeReadOnlyPtr(), (long) NativeHelpers.CalcNativeArrayByteSize<T>(arr.Length));
+            new ((byte*)arr.GetUnsafeReadOnlyPtr(), NativeHelpers.CalcNativeArrayByteSize<T>(arr.Length));
         
         /// <summary>
         /// For bytes the element count is the byte length. The stream reads the array in place, so
         /// it is only usable while the array is alive.
         /// </summary>
         public static unsafe UnmanagedMemoryStream AsUnmanagedReadStream(this NativeArray<byte> arr) =>
-            new ((byte*)arr.GetUnsafeReadOnlyPtr(), (long) arr.Length);
+            new ((byte*)arr.GetUnsafeReadOnlyPtr(), arr.Length);
 
 
         /// <summary>

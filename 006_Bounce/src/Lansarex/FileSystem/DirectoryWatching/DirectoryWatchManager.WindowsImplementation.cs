@@ -69,7 +69,7 @@ namespace Lansarex.FileSystem.DirectoryWatching
 				}
 
 				int lastError = Marshal.GetLastWin32Error();
-				WindowsInternals.CloseHandle((nint)(IntPtr)dirHandle);
+				WindowsInternals.CloseHandle((IntPtr)dirHandle);
 				dirHandle = default;
 				LogError($"{nameof(WindowsInternals.ReadDirectoryChangesW)} failed for " +
 				         $"'{job.RootPath.ToString()}'. windows error-code = {lastError}");
