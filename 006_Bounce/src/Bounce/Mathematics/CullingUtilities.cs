@@ -20,11 +20,11 @@ namespace Bounce.Mathematics {
         /// against four planes at once.
         /// </summary>
         public static FrustumPlanes.IntersectResult Intersect2(NativeRefView<FrustumPlanes.PlanePacket4> cullingPlanePackets, AABB a) {
-            // Despite the names, these splat the center's x, y and z so all four lanes share the
+            // These splat the center's x, y and z so all four lanes share the
             // same point.
-            var bmin = a.Center.xxxx;
-            var bmax = a.Center.yyyy;
-            var bminmax = a.Center.zzzz;
+            var centerX = a.Center.xxxx;
+            var centerY = a.Center.yyyy;
+            var centerZ = a.Center.zzzz;
 
             var bextx = a.Extents.xxxx;
             var bexty = a.Extents.yyyy;
@@ -35,7 +35,7 @@ namespace Bounce.Mathematics {
             {
                 var p = cullingPlanePackets[i];
                 // Signed distance from the box center to each of the four planes.
-                var pd = dot4(p.Xs, p.Ys, p.Zs, bmin, bmax, bminmax) + p.Distances;
+                var pd = dot4(p.Xs, p.Ys, p.Zs, centerX, centerY, centerZ) + p.Distances;
                 // Projected radius of the box onto each plane normal; with extents (1,2,3) and
                 // normal (0,1,0) it is 2.
                 var pr = dot4(bextx, bexty, bextz, math.abs(p.Xs), math.abs(p.Ys), math.abs(p.Zs));
