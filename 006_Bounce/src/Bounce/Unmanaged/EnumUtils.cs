@@ -8,14 +8,14 @@ namespace Bounce.Unmanaged
 		// This method takes an enum value as an argument and converts it to its corresponding long value.
 		public static unsafe long ToLong<T>(T enumVal) where T : unmanaged, Enum
 		{
-			// Create a new long (64-bit integer) variable simp that is initialized to zero.
-			long simp = default;
+			// Create a new long (64-bit integer) variable result that is initialized to zero.
+			long result = default;
 
-			// Cast the address of the simp variable to a pointer to type T.
-			// This allows us to treat the simp variable as if it were of type T.
-			*(T*) &simp = enumVal;
-			// Return the long value of the simp variable, which now holds the enum value passed as an argument.
-			return simp;
+			// Cast the address of the result variable to a pointer to type T.
+			// This allows us to treat the result variable as if it were of type T.
+			*(T*) &result = enumVal;
+			// Return the long value of the result variable, which now holds the enum value passed as an argument.
+			return result;
 		}
 
 		// This method takes a long value as an argument and converts it to its corresponding enum value of type T.

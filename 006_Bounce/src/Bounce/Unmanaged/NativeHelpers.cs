@@ -167,10 +167,10 @@ namespace Bounce.Unmanaged
                 SerializeUnmanagedAndAppend(dst, -1);
                 return;
             }
-            var fa = arrOfThings.GetBufferUnsafe(out int len);
+            var buffer = arrOfThings.GetBufferUnsafe(out int len);
             SerializeUnmanagedAndAppend(dst, len);
             int size = sizeof(T) * len;
-            fixed (T* src = fa)
+            fixed (T* src = buffer)
                 dst.AddRange(src, size);
         }
         public unsafe static void SerializeAndAppend(this NativeList<byte> dst, string str)
