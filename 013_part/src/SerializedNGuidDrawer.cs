@@ -38,7 +38,6 @@ public class SerializedNGuidDrawer : PropertyDrawer
         uint zV = (uint)z.longValue;
         uint wV = (uint)w.longValue;
 
-        NGuid guid = new NGuid(new uint4(xV, yV, zV, wV));
-        return guid;
+        return new NGuid(new uint4(xV, yV, zV, wV));
     }
 }

@@ -398,8 +398,7 @@ namespace Bounce.Mathematics {
             cameraRelativeToWorld.c2 =
                 new float4(camera.Right.z, camera.Up.z, -camera.Forward.z, 0);
 
-            float4 pointInCameraCoordinates = math.mul(cameraRelativeToWorld, pointRelativeToCameraWorld);
-            return pointInCameraCoordinates;
+            return math.mul(cameraRelativeToWorld, pointRelativeToCameraWorld);
         }
 
         
