@@ -395,10 +395,10 @@ namespace Bounce.IO
 		/// </summary>
 		public static void WriteNullable<T>(this BinaryWriter writer, Action<BinaryWriter, T> serializer, T item) where T : class
 		{
-			var n = item == null;
-			writer.Write(n);
+			var isNull = item == null;
+			writer.Write(isNull);
 
-			if(n)
+			if(isNull)
 				return;
 
 			serializer(writer, item);
@@ -410,10 +410,10 @@ namespace Bounce.IO
 		/// </summary>
 		public static void WriteNullable<T>(this BinaryWriter writer, Action<BinaryWriter, T> serializer, T? item) where T : struct
 		{
-			var n = !item.HasValue;
-			writer.Write(n);
+			var isNull = !item.HasValue;
+			writer.Write(isNull);
 
-			if(n)
+			if(isNull)
 				return;
 
 			serializer(writer, item.Value);
@@ -421,10 +421,10 @@ namespace Bounce.IO
 
 		public static void WriteNullable<T>(this BinaryWriter writer, Action<T> serializer, T item) where T : class
 		{
-			var n = item == null;
-			writer.Write(n);
+			var isNull = item == null;
+			writer.Write(isNull);
 
-			if(n)
+			if(isNull)
 				return;
 
 			serializer(item);
@@ -432,10 +432,10 @@ namespace Bounce.IO
 
 		public static void WriteNullable<T>(this BinaryWriter writer, Action<T> serializer, T? item) where T : struct
 		{
-			var n = !item.HasValue;
-			writer.Write(n);
+			var isNull = !item.HasValue;
+			writer.Write(isNull);
 
-			if(n)
+			if(isNull)
 				return;
 
 			serializer(item.Value);
@@ -446,8 +446,8 @@ namespace Bounce.IO
 		/// </summary>
 		public static T ReadNullable<T>(this BinaryReader reader, Func<BinaryReader, T> deserializer) where T : class
 		{
-			var n = reader.ReadBoolean();
-			if(n)
+			var isNull = reader.ReadBoolean();
+			if(isNull)
 				return null;
 
 			return deserializer(reader);
@@ -455,8 +455,8 @@ namespace Bounce.IO
 
 		public static T? ReadNullableValue<T>(this BinaryReader reader, Func<BinaryReader, T> deserializer) where T : struct
 		{
-			var n = reader.ReadBoolean();
-			if(n)
+			var isNull = reader.ReadBoolean();
+			if(isNull)
 				return null;
 
 			return deserializer(reader);
@@ -464,8 +464,8 @@ namespace Bounce.IO
 
 		public static T ReadNullable<T>(this BinaryReader reader, Func<T> deserializer) where T : class
 		{
-			var n = reader.ReadBoolean();
-			if(n)
+			var isNull = reader.ReadBoolean();
+			if(isNull)
 				return null;
 
 			return deserializer();
@@ -473,8 +473,8 @@ namespace Bounce.IO
 
 		public static T? ReadNullableValue<T>(this BinaryReader reader, Func<T> deserializer) where T : struct
 		{
-			var n = reader.ReadBoolean();
-			if(n)
+			var isNull = reader.ReadBoolean();
+			if(isNull)
 				return null;
 
 			return deserializer();
@@ -485,10 +485,10 @@ namespace Bounce.IO
 		/// </summary>
 		public static void WriteNullable(this BinaryWriter writer, string data)
 		{
-			var n = data == null;
-			writer.Write(n);
+			var isNull = data == null;
+			writer.Write(isNull);
 
-			if(n)
+			if(isNull)
 				return;
 
 			writer.Write(data);
@@ -496,8 +496,8 @@ namespace Bounce.IO
 
 		public static string ReadNullableString(this BinaryReader reader)
 		{
-			var n = reader.ReadBoolean();
-			if(n)
+			var isNull = reader.ReadBoolean();
+			if(isNull)
 				return null;
 			return reader.ReadString();
 		}
@@ -509,8 +509,8 @@ namespace Bounce.IO
 		public static float? ReadNullableSingle(this BinaryReader reader)
 		{
 			float? o = null;
-			var n = reader.ReadBoolean();
-			if(n)
+			var isNull = reader.ReadBoolean();
+			if(isNull)
 				o = reader.ReadSingle();
 			return o;
 		}
@@ -518,8 +518,8 @@ namespace Bounce.IO
 		public static double? ReadNullableDouble(this BinaryReader reader)
 		{
 			double? o = null;
-			var n = reader.ReadBoolean();
-			if(n)
+			var isNull = reader.ReadBoolean();
+			if(isNull)
 				o = reader.ReadDouble();
 			return o;
 		}
@@ -527,8 +527,8 @@ namespace Bounce.IO
 		public static sbyte? ReadNullableSByte(this BinaryReader reader)
 		{
 			sbyte? o = null;
-			var n = reader.ReadBoolean();
-			if(n)
+			var isNull = reader.ReadBoolean();
+			if(isNull)
 				o = reader.ReadSByte();
 			return o;
 		}
@@ -536,8 +536,8 @@ namespace Bounce.IO
 		public static long? ReadNullableInt64(this BinaryReader reader)
 		{
 			long? o = null;
-			var n = reader.ReadBoolean();
-			if(n)
+			var isNull = reader.ReadBoolean();
+			if(isNull)
 				o = reader.ReadInt64();
 			return o;
 		}
@@ -545,8 +545,8 @@ namespace Bounce.IO
 		public static int? ReadNullableInt32(this BinaryReader reader)
 		{
 			int? o = null;
-			var n = reader.ReadBoolean();
-			if(n)
+			var isNull = reader.ReadBoolean();
+			if(isNull)
 				o = reader.ReadInt32();
 			return o;
 		}
@@ -554,8 +554,8 @@ namespace Bounce.IO
 		public static short? ReadNullableInt16(this BinaryReader reader)
 		{
 			short? o = null;
-			var n = reader.ReadBoolean();
-			if(n)
+			var isNull = reader.ReadBoolean();
+			if(isNull)
 				o = reader.ReadInt16();
 			return o;
 		}
@@ -563,8 +563,8 @@ namespace Bounce.IO
 		public static ulong? ReadNullableUInt64(this BinaryReader reader)
 		{
 			ulong? o = null;
-			var n = reader.ReadBoolean();
-			if(n)
+			var isNull = reader.ReadBoolean();
+			if(isNull)
 				o = reader.ReadUInt64();
 			return o;
 		}
@@ -572,8 +572,8 @@ namespace Bounce.IO
 		public static uint? ReadNullableUInt32(this BinaryReader reader)
 		{
 			uint? o = null;
-			var n = reader.ReadBoolean();
-			if(n)
+			var isNull = reader.ReadBoolean();
+			if(isNull)
 				o = reader.ReadUInt32();
 			return o;
 		}
@@ -581,8 +581,8 @@ namespace Bounce.IO
 		public static ushort? ReadNullableUInt16(this BinaryReader reader)
 		{
 			ushort? o = null;
-			var n = reader.ReadBoolean();
-			if(n)
+			var isNull = reader.ReadBoolean();
+			if(isNull)
 				o = reader.ReadUInt16();
 			return o;
 		}
@@ -590,8 +590,8 @@ namespace Bounce.IO
 		public static decimal? ReadNullableDecimal(this BinaryReader reader)
 		{
 			decimal? o = null;
-			var n = reader.ReadBoolean();
-			if(n)
+			var isNull = reader.ReadBoolean();
+			if(isNull)
 				o = reader.ReadDecimal();
 			return o;
 		}
@@ -599,8 +599,8 @@ namespace Bounce.IO
 		public static byte? ReadNullableByte(this BinaryReader reader)
 		{
 			byte? o = null;
-			var n = reader.ReadBoolean();
-			if(n)
+			var isNull = reader.ReadBoolean();
+			if(isNull)
 				o = reader.ReadByte();
 			return o;
 		}
@@ -608,8 +608,8 @@ namespace Bounce.IO
 		public static bool? ReadNullableBool(this BinaryReader reader)
 		{
 			bool? o = null;
-			var n = reader.ReadBoolean();
-			if(n)
+			var isNull = reader.ReadBoolean();
+			if(isNull)
 				o = reader.ReadBoolean();
 			return o;
 		}
@@ -621,8 +621,8 @@ namespace Bounce.IO
 		public static DateTime? ReadNullableDateTime(this BinaryReader reader)
 		{
 			DateTime? o = null;
-			var n = reader.ReadBoolean();
-			if(n)
+			var isNull = reader.ReadBoolean();
+			if(isNull)
 				o = reader.ReadDateTime();
 			return o;
 		}
