@@ -10,7 +10,7 @@ using System.Runtime.CompilerServices;
 /// </summary>
 public sealed class SubkeyScanMap<K,V> where K : unmanaged, IEquatable<K> {
   // the subkeys, which are the first 4 bytes of K, used for optimising checks
-  private readonly int[] _opt;
+  private readonly int[] _subkeys;
   
   // key/values
   private readonly (K,V)[] _data;
@@ -48,7 +48,7 @@ public sealed class SubkeyScanMap<K,V> where K : unmanaged, IEquatable<K> {
     }
     
     _data = new (K, V)[maxLength];
-    _opt = new int[maxLength];
+    _subkeys = new int[maxLength];
   }
 
   /// <summary>
@@ -64,7 +64,7 @@ public sealed class SubkeyScanMap<K,V> where K : unmanaged, IEquatable<K> {
     get {
       var subkey = Subkey(key);
       for (int i = 0; i < _len; i++) {
-        if (_opt[i] == subkey && _data[i].Item1.Equals(key)) {
+        if (_subkeys[i] == subkey && _data[i].Item1.Equals(key)) {
           return _data[i].Item2;
         }
       }
@@ -99,10 +99,10 @@ public sealed class SubkeyScanMap<K,V> where K : unmanaged, IEquatable<K> {
   public bool Remove(K key) {
     var subkey = Subkey(key);
     for (int i = 0; i < _len; i++) {
-      if (_opt[i] == subkey && _data[i].Item1.Equals(key)) {
+      if (_subkeys[i] == subkey && _data[i].Item1.Equals(key)) {
         var last = _len - 1;
         if (i != last) {
-          _opt[i] = _opt[last];
+          _subkeys[i] = _subkeys[last];
           _data[i] = _data[last];
         }
         _len--;
@@ -116,12 +116,12 @@ public sealed class SubkeyScanMap<K,V> where K : unmanaged, IEquatable<K> {
   public bool Remove(K key, out V val) {
     var subkey = Subkey(key);
     for (int i = 0; i < _len; i++) {
-      if (_opt[i] == subkey && _data[i].Item1.Equals(key)) {
+      if (_subkeys[i] == subkey && _data[i].Item1.Equals(key)) {
         val = _data[i].Item2;
         
         var last = _len - 1;
         if (i != last) {
-          _opt[i] = _opt[last];
+          _subkeys[i] = _subkeys[last];
           _data[i] = _data[last];
         }
         _len--;
@@ -160,7 +160,7 @@ public sealed class SubkeyScanMap<K,V> where K : unmanaged, IEquatable<K> {
   public bool TryGetValueIndex(K key, out V val, out int index) {
     var subkey = Subkey(key);
     for (int i = 0; i < _len; i++) {
-      if (_opt[i] == subkey && _data[i].Item1.Equals(key)) {
+      if (_subkeys[i] == subkey && _data[i].Item1.Equals(key)) {
         val = _data[i].Item2;
         index = i;
         return true;
@@ -186,7 +186,7 @@ public sealed class SubkeyScanMap<K,V> where K : unmanaged, IEquatable<K> {
   public int FindIndex(K key) {
     var subkey = Subkey(key);
     for (int i = 0; i < _len; i++) {
-      if (_opt[i] == subkey && _data[i].Item1.Equals(key)) {
+      if (_subkeys[i] == subkey && _data[i].Item1.Equals(key)) {
         return i;
       }
     }
@@ -214,7 +214,7 @@ public sealed class SubkeyScanMap<K,V> where K : unmanaged, IEquatable<K> {
   /// </summary>
   public TryAddResult TryAdd(K key, V val) {
     // full
-    if (_len >= _opt.Length) {
+    if (_len >= _subkeys.Length) {
       return TryAddResult.MapFull;
     }
       
@@ -241,7 +241,7 @@ public sealed class SubkeyScanMap<K,V> where K : unmanaged, IEquatable<K> {
 
   private void AddNoCheck(K key, V val) {
     var subkey = Subkey(key);
-    _opt[_len] = subkey;
+    _subkeys[_len] = subkey;
     _data[_len] = (key, val);
     _len++;
   }

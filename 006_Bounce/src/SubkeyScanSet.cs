@@ -9,7 +9,7 @@ using System.Runtime.CompilerServices;
 /// </summary>
 public sealed class SubkeyScanSet<V> where V : unmanaged, IEquatable<V> {
   // the subkeys, which are the first 4 bytes of K, used for optimising checks
-  private readonly int[] _opt;
+  private readonly int[] _subkeys;
   
   // the values
   private readonly V[] _data;
@@ -33,7 +33,7 @@ public sealed class SubkeyScanSet<V> where V : unmanaged, IEquatable<V> {
     }
 
     _data = new V[maxLength];
-    _opt = new int[maxLength];
+    _subkeys = new int[maxLength];
   }
 
   private static unsafe int Subkey(V val) => *(int*)&val;
@@ -52,10 +52,10 @@ public sealed class SubkeyScanSet<V> where V : unmanaged, IEquatable<V> {
   public bool Remove(V val) {
     var subkey = Subkey(val);
     for (int i = 0; i < _len; i++) {
-      if (_opt[i] == subkey && _data[i].Equals(val)) {
+      if (_subkeys[i] == subkey && _data[i].Equals(val)) {
         var last = _len - 1;
         if (i != last) {
-          _opt[i] = _opt[last];
+          _subkeys[i] = _subkeys[last];
           _data[i] = _data[last];
         }
         _len--;
@@ -79,7 +79,7 @@ public sealed class SubkeyScanSet<V> where V : unmanaged, IEquatable<V> {
   public int FindIndex(V val) {
     var subkey = Subkey(val);
     for (int i = 0; i < _len; i++) {
-      if (_opt[i] == subkey && _data[i].Equals(val)) {
+      if (_subkeys[i] == subkey && _data[i].Equals(val)) {
         return i;
       }
     }
@@ -112,7 +112,7 @@ public sealed class SubkeyScanSet<V> where V : unmanaged, IEquatable<V> {
 
   private void AddNoCheck(V val) {
     var subkey = Subkey(val);
-    _opt[_len] = subkey;
+    _subkeys[_len] = subkey;
     _data[_len] = val;
     _len++;
   }
