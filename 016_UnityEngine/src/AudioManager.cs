@@ -27,7 +27,7 @@ public class AudioManager: SingletonBehaviour<AudioManager> {
         /// <summary>
         /// Tracks which sub-events already fired so each fires at most once per playback.
         /// </summary>
-        Dictionary<AudioEvent.Event, AudioSourceFactoryItem>    _hashSet = new Dictionary<AudioEvent.Event, AudioSourceFactoryItem>(10);
+        Dictionary<AudioEvent.Event, AudioSourceFactoryItem>    _firedEvents = new Dictionary<AudioEvent.Event, AudioSourceFactoryItem>(10);
         Vector3                            _position;
         float                            _pitchOffset;
 
@@ -62,10 +62,10 @@ public class AudioManager: SingletonBehaviour<AudioManager> {
             for (int i = 0; i < _currentEvent._events.Count; i++) {
                 // Strictly greater than startTime, so an event at 0 fires on the first update that
                 // has advanced time.
-                if (!_hashSet.ContainsKey(_currentEvent._events[i]) && _currentEvent._events[i].startTime < _currentTime) {
+                if (!_firedEvents.ContainsKey(_currentEvent._events[i]) && _currentEvent._events[i].startTime < _currentTime) {
                     AudioEvent.Event currentAudioEvent = _currentEvent._events[i];
                     AudioSourceFactoryItem hireItem = _audioManager._factory.HireItem (false);
-                    _hashSet.Add(currentAudioEvent,hireItem);
+                    _firedEvents.Add(currentAudioEvent,hireItem);
                         
                     // An empty clips list makes Range(0, 0) return 0 and the index throw.
                     hireItem.AudioSource.clip = currentAudioEvent.clips [UnityEngine.Random.Range (0, currentAudioEvent.clips.Count)];
@@ -103,7 +103,7 @@ public class AudioManager: SingletonBehaviour<AudioManager> {
             while(_audioSources.Count > 0)
                 _audioSources.Pop().ForceReturnToFactory();
 
-            _hashSet.Clear();
+            _firedEvents.Clear();
 
             _audioManager._availableRobots.Push(this);
         }
