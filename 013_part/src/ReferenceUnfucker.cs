@@ -166,19 +166,19 @@ public static class ReferenceUnfucker
             return modified;
         };
 
-        static int TryFixFiles(Dictionary<string, string> reinject, Dictionary<string, string> table, string[] paths)
-         => paths.Select(x => TryFixFile(reinject, table, x)).Count(x => x);
+        static int TryFixFiles(Dictionary<string, string> idToReplacementLine, Dictionary<string, string> table, string[] paths)
+         => paths.Select(x => TryFixFile(idToReplacementLine, table, x)).Count(x => x);
 
-        Dictionary<string, string> reinject = new();
+        Dictionary<string, string> idToReplacementLine = new();
         int fixedReferenceFiles = 0;
         foreach (string path in paths)
         {
             string[] prefabs = Directory.GetFiles(path, "*.prefab", SearchOption.AllDirectories);
             string[] scenes = Directory.GetFiles(path, "*.unity", SearchOption.AllDirectories);
             string[] objects = Directory.GetFiles(path, "*.asset", SearchOption.AllDirectories);
-            fixedReferenceFiles += TryFixFiles(reinject, table, prefabs);
-            fixedReferenceFiles += TryFixFiles(reinject, table, scenes);
-            fixedReferenceFiles += TryFixFiles(reinject, table, objects);
+            fixedReferenceFiles += TryFixFiles(idToReplacementLine, table, prefabs);
+            fixedReferenceFiles += TryFixFiles(idToReplacementLine, table, scenes);
+            fixedReferenceFiles += TryFixFiles(idToReplacementLine, table, objects);
         }
 
         UnityEngine.Debug.Log($"Fixed references in {fixedReferenceFiles} files");
