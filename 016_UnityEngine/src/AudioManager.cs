@@ -182,9 +182,7 @@ public class AudioManager: SingletonBehaviour<AudioManager> {
         if(robot == null)
             return;
 
-        float finalVolume = volumeScale;
-
-        robot.Play(audioEvent,SingletonBehaviour<AudioManager>.Instance,position, finalVolume, pitchOffset, audioEvent.audio2Dto3D);
+        robot.Play(audioEvent,SingletonBehaviour<AudioManager>.Instance,position, volumeScale, pitchOffset, audioEvent.audio2Dto3D);
     }
 
     public static void CallUpdate()

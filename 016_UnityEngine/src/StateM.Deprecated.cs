@@ -343,8 +343,7 @@ public class StateM<StateMKind, StateKind>
   }
 
   public void Msg<V>() where V : Message, new() {
-    var msg = new V();
-    CurrentState.Msg(msg);
+    CurrentState.Msg(new V());
   }
 
   public void Update() {

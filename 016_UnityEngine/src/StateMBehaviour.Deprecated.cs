@@ -239,14 +239,12 @@ public abstract class StateMBehaviour<StateMKind, StateKind> : MonoBehaviour
   /// throwing. OnUpdate runs after the state's Update.
   /// </summary>
   protected void Update() {
-    var state = (BaseState)CurrentState;
-    state?.AroundUpdate();
+    CurrentState?.AroundUpdate();
     OnUpdate();
   }
 
   protected void LateUpdate() {
-    var state = (BaseState)CurrentState;
-    state?.AroundLateUpdate();
+    CurrentState?.AroundLateUpdate();
   }
 
   protected virtual void OnUpdate() {
