@@ -406,8 +406,8 @@ namespace Bounce.Unmanaged
         {
             int size = sizeof(T);
             BDebug.AssertHard(byteOffset + size <= dst.Length, "Value would exceed the size of the NativeArray");
-            var fromPtr = (byte*)dst.GetUnsafePtr() + byteOffset;
-            *((T*)fromPtr) = thing;
+            var toPtr = (byte*)dst.GetUnsafePtr() + byteOffset;
+            *((T*)toPtr) = thing;
 
             byteOffset += size;
         }
@@ -416,9 +416,9 @@ namespace Bounce.Unmanaged
             SerializeUnmanagedAndAdvance(dst, ref byteOffset, arrOfThings.Length);
             int size = sizeof(T) * arrOfThings.Length;
             BDebug.AssertHard(byteOffset + size <= dst.Length, "given NativeArray would exceed the size of the NativeArray");
-            var fromPtr = (byte*)dst.GetUnsafePtr() + byteOffset;
-            var toPtr = arrOfThings.GetUnsafeReadOnlyPtr();
-            Unity.Collections.LowLevel.Unsafe.UnsafeUtility.MemCpy(fromPtr, toPtr, size);
+            var toPtr = (byte*)dst.GetUnsafePtr() + byteOffset;
+            var fromPtr = arrOfThings.GetUnsafeReadOnlyPtr();
+            Unity.Collections.LowLevel.Unsafe.UnsafeUtility.MemCpy(toPtr, fromPtr, size);
             byteOffset += size;
         }
         public unsafe static void SerializeAndAdvance<T>(NativeArray<byte> dst, ref int byteOffset, NativeGreedyList<T> arrOfThings) where T : unmanaged
@@ -428,9 +428,9 @@ namespace Bounce.Unmanaged
 
             int size = sizeof(T) * arrOfThings.FullLength;
             BDebug.AssertHard(byteOffset + size <= dst.Length, "given NativeGreedyList would exceed the size of the NativeArray");
-            var fromPtr = (byte*)dst.GetUnsafePtr() + byteOffset;
-            var toPtr = arrOfThings.GetUnsafePtr();
-            Unity.Collections.LowLevel.Unsafe.UnsafeUtility.MemCpy(fromPtr, toPtr, size);
+            var toPtr = (byte*)dst.GetUnsafePtr() + byteOffset;
+            var fromPtr = arrOfThings.GetUnsafePtr();
+            Unity.Collections.LowLevel.Unsafe.UnsafeUtility.MemCpy(toPtr, fromPtr, size);
 
             byteOffset += size;
         }
@@ -448,9 +448,9 @@ namespace Bounce.Unmanaged
             BDebug.AssertHard(byteOffset + size <= dst.Length, "given array would exceed the size of the NativeArray");
             fixed (T* src = arrOfThings)
             {
-                var fromPtr = (byte*)dst.GetUnsafePtr() + byteOffset;
-                var toPtr = (byte*)src;
-                Unity.Collections.LowLevel.Unsafe.UnsafeUtility.MemCpy(fromPtr, toPtr, size);
+                var toPtr = (byte*)dst.GetUnsafePtr() + byteOffset;
+                var fromPtr = (byte*)src;
+                Unity.Collections.LowLevel.Unsafe.UnsafeUtility.MemCpy(toPtr, fromPtr, size);
             }
             byteOffset += size;
         }
