@@ -26,7 +26,7 @@ namespace DataModel
 	    {
 		    // Hackiness ensues, x component is computed in a shader because the time can be animated so
 		    // it cant be passed across via script
-		    return new Vector4(TimeApplied - TimeOffset, UnityEngine.Random.Range(0f, 1f), (float)Curve, (float)Type);
+		    return new Vector4(TimeApplied - TimeOffset, UnityEngine.Random.Range(0f, 1f), Curve, Type);
 	    }
     }
 }

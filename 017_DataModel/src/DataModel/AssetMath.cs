@@ -173,7 +173,7 @@ namespace DataModel
 			var size = colliderBoundsBound.size;
 			// The snapped origin becomes the min corner and the size swaps x and z for odd
 			// quadrants; tile bounds are not turned about the center.
-			bounds.SetMinMax(snappedOrigin, snappedOrigin + (float3)RotateTileSize(size, encodedAngle)); 
+			bounds.SetMinMax(snappedOrigin, snappedOrigin + RotateTileSize(size, encodedAngle)); 
 			return bounds;
 		}
 

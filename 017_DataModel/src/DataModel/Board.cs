@@ -562,11 +562,11 @@ namespace DataModel
 
 		public static void ZonesInBounds(Bounds bounds, out short3 minZoneCoord, out short3 maxZoneCoord, out int enclosedZonesCount, out int intersectedZonesCount)
 		{
-			var minZoneF	= bounds.min / (float) Zone.SIDE_LENGTH_I;
-			var maxZoneF	= bounds.max / (float) Zone.SIDE_LENGTH_I;
+			var minZoneF	= bounds.min / Zone.SIDE_LENGTH_I;
+			var maxZoneF	= bounds.max / Zone.SIDE_LENGTH_I;
 			var minZone	 = bmath.floorToShort((float3) minZoneF);
 			var maxZone	 = bmath.floorToShort((float3) maxZoneF);
-			var zoneCounts = maxZone - minZone + (short) 1;
+			var zoneCounts = maxZone - minZone + 1;
 
 
 			var enclosedZones    = math.max(0, zoneCounts.x - 2) * math.max(0, zoneCounts.y - 2) * math.max(0, zoneCounts.z - 2);
@@ -626,7 +626,7 @@ namespace DataModel
 				{
 					for (var x = minZoneCoord.x; x <= maxZoneCoord.x; x++)
 					{
-						if (TryGetZone((short)x, (short)y, (short)z, out var zone) && zone.IsPresenting)
+						if (TryGetZone(x, y, z, out var zone) && zone.IsPresenting)
 						{
 							var handle = zone.UpdateHighlight(prevAndNew, newBounds, Time);
 							handles.Add(in handle);
@@ -657,7 +657,7 @@ namespace DataModel
 				{
 					for (var x = zoneCoordMin.x; x <= zoneCoordMax.x; x++)
 					{
-						if (TryGetZone((short)x, (short)y, (short)z, out var zone) && zone.IsPresenting)
+						if (TryGetZone(x, y, z, out var zone) && zone.IsPresenting)
 						{
 							zone.VisitAllPresentedAssetsInBounds(handles, bounds, visitor, BoardPresentation.ShaderStateManager, Time);
 						}
@@ -972,7 +972,7 @@ namespace DataModel
 		public ApplyResult ApplyOp(MessageInfo info, ClientGuid hostId, AddAssetsOp op)
 		{
 			var assetRef = AssetDb.GetPlaceableData(op.AssetId);
-			var fullTileBounds = ((Vector3)assetRef.Value.ColliderBoundsBound.size);
+			var fullTileBounds = assetRef.Value.ColliderBoundsBound.size;
 
 			var rotatedTileSize = AssetMath.RotateTileSize(fullTileBounds, op.AngleI);
 			var assetSize = AssetMath.TileRotateIndexOffset(bmath.roundToInt(
@@ -1014,7 +1014,7 @@ namespace DataModel
 					{
 						for (var x = minZoneCoord.x; x <= maxZoneCoord.x; x++)
 						{
-							var zone = GetZone((short)x, (short)y, (short)z);
+							var zone = GetZone(x, y, z);
 							var zoneMinIndex = zone.IndexOrigin;
 							var zoneMaxIndex = zoneMinIndex + Zone.IndexSizeI;
 							var beginOccupyIndex =
@@ -1118,7 +1118,7 @@ namespace DataModel
 				{
 					for (var z = minZoneCoord.z; z <= maxZoneCoord.z; z++)
 					{
-						if (TryGetZone((short)x, (short)y, (short)z, out var zone))
+						if (TryGetZone(x, y, z, out var zone))
 						{
 							if ((x == minZoneCoord.x || y == minZoneCoord.y || z == minZoneCoord.z
 								|| x == maxZoneCoord.x || y == maxZoneCoord.y || z == maxZoneCoord.z))
@@ -1153,7 +1153,7 @@ namespace DataModel
 				{
 					for (var z = minZoneCoord.z; z <= maxZoneCoord.z; z++)
 					{
-						if (TryGetZone((short)x, (short)y, (short)z, out var zone))
+						if (TryGetZone(x, y, z, out var zone))
 						{
 							if ((x == minZoneCoord.x || y == minZoneCoord.y || z == minZoneCoord.z
 								|| x == maxZoneCoord.x || y == maxZoneCoord.y || z == maxZoneCoord.z))
@@ -1295,7 +1295,7 @@ namespace DataModel
 
 			Debug.Log("Pasting " + copy.Assets.Length + " assets");
 			var rotation = AssetMath.DecodeAngleToQuaternion(op.AngleI);
-			var pasteOrigin = (float3)op.Origin - math.mul(rotation, copy.RoughBoundsInfo.Origin);
+			var pasteOrigin = op.Origin - math.mul(rotation, copy.RoughBoundsInfo.Origin);
 			var roughCopyBounds = copy.RoughBoundsInfo.CombinedBounds;
 			var rotatedMin = math.mul(rotation, (float3) roughCopyBounds.min);
 			var rotatedMax = math.mul(rotation, (float3) roughCopyBounds.max);
@@ -1324,7 +1324,7 @@ namespace DataModel
 					{
 						for (var x = minZoneExtended.x; x <= maxZoneExtended.x; x++)
 						{
-							var zone = GetZone((short)x, (short)y, (short)z);
+							var zone = GetZone(x, y, z);
 							handles[i] = zone.PasteCopied(info.Ids, client, copy, op.Origin, op.AngleI,
 								zonePusher, Time, zoneCoordsTmp,
 								out var pastedAssetBuffer, out var layoutBuffer);
@@ -1441,7 +1441,7 @@ namespace DataModel
 				}
 			}
 
-			ModificationTracker.MarkAreaModifiedOrEnqueueIfNotLoaded((short3)minZone, (short3)maxZone, ChangeKind.Additive);
+			ModificationTracker.MarkAreaModifiedOrEnqueueIfNotLoaded(minZone, maxZone, ChangeKind.Additive);
 		}
 
 		public void AddFog(Bounds bounds)

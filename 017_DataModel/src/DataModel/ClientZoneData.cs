@@ -358,7 +358,7 @@ namespace DataModel {
 			PlaceableManager.GetInternalPlaceableData(out placeables, out loadedPlaceables, out assetColliders);
 
             NativeFixedStack<int>.ParallelPopper shaderStateIdsDispatch = shaderStateIds.GetParallelPopper();
-            int numAssets = (int)bmath.cproduct(assetsCount);
+            int numAssets = bmath.cproduct(assetsCount);
             // Left uninitialized, so the job must write every slot it reads.
             NativeArray<int> batchRequestIds = new NativeArray<int>(numAssets, Allocator.TempJob, NativeArrayOptions.UninitializedMemory);
             JobHandle assignShaderStateIdsJob = ClientZoneJobs.AddAssetsJob.Create(
@@ -437,7 +437,7 @@ namespace DataModel {
 
 			if(data.Value.HasScript) {
 				PlaceableManager.TryGetAssetDataIndexForPlaceable(assetId, out assetDataIndex);
-				scriptStateId = stateMachineManager.RequestStateSlot((int)Client.Id, data, assetDataIndex);
+				scriptStateId = stateMachineManager.RequestStateSlot(Client.Id, data, assetDataIndex);
 			}
 
 			state = new ShaderState(0, time, 0, dropIn, ShaderState.DropInDirection.In, ShaderState.AdditiveAnimationKind.None, ShaderState.AdditiveDirection.Out, ShaderState.AdditiveModifier.Option0);

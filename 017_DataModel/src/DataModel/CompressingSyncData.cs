@@ -123,7 +123,7 @@ namespace DataModel
             private static unsafe MD5 Hash(NativeArray<byte> data)
             {
                 MD5 hash = default;
-                var hashPtr = (MD5*) &hash;
+                var hashPtr = &hash;
                 var dataPtr = (byte*) data.GetUnsafeReadOnlyPtr();
                 PicoHash.MD5.Hash((byte*) hashPtr, dataPtr, data.Length);
                 return hash;

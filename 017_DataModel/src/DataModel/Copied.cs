@@ -171,7 +171,7 @@ namespace DataModel
             ReadLayouts(data, ref byteOffset, layoutsCount, out _layouts, out int assetsCount);
             // Checked in long so that a large count times the struct size cannot overflow int and
             // slip past the check.
-            BDebug.AssertHard((long)byteOffset + (long)sizeof(PlaceableCopyDataV2) * assetsCount <= _data.Length,
+            BDebug.AssertHard(byteOffset + (long)sizeof(PlaceableCopyDataV2) * assetsCount <= _data.Length,
                 "Slab data is too short for its asset count");
             // Assets alias the tail of _data with no copy, and Allocator.None means disposing
             // _data is what frees them.
@@ -346,7 +346,7 @@ namespace DataModel
             ushort layoutsCount = default;
             ((NativeArray<byte>)dataV1).DeserializeUnmanagedAndAdvance(ref byteOffsetV1, out layoutsCount);
             ReadLayouts(dataV1, ref byteOffsetV1, layoutsCount, out var layoutsArr, out int assetsCount);
-            BDebug.AssertHard((long)byteOffsetV1 + (long)sizeof(PlaceableCopyDataV1) * assetsCount <= dataV1.Length,
+            BDebug.AssertHard(byteOffsetV1 + (long)sizeof(PlaceableCopyDataV1) * assetsCount <= dataV1.Length,
                 "Slab data is too short for its asset count");
             
             var assetsPtr = (PlaceableCopyDataV1*)dataV1.UnsafeElementPtr(byteOffsetV1);
@@ -386,7 +386,7 @@ namespace DataModel
             // Checked in long to avoid int overflow. A negative count or offset is rejected before
             // any pointer math.
             BDebug.AssertHard(layoutsCount >= 0 && byteOffset >= 0 &&
-                              (long)byteOffset + (long)sizeof(Layout) * layoutsCount <= data.Length,
+                              byteOffset + (long)sizeof(Layout) * layoutsCount <= data.Length,
                 "Slab data is too short for its layout count");
             var layoutsPtr = (Layout*)data.UnsafeElementPtr(byteOffset);
             layoutsArr = NativeArrayUnsafeUtility.ConvertExistingDataToNativeArray<Layout>(layoutsPtr, layoutsCount, Allocator.None);

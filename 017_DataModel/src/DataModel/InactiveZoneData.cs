@@ -213,7 +213,7 @@ namespace DataModel
             NativeArray<Placeable> data,
             int start)
         {
-            Placeables.AddRange(data, start, (int)layout.AssetCount);
+            Placeables.AddRange(data, start, layout.AssetCount);
             Layouts.Add(layout);
         }
 

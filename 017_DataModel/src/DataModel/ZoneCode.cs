@@ -65,7 +65,7 @@ namespace DataModel
             
             // Each masked step halves the spacing of bit groups until every input bit sits three
             // bits apart.
-            var x64 = ((ulong) x) ^ (((ulong) x) << 16);
+            var x64 = x ^ (((ulong) x) << 16);
             x64 &= MASK_16;
             x64 =  (x64 ^ (x64 << 8)) & MASK_8;
             x64 =  (x64 ^ (x64 << 4)) & MASK_4;

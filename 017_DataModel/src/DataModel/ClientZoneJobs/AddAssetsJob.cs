@@ -239,7 +239,7 @@ namespace DataModel.ClientZoneJobs
                             _scriptStateStore,
                             _scriptIdHeads,
                             _stateLookup,
-                            (int)_client.Id,
+                            _client.Id,
                             totalDataNeeded, 
                             box, 
                             assetDataIndex,

@@ -239,7 +239,7 @@ namespace DataModel.ClientZoneJobs
 			// Splits the flat output index into a batch number and a position inside that batch.
 			// The matrix pointer is then looked up through the batch info's Unity batch id.
 			TsBatchInfo.CalcBatchedIndex(outputIndex, out batchIndex, out indexInBatch);
-			Matrix4x4* matrices = (Matrix4x4*)(void*)_matricesPtrArr[(int)batchInfo.GetUnityBatchId(batchIndex)];
+			Matrix4x4* matrices = (Matrix4x4*)(void*)_matricesPtrArr[batchInfo.GetUnityBatchId(batchIndex)];
 			for (int l = _layoutsContainingPlaceable.FirstLayoutIndex; l <= _layoutsContainingPlaceable.LastLayoutIndex; l++)
 			{
 				ref PlaceableLayout layout = ref _layouts.ElementReadOnlyRef(l);
@@ -274,7 +274,7 @@ namespace DataModel.ClientZoneJobs
 						_identifiers[outputIndex] = identifier;
 						_bounds[outputIndex] = aabb;
 						// The hide-volume state is narrowed to a ushort for each instance.
-						_volumeMasks[outputIndex] = (ushort)_shaderState.ElementReadOnlyRef(placeable.ShaderStateId).HideVolumeState;
+						_volumeMasks[outputIndex] = _shaderState.ElementReadOnlyRef(placeable.ShaderStateId).HideVolumeState;
 						outputIndex++;
 						indexInBatch++;
 						// Each batch holds 500 matrices. When this one fills, writing moves on to
@@ -288,7 +288,7 @@ namespace DataModel.ClientZoneJobs
 							// exist in _matricesPtrArr.
 							if (l != _layoutsContainingPlaceable.LastLayoutIndex || m + 1 != layoutEnd || n + 1 != _subAssetCount)
 							{
-								matrices = (Matrix4x4*)(void*)_matricesPtrArr[(int)batchInfo.GetUnityBatchId(batchIndex)];
+								matrices = (Matrix4x4*)(void*)_matricesPtrArr[batchInfo.GetUnityBatchId(batchIndex)];
 							}
 						}
 					}

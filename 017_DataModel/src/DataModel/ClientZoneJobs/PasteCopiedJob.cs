@@ -203,7 +203,7 @@ namespace DataModel.ClientZoneJobs
                         _scriptStateStore,
                         _scriptIdHeads,
                         _stateLookup,
-                        (int)_client.Id,
+                        _client.Id,
                         count,
                         box,
                         assetDataIndex,

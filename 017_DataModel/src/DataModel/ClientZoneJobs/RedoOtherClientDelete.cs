@@ -49,7 +49,7 @@ namespace DataModel.ClientZoneJobs
                     PlaceableLayout layout = UndoneDeletedLayouts.Pop();
                     // DropN takes the popped layout's asset count, so transforms and layouts
                     // shrink together. A layout with 3 assets drops 3 transforms.
-                    UndoneDeletedTransforms.DropN((int)layout.AssetCount);
+                    UndoneDeletedTransforms.DropN(layout.AssetCount);
                 }
                 
                 FollowOnScanner.AssertValid(UndoneDeletedLayouts);

@@ -90,9 +90,9 @@ namespace LegacyDataModel.Beta
 		{
 			// Offsetting by short.MinValue maps -32768..32767 to 0..65535 so sort order follows
 			// signed order; -1 becomes 32767.
-			var x = (ushort)((int)vx - short.MinValue);
-			var y = (ushort)((int)vy - short.MinValue);
-			var z = (ushort)((int)vz - short.MinValue);
+			var x = (ushort)(vx - short.MinValue);
+			var y = (ushort)(vy - short.MinValue);
+			var z = (ushort)(vz - short.MinValue);
 			ulong result = 0;
 			result += Part1By2(z) << 2;
 			result += Part1By2(y) << 1;
