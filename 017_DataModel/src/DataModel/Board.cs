@@ -1226,9 +1226,9 @@ namespace DataModel
 		{
 			var perZoneData = new NativeParallelMultiHashMap<NGuid, PlaceableDataExtractedForCopy>(100, Allocator.TempJob);
 			var uniqueAssetData = new NativeHashMap<NGuid, int>(20, Allocator.TempJob);
-			var gmBlockHandle = new JobHandle();
-			var band = new NativeArray<float3>(1, Allocator.TempJob, NativeArrayOptions.ClearMemory);
-			band[0] = new float3(float.MaxValue);
+			var copyHandle = new JobHandle();
+			var minPosPerZone = new NativeArray<float3>(1, Allocator.TempJob, NativeArrayOptions.ClearMemory);
+			minPosPerZone[0] = new float3(float.MaxValue);
 
 			GenerousCopyZones(selection.Bounds, out var minZone, out var maxZone);
 			for (var x = minZone.x; x <= maxZone.x; x++)
@@ -1251,22 +1251,22 @@ namespace DataModel
 
 				if (isBoundary)
 				{
-					gmBlockHandle = otherZone.CopyIntersecting(client, selection, perZoneData, uniqueAssetData, band, gmBlockHandle);
+					copyHandle = otherZone.CopyIntersecting(client, selection, perZoneData, uniqueAssetData, minPosPerZone, copyHandle);
 				}
 				else
 				{
-					gmBlockHandle = otherZone.CopyInTime(client, selection.PointInTime, perZoneData, uniqueAssetData, band, gmBlockHandle);
+					copyHandle = otherZone.CopyInTime(client, selection.PointInTime, perZoneData, uniqueAssetData, minPosPerZone, copyHandle);
 				}
 			}
 
 			var fullCopiedContents =
 				new NativeList<byte>(0, Allocator.Persistent);
-			var collateCopyJob = ClientZoneJobs.CollateCopyJob.Create(perZoneData, uniqueAssetData, band, fullCopiedContents);
-			gmBlockHandle = collateCopyJob.Schedule(gmBlockHandle);
-			band.Dispose(gmBlockHandle);
-			perZoneData.Dispose(gmBlockHandle);
-			uniqueAssetData.Dispose(gmBlockHandle);
-			gmBlockHandle.Complete();
+			var collateCopyJob = ClientZoneJobs.CollateCopyJob.Create(perZoneData, uniqueAssetData, minPosPerZone, fullCopiedContents);
+			copyHandle = collateCopyJob.Schedule(copyHandle);
+			minPosPerZone.Dispose(copyHandle);
+			perZoneData.Dispose(copyHandle);
+			uniqueAssetData.Dispose(copyHandle);
+			copyHandle.Complete();
 			return fullCopiedContents;
 		}
 
@@ -1501,9 +1501,9 @@ namespace DataModel
 				_gmBlocks[gmBlock.GetId()] = gmBlock;
 				switch (gmBlock)
 				{
-					case AtmosphereBlock spark:
+					case AtmosphereBlock atmosphere:
 					{
-						var op = new SetAtmosphereBlock(spark, false);
+						var op = new SetAtmosphereBlock(atmosphere, false);
 						_localOps.Push(this, _localClient, PayloadKind.SetAtmosphereBlock, op);
 						break;
 					}
