@@ -298,8 +298,7 @@ namespace DataModel
 			{
 				var history = ClientHistory(_localClient);
 
-				var result = history.Commit(this, info);
-				return result;
+				return history.Commit(this, info);
 			}
 
 			return BoardUpdateResult.Success;

@@ -69,8 +69,7 @@ namespace LegacyDataModel.V4
             var bmin = Board.PosToZoneCoord(boundsMinPos);
 
             var (x, y, z) = bmin - zoneCoord;
-            var result = (byte)((x & 1) << 2 | (y & 1) << 1 | (z & 1) << 0);
-            return result;
+            return (byte)((x & 1) << 2 | (y & 1) << 1 | (z & 1) << 0);
         }
         
         [MethodImpl(MethodImplOptions.AggressiveInlining)]

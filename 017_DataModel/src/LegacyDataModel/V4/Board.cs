@@ -271,38 +271,30 @@ namespace LegacyDataModel.V4
                     intermediate.UpgradeToVersion1();
                     intermediate.UpgradeToVersion2();
                     intermediate.UpgradeToVersion3();
-                    var upgraded = UpgradeFrom( intermediate );
-
-                    return upgraded;
+                    return UpgradeFrom( intermediate );
                 }
                 case 1:
                 {
                     var intermediate = Beta.Board.Version1.DeserializeForPersistence( reader );
                     intermediate.UpgradeToVersion2();
                     intermediate.UpgradeToVersion3();
-                    var upgraded = UpgradeFrom( intermediate );
-
-                    return upgraded;
+                    return UpgradeFrom( intermediate );
                 }
                 case 2:
                 {
                     var intermediate = Beta.Board.Version2.DeserializeForPersistence( reader );
                     intermediate.UpgradeToVersion3();
-                    var upgraded = UpgradeFrom( intermediate );
-
-                    return upgraded;
+                    return UpgradeFrom( intermediate );
                 }
                 case 3:
                 {
                     var intermediate = Beta.Board.Version3.DeserializeForPersistence( reader );
-                    var upgraded = UpgradeFrom( intermediate );
-                    return upgraded;
+                    return UpgradeFrom( intermediate );
                 }
                 // Current format: read directly, with no conversion.
                 case Board.VERSION:
                 {
-                    var upgraded = DeserializeForPersistence( reader );
-                    return upgraded;
+                    return DeserializeForPersistence( reader );
                 }
                 default:
                         throw new Exception( $"Cannot load from format {version} to intermediate format V4" );
