@@ -18,7 +18,7 @@ namespace DataModel
 	    // ie. A tile with 90 degrees rotation is corresponding to 6 steps * step rotation of 15deg
 	    // Props store the byte angle per asset, Tiles store the normalized rotation per layout
 		public const float ROTATION_STEP_IN_DEGREES = 15;
-		public const float ROTATION_STEP_IN_RADIANS = 15 * Mathf.Deg2Rad;
+		public const float ROTATION_STEP_IN_RADIANS = ROTATION_STEP_IN_DEGREES * Mathf.Deg2Rad;
 		public const int STEPS_IN_360_DEGREES = 24;
 		public const int STEPS_IN_90_DEGREES = STEPS_IN_360_DEGREES / 4;
 		public const int MAX_ASSET_SIZE_IN_UNITS = 8;

@@ -1698,7 +1698,7 @@ namespace DataModel
             else if (scriptState.Length != 0)
             {
                 BDebug.AssertHard(scriptIdHeads.IsCreated, "scriptIdHeads not created");
-                var scriptIndexSlice = NativeRefSlice<int>.Create<SerializedPlaceable>(placeables.AsArray(), 8);
+                var scriptIndexSlice = NativeRefSlice<int>.Create<SerializedPlaceable>(placeables.AsArray(), SerializedPlaceable.ScriptIndexByteOffset);
                 // The persisted script state is rebuilt into a live manager. The private states,
                 // heads and indices are then borrowed from that manager, which owns them, so they
                 // are not disposed here.

@@ -279,7 +279,7 @@ namespace DataModel.ClientZoneJobs
 						indexInBatch++;
 						// Each batch holds 500 matrices. When this one fills, writing moves on to
 						// the next batch.
-						if (indexInBatch == 500)
+						if (indexInBatch == TsBatchInfo.TS_BATCH_SIZE)
 						{
 							indexInBatch = 0;
 							batchIndex++;

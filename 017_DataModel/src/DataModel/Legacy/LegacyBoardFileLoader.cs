@@ -90,7 +90,7 @@ namespace DataModel.Legacy
             reader.Read(out uint fmtCheckCode);
             // Must match the first four bytes of the file; any other value fails hard before the
             // version is read.
-            const uint shouldBe = 0xD1CEFACEU;
+            const uint shouldBe = Board.MAGIC_HEX;
             BDebug.AssertHard(fmtCheckCode == shouldBe, "Invalid format check-code {0}", fmtCheckCode);
             
             // After we know it's legit, read the version etc
