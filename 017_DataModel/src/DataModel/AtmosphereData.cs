@@ -32,8 +32,7 @@ namespace DataModel
 		{
 			if (!(other is AtmosphereData)) return false;
 
-			var atmosphereData = (AtmosphereData)other;
-			return Equals(atmosphereData);
+			return Equals((AtmosphereData)other);
 		}
 		
 		public bool Equals(AtmosphereData other)

@@ -710,8 +710,7 @@ namespace DataModel
 
 		public LinkedSelection MakeSelection(Bounds bounds)
 		{
-			var ids = new HistoryIds(_mostRecentGlobalId, _localOps.MostRecentlyEnqueuedLocalId);
-			return new LinkedSelection(_localClient, bounds, ids);
+			return new LinkedSelection(_localClient, bounds, new HistoryIds(_mostRecentGlobalId, _localOps.MostRecentlyEnqueuedLocalId));
 		}
 		private ClientClipboard ClientClipboard(Client client, bool errorIfMissing = false) {
 			var id        = client.Id;
@@ -822,8 +821,7 @@ namespace DataModel
 
 		public Copied GetMostRecentCopied_LocalOnly() {
 			var client = LocalClient;
-			var clipboard = ClientClipboard(client);
-			return clipboard.GetMostRecentCopied_LocalOnly();
+			return ClientClipboard(client).GetMostRecentCopied_LocalOnly();
 		}
 
 		public ApplyResult ApplyOp(MessageInfo info, ClientGuid hostId, UndoOp op)
@@ -878,8 +876,7 @@ namespace DataModel
 					case UndoElem undoOther:
 						return undoOther;
 					case RedoElem redoOther:
-						var undoNode = currentNode.ScanBackwardsForNodeContaining(redoOther.RedoneElement).Previous;
-						return WalkToElement(undoNode);
+						return WalkToElement(currentNode.ScanBackwardsForNodeContaining(redoOther.RedoneElement).Previous);
 				}
 
 				return null;

@@ -83,8 +83,7 @@ namespace DataModel
 
 		public unsafe ShaderStateRef GetStateRefForId(int shaderStateId)
 		{
-			var ptr = GetUnsafePointerToShaderState(shaderStateId);
-			return new ShaderStateRef(shaderStateId, ptr);
+			return new ShaderStateRef(shaderStateId, GetUnsafePointerToShaderState(shaderStateId));
 		}
 
 		public void GetIdInternals(out NativeArray<ShaderState> localShaderState, out NativeSharedInt stateHead,
