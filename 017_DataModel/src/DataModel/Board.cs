@@ -119,7 +119,7 @@ namespace DataModel
 			// found this by doing a Push operation in the editor, and then quiting the app, but before
 			// the push could be commited to the historysample file, which triggered the double-call-
 			// to-dispose issue.  We've therefore decided to protect against this double dispose with
-			// the _dispoed bool.
+			// the _disposed bool.
 			if (_disposed) {
 				return;
 			}
