@@ -1253,13 +1253,13 @@ namespace Spaghet.VM
             {
                 ++instructionIndex;
                 var byteCode = PeekByteCode(instructionReadHead);
-                var opCode = Spaghet.Compiler.Ops.Encoding.OpCode(byteCode);
+                ushort opCode = Spaghet.Compiler.Ops.Encoding.OpCode(byteCode);
                 switch (opCode)
                 {
-                    case 0:
+                    case OpCodes.NoOp:
                         ReadAndAdvance<NoOp>(ref instructionReadHead);
                         break;
-                    case 1:
+                    case OpCodes.SizedLiteral:
                     {
                         var sizeCode = ByteCodeSizeCode(byteCode);
                         switch (sizeCode)
@@ -1282,222 +1282,222 @@ namespace Spaghet.VM
 
                         break;
                     }
-                    case 2:
+                    case OpCodes.End:
                         executionResultCode = ExecutionResultCode.Success;
                         isContinuing = false;
                         break;
-                    case 3:
+                    case OpCodes.Pack3V32IntoV128:
                         isContinuing =
                             EvalPack3V32IntoV128(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 4:
+                    case OpCodes.PackV32IntoV128:
                         isContinuing =
                             EvalPackV32IntoV128(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 5:
+                    case OpCodes.ConvertIntToFloat:
                         isContinuing =
                             EvalConvertIntToFloat(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 6:
+                    case OpCodes.ConvertInt3ToFloat3:
                         isContinuing =
                             EvalConvertInt3ToFloat3(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 7:
+                    case OpCodes.CallFunction:
                         executionResultCode = ExecutionResultCode.NotImplemented;
                         isContinuing = false;
                         break;
-                    case 8:
+                    case OpCodes.AddNInts:
                         isContinuing =
                             EvalAddInts(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 9:
+                    case OpCodes.AddNFloats:
                         isContinuing =
                             EvalAddFloats(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 10:
+                    case OpCodes.AddNInt3s:
                         isContinuing =
                             EvalAddInt3s(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 11:
+                    case OpCodes.AddNFloat3s:
                         isContinuing =
                             EvalAddFloat3s(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 12:
+                    case OpCodes.SubtractNInts:
                         isContinuing =
                             EvalSubtractInts(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 13:
+                    case OpCodes.SubtractNFloats:
                         isContinuing =
                             EvalSubtractFloats(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 14:
+                    case OpCodes.SubtractNInt3s:
                         isContinuing =
                             EvalSubtractInt3s(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 15:
+                    case OpCodes.SubtractNFloat3s:
                         isContinuing =
                             EvalSubtractFloat3s(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 16:
+                    case OpCodes.MultiplyNInts:
                         isContinuing =
                             EvalMultiplyInts(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 17:
+                    case OpCodes.MultiplyNFloats:
                         isContinuing =
                             EvalMultiplyFloats(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 18:
+                    case OpCodes.MultiplyNInt3s:
                         isContinuing =
                             EvalMultiplyInt3s(ref instructionReadHead, stack, ref privateState, globals, out executionResultCode);
                         break;
-                    case 19:
+                    case OpCodes.MultiplyNFloat3s:
                         isContinuing =
                             EvalMultiplyFloat3s(ref instructionReadHead, stack, ref privateState, globals, out executionResultCode);
                         break;
-                    case 20:
+                    case OpCodes.DivideNFloats:
                         isContinuing =
                             EvalDivideFloats(ref instructionReadHead, stack, ref privateState, globals, out executionResultCode);
                         break;
-                    case 21:
+                    case OpCodes.DivideNFloat3s:
                         isContinuing =
                             EvalDivideFloat3s(ref instructionReadHead, stack, ref privateState, globals, out executionResultCode);
                         break;
-                    case 22:
+                    case OpCodes.AbsInt:
                         isContinuing =
                             EvalAbsInt(ref instructionReadHead, stack, ref privateState, globals, out executionResultCode);
                         break;
-                    case 23:
+                    case OpCodes.AbsFloat:
                         isContinuing =
                             EvalAbsFloat(ref instructionReadHead, stack, ref privateState, globals, out executionResultCode);
                         break;
-                    case 24:
+                    case OpCodes.AbsInt3:
                         isContinuing =
                             EvalAbsInt3(ref instructionReadHead, stack, ref privateState, globals, out executionResultCode);
                         break;
-                    case 25:
+                    case OpCodes.AbsFloat3:
                         isContinuing =
                             EvalAbsFloat3(ref instructionReadHead, stack, ref privateState, globals, out executionResultCode);
                         break;
-                    case 26:
+                    case OpCodes.MinMaxInt:
                         isContinuing =
                             EvalMinMaxInt(ref instructionReadHead, stack, ref privateState, globals, out executionResultCode);
                         break;
-                    case 27:
+                    case OpCodes.MinMaxFloat:
                         isContinuing =
                             EvalMinMaxFloat(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 28:
+                    case OpCodes.MinMaxInt3:
                         isContinuing =
                             EvalMinMaxInt3(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 29:
+                    case OpCodes.MinMaxFloat3:
                         isContinuing =
                             EvalMinMaxFloat3(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 30:
+                    case OpCodes.SinCosFloat:
                         isContinuing =
                             EvalSinCosFloat(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 31:
+                    case OpCodes.SinCosFloat3:
                         isContinuing =
                             EvalSinCosFloat3(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 32:
+                    case OpCodes.CeilFloat:
                         isContinuing =
                             EvalCeilFloat(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 33:
+                    case OpCodes.CeilFloat3:
                         isContinuing =
                             EvalCeilFloat3(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 34:
+                    case OpCodes.FloorFloat:
                         isContinuing =
                             EvalFloorFloat(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 35:
+                    case OpCodes.FloorFloat3:
                         isContinuing =
                             EvalFloorFloat3(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 36:
+                    case OpCodes.RoundFloat:
                         isContinuing =
                             EvalRoundFloat(ref instructionReadHead, stack, ref privateState, globals, out executionResultCode);
                         break;
-                    case 37:
+                    case OpCodes.RoundFloat3:
                         isContinuing =
                             EvalRoundFloat3(ref instructionReadHead, stack, ref privateState, globals, out executionResultCode);
                         break;
-                    case 38:
+                    case OpCodes.ClampFloat:
                         isContinuing =
                             EvalClampFloat(ref instructionReadHead, stack, ref privateState, globals, out executionResultCode);
                         break;
-                    case 39:
+                    case OpCodes.ClampFloat3:
                         isContinuing =
                             EvalClampFloat3(ref instructionReadHead, stack, ref privateState, globals, out executionResultCode);
                         break;
-                    case 40:
+                    case OpCodes.RemapFloat:
                         isContinuing =
                             EvalRemapFloat(ref instructionReadHead, stack, ref privateState, globals, out executionResultCode);
                         break;
-                    case 41:
+                    case OpCodes.RemapFloat3:
                         isContinuing =
                             EvalRemapFloat3(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 42:
+                    case OpCodes.ThresholdFloat:
                         isContinuing =
                             EvalThresholdFloat(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 43:
+                    case OpCodes.ThresholdFloat3:
                         isContinuing =
                             EvalThresholdFloat3(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 44:
+                    case OpCodes.LengthInt3:
                         isContinuing =
                             EvalLengthInt3(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 45:
+                    case OpCodes.LengthFloat3:
                         isContinuing =
                             EvalLengthFloat3(ref instructionReadHead, stack, ref privateState, globals,
                                 out executionResultCode);
                         break;
-                    case 46:
+                    case OpCodes.YieldTo:
                         isContinuing = EvalYieldTo(out executionResultCode);
                         break;
-                    case 47:
+                    case OpCodes.LoadLocalTime:
                         isContinuing =
                             EvalLoadLocalTime(ref instructionReadHead, stack, ref privateState, globals, out executionResultCode);
                         break;
-                    case 49:
+                    case OpCodes.ResetLocalTime:
                         isContinuing =
                             EvalResetLocalTime(ref instructionReadHead, stack, ref privateState, globals, out executionResultCode);
                         break;
-                    case 48:
+                    case OpCodes.SetExecutionStateCode:
                     {
                         // This is just a flag in the VM and doesn't change its operation
                         // So just advance instruction and change the execution state code
@@ -1505,43 +1505,43 @@ namespace Spaghet.VM
                         executionStateCode = instruction.NewExecutionStateCode;
                         break;
                     }
-                    case 50:
+                    case OpCodes.DriveAnimationClip:
                         isContinuing =
                             EvalDriveAnimationClip(ref instructionReadHead, stack, ref privateState, globals, ref resources,
                                 outputTransforms, out executionResultCode);
                         break;
-                    case 51:
+                    case OpCodes.SetMesh:
                         isContinuing = EvalSetMesh(ref instructionReadHead, stack, ref privateState, globals, ref resources, outputTransforms, out executionResultCode);
                         break;
-                    case 52:
+                    case OpCodes.Sample:
                         isContinuing = EvalSampleCurve(ref instructionReadHead, stack, ref privateState, globals, ref resources, out executionResultCode);
                         break;
-                    case 53:
+                    case OpCodes.SetRotation:
                         isContinuing = EvalSetRotation(ref instructionReadHead, stack, ref privateState, globals, outputTransforms, out executionResultCode);
                         break;
-                    case 54:
+                    case OpCodes.SetPosition:
                         isContinuing = EvalSetPosition(ref instructionReadHead, stack, ref privateState, globals, outputTransforms, out executionResultCode);
                         break;
-                    case 55:
+                    case OpCodes.SetLightIntensity:
                         isContinuing = EvalSetLightIntensity(ref instructionReadHead, stack, ref privateState, globals, outputTransforms, out executionResultCode);
                         break;
-                    case 57:
+                    case OpCodes.RandomFloat:
                         isContinuing = EvalRandomFloat(ref instructionReadHead, stack, ref privateState, assetIndex, globals, out executionResultCode);
                         break;
-                    case 58:
+                    case OpCodes.RandomInt:
                         isContinuing = EvalRandomInt(ref instructionReadHead, stack, ref privateState, assetIndex, globals, out executionResultCode);
                         break;
-                    case 59:
+                    case OpCodes.RandomFloat3:
                         isContinuing = EvalRandomFloat3(ref instructionReadHead, stack, ref privateState, assetIndex, globals, out executionResultCode);
                         break;
-                    case 60:
+                    case OpCodes.RandomInt3:
                         isContinuing = EvalRandomInt3(ref instructionReadHead, stack, ref privateState, assetIndex, globals, out executionResultCode);
                         break;
-                    case 62:
+                    case OpCodes.LoadTempAssetYRot:
                         isContinuing =
                             EvalLoadTempAssetYRot(ref instructionReadHead, stack, ref privateState, in inputState, globals, out executionResultCode);
                         break;
-                    case 61:
+                    case OpCodes.WrapFloatLiteralBounds:
                         isContinuing =
                             EvalWrapFloatLiteralBounds(ref instructionReadHead, stack, ref privateState, globals, out executionResultCode);
                         break;
