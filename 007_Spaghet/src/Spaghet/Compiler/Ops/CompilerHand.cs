@@ -289,7 +289,7 @@ namespace Spaghet.Compiler.Ops
         
         NoOp(ushort byteCode) => ByteCode = byteCode;
 
-        public static NoOp Op => new NoOp(0);
+        public static NoOp Op => new NoOp(OpCodes.AsByteCodes.NoOp);
     }
 
     
@@ -312,7 +312,7 @@ namespace Spaghet.Compiler.Ops
         {
             // Opcode 1, variant 0 in the low byte. The low byte here is part of the fixed code,
             // not an argument count.
-            const ushort byteCode = 0x0100;
+            const ushort byteCode = OpCodes.AsByteCodes.SizedLiteral;
             return new Literal32(byteCode, value, destination);
         }
     }
@@ -352,7 +352,7 @@ namespace Spaghet.Compiler.Ops
         /// <summary>
         /// Opcode 2, with no operands.
         /// </summary>
-        public static End Op => new End(0x0200);
+        public static End Op => new End(OpCodes.AsByteCodes.End);
     }
 
 
@@ -385,7 +385,7 @@ namespace Spaghet.Compiler.Ops
 
         public static Pack3V32IntoV128 Op(Address address0, Address address1, Address address2, Address destination)
         {
-            const ushort byteCode = 0x0300;
+            const ushort byteCode = OpCodes.AsByteCodes.Pack3V32IntoV128;
             return new Pack3V32IntoV128(byteCode, address0, address1, address2, destination);
         }
     }
@@ -410,7 +410,7 @@ namespace Spaghet.Compiler.Ops
 
         public static PackV32IntoV128 Op(Address address0, Address destination)
         {
-            const ushort byteCode = 0x0400;
+            const ushort byteCode = OpCodes.AsByteCodes.PackV32IntoV128;
             return new PackV32IntoV128(byteCode, address0, destination);
         }
     }
@@ -440,7 +440,7 @@ namespace Spaghet.Compiler.Ops
         
         public static ConvertIntToFloat Op(Address address0, Address destination)
         {
-            const ushort byteCode = 0x0500;
+            const ushort byteCode = OpCodes.AsByteCodes.ConvertIntToFloat;
             return new ConvertIntToFloat(byteCode, address0, destination);
         }
     }
@@ -466,7 +466,7 @@ namespace Spaghet.Compiler.Ops
         
         public static ConvertInt3ToFloat3 Op(Address address0, Address destination)
         {
-            const ushort byteCode = 0x0600;
+            const ushort byteCode = OpCodes.AsByteCodes.ConvertInt3ToFloat3;
             return new ConvertInt3ToFloat3(byteCode, address0, destination);
         }
     }
@@ -500,7 +500,7 @@ namespace Spaghet.Compiler.Ops
             BDebug.AssertHard(argCount <= Ops.Encoding.MaxArgCount);
             // For example, argCount 3 gives 0x0700 | 3 = 0x0703. The mask drops any bits above
             // 255, and the assert above only guards against counts that are too large.
-            var byteCode = Convert.ToUInt16(0x0700 | ((ushort)argCount & Encoding.ArgCountMask));
+            var byteCode = Convert.ToUInt16(OpCodes.AsByteCodes.CallFunction | ((ushort)argCount & Encoding.ArgCountMask));
             return new CallFunction(byteCode, returnValueDestination);
         }
     }
@@ -527,7 +527,7 @@ namespace Spaghet.Compiler.Ops
         {
             BDebug.AssertHard(argCount <= Ops.Encoding.MaxArgCount);
             // For example, 2 arguments gives 0x0802, which is opcode 8 with count 2.
-            var byteCode = Convert.ToUInt16(0x0800 | ((ushort)argCount & Encoding.ArgCountMask));
+            var byteCode = Convert.ToUInt16(OpCodes.AsByteCodes.AddNInts | ((ushort)argCount & Encoding.ArgCountMask));
             return new AddNInts(byteCode, destination);
         }
     }
@@ -550,7 +550,7 @@ namespace Spaghet.Compiler.Ops
         public static AddNFloats Op(int argCount, Address destination)
         {
             BDebug.AssertHard(argCount <= Ops.Encoding.MaxArgCount);
-            var byteCode = Convert.ToUInt16(0x0900 | (argCount & Encoding.ArgCountMask));
+            var byteCode = Convert.ToUInt16(OpCodes.AsByteCodes.AddNFloats | (argCount & Encoding.ArgCountMask));
             return new AddNFloats(byteCode, destination);
         }
     }
@@ -573,7 +573,7 @@ namespace Spaghet.Compiler.Ops
         public static AddNInt3s Op(int argCount, Address destination)
         {
             BDebug.AssertHard(argCount <= Ops.Encoding.MaxArgCount);
-            var byteCode = Convert.ToUInt16(0x0A00 | (argCount & Encoding.ArgCountMask));
+            var byteCode = Convert.ToUInt16(OpCodes.AsByteCodes.AddNInt3s | (argCount & Encoding.ArgCountMask));
             return new AddNInt3s(byteCode, destination);
         }
     }
@@ -596,7 +596,7 @@ namespace Spaghet.Compiler.Ops
         public static AddNFloat3s Op(int argCount, Address destination)
         {
             BDebug.AssertHard(argCount <= Ops.Encoding.MaxArgCount);
-            var byteCode = Convert.ToUInt16(0x0B00 | (argCount & Encoding.ArgCountMask));
+            var byteCode = Convert.ToUInt16(OpCodes.AsByteCodes.AddNFloat3s | (argCount & Encoding.ArgCountMask));
             return new AddNFloat3s(byteCode, destination);
         }
     }
@@ -619,7 +619,7 @@ namespace Spaghet.Compiler.Ops
         public static SubtractNInts Op(int argCount, Address destination)
         {
             BDebug.AssertHard(argCount <= Ops.Encoding.MaxArgCount);
-            var byteCode = Convert.ToUInt16(0x0C00 | (ushort)(argCount & Encoding.ArgCountMask));
+            var byteCode = Convert.ToUInt16(OpCodes.AsByteCodes.SubtractNInts | (ushort)(argCount & Encoding.ArgCountMask));
             return new SubtractNInts(byteCode, destination);
         }
     }
@@ -642,7 +642,7 @@ namespace Spaghet.Compiler.Ops
         public static SubtractNFloats Op(int argCount, Address destination)
         {
             BDebug.AssertHard(argCount <= Ops.Encoding.MaxArgCount);
-            var byteCode = Convert.ToUInt16(0x0D00 | (argCount & Encoding.ArgCountMask));
+            var byteCode = Convert.ToUInt16(OpCodes.AsByteCodes.SubtractNFloats | (argCount & Encoding.ArgCountMask));
             return new SubtractNFloats(byteCode, destination);
         }
     }
@@ -665,7 +665,7 @@ namespace Spaghet.Compiler.Ops
         public static SubtractNInt3s Op(int argCount, Address destination)
         {
             BDebug.AssertHard(argCount <= Ops.Encoding.MaxArgCount);
-            var byteCode = Convert.ToUInt16(0x0E00 | (argCount & Encoding.ArgCountMask));
+            var byteCode = Convert.ToUInt16(OpCodes.AsByteCodes.SubtractNInt3s | (argCount & Encoding.ArgCountMask));
             return new SubtractNInt3s(byteCode, destination);
         }
     }
@@ -688,7 +688,7 @@ namespace Spaghet.Compiler.Ops
         public static SubtractNFloat3s Op(int argCount, Address destination)
         {
             BDebug.AssertHard(argCount <= Ops.Encoding.MaxArgCount);
-            var byteCode = Convert.ToUInt16(0x0F00 | (argCount & Encoding.ArgCountMask));
+            var byteCode = Convert.ToUInt16(OpCodes.AsByteCodes.SubtractNFloat3s | (argCount & Encoding.ArgCountMask));
             return new SubtractNFloat3s(byteCode, destination);
         }
     }
@@ -710,7 +710,7 @@ namespace Spaghet.Compiler.Ops
         public static MultiplyNInts Op(int argCount, Address destination)
         {
             BDebug.AssertHard(argCount <= Ops.Encoding.MaxArgCount);
-            var byteCode = Convert.ToUInt16(0x1000 | (ushort)(argCount & Encoding.ArgCountMask));
+            var byteCode = Convert.ToUInt16(OpCodes.AsByteCodes.MultiplyNInts | (ushort)(argCount & Encoding.ArgCountMask));
             return new MultiplyNInts(byteCode, destination);
         }
     }
@@ -733,7 +733,7 @@ namespace Spaghet.Compiler.Ops
         public static MultiplyNFloats Op(int argCount, Address destination)
         {
             BDebug.AssertHard(argCount <= Ops.Encoding.MaxArgCount);
-            var byteCode = Convert.ToUInt16(0x1100 | (argCount & Encoding.ArgCountMask));
+            var byteCode = Convert.ToUInt16(OpCodes.AsByteCodes.MultiplyNFloats | (argCount & Encoding.ArgCountMask));
             return new MultiplyNFloats(byteCode, destination);
         }
     }
@@ -756,7 +756,7 @@ namespace Spaghet.Compiler.Ops
         public static MultiplyNInt3s Op(int argCount, Address destination)
         {
             BDebug.AssertHard(argCount <= Ops.Encoding.MaxArgCount);
-            var byteCode = Convert.ToUInt16(0x1200 | (argCount & Encoding.ArgCountMask));
+            var byteCode = Convert.ToUInt16(OpCodes.AsByteCodes.MultiplyNInt3s | (argCount & Encoding.ArgCountMask));
             return new MultiplyNInt3s(byteCode, destination);
         }
     }
@@ -779,7 +779,7 @@ namespace Spaghet.Compiler.Ops
         public static MultiplyNFloat3s Op(int argCount, Address destination)
         {
             BDebug.AssertHard(argCount <= Ops.Encoding.MaxArgCount);
-            var byteCode = Convert.ToUInt16(0x1300 | (argCount & Encoding.ArgCountMask));
+            var byteCode = Convert.ToUInt16(OpCodes.AsByteCodes.MultiplyNFloat3s | (argCount & Encoding.ArgCountMask));
             return new MultiplyNFloat3s(byteCode, destination);
         }
     }
@@ -802,7 +802,7 @@ namespace Spaghet.Compiler.Ops
         public static DivideNFloats Op(int argCount, Address destination)
         {
             BDebug.AssertHard(argCount <= Ops.Encoding.MaxArgCount);
-            var byteCode = Convert.ToUInt16(0x1400 | (argCount & Encoding.ArgCountMask));
+            var byteCode = Convert.ToUInt16(OpCodes.AsByteCodes.DivideNFloats | (argCount & Encoding.ArgCountMask));
             return new DivideNFloats(byteCode, destination);
         }
     }
@@ -825,7 +825,7 @@ namespace Spaghet.Compiler.Ops
         public static DivideNFloat3s Op(int argCount, Address destination)
         {
             BDebug.AssertHard(argCount <= Ops.Encoding.MaxArgCount);
-            var byteCode = Convert.ToUInt16(0x1500 | (argCount & Encoding.ArgCountMask));
+            var byteCode = Convert.ToUInt16(OpCodes.AsByteCodes.DivideNFloat3s | (argCount & Encoding.ArgCountMask));
             return new DivideNFloat3s(byteCode, destination);
         }
     }
@@ -849,7 +849,7 @@ namespace Spaghet.Compiler.Ops
 
         public static AbsInt Op(Address address0, Address destination)
         {
-            const ushort byteCode = 0x1600;
+            const ushort byteCode = OpCodes.AsByteCodes.AbsInt;
             return new AbsInt(byteCode, address0, destination);
         }
     }
@@ -872,7 +872,7 @@ namespace Spaghet.Compiler.Ops
 
         public static AbsFloat Op(Address address0, Address destination)
         {
-            const ushort byteCode = 0x1700;
+            const ushort byteCode = OpCodes.AsByteCodes.AbsFloat;
             return new AbsFloat(byteCode, address0, destination);
         }
     }
@@ -895,7 +895,7 @@ namespace Spaghet.Compiler.Ops
 
         public static AbsInt3 Op(Address address0, Address destination)
         {
-            const ushort byteCode = 0x1800;
+            const ushort byteCode = OpCodes.AsByteCodes.AbsInt3;
             return new AbsInt3(byteCode, address0, destination);
         }
     }
@@ -918,7 +918,7 @@ namespace Spaghet.Compiler.Ops
 
         public static AbsFloat3 Op(Address address0, Address destination)
         {
-            const ushort byteCode = 0x1900;
+            const ushort byteCode = OpCodes.AsByteCodes.AbsFloat3;
             return new AbsFloat3(byteCode, address0, destination);
         }
     }
@@ -950,7 +950,7 @@ namespace Spaghet.Compiler.Ops
 
         public static MinMaxInt Op(Address address0, Address address1, Address destination0, Address destination1)
         {
-            const ushort byteCode = 0x1A00;
+            const ushort byteCode = OpCodes.AsByteCodes.MinMaxInt;
             return new MinMaxInt(byteCode, address0, address1, destination0, destination1);
         }
     }
@@ -978,7 +978,7 @@ namespace Spaghet.Compiler.Ops
 
         public static MinMaxFloat Op(Address address0, Address address1, Address destination0, Address destination1)
         {
-            const ushort byteCode = 0x1B00;
+            const ushort byteCode = OpCodes.AsByteCodes.MinMaxFloat;
             return new MinMaxFloat(byteCode, address0, address1, destination0, destination1);
         }
     }
@@ -1006,7 +1006,7 @@ namespace Spaghet.Compiler.Ops
 
         public static MinMaxInt3 Op(Address address0, Address address1, Address destination0, Address destination1)
         {
-            const ushort byteCode = 0x1C00;
+            const ushort byteCode = OpCodes.AsByteCodes.MinMaxInt3;
             return new MinMaxInt3(byteCode, address0, address1, destination0, destination1);
         }
     }
@@ -1034,7 +1034,7 @@ namespace Spaghet.Compiler.Ops
 
         public static MinMaxFloat3 Op(Address address0, Address address1, Address destination0, Address destination1)
         {
-            const ushort byteCode = 0x1D00;
+            const ushort byteCode = OpCodes.AsByteCodes.MinMaxFloat3;
             return new MinMaxFloat3(byteCode, address0, address1, destination0, destination1);
         }
     }
@@ -1062,7 +1062,7 @@ namespace Spaghet.Compiler.Ops
 
         public static SinCosFloat Op(Address address0, Address destination0, Address destination1)
         {
-            const ushort byteCode = 0x1E00;
+            const ushort byteCode = OpCodes.AsByteCodes.SinCosFloat;
             return new SinCosFloat(byteCode, address0, destination0, destination1);
         }
     }
@@ -1087,7 +1087,7 @@ namespace Spaghet.Compiler.Ops
 
         public static SinCosFloat3 Op(Address address0, Address destination0, Address destination1)
         {
-            const ushort byteCode = 0x1F00;
+            const ushort byteCode = OpCodes.AsByteCodes.SinCosFloat3;
             return new SinCosFloat3(byteCode, address0, destination0, destination1);
         }
     }
@@ -1110,7 +1110,7 @@ namespace Spaghet.Compiler.Ops
 
         public static CeilFloat Op(Address address0, Address destination)
         {
-            const ushort byteCode = 0x2000;
+            const ushort byteCode = OpCodes.AsByteCodes.CeilFloat;
             return new CeilFloat(byteCode, address0, destination);
         }
     }
@@ -1133,7 +1133,7 @@ namespace Spaghet.Compiler.Ops
 
         public static CeilFloat3 Op(Address address0, Address destination)
         {
-            const ushort byteCode = 0x2100;
+            const ushort byteCode = OpCodes.AsByteCodes.CeilFloat3;
             return new CeilFloat3(byteCode, address0, destination);
         }
     }
@@ -1156,7 +1156,7 @@ namespace Spaghet.Compiler.Ops
 
         public static FloorFloat Op(Address address0, Address destination)
         {
-            const ushort byteCode = 0x2200;
+            const ushort byteCode = OpCodes.AsByteCodes.FloorFloat;
             return new FloorFloat(byteCode, address0, destination);
         }
     }
@@ -1179,7 +1179,7 @@ namespace Spaghet.Compiler.Ops
 
         public static FloorFloat3 Op(Address address0, Address destination)
         {
-            const ushort byteCode = 0x2300;
+            const ushort byteCode = OpCodes.AsByteCodes.FloorFloat3;
             return new FloorFloat3(byteCode, address0, destination);
         }
     }
@@ -1202,7 +1202,7 @@ namespace Spaghet.Compiler.Ops
 
         public static RoundFloat Op(Address address0, Address destination)
         {
-            const ushort byteCode = 0x2400;
+            const ushort byteCode = OpCodes.AsByteCodes.RoundFloat;
             return new RoundFloat(byteCode, address0, destination);
         }
     }
@@ -1225,7 +1225,7 @@ namespace Spaghet.Compiler.Ops
 
         public static RoundFloat3 Op(Address address0, Address destination)
         {
-            const ushort byteCode = 0x2500;
+            const ushort byteCode = OpCodes.AsByteCodes.RoundFloat3;
             return new RoundFloat3(byteCode, address0, destination);
         }
     }
@@ -1252,7 +1252,7 @@ namespace Spaghet.Compiler.Ops
 
         public static ClampFloat Op(Address address0, Address address1, Address address2, Address destination)
         {
-            const ushort byteCode = 0x2600;
+            const ushort byteCode = OpCodes.AsByteCodes.ClampFloat;
             return new ClampFloat(byteCode, address0, address1, address2, destination);
         }
     }
@@ -1279,7 +1279,7 @@ namespace Spaghet.Compiler.Ops
 
         public static ClampFloat3 Op(Address address0, Address address1, Address address2, Address destination)
         {
-            const ushort byteCode = 0x2700;
+            const ushort byteCode = OpCodes.AsByteCodes.ClampFloat3;
             return new ClampFloat3(byteCode, address0, address1, address2, destination);
         }
     }
@@ -1314,7 +1314,7 @@ namespace Spaghet.Compiler.Ops
 
         public static RemapFloat Op(Address address0, Address address1, Address address2, Address address3, Address address4, Address destination)
         {
-            const ushort byteCode = 0x2800;
+            const ushort byteCode = OpCodes.AsByteCodes.RemapFloat;
             return new RemapFloat(byteCode, address0, address1, address2, address3, address4, destination);
         }
     }

@@ -47,9 +47,9 @@ namespace Spaghet.Compiler.Ops
 			Address address4, // Out Range: Max float3
 			Address destination) // float3
 		{
-			// 10496 is 0x2900, so the low byte is zero; every opcode constant in this file keeps
+			// AsByteCodes.RemapFloat3 is 0x2900, so the low byte is zero; every opcode constant in this file keeps
 			// its low byte clear.
-			ushort byteCode = 10496;
+			ushort byteCode = OpCodes.AsByteCodes.RemapFloat3;
 			return new RemapFloat3(byteCode, address0, address1, address2, address3, address4, destination);
 		}
 	}
@@ -88,8 +88,8 @@ namespace Spaghet.Compiler.Ops
 			Address address2, // Value If Above Or Equal: float
 			Address destination) // Value If Below : float
 		{
-			// 10752 is 0x2A00, with the low byte clear like the other constants.
-			ushort byteCode = 10752;
+			// AsByteCodes.ThresholdFloat is 0x2A00, with the low byte clear like the other constants.
+			ushort byteCode = OpCodes.AsByteCodes.ThresholdFloat;
 			return new ThresholdFloat(byteCode, address0, address1, address2, destination);
 		}
 	}
@@ -128,7 +128,7 @@ namespace Spaghet.Compiler.Ops
 			Address address2, // Value If Above Or Equal: float3
 			Address destination) // Value If Below: float3
 		{
-			ushort byteCode = 11008;
+			ushort byteCode = OpCodes.AsByteCodes.ThresholdFloat3;
 			return new ThresholdFloat3(byteCode, address0, address1, address2, destination);
 		}
 	}
@@ -159,7 +159,7 @@ namespace Spaghet.Compiler.Ops
 			Address address0, // Input: int3
 			Address destination) // int
 		{
-			ushort byteCode = 11264;
+			ushort byteCode = OpCodes.AsByteCodes.LengthInt3;
 			return new LengthInt3(byteCode, address0, destination);
 		}
 	}
@@ -191,7 +191,7 @@ namespace Spaghet.Compiler.Ops
 			Address address0, // Input: float3
 			Address destination) // float
 		{
-			ushort byteCode = 11520;
+			ushort byteCode = OpCodes.AsByteCodes.LengthFloat3;
 			return new LengthFloat3(byteCode, address0, destination);
 		}
 	}
@@ -222,9 +222,9 @@ namespace Spaghet.Compiler.Ops
 			// keeps the count inside the low byte.
 			BDebug.AssertHard(argCount <= 0xFF);
 
-			// 11776 is 0x2E00. With the default argCount of 1 the result is 0x2E01, which is
+			// AsByteCodes.YieldTo is 0x2E00. With the default argCount of 1 the result is 0x2E01, which is
 			// 11777.
-			ushort byteCode = (ushort) (11776 | (argCount & 0xFF));
+			ushort byteCode = (ushort) (OpCodes.AsByteCodes.YieldTo | (argCount & 0xFF));
 			return new YieldTo(byteCode);
 		}
 	}
@@ -250,7 +250,7 @@ namespace Spaghet.Compiler.Ops
 
 		public static LoadLocalTime Op(Address destination)
 		{
-			ushort byteCode = 12032;
+			ushort byteCode = OpCodes.AsByteCodes.LoadLocalTime;
 			return new LoadLocalTime(byteCode, destination);
 		}
 	}
@@ -272,7 +272,7 @@ namespace Spaghet.Compiler.Ops
 
 		public static ResetLocalTime Op()
 		{
-			ushort byteCode = 12544;
+			ushort byteCode = OpCodes.AsByteCodes.ResetLocalTime;
 			return new ResetLocalTime(byteCode);
 		}
 	}
@@ -299,7 +299,7 @@ namespace Spaghet.Compiler.Ops
 
 		public static LoadTempAssetYRot Op(Address destination)
 		{
-			ushort byteCode = 15872;
+			ushort byteCode = OpCodes.AsByteCodes.LoadTempAssetYRot;
 			return new LoadTempAssetYRot(byteCode, destination);
 		}
 	}
@@ -325,7 +325,7 @@ namespace Spaghet.Compiler.Ops
 
 		public static SetExecutionStateCode Op(ushort newExecutionStateCode)
 		{
-			ushort byteCode = 12288;
+			ushort byteCode = OpCodes.AsByteCodes.SetExecutionStateCode;
 			return new SetExecutionStateCode(byteCode, newExecutionStateCode);
 		}
 	}
@@ -360,7 +360,7 @@ namespace Spaghet.Compiler.Ops
 			short animatorIndex,
 			Address address0)
 		{
-			ushort byteCode = 12800;
+			ushort byteCode = OpCodes.AsByteCodes.DriveAnimationClip;
 			return new DriveAnimationClip(byteCode, animatorIndex, address0);
 		}
 	}
@@ -400,7 +400,7 @@ namespace Spaghet.Compiler.Ops
 			short curveIndex,
 			Address destination)
 		{
-			ushort byteCode = 13312;
+			ushort byteCode = OpCodes.AsByteCodes.Sample;
 			return new SampleCurve(byteCode, curveIndex, address0, destination);
 		}
 	}
@@ -433,7 +433,7 @@ namespace Spaghet.Compiler.Ops
 			short meshSetIndex,
 			Address address0)
 		{
-			ushort byteCode = 13056;
+			ushort byteCode = OpCodes.AsByteCodes.SetMesh;
 			return new SetMesh(byteCode, meshSetIndex, address0);
 		}
 	}
@@ -465,7 +465,7 @@ namespace Spaghet.Compiler.Ops
 			short targetTransformIndex,
 			Address address0)
 		{
-			ushort byteCode = 13568;
+			ushort byteCode = OpCodes.AsByteCodes.SetRotation;
 			return new SetRotation(byteCode, targetTransformIndex, address0);
 		}
 	}
@@ -497,7 +497,7 @@ namespace Spaghet.Compiler.Ops
 			short targetTransformIndex,
 			Address address0)
 		{
-			ushort byteCode = 13824;
+			ushort byteCode = OpCodes.AsByteCodes.SetPosition;
 			return new SetPosition(byteCode, targetTransformIndex, address0);
 		}
 	}
@@ -529,7 +529,7 @@ namespace Spaghet.Compiler.Ops
 			short lightIndex,
 			Address address0)
 		{
-			ushort byteCode = 14080;
+			ushort byteCode = OpCodes.AsByteCodes.SetLightIntensity;
 			return new SetLightIntensity(byteCode, lightIndex, address0);
 		}
 	}
@@ -604,7 +604,7 @@ namespace Spaghet.Compiler.Ops
 			float max, 
 			Address destination)
 		{
-			ushort byteCode = 14592;
+			ushort byteCode = OpCodes.AsByteCodes.RandomFloat;
 			return new RandomFloat(byteCode, address0, updateMode, min, max, destination);
 		}
 	}
@@ -649,7 +649,7 @@ namespace Spaghet.Compiler.Ops
 			int max,
 			Address destination)
 		{
-			ushort byteCode = 14848;
+			ushort byteCode = OpCodes.AsByteCodes.RandomInt;
 			return new RandomInt(byteCode, address0, updateMode, min, max, destination);
 		}
 	}
@@ -694,7 +694,7 @@ namespace Spaghet.Compiler.Ops
 			float max,
 			Address destination)
 		{
-			ushort byteCode = 15104;
+			ushort byteCode = OpCodes.AsByteCodes.RandomFloat3;
 			return new RandomFloat3(byteCode, address0, updateMode, min, max, destination);
 		}
 	}
@@ -739,7 +739,7 @@ namespace Spaghet.Compiler.Ops
 			int max,
 			Address destination)
 		{
-			ushort byteCode = 15360;
+			ushort byteCode = OpCodes.AsByteCodes.RandomInt3;
 			return new RandomInt3(byteCode, address0, updateMode, min, max, destination);
 		}
 	}
@@ -779,7 +779,7 @@ namespace Spaghet.Compiler.Ops
 			float max,
 			Address destination)
 		{
-			ushort byteCode = 15616;
+			ushort byteCode = OpCodes.AsByteCodes.WrapFloatLiteralBounds;
 			return new WrapFloatLiteralBounds(byteCode, address0, min, max, destination);
 		}
 	}
