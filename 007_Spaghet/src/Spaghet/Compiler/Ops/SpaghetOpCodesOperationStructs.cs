@@ -208,7 +208,7 @@ namespace Spaghet.Compiler.Ops
 		/// <summary>
 		/// Reads back the low byte that Op ORs in. For example, 11777 gives 1.
 		/// </summary>
-		public byte ArgCount => (byte) (ByteCode & 0xFF);
+		public byte ArgCount => (byte) (ByteCode & Encoding.ArgCountMask);
 
 		YieldTo(
 			ushort byteCode = 1)
@@ -220,11 +220,11 @@ namespace Spaghet.Compiler.Ops
 		{
 			// A byte can never exceed 0xFF, so this assert always holds; the mask below likewise
 			// keeps the count inside the low byte.
-			BDebug.AssertHard(argCount <= 0xFF);
+			BDebug.AssertHard(argCount <= Encoding.MaxArgCount);
 
 			// AsByteCodes.YieldTo is 0x2E00. With the default argCount of 1 the result is 0x2E01, which is
 			// 11777.
-			ushort byteCode = (ushort) (OpCodes.AsByteCodes.YieldTo | (argCount & 0xFF));
+			ushort byteCode = (ushort) (OpCodes.AsByteCodes.YieldTo | (argCount & Encoding.ArgCountMask));
 			return new YieldTo(byteCode);
 		}
 	}
