@@ -23,7 +23,7 @@ namespace Spaghet
             // Undo is recorded before the literal is written, so the undo step restores the
             // earlier value.
             owner.RegisterCompleteObjectUndo("Updated floatNode input");
-            _node.literal = (float) v.newValue;
+            _node.literal = v.newValue;
         }
     }
 }

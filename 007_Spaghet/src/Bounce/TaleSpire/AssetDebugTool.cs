@@ -195,7 +195,7 @@ namespace Bounce.TaleSpire
 
                 ScriptTransform scriptTransform = scriptTransforms[subAssetIndex];
                 // Script values replace the stored local values only when their Set flag is true.
-                float3 position = scriptTransform.PositionSet ? scriptTransform.Position : (float3) local.Position;
+                float3 position = scriptTransform.PositionSet ? scriptTransform.Position : local.Position;
                 quaternion rotation = scriptTransform.EulerRotationSet
                     ? (quaternion) Quaternion.Euler(scriptTransform.EulerRotation)
                     : local.Rotation;
@@ -207,7 +207,7 @@ namespace Bounce.TaleSpire
                 if (scriptTransform.LocalEulerRotationSet)
                     rotation = math.mul((quaternion) Quaternion.Euler(scriptTransform.LocalEulerRotation), rotation);
 
-                float3 scale = scriptTransform.ScaleSet ? scriptTransform.Scale : (float3)local.Scale;
+                float3 scale = scriptTransform.ScaleSet ? scriptTransform.Scale : local.Scale;
                 float4x4 b = math.mul(local.TransformFromParentToRoot, float4x4.TRS(position, rotation, scale));
                 var finalTransform = local.RootIndex == -1 ? b : math.mul(transforms[local.RootIndex], b);
                 transforms.ElementRef(subAssetIndex) = finalTransform;

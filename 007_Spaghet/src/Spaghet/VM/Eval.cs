@@ -41,7 +41,7 @@ namespace Spaghet.VM
                         resCode = ExecutionResultCode.UnknownLocationCode;
                         return false;
                     }
-                    value = UnsafeUtility.AsRef<T>((byte*)((byte*)globals.GetUnsafeReadOnlyPtr() + address.Value));
+                    value = UnsafeUtility.AsRef<T>((byte*)globals.GetUnsafeReadOnlyPtr() + address.Value);
                     resCode = ExecutionResultCode.Success;
                     return true;
                 case LocationCode.Stack:
@@ -834,7 +834,7 @@ namespace Spaghet.VM
 
             if (instruction.AnimatorClipIndex < 0 || instruction.AnimatorClipIndex >= resources.AnimationClips.Length) return false;
 
-            ref var clip = ref resources.AnimationClips[(int)instruction.AnimatorClipIndex];
+            ref var clip = ref resources.AnimationClips[instruction.AnimatorClipIndex];
             int clipCount = clip.SequenceSets.Length;
 
             for (int sequenceSetIdx = 0; sequenceSetIdx < clipCount; ++sequenceSetIdx)
@@ -884,7 +884,7 @@ namespace Spaghet.VM
 
             if (instruction.CurveIndex < 0 || instruction.CurveIndex >= resources.InlineCurves.Length) return false;
 
-            ref var curve = ref resources.InlineCurves[(int)instruction.CurveIndex];
+            ref var curve = ref resources.InlineCurves[instruction.CurveIndex];
             if (curve.Target != -1) return false;
 
             float posInSeq = localTime / curve.Duration;
@@ -970,7 +970,7 @@ namespace Spaghet.VM
 
             if (instruction.MeshSetIndex < 0 || instruction.MeshSetIndex >= resources.MeshSets.Length) return false;
 
-            ref var results = ref resources.MeshSets[(int)instruction.MeshSetIndex];
+            ref var results = ref resources.MeshSets[instruction.MeshSetIndex];
 
             int targetTransformIdx = results.DynamicSubAssetIndex;
             if (targetTransformIdx < 0 || targetTransformIdx >= outputTransforms.Length) return false;
@@ -1040,7 +1040,7 @@ namespace Spaghet.VM
             if (!LoadFrom(instruction.Address0, stack, ref privateState, globals, out float lightIntensity, out resCode))
                 return false;
 
-            int lightIdx = (int)instruction.LightIndex;
+            int lightIdx = instruction.LightIndex;
             if (lightIdx < 0 || lightIdx >= outputTransforms.Length) return false;
 
             ref var transform = ref outputTransforms.ElementRef(lightIdx);

@@ -20,7 +20,7 @@ namespace Bounce.TaleSpire.AssetManagement
         public CustomTag(string text, LanguageDesignator language)
         {
             this.Text = text;
-            _language = (SerializedUnmanaged16<LanguageDesignator>) language;
+            _language = language;
         }
 
         /// <summary>
