@@ -81,7 +81,7 @@ namespace Spaghet {
 
         protected override AstNode<RealtimeNode> CreateAstNode() {
             var ret = new Compiler.AST.Add<RealtimeNode>();
-            ret.TpRef = this;
+            ret.GraphNode = this;
 
             foreach (var portData in inputPorts) {
                 var src = GetSrcFromInputPort(portData);

@@ -42,7 +42,7 @@ namespace Spaghet {
         /// </summary>
         protected override AstNode<RealtimeNode> CreateAstNode() {
             var ret = new Compiler.AST.Ceil<RealtimeNode>();
-            ret.TpRef = this;
+            ret.GraphNode = this;
             ret.Input = GetSrcFromInputPort(0);
             return ret;
         }

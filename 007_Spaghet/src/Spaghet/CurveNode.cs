@@ -25,7 +25,7 @@ namespace Spaghet {
         /// </summary>
         protected override AstNode<RealtimeNode> CreateAstNode() {
             var ret = new Compiler.AST.Curve<RealtimeNode>();
-            ret.TpRef = this;
+            ret.GraphNode = this;
             ret.ResourceIndex = ResourceIndex;
             return ret;
         }

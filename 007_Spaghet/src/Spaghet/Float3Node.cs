@@ -53,7 +53,7 @@ namespace Spaghet {
         /// </summary>
         protected override AstNode<RealtimeNode> CreateAstNode() {
             var ret = new Compiler.AST.Float3<RealtimeNode>();
-            ret.TpRef = this;
+            ret.GraphNode = this;
             ret.X = literal.x;
             ret.Y = literal.y;
             ret.Z = literal.z;

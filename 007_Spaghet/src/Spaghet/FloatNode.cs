@@ -23,7 +23,7 @@ namespace Spaghet
         protected override AstNode<RealtimeNode> CreateAstNode()
         {
             var astNode = new Float<RealtimeNode>();
-            astNode.TpRef = this;
+            astNode.GraphNode = this;
             // The literal is copied into the tree node when it is built, so later edits need a
             // rebuild to take effect.
             astNode.Value = literal;

@@ -42,7 +42,7 @@ namespace Spaghet
         protected override AstNode<RealtimeNode> CreateAstNode()
         {
             var astNode = new Floor<RealtimeNode>();
-            astNode.TpRef = this;
+            astNode.GraphNode = this;
             astNode.Input = GetSrcFromInputPort(0);
             return astNode;
         }

@@ -62,7 +62,7 @@ namespace Spaghet
         protected override AstNode<RealtimeNode> CreateAstNode()
         {
             var astNode = new Int3<RealtimeNode>();
-            astNode.TpRef = this;
+            astNode.GraphNode = this;
             astNode.X = literal.x;
             astNode.Y = literal.y;
             astNode.Z = literal.z;

@@ -23,7 +23,7 @@ namespace Spaghet
         protected override AstNode<RealtimeNode> CreateAstNode()
         {
             var astNode = new Int<RealtimeNode>();
-            astNode.TpRef = this;
+            astNode.GraphNode = this;
             astNode.Value = literal;
             return astNode;
         }

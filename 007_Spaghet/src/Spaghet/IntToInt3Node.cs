@@ -36,7 +36,7 @@ namespace Spaghet
         protected override AstNode<RealtimeNode> CreateAstNode()
         {
             var astNode = new IntToInt3<RealtimeNode>();
-            astNode.TpRef = this;
+            astNode.GraphNode = this;
             astNode.Input = GetSrcFromInputPort(0);
             return astNode;
         }

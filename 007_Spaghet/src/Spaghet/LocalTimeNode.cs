@@ -25,7 +25,7 @@ namespace Spaghet
         protected override AstNode<RealtimeNode> CreateAstNode()
         {
             var astNode = new LocalTime<RealtimeNode>();
-            astNode.TpRef = this;
+            astNode.GraphNode = this;
             return astNode;
         }
 

@@ -91,7 +91,7 @@ namespace Spaghet
         protected override AstNode<RealtimeNode> CreateAstNode()
         {
             var astNode = new Multiply<RealtimeNode>();
-            astNode.TpRef = this;
+            astNode.GraphNode = this;
             // Empty ports are left out, so Ins holds only connected operands, in port order.
             foreach (var inputPort in inputPorts)
             {

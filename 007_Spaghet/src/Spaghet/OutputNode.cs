@@ -81,7 +81,7 @@ namespace Spaghet
         protected override AstNode<RealtimeNode> CreateAstNode()
         {
             var astNode = new Output<RealtimeNode>();
-            astNode.TpRef = this;
+            astNode.GraphNode = this;
             var idx = 0;
             // idx counts every port, connected or not, so each source is paired with the
             // ScriptOutput at the same index.

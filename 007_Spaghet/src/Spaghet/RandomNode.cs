@@ -48,7 +48,7 @@ namespace Spaghet
         {
             var astNode = new Random<RealtimeNode>();
 
-            astNode.TpRef = this;
+            astNode.GraphNode = this;
             astNode.InputSeed = GetSrcFromInputPort(0);
             astNode.UpdateMode = UpdateMode;
             astNode.ValueType = ValueType;

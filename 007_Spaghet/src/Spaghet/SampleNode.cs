@@ -46,7 +46,7 @@ namespace Spaghet
         protected override AstNode<RealtimeNode> CreateAstNode()
         {
             var astNode = new Sample<RealtimeNode>();
-            astNode.TpRef = this;
+            astNode.GraphNode = this;
             astNode.InputTime = GetSrcFromInputPort(0);
             astNode.InputCurve = GetSrcFromInputPort(1);
             return astNode;

@@ -22,7 +22,7 @@ namespace Spaghet
         protected override SpaghetType CalcOutputType() => SpaghetType.Float;
 
         protected override AstNode<RealtimeNode> CreateAstNode() =>
-            new TempAssetYRot<RealtimeNode> {TpRef = this};
+            new TempAssetYRot<RealtimeNode> {GraphNode = this};
 
         protected override void SetAstNodeOutputs()
         {

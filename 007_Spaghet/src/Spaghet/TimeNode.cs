@@ -24,7 +24,7 @@ namespace Spaghet
             // Fully qualified, as written here, to refer to the AST type rather than a different
             // Time.
             var astNode = new Compiler.AST.Time<RealtimeNode>();
-            astNode.TpRef = this;
+            astNode.GraphNode = this;
             return astNode;
         }
 

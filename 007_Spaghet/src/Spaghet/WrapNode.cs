@@ -43,7 +43,7 @@ namespace Spaghet
         {
             return new Wrap<RealtimeNode>
             {
-                TpRef = this,
+                GraphNode = this,
                 Input = GetSrcFromInputPort(0),
                 Min = Min,
                 Max = Max,

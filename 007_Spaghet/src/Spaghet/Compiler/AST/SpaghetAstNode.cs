@@ -59,7 +59,7 @@ namespace Spaghet.Compiler.AST
 
 	public abstract class AstNode<T>
 	{
-		public T TpRef;
+		public T GraphNode;
 		
 		protected abstract SpaghetType GetOutputTypeImpl(Visited<T> visitedNodes);
 
