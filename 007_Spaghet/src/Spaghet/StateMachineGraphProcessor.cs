@@ -114,11 +114,11 @@ namespace Spaghet
 
                 try
                 {
-                    var (status, compiledData, menus, nodeCache) = machine.Build(startStateNode);
+                    var (status, compiledData, menus, states) = machine.Build(startStateNode);
 
                     if (status == StateMachineBuilder.Status.Success)
                     {
-                        return ( compiledData, menus, nodeCache );
+                        return ( compiledData, menus, states );
                     }
                 }
                 catch (Exception e)
