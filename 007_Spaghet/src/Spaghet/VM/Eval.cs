@@ -1130,7 +1130,7 @@ namespace Spaghet.VM
             switch (updateMode)
             {
                 case RandomUpdateMode.AssetLocal:
-                    seed2 += math.float2(id.OwnerId ^ assetIndex, (long)id.ScriptId ^ assetIndex);
+                    seed2 += math.float2(id.OwnerId ^ assetIndex, id.ScriptId ^ assetIndex);
                     break;
                 case RandomUpdateMode.Local:
                     seed2 += math.float2(id.OwnerId, id.ScriptId);

@@ -16,7 +16,7 @@ namespace Spaghet.Compiler.AST
         /// missing input is passed on as null for ToFloatType to handle.
         /// </summary>
         protected override SpaghetType GetOutputTypeImpl(Visited<T> visitedNodes) => 
-            ((SpaghetType?)Input?.Item1.GetOutputType(visitedNodes)).ToFloatType();
+            (Input?.Item1.GetOutputType(visitedNodes)).ToFloatType();
 
         protected override IR GenIRImpl(Visited<T> visitedNodes)
         {
