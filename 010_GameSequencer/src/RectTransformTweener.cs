@@ -119,7 +119,7 @@ public class RectTransformTweener : MonoBehaviour
     {
         // A timer outside 0..1 means the last tween finished, so the new tween restarts from 0; a
         // tween already under way keeps its progress and only turns around.
-        if ( ( double )this._timer < 0.0 || ( double )this._timer > 1.0 )
+        if ( this._timer < 0.0 || this._timer > 1.0 )
             this._timer = 0.0f;
         this._tweenForward = true;
         this._forceSet = true;
@@ -128,7 +128,7 @@ public class RectTransformTweener : MonoBehaviour
     public void TweenBackwards()
     {
         // Same as TweenForward, except a finished tween restarts from 1 so it can run back down.
-        if ( ( double )this._timer < 0.0 || ( double )this._timer > 1.0 )
+        if ( this._timer < 0.0 || this._timer > 1.0 )
             this._timer = 1f;
         this._tweenForward = false;
         this._forceSet = true;
@@ -154,7 +154,7 @@ public class RectTransformTweener : MonoBehaviour
     {
         // The timer is clamped before the curve lookup, but LerpUnclamped lets a curve that
         // overshoots 1 or dips below 0 push past the end points.
-        Vector2 vector2_1 = Vector2.LerpUnclamped( this._position_Start, this._position_End + new Vector2( ( float )Screen.width * this._addScreenWidth, ( float )Screen.height * this._addScreenHeight ), this._animationCurve.Evaluate( Mathf.Clamp01( this._timer ) ) );
+        Vector2 vector2_1 = Vector2.LerpUnclamped( this._position_Start, this._position_End + new Vector2( Screen.width * this._addScreenWidth, Screen.height * this._addScreenHeight ), this._animationCurve.Evaluate( Mathf.Clamp01( this._timer ) ) );
         Vector2 anchoredPosition = this._rect.anchoredPosition;
         // Only the flagged axes are driven; the other axis keeps whatever position the layout
         // already gave it.
@@ -193,7 +193,7 @@ public class RectTransformTweener : MonoBehaviour
         // Lerping from 0 to 1 just gives the curve value, so the value sent equals the eased
         // progress.
         float num = Mathf.LerpUnclamped( 0.0f, 1f, this._animationCurve.Evaluate( Mathf.Clamp01( this._timer ) ) );
-        if ( ( double )num == ( double )this._additionalTweenValue )
+        if ( ( double )num == this._additionalTweenValue )
             return;
         this._additionalTweenValue = num;
         RectTransformTweener.TweenUpdate additionalValue = this.OnTweenAdditionalValue;
@@ -204,7 +204,7 @@ public class RectTransformTweener : MonoBehaviour
 
     private void TweenOpacity()
     {
-        if ( ( UnityEngine.Object )this._canvas != ( UnityEngine.Object )null && ( UnityEngine.Object )this._canvasGroup != ( UnityEngine.Object )null )
+        if ( this._canvas != null && this._canvasGroup != null )
         {
             // Uses _opacityCurve rather than _animationCurve, so fade and movement can ease
             // differently.
@@ -214,7 +214,7 @@ public class RectTransformTweener : MonoBehaviour
             // drawing invisibly.
             if ( ( double )num <= 0.0 )
             {
-                ( ( Behaviour )this._canvas ).enabled = false;
+                this._canvas.enabled = false;
                 RectTransformTweener.TweenBool canvasVisibiltyChange = this.OnCanvasVisibiltyChange;
                 if ( canvasVisibiltyChange == null )
                     return;
@@ -222,7 +222,7 @@ public class RectTransformTweener : MonoBehaviour
             }
             else
             {
-                ( ( Behaviour )this._canvas ).enabled = true;
+                this._canvas.enabled = true;
                 RectTransformTweener.TweenBool canvasVisibiltyChange = this.OnCanvasVisibiltyChange;
                 if ( canvasVisibiltyChange == null )
                     return;
@@ -230,17 +230,17 @@ public class RectTransformTweener : MonoBehaviour
             }
         }
         else
-            Debug.Log( ( object )"Missing Canvas or Canvas Group" );
+            Debug.Log( "Missing Canvas or Canvas Group" );
     }
 
     private void LateUpdate()
     {
         // Unscaled time keeps the UI animating while the game is paused or slowed; at a duration
         // of 0.4, one second moves the timer by 2.5.
-        this._timer += this._tweenForward ? Time.unscaledDeltaTime / this._duration : (float)-((double)Time.unscaledDeltaTime / (double)this._duration);
+        this._timer += this._tweenForward ? Time.unscaledDeltaTime / this._duration : (float)-((double)Time.unscaledDeltaTime / this._duration);
         // Keeps updating for a while after the timer leaves 0..1; the clamped curve holds the end
         // values, and beyond ±10 nothing is written unless a force-set is pending.
-        if ( ( double )this._timer >= -10.0 && ( double )this._timer <= 10.0 )
+        if ( this._timer >= -10.0 && this._timer <= 10.0 )
         {
             if ( this._tweenPositionX || this._tweenPositionY )
                 this.TweenPosition();

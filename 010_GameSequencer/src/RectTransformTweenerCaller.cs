@@ -18,7 +18,7 @@ public class RectTransformTweenerCaller : MonoBehaviour, IHandleGUIDisplay
 
     public void GUIHide()
     {
-        if ( ( UnityEngine.Object )this._tweener != ( UnityEngine.Object )null )
+        if ( this._tweener != null )
             this._tweener.TweenForward();
         RectTransformTweenerCaller.BoolEvent onShowChange = this.OnShowChange;
         if ( onShowChange == null )
@@ -28,7 +28,7 @@ public class RectTransformTweenerCaller : MonoBehaviour, IHandleGUIDisplay
 
     public void GUIShow()
     {
-        if ( ( UnityEngine.Object )this._tweener != ( UnityEngine.Object )null )
+        if ( this._tweener != null )
             this._tweener.TweenBackwards();
         RectTransformTweenerCaller.BoolEvent onShowChange = this.OnShowChange;
         if ( onShowChange == null )
@@ -39,7 +39,7 @@ public class RectTransformTweenerCaller : MonoBehaviour, IHandleGUIDisplay
     /// <summary>
     /// Reports showing only while a tweener exists and is running backwards.
     /// </summary>
-    public bool IsShowing() => ( UnityEngine.Object )this._tweener != ( UnityEngine.Object )null && !this._tweener.IsTweeningForward;
+    public bool IsShowing() => this._tweener != null && !this._tweener.IsTweeningForward;
 
     [Serializable]
     public class BoolEvent : UnityEvent<bool>

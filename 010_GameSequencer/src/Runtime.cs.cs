@@ -125,7 +125,7 @@ public class UIDiceTray : MonoBehaviour
         for (var i = 0; i < dice.Length; i++)
         {
             var die = dice[i];
-            var op = (DiceManager.DiceOperator)die.DiceOperator;
+            var op = die.DiceOperator;
             if (!(i == 0 && op == DiceManager.DiceOperator.Add))
             {
                 operatorCount++;

@@ -44,7 +44,7 @@ public class ScreengrabThumbnail : MonoBehaviour
       ScreengrabThumbnail screenGrab )
     {
         // The cutscene camera root is created only once; later calls are ignored.
-        if ( ( UnityEngine.Object )this._cutsceneRoot != ( UnityEngine.Object )null )
+        if ( this._cutsceneRoot != null )
             return;
         this._cutsceneRoot = CutsceneCameraRoot.Create( minZoomPos, maxZoomPos, minFov, maxFov, zoomCurve, screenGrab );
     }
@@ -64,7 +64,7 @@ public class ScreengrabThumbnail : MonoBehaviour
         {
             this._queue.Enqueue( new ScreengrabThumbnail.GrabItem( state, callback ) );
             // Reserving the Guid right away stops the same cutscene being queued twice.
-            ScreengrabThumbnail.CutsceneLookup.Add( state.Guid, ( Texture2D )null );
+            ScreengrabThumbnail.CutsceneLookup.Add( state.Guid, null );
         }
     }
 
@@ -79,7 +79,7 @@ public class ScreengrabThumbnail : MonoBehaviour
         }
         if ( this._currentItem == null || !this._currentItem.IsFinished )
             return;
-        this._currentItem = ( ScreengrabThumbnail.GrabItem )null;
+        this._currentItem = null;
     }
 
     private IEnumerator Render()
@@ -98,24 +98,24 @@ public class ScreengrabThumbnail : MonoBehaviour
     {
         // The target RenderTexture is made lazily at a fixed 150 by 100, the same size as the
         // Texture2D read back below.
-        if ( ( UnityEngine.Object )this._rt == ( UnityEngine.Object )null )
+        if ( this._rt == null )
             this._rt = new RenderTexture( 150, 100, 0 );
         // Ordinary frames without a pending item pass through without capture.
         if ( this._currentItem == null )
             return;
-        Graphics.Blit( ( Texture )source, this._rt );
+        Graphics.Blit( source, this._rt );
         Texture2D p1 = new Texture2D(150, 100, TextureFormat.RGB24, false, false);
         RenderTexture active = RenderTexture.active;
         // ReadPixels reads from the active RenderTexture, so it is switched here and put back at
         // the end.
         RenderTexture.active = this._rt;
-        p1.ReadPixels(new Rect(0.0f, 0.0f, ( float )((Texture)this._rt).width, (float)this._rt.height), 0, 0);
+        p1.ReadPixels(new Rect(0.0f, 0.0f, this._rt.width, this._rt.height), 0, 0);
         p1.Apply(false, true);
         if ( ScreengrabThumbnail.CutsceneLookup.ContainsKey( this._currentItem.Data.Guid ) )
             ScreengrabThumbnail.CutsceneLookup[ this._currentItem.Data.Guid ] = p1;
         this._currentItem.CallBack?.Invoke( p1 );
         this._currentItem.SetAsFinished();
-        Debug.Log((object)( "Set as Finished :  " + this._currentItem.Data.Guid.ToString() ) );
+        Debug.Log( "Set as Finished :  " + this._currentItem.Data.Guid.ToString() );
         RenderTexture.active = active;
     }
 

@@ -93,7 +93,7 @@ public class TileBuilderBoardTool : BuildingBoardTool
     /// <summary>
     /// Reports the name of the active state for display and diagnostics.
     /// </summary>
-    public override string InternalState { get { return ((SimpleState)_stateMachine.GetState()).Name; } }
+    public override string InternalState { get { return _stateMachine.GetState().Name; } }
 
     public override void Begin()
     {

@@ -73,7 +73,7 @@ public class UIRadialMenu : MonoBehaviour
         float currAngle = 0;
         // For example, four children sit at 0, 90, 180 and 270 degrees, starting straight up at
         // the given distance.
-        float segSize = 360f / (float)_segments;
+        float segSize = 360f / _segments;
         for (int i = 0; i < _content.childCount; ++i)
         {
             _mat.SetTRS(Vector3.zero, Quaternion.Euler(0, 0, currAngle), Vector3.one);

@@ -190,7 +190,7 @@ public class UI_BorderContainer : MonoBehaviour, IHandleGUIDisplay
     /// </summary>
     private void UpdatePanelButtons()
     {
-        SelectPanel((GameObject)null);
+        SelectPanel(null);
         _buttonContainer.gameObject.SetActive(false);
 
         UI_BorderContainerButton[] buttons = _buttonContainer.GetComponentsInChildren<UI_BorderContainerButton>(true);

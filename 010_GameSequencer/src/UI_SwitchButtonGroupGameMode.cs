@@ -23,7 +23,7 @@ public class UI_SwitchButtonGroupGameMode : MonoBehaviour
 	private void OnAction(PlayMode.State state)
 	{
 		Button[] componentsInChildren = base.GetComponentsInChildren<Button>();
-		this._group.SelectedButton = componentsInChildren[(int)state.ID];
+		this._group.SelectedButton = componentsInChildren[state.ID];
 	}
 
 	private UI_SwitchButtonGroup _group;

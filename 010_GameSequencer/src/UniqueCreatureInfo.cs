@@ -55,8 +55,8 @@ public class UniqueCreatureInfo
                                        src.ExplicitlyHidden, // hide state - is explicitly hidden
                                        src.Flying,  // move state - is flying
                                        src.EmoteOverrides.MapArray(x => (EmoteSlotOverride)x),  // emote overrides
-                                       (NGuid[])null,
-                                       (string)null);
+                                       null,
+                                       null);
 
         BoardId = new BoardGuid(src.Location.BoardId);
 
@@ -97,7 +97,7 @@ public class UniqueCreatureInfo
                                        src.ExplicitlyHidden, // hide state - is explicitly hidden
                                        src.Flying,  // move state - is flying
                                        src.EmoteOverrides.MapArray(x => (EmoteSlotOverride)x),  // emote overrides
-                                       (NGuid[])null,
+                                       null,
                                        src.Link);
 
         BoardId = new BoardGuid(src.Location.BoardId);

@@ -128,7 +128,7 @@ public class UploadNonUniqueCreaturesToBackendV1 : StateM<UploadNonUniqueCreatur
                 // and _compressedData.
                 Parent._serializeJh.Complete();
 
-                if (Parent._result[0].StatusCode == (int)MiniZ.CompressResult.OK)
+                if (Parent._result[0].StatusCode == MiniZ.CompressResult.OK)
                 {
                     Parent._hash = Parent._result[0].Md5Hash;
                     Parent._serialized = true;
@@ -188,7 +188,7 @@ public class UploadNonUniqueCreaturesToBackendV1 : StateM<UploadNonUniqueCreatur
                 Parent._boardInfo.CampaignId.Value,
                 (resp) =>
                 {
-                    if (resp.ResCode == (int)ResCode.Ok)
+                    if (resp.ResCode == ResCode.Ok)
                     {
                         Parent._uploadUri = resp.Url;
                         Parent._uploadToken = resp.Token;
@@ -253,7 +253,7 @@ public class UploadNonUniqueCreaturesToBackendV1 : StateM<UploadNonUniqueCreatur
                 Parent._uploadToken,
                 (resp) =>
                 {
-                    if (resp.ResCode == (int)ResCode.Ok)
+                    if (resp.ResCode == ResCode.Ok)
                     {
                         // Success waits on the local file write, so the job finishes before the
                         // state machine reports completion.

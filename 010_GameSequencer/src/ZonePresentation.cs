@@ -965,7 +965,7 @@ public class ZonePresentation : IZonePresentation
             {
                 var shaderStateId = this._localIdentifiersLookup.ElementReadOnlyRef(i).ShaderStateId;
                 ref var shaderState = ref this._shaderState.ElementReadOnlyRef(shaderStateId);
-                _localHideVolumeMasks[i] = (ushort)shaderState.HideVolumeState;
+                _localHideVolumeMasks[i] = shaderState.HideVolumeState;
             }
         }
     }
