@@ -513,9 +513,7 @@ public class SectorDownloadManager : SimpleSingletonBehaviour<SectorDownloadMana
         _subBoardSectorsCurrentlyQueryingBackendFor.TryGetValue(subBoardId, out var maskOfSectorsQueryingBackendFor);
         _successfullyFetchedSummaryMasks.TryGetValue(subBoardId, out var maskOfSectorsWeAlreadyHaveSummaryOf);
 
-        var mergedMask = maskOfSectorsQueryingBackendFor | maskOfSectorsWeAlreadyHaveSummaryOf;
-
-        return mergedMask;
+        return maskOfSectorsQueryingBackendFor | maskOfSectorsWeAlreadyHaveSummaryOf;
     }
 
     private static void MaybeQueryForSummaries(SubBoardId subBoardId, SectorsMask mask)

@@ -2102,9 +2102,7 @@ public class TileBuilderBoardTool : BuildingBoardTool
         public Vector3 CalculatePivotOffset()
         {
             Bounds worldBounds = GetWorldBounds();
-            Vector3 offset = PivotPos - worldBounds.center;
-
-            return offset;
+            return PivotPos - worldBounds.center;
         }
 
         /// <summary>
@@ -2114,9 +2112,7 @@ public class TileBuilderBoardTool : BuildingBoardTool
         {
             Bounds worldBounds = GetWorldBounds();
             Vector3 center = new Vector3(worldBounds.center.x, worldBounds.min.y, worldBounds.center.z);
-            Vector3 offset = PivotPos - center;
-
-            return offset;
+            return PivotPos - center;
         }
 
         public void Rotate(float amount)
@@ -2196,9 +2192,7 @@ public class TileBuilderBoardTool : BuildingBoardTool
             // keep their offset from the pivot, so the snapped box is the real footprint after
             // snapping.
             float3 snappedPosition = Explorer.ConvertV3ToHalfMapV3(PivotPos, worldBounds.size.x < 0.7f, worldBounds.size.z < 0.7f);
-            Bounds snappedBound = new Bounds(snappedPosition - (float3)offset, worldBounds.size);
-
-            return snappedBound;
+            return new Bounds(snappedPosition - (float3)offset, worldBounds.size);
         }
 
         private Vector3 GetSnappedPos()
