@@ -154,19 +154,19 @@ public class RectTransformTweener : MonoBehaviour
     {
         // The timer is clamped before the curve lookup, but LerpUnclamped lets a curve that
         // overshoots 1 or dips below 0 push past the end points.
-        Vector2 vector2_1 = Vector2.LerpUnclamped( this._position_Start, this._position_End + new Vector2( Screen.width * this._addScreenWidth, Screen.height * this._addScreenHeight ), this._animationCurve.Evaluate( Mathf.Clamp01( this._timer ) ) );
+        Vector2 position = Vector2.LerpUnclamped( this._position_Start, this._position_End + new Vector2( Screen.width * this._addScreenWidth, Screen.height * this._addScreenHeight ), this._animationCurve.Evaluate( Mathf.Clamp01( this._timer ) ) );
         Vector2 anchoredPosition = this._rect.anchoredPosition;
         // Only the flagged axes are driven; the other axis keeps whatever position the layout
         // already gave it.
-        double num1 = ( double )( this._tweenPositionX ? vector2_1.x + this._posOffset.x : anchoredPosition.x );
-        vector2_1.x = ( float )num1;
-        double num2 = ( double )( this._tweenPositionY ? vector2_1.y + this._posOffset.y : anchoredPosition.y );
-        vector2_1.y = ( float )num2;
+        double num1 = ( double )( this._tweenPositionX ? position.x + this._posOffset.x : anchoredPosition.x );
+        position.x = ( float )num1;
+        double num2 = ( double )( this._tweenPositionY ? position.y + this._posOffset.y : anchoredPosition.y );
+        position.y = ( float )num2;
         // Skips the write and the callback when nothing moved, so listeners fire only on real
         // changes.
-        if ( anchoredPosition == vector2_1 )
+        if ( anchoredPosition == position )
             return;
-        this._rect.anchoredPosition = vector2_1;
+        this._rect.anchoredPosition = position;
         RectTransformTweener.TweenUpdate positionUpdate = this.OnTweenPositionUpdate;
         if ( positionUpdate == null )
             return;
@@ -177,25 +177,25 @@ public class RectTransformTweener : MonoBehaviour
 
     private void TweenSize()
     {
-        Vector2 vector2_1 = Vector2.LerpUnclamped( this.SizeDelta_Start, this.SizeDelta_End, this._animationCurve.Evaluate( Mathf.Clamp01( this._timer ) ) );
+        Vector2 size = Vector2.LerpUnclamped( this.SizeDelta_Start, this.SizeDelta_End, this._animationCurve.Evaluate( Mathf.Clamp01( this._timer ) ) );
         Vector2 sizeDelta = this._rect.sizeDelta;
-        double num1 = ( double )( this._tweenSizeDeltaX ? vector2_1.x : sizeDelta.x );
-        vector2_1.x = ( float )num1;
-        double num2 = ( double )( this._tweenSizeDeltaY ? vector2_1.y : sizeDelta.y );
-        vector2_1.y = ( float )num2;
-        if ( sizeDelta == vector2_1 )
+        double num1 = ( double )( this._tweenSizeDeltaX ? size.x : sizeDelta.x );
+        size.x = ( float )num1;
+        double num2 = ( double )( this._tweenSizeDeltaY ? size.y : sizeDelta.y );
+        size.y = ( float )num2;
+        if ( sizeDelta == size )
             return;
-        this._rect.sizeDelta = vector2_1;
+        this._rect.sizeDelta = size;
     }
 
     private void TweenAdditional()
     {
         // Lerping from 0 to 1 just gives the curve value, so the value sent equals the eased
         // progress.
-        float num = Mathf.LerpUnclamped( 0.0f, 1f, this._animationCurve.Evaluate( Mathf.Clamp01( this._timer ) ) );
-        if ( ( double )num == this._additionalTweenValue )
+        float easedProgress = Mathf.LerpUnclamped( 0.0f, 1f, this._animationCurve.Evaluate( Mathf.Clamp01( this._timer ) ) );
+        if ( ( double )easedProgress == this._additionalTweenValue )
             return;
-        this._additionalTweenValue = num;
+        this._additionalTweenValue = easedProgress;
         RectTransformTweener.TweenUpdate additionalValue = this.OnTweenAdditionalValue;
         if ( additionalValue == null )
             return;
@@ -208,11 +208,11 @@ public class RectTransformTweener : MonoBehaviour
         {
             // Uses _opacityCurve rather than _animationCurve, so fade and movement can ease
             // differently.
-            float num = Mathf.Lerp( this._opacityStart, this._opacityEnd, this._opacityCurve.Evaluate( Mathf.Clamp01( this._timer ) ) );
-            this._canvasGroup.alpha = num;
+            float alpha = Mathf.Lerp( this._opacityStart, this._opacityEnd, this._opacityCurve.Evaluate( Mathf.Clamp01( this._timer ) ) );
+            this._canvasGroup.alpha = alpha;
             // At zero alpha the whole Canvas is turned off so it stops rendering instead of
             // drawing invisibly.
-            if ( ( double )num <= 0.0 )
+            if ( ( double )alpha <= 0.0 )
             {
                 this._canvas.enabled = false;
                 RectTransformTweener.TweenBool canvasVisibiltyChange = this.OnCanvasVisibiltyChange;

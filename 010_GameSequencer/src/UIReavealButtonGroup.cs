@@ -98,12 +98,12 @@ public class UIReavealButtonGroup : MonoBehaviour
 	{
 		float height = this._rectTransform.GetHeight();
 		float width = this._rectTransform.GetWidth();
-		float num = this.GetExpandedHeight() + height;
-		float num2 = this.GetExpandedWidth() + width;
+		float expandedHeight = this.GetExpandedHeight() + height;
+		float expandedWidth = this.GetExpandedWidth() + width;
 		switch (this.appearDirection)
 		{
 		case UIReavealButtonGroup.Dir.Up:
-			Tween.to(disappear ? num : height, disappear ? height : num, this.appearSpeed, Tween.EaseType.easeOutCubic, delegate(Tween tween)
+			Tween.to(disappear ? expandedHeight : height, disappear ? height : expandedHeight, this.appearSpeed, Tween.EaseType.easeOutCubic, delegate(Tween tween)
 			{
 				// Pivot and anchors sit on the edge opposite the growth direction so only the far
 				// side moves.
@@ -117,7 +117,7 @@ public class UIReavealButtonGroup : MonoBehaviour
 			}, 0f, false, 0);
 			return;
 		case UIReavealButtonGroup.Dir.Down:
-			Tween.to(disappear ? num : height, disappear ? height : num, this.appearSpeed, Tween.EaseType.easeOutCubic, delegate(Tween tween)
+			Tween.to(disappear ? expandedHeight : height, disappear ? height : expandedHeight, this.appearSpeed, Tween.EaseType.easeOutCubic, delegate(Tween tween)
 			{
 				this.backgroundTransform.pivot = new Vector2(0.5f, 1f);
 				this.backgroundTransform.anchorMax = new Vector2(0.5f, 1f);
@@ -129,7 +129,7 @@ public class UIReavealButtonGroup : MonoBehaviour
 			}, 0f, false, 0);
 			return;
 		case UIReavealButtonGroup.Dir.Left:
-			Tween.to(disappear ? num2 : width, disappear ? width : num2, this.appearSpeed, Tween.EaseType.easeOutCubic, delegate(Tween tween)
+			Tween.to(disappear ? expandedWidth : width, disappear ? width : expandedWidth, this.appearSpeed, Tween.EaseType.easeOutCubic, delegate(Tween tween)
 			{
 				this.backgroundTransform.pivot = new Vector2(1f, 0.5f);
 				this.backgroundTransform.anchorMax = new Vector2(1f, 0.5f);
@@ -141,7 +141,7 @@ public class UIReavealButtonGroup : MonoBehaviour
 			}, 0f, false, 0);
 			return;
 		case UIReavealButtonGroup.Dir.Right:
-			Tween.to(disappear ? num2 : width, disappear ? width : num2, this.appearSpeed, Tween.EaseType.easeOutCubic, delegate(Tween tween)
+			Tween.to(disappear ? expandedWidth : width, disappear ? width : expandedWidth, this.appearSpeed, Tween.EaseType.easeOutCubic, delegate(Tween tween)
 			{
 				this.backgroundTransform.pivot = new Vector2(0f, 0.5f);
 				this.backgroundTransform.anchorMax = new Vector2(0f, 0.5f);
@@ -164,20 +164,20 @@ public class UIReavealButtonGroup : MonoBehaviour
 	/// </summary>
 	private void MoveContent(Tween tween)
 	{
-		float num = (float)tween.Value;
-		float num2 = 0f;
+		float progress = (float)tween.Value;
+		float offset = 0f;
 		for (int i = 0; i < this._groupContent.childCount; i++)
 		{
 			RectTransform rectTransform = this._groupContent.GetChild(i) as RectTransform;
-			num2 += ((this.appearDirection == UIReavealButtonGroup.Dir.Up || this.appearDirection == UIReavealButtonGroup.Dir.Down) ? (rectTransform.GetHeight() + this.spacing) : (rectTransform.GetWidth() + this.spacing));
-			float num3 = (this.appearDirection == UIReavealButtonGroup.Dir.Right || this.appearDirection == UIReavealButtonGroup.Dir.Up) ? num2 : (-num2);
+			offset += ((this.appearDirection == UIReavealButtonGroup.Dir.Up || this.appearDirection == UIReavealButtonGroup.Dir.Down) ? (rectTransform.GetHeight() + this.spacing) : (rectTransform.GetWidth() + this.spacing));
+			float signedOffset = (this.appearDirection == UIReavealButtonGroup.Dir.Right || this.appearDirection == UIReavealButtonGroup.Dir.Up) ? offset : (-offset);
 			if (this.appearDirection == UIReavealButtonGroup.Dir.Up || this.appearDirection == UIReavealButtonGroup.Dir.Down)
 			{
-				rectTransform.anchoredPosition = new Vector2(0f, Mathf.LerpUnclamped(0f, num3, num));
+				rectTransform.anchoredPosition = new Vector2(0f, Mathf.LerpUnclamped(0f, signedOffset, progress));
 			}
 			else
 			{
-				rectTransform.anchoredPosition = new Vector2(Mathf.LerpUnclamped(0f, num3, num), 0f);
+				rectTransform.anchoredPosition = new Vector2(Mathf.LerpUnclamped(0f, signedOffset, progress), 0f);
 			}
 		}
 	}
@@ -196,24 +196,24 @@ public class UIReavealButtonGroup : MonoBehaviour
 
 	private float GetExpandedHeight()
 	{
-		float num = 0f;
+		float expandedHeight = 0f;
 		for (int i = 0; i < this._groupContent.childCount; i++)
 		{
 			RectTransform rectTransform = this._groupContent.GetChild(i) as RectTransform;
-			num += rectTransform.GetHeight() + this.spacing;
+			expandedHeight += rectTransform.GetHeight() + this.spacing;
 		}
-		return num;
+		return expandedHeight;
 	}
 
 	private float GetExpandedWidth()
 	{
-		float num = 0f;
+		float expandedWidth = 0f;
 		for (int i = 0; i < this._groupContent.childCount; i++)
 		{
 			RectTransform rectTransform = this._groupContent.GetChild(i) as RectTransform;
-			num += rectTransform.GetWidth() + this.spacing;
+			expandedWidth += rectTransform.GetWidth() + this.spacing;
 		}
-		return num;
+		return expandedWidth;
 	}
 
 	[SerializeField]

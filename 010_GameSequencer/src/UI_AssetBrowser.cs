@@ -383,10 +383,10 @@ public class UI_AssetBrowser : MonoBehaviour, IHandleGUIDisplay {
 		if (size != 0f) {
 			// Layout is redone only when the height crosses an 8-unit bucket, e.g. 310 and 315
 			// share bucket 38 and do not re-arrange.
-			int num = Mathf.FloorToInt(size / 8f);
-			if (_heightInterval != num) {
+			int heightInterval = Mathf.FloorToInt(size / 8f);
+			if (_heightInterval != heightInterval) {
 				ArrangeGridList();
-				_heightInterval = num;
+				_heightInterval = heightInterval;
 			}
 		}
 	}

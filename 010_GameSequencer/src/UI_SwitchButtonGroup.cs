@@ -121,16 +121,16 @@ public class UI_SwitchButtonGroup : MonoBehaviour
 				this._buttons[j].gameObject.AddComponent<UI_SwitchButtonWrapper>().onClick.AddListener(new UnityAction<Button>(this.OnClick));
 			}
 		}
-		int num = this._defaultSelection;
+		int initialIndex = this._defaultSelection;
 		if (this._preStartSelectedIndex >= 0 && this._preStartSelectedIndex < this._buttons.Count)
 		{
-			num = this._preStartSelectedIndex;
+			initialIndex = this._preStartSelectedIndex;
 		}
 		// Initial selection goes through OnClick, so the switch events fire on startup; the index
 		// is clamped into range.
 		if (this._buttons.Count > 0)
 		{
-			this.OnClick(this._buttons[Mathf.Clamp(num, 0, this._buttons.Count - 1)]);
+			this.OnClick(this._buttons[Mathf.Clamp(initialIndex, 0, this._buttons.Count - 1)]);
 		}
 	}
 
