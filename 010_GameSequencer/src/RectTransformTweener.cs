@@ -158,10 +158,8 @@ public class RectTransformTweener : MonoBehaviour
         Vector2 anchoredPosition = this._rect.anchoredPosition;
         // Only the flagged axes are driven; the other axis keeps whatever position the layout
         // already gave it.
-        double num1 = ( double )( this._tweenPositionX ? position.x + this._posOffset.x : anchoredPosition.x );
-        position.x = ( float )num1;
-        double num2 = ( double )( this._tweenPositionY ? position.y + this._posOffset.y : anchoredPosition.y );
-        position.y = ( float )num2;
+        position.x = this._tweenPositionX ? position.x + this._posOffset.x : anchoredPosition.x;
+        position.y = this._tweenPositionY ? position.y + this._posOffset.y : anchoredPosition.y;
         // Skips the write and the callback when nothing moved, so listeners fire only on real
         // changes.
         if ( anchoredPosition == position )
@@ -179,10 +177,8 @@ public class RectTransformTweener : MonoBehaviour
     {
         Vector2 size = Vector2.LerpUnclamped( this.SizeDelta_Start, this.SizeDelta_End, this._animationCurve.Evaluate( Mathf.Clamp01( this._timer ) ) );
         Vector2 sizeDelta = this._rect.sizeDelta;
-        double num1 = ( double )( this._tweenSizeDeltaX ? size.x : sizeDelta.x );
-        size.x = ( float )num1;
-        double num2 = ( double )( this._tweenSizeDeltaY ? size.y : sizeDelta.y );
-        size.y = ( float )num2;
+        size.x = this._tweenSizeDeltaX ? size.x : sizeDelta.x;
+        size.y = this._tweenSizeDeltaY ? size.y : sizeDelta.y;
         if ( sizeDelta == size )
             return;
         this._rect.sizeDelta = size;
