@@ -383,7 +383,7 @@ public class UI_AssetBrowser : MonoBehaviour, IHandleGUIDisplay {
 		if (size != 0f) {
 			// Layout is redone only when the height crosses an 8-unit bucket, e.g. 310 and 315
 			// share bucket 38 and do not re-arrange.
-			int heightInterval = Mathf.FloorToInt(size / 8f);
+			int heightInterval = Mathf.FloorToInt(size / _GRID_UPDATE_HEIGHT_INTERVAL);
 			if (_heightInterval != heightInterval) {
 				ArrangeGridList();
 				_heightInterval = heightInterval;
