@@ -192,12 +192,12 @@ public class BackendManager : SingletonStateMBehaviour<BackendManager>, IBroadca
     {
         // State IDs are significant: HasConnectionToBackend treats ID 5 or above as connected, so
         // reordering these numbers changes that property. SignedOut is the starting state.
-        AddState<SignedOut>((byte) 0, true);
-        AddState<Disconnected>((byte) 1);
-        AddState<SigningOut>((byte) 2);
-        AddState<RedeemingSessionIdForConnection>((byte) 3);
-        AddState<WaitingForServerConnection>((byte) 4);
-        AddState<ConnectionNormal>((byte) 5);
+        AddState<SignedOut>(0, true);
+        AddState<Disconnected>(1);
+        AddState<SigningOut>(2);
+        AddState<RedeemingSessionIdForConnection>(3);
+        AddState<WaitingForServerConnection>(4);
+        AddState<ConnectionNormal>(5);
         
         BackendSocketClient.RegisterForBroadcast(this);
     }

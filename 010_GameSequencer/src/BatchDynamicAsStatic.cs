@@ -171,7 +171,7 @@ public struct BatchDynamicAsStatic : IJob
                             // script, then asset-local, then its own transform; any other index
                             // reads the already built root matrix, so roots must come before their
                             // children in the array.
-                            var newTRS = dynSubAsset.RootIndex == -1 ? math.mul(cachedMatrixTRS, math.mul(ladMatrixTRS, localTRS)) : math.mul(tempMatrices[(int)dynSubAsset.RootIndex], localTRS);
+                            var newTRS = dynSubAsset.RootIndex == -1 ? math.mul(cachedMatrixTRS, math.mul(ladMatrixTRS, localTRS)) : math.mul(tempMatrices[dynSubAsset.RootIndex], localTRS);
 
                             tempMatrices[k] = newTRS;
 

@@ -168,10 +168,10 @@ public class BoardBuilder : SimpleSingletonBehaviour<BoardBuilder>
     }
 
     public static void AddAsset(Bounce.TaleSpire.AssetManagement.PlaceableKind kind, NGuid assetId, float3 origin,
-        float angle, DataModel.ShaderState.DropInAnimationKind localDropIn = DataModel.ShaderState.DropInAnimationKind.Animate, ulong debugId = (ulong)0L) =>
+        float angle, DataModel.ShaderState.DropInAnimationKind localDropIn = DataModel.ShaderState.DropInAnimationKind.Animate, ulong debugId = 0L) =>
         BoardSessionManager.Board.AddAsset(kind, assetId, origin, angle, localDropIn, debugId);
 
-    public static void AddAssets(NGuid assetId, float3 origin, Bounce.Mathematics.short3 count, float angle, ulong debugId = (ulong)0L) =>
+    public static void AddAssets(NGuid assetId, float3 origin, Bounce.Mathematics.short3 count, float angle, ulong debugId = 0L) =>
         BoardSessionManager.Board.AddAssets(assetId, origin, count, angle, debugId);
 
     public static void CopyAssetsInSelection(LinkedSelection selection) =>

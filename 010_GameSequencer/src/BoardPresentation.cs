@@ -310,7 +310,7 @@ public class BoardPresentation : DataModel.IBoardPresentation, IDisposable
         
         for (int i = 0, iEnd = _presentations.Count; i < iEnd; ++i)
         {
-            ((IDisposable)_presentations[i]).Dispose();
+            _presentations[i].Dispose();
         }
         _presentations.Clear();
 
@@ -947,7 +947,7 @@ public class BoardPresentation : DataModel.IBoardPresentation, IDisposable
         if (_assetMeshRendererInstanceCounts.Length < meshRendererCount | setupForCube || _lastSetupForCube)
         {
             // Capacitize buffers according to chunks
-            var chunkedCount = (int)(math.ceil(drawCount / (float)ASSET_INSTANCE_COUNTS_CHUNK_SIZE) * (float)ASSET_INSTANCE_COUNTS_CHUNK_SIZE);
+            var chunkedCount = (int)(math.ceil(drawCount / (float)ASSET_INSTANCE_COUNTS_CHUNK_SIZE) * ASSET_INSTANCE_COUNTS_CHUNK_SIZE);
             
             // A buffer's count can't change in place, so a size change releases all four buffers
             // and creates them again. The two CPU-side lists are resized to the same chunked

@@ -607,13 +607,13 @@ public class BoardSessionManager : PhotonSimpleSingletonStateMBehaviour<BoardSes
 					Log("We are the only one here, let's just get back to business");
 					SystemMessage.DisplayInfoText("Yay, got the connection again. Back to business", 2.5f);
 					if (_hadFinishedSettingUp)   SwitchState<Active>();
-					else                         SwitchState<SettingUp, BoardDestination>((BoardDestination)null);
+					else                         SwitchState<SettingUp, BoardDestination>(null);
 					break;
 				case 1:
 					Log("We are the only one here, let's just get back to business");
 					SystemMessage.DisplayInfoText("Yay, got the connection again. Back to business", 2.5f);
 					if (_hadFinishedSettingUp)   SwitchState<Active>();
-					else                         SwitchState<SettingUp, BoardDestination>((BoardDestination)null);
+					else                         SwitchState<SettingUp, BoardDestination>(null);
 					break;
 				default:
 					CheckIfOurBoardStateIsCurrent();
@@ -628,7 +628,7 @@ public class BoardSessionManager : PhotonSimpleSingletonStateMBehaviour<BoardSes
 				Log("Our board state is still current, let's just get back to business");
 				SystemMessage.DisplayInfoText("Yay, got the connection again. Back to business", 2.5f);
 				if (_hadFinishedSettingUp)   SwitchState<Active>();
-				else                         SwitchState<SettingUp, BoardDestination>((BoardDestination)null);
+				else                         SwitchState<SettingUp, BoardDestination>(null);
 			}
 			else
 			{
@@ -1345,7 +1345,7 @@ public class BoardSessionManager : PhotonSimpleSingletonStateMBehaviour<BoardSes
 		if (PhotonNetwork.isMasterClient)
 		{
 			Log("Trying to claim DataModel.Client(0)");
-			client = new DataModel.Client((byte) 0);
+			client = new DataModel.Client(0);
 			Instance.photonView.RPC(nameof(RPC_AnnounceDataModelId), PhotonTargets.AllBufferedViaServer, client.Id);
 			return true;
 		}

@@ -108,7 +108,7 @@ public class ChatManager : SimpleSingletonBehaviour<ChatManager>, IBroadcastList
                 asset.Creature.Speak(msg.Body);
             }
 
-            float3? fallbackPos = msg.Attachments.Length < 2 ? (float3?)null : TempFallbackPosSerialize(msg.Attachments[1]);
+            float3? fallbackPos = msg.Attachments.Length < 2 ? null : TempFallbackPosSerialize(msg.Attachments[1]);
             ReferenceManager.Instance.GUIManagerRef.Chat.AddChatMessage(CreatureManager.AliasOrAssetName(in data), null, msg.Body,
                 new CreatureChatFocus(data.CreatureId, fallbackPos));
         }

@@ -273,7 +273,7 @@ public class CreaturePresenter : PhotonSimpleSingletonBehaviour<CreaturePresente
         {
             if (teleport)
             {
-                Quaternion q = Quaternion.Euler(((bam3) creatureData.Rotation).ToEulerDegrees());
+                Quaternion q = Quaternion.Euler(creatureData.Rotation.ToEulerDegrees());
                 TeleportCreature(asset, creatureData.Position, q);
 
                 Board board = BoardSessionManager.Board;
