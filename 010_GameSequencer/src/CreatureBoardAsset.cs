@@ -349,8 +349,7 @@ public partial class CreatureBoardAsset : MovableBoardAsset, IAssetContainer, IG
                 var scaleMod = _scaleTransitionCurve.Evaluate(_scaleTransitionValue);
                 // LerpUnclamped lets a curve that overshoots 1 scale the model briefly past the
                 // target. For example, current 1, target 2 and curve 1.1 give 2.1.
-                var sprite   = new float3(Mathf.LerpUnclamped(_currentScale, _targetScale, scaleMod));
-                _container.transform.localScale = sprite;
+                _container.transform.localScale = new float3(Mathf.LerpUnclamped(_currentScale, _targetScale, scaleMod));
             }
         }
     }

@@ -254,8 +254,7 @@ public class CreatureSpawnerBoardTool : BuildingBoardTool
     {
         Vector3 originPosition = MouseManager.GetLastCursorWorldPosition();
         Quaternion startRotation = Quaternion.Euler(selectedCreatureInfo.Rotation.ToEulerDegrees());
-        var test = CreaturePreviewBoardAsset.Spawn(selectedCreatureInfo, originPosition, startRotation);
-        return test;
+        return CreaturePreviewBoardAsset.Spawn(selectedCreatureInfo, originPosition, startRotation);
     }
 
     //---------------------------------------------------------------------------
