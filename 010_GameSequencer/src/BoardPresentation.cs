@@ -704,10 +704,10 @@ public class BoardPresentation : DataModel.IBoardPresentation, IDisposable
                 }
             }
             
-            var eviray = CameraController.GetCameraRay();
+            var cameraRay = CameraController.GetCameraRay();
             var pickHidden = (LocalClient.IsInGmMode && GmOverlayManager.IsEnabled) || BoardBuilder.InBuilderMode;
 
-            var hasPixelPicking = PixelPickingManager.UpdateAndSetupForRender(camera, eviray, pickHidden,
+            var hasPixelPicking = PixelPickingManager.UpdateAndSetupForRender(camera, cameraRay, pickHidden,
                 out var pickCommandBuffer, out var mat, out var matPropBlock);
             
             // With no instances no draws are issued, but the GPU instance counts are still
@@ -734,14 +734,14 @@ public class BoardPresentation : DataModel.IBoardPresentation, IDisposable
                 
                 // Packed cut volume min/max and pick ray origin/inverse direction
                 var packedCutVolumeAndPickRayMatrix = new Matrix4x4(
-                    cutVolumeBounds.min, cutVolumeBounds.max, eviray.origin, new float4(1f / (float3)eviray.direction, 0));
+                    cutVolumeBounds.min, cutVolumeBounds.max, cameraRay.origin, new float4(1f / (float3)cameraRay.direction, 0));
                 
                 // Uninitialized memory is fine here because the job writes every entry before
                 // anything reads it.
                 _visibleZoneCullVariants.Resize(_visibleZoneIndicies.Length, NativeArrayOptions.UninitializedMemory);
                 var cullVariants = _visibleZoneCullVariants.AsArray();
                 var visibleZoneIndices = _visibleZoneIndicies.AsArray();
-                CalcCullVariantForZone.Create(pickHidden, in cutVolumeIsActive, in eviray, in cutVolumeBounds, ref cullVariants, ref visibleZoneIndices, ref zoneBounds).Run();
+                CalcCullVariantForZone.Create(pickHidden, in cutVolumeIsActive, in cameraRay, in cutVolumeBounds, ref cullVariants, ref visibleZoneIndices, ref zoneBounds).Run();
 
                 // The Matrix4x4 constructor takes the four vectors as columns. Transposing passes
                 // them to the shader as rows.
@@ -863,14 +863,14 @@ public class BoardPresentation : DataModel.IBoardPresentation, IDisposable
                 // Creatures are drawn into the pick buffer one renderer at a time. Only renderers
                 // whose bounds hit the ray are drawn.
                 var creaturePickingVisitor = new CreaturePickingVisitor( 
-                    eviray,
+                    cameraRay,
                     mat,
                     pickCommandBuffer,
                     pickHidden);
 
                 CreaturePresenter.VisitAllCreatures(creaturePickingVisitor);
 
-                PixelPickingManager.TearDownAfterUpdate(eviray);
+                PixelPickingManager.TearDownAfterUpdate(cameraRay);
             }
         }
     }
