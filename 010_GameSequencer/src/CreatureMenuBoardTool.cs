@@ -135,13 +135,9 @@ public class CreatureMenuBoardTool : MenuBoardTool
 
     public override bool OnReleaseCreatureBoardAsset(CreatureBoardAsset creatureBoardAsset)
     {
-        CreatureBoardAsset boardAsset = creatureBoardAsset;
         // Reports the release as handled only when it lands on the creature this menu is open for;
         // a null selection compares null against the argument.
-        bool result = (object)_selectedCreature?.BoardAsset == creatureBoardAsset;
-        Creature selectedCreature = _selectedCreature;
-        Creature creature = boardAsset?.Creature;
-        return result;
+        return (object)_selectedCreature?.BoardAsset == creatureBoardAsset;
     }
 
     public override void End()

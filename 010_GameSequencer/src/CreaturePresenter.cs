@@ -475,8 +475,7 @@ public class CreaturePresenter : PhotonSimpleSingletonBehaviour<CreaturePresente
         _indicatorJobHandle.Complete();
         _indicatorJobHandle = default;
 
-        CreaturePresenter creatureManager = CreaturePresenter.Instance;
-        FactoryInspectorSetup<NameAndLinkFactoryItemBehaviour> textFactory = creatureManager._textFactory;
+        FactoryInspectorSetup<NameAndLinkFactoryItemBehaviour> textFactory = CreaturePresenter.Instance._textFactory;
 
         JobHandle jobHandle;
 
