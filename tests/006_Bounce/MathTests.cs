@@ -31,6 +31,8 @@ namespace Tests.Bounce006
             var a = new ushort3(65535, 3, 4);
             Assert.True((a + (ushort)1).Equals(new ushort3(0, 4, 5)));
             Assert.Equal(5f, new ushort3(3, 4, 0).magnitude);
+            Assert.Equal(3L * 65535 * 65535, new ushort3(65535).sqrMagnitude);
+            Assert.Equal(65535f * System.MathF.Sqrt(3), new ushort3(65535).magnitude, 1f);
             Assert.Equal(-1, new ushort3(1, 9, 9).CompareTo(new ushort3(2, 0, 0)));
             Assert.True(new ushort3(new uint3(70000, 1, 2)).Equals(new ushort3(4464, 1, 2)));
         }

@@ -43,10 +43,10 @@ namespace Bounce.Mathematics
         }
 
         /// <summary>
-        /// The ushort components are promoted to int before multiplying. For example, (3, 4, 0)
-        /// gives 25, and magnitude gives 5.
+        /// The ushort components are widened to long before multiplying, as three squares of up to
+        /// 65535 overflow an int. For example, (3, 4, 0) gives 25, and magnitude gives 5.
         /// </summary>
-        public readonly int sqrMagnitude => x * x + y * y + z * z;
+        public readonly long sqrMagnitude => (long)x * x + (long)y * y + (long)z * z;
         public readonly float magnitude => Mathf.Sqrt(sqrMagnitude);
 
         [BurstDiscard]
