@@ -1,6 +1,7 @@
 using Bounce.Animation;
 using Bounce.BlobAssets;
 using Unity.Collections;
+using Unity.Collections.LowLevel.Unsafe;
 using Unity.Entities;
 using Unity.Entities.Serialization;
 using Xunit;
@@ -83,7 +84,28 @@ namespace Tests.Bounce006
 
             ref var packed = ref BSR.Builder<TsAnimationClip.Packed>.Create(Allocator.Temp, out var builder);
             new TsAnimationClip(root.transform, clip).Pack(ref builder, ref packed, null);
-            Assert.Equal(1, packed.SequenceSets.Length);
+            Assert.Equal(2, packed.SequenceSets.Length);
+            UnityEngine.Object.DestroyImmediate(root);
+        }
+
+        [Fact]
+        public unsafe void AClipKeyedWithQuaternionsPacksItsRotationAsEulerDegrees()
+        {
+            var root = new UnityEngine.GameObject("Root");
+            new UnityEngine.GameObject("Door").transform.SetParent(root.transform);
+            var clip = new UnityEngine.AnimationClip { frameRate = 2 };
+            UnityEngine.Quaternion from = UnityEngine.Quaternion.Euler(0, -20, 0), to = UnityEngine.Quaternion.Euler(0, 20, 0);
+            foreach (var (axis, a, b) in new[] { ("x", from.x, to.x), ("y", from.y, to.y), ("z", from.z, to.z), ("w", from.w, to.w) })
+                UnityEditor.AnimationUtility.SetEditorCurve(clip, new UnityEditor.EditorCurveBinding { path = "Door", type = typeof(UnityEngine.Transform), propertyName = "m_LocalRotation." + axis },
+                    new UnityEngine.AnimationCurve(new UnityEngine.Keyframe(0, a), new UnityEngine.Keyframe(1, b)));
+
+            ref var packing = ref BSR.Builder<TsAnimationClip.Packed>.Create(Allocator.Temp, out var builder);
+            new TsAnimationClip(root.transform, clip).Pack(ref builder, ref packing, null);
+            using var blob = builder.CompleteRaw(Allocator.Temp, out uint rootByte);
+            ref var samples = ref UnsafeUtility.AsRef<TsAnimationClip.Packed>((byte*)blob.GetUnsafePtr() + rootByte).SequenceSets[0].Samples3;
+            // -20, 0 and 20 degrees about y, each within 180 of the one before for the player's lerp.
+            Assert.Equal(340f, samples[0].y, 2); Assert.Equal(360f, samples[1].y, 2); Assert.Equal(380f, samples[2].y, 2);
+            Assert.Equal(0f, samples[2].x, 2); Assert.Equal(0f, samples[2].z, 2);
             UnityEngine.Object.DestroyImmediate(root);
         }
     }

@@ -116,7 +116,8 @@ namespace Bounce.Animation
                     }
                     break;
                 // All three rotation property names map to Euler rotation and are keyed by their
-                // x, y or z suffix.
+                // x, y or z suffix. Only the quaternion's m_LocalRotation has a w, and a set with a
+                // w channel is turned from quaternion into Euler angles when packed.
                 case "m_LocalRotation":
                 case "localEulerAngles":
                 case "localEulerAnglesRaw":
@@ -125,6 +126,7 @@ namespace Bounce.Animation
                         case "x": return (TsAnimationKind.RotationEuler, TsChannelId.X);
                         case "y": return (TsAnimationKind.RotationEuler, TsChannelId.Y);
                         case "z": return (TsAnimationKind.RotationEuler, TsChannelId.Z);
+                        case "w": return (TsAnimationKind.RotationEuler, TsChannelId.W);
                     }
                     break;
                 case "m_LocalScale":

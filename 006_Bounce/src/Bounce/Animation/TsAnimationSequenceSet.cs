@@ -201,6 +201,21 @@ namespace Bounce.Animation
                             postWrapModes.ChannelZ = ConvertWrapMode(ChannelZ.postWrapMode, DefaultWrapMode);
                         }
 
+                        // A w channel means x, y and z hold a quaternion's components: each sample
+                        // becomes its Euler angles in degrees, kept within 180 of the sample before,
+                        // so the lerp between samples takes the short way.
+                        if (ChannelW != null)
+                        {
+                            var t = 0.0f;
+                            for (var i = 0; i < sampleCount; i++)
+                            {
+                                ref var sample = ref bufferRef.ElementRef(i);
+                                float3 euler = new Quaternion(sample.x, sample.y, sample.z, ChannelW.Evaluate(t)).eulerAngles;
+                                sample = i == 0 ? euler : euler + math.round((bufferRef[i - 1] - euler) / 360f) * 360f;
+                                t += sampleDur;
+                            }
+                        }
+
                         root.PreWrapModes = preWrapModes;
                         root.PostWrapModes = postWrapModes;
                         break;
