@@ -73,6 +73,19 @@ namespace Tests.Bounce006
         }
 
         [Fact]
+        public void BlobAssetSavedAgainAfterAccessKeepsItsData()
+        {
+            var asset = AssetHolding(BuildBlobBytes());
+            Assert.True(asset.TryGetBlobAssetReference<Root>(out _));
+            // The engine tells a receiver before it saves it.
+            (asset as UnityEngine.ISerializationCallbackReceiver)?.OnBeforeSerialize();
+            var saved = UnityEngine.JsonUtility.FromJson<ClassicallySerializableBlobAsset>(UnityEngine.JsonUtility.ToJson(asset));
+            Assert.True(saved.TryGetBlobAssetReference<Root>(out var blobRef));
+            Assert.Equal(7, blobRef.Value.Id);
+            Assert.Equal("two", blobRef.Value.Names.TakeView(1).ToString());
+        }
+
+        [Fact]
         public void AClipWithAQuaternionWCurvePacksItsPositionCurve()
         {
             var root = new UnityEngine.GameObject("Root");

@@ -8,6 +8,7 @@ namespace Bounce.BlobAssets
         /// </summary>
         internal interface IAccessor
         {
+            void Serialize();
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Bounce.BlobAssets
     /// should serialized into a scene or asset file properly.
     /// </summary>
     [Serializable]
-    public partial class ClassicallySerializableBlobAsset
+    public partial class ClassicallySerializableBlobAsset : ISerializationCallbackReceiver
     {
         /// <summary>
         /// Stored with the data but not read back or checked in this class.
@@ -59,6 +59,20 @@ namespace Bounce.BlobAssets
 
             assetRef = default;
             return false;
+        }
+
+        /// <summary>
+        /// Reading the blob drops _data, so a blob read before the asset is saved again is written
+        /// back into it first.
+        /// </summary>
+        void ISerializationCallbackReceiver.OnBeforeSerialize()
+        {
+            if (this._data == null)
+                this._accessor?.Serialize();
+        }
+
+        void ISerializationCallbackReceiver.OnAfterDeserialize()
+        {
         }
 
         /// <summary>
@@ -114,8 +128,23 @@ namespace Bounce.BlobAssets
             }
 
             /// <summary>
+            /// Writes the blob read earlier back into _data, as it was before it was read.
+            /// </summary>
+            public unsafe void Serialize()
+            {
+                if (!this._blobRef.IsCreated)
+                    return;
+                using (var writer = new MemoryBinaryWriter())
+                {
+                    writer.Write(this._blobRef);
+                    this._csbAsset._data = new Span<byte>(writer.Data, writer.Length).ToArray();
+                }
+            }
+
+            /// <summary>
             /// Reads the blob once, then drops _data, so this instance cannot rebuild the blob
-            /// afterwards. It returns true even with no data; callers check IsCreated.
+            /// afterwards; saving writes it back. It returns true even with no data; callers check
+            /// IsCreated.
             /// </summary>
             unsafe private bool Deserialize()
             {
