@@ -121,5 +121,17 @@ namespace Tests.Bounce006
             Assert.Equal(0f, samples[2].x, 2); Assert.Equal(0f, samples[2].z, 2);
             UnityEngine.Object.DestroyImmediate(root);
         }
+
+        [Fact]
+        public unsafe void AFloatCurvePacksItsEndValueLast()
+        {
+            var set = new TsAnimationSequenceSet(null, TsAnimationKind.Float, UnityEngine.WrapMode.Default);
+            set.SetChannel(new UnityEngine.AnimationCurve(new UnityEngine.Keyframe(0, 0), new UnityEngine.Keyframe(0.1f, 90)), TsChannelId.X);
+            ref var packing = ref BSR.Builder<TsAnimationSequenceSet.Packed>.Create(Allocator.Temp, out var builder);
+            set.Pack(ref builder, ref packing, 60, null);
+            using var blob = builder.CompleteRaw(Allocator.Temp, out uint rootByte);
+            ref var samples = ref UnsafeUtility.AsRef<TsAnimationSequenceSet.Packed>((byte*)blob.GetUnsafePtr() + rootByte).Samples;
+            Assert.Equal(90f, samples[samples.Length - 1], 2);
+        }
     }
 }

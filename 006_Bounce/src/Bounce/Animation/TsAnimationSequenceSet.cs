@@ -228,9 +228,8 @@ namespace Bounce.Animation
 
                         var dur = Duration;
                         var sampleCount = (int)(dur * sampleRate) + 1;
-                        // Here the spacing is dur / sampleCount. Example: 2.0 s at 30 Hz gives 61
-                        // samples stepped 2.0/61 s apart, so the last one falls just before 2.0.
-                        var sampleDur = dur / sampleCount;
+                        // As above, the last sample lands on t = dur, where the player reads it.
+                        var sampleDur = dur / (sampleCount - 1);
 
                         var bufferRef = builder.Allocate(ref root.Samples, sampleCount);
                         bufferRef.Fill(0.0f);
