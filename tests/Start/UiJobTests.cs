@@ -158,8 +158,8 @@ namespace Tests.Start
 
         /// <summary>
         /// The GM on the board: one left border button per GM page; a first visit opens the tutorial page; the atmosphere
-        /// page's button switches the border to its page, a second click closes it; after F5 (play as a player) no page
-        /// the GM alone sees has a button.
+        /// page's button, clicked while another page slides in, switches the border to its page, a second click closes it;
+        /// after F5 (play as a player) no page the GM alone sees has a button.
         /// </summary>
         static void Border()
         {
@@ -174,6 +174,10 @@ namespace Tests.Start
 
             var atmosphere = Field<UIContainerContent>(GUIManager.Instance, "_AtmospherePanel");
             var button = Buttons().Single(b => b.transform.GetSiblingIndex() == atmosphere.transform.GetSiblingIndex());
+            // Clicked while the building page slides in, the atmosphere page is the one the border ends on.
+            var building = Field<UIContainerContent>(GUIManager.Instance, "_BuildingPanel");
+            Buttons().Single(b => b.transform.GetSiblingIndex() == building.transform.GetSiblingIndex()).OnPointerClick(Pointer());
+            Game.Until(() => building.gameObject.activeSelf, "the building page slides in");
             button.OnPointerClick(Pointer());
             Game.Until(() => atmosphere.gameObject.activeSelf && width.sizeDelta.x == 400f, "the border is open on the atmosphere page");
             button.OnPointerClick(Pointer());
