@@ -69,9 +69,9 @@ public class UIGroupTagItem : FactoryItemBehaviour, IPointerClickHandler, IPoint
             text = ". . .";
         }
         tagText.SetText(text);
-        // Forces a mesh rebuild so GetRenderedValues measures the new text rather than the
-        // previous one.
-        tagText.ForceMeshUpdate();
+        // Forces a mesh rebuild, even while the item is still hidden, so GetRenderedValues
+        // measures the new text rather than the previous one.
+        tagText.ForceMeshUpdate(true);
 
         Vector2 sizeDelta = rect.sizeDelta;
         // Width is the rendered text width plus Padding on both sides, e.g. 80 px of text gives 80
