@@ -1,8 +1,11 @@
 using System.Linq;
+using Bounce.BlobAssets;
 using Bounce.Mathematics;
 using Bounce.TaleSpire.AssetManagement;
+using Bounce.Unmanaged;
 using DataModel;
 using Unity.Collections;
+using Unity.Entities;
 using Unity.Mathematics;
 using UnityEngine;
 using Xunit;
@@ -107,6 +110,36 @@ namespace Tests017
 
             Assert.True(deleted.TryGetLayout(7, out _));
             Assert.False(deleted.TryGetLayout(8, out _));
+        }
+
+        [Fact]
+        public void StaticCollidersAfterADisabledLayoutSitOnTheirOwnPlaceables()
+        {
+            using var builder = new BlobBuilder(Allocator.Temp);
+            ref var data = ref builder.ConstructRoot<PlaceableData>();
+            PlaceableData.ConstructDummyPlaceable(builder, ref data, TestBoard.Tile);
+            data.ColliderIndex = new PlaceableCollidersIndex(0, 1);
+            var blob = builder.CreateBlobAssetReference<PlaceableData>(Allocator.Persistent);
+            using var db = new NativeHashMap<NGuid, BlobView<PlaceableData>>(1, Allocator.Temp) { [TestBoard.Tile] = blob.TakeView() };
+            using var infoMap = new NativeHashMap<NGuid, PlaceableLoadState>(1, Allocator.Temp) { [TestBoard.Tile] = new PlaceableLoadState(0, 0).ToRegistered() };
+            using var colliders = new NativeList<Unity.Physics.PhysicsBlobReference<Unity.Physics.Collider>>(1, Allocator.Temp);
+            colliders.Add(default);
+            using var assetColliders = new NativeList<PlaceableAssetCollider>(1, Allocator.Temp);
+            using var layouts = new NativeArray<PlaceableLayout>(new[]
+            {
+                new PlaceableLayout(1, 1, TestBoard.Tile, PlaceableKind.Tile, default, 2) { DisabledBy = ActionId.Create(7) },
+                new PlaceableLayout(2, 2, TestBoard.Tile, PlaceableKind.Tile, default, 1),
+            }, Allocator.Temp);
+            using var pieces = new NativeArray<Placeable>(3, Allocator.Temp);
+            for (var i = 0; i < pieces.Length; i++)
+                pieces[i] = new Placeable(new float3(2 * i, 0, 0), MinMax(new float3(2 * i, 0, 0), new float3(2 * i + 2, 0.5f, 1)), 0, 0, 0);
+            using var bodies = new NativeList<Unity.Physics.RigidBody>(1, Allocator.Temp);
+
+            DataModel.ClientZoneJobs.BatchStaticColliders.Create(db, colliders, infoMap, assetColliders, pieces, layouts, bodies).Execute();
+
+            BatchJobHelpers.AssetDataToRigidTransform(pieces[2], false, default, out var expected, out _);
+            Assert.Equal(expected.pos, Assert.Single(bodies.AsArray().ToArray()).WorldFromBody.pos);
+            blob.Dispose();
         }
 
         [Fact]

@@ -80,10 +80,12 @@ namespace DataModel.ClientZoneJobs
                 // for each of those we generate rigid bodies for all colliders of the asset
                 
                 ref var one = ref _layouts.ElementReadOnlyRef(i);
-                // Disabled layouts are skipped without moving the cursor, so their placeables must
-                // not occupy space in _transforms.
+                // Disabled layouts are skipped, yet the cursor still moves past their placeables.
                 if (one.IsDisabled)
+                {
+                    removableCount += one.AssetCount;
                     continue;
+                }
                     
                 var id = one.AssetId;
                 var ok = BatchJobHelpers.TryFetchPlaceableDataAndCalcLocalOffsetIfIsProp(
