@@ -101,8 +101,8 @@ namespace DataModel
                         break;
                     case ApplyResult.AreaNotLoaded:
                         // a temp op created during latest query results will be visible, need to be careful in case it's dependent in some way
-                        // we can't reapply queued ops here, but I think it's okay, those extra ops will be resent if they go missing
-                        return;
+                        // we can't reapply this op here, as its history id is already tracked, so it is dropped and the ops after it still apply
+                        continue;
                     default:
                         throw new ArgumentOutOfRangeException();
                 }
