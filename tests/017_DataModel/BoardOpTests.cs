@@ -192,5 +192,13 @@ namespace Tests017
             ExternalSyncManager.RegisterProvidersAndCreateLocked(t.Board, m => m.RegisterAsSyncDataProvider(received)).OnSyncDeserializeExternal(t.Board, reader);
             Assert.Equal(7, received.Value);
         }
+
+        [Fact]
+        public void TheManagerIsNotLockedWhileProvidersRegisterAndIsOnceCreated()
+        {
+            using var t = new TestBoard();
+            var manager = ExternalSyncManager.RegisterProvidersAndCreateLocked(t.Board, m => m.AssertIsNotLocked());
+            Assert.Throws<System.Exception>(() => manager.AssertIsNotLocked());
+        }
     }
 }

@@ -152,11 +152,11 @@ namespace DataModel
         }
 
         /// <summary>
-        /// Throws with the given message unless the set is in the Locked state.
+        /// Throws with the given message once the set is in the Locked state.
         /// </summary>
         public void AssertIsNotLocked(string message = "Bug: ExternalSyncManager was already locked")
         {
-           if (_syncDataProviderSetLockState != LockState.Locked)
+           if (_syncDataProviderSetLockState == LockState.Locked)
                throw new Exception(message);
         }
 
