@@ -193,5 +193,11 @@ namespace Tests.DataModel
                 File.Delete(path);
             }
         }
+
+        [Fact]
+        public void V4AtmospheresThatDifferOnlyInExposureAreNotEqual()
+        {
+            Assert.NotEqual(new V4.AtmosphereData { exposure = 1f }, new V4.AtmosphereData { exposure = 1.25f });
+        }
     }
 }
