@@ -79,8 +79,6 @@ public class FogMesherManager : SimpleSingletonBehaviour<FogMesherManager>
 
 	protected override void OnInstanceDestroy()
 	{
-		_marchingCubeOffsetsTable.Dispose();
-		
 		var count = _pool.Count;
 		
 		for (int i = 0; i < count; i++)
@@ -101,6 +99,7 @@ public class FogMesherManager : SimpleSingletonBehaviour<FogMesherManager>
 		}
 		
 		_inProgress.Clear();
+		_marchingCubeOffsetsTable.Dispose();
 	}
 
 	private void Update()
