@@ -40,6 +40,21 @@ namespace Tests.GameSequencer010
         }
 
         [Fact]
+        public void ACampaignInfoReadsBackWithItsWholeDescription()
+        {
+            using var data = new NativeList<byte>(256, Allocator.Persistent);
+            var sent = new Api5CampaignInfo { Alias = "Keep", Description = "A long campaign by the sea", Owners = new[] { "Gm" }, Version = 1 };
+            sent.Write(data);
+
+            int at = 0;
+            var got = new Api5CampaignInfo();
+            Assert.True(got.Read(data.AsArray(), ref at));
+            Assert.Equal(data.Length, at);
+            Assert.Equal("A long campaign by the sea", got.Description);
+            Assert.Equal(1, got.Version);
+        }
+
+        [Fact]
         public void ARequestCarriesItsIdAndCutsItsNameAtTheLimit()
         {
             using var data = new NativeList<byte>(1024, Allocator.Persistent);

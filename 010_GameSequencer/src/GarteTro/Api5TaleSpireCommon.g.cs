@@ -106,7 +106,7 @@ namespace GarteTro
 			Wrangle.Write( data, CanPromote );
 			Wrangle.Write( data, CreatedBeforeEarlyAccess );
 			Wrangle.Write( data, DefaultBoardId );
-			Wrangle.Write( data, Description, 10 );
+			Wrangle.Write( data, Description, 400 );
 			Wrangle.Write( data, IsOwner );
 			Wrangle.Write( data, LastPlayed );
 			Wrangle.Write( data, Owners );
