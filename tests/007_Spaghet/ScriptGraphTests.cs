@@ -88,5 +88,18 @@ namespace Tests.Spaghet
             Assert.Equal(3f, Lamp((ins, uses) => new Subtract<object> { Ins = ins, Output = uses }));
             Assert.Equal(2.5f, Lamp((ins, uses) => new Divide<object> { Ins = ins, Output = uses }));
         }
+
+        [Fact]
+        public void TheCeilingOfAnIntIsThatInt()
+        {
+            var output = new Output<object>();
+            var four = new Int<object> { Value = 4, Output = new List<AstNode<object>>() };
+            var ceil = new Ceil<object> { Input = Tuple.Create((AstNode<object>)four, 0), Output = new List<AstNode<object>> { output } };
+            four.Output.Add(ceil);
+            output.Ins.Add(Tuple.Create((AstNode<object>)ceil, 0));
+            output.OutputBehaviours.Add(new ScriptOutput { Kind = ScriptOutput.OutputKind.SetLightIntensity, PrimaryResourceIndex = 0 });
+
+            Assert.Equal(4f, RunFrame(Compiler.CompileTree(output.GenIR()), 0f).LightIntensity);
+        }
     }
 }

@@ -1525,6 +1525,9 @@ namespace Spaghet.VM
                     case OpCodes.SetLightIntensity:
                         isContinuing = EvalSetLightIntensity(ref instructionReadHead, stack, ref privateState, globals, outputTransforms, out executionResultCode);
                         break;
+                    case OpCodes.PassthroughValue:
+                        isContinuing = EvalPassthroughValue(ref instructionReadHead, stack, ref privateState, globals, out executionResultCode);
+                        break;
                     case OpCodes.RandomFloat:
                         isContinuing = EvalRandomFloat(ref instructionReadHead, stack, ref privateState, assetIndex, globals, out executionResultCode);
                         break;

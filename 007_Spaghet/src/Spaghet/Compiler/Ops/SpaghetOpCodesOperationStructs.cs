@@ -558,7 +558,7 @@ namespace Spaghet.Compiler.Ops
 
 		public static PassthroughValue Op(Address address0, Address destination)
 		{
-			ushort byteCode = 13312;
+			ushort byteCode = OpCodes.AsByteCodes.PassthroughValue;
 			return new PassthroughValue(byteCode, address0, destination);
 		}
 	}
