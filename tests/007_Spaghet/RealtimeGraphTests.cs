@@ -26,6 +26,22 @@ namespace Tests.Spaghet
         }
 
         [Fact]
+        public void AnInt3NodeIsTypedInt3AndSoIsWhatItFeeds()
+        {
+            var graph = RealtimeGraph.SpawnTmp(null);
+            var int3 = graph.AddNode(BaseNode.CreateFromType<Int3Node>(Vector2.zero));
+            var one = graph.AddNode(BaseNode.CreateFromType<IntNode>(Vector2.zero));
+            var add = graph.AddNode(BaseNode.CreateFromType<AddNode>(Vector2.zero));
+            graph.Connect(add.GetPort("inputs", "0"), int3.GetPort("Output", null));
+            graph.Connect(add.GetPort("inputs", "1"), one.GetPort("Output", null));
+
+            new RealtimeGraphProcessor(graph).Run();
+
+            Assert.Equal(SpaghetType.Int3, ((RealtimeNode)int3).LastOutputType);
+            Assert.Equal(SpaghetType.Int3, ((RealtimeNode)add).LastOutputType);
+        }
+
+        [Fact]
         public void ASecondOutputNodeIsAMistakeTheCompilerReports()
         {
             var graph = ScriptGraphTests.TimeTimesFactorGraph(2f, out var output);

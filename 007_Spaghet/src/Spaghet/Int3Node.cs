@@ -54,9 +54,7 @@ namespace Spaghet
                 return SpaghetType.Unknown;
             }
 
-            // The output type given here is Float3, not Int3, even though the tree node built
-            // below is an Int3.
-            return SpaghetType.Float3;
+            return SpaghetType.Int3;
         }
 
         protected override AstNode<RealtimeNode> CreateAstNode()
