@@ -124,6 +124,18 @@ namespace Tests.SpaghetEditor
         }
 
         [Fact]
+        public void TheInt3FieldsShowTheNodesLiteral()
+        {
+            var view = new RealtimeGraphView(null);
+            view.Initialize(RealtimeGraph.SpawnTmp(null));
+            var node = BaseNode.CreateFromType<Int3Node>(Vector2.zero);
+            node.literal = new Unity.Mathematics.int3(5, 0, 7);
+            var fields = view.AddNode(node).controlsContainer.Children().OfType<IntegerField>();
+
+            Assert.Equal(new[] { 5, 0, 7 }, fields.Select(f => f.value));
+        }
+
+        [Fact]
         public void TheIntFieldOnlyRecordsAnUndoStepAndLeavesTheNode()
         {
             var graph = RealtimeGraph.SpawnTmp(null);

@@ -13,10 +13,10 @@ namespace Spaghet
 
         public override void Enable()
         {
-            // The fields always start at zero, whatever the node holds.
-            var x = new IntegerField("X"){value = 0 };
-            var y = new IntegerField("Y"){value = 0 };
-            var z = new IntegerField("Z"){value = 0 };
+            // The fields start from the node's stored vector.
+            var x = new IntegerField("X"){value = _node.literal.x };
+            var y = new IntegerField("Y"){value = _node.literal.y };
+            var z = new IntegerField("Z"){value = _node.literal.z };
             
             x.RegisterValueChangedCallback(OnChangedX);
             y.RegisterValueChangedCallback(OnChangedY);
