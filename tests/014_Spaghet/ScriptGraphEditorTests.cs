@@ -124,7 +124,7 @@ namespace Tests.SpaghetEditor
         }
 
         [Fact]
-        public void TheInt3FieldsShowTheNodesLiteral()
+        public void TheInt3FieldsShowTheNodesLiteralAndTakeWhatIsTyped()
         {
             var view = new RealtimeGraphView(null);
             view.Initialize(RealtimeGraph.SpawnTmp(null));
@@ -133,6 +133,9 @@ namespace Tests.SpaghetEditor
             var fields = view.AddNode(node).controlsContainer.Children().OfType<IntegerField>();
 
             Assert.Equal(new[] { 5, 0, 7 }, fields.Select(f => f.value));
+
+            fields.ElementAt(1).value = 2;
+            Assert.Equal(new Unity.Mathematics.int3(5, 2, 7), node.literal);
         }
 
         [Fact]

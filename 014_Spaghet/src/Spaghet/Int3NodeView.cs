@@ -35,21 +35,30 @@ namespace Spaghet
         }
         
         /// <summary>
-        /// These handlers record undo only and don't write the new value back to the node.
+        /// These handlers record undo and write the new value back to the node.
         /// </summary>
         private void OnChangedX(UnityEngine.UIElements.ChangeEvent<int> v)
         {
             owner.RegisterCompleteObjectUndo("Updated int3Node input");
+            var literal = _node.literal;
+            literal.x = v.newValue;
+            _node.literal = literal;
         }
 
         private void OnChangedY(UnityEngine.UIElements.ChangeEvent<int> v)
         {
             owner.RegisterCompleteObjectUndo("Updated int3Node input");
+            var literal = _node.literal;
+            literal.y = v.newValue;
+            _node.literal = literal;
         }
         
         private void OnChangedZ(UnityEngine.UIElements.ChangeEvent<int> v)
         {
             owner.RegisterCompleteObjectUndo("Updated int3Node input");
+            var literal = _node.literal;
+            literal.z = v.newValue;
+            _node.literal = literal;
         }
     }
 }
