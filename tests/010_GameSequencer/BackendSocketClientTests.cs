@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Bounce.Unmanaged;
@@ -27,7 +29,11 @@ namespace Tests.GameSequencer010
             public readonly ConcurrentQueue<byte[]> Received = new ConcurrentQueue<byte[]>();
             public readonly string Url;
             public string Cookie;
+            /// <summary>Connections asked for; with Refuse set each is answered 401.</summary>
+            public int Connections;
+            public bool Refuse;
             System.Net.WebSockets.WebSocket _socket;
+            HttpListenerContext _context;
 
             public LoopbackServer()
             {
@@ -43,21 +49,40 @@ namespace Tests.GameSequencer010
 
             async Task Serve()
             {
-                HttpListenerContext ctx = await _listener.GetContextAsync();
-                Cookie = ctx.Request.Headers["Cookie"] + " " + ctx.Request.Url.AbsolutePath;
-                _socket = (await ctx.AcceptWebSocketAsync(null)).WebSocket;
-                var buffer = new byte[4096];
-                var frame = new MemoryStream();
-                while (_socket.State == WebSocketState.Open)
+                while (true)
                 {
-                    WebSocketReceiveResult result = await _socket.ReceiveAsync(buffer, CancellationToken.None);
-                    if (result.MessageType == WebSocketMessageType.Close) break;
-                    frame.Write(buffer, 0, result.Count);
-                    if (!result.EndOfMessage) continue;
-                    Received.Enqueue(frame.ToArray());
-                    frame.SetLength(0);
+                    HttpListenerContext ctx = _context = await _listener.GetContextAsync();
+                    Connections++;
+                    if (Refuse) { ctx.Response.StatusCode = 401; ctx.Response.Close(); continue; }
+                    Cookie = ctx.Request.Headers["Cookie"] + " " + ctx.Request.Url.AbsolutePath;
+                    _ = Receive(_socket = (await ctx.AcceptWebSocketAsync(null)).WebSocket);
                 }
             }
+
+            async Task Receive(System.Net.WebSockets.WebSocket socket)
+            {
+                var buffer = new byte[4096];
+                var frame = new MemoryStream();
+                try
+                {
+                    while (socket.State == WebSocketState.Open)
+                    {
+                        WebSocketReceiveResult result = await socket.ReceiveAsync(buffer, CancellationToken.None);
+                        if (result.MessageType == WebSocketMessageType.Close) break;
+                        frame.Write(buffer, 0, result.Count);
+                        if (!result.EndOfMessage) continue;
+                        Received.Enqueue(frame.ToArray());
+                        frame.SetLength(0);
+                    }
+                }
+                catch (Exception)
+                {
+                    // Dropped.
+                }
+            }
+
+            /// <summary>Drops the connection, as a server that goes away does.</summary>
+            public void Drop() { _socket.Abort(); _context.Response.Abort(); }
 
             public void Send(byte[] frame) =>
                 _socket.SendAsync(frame, WebSocketMessageType.Binary, true, CancellationToken.None).Wait();
@@ -168,6 +193,47 @@ namespace Tests.GameSequencer010
             Assert.False(BackendSocketClient.Disconnect());
             RunFramesUntil(() => closed);
             Assert.True(BackendSocketClient.Disconnect());
+        }
+
+        /// <summary>
+        /// The server drops the connection while a request waits for its reply: the client connects to it again and sends
+        /// the request again, whose reply then reaches it; a broadcast written before the first connection goes out once.
+        /// </summary>
+        [Fact]
+        public void ARequestWaitingWhenTheServerDropsIsSentAgainOnReconnect()
+        {
+            using var server = new LoopbackServer();
+            Connect(server);
+            bool closed = false;
+            Action onClose = () => closed = true;
+            BackendSocketClient.OnClose += onClose;
+            BackendSocketClient.Disconnect();
+            RunFramesUntil(() => closed);
+            BackendSocketClient.OnClose -= onClose;
+            BackendSocketClient.Broadcast(new Api5BookmarkNameUpdated { Name = "Harbour" });
+            Connect(server);
+            // The subscriptions sent on connecting are answered, which frees their places for later requests.
+            RunFramesUntil(() => server.Received.Count(f => f[0] == 209 && f[2] == 3) == 4);
+            foreach (byte[] f in server.Received.Where(f => f[0] == 209 && f.Length > 6).ToArray())
+                server.Send(Frame(d => Wrangle.Write(d, BitConverter.ToInt32(f, 3))));
+
+            int resCode = -1;
+            Api5.BookmarkUpdateName(new NGuid("0d3e5f71-8a92-4bc4-b6d7-e8f9a0b1c2d3"), "Lighthouse", r => resCode = r.ResCode, e => throw e);
+            Func<byte[][]> sent = () => server.Received.Where(f => f.Length > 2 && f[1] == 7 && f[2] == 5).ToArray();
+            RunFramesUntil(() => sent().Length == 1);
+            int before = server.Received.Count;
+            server.Drop();
+            RunFramesUntil(() => sent().Length == 2);
+            server.Send(Frame(d => { Wrangle.Write(d, BitConverter.ToInt32(sent()[1], 3)); Wrangle.Write(d, 3); }));
+            RunFramesUntil(() => resCode != -1);
+
+            Assert.Equal(3, resCode);
+            Assert.Equal(3, server.Connections);
+            byte[] harbour = Encoding.UTF8.GetBytes("Harbour");
+            Assert.Single(server.Received, f => f.AsSpan().IndexOf(harbour) >= 0);
+            // On the new connection each request goes out once.
+            var ids = server.Received.Skip(before).Where(f => f.Length > 6).Select(f => BitConverter.ToInt32(f, 3)).ToArray();
+            Assert.Equal(ids.Distinct().Count(), ids.Length);
         }
 
         /// <summary>A board file the server answers with 404: the download ends as failed, so the fetch waiting on it goes on.</summary>

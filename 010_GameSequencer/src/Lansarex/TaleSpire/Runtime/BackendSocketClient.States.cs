@@ -255,6 +255,7 @@ namespace Lansarex.TaleSpire.Runtime
                 _nextConnection = new SwitchServer(_connectInfo);
                 var broadcastMsgsCount = _pendingMsgs.Count;
                 var reqCount = _requests.Count;
+                var lastRequestId = _lastRequestId;
 
                 // force resends subscriptions that were set while offline or that the old
                 // connection held.
@@ -266,14 +267,15 @@ namespace Lansarex.TaleSpire.Runtime
                 {
                     SendBroadcast(_pendingMsgs[i]);
                 }
+                _pendingMsgs.Clear();
 
                 Log($"Sending {reqCount} requests that were enqueued before the connection was established");
-                // reqCount was captured before the subscription calls above, so requests just
-                // added by them are not sent a second time.
+                // reqCount and lastRequestId were captured before the subscription calls above, so
+                // requests just added by them, also in freed slots, are not sent a second time.
                 for (int i = 0; i < reqCount; ++i)
                 {
                     var req = _requests[i];
-                    if (req == null) continue;
+                    if (req == null || req.Id > lastRequestId) continue;
                     Send(req);
                 }
                 OnOpen?.Invoke();
@@ -302,9 +304,9 @@ namespace Lansarex.TaleSpire.Runtime
                 // HACK?: When a server list change comes across the pipe, the server first says "goodbye", we kill the websocket, reconnect and get a new list.
                 // In this essentially this function handles all soft disconnect cases which dont require retries at all
                 UnityEngine.Debug.Log($"OnClosed 0");
-                // A new instance compared by reference, so this is never equal, and the else
-                // branch always clears. Requests are not carried over here.
-                if (_nextConnection == new SwitchServer(_connectInfo))
+                // Equals compares the ConnectInfo by reference, so this holds while the target is
+                // still the one Begin set, the same server.
+                if (_nextConnection.Equals(new SwitchServer(_connectInfo)))
                 {
                     UnityEngine.Debug.Log($"OnClosed 1");
                     // We are trying to re-connect to the same server, we dont want to nuke all the requests, just retry them on the new connection
