@@ -236,6 +236,29 @@ namespace Tests.GameSequencer010
             Assert.Equal(ids.Distinct().Count(), ids.Length);
         }
 
+        /// <summary>
+        /// The server drops the connection and refuses the client's next, with no other server known: the client ends
+        /// disconnected and opens no further socket.
+        /// </summary>
+        [Fact]
+        public void AReconnectTheServerRefusesEndsDisconnectedWithNoFurtherSocket()
+        {
+            using var server = new LoopbackServer();
+            Connect(server);
+            bool closed = false;
+            Action onClose = () => closed = true;
+            BackendSocketClient.OnClose += onClose;
+            server.Refuse = true;
+            server.Drop();
+            RunFramesUntil(() => closed);
+            var until = DateTime.UtcNow.AddSeconds(1);
+            RunFramesUntil(() => DateTime.UtcNow > until);
+            BackendSocketClient.OnClose -= onClose;
+
+            Assert.Equal(2, server.Connections);
+            Assert.True(BackendSocketClient.Disconnect());
+        }
+
         /// <summary>A board file the server answers with 404: the download ends as failed, so the fetch waiting on it goes on.</summary>
         [Fact]
         public void ADownloadTheServerRefusesEndsAsFailed()

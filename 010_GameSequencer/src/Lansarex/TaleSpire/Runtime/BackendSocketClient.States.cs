@@ -183,7 +183,8 @@ namespace Lansarex.TaleSpire.Runtime
                             _retriesRemaining = RECONNECT_RETRY_COUNT;
                             ErrorAndClearAllRequests();
                             PickAServer();
-                            TryConnect();
+                            if (Instance.CurrentStateIs<Connecting>())
+                                TryConnect();
                             break;
                         case 0: // no more retries
                             ErrorAndClearAllRequests();
@@ -211,8 +212,7 @@ namespace Lansarex.TaleSpire.Runtime
                 }
                 else
                 {
-                    // Also reached in the first retry branch, where TryConnect then still runs,
-                    // after this has already switched state.
+                    // Also reached in the first retry branch, which then opens no new socket.
                     ErrorAndClearAllRequests();
                     SwitchState<Disconnected>();
                 }
