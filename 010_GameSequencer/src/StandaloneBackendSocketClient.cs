@@ -901,14 +901,13 @@ public class StandaloneBackendSocketClient : StateMBehaviour<StandaloneBackendSo
             Parent.SetCampaignSubscription(Parent._currentCampaignSubscription, force: true);
             Parent.SetBoardSubscription(Parent._currentBoardSubscription, force: true);
 
-            // _pendingMsgs is not cleared after sending, so these messages are sent again on every
-            // later connect.
             var broadcastCount = Parent._pendingMsgs.Count;
             Debug.Log($"Sending {broadcastCount} broadcast messages that were enqueued before the connection was established");
             for (var iMsg = 0; iMsg < broadcastCount; iMsg++)
             {
                 Parent.SendBroadcast(Parent._pendingMsgs[iMsg]);
             }
+            Parent._pendingMsgs.Clear();
 
             var requestCount = Parent._requests.Count;
             Debug.Log($"Sending {requestCount} requests that were enqueued before the connection was established");
@@ -947,9 +946,8 @@ public class StandaloneBackendSocketClient : StateMBehaviour<StandaloneBackendSo
         private void OnClosed()
         {
             Debug.Log("OnClosed 0");
-            // This compares references with a new instance, so it is never true and the else
-            // branch always runs.
-            if (_nextConnection == new SwitchServer(Parent._connectInfo))
+            // Holds while the target is still the one Begin set, the same server and session.
+            if (_nextConnection.Info == Parent._connectInfo)
             {
                 Debug.Log("OnClosed 1");
             }
