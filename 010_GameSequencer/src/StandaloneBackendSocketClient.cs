@@ -825,7 +825,8 @@ public class StandaloneBackendSocketClient : StateMBehaviour<StandaloneBackendSo
                     Parent.ErrorAndClearAllRequests();
                     PickAServer();
                     
-                    TryConnect();
+                    if (Parent.CurrentStateIs<Connecting>())
+                        TryConnect();
                     return;
                 }
                 

@@ -259,6 +259,29 @@ namespace Tests.GameSequencer010
             Assert.True(BackendSocketClient.Disconnect());
         }
 
+        /// <summary>The same with the standalone client: it too ends disconnected and opens no further socket.</summary>
+        [Fact]
+        public void AReconnectTheServerRefusesEndsTheStandaloneClientDisconnected()
+        {
+            using var server = new LoopbackServer();
+            Connect(server);
+            var client = new GameObject("standalone").AddComponent<StandaloneBackendSocketClient>();
+            bool open = false, closed = false;
+            client.OnOpen += () => open = true;
+            client.OnClose += () => closed = true;
+            client.RequestSwitchServer(server.Url);
+            RunFramesUntil(() => open);
+            server.Refuse = true;
+            server.Drop();
+            RunFramesUntil(() => closed);
+            var until = DateTime.UtcNow.AddSeconds(1);
+            RunFramesUntil(() => DateTime.UtcNow > until);
+            Object.Destroy(client.gameObject);
+
+            Assert.Equal(3, server.Connections);
+            Assert.True(client.Disconnect());
+        }
+
         /// <summary>A board file the server answers with 404: the download ends as failed, so the fetch waiting on it goes on.</summary>
         [Fact]
         public void ADownloadTheServerRefusesEndsAsFailed()
