@@ -423,6 +423,8 @@ public class StandaloneBackendSocketClient : StateMBehaviour<StandaloneBackendSo
         else
         {
             request.ExceptionCallback(new Exception("Send Failed"));   
+            if (_requestsById.TryGetValue(request.Id, out var live) && live == request)
+                RemoveRequest(request);
         }
 
     }
