@@ -288,7 +288,7 @@ public class ZonePresentation : IZonePresentation
         _lightSet?.Dispose();
 
         if (_meshFilter != null)
-            UnityEngine.Object.Destroy(_meshFilter);
+            UnityEngine.Object.Destroy(_meshFilter.gameObject);
     }
 
     /// <summary>

@@ -82,6 +82,23 @@ namespace Tests010
             }
         }
 
+        /// <summary>Fog added over a region, as the tiles tool adds it: its mesh object leaves the scene with the board.</summary>
+        [Fact]
+        public void TheFogMeshLeavesTheSceneWithTheBoard()
+        {
+            GameObject fog;
+            using (var s = new BoardSession())
+            {
+                var bounds = new Bounds();
+                bounds.SetMinMax(new Vector3(2, 0, 2), new Vector3(4, 1, 4));
+                s.Board.AddFog(bounds);
+                s.Step();
+                fog = System.Array.Find(Object.FindObjectsOfType<MeshFilter>(), f => f.name.StartsWith("FoW(")).gameObject;
+            }
+            PlayerLoop.RunFrame();
+            Assert.True(fog == null);
+        }
+
         /// <summary>
         /// Ctrl+Z tapped on the stand-in keyboard undoes through the game's Undo action (its tap); a handler of
         /// the key that throws is logged, as the engine logs it, and the key goes on undoing.

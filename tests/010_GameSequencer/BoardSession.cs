@@ -33,7 +33,7 @@ namespace Tests010
             _hub = new GameObject("Builder");
             _hub.SetActive(false);
             _hub.AddComponent<SingletonHub>();
-            foreach (var type in new[] { typeof(DevSettings), typeof(BouncePhysics), typeof(Bounce.Physics.StandalonePhysicsDriver), typeof(CameraController), typeof(PixelPickingManager), typeof(GlobalShaderData), typeof(CreatureManager), typeof(HideVolumeManager), typeof(GmBlockManager),
+            foreach (var type in new[] { typeof(DevSettings), typeof(BouncePhysics), typeof(Bounce.Physics.StandalonePhysicsDriver), typeof(CameraController), typeof(PixelPickingManager), typeof(GlobalShaderData), typeof(CreatureManager), typeof(HideVolumeManager), typeof(GmBlockManager), typeof(FogMesherManager),
                          typeof(DumbHostLink), typeof(BoardSyncManager), typeof(BoardBuilder) })
             {
                 var go = new GameObject(type.Name);
