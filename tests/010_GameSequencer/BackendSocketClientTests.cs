@@ -282,6 +282,36 @@ namespace Tests.GameSequencer010
             Assert.True(client.Disconnect());
         }
 
+        /// <summary>Answers each request the server has kept, then disconnects the client, as the other cases leave it.</summary>
+        static void AnswerAndDisconnect(LoopbackServer server)
+        {
+            foreach (byte[] f in server.Received.Where(f => f[0] == 209 && f.Length > 6).ToArray())
+                server.Send(Frame(d => Wrangle.Write(d, BitConverter.ToInt32(f, 3))));
+            bool closed = false;
+            Action onClose = () => closed = true;
+            BackendSocketClient.OnClose += onClose;
+            BackendSocketClient.Disconnect();
+            RunFramesUntil(() => closed);
+            BackendSocketClient.OnClose -= onClose;
+        }
+
+        /// <summary>Leaving a campaign (the empty id) unsubscribes from the campaign subscribed to: 3/46, then 3/47 with its id.</summary>
+        [Fact]
+        public void LeavingACampaignUnsubscribesFromTheCampaignLeft()
+        {
+            using var server = new LoopbackServer();
+            Connect(server);
+            RunFramesUntil(() => server.Received.Count(f => f[0] == 209 && f[2] == 3) == 2);
+            int before = server.Received.Count;
+            BackendSocketClient.SetCampaignSubscription(new CampaignGuid("c4a1d2e3-0000-4000-8000-00000000002a"));
+            BackendSocketClient.SetCampaignSubscription(CampaignGuid.Empty);
+            Func<byte, byte[]> sent = id => server.Received.Skip(before).FirstOrDefault(f => f[0] == 209 && f[1] == id && f[2] == 3);
+            RunFramesUntil(() => sent(46) != null && sent(47) != null);
+            AnswerAndDisconnect(server);
+
+            Assert.Equal(sent(46).Skip(7), sent(47).Skip(7));
+        }
+
         /// <summary>A board file the server answers with 404: the download ends as failed, so the fetch waiting on it goes on.</summary>
         [Fact]
         public void ADownloadTheServerRefusesEndsAsFailed()

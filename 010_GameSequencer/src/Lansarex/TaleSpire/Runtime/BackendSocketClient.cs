@@ -167,9 +167,9 @@ namespace Lansarex.TaleSpire.Runtime
                     _currentCampaignSubscription = campaignId;
                 if (campaignId == CampaignGuid.Empty)
                 {
-                    // This passes the empty id, not the previous campaign. The field is only
-                    // updated once the server confirms.
-                    Api3.UnsubscribeFromCampaignEvents(campaignId.Value,
+                    // This passes the campaign still subscribed to (offline, already the empty
+                    // id). The field is only updated once the server confirms.
+                    Api3.UnsubscribeFromCampaignEvents(_currentCampaignSubscription.Value,
                         resp =>
                         {
                             _currentCampaignSubscription = campaignId;
