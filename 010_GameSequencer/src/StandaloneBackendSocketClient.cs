@@ -171,7 +171,7 @@ public class StandaloneBackendSocketClient : StateMBehaviour<StandaloneBackendSo
             // confirms, and a failure closes the socket so the reconnect path runs.
             if (campaignId == NGuid.Empty)
             {
-                Api3.UnsubscribeFromCampaignEvents(campaignId, (x) =>
+                Api3.UnsubscribeFromCampaignEvents(_currentCampaignSubscription, (x) =>
                 {
                     _currentCampaignSubscription = campaignId;
                 }, ex =>

@@ -312,6 +312,32 @@ namespace Tests.GameSequencer010
             Assert.Equal(sent(46).Skip(7), sent(47).Skip(7));
         }
 
+        /// <summary>The same with the standalone client, whose requests go out on the client above (at backend).</summary>
+        [Fact]
+        public void LeavingACampaignUnsubscribesTheStandaloneClientFromTheCampaignLeft()
+        {
+            using var backend = new LoopbackServer();
+            using var server = new LoopbackServer();
+            Connect(backend);
+            var client = new GameObject("standalone").AddComponent<StandaloneBackendSocketClient>();
+            bool open = false, closed = false;
+            client.OnOpen += () => open = true;
+            client.OnClose += () => closed = true;
+            client.RequestSwitchServer(server.Url);
+            RunFramesUntil(() => open && backend.Received.Count(f => f[0] == 209 && f[2] == 3) == 4);
+            int before = backend.Received.Count;
+            client.SetCampaignSubscription(new NGuid("c4a1d2e3-0000-4000-8000-00000000002b"));
+            client.SetCampaignSubscription(NGuid.Empty);
+            Func<byte, byte[]> sent = id => backend.Received.Skip(before).FirstOrDefault(f => f[0] == 209 && f[1] == id && f[2] == 3);
+            RunFramesUntil(() => sent(46) != null && sent(47) != null);
+            client.Disconnect();
+            RunFramesUntil(() => closed);
+            Object.Destroy(client.gameObject);
+            AnswerAndDisconnect(backend);
+
+            Assert.Equal(sent(46).Skip(7), sent(47).Skip(7));
+        }
+
         /// <summary>A board file the server answers with 404: the download ends as failed, so the fetch waiting on it goes on.</summary>
         [Fact]
         public void ADownloadTheServerRefusesEndsAsFailed()
