@@ -736,6 +736,7 @@ public class StandaloneBackendSocketClient : StateMBehaviour<StandaloneBackendSo
         {
             // Begin drops the socket reference without closing it.
             Parent._websocket = null;
+            Parent._connectInfo = null;
             Parent.OnClose?.Invoke();
         }
     }

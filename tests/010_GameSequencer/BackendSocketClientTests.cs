@@ -312,19 +312,23 @@ namespace Tests.GameSequencer010
             Assert.Equal(sent(46).Skip(7), sent(47).Skip(7));
         }
 
-        /// <summary>The same with the standalone client, whose requests go out on the client above (at backend).</summary>
+        /// <summary>
+        /// The same with the standalone client, whose requests go out on the client above (at backend); once disconnected,
+        /// it connects again when asked for the same server.
+        /// </summary>
         [Fact]
-        public void LeavingACampaignUnsubscribesTheStandaloneClientFromTheCampaignLeft()
+        public void TheStandaloneClientUnsubscribesFromTheCampaignLeftAndConnectsAgainOnceDisconnected()
         {
             using var backend = new LoopbackServer();
             using var server = new LoopbackServer();
             Connect(backend);
             var client = new GameObject("standalone").AddComponent<StandaloneBackendSocketClient>();
-            bool open = false, closed = false;
-            client.OnOpen += () => open = true;
+            int opens = 0;
+            bool closed = false;
+            client.OnOpen += () => opens++;
             client.OnClose += () => closed = true;
             client.RequestSwitchServer(server.Url);
-            RunFramesUntil(() => open && backend.Received.Count(f => f[0] == 209 && f[2] == 3) == 4);
+            RunFramesUntil(() => opens == 1 && backend.Received.Count(f => f[0] == 209 && f[2] == 3) == 4);
             int before = backend.Received.Count;
             client.SetCampaignSubscription(new NGuid("c4a1d2e3-0000-4000-8000-00000000002b"));
             client.SetCampaignSubscription(NGuid.Empty);
@@ -332,10 +336,16 @@ namespace Tests.GameSequencer010
             RunFramesUntil(() => sent(46) != null && sent(47) != null);
             client.Disconnect();
             RunFramesUntil(() => closed);
+            closed = false;
+            client.RequestSwitchServer(server.Url);
+            RunFramesUntil(() => opens == 2);
+            client.Disconnect();
+            RunFramesUntil(() => closed);
             Object.Destroy(client.gameObject);
             AnswerAndDisconnect(backend);
 
             Assert.Equal(sent(46).Skip(7), sent(47).Skip(7));
+            Assert.Equal(2, server.Connections);
         }
 
         /// <summary>A board file the server answers with 404: the download ends as failed, so the fetch waiting on it goes on.</summary>
