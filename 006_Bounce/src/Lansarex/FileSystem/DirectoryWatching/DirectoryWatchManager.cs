@@ -497,6 +497,20 @@ namespace Lansarex.FileSystem.DirectoryWatching
 					case State.WaitingOnThreads:
 					{
 						_pendingWatches.Clear();
+
+						ref var sys = ref _sharedState.Value;
+						sys.IsShuttingDown = true;
+						Interlocked.MemoryBarrier();
+						if (sys.WatcherThreadIdAsInt != default)
+						{
+							// The watcher thread may already sleep, so wake it as an active one.
+							DoUpdate();
+							goto case State.Active;
+						}
+
+						// The watcher thread sees the shutdown before it first sleeps.
+						NativeHelpers.MaybeDisposeAndSetDefault(ref _tempChangedIndices);
+						_currentState = State.ShuttingDown;
 						break;
 					}
 					case State.Active:
