@@ -138,6 +138,24 @@ namespace Tests.GameSequencer010
             RunFramesUntil(() => open);
         }
 
+        /// <summary>Does what closes the client's connection and runs frames until the client reports it closed.</summary>
+        static void RunFramesUntilClosed(Action close)
+        {
+            bool closed = false;
+            Action onClose = () => closed = true;
+            BackendSocketClient.OnClose += onClose;
+            close();
+            RunFramesUntil(() => closed);
+            BackendSocketClient.OnClose -= onClose;
+        }
+
+        /// <summary>Answers each request the server has kept with a reply that has no fields.</summary>
+        static void AnswerAll(LoopbackServer server)
+        {
+            foreach (byte[] f in server.Received.Where(f => f[0] == 209 && f.Length > 6).ToArray())
+                server.Send(Frame(d => Wrangle.Write(d, BitConverter.ToInt32(f, 3))));
+        }
+
         [Fact]
         public void RequestsRepliesAndBroadcastsTravelFramedOverTheSocket()
         {
@@ -204,18 +222,12 @@ namespace Tests.GameSequencer010
         {
             using var server = new LoopbackServer();
             Connect(server);
-            bool closed = false;
-            Action onClose = () => closed = true;
-            BackendSocketClient.OnClose += onClose;
-            BackendSocketClient.Disconnect();
-            RunFramesUntil(() => closed);
-            BackendSocketClient.OnClose -= onClose;
+            RunFramesUntilClosed(() => BackendSocketClient.Disconnect());
             BackendSocketClient.Broadcast(new Api5BookmarkNameUpdated { Name = "Harbour" });
             Connect(server);
             // The subscriptions sent on connecting are answered, which frees their places for later requests.
             RunFramesUntil(() => server.Received.Count(f => f[0] == 209 && f[2] == 3) == 4);
-            foreach (byte[] f in server.Received.Where(f => f[0] == 209 && f.Length > 6).ToArray())
-                server.Send(Frame(d => Wrangle.Write(d, BitConverter.ToInt32(f, 3))));
+            AnswerAll(server);
 
             int resCode = -1;
             Api5.BookmarkUpdateName(new NGuid("0d3e5f71-8a92-4bc4-b6d7-e8f9a0b1c2d3"), "Lighthouse", r => resCode = r.ResCode, e => throw e);
@@ -245,15 +257,9 @@ namespace Tests.GameSequencer010
         {
             using var server = new LoopbackServer();
             Connect(server);
-            bool closed = false;
-            Action onClose = () => closed = true;
-            BackendSocketClient.OnClose += onClose;
-            server.Refuse = true;
-            server.Drop();
-            RunFramesUntil(() => closed);
+            RunFramesUntilClosed(() => { server.Refuse = true; server.Drop(); });
             var until = DateTime.UtcNow.AddSeconds(1);
             RunFramesUntil(() => DateTime.UtcNow > until);
-            BackendSocketClient.OnClose -= onClose;
 
             Assert.Equal(2, server.Connections);
             Assert.True(BackendSocketClient.Disconnect());
@@ -285,14 +291,8 @@ namespace Tests.GameSequencer010
         /// <summary>Answers each request the server has kept, then disconnects the client, as the other cases leave it.</summary>
         static void AnswerAndDisconnect(LoopbackServer server)
         {
-            foreach (byte[] f in server.Received.Where(f => f[0] == 209 && f.Length > 6).ToArray())
-                server.Send(Frame(d => Wrangle.Write(d, BitConverter.ToInt32(f, 3))));
-            bool closed = false;
-            Action onClose = () => closed = true;
-            BackendSocketClient.OnClose += onClose;
-            BackendSocketClient.Disconnect();
-            RunFramesUntil(() => closed);
-            BackendSocketClient.OnClose -= onClose;
+            AnswerAll(server);
+            RunFramesUntilClosed(() => BackendSocketClient.Disconnect());
         }
 
         /// <summary>Leaving a campaign (the empty id) unsubscribes from the campaign subscribed to: 3/46, then 3/47 with its id.</summary>
